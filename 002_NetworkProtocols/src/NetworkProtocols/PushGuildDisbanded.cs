@@ -1,0 +1,60 @@
+using System;
+
+namespace NetworkProtocols
+{
+	/// <summary>
+	/// Notice carrying only the common header, with no fields of its own after it.
+	/// </summary>
+	public class PushGuildDisbanded : BotNetMessage
+	{
+		public const uint cPacketType = (uint) 451289441L;
+
+		public PushGuildDisbanded()
+		{
+      this.InitRefTypes();
+      this.PacketType = cPacketType;
+    }
+
+		public PushGuildDisbanded( ulong sessionToken )
+		{
+      this.InitRefTypes();
+      this.SessionToken = sessionToken;
+      this.PacketType = cPacketType;
+    }
+
+		public override byte[] SerializeMessage()
+		{
+      byte[] newArray = ArrayManager.GetNewArray();
+      int num1 = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      // The buffer from GetNewArray is trimmed to the number of bytes actually written, so no
+      // unused tail goes out with the message.
+      Array.Resize<byte>(ref newArray, num1);
+
+			return newArray;
+		}
+
+		public override void DeserializeMessage( byte[] data )
+		{
+      int startIndex = 0;
+      this.PacketType = ArrayManager.ReadUInt32(data, ref startIndex);
+      this.SessionToken = ArrayManager.ReadUInt64(data, ref startIndex);
+      this.SecurityToken = ArrayManager.ReadUInt64(data, ref startIndex);
+      this.RequestID = ArrayManager.ReadUInt32(data, ref startIndex);
+      // The two zero words are read and dropped, but they must still be consumed so any field
+      // added later starts at the right offset.
+      ArrayManager.ReadUInt32(data, ref startIndex);
+      ArrayManager.ReadUInt32(data, ref startIndex);
+    }
+
+		private void InitRefTypes()
+		{
+      this.RequestID = uint.MaxValue;
+    }
+	}
+}

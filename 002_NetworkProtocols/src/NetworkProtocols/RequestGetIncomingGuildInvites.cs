@@ -1,0 +1,60 @@
+using System;
+
+namespace NetworkProtocols
+{
+	/// <summary>
+	/// Request with no body beyond the header. PacketType alone selects what is asked for.
+	/// </summary>
+	public class RequestGetIncomingGuildInvites : BotNetMessage
+	{
+		public const uint cPacketType = (uint) 120933977L;
+
+		public RequestGetIncomingGuildInvites()
+		{
+      this.InitRefTypes();
+      this.PacketType = cPacketType;
+    }
+
+		public RequestGetIncomingGuildInvites( ulong sessionToken )
+		{
+      this.InitRefTypes();
+      this.SessionToken = sessionToken;
+      this.PacketType = cPacketType;
+    }
+
+		public override byte[] SerializeMessage()
+		{
+      byte[] newArray = ArrayManager.GetNewArray();
+      int num1 = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      // Trims the buffer from GetNewArray to the written length.
+      Array.Resize<byte>(ref newArray, num1);
+
+			return newArray;
+		}
+
+		public override void DeserializeMessage( byte[] data )
+		{
+      int startIndex = 0;
+      this.PacketType = ArrayManager.ReadUInt32(data, ref startIndex);
+      this.SessionToken = ArrayManager.ReadUInt64(data, ref startIndex);
+      this.SecurityToken = ArrayManager.ReadUInt64(data, ref startIndex);
+      this.RequestID = ArrayManager.ReadUInt32(data, ref startIndex);
+      ArrayManager.ReadUInt32(data, ref startIndex);
+      ArrayManager.ReadUInt32(data, ref startIndex);
+    }
+
+		/// <summary>
+		/// Only RequestID needs a default here. SessionToken is set only by the second constructor.
+		/// </summary>
+		private void InitRefTypes()
+		{
+      this.RequestID = uint.MaxValue;
+    }
+	}
+}

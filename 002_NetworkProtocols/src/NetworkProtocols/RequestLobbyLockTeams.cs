@@ -1,0 +1,67 @@
+using System;
+using Stage3.Networking;
+using JALMETRANetworking;
+using UnityEngine;
+
+namespace NetworkProtocols {
+    /// <summary>
+    /// Same byte layout as RequestLobbyDetail: the header plus one UInt64 LobbyID. Only cPacketType
+    /// distinguishes the two.
+    /// </summary>
+    public class RequestLobbyLockTeams : BotNetMessage
+    {
+        public const uint cPacketType = 2639488929;
+
+        public RequestLobbyLockTeams()
+        {
+            InitRefTypes();
+            PacketType = cPacketType;
+        }
+
+        public RequestLobbyLockTeams(
+			UInt64 sessionToken)
+        {
+            InitRefTypes();
+            SessionToken = sessionToken;
+            PacketType = cPacketType;
+        }
+		
+        public UInt64 LobbyID { get; set; }
+
+        public override byte[] SerializeMessage()
+        {
+            var data = ArrayManager.GetNewArray();
+            int currentBytePointer = 0;
+            ArrayManager.WriteUInt32( ref data, ref currentBytePointer, PacketType );
+            ArrayManager.WriteUInt64( ref data, ref currentBytePointer, SessionToken );
+            ArrayManager.WriteUInt64( ref data, ref currentBytePointer, SecurityToken );
+            ArrayManager.WriteUInt32( ref data, ref currentBytePointer, RequestID );
+            ArrayManager.WriteUInt32( ref data, ref currentBytePointer, 0 );
+            ArrayManager.WriteUInt32( ref data, ref currentBytePointer, 0 );
+            //User-defined data
+            ArrayManager.WriteUInt64( ref data, ref currentBytePointer, LobbyID );
+            Array.Resize(ref data, currentBytePointer);
+            return data;
+        }
+        
+        public override void DeserializeMessage( byte[] data )
+        {
+            int currentBytePointer = 0;
+            PacketType = ArrayManager.ReadUInt32( data, ref currentBytePointer );
+            SessionToken = ArrayManager.ReadUInt64( data, ref currentBytePointer );
+            SecurityToken = ArrayManager.ReadUInt64( data, ref currentBytePointer );
+            RequestID = ArrayManager.ReadUInt32( data, ref currentBytePointer );
+            ArrayManager.ReadUInt32( data, ref currentBytePointer ); //This is a data alignment serialization helper
+            ArrayManager.ReadUInt32( data, ref currentBytePointer ); //This is a data alignment serialization helper
+            //User-defined data
+            LobbyID = ArrayManager.ReadUInt64( data, ref currentBytePointer );
+        }
+
+        private void InitRefTypes()
+        {
+			// LobbyID defaults to 0 when none is set.
+			LobbyID = 0;
+			RequestID = 4294967295; //RequestIDs initialize to "UInt32 MaxValue"
+        }
+    } //end of class RequestLobbyLockTeams
+} //end namespace NetworkProtocols

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+
+namespace NetworkProtocols
+{
+	/// <summary>
+	/// Reply to RequestGuildLeaderboardInfoFromPrevSeason. Unlike ResponseGuildLeaderboardInfo, it
+	/// carries no NumAllGuilds after the list.
+	/// </summary>
+	public class ResponseGuildLeaderboardInfoFromPrevSeason : BotNetMessage
+	{
+		public const uint cPacketType = (uint) 2274690793L;
+
+		public ResponseGuildLeaderboardInfoFromPrevSeason()
+		{
+      this.InitRefTypes();
+      this.PacketType = cPacketType;
+    }
+
+		public ResponseGuildLeaderboardInfoFromPrevSeason( ulong sessionToken )
+		{
+      this.InitRefTypes();
+      this.SessionToken = sessionToken;
+      this.PacketType = cPacketType;
+    }
+
+		public uint StartRank { get; set; }
+
+		public eGuildOperationStatus Status { get; set; }
+
+		public List<GuildLeaderboardInfoForNetwork> GuildList { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+      byte[] newArray = ArrayManager.GetNewArray();
+      int num1 = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref num1, this.StartRank);
+      ArrayManager.WriteeGuildOperationStatus(ref newArray, ref num1, this.Status);
+      // The list is written last, so its variable length never shifts a fixed field.
+      ArrayManager.WriteListGuildLeaderboardInfoForNetwork(ref newArray, ref num1, this.GuildList);
+      Array.Resize<byte>(ref newArray, num1);
+
+			return newArray;
+		}
+
+		public override void DeserializeMessage( byte[] data )
+		{
+      int startIndex = 0;
+      this.PacketType = ArrayManager.ReadUInt32(data, ref startIndex);
+      this.SessionToken = ArrayManager.ReadUInt64(data, ref startIndex);
+      this.SecurityToken = ArrayManager.ReadUInt64(data, ref startIndex);
+      this.RequestID = ArrayManager.ReadUInt32(data, ref startIndex);
+      ArrayManager.ReadUInt32(data, ref startIndex);
+      ArrayManager.ReadUInt32(data, ref startIndex);
+      this.StartRank = ArrayManager.ReadUInt32(data, ref startIndex);
+      this.Status = ArrayManager.ReadeGuildOperationStatus(data, ref startIndex);
+      // Replaces the empty list created by InitRefTypes with whatever
+      // ReadListGuildLeaderboardInfoForNetwork returns.
+      this.GuildList = ArrayManager.ReadListGuildLeaderboardInfoForNetwork(data, ref startIndex);
+    }
+
+		private void InitRefTypes()
+		{
+      this.StartRank = 0U;
+      this.Status = eGuildOperationStatus.None;
+      // GuildList starts as an empty list rather than null, so a fresh instance can be serialized
+      // without setting it first.
+      this.GuildList = new List<GuildLeaderboardInfoForNetwork>();
+      this.RequestID = uint.MaxValue;
+    }
+	}
+}

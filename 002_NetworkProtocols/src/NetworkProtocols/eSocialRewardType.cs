@@ -1,0 +1,7 @@
+namespace NetworkProtocols
+{
+/// <summary>
+/// Only one reward kind is defined; zero means none.
+/// </summary>
+public enum eSocialRewardType { None = 0, FacebookAppInvite = 1 }
+}

@@ -1,0 +1,7 @@
+namespace NetworkProtocols
+{
+/// <summary>
+/// Failure is zero, so an unset status reads as failure.
+/// </summary>
+public enum eSteamSyncOperationStatus { Failure = 0, Success = 1 }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using TangoSim;
+using TangoMeta;
+
+public class FMetaCommandCraftingSelectCard : FMetaCommand
+{
+	private const uint cCurrentBinaryVersion = 0;
+
+    // input
+    public string StationGUID { get; set; }
+    public int CardDBID { get; set; }
+
+    // required
+    public FMetaCommandCraftingSelectCard() { }
+
+    public FMetaCommandCraftingSelectCard(string stationGUID, int cardDBID)
+    {
+        StationGUID = stationGUID;
+        CardDBID = cardDBID;
+    }
+
+    public override ExecutionStrategy GetExecutionStrategy() { return ExecutionStrategy.Predicted; }
+    protected override AwardProvider GetAwardProvider() { return AwardProvider.Crafting; }
+    protected override FMetaCommandResult ExecuteInternal()
+    {
+        FMetaManager metaManager = GetMetaManager();
+        FPlayerMeta playerMeta = metaManager.GetPlayerMeta();
+        FCraftingStation station = playerMeta.GetCraftingStation(StationGUID);
+
+        if (station == null)
+        {
+            return Result(FMetaCommandValidity.InvalidCraftingStation, "Crafting Station is invalid");
+        }
+
+        if (station.ProtoCraftingStation == null)
+        {
+            return Result(FMetaCommandValidity.InvalidCraftingStation, "Crafting Station has no proto station defined");
+        }
+
+        FAwardContext awardContext = GetAwardContext();
+        awardContext.PushSource(FAwardSource.CreateGeneric(AwardSource.Crafting) );
+
+        station.Update();
+
+        if (!station.Complete)
+        {
+            TimeSpan t = station.EndTime - System.DateTime.UtcNow;
+            return Result(FMetaCommandValidity.InvalidCraftingStation, "Crafting Station {0} is not done crafting time left = {1}", station.ProtoCraftingStation.Name, t.TotalMilliseconds);
+        }
+
+        List<FMetaChange> cardResults = playerMeta.CraftingSelectCard(station, CardDBID, metaManager, awardContext.TransactionID);
+        playerMeta.IncrementNumNewCards(cardResults);
+
+        playerMeta.Save(true);
+
+        FMetaCommandCraftingResult returnValue = new FMetaCommandCraftingResult(cardResults, station.CraftingSlot, -1 /* no FF */);
+        return returnValue;
+    }
+
+    protected override bool ChildBinRead(FBinReader reader)
+    {           
+        uint version = reader.ReadUInt(); // unused version; potentially for future use
+ 
+        StationGUID = reader.ReadNullableString();
+        CardDBID = reader.ReadInt();
+
+        return true;
+    }
+
+    protected override void ChildBinWrite(FBinWriter writer)
+    {
+        writer.Write(cCurrentBinaryVersion);
+
+        writer.WriteNullableString(StationGUID);
+        writer.Write(CardDBID);
+    }
+}

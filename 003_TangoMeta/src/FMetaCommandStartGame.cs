@@ -1,0 +1,50 @@
+using TangoMeta;
+
+public class FMetaCommandStartGame : FMetaCommand
+{
+	public FGameStartData GameStartData { get; set; }
+
+	public FMetaCommandStartGame(FMetaManager metaManager): base(metaManager)
+	{
+
+	}
+
+	/// <summary>
+	/// Always master only, whatever the game mode.
+	/// </summary>
+	public override ExecutionStrategy GetExecutionStrategy()
+	{
+		var executionStrategy = ExecutionStrategy.MasterOnly;
+		var gameMode = GameStartData.GameMode;
+		return executionStrategy;
+	}
+
+	protected override TangoMeta.AwardProvider GetAwardProvider()
+	{
+		return TangoMeta.AwardProvider.Unknown;
+	}
+
+	/// <summary>
+	/// Returns MissingParameters when no setup data was given. Otherwise it wraps that same
+	/// GameStartData in a successful result without further checks.
+	/// </summary>
+	protected override FMetaCommandResult ExecuteInternal()
+	{
+		if (GameStartData == null)
+			return Result(FMetaCommandValidity.MissingParameters, "GameStartData is null");
+
+		var manager = GetMetaManager();
+
+		FMetaCommandResult result = new FMetaCommandStartGameResult()
+		{
+			GameStartData = GameStartData,
+			Validity = FMetaCommandValidity.Success,
+		};
+
+		return result;
+	}
+}
+
+public class FStartGamePlayer
+{
+}

@@ -1,0 +1,1 @@
+using System;using System.Collections.Generic;using System.Linq;using System.Text;namespace TangoMeta{    public interface ITangoAnalyticsTransportAccountSession    {        UInt64 AccountSUID { get; set; }        UInt64 SessionToken { get; set; }    }}

@@ -1,0 +1,66 @@
+using System.Xml;
+
+namespace TangoMeta {
+	/// <summary>
+	/// Passes when the player account is registered; holds no fields of its own.
+	/// </summary>
+	public class FMetaRequirementSerenityAccount : FMetaRequirement {
+		public override void Init() {
+			base.Init();
+		}
+				
+		/// <summary>
+		/// Only checks the source type; there is nothing else to copy.
+		/// </summary>
+		public override bool DeepCopy(FRequirement<FMetaRequirementData> otherRequirement) {
+			base.DeepCopy(otherRequirement);
+
+			var otherStatsIntRequirement = otherRequirement as FMetaRequirementSerenityAccount;
+			if(otherStatsIntRequirement == null) {
+				return false;
+			}
+
+			return true;
+		}
+
+		public override FRequirement<FMetaRequirementData> CreateDeepCopy() {
+			var newRequirement = new FMetaRequirementSerenityAccount();
+			newRequirement.DeepCopy((FRequirement<FMetaRequirementData>)this);
+			return newRequirement;
+		}
+
+        public override bool LoadXml(XmlElement root) {
+			var result = base.LoadXml(root);
+			if(!result) {
+				return false;
+			}
+
+			return true;
+		}
+
+		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
+			if (data == null) {
+				return EvaluateReturnCode.Error;
+			}
+
+			if (data.PlayerMeta == null) {
+				return EvaluateReturnCode.Error;
+			}
+
+			// Unregistered players fail rather than error, so only missing data produces an Error.
+			if (data.PlayerMeta.IsRegistered) {
+				return EvaluateReturnCode.Pass;
+			}
+			
+			return EvaluateReturnCode.Fail;
+		}
+
+		public override void SaveInternal(FSavegameWriter writer) {
+			base.SaveInternal(writer);
+		}
+
+		public override void LoadInternal(FSavegameReader reader) {
+			base.LoadInternal(reader);
+		}
+	}
+}

@@ -1,0 +1,24 @@
+namespace TangoSim
+{
+    /// <summary>
+    /// Fail is 0, so a default value reads as a failure. Success is last, so any new failure codes
+    /// go before it.
+    /// </summary>
+    public enum CanPlayCardResults
+    {
+        Fail = 0,
+        FailInvalidPlayer,
+        FailCost,
+        FailPop,
+        FailNotInHand,
+        FailNotInPowers,
+        FailPassivePower,
+        FailNotTurn,
+        FailInvalidTarget,
+        FailInvalidTargetUnitIsVeiled,
+        FailAlreadyPlayedPower,
+        FailCouldNotFindTargets,
+        FailNoSession,
+        Success
+    }
+}
