@@ -1,5 +1,4 @@
 using System;
-using FutileParticle;
 using UnityEngine;
 
 public class FUIButton : FDimNode

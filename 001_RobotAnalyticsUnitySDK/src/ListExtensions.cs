@@ -29,4 +29,16 @@ public static class ListExtensions
             list[j+1] = current;
         }
     }
+
+	/// <summary>
+	/// Calls the action with each item, its index and whether it is the last one.
+	/// </summary>
+	public static void ForEach<T>(this IEnumerable<T> items, System.Action<T, int, bool> action)
+	{
+		List<T> list = new List<T>(items);
+		for (int i = 0; i < list.Count; i++)
+		{
+			action(list[i], i, i == list.Count - 1);
+		}
+	}
 }

@@ -1,6 +1,7 @@
 using System;
 
 using RobotAnalyticsUnitySDK;
+using SimCommandType = TangoSim.FSimCommand.CommandTypes;
 
 using TangoMeta;
 using TangoSim;

@@ -1,5 +1,10 @@
 using System;
 
+public enum eMetaConnectionEventType
+{
+    ConnectionStateChanged
+}
+
 /// <summary>
 /// A TangoClientMetaConnectionState event, this event indicates the changes in the meta server
 /// connection state

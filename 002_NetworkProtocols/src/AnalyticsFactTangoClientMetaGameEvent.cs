@@ -50,7 +50,7 @@ public class AnalyticsFactTangoClientMetaGameEvent : AnalyticsBaseTangoClientEve
         }
 
         // Verify correct click cat
-        if (clientAction.Category != TangoMeta.FClientActionCategory.MetaGame)
+        if (clientAction.Category != TangoMeta.FClientActionCategory.MetaGameEvent)
         {
             return false;
         }

@@ -8,6 +8,13 @@ using TangoSim;
 [Serializable]
 public class AnalyticsFactTangoClientNotificationOption : AnalyticsBaseTangoClientEvent
 {
+    public enum NotificationChoice
+    {
+        Yes,
+        Later,
+        Never
+    }
+
 #region Model
     /// <summary>
     /// Enum object with details about the user's decision/option chosen on the

@@ -1,5 +1,12 @@
 using System;
 
+public enum eRouterManagerEventType
+{
+    SendingQuery,
+    QueryResponse,
+    RoutingStateChanged
+}
+
 /// <summary>
 /// A AnalyticsFactTangoClientRouterManagerState event, this event corresponds to state
 /// changes in the RouterManager meta class

@@ -46,7 +46,7 @@ public class AnalyticsFactTangoClientSocialToastShown : AnalyticsBaseTangoClient
         }
 
         // Verify correct click cat
-        if (clientAction.Category != TangoMeta.FClientActionCategory.MetaGame)
+        if (clientAction.Category != TangoMeta.FClientActionCategory.MetaGameEvent)
         {
             return false;
         }

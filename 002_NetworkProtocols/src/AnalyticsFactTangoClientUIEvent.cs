@@ -1,6 +1,16 @@
 using System;
 using TangoSim;
 
+public enum ClientUIEventTypes
+{
+    ButtonRelease,
+    ScrollMapItemRelease,
+    SpindleEntryRelease,
+    SoloCampaignPosterRelease,
+    SoloChallengePosterRelease,
+    DialogOpened
+}
+
 [Serializable]
 public class AnalyticsFactTangoClientUIEvent : AnalyticsBaseTangoClientEvent
 {

@@ -1,11 +1,6 @@
-using BXPVFatigue;
 using RobotAnalyticsUnitySDK;
 using TangoMeta;
 using TangoSim;
-using BXPBestiary;
-using BXPBestiaryGameBridge;
-using Portkey;
-using SplitMind;
 
 public class AnalyticsFactTangoTeachFlow : RobotAnalyticsClientEvent
 {

@@ -1,10 +1,8 @@
 using System;
 
-using FFastJson;
-using FNetMsgs;
-using SimCommandType = TangoSim.FSimCommand.CommandType;
+using SimCommandType = TangoSim.FSimCommand.CommandTypes;
+using NotificationChoice = AnalyticsFactTangoClientNotificationOption.NotificationChoice;
 using TangoMeta;
-using TangoNet;
 using TangoSim;
 using UnityEngine;
 
@@ -954,7 +952,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.TechnicalEvents)
+            if (clientAction.Category != FClientActionCategory.TechEvent)
             {
                 return;
             }
@@ -1020,7 +1018,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.AssetBundleLog)
+            if (clientAction.Category != FClientActionCategory.AssetBundleEvent)
             {
                 return;
             }
@@ -1782,7 +1780,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.TechnicalEvents)
+            if (clientAction.Category != FClientActionCategory.TechEvent)
             {
                 return;
             }

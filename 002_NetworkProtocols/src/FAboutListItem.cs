@@ -35,15 +35,15 @@ public class FAboutListItem : FUIScrollListItem {
 		mTitleLabel = new FLabel("DefaultStyle", string.Empty, 48);
 		mTitleLabel.SetParent(this);
 		mTitleLabel.Color = FColorNames.Get("UIEmphasis");
-		mTitleLabel.JustificationX = FNode.Sides.LEFT;
-		mTitleLabel.JustificationY = FNode.Sides.TOP;
+		mTitleLabel.JustificationX = FNode.Sides.Left;
+		mTitleLabel.JustificationY = FNode.Sides.Top;
 		mTitleLabel.Text = title;
 
 		mDescriptionLabel = new FLabel("DefaultStyleLight", string.Empty, 36);
 		mDescriptionLabel.SetParent(this);
 		mDescriptionLabel.Color = Color.white;
-		mDescriptionLabel.JustificationX = FNode.Sides.LEFT;
-		mDescriptionLabel.JustificationY = FNode.Sides.TOP;
+		mDescriptionLabel.JustificationX = FNode.Sides.Left;
+		mDescriptionLabel.JustificationY = FNode.Sides.Top;
 		mDescriptionLabel.Wrap = true;
 		mDescriptionLabel.Text = description;
 
@@ -60,8 +60,8 @@ public class FAboutListItem : FUIScrollListItem {
 	public override void Layout() {
 		// Labels are laid out by width only, so the height changes here once text wraps;
 		// RefreshItemSize must be called afterwards.
-		mTitleLabel.DockInside(this, InnerDock.TOP, cTitleLabelWidth, mTitleLabel.TextHeight, 0, -cTitleBorder);
-		mDescriptionLabel.DockOutside(mTitleLabel, OuterDock.BOTTOM, cTextLabelWidth, mDescriptionLabel.TextHeight, 0, -cTitleBorder);
+		mTitleLabel.DockInside(this, InnerDock.Top, cTitleLabelWidth, mTitleLabel.TextHeight, 0, -cTitleBorder);
+		mDescriptionLabel.DockOutside(mTitleLabel, OuterDock.Bottom, cTextLabelWidth, mDescriptionLabel.TextHeight, 0, -cTitleBorder);
 	}
 
 

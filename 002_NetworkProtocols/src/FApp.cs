@@ -8,16 +8,15 @@ using System.IO.Compression;
 using TangoMeta;
 using TangoMeta.Messages;
 using TangoSim;
+using BXPCoreUtil;
 using SimpleJSON;
 using NetworkProtocols;
 using System.Text;
 using System.Xml;
 using UTNotifications;
 using System.Linq;
-using Assets.Scripts.Loot;
 using Assets.Scripts.Social;
 using Assets.Scripts;
-using OvermindUnity;
 using RobotAnalyticsUnitySDK;
 
 #if UNITY_EDITOR_OSX || UNITY_STANDALONE_OSX
@@ -423,7 +422,7 @@ public class FApp
 
 
 		// Download Manager has to run even after a version compatibility iss
-		FDownloadRequestManager.Init();
+		FDownloadManager.Init();
 
 
 
@@ -587,7 +586,7 @@ public class FApp
 		// also can pass in logAnalytics, which adds to queue but does not explicitly send it.
 		RobotAnalyticsBuildInfo rbi = new RobotAnalyticsBuildInfo(major, minor, build, 0);
 		
-		OperationMode defaultOpMode = OperationMode.LambdaDebugging;
+		OperationMode defaultOpMode = OperationMode.Sandbox;
 		#if !UNITY_EDITOR
 		{
 			defaultOpMode = OperationMode.Production;
@@ -2725,9 +2724,9 @@ public class FApp
 		if (PlayerMeta == null) {
 			return false;
 		}
-		if (!PlayerMeta.IsFlowProgressComplete(FlowProgress.HACK_FIRST_LOSS)) { return false; }
-		if (!PlayerMeta.IsFlowProgressComplete(FlowProgress.HACK_FIRST_VICTORY_PLAYED)) { return false; }
-		if (!PlayerMeta.IsFlowProgressComplete(FlowProgress.HACK_SECOND_VICTORY)) { return false; }
+		if (!PlayerMeta.IsFlowProgressComplete(FlowProgress.FakePVP1)) { return false; }
+		if (!PlayerMeta.IsFlowProgressComplete(FlowProgress.FakePVP2)) { return false; }
+		if (!PlayerMeta.IsFlowProgressComplete(FlowProgress.FakePVP3)) { return false; }
 
 		return true;
 	}

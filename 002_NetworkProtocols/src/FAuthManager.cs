@@ -4,6 +4,23 @@ using UnityEngine;
 using TangoMeta;
 using TangoMeta.Messages;
 
+public enum AuthState
+{
+	None,
+	WaitingForUser,
+	Authenticating,
+	Provisional,
+	Authenticated,
+	AuthenticationFailed
+}
+
+public enum LogoutOutcome
+{
+	Success,
+	Failed,
+	TimedOut
+}
+
 /// <summary>
 /// Owns and manages app logic for signing in with Serenity credentials or through Device + Steam auth.
 /// Communicates with the server and passes appropriate information in TangoAuth objects via FTangoSession.
@@ -109,7 +126,7 @@ public class FAuthManager
 				{
 					mAuth = new FTangoAuth();
 					SetHardwarePlatformOnTangoAuth(mAuth);
-					mAuth.AuthSystem = TangoMeta.AuthSystem.Device;
+					mAuth.AuthSystem = TangoMeta.AuthSystem.DeviceID;
 					FillTangoAuthClientFields(mAuth);
 				}
 			}
@@ -135,7 +152,7 @@ public class FAuthManager
 						mAuth = new FTangoAuth();
 						SetHardwarePlatformOnTangoAuth(mAuth);
 						FillTangoAuthClientFields(mAuth);
-						mAuth.AuthSystem = TangoMeta.AuthSystem.HackMetaEmail;
+						mAuth.AuthSystem = TangoMeta.AuthSystem.HackMeta;
 						mAuth.HackMetaEmailAddress = FApp.PlayerData.EmailAddress;
 						mAuth.SessionToken = FApp.MetaConnection.LastSessionToken;
 					}
@@ -308,7 +325,7 @@ public class FAuthManager
 	{
 		mAuth = new FTangoAuth();
 		SetHardwarePlatformOnTangoAuth(mAuth);
-		mAuth.AuthSystem = TangoMeta.AuthSystem.DeviceNoSerenity;
+		mAuth.AuthSystem = TangoMeta.AuthSystem.DeviceOnlyID;
 		FillTangoAuthClientFields(mAuth);
 		mAuth.Username = username;
 
@@ -460,7 +477,7 @@ public class FAuthManager
 			//A Steam auth attempt, either login or create
 			if (mAuth.AuthSystemIsAny(TangoMeta.AuthSystem.Steam, TangoMeta.AuthSystem.SteamCreate))
 			{
-				if (session.Status == eTangoAuthStatus.Authenticated)
+				if (session.Status == eTangoAuthStatus.Success)
 				{
 					//in this case, it worked
 					mSteamAttemptCount = 0;
@@ -487,7 +504,7 @@ public class FAuthManager
 					FApp.HUD.OpenOkDialog(strTitle, strBody);
 					return false;
 				}
-                else if (session.Status == eTangoAuthStatus.AccountBanned)
+                else if (session.Status == eTangoAuthStatus.Failed_PlayerBanned)
                 {
                     FApp.HUD.PageEmail.ShowBadAccountCredentials();
                     return false;
@@ -511,7 +528,7 @@ public class FAuthManager
 			else if (mAuth.AuthSystemIsAny(TangoMeta.AuthSystem.Serenity))
 			{
 				//A Serenity auth attempt in Steam Mode will encounter these cases
-				if (session.Status == eTangoAuthStatus.AccountBanned)
+				if (session.Status == eTangoAuthStatus.Failed_PlayerBanned)
 				{
 					//Bad Serenity Username/Password
 					FApp.HUD.PageEmail.ShowBadAccountCredentials();
@@ -525,7 +542,7 @@ public class FAuthManager
 		}
 		else
 		{
-            if (session.Status == eTangoAuthStatus.AccountBanned)
+            if (session.Status == eTangoAuthStatus.Failed_PlayerBanned)
             {
                 //Bad Serenity Username/Password
                 FApp.HUD.PageEmail.ShowBadAccountCredentials();
@@ -533,7 +550,7 @@ public class FAuthManager
                 //For Serenity we are no longer authenticated with Serenity, so revert to device-only device auth.
                 mAuth = new FTangoAuth();
                 SetHardwarePlatformOnTangoAuth(mAuth);
-                mAuth.AuthSystem = TangoMeta.AuthSystem.Device;
+                mAuth.AuthSystem = TangoMeta.AuthSystem.DeviceID;
                 FillTangoAuthClientFields(mAuth);
 
                 return false;
@@ -557,7 +574,7 @@ public class FAuthManager
 			//A Device auth attempt - unknown device with no linked account.
 			else if (session.Status == eTangoAuthStatus.AccessLevel && FApp.MetaConnection.AllowSerenityAuth )
 			{
-				if (mAuth.AuthSystem == TangoMeta.AuthSystem.Device)
+				if (mAuth.AuthSystem == TangoMeta.AuthSystem.DeviceID)
 				{
 					ProvisionallyAuthenticate(); //Treat device auth as success and tell FMetaConnection to respond with a serenity auth.
 					return true;
@@ -576,7 +593,7 @@ public class FAuthManager
 
 
 			//Handle the case where the name is assigned late in the handshake process.
-			if (mAuth.AuthSystem == TangoMeta.AuthSystem.Device && session.NicknameResultData != null)
+			if (mAuth.AuthSystem == TangoMeta.AuthSystem.DeviceID && session.NicknameResultData != null)
 			{
 				// Only an accepted nickname is passed on; any other nickname status is ignored and
 				// sign-in still succeeds.
@@ -617,7 +634,7 @@ public class FAuthManager
 		mAuth.HackMetaEmailAddress = emailAddress;
 		// Email is OR-ed into the flags, so the auth system can hold several values and fall to
 		// the default case in GetAccountText.
-		mAuth.AuthSystem |= TangoMeta.AuthSystem.HackMetaEmail;
+		mAuth.AuthSystem |= TangoMeta.AuthSystem.HackMeta;
 	}
 
     /// <summary>
@@ -674,8 +691,8 @@ public class FAuthManager
 
 			switch (mAuth.AuthSystem)
 			{
-			case TangoMeta.AuthSystem.Device:
-			case TangoMeta.AuthSystem.DeviceNoSerenity:
+			case TangoMeta.AuthSystem.DeviceID:
+			case TangoMeta.AuthSystem.DeviceOnlyID:
 				sb.AppendFormat("\n{0}", mAuth.DeviceId);
 
 				if (FApp.PlayerData != null && !string.IsNullOrEmpty(FApp.PlayerData.EmailAddress))
@@ -684,7 +701,7 @@ public class FAuthManager
 				}
 				break;
 
-			case TangoMeta.AuthSystem.HackMetaEmail: //Mobile Dev Login
+			case TangoMeta.AuthSystem.HackMeta: //Mobile Dev Login
 				sb.AppendFormat("\n{0}", mAuth.HackMetaEmailAddress);
 				break;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using TangoMeta;
 using BXPCoreUtil;
-using HTTPMeta;
 
 //=============================================================================
 // FAvatarPickerEntry
@@ -57,7 +56,7 @@ public class FAvatarPickerEntry : FUIScrollListItem
 		mAvatarName = new FLabel(Name + ".AvatarName", "DefaultStyleLight", string.Empty);
 		mAvatarName.SetParent(this);
 		mAvatarName.Color = FColorNames.Get("UIDetail");
-		mAvatarName.Justify(FNode.Sides.CenterH, FNode.Sides.Back);
+		mAvatarName.Justify(FNode.Sides.CenterX, FNode.Sides.Bottom);
 
 		this.mButtonPressAction = buttonPressAction;
 	}

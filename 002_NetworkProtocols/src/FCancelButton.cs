@@ -1,9 +1,5 @@
-using DeckbuildersPB;
 using TangoSim;
 using TangoMeta;
-using Portkey;
-using Phoenix.Core;
-using BXPCoreClientShared;
 using UnityEngine;
 
 public class FCancelButton : FUIButton

@@ -261,7 +261,7 @@ public class FCollectionEntry : FUIScrollListItem
 					mRewardProgressBar.DefaultForegroundColor = FUI.Colors.UITitle;
 
 					mRewardProgressBar.SetParent(this);
-					mRewardProgressBar.DockInside(this, InnerDock.BottomCenter, mSize.x * scaleFactor * 0.6f, 20f, 0f, -4f);
+					mRewardProgressBar.DockInside(this, InnerDock.Bottom, mSize.x * scaleFactor * 0.6f, 20f, 0f, -4f);
 					mRewardProgressBar.SetPercentage(progressPercent, false, false);
 				}
 			}
@@ -301,7 +301,7 @@ public class FCollectionEntry : FUIScrollListItem
 		Vector2 slotSize = new Vector2(40f, 18f);
 		// Each slot is 40 wide plus 4 of spacing. For example, 3 slots gives a stack 132 by 22.
 		Vector2 stackSize = new Vector2((slotSize.x * numSlots) + (4 * numSlots), slotSize.y + 4f);
-		mCardSlotStack.DockInside(this, InnerDock.BottomCenter, stackSize, 0.0f, -6.0f);
+		mCardSlotStack.DockInside(this, InnerDock.Bottom, stackSize, 0.0f, -6.0f);
 		mCardSlotStack.ClearStack(false);
 
 		// Slots at or beyond numSlots are skipped. Existing sprites are kept for reuse rather than

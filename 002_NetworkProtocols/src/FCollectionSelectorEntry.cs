@@ -90,7 +90,7 @@ public class FCollectionSelectorEntry : FUIScrollListItem
 
 		mProgressLabel = new FLabel(Name + ".ProgressLabel", "DefaultStyleStroke", string.Empty, 48.0f, true, true, false);
 		mProgressLabel.SetParent(this);
-		mProgressLabel.Justify(FNode.Sides.Left, FNode.Sides.Center);
+		mProgressLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mProgressLabel.Color = FColorNames.Get("UIBody");
 
 		mDeckIcon = new FSprite(Name + ".DeckIcon", "DeckCouncil.png");
@@ -146,7 +146,7 @@ public class FCollectionSelectorEntry : FUIScrollListItem
 				mDeckInstructionsBG = new FSlicedSprite(Name + ".DeckInstructionsBG", "TextBannerColor.png");
 				mDeckInstructionsBG.Color = Color.black;
 				mDeckInstructionsBG.SetParent(this);
-				mDeckInstructionsBG.DockCustom(mTitle, HorizSide.InLeft, 0f, mTitle, HorizSide.InRight, 0f, this, VertSide.InTop, offset + 180f, this, VertSide.InTop, offset);
+				mDeckInstructionsBG.DockCustom(mTitle, HorizSide.Left, 0f, mTitle, HorizSide.Right, 0f, this, VertSide.Top, offset + 180f, this, VertSide.Top, offset);
 			}
 
 			if (mDeckInstructions == null)
@@ -155,7 +155,7 @@ public class FCollectionSelectorEntry : FUIScrollListItem
 				mDeckInstructions.Wrap = true;
 				mDeckInstructions.Color = FColorNames.Get("UIDetail");
 				mDeckInstructions.SetParent(this);
-				mDeckInstructions.DockCustom(mTitle, HorizSide.InLeft, 10f, mTitle, HorizSide.InRight, -10f, this, VertSide.InTop, offset + 170f, this, VertSide.InTop, offset + 10f);
+				mDeckInstructions.DockCustom(mTitle, HorizSide.Left, 10f, mTitle, HorizSide.Right, -10f, this, VertSide.Top, offset + 170f, this, VertSide.Top, offset + 10f);
 			}
 		}
 
@@ -283,28 +283,28 @@ public class FCollectionSelectorEntry : FUIScrollListItem
 		Vector2 titleSize = new Vector2(width, 128f);
 
 		mBackground.DockInside(this, InnerDock.Center, ItemSize, 0.0f, 0.0f);
-		mTitle.DockInside(this, InnerDock.TopCenter, titleSize, 0.0f, -40f);
+		mTitle.DockInside(this, InnerDock.Top, titleSize, 0.0f, -40f);
 
 		mLockedIcon.DockInside(this, InnerDock.BottomRight, new Vector2(64f, 
 			64f), 
 			ItemSize.x * 0.1f, 
 			ItemSize.x * 0.1f);
 
-		mLockedText.DockOutside(mLockedIcon, OuterDock.Up, new Vector2(width - 64f, 
+		mLockedText.DockOutside(mLockedIcon, OuterDock.Top, new Vector2(width - 64f, 
 			200f), 
 			0.0f, 
 			0.0f);
 
 		if(mFactions == null)
 		{
-			mProgressBar.DockInside(this, InnerDock.BottomCenter, width * 0.65f, 
+			mProgressBar.DockInside(this, InnerDock.Bottom, width * 0.65f, 
 				60f, 
 				16f, 
 				160f);
 		}
 		else
 		{
-			mProgressBar.DockInside(this, InnerDock.BottomCenter, width * 0.65f,
+			mProgressBar.DockInside(this, InnerDock.Bottom, width * 0.65f,
 				60f,
 				0f,
 				160f);

@@ -1,11 +1,9 @@
 using System;
 using UnityEngine;
 
-using TangoFramework;
 using TangoSim;
 using TangoMeta;
 using TangoMetaShared;
-using IXTENORCoreUtil;
 
 #if UNITY_EDITOR
 using UnityEditor;

@@ -1,5 +1,5 @@
-using TangoFramework;
 using TangoSim;
+using UnityEngine;
 
 // Example of a derived console class. Declares other commands as static
 // classes with attributes. Other console commands could also be placed in this file.
@@ -52,8 +52,10 @@ public class FConsole : FConsoleCore
 		// The log handler is detached while this runs, so nothing logged here loops back into the
 		// console.
 		FLog.OutputEvent -= OutputFromLog;
+		// Console text goes on to the log (and the log file) unless it came from there.
 		if (ProcessingFromLog <= 0)
 		{
+			Debug.Log(str);
 		}
 		// Output is reattached only when AllConsoleOutput is on, matching AllConsoleOutputChanged.
 		if (FConfig.AllConsoleOutput)
@@ -72,8 +74,10 @@ public class FConsole : FConsoleCore
 		++ProcessingOutput;
 		// Warnings are always reattached below, unlike plain output.
 		FLog.WarningEvent -= WarningFromLog;
+		// Console text goes on to the log (and the log file) unless it came from there.
 		if (ProcessingFromLog <= 0)
 		{
+			Debug.LogWarning(str);
 		}
 		FLog.WarningEvent += WarningFromLog;
 		--ProcessingOutput;
@@ -88,8 +92,10 @@ public class FConsole : FConsoleCore
 		++ProcessingOutput;
 		// Errors are always reattached below, unlike plain output.
 		FLog.ErrorEvent -= ErrorFromLog;
+		// Console text goes on to the log (and the log file) unless it came from there.
 		if (ProcessingFromLog <= 0)
 		{
+			Debug.LogError(str);
 		}
 		FLog.ErrorEvent += ErrorFromLog;
 		--ProcessingOutput;
@@ -313,5 +319,15 @@ public static class FConsoleCommands
 		}
 		FApp.VisWorld.SimWorld.StopRecordGamePlayback();
 		FConsole.Output("Stopped playback");
+	}
+}
+
+/// <summary> Console commands that change the config settings (those GameConfig and UserConfig.txt set). </summary>
+public static class FConsoleCommandsConfig
+{
+	[ConsoleCommand("Sets a config setting: Config Name Value.")]
+	public static void Config(string name, string value)
+	{
+		FConfigSystem.ProcessString(name + " " + value);
 	}
 }

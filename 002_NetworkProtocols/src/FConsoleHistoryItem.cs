@@ -51,7 +51,7 @@ public class FConsoleHistoryItem : FUIScrollListItem
 		mTextDisplay = new FLabel("FixedWidthStroke", string.Empty, 20f);
 		mTextDisplay.SetParent(this);
 		mTextDisplay.JustificationX = FNode.Sides.Left;
-		mTextDisplay.JustificationY = FNode.Sides.Center;
+		mTextDisplay.JustificationY = FNode.Sides.CenterY;
 		mTextDisplay.Text = text;
 		mTextDisplay.Color = GetItemTextColor(textType);
 		mTextDisplay.Wrap = true;
@@ -76,7 +76,7 @@ public class FConsoleHistoryItem : FUIScrollListItem
 		// item width minus 36.
 		bool add20Margin = mType == FConsoleHistoryType.Output || mType == FConsoleHistoryType.Warning || mType == FConsoleHistoryType.Error;
 		float leftMargin = ((!add20Margin) ? cDefaultMargin.x : (cDefaultMargin.x + 20f));
-		mTextDisplay.DockInside(this, FNode.InnerDock.NorthWest, ItemSize.x - leftMargin - cDefaultMargin.x, ItemSize.y, leftMargin);
+		mTextDisplay.DockInside(this, InnerDock.TopLeft, ItemSize.x - leftMargin - cDefaultMargin.x, ItemSize.y, leftMargin);
 	}
 
 	private Color GetItemTextColor(FConsoleHistoryType textType)

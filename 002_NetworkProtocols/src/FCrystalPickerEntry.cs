@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using TangoFramework;
 using TangoMeta;
 
 /// <summary>
@@ -61,7 +60,7 @@ public class FCrystalPickerEntry : FUIScrollListItem
 		mCrystalName = new FLabel(Name + ".CrystalName", "DefaultStyleLight", string.Empty, 24f, true, true, false);
 		mCrystalName.SetParent(this);
 		mCrystalName.Color = FColorNames.Get("UIDetail");
-		mCrystalName.Justify(FNode.Sides.Center, FNode.Sides.Center);
+		mCrystalName.Justify(FNode.Sides.CenterX, FNode.Sides.CenterY);
 
 		mButtonPressAction = buttonPressAction;
 	}
@@ -115,13 +114,13 @@ public class FCrystalPickerEntry : FUIScrollListItem
 		Vector2 vecCrystalIconSize = new Vector2((ItemSize.x - vecOverallSize.y) * 206f / 176f, ItemSize.x - vecOverallSize.y);
 		Vector2 vecCrystalFrameSize = new Vector2(ItemSize.x - vecOverallSize.y, ItemSize.x - vecOverallSize.y);
 
-		mCrystalHolder.DockInside(this, InnerDock.Swim, vecCrystalFrameSize, 0.0f, 0.0f);
-		mCrystalIcon.DockInside(mCrystalHolder, InnerDock.Swim, vecCrystalIconSize, 0.0f, 0.0f);
-		mCrystalFrame.DockInside(this, InnerDock.Swim, vecCrystalFrameSize, 0.0f, 0.0f);
-		mCrystalName.DockInside(this, InnerDock.SouthSwim, vecOverallSize, 0.0f, 0.0f);
+		mCrystalHolder.DockInside(this, InnerDock.Center, vecCrystalFrameSize, 0.0f, 0.0f);
+		mCrystalIcon.DockInside(mCrystalHolder, InnerDock.Center, vecCrystalIconSize, 0.0f, 0.0f);
+		mCrystalFrame.DockInside(this, InnerDock.Center, vecCrystalFrameSize, 0.0f, 0.0f);
+		mCrystalName.DockInside(this, InnerDock.Bottom, vecOverallSize, 0.0f, 0.0f);
 		
 		// Docked to the frame so it stays centred over the crystal.
-		mLockIcon.DockInside(mCrystalFrame, InnerDock.CenterSwim, new Vector2(64f, 64f), 0.0f, 0.0f);
+		mLockIcon.DockInside(mCrystalFrame, InnerDock.Center, new Vector2(64f, 64f), 0.0f, 0.0f);
 	}
 
 	public override void SetParentContainerCollider(FUICollider parentCollider)

@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml;
 
 using UnityEngine;
+using TangoMeta;
 
 // DLC, or "packs", are composed of parts. A part is any minigame, item, resource, player
 // (ie. an asset that the config data system understands). A pack is a grouping of parts that

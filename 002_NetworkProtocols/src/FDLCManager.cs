@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 
 using UnityEngine;
+using TangoMeta;
 
 public abstract class FDLCManager : KeyedCollection<string, FDLC>
 {
@@ -27,14 +28,14 @@ public abstract class FDLCManager : KeyedCollection<string, FDLC>
 			XmlElement xml = FUtil.LoadXmlAsset(filename);
 			if (xml == null)
 			{
-				FDebug.LogWarning("Unable to find xml file: " + filename);
+				Debug.LogWarning("Unable to find xml file: " + filename);
 				return false;
 			}
 			return LoadXml(xml);
 		}
 		catch (Exception e)
 		{
-			FDebug.LogWarning("Unable to load xml file: " + filename + " " + e.ToString());
+			Debug.LogWarning("Unable to load xml file: " + filename + " " + e.ToString());
 		}
 		return false;
 	}
@@ -66,7 +67,7 @@ public abstract class FDLCManager : KeyedCollection<string, FDLC>
 				{
 					// A repeated name is only logged; the Add below then throws on the duplicate
 					// key.
-					if (this.Contains(dlc.Name)) { FDebug.Log(String.Concat("DLC XML cannot contain duplicate pack names. ", dlc.Name)); }
+					if (this.Contains(dlc.Name)) { Debug.Log(String.Concat("DLC XML cannot contain duplicate pack names. ", dlc.Name)); }
 					// Ignored packs still count as loaded but stay out of every lookup.
 					if (dlc.Ignore) { continue; }
 					this.Add(dlc);
@@ -89,7 +90,7 @@ public abstract class FDLCManager : KeyedCollection<string, FDLC>
 				}
 				else
 				{
-					FDebug.Log("Failed to load a pack from xml!");
+					Debug.Log("Failed to load a pack from xml!");
 					loadedAll = false;
 				}
 			}

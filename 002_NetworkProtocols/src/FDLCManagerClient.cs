@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using UnityEngine;
+using TangoMeta;
 
 public class FDLCManagerClient : FDLCManager
 {

@@ -95,23 +95,23 @@ public class FDuelStatsInfoNode : FUIScrollListItem
 
             float numberColumnSize = FApp.OnMobileSmallScreen() ? 224 : 160;
 
-            this.mSprite.DockInside(this, FNode.InnerDock.Left, factionArtSize, this.ItemSize.x*0.1f , this.mMargin);
-            this.mNameLabel.DockOutside(this.mSprite, FNode.OuterDock.Right, numberColumnSize, this.mLineHeight , 0.0f , 8.0f);
+            this.mSprite.DockInside(this, InnerDock.Left, factionArtSize, this.ItemSize.x*0.1f , this.mMargin);
+            this.mNameLabel.DockOutside(this.mSprite, OuterDock.Right, numberColumnSize, this.mLineHeight , 0.0f , 8.0f);
             // Captions are chained off one another, so moving the first one moves the whole column
             // set.
-            this.mLabelTotalDuels.DockOutside(this.mSprite, FNode.OuterDock.RightTop, new Vector2(numberColumnSize, this.mLineHeight), this.ItemSize.x*0.2f,  -this.mMargin);
-            this.mLabelDuelsWon.DockOutside(this.mLabelTotalDuels, FNode.OuterDock.Right,new Vector2(numberColumnSize, this.mLineHeight), 0.0f , -this.mMargin);
-            this.mLabelWinRate.DockOutside(this.mLabelDuelsWon, FNode.OuterDock.Right,new Vector2(numberColumnSize, this.mLineHeight), 0.0f,  -this.mMargin); 
-            this.mTotalDuels.DockOutside(this.mLabelTotalDuels, FNode.OuterDock.Bottom, new Vector2(160.0f, this.mLineHeight), 0.0f, 0.0f);
-            this.mDuelsWon.DockOutside(this.mLabelDuelsWon,FNode.OuterDock.Bottom, new Vector2(160.0f, this.mLineHeight), 0.0f, -0.0f);
-            this.mWinRate.DockOutside(this.mLabelWinRate,FNode.OuterDock.Bottom, new Vector2(160.0f, this.mLineHeight), 0.0f, -0.0f);
+            this.mLabelTotalDuels.DockOutside(this.mSprite, OuterDock.RightAlignTop, new Vector2(numberColumnSize, this.mLineHeight), this.ItemSize.x*0.2f,  -this.mMargin);
+            this.mLabelDuelsWon.DockOutside(this.mLabelTotalDuels, OuterDock.Right,new Vector2(numberColumnSize, this.mLineHeight), 0.0f , -this.mMargin);
+            this.mLabelWinRate.DockOutside(this.mLabelDuelsWon, OuterDock.Right,new Vector2(numberColumnSize, this.mLineHeight), 0.0f,  -this.mMargin); 
+            this.mTotalDuels.DockOutside(this.mLabelTotalDuels, OuterDock.Bottom, new Vector2(160.0f, this.mLineHeight), 0.0f, 0.0f);
+            this.mDuelsWon.DockOutside(this.mLabelDuelsWon,OuterDock.Bottom, new Vector2(160.0f, this.mLineHeight), 0.0f, -0.0f);
+            this.mWinRate.DockOutside(this.mLabelWinRate,OuterDock.Bottom, new Vector2(160.0f, this.mLineHeight), 0.0f, -0.0f);
         }
         else
         {
             // A separator forces its own height to 48 whatever size the list assigned, and draws a
             // 4-high bar across 70% of the width.
             this.ItemSize = new Vector2( this.ItemSize.x, 48.0f); //Small separator size
-            this.mSprite.DockInside( this, FNode.InnerDock.Center, this.ItemSize.x * 0.7f, 4.0f);
+            this.mSprite.DockInside( this, InnerDock.Center, this.ItemSize.x * 0.7f, 4.0f);
         }
     }
 

@@ -76,11 +76,11 @@ public class FFactionEntry : FUIScrollListItem
 		Vector2 colliderSize = new Vector2(size.y + 12, size.y + 12);
 		
 		mContainer.DockInside(this, InnerDock.Center, size);
-		mDescBackground.DockInside(mContainer, InnerDock.E, descBackgroundTheirSize);
-		mBackgroundBorder.DockInside(mContainer, InnerDock.E, descBackgroundMySize);
+		mDescBackground.DockInside(mContainer, InnerDock.Right, descBackgroundTheirSize);
+		mBackgroundBorder.DockInside(mContainer, InnerDock.Right, descBackgroundMySize);
 		mCollider.DockInside(mContainer, InnerDock.Center, size);
 		mFactionName.DockInside(mDescBackground, InnerDock.Center, descBackgroundSize.x-8, descBackgroundSize.y);
-		mIcon.DockInside(mContainer, InnerDock.W, iconSize, 8, 2);
+		mIcon.DockInside(mContainer, InnerDock.Left, iconSize, 8, 2);
 		// Border is sized from the tile height plus 12 and centered on the icon, so it overhangs
 		// the icon on every side.
 		mIconBorder.DockInside(mIcon, InnerDock.Center, colliderSize);

@@ -59,7 +59,7 @@ public class FFlowManager
 		mStartupFlows.Add(new FFlowDesc
 		{
 			BlockFlowsUntilNextRefresh = blocksFlowsUntilRefresh,
-			FlowFlag = TangoMeta.FlowProgress.Undefined,
+			FlowFlag = TangoMeta.FlowProgress.None,
 			FlowFunc = flowFunc
 		});
 	}

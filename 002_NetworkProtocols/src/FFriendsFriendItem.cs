@@ -17,7 +17,7 @@ public class FFriendsFriendItem : FSocialPlayerListItem
 
         // Facebook badge sits on the top-right of the avatar, so it must be laid out after the
         // base layout places mAvatar.
-        mFacebookSocialIcon.DockInside(mAvatar, InnerDock.NE, 36, 36, 6, 0);
+        mFacebookSocialIcon.DockInside(mAvatar, InnerDock.TopRight, 36, 36, 6, 0);
 	}
     
     public void SetData(int friendRank, SocialPlayerData socialData)

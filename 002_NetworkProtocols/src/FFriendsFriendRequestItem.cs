@@ -57,27 +57,27 @@ public class FFriendsFriendRequestItem : FSocialPlayerListItem
         mBackground.DockInside(this, InnerDock.Center, ItemSize, 0, 0);
 
         //Layout friend rank within parent
-        mSocialRank.DockInside(this, InnerDock.West, theRankIconParam, 0, 0);
+        mSocialRank.DockInside(this, InnerDock.Left, theRankIconParam, 0, 0);
 
         //New Item Icon
-        mNewIcon.DockInside(this, InnerDock.West, theActionIconSize, theDefaultPadding, 0);
+        mNewIcon.DockInside(this, InnerDock.Left, theActionIconSize, theDefaultPadding, 0);
 
         //Layout avatar to left of player info text
-        mAvatar.DockOutside(mNewIcon, OuterDock.East, theAvatarSizeParam, 0, 0);
+        mAvatar.DockOutside(mNewIcon, OuterDock.Right, theAvatarSizeParam, 0, 0);
         // The avatar is laid out again after docking so its children take the new size.
         mAvatar.Layout(theAvatarSizeParam);
 
         //Position player name and other info on the right of the avatar, sized by theInfoParam.
-        mDisplayName.DockOutside(mAvatar, OuterDock.North, theInfoParam, theDoublePadding, 0);
-        mDisplayInfo.DockOutside(mAvatar, OuterDock.South, theInfoParam, theDoublePadding, 0);
+        mDisplayName.DockOutside(mAvatar, OuterDock.Top, theInfoParam, theDoublePadding, 0);
+        mDisplayInfo.DockOutside(mAvatar, OuterDock.Bottom, theInfoParam, theDoublePadding, 0);
 
         //Player Level Icon
-        mRankedLevelIcon.DockInside(this, InnerDock.East, theRankIconParam, -theDefaultPadding * 2f, -1);
+        mRankedLevelIcon.DockInside(this, InnerDock.Right, theRankIconParam, -theDefaultPadding * 2f, -1);
         mRankedLevel.DockInside(mRankedLevelIcon, InnerDock.Center, theRankIconParam, 0, 1);
         
         //Reject and Accept Buttons
-        mRejectButton.DockOutside(mRankedLevelIcon, OuterDock.West, theInfoSize, -theDefaultPadding * 3, 0);
-        mAcceptButton.DockOutside(mRejectButton, OuterDock.West, theInfoSize, -theDefaultPadding * 2, 0);
+        mRejectButton.DockOutside(mRankedLevelIcon, OuterDock.Left, theInfoSize, -theDefaultPadding * 3, 0);
+        mAcceptButton.DockOutside(mRejectButton, OuterDock.Left, theInfoSize, -theDefaultPadding * 2, 0);
     }
     
     /// <summary>

@@ -64,44 +64,44 @@ public class FFrozenStateListEntry : FUIScrollListItem
         mCommentText = new FLabel("DefaultStyle", string.Empty,
             36.0f);
         mCommentText.Text = mFrozenStateEntry.Comment;
-        mCommentText.Justify(FNode.Sides.Left, FNode.Sides.Middle);
+        mCommentText.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
         mCommentText.SetParent(this);
 
         mAccountBuildNumber = new FLabel("DefaultStyle", mFrozenStateEntry.AccountBuildNumber.ToString(),
             36.0f);
         mAccountBuildNumber.SetParent(this);
-        mAccountBuildNumber.Justify(FNode.Sides.Right, FNode.Sides.Middle);
+        mAccountBuildNumber.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mAccountBuildNumber.Color = FColorNames.Get("UIEmphasis");
 
         mServerBuildNumber = new FLabel("DefaultStyle", mFrozenStateEntry.ServerBuildNumber.ToString(),
             36.0f);
         mServerBuildNumber.SetParent(this);
-        mServerBuildNumber.Justify(FNode.Sides.Right, FNode.Sides.Middle);
+        mServerBuildNumber.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mServerBuildNumber.Color = FColorNames.Get("UIEmphasis");
 
         mCreatedOn = new FLabel("DefaultStyle", mFrozenStateEntry.CreatedOn.ToString(),
             36.0f);
         mCreatedOn.SetParent(this);
-        mCreatedOn.Justify(FNode.Sides.Right, FNode.Sides.Middle);
+        mCreatedOn.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mCreatedOn.Color = FColorNames.Get("UIEmphasis");
 
         // Shown as a byte count, for example 2048 becomes "2048b".
         mMetaSize = new FLabel("DefaultStyle", string.Format("{0}b", mFrozenStateEntry.MetaBinaryLength),
             36.0f);
         mMetaSize.SetParent(this);
-        mMetaSize.Justify(FNode.Sides.Right, FNode.Sides.Middle);
+        mMetaSize.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mMetaSize.Color = FColorNames.Get("UIEmphasis");
 
         mAccountBuildNumberLabel = new FLabel("DefaultStyleLight", FLoc.GetString("Reset.AccountBuildNumber"),
             36.0f);
         mAccountBuildNumberLabel.SetParent(this);
-        mAccountBuildNumberLabel.Justify(FNode.Sides.Right, FNode.Sides.Middle);
+        mAccountBuildNumberLabel.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mAccountBuildNumberLabel.Color = FColorNames.Get("UIEmphasis");
 
         mServerBuildNumberLabel = new FLabel("DefaultStyleLight", FLoc.GetString("Reset.ServerBuildNumber"),
             36.0f);
         mServerBuildNumberLabel.SetParent(this);
-        mServerBuildNumberLabel.Justify(FNode.Sides.Right, FNode.Sides.Middle);
+        mServerBuildNumberLabel.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mServerBuildNumberLabel.Color = FColorNames.Get("UIEmphasis");
 
         Layout();

@@ -1,9 +1,5 @@
-using DeckbuildersPB;
 using System;
 using TangoSim;
-using Portkey;
-using Phoenix.Core;
-using BXPCoreClientShared;
 using UnityEngine;
 
 public class FFusionStationItem : FUIScrollListItemButton
@@ -42,13 +38,13 @@ public class FFusionStationItem : FUIScrollListItemButton
 
         mUsesLabel = new FLabel(Name + ".PageStoreItem.UsesLabel", "DefaultStyleLight", string.Empty, 32);
         mUsesLabel.SetParent(this);
-        mUsesLabel.Justify(FNode.Sides.Bottom, FNode.Sides.Center);
+        mUsesLabel.Justify(FNode.Sides.Bottom, FNode.Sides.CenterY);
         
         mTimeRemainingBG = new FSprite("Name + .PageStoreItem.TimeRemainingBG", "BlackSquare.png");
 
         mTimeRemainingLabel = new FLabel(Name + ".PageStoreItem.TimeRemainingLabel", "DefaultStyleLight", string.Empty, 36);
         mTimeRemainingLabel.Color = FUI.Colors.UIEmphasis;
-        mTimeRemainingLabel.Justify(FNode.Sides.Bottom, FNode.Sides.Center);
+        mTimeRemainingLabel.Justify(FNode.Sides.Bottom, FNode.Sides.CenterY);
         mTimeRemainingLabel.SetParent(mTimeRemainingBG);
 
         mFuseButton = FUI.Buttons.AllocateStandardButton2("FusionStationItem.FuseButton", HandleFuseButton);
@@ -107,7 +103,7 @@ public class FFusionStationItem : FUIScrollListItemButton
         float progressBarHeight = 96.0f;
 
         mBG.DockInside(this, InnerDock.Center, new Vector2(width, width * 0.9f));
-        mFuseButton.DockOutside(this, OuterDock.BottomCenter, new Vector2(width, 100.0f), 0.0f, 20.0f);
+        mFuseButton.DockOutside(this, OuterDock.Bottom, new Vector2(width, 100.0f), 0.0f, 20.0f);
         mUsesLabel.DockInside(this, InnerDock.Bottom, height, progressBarHeight, 0.0f, 16.0f);
 
         // Each Layout first returns the icon, button and highlight to a default state, and the

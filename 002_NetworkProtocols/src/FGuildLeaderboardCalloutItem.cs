@@ -70,14 +70,14 @@ public class FGuildLeaderboardCalloutItem : FNode
 		// The name width is what remains after the square trophy and fixed margins. With size
 		// 600×160, the trophy is 128 and the name is 600 - 128 - 40 = 432 wide.
 		Vector2 vector3 = new Vector2(size.x - vector2.x - 16f - 8f - 8f - 8f, 64f);
-		this.mTrophySprite.DockInside(this, FNode.InnerDock.Left, vector2, 16f, 0f);
-		this.mCalloutPositionLabel.DockInside(this, FNode.InnerDock.Top, new Vector2(250f, 80f), 60f, -8f);
-		this.mNameLabel.DockOutside(this.mTrophySprite, FNode.OuterDock.Right, vector3, 8f, 0f);
-		this.mMemberCountSprite.DockOutside(this.mTrophySprite, FNode.OuterDock.BottomRight, vector, 8f, 0f);
-		this.mMemberCountLabel.DockOutside(this.mMemberCountSprite, FNode.OuterDock.Right, new Vector2(96f, 60f), 0f, 0f);
+		this.mTrophySprite.DockInside(this, InnerDock.Left, vector2, 16f, 0f);
+		this.mCalloutPositionLabel.DockInside(this, InnerDock.Top, new Vector2(250f, 80f), 60f, -8f);
+		this.mNameLabel.DockOutside(this.mTrophySprite, OuterDock.Right, vector3, 8f, 0f);
+		this.mMemberCountSprite.DockOutside(this.mTrophySprite, OuterDock.BottomRight, vector, 8f, 0f);
+		this.mMemberCountLabel.DockOutside(this.mMemberCountSprite, OuterDock.Right, new Vector2(96f, 60f), 0f, 0f);
 		// The score takes the remaining width after the trophy, member icon, member label (96) and
 		// margins.
-		this.mRankedScoreLabel.DockOutside(this.mMemberCountLabel, FNode.OuterDock.Right, new Vector2(size.x - vector2.x - vector.x - 16f - 96f - 8f - 8f - 8f, 60f), 8f, 0f);
+		this.mRankedScoreLabel.DockOutside(this.mMemberCountLabel, OuterDock.Right, new Vector2(size.x - vector2.x - vector.x - 16f - 96f - 8f - 8f - 8f, 60f), 8f, 0f);
 	}
 
 	public void SetData(NetworkProtocols.GuildLeaderboardInfoForNetwork guildInfo, int calloutRank)

@@ -55,11 +55,11 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 		Vector2 size = base.ItemSize - this.mPadding * 2f;
 		// The rank column grows with the rank text but never drops below 96.
 		float num = Mathf.Max(this.mRankLabel.TextWidth + 16f, 96f);
-		this.mBackground.DockInside(this, FNode.InnerDock.Center, size, 0f, 0f);
-		this.mRankLabel.DockInside(this, FNode.InnerDock.Left, new Vector2(num, size.y), 8f, 0f);
-		this.mNameLabel.DockOutside(this.mRankLabel, FNode.OuterDock.TopRight, size.x - num - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
-		this.mRankedScoreLabel.DockOutside(this.mRankLabel, FNode.OuterDock.BottomRight, size.x - num - 80f - 8f - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
-		this.mMemberCountLabel.DockOutside(this.mRankedScoreLabel, FNode.OuterDock.Right, new Vector2(80f, 64f), 8f, 0f);
+		this.mBackground.DockInside(this, InnerDock.Center, size, 0f, 0f);
+		this.mRankLabel.DockInside(this, InnerDock.Left, new Vector2(num, size.y), 8f, 0f);
+		this.mNameLabel.DockOutside(this.mRankLabel, OuterDock.TopRight, size.x - num - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
+		this.mRankedScoreLabel.DockOutside(this.mRankLabel, OuterDock.BottomRight, size.x - num - 80f - 8f - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
+		this.mMemberCountLabel.DockOutside(this.mRankedScoreLabel, OuterDock.Right, new Vector2(80f, 64f), 8f, 0f);
 	}
 
 	public override void SetParentContainerCollider(FUICollider parentCollider)

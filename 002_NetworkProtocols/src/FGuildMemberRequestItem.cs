@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TangoSim;
 using UnityEngine;
+using TangoMeta;
 
 //
 //Guild List Item (join requests)
@@ -67,24 +68,24 @@ public class FGuildMemberRequestItem : FSocialPlayerListItem
 
 		// Collider and background span the whole row, so a release anywhere on it reaches
 		// HandleSignalReleased.
-		mCollider.DockInside(this, InnerDock.MiddleCenter, ItemSize);
-		mBackground.DockInside(this, InnerDock.MiddleCenter, ItemSize);
+		mCollider.DockInside(this, InnerDock.Center, ItemSize);
+		mBackground.DockInside(this, InnerDock.Center, ItemSize);
 
-		mSocialRank.DockInside(this, InnerDock.MiddleLeft, largeSquare);
-		mNewIcon.DockInside(this, InnerDock.MiddleLeft, smallSquare, avatarBorder);
+		mSocialRank.DockInside(this, InnerDock.Left, largeSquare);
+		mNewIcon.DockInside(this, InnerDock.Left, smallSquare, avatarBorder);
 
 		// The avatar is docked against the new icon, so the new icon must be placed before it.
-		mAvatar.DockOutside(mNewIcon, OuterDock.MiddleRight, avatarSquare);
+		mAvatar.DockOutside(mNewIcon, OuterDock.Right, avatarSquare);
 		mAvatar.Layout(avatarSquare);
 
 		mDisplayName.DockOutside(mAvatar, OuterDock.TopRight, nameSize, margin);
 		mDisplayInfo.DockOutside(mAvatar, OuterDock.BottomRight, nameSize, margin);
-		mRankedLevelIcon.DockInside(this, InnerDock.MiddleRight, largeSquare, -avatarBorder * 2f, -1f);
-		mRankedLevel.DockInside(mRankedLevelIcon, InnerDock.MiddleCenter, largeSquare, 0f, 1f);
+		mRankedLevelIcon.DockInside(this, InnerDock.Right, largeSquare, -avatarBorder * 2f, -1f);
+		mRankedLevel.DockInside(mRankedLevelIcon, InnerDock.Center, largeSquare, 0f, 1f);
 
 		// Override
-		mRejectButton.DockOutside(mRankedLevelIcon, OuterDock.MiddleLeft, buttonSize, -avatarBorder * 3f);
-		mAcceptButton.DockOutside(mRejectButton, OuterDock.MiddleLeft, buttonSize, -avatarBorder * 2f);
+		mRejectButton.DockOutside(mRankedLevelIcon, OuterDock.Left, buttonSize, -avatarBorder * 3f);
+		mAcceptButton.DockOutside(mRejectButton, OuterDock.Left, buttonSize, -avatarBorder * 2f);
 	}
 
 	// -------------------------------------------------------------------

@@ -872,7 +872,7 @@ public class FHUD : MonoBehaviour
         FPageOkDialog dialog = new FPageOkDialog("OkDialog");
         
         dialog.SetupBackground(new Vector2(800f, 800f), "DialogBackground004.png", string.Empty, 32);
-        dialog.SetupText(titleText, bodyText, 48, FColorNames.Get("UIBody"), true, new Vector2(700f, 520f), new Vector2(0, 0), InnerDock.UpperLeft);
+        dialog.SetupText(titleText, bodyText, 48, FColorNames.Get("UIBody"), true, new Vector2(700f, 520f), new Vector2(0, 0), InnerDock.TopLeft);
         dialog.SetupSingleButton(FLoc.GetString("OkButton"),
                                  FColorNames.Get("UIBody"),
                                  "SpindleButtonGreen.png",
@@ -898,7 +898,7 @@ public class FHUD : MonoBehaviour
         FSprite sprite = new FSprite("MealTime.Sprite", "InkCrate.Big.png");
         dialog.SetupVisual(sprite, new Vector2(408, 444), new Vector2(-360, 0));
 
-        dialog.SetupText(titleText, bodyText, 36, FColorNames.Get("UIBody"), true, new Vector2(700, 500), new Vector2(-32,0), InnerDock.LowerLeft);
+        dialog.SetupText(titleText, bodyText, 36, FColorNames.Get("UIBody"), true, new Vector2(700, 500), new Vector2(-32,0), InnerDock.BottomLeft);
 
         // The dialog is pushed with a null press action, so the OK button runs no callback of its
         // own.
@@ -1098,7 +1098,7 @@ public class FHUD : MonoBehaviour
 
         dialog.SetupVisual(sprite, visualSize, visualPosition);
         dialog.SetupVisualText(displayRank.ToString());
-        dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.LowerLeft);
+        dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.BottomLeft);
         dialog.SetupTextJustification(FNode.Sides.Left, FNode.Sides.Bottom);
         // The empty actions give the button a callback that does nothing, unlike passing null.
         dialog.SetupSingleButton(okString2, FColorNames.Get("UIBody"), okString, new Vector2(300f, 96f), () => { }, () => { }, () => { });
@@ -1144,7 +1144,7 @@ public class FHUD : MonoBehaviour
 
         dialog.SetupVisual(sprite, visualSize, visualPosition);
         dialog.SetupVisualText(displayRank.ToString());
-        dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.LowerLeft);
+        dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.BottomLeft);
         dialog.SetupTextJustification(FNode.Sides.Left, FNode.Sides.Bottom);
         dialog.SetupSingleButton(okString2, FColorNames.Get("UIBody"), okString, new Vector2(300f, 96f), () => { }, () => { }, () => { });
         dialog.Finish();
@@ -1185,7 +1185,7 @@ public class FHUD : MonoBehaviour
 
         dialog.SetupVisual(sprite, visualSize, visualPosition);
         dialog.SetupVisualText(displayRank.ToString());
-        dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.LowerLeft);
+        dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.BottomLeft);
         dialog.SetupTextJustification(FNode.Sides.Left, FNode.Sides.Bottom);
         dialog.SetupSingleButton(okString2, FColorNames.Get("UIBody"), okString, new Vector2(300f, 96f), () => { }, () => { }, () => { });
         dialog.Finish();
@@ -1205,13 +1205,13 @@ public class FHUD : MonoBehaviour
 
         dialog.SetupBackground(new Vector2(800, 140));
         dialog.SetupText(titleText, bodyText, 36, FColorNames.Get("UIBody"), true, 
-            new Vector2(640, 128), new Vector2(0, -16), InnerDock.UpperLeft);
+            new Vector2(640, 128), new Vector2(0, -16), InnerDock.TopLeft);
 
         dialog.Finish();
 
         dialog.TransitionStyle = transition;
         if ( spinner )
-            dialog.TurnOnSpinner(InnerDock.UpperLeft);
+            dialog.TurnOnSpinner(InnerDock.TopLeft);
         // Title and details start hidden. The connecting dialog page controls when they show.
         dialog.HideTitle();
         dialog.HideDetails();
@@ -1884,7 +1884,7 @@ public class FHUD : MonoBehaviour
     public FLabel AllocateNewLabel(string name)
     {
         FLabel label = new FLabel(name, "DefaultStyleStroke", FLoc.GetString("NewExclamation"), 48, true, true, false);
-        label.Justify(FNode.Sides.Center, FNode.Sides.Middle);
+        label.Justify(FNode.Sides.CenterX, FNode.Sides.CenterY);
         label.Color = FColorNames.Get("UIBetterStat");
         label.Rotation = -5f;
         return label;

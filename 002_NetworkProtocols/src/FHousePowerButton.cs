@@ -106,13 +106,13 @@ public class FHousePowerButton : FUIButton
 		// The cost badge is 48 by 48 at scale 1 and 24 by 24 at scale 0.5.
 		Vector2 costSize = new Vector2(Mathf.CeilToInt(48.0f * scale), Mathf.CeilToInt(48.0f * scale));
 
-		mGlow.DockInside(this, InnerDock.MiddleCenter, glowSize);
-		mIcon.DockInside(this, InnerDock.MiddleCenter, mSize);
-		mFrame.DockInside(this, InnerDock.MiddleCenter, mSize);
-		mCostNode.DockInside(this, InnerDock.TopMiddle, costSize);
-		mCostBackground.DockInside(mCostNode, InnerDock.MiddleCenter, costSize);
-		mCostText.DockInside(mCostNode, InnerDock.MiddleCenter, costSize);
-		mNameText.DockInside(this, InnerDock.BottomMiddle, mSize);
+		mGlow.DockInside(this, InnerDock.Center, glowSize);
+		mIcon.DockInside(this, InnerDock.Center, mSize);
+		mFrame.DockInside(this, InnerDock.Center, mSize);
+		mCostNode.DockInside(this, InnerDock.Top, costSize);
+		mCostBackground.DockInside(mCostNode, InnerDock.Center, costSize);
+		mCostText.DockInside(mCostNode, InnerDock.Center, costSize);
+		mNameText.DockInside(this, InnerDock.Bottom, mSize);
 	}
 
 	// -------------------------------------------------------------------

@@ -29,7 +29,7 @@ public class FKnowledgeBaseArticleScrollItem : FUIScrollListItem
 		mDescriptionLabel.SetParent(this);
 		mDescriptionLabel.Color = Color.white;
 		mDescriptionLabel.JustificationX = FNode.Sides.Left;
-		mDescriptionLabel.JustificationY = FNode.Sides.Negative;
+		mDescriptionLabel.JustificationY = FNode.Sides.Bottom;
 		mDescriptionLabel.Wrap = true;
 		mDescriptionLabel.Text = string.Empty;
 		RefreshItemSize();
@@ -47,7 +47,7 @@ public class FKnowledgeBaseArticleScrollItem : FUIScrollListItem
 	/// </summary>
 	public override void Layout()
 	{
-		mDescriptionLabel.DockInside(this, FNode.InnerDock.Top, cTextLabelWidth, mDescriptionLabel.TextHeight, 0f, 0f);
+		mDescriptionLabel.DockInside(this, InnerDock.Top, cTextLabelWidth, mDescriptionLabel.TextHeight, 0f, 0f);
 	}
 
 	/// <summary>

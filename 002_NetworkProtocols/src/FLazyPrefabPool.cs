@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using UnityEngine.AI;
 
 /// <summary>
 /// Pools scene instances of prefabs listed in XML; instances are created only when first asked for

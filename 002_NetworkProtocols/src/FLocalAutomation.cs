@@ -1,9 +1,6 @@
 using System;
-using BXPPlugin;
-using TangoClient;
 using TangoMeta;
 using UnityEngine;
-using XPlatform;
 
 public class FLocalAutomation : MonoBehaviour
 {

@@ -63,10 +63,10 @@ public class FMatchmakingAvatarHolder : FMatchmakingAvatarEventNode
       // Captures the scale at layout time. Layout runs on every add to stage.
       mStartScale = Scale;
 
-      mAvatar.DockInside( this, InnerDock.Middle, cIconSize );
+      mAvatar.DockInside( this, InnerDock.Center, cIconSize );
       mPlayerName.DockOutside( mAvatar, OuterDock.Bottom, cTotalSize.x, 48, 0, -4 );
 
-      mOverlay.DockInside( this, InnerDock.Middle, new Vector2( 128, 128 ) );
+      mOverlay.DockInside( this, InnerDock.Center, new Vector2( 128, 128 ) );
 
       // Draws the avatar above the label.
       mAvatar.MoveToTop();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HatchMatchmaking;
 
 /**
  * Holder node that contains two opponent avatar nodes and the sword icon between them

@@ -26,7 +26,7 @@ public class FMatchmakingPlayerCount : FNode {
 
         mPlayerCount = new FLabel( Name + ".Label", "DefaultStyle", string.Empty );
         mPlayerCount.Color = FColorNames.Get( "UIDetail" );
-        mPlayerCount.Justify( Sides.Left, Sides.CenterY );
+        mPlayerCount.Justify(Sides.Left, Sides.CenterY);
         mPlayerCount.SetParent( this );
     }
 

@@ -1,8 +1,4 @@
-using DeckbuildersPB;
 using System;
-using Portkey;
-using Phoenix.Core;
-using BXPCoreClientShared;
 
 public class FMatchmakingTip : FNode
 {
@@ -15,7 +11,7 @@ public class FMatchmakingTip : FNode
         mTip = new FLabel(Name + ".Label", "DefaultStyleLight", string.Empty, 48);
         mTip.SetParent(this);
         mTip.ClipAndWrap(true);
-        mTip.Justify(FNode.Sides.Bottom, FNode.Sides.Center);
+        mTip.Justify(FNode.Sides.Bottom, FNode.Sides.CenterY);
     }
 
     public void Layout()

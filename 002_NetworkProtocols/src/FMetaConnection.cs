@@ -2,13 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using FCore;
 using NetworkProtocols;
 
 using TangoMeta;
 using TangoMeta.Messages;
 
 using UnityEngine;
+
+public enum MetaConnectionState {
+	Disconnected,
+	Routing,
+	TryingToConnect,
+	Connecting,
+	HaveSocket,
+	Connected,
+	ConnectionFailed,
+	SessionFailed,
+	SessionInvalidated,
+	BuildMismatch
+}
 
 public abstract class FMetaConnection : MonoBehaviour {
 	private const int cTimeDeltaHistoryLimit = 5;
@@ -135,7 +147,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 	/// </summary>
 	public bool IsLoggedIn {
 		get {
-			if( mSession == null || mSession.Status != eTangoAuthStatus.Authenticated )
+			if( mSession == null || mSession.Status != eTangoAuthStatus.Success )
 				return false;
 			return true;
 		}
@@ -146,12 +158,12 @@ public abstract class FMetaConnection : MonoBehaviour {
 	/// </summary>
 	public bool IsRegistered {
 		get {
-			if( mSession == null || mSession.Status != eTangoAuthStatus.Authenticated )
+			if( mSession == null || mSession.Status != eTangoAuthStatus.Success )
 				return false;
 
 			TangoMeta.AuthSystem authSystem = GetSessionAuthSystem();
 			// Counts as registered when the session auth flags include TangoServer or HackMeta.
-			bool isRegistered = ((authSystem & TangoMeta.AuthSystem.TangoServer) != 0) || ((authSystem & TangoMeta.AuthSystem.HackMeta) != 0);
+			bool isRegistered = ((authSystem & TangoMeta.AuthSystem.Serenity) != 0) || ((authSystem & TangoMeta.AuthSystem.HackMeta) != 0);
 			return isRegistered;
 		}
 	}
@@ -344,7 +356,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 		AddMessageHandler(typeof(CreateFrozenStateResult), HandleCreateFrozenStateResult);
 	}
 
-	public void Connect(bool invalidateExistingConnection) {
+	public void Connect(bool invalidateExistingConnection = false) {
 		// States that are already in progress or connected are left alone. Every other state,
 		// including failed ones, starts a new attempt.
 		switch (ConnectionState) {
@@ -561,7 +573,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 			// Determined error conditions that are error-specific, but distinct from a
 			// typical low-level connection failure.
 			switch (tangoStatusCode) {
-			case TangoCloseStatusCode.BadBuild:
+			case TangoCloseStatusCode.BuildMismatch:
 				int version;
 				// Keeps the previous ServerVersion when the detail is missing or not an integer.
 				// TryParse on null returns false and does not throw.
@@ -586,7 +598,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 				endState = MetaConnectionState.SessionInvalidated;
 				wantReconnect = false;
 				break;
-			case (TangoCloseStatusCode.LoginFailed):
+			case (TangoCloseStatusCode.AuthenticationFailure):
 				endState = MetaConnectionState.SessionFailed;
 				wantReconnect = false;
 				break;
@@ -744,7 +756,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 			FailSession();
 		} else if ((session.NicknameResultData != null && session.NicknameResultData.Status != NicknameResultStatus.Success && session.NicknameResultData.Status != NicknameResultStatus.NickTaken)) {
 			FailSession();
-		} else if (FConfig.UseSteam && FApp.AuthManager.State == AuthState.AuthenticationFailed && session.Status == eTangoAuthStatus.SteamTicketFailure) {
+		} else if (FConfig.UseSteam && FApp.AuthManager.State == AuthState.AuthenticationFailed && session.Status == eTangoAuthStatus.Failed_InvalidSteamToken) {
 			// retry, with another steam ticket
 			if (FApp.AuthManager.ActiveAuth.AuthSystemIsAny(AuthSystem.Steam)) {
 				FApp.AuthManager.AttemptAuth();
@@ -806,42 +818,42 @@ public abstract class FMetaConnection : MonoBehaviour {
 			return;
 		}
 
-		if (session.Status == eTangoAuthStatus.PasswordTooLong) {
+		if (session.Status == eTangoAuthStatus.Failed_PasswordTooLong) {
 			string title = FLoc.GetString("CreateSerenityAccount.Failed.Title");
 			string body = FLoc.GetString("CreateSerenityAccount.Failed.PasswordTooLong");
 			FApp.HUD.OpenOkDialog(title, body);
 			return;
 		}
 		
-		if (session.Status == eTangoAuthStatus.PasswordTooShort) {
+		if (session.Status == eTangoAuthStatus.Failed_PasswordTooShort) {
 			string title = FLoc.GetString("CreateSerenityAccount.Failed.Title");
 			string body = FLoc.GetString("CreateSerenityAccount.Failed.PasswordTooShort");
 			FApp.HUD.OpenOkDialog(title, body);
 			return;
 		}
 		
-		if (session.Status == eTangoAuthStatus.PasswordNotComplex) {
+		if (session.Status == eTangoAuthStatus.Failed_PasswordNotComplex) {
 			string title = FLoc.GetString("CreateSerenityAccount.Failed.Title");
 			string body = FLoc.GetString("CreateSerenityAccount.Failed.PasswordNotComplex");
 			FApp.HUD.OpenOkDialog(title, body);
 			return;
 		}
 
-		if (session.Status == eTangoAuthStatus.EmailNotValid) {
+		if (session.Status == eTangoAuthStatus.Failed_EmailNotValid) {
 			string title = FLoc.GetString("CreateSerenityAccount.Failed.Title");
 			string body = FLoc.GetString("CreateSerenityAccount.Failed.EmailNotValid");
 			FApp.HUD.OpenOkDialog(title, body);
 			return;
 		}
 
-		if (session.Status == eTangoAuthStatus.AccountAlreadyExists) {
+		if (session.Status == eTangoAuthStatus.Failed_AccountAlreadyExists) {
 			string title = FLoc.GetString("CreateSerenityAccount.Failed.Title");
 			string body = FLoc.GetString("CreateSerenityAccount.Failed.AccountAlreadyExists");
 			FApp.HUD.OpenOkDialog(title, body);
 			return;
 		}
 
-		if (session.Status != eTangoAuthStatus.Authenticated) {
+		if (session.Status != eTangoAuthStatus.Success) {
 			string title = FLoc.GetString("CreateSerenityAccount.Failed.Title");
 			string body = FLoc.GetString("CreateSerenityAccount.Failed.Body");
 			FApp.HUD.OpenOkDialog(title, body);

@@ -1,4 +1,3 @@
-using BXP;
 using TangoMeta;
 using TangoSim;
 using System;
@@ -71,7 +70,7 @@ internal class FMetaConnectionEmbedded : FMetaConnection
         mServerPlatformManager = new FServerPlatformManager();
         mProtocolHandler = new FTangoProtocolHandler();
         mProtocolHandler.ConnectionId = "embedded";
-        mProtocolHandler.AuthSupported = AuthSystem.Dev;
+        mProtocolHandler.AuthSupported = AuthSystem.HackMeta;
         mProtocolHandler.Capabilities = (ServerCapabilities)debugHints;
         mProtocolHandler.ServerString = "EMBEDDED";
 

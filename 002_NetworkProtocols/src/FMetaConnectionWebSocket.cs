@@ -1,4 +1,3 @@
-using BXP;
 using System;
 using TangoMeta;
 using TangoSim;

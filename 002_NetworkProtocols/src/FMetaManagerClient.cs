@@ -7,19 +7,38 @@ using Newtonsoft.Json.Serialization;
 using TangoMeta;
 using TangoMeta.Messages;
 using TangoMeta.MetaCommands;
-using TangoMeta.MetaCommands.PlayerRelated;
-using TangoMeta.MetaCommands.PlayerRelated.Events;
-using TangoMeta.Restored.Unity.Dispatchable;
-using TangoMeta.Restored.Unity.Network;
 
 using TangoSim;
 
 using UnityEngine;
 
-using Affirm.Util.Events;
-using TangoHttp;
 using UTNotifications;
 
+
+/// <summary>
+/// How worried the client is about its meta server link; a higher level ranks above a lower one,
+/// and Block above all. Startup is the level before the first connection.
+/// </summary>
+public enum MetaConcernLevel
+{
+    Startup,
+    OK,
+    Concerned,
+    Modal,
+    Block
+}
+
+public enum ConnectivityStatus
+{
+    None,
+    AwaitingInitialConnection,
+    Online,
+    AwaitingReconnection,
+    Resuming,
+    Away,
+    Offline,
+    OutOfSync
+}
 
 public class FMetaManagerClient : FMetaManager
 {

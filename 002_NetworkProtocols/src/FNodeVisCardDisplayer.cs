@@ -76,9 +76,9 @@ public class FNodeVisCardDisplayer : FNode {
 		mVisCard.EnableCollider( false );
 
 		if ( mShowExtraOnLeft ) {
-			mVisCard.SetUnitStatePlacement( FNode.OuterDock.Left );
+			mVisCard.SetUnitStatePlacement( OuterDock.Left );
 		} else {
-			mVisCard.SetUnitStatePlacement( FNode.OuterDock.Right );
+			mVisCard.SetUnitStatePlacement( OuterDock.Right );
 		}
 		
 		mVisCard.DelayShowUnitState( 0.15f );

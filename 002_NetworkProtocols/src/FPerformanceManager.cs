@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using FastBufferReader = com.bxartists.BXPCoreUtil.FastBufferReader;
 
 /// <summary>
 /// Picks quality, texture mip limit and resolution from device memory, screen size and model.

@@ -1,7 +1,5 @@
 using System;
 
-using FastBufferReader = com.bxartists.BXPCoreUtil.FastBufferReader;
-using FastBufferWriter = com.bxartists.BXPCoreUtil.FastBufferWriter;
 
 /// <summary>
 /// Persona data; an id equal to the all-zero GUID string counts as empty.

@@ -3,6 +3,23 @@ using System;
 using UnityEngine;
 
 /// <summary>
+/// The project's physics layers by name, in the order of their indices.
+/// </summary>
+public enum Layers
+{
+	Default,
+	TransparentFX,
+	IgnoreRaycast,
+	Water,
+	UI,
+	Ground,
+	Hero,
+	Unit,
+	Obstacles,
+	Gibs
+}
+
+/// <summary>
 /// Caches layer indices and collision masks; Init must run before any getter, or the arrays are
 /// null.
 /// </summary>

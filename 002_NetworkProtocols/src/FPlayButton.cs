@@ -1,4 +1,3 @@
-using FastBufferReader = com.bxartists.BXPCoreUtil.FastBufferReader;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -206,7 +206,7 @@ public class FPlayerBanListItem : FUIScrollListItem
     public override void Layout()
     {
         //Set the label positions
-        mTitleLabel.DockInside(this, InnerDock.TopMiddle, cItemWidth, mTitleLabel.TextHeight, xShift: 0, yShift: 0);
+        mTitleLabel.DockInside(this, InnerDock.Top, cItemWidth, mTitleLabel.TextHeight, xShift: 0, yShift: 0);
         if (mExpirationNode != null)
         {
             // Row height is the taller of header and value, so neither is clipped.

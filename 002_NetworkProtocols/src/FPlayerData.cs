@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using PreviewLabs;
 using UnityEngine;
 using TangoSim;
 using BXPCoreUtil;
@@ -218,7 +217,7 @@ public class FPlayerData
     public List<string> ChallengeUnlockOrder { get { return mChallengeUnlockOrder; } }
 
 
-    public List<FTuple<string, string>> mReceiptsPendingValidation = new List<FTuple<string, string>>();
+    public List<Tuple<string, string>> mReceiptsPendingValidation = new List<Tuple<string, string>>();
     public List<string> mRewardVideosToClaim = new List<string>();
 
     protected string mUserSelectedLanguage = "default";
@@ -871,12 +870,12 @@ public class FPlayerData
     /// </summary>
     public void SaveGenericKey(string name, string value)
     {
-        PreviewLabs.PlayerPrefs.SetString(name, value);
+        PlayerPrefs.SetString(name, value);
     }
 
     public string LoadGenericKey(string name, string defaultValue)
     {
-        return PreviewLabs.PlayerPrefs.GetString(name, defaultValue);
+        return PlayerPrefs.GetString(name, defaultValue);
     }
 
     // Overwrites system volumes with player volumes
@@ -895,7 +894,7 @@ public class FPlayerData
     /// </summary>
     public void ClearAllExceptPurchases()
     {
-        PreviewLabs.PlayerPrefs.DeleteAll();
+        PlayerPrefs.DeleteAll();
 
         // Clear player data and settings (ie video and such):
         DateTime installDate = InstalledDateTime;
@@ -1234,7 +1233,7 @@ public class FPlayerData
         string receipt = purchaseData;
         string base64 = base64Receipt;
         AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientIAPFlow(client, analyticType, null, null, null, null, null, base64, null, null, null, null, receipt, null, null);
-        mReceiptsPendingValidation.Add(new FTuple<string, string>(purchaseData, base64Receipt));
+        mReceiptsPendingValidation.Add(new Tuple<string, string>(purchaseData, base64Receipt));
         RealSave(null, true);
 
         FCoreUtil.Log(string.Format("DEBUG_IAP: AddedReceiptPendingValidation() - {0} Total", mReceiptsPendingValidation.Count));
@@ -1244,7 +1243,7 @@ public class FPlayerData
     {
         FCoreUtil.Log(string.Format("DEBUG_IAP: RemovedReceiptPendingValidation() - {0} BEGIN Total", mReceiptsPendingValidation.Count));
         // An analytics fact is sent for every pending receipt, not only for the one being removed.
-        foreach (FTuple<string, string> x in mReceiptsPendingValidation)
+        foreach (Tuple<string, string> x in mReceiptsPendingValidation)
         {
             FMetaManagerClient client = FApp.MetaManager;
             string analyticType = "RemovePendingReceipt";
@@ -1463,7 +1462,7 @@ public class FPlayerData
                 continue;
             }
 
-            mReceiptsPendingValidation.Add(new FTuple<string, string>(purchaseData, base64Reciept));
+            mReceiptsPendingValidation.Add(new Tuple<string, string>(purchaseData, base64Reciept));
         }
     }
 

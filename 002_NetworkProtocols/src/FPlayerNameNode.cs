@@ -79,7 +79,7 @@ public class FPlayerNameNode : FNode
 		mPlayerName.DockInside(mBackground, InnerDock.TopLeft, nameLabelSize);
         mPlayerGuild.DockInside(mBackground, InnerDock.BottomLeft, descriptionLabelSize);
 		mPlayerRankBackground.DockInside(this, InnerDock.Right, rankBackSize);
-		mPlayerRankLabel.DockInside(mPlayerRankBackground, InnerDock.Centered, rankBackSize);
+		mPlayerRankLabel.DockInside(mPlayerRankBackground, InnerDock.Center, rankBackSize);
 		
     }
 	

@@ -48,10 +48,10 @@ public class FPregameDetails : FNode
     public void Layout(Vector2 size)
     {
         this.mSize = size;
-        this.mTitle.DockInside(this, FNode.InnerDock.Top, new Vector2(this.mSize.x - 2.0f*this.mHorizontalMargin, this.mTitleHeight), 0.0f, -this.mVerticalMargin);
+        this.mTitle.DockInside(this, InnerDock.Top, new Vector2(this.mSize.x - 2.0f*this.mHorizontalMargin, this.mTitleHeight), 0.0f, -this.mVerticalMargin);
         // The details take whatever height remains. For example, a 400-high panel with a 56 title
         // and 10 margins leaves 400 - 56 - 20 = 324.
-        this.mDetails.DockInside(this, FNode.InnerDock.Bottom, new Vector2(this.mSize.x - 2.0f*this.mHorizontalMargin, this.mSize.y - this.mTitleHeight - 2.0f*this.mVerticalMargin), 0.0f, this.mVerticalMargin);
+        this.mDetails.DockInside(this, InnerDock.Bottom, new Vector2(this.mSize.x - 2.0f*this.mHorizontalMargin, this.mSize.y - this.mTitleHeight - 2.0f*this.mVerticalMargin), 0.0f, this.mVerticalMargin);
     }
 
     public void SetText(string title, string details)

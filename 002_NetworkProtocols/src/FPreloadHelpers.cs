@@ -2,9 +2,7 @@ using System.Xml;
 using System.Collections.Generic;
 using System;
 using TangoSim;
-using IXTENOR.Utilities;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 /// <summary>
 /// Static walkers that follow asset references from maps, decks, units, gear, spells, sequences and

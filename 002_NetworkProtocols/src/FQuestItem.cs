@@ -85,7 +85,7 @@ public class FQuestItem : FNode
 		mDetails = new FLabel("QuestItemDetails", "DefaultStyleLight", string.Empty, 36, true);
 		mDetails.Color = FColorNames.Get("UIBody");
 		mDetails.Wrap = true;
-		mDetails.JustificationY = FNode.Sides.TOP;
+		mDetails.JustificationY = FNode.Sides.Top;
 		mDetails.SetParent(mQuestNode);
 
 		mProgress = new FUIProgressBar("ProgressBar", "ProgressBack2.png", "Progress2.png", "Progress2.png");
@@ -104,7 +104,7 @@ public class FQuestItem : FNode
 		mRewardIcon.SetParent(mRewardsNode);
 
 		mRewardText = new FLabel("DefaultStyleStroke", "Reward", 48.0f, true);
-		mRewardText.Justify(FNode.Sides.LEFT, FNode.Sides.BOTTOM);
+		mRewardText.Justify(FNode.Sides.Left, FNode.Sides.Bottom);
 		mRewardText.Color = FColorNames.Get("UIBody");
 		mRewardText.SetParent(mRewardsNode);
 		
@@ -115,7 +115,7 @@ public class FQuestItem : FNode
 		mSkipButton.ClearTooltip();
 		mSkipButton.AddSmartTooltipLine("QuestSkipButton.Rollover.Title");
 		mSkipButton.AddSmartTooltipLine("QuestSkipButton.Rollover.Details");
-		mSkipButton.TooltipDock = OuterDock.BOTTOM_RIGHT;
+		mSkipButton.TooltipDock = OuterDock.BottomRight;
 
 		mPlayButton = new FUIButton("PlayButton");
 		mPlayButton.SetParent(mQuestNode);
@@ -357,43 +357,43 @@ public class FQuestItem : FNode
 		Vector2 backgroundSize = new Vector2(size.x + 64 * (size.x / 440), size.y + 64 * (size.y / 700));
 		Vector2 titleSize = new Vector2(size.x - 16, 128 * (size.y / 700));
 		
-		mQuestNode.DockInside(this, InnerDock.CENTER, Size);
-		mBackground.DockInside(mQuestNode, InnerDock.CENTER, backgroundSize);
-		mCooldownBackground.DockInside(mQuestNode, InnerDock.CENTER, backgroundSize);
-		mTitle.DockInside(mQuestNode, InnerDock.TOP, titleSize, 0, -12 * (size.y / 700));
+		mQuestNode.DockInside(this, InnerDock.Center, Size);
+		mBackground.DockInside(mQuestNode, InnerDock.Center, backgroundSize);
+		mCooldownBackground.DockInside(mQuestNode, InnerDock.Center, backgroundSize);
+		mTitle.DockInside(mQuestNode, InnerDock.Top, titleSize, 0, -12 * (size.y / 700));
 		if(fromRewardPage == true)
 		{
-			mDetails.DockOutside(mTitle, OuterDock.BOTTOM, new Vector2(Size.x - (cMargin * 6), 80), 0, -cMargin * 2);
+			mDetails.DockOutside(mTitle, OuterDock.Bottom, new Vector2(Size.x - (cMargin * 6), 80), 0, -cMargin * 2);
 		}
 		else
 		{
-			mDetails.DockOutside(mTitle, OuterDock.BOTTOM, new Vector2(Size.x - (cMargin * 6), 128), 0, -cMargin * 2);
+			mDetails.DockOutside(mTitle, OuterDock.Bottom, new Vector2(Size.x - (cMargin * 6), 128), 0, -cMargin * 2);
 		}
 		
 		if(fromRewardPage == true)
 		{
-			mRewardsNode.DockInside(mQuestNode, InnerDock.BOTTOM, new Vector2(Size.x - (cMargin * 6), 112), 0, cMargin * 3.5f);
+			mRewardsNode.DockInside(mQuestNode, InnerDock.Bottom, new Vector2(Size.x - (cMargin * 6), 112), 0, cMargin * 3.5f);
 		}
 		else
 		{
-			mRewardsNode.DockInside(mQuestNode, InnerDock.BOTTOM, new Vector2(Size.x - (cMargin * 6), 112), 0, cMargin * 4.5f);
+			mRewardsNode.DockInside(mQuestNode, InnerDock.Bottom, new Vector2(Size.x - (cMargin * 6), 112), 0, cMargin * 4.5f);
 		}
 		
-		mPlayButton.DockInside(mQuestNode, InnerDock.CENTER, Size.x * 0.6f, 96);
-		mGoToButton.DockInside(mQuestNode, InnerDock.CENTER, Size.x * 0.6f, 96);
-		mRedeemButton.DockInside(mQuestNode, InnerDock.CENTER, Size.x * 0.6f, 96);
-		mCancelButton.DockInside(mQuestNode, InnerDock.CENTER, Size.x * 0.6f, 96);
-		mNewPlayHintBackground.DockInside(mPlayButton, InnerDock.TOP_RIGHT, 48.0f, 48.0f, 6.0f, 4.0f);
-		mNewGoToHintBackground.DockInside(mGoToButton, InnerDock.TOP_RIGHT, 48.0f, 48.0f, 6.0f, 4.0f);
-		mNewRedeemHintBackground.DockInside(mRedeemButton, InnerDock.TOP_RIGHT, 48.0f, 48.0f, 6.0f, 4.0f);
+		mPlayButton.DockInside(mQuestNode, InnerDock.Center, Size.x * 0.6f, 96);
+		mGoToButton.DockInside(mQuestNode, InnerDock.Center, Size.x * 0.6f, 96);
+		mRedeemButton.DockInside(mQuestNode, InnerDock.Center, Size.x * 0.6f, 96);
+		mCancelButton.DockInside(mQuestNode, InnerDock.Center, Size.x * 0.6f, 96);
+		mNewPlayHintBackground.DockInside(mPlayButton, InnerDock.TopRight, 48.0f, 48.0f, 6.0f, 4.0f);
+		mNewGoToHintBackground.DockInside(mGoToButton, InnerDock.TopRight, 48.0f, 48.0f, 6.0f, 4.0f);
+		mNewRedeemHintBackground.DockInside(mRedeemButton, InnerDock.TopRight, 48.0f, 48.0f, 6.0f, 4.0f);
 		
 		// The skip button sits outside the card's left edge and is shifted down and inward by
 		// margin multiples.
-		mSkipButton.DockOutside(mQuestNode, OuterDock.LEFT, new Vector2(64, 64), -cMargin * 2, -cMargin * 5);
-		mWaxSealedNode.DockInside(mQuestNode, InnerDock.TOP_RIGHT, 128, 128, 56, 16);
+		mSkipButton.DockOutside(mQuestNode, OuterDock.Left, new Vector2(64, 64), -cMargin * 2, -cMargin * 5);
+		mWaxSealedNode.DockInside(mQuestNode, InnerDock.TopRight, 128, 128, 56, 16);
 		mWaxSealedIcon.ExpandToFill(mWaxSealedNode, 0.0f, 0.0f);
-		mWaxSealedText.DockInside(mWaxSealedNode, InnerDock.TOP, 128, 64.0f, 0, -12);
-		mButtonReadyLoopFX.DockInside(mRedeemButton, InnerDock.CENTER, size.x * 0.6f, 80);
+		mWaxSealedText.DockInside(mWaxSealedNode, InnerDock.Top, 128, 64.0f, 0, -12);
+		mButtonReadyLoopFX.DockInside(mRedeemButton, InnerDock.Center, size.x * 0.6f, 80);
 	}
 	
 	public override void HandleAddedToStage() 
@@ -843,8 +843,8 @@ public class FQuestItem : FNode
 		
 		// The bar is docked below the card's bottom edge by three margins and the text is centred
 		// on it. This runs even when both are detached.
-		mProgress.DockInside(mQuestNode, InnerDock.BOTTOM, mProgressSize, 0, -cMargin * 3);
-		mProgressText.DockInside(mProgress, InnerDock.CENTER, mProgressSize);
+		mProgress.DockInside(mQuestNode, InnerDock.Bottom, mProgressSize, 0, -cMargin * 3);
+		mProgressText.DockInside(mProgress, InnerDock.Center, mProgressSize);
 	}
 	
 	/// <summary>
@@ -882,20 +882,20 @@ public class FQuestItem : FNode
 		{
 			if (fromRewardPage == true)
 			{
-				mRewardIcon.DockInside(mRewardsNode, InnerDock.CENTER, mRewardIconSize*1.3f);
+				mRewardIcon.DockInside(mRewardsNode, InnerDock.Center, mRewardIconSize*1.3f);
 			}
 			else
 			{
-				mRewardIcon.DockInside(mRewardsNode, InnerDock.CENTER, mRewardIconSize*1.8f, 0.0f, cMargin*4.5f);
+				mRewardIcon.DockInside(mRewardsNode, InnerDock.Center, mRewardIconSize*1.8f, 0.0f, cMargin*4.5f);
 			}
 		}
 		else
 		{
-			mRewardIcon.DockInside(mRewardsNode, InnerDock.CENTER, mRewardIconSize, -cMargin * 4, cMargin * 5);
+			mRewardIcon.DockInside(mRewardsNode, InnerDock.Center, mRewardIconSize, -cMargin * 4, cMargin * 5);
 		}
 		mRewardIcon.SelfResizeExtents();
 
-		mRewardText.DockOutside(mRewardIcon, OuterDock.RIGHT, new Vector2(Size.x * 0.35f, 64.0f));
+		mRewardText.DockOutside(mRewardIcon, OuterDock.Right, new Vector2(Size.x * 0.35f, 64.0f));
 		mRewardText.SelfResizeExtents();
 	}
 	
@@ -928,7 +928,7 @@ public class FQuestItem : FNode
 				mCompletedRewardIcon.SetSprite("StoreGemsPile2.png");
 			}	
 			
-			mCompletedRewardIcon.DockInside(mQuestNode, InnerDock.BOTTOM, Size.x*0.6f, Size.x*0.6f, 0, -cMargin*2);
+			mCompletedRewardIcon.DockInside(mQuestNode, InnerDock.Bottom, Size.x*0.6f, Size.x*0.6f, 0, -cMargin*2);
 		}
 		else if (Quest.Quest.Reward is FMetaChangePack)
 		{
@@ -945,7 +945,7 @@ public class FQuestItem : FNode
 				mCompletedRewardIcon.SetSprite(iconName);
 			}
 			
-			mCompletedRewardIcon.DockInside(mQuestNode, InnerDock.BOTTOM, mRewardIconSize * 2.0f, 0, cMargin*4);
+			mCompletedRewardIcon.DockInside(mQuestNode, InnerDock.Bottom, mRewardIconSize * 2.0f, 0, cMargin*4);
 		}
 		else if (Quest.Quest.Reward is FMetaChangeCard && !string.IsNullOrEmpty(Quest.Quest.RewardIcon))
 		{
@@ -955,7 +955,7 @@ public class FQuestItem : FNode
 				spriteImage += ".png";
 			}
 			mCompletedRewardIcon.SetSprite(spriteImage);
-			mCompletedRewardIcon.DockInside(mQuestNode, InnerDock.BOTTOM, mRewardIconSize*2, 0, cMargin*4);
+			mCompletedRewardIcon.DockInside(mQuestNode, InnerDock.Bottom, mRewardIconSize*2, 0, cMargin*4);
 		}
 		
 		mBackground.SetSprite("PosterQuestComplete.png");
@@ -983,7 +983,7 @@ public class FQuestItem : FNode
 		
 		mButtonReadyPressFX = new FGameObjectNode(prefabName);
 		mButtonReadyPressFX.SetParent(mRedeemButton);
-		mButtonReadyPressFX.DockInside(mRedeemButton, InnerDock.CENTER, Size.x * 0.6f, 80);
+		mButtonReadyPressFX.DockInside(mRedeemButton, InnerDock.Center, Size.x * 0.6f, 80);
 		mButtonReadyPressFX.Scale = 0.025f;
 		
 		FGameUtil.DelayExecute(1.0f, delegate()
@@ -1005,7 +1005,7 @@ public class FQuestItem : FNode
 		
 		mRewardFX = new FGameObjectNode(prefabName);
 		mRewardFX.SetParent(mQuestNode);
-		mRewardFX.DockInside(mQuestNode, InnerDock.BOTTOM, mRewardIconSize, 0, -cMargin * 2);
+		mRewardFX.DockInside(mQuestNode, InnerDock.Bottom, mRewardIconSize, 0, -cMargin * 2);
 		
 		FGameUtil.DelayExecute(1.0f, delegate()
 		{
@@ -1115,7 +1115,7 @@ public class FQuestItem : FNode
 		FSprite sprite = new FSprite(iconName);
 		sprite.SetParent(mQuestNode);
 		// The start point is scattered across the pile's width and ±20 vertically.
-		sprite.DockInside(mCompletedRewardIcon, InnerDock.CENTER, 64, 64, FRandom.Generic.RangeFloat(-mCompletedRewardIcon.Extents.size.x / 2, mCompletedRewardIcon.Extents.size.x / 2), FRandom.Generic.RangeFloat(-20, 20));
+		sprite.DockInside(mCompletedRewardIcon, InnerDock.Center, 64, 64, FRandom.Generic.RangeFloat(-mCompletedRewardIcon.Extents.size.x / 2, mCompletedRewardIcon.Extents.size.x / 2), FRandom.Generic.RangeFloat(-20, 20));
 		
 		// Rise 150 over 0.15 s, then fly 0.3 s to the counter. The total of 0.45 s matches the
 		// cleanup delay below, so the sprite is removed on arrival.
@@ -1500,8 +1500,8 @@ public class FQuestItem : FNode
 
 		// Both effects are parented to the card itself, not the quest node, so they stay visible
 		// when the quest node's alpha drops to 0. They sit above and below it.
-		mQuestDiscardAboveFX.DockInside(mQuestNode, InnerDock.CENTER, Size);
-		mQuestDiscardUnderFX.DockInside(mQuestNode, InnerDock.CENTER, Size);
+		mQuestDiscardAboveFX.DockInside(mQuestNode, InnerDock.Center, Size);
+		mQuestDiscardUnderFX.DockInside(mQuestNode, InnerDock.Center, Size);
 
 		mQuestDiscardAboveFX.MoveToTop();
 		mQuestDiscardUnderFX.MoveToBottom();
@@ -1568,8 +1568,8 @@ public class FQuestItem : FNode
 		mQuestDissolveAboveFX.SetParent(this);
 		mQuestDissolveUnderFX.SetParent(this);
 
-		mQuestDissolveAboveFX.DockInside(mQuestNode, InnerDock.CENTER, Size);
-		mQuestDissolveUnderFX.DockInside(mQuestNode, InnerDock.CENTER, Size);
+		mQuestDissolveAboveFX.DockInside(mQuestNode, InnerDock.Center, Size);
+		mQuestDissolveUnderFX.DockInside(mQuestNode, InnerDock.Center, Size);
 
 		mQuestDissolveAboveFX.MoveToTop();
 		mQuestDissolveUnderFX.MoveToBottom();
@@ -1638,8 +1638,8 @@ public class FQuestItem : FNode
 		// The under effect is a child of the quest node so it scales with the card's pop-in.
 		mQuestArriveUnderFX.SetParent(mQuestNode);
 		
-		mQuestArriveAboveFX.DockInside(mQuestNode, InnerDock.CENTER, Size);
-		mQuestArriveUnderFX.DockInside(mQuestNode, InnerDock.CENTER, Size);
+		mQuestArriveAboveFX.DockInside(mQuestNode, InnerDock.Center, Size);
+		mQuestArriveUnderFX.DockInside(mQuestNode, InnerDock.Center, Size);
 		
 		AddAction(new FEntityActionSequence(new FEntityAction[]{
 			new FEntityActionCallMethod(delegate()
@@ -1799,7 +1799,7 @@ public class FQuestItem : FNode
 		FGameUtil.DelayExecute(0.3f, delegate() {
 			FSlicedSprite background = new FSlicedSprite("DialogBackground001.png");
 			background.SetParent(mQuestNode);
-			background.DockInside(this, InnerDock.CENTER, Size);
+			background.DockInside(this, InnerDock.Center, Size);
 			background.Alpha = 0.0f;
 			
 			background.AddAction(new FEntityActionTweenPropertyToFloat(0.2f, "Alpha", 0.0f, 0.5f, GoEaseType.Linear));
@@ -1809,7 +1809,7 @@ public class FQuestItem : FNode
 			completeLabel.Color = FColorNames.Get("UIEmphasis");
 			
 			completeLabel.Rotation = -10.0f;
-			completeLabel.DockInside(this, InnerDock.CENTER, new Vector2(256, 256));
+			completeLabel.DockInside(this, InnerDock.Center, new Vector2(256, 256));
 			completeLabel.AddAction(new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 3.0f, 1.0f, GoEaseType.BackOut));
 		});
 	}

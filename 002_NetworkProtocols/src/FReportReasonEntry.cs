@@ -60,18 +60,18 @@ public class FReportReasonEntry : FUIScrollListItem {
     }
 
     public void Layout(Vector2 size) {
-        mContainer.DockInside(this, InnerDock.C, size);
-        mDescBackground.DockInside(mContainer, InnerDock.C, size);
-        mCollider.DockInside(mContainer, InnerDock.C, size);
+        mContainer.DockInside(this, InnerDock.Center, size);
+        mDescBackground.DockInside(mContainer, InnerDock.Center, size);
+        mCollider.DockInside(mContainer, InnerDock.Center, size);
         // A fallback of 32 keeps the description placed under a visible strip when the name text
         // is empty.
         float reasonNameHeight = 32f;
         if(!string.IsNullOrEmpty(mReasonName.Text)) {
             reasonNameHeight = mReasonName.TextHeight;
         }
-        mReasonName.DockInside(mDescBackground, InnerDock.T, size.x - 8f, reasonNameHeight, 0f, -4f);
+        mReasonName.DockInside(mDescBackground, InnerDock.Top, size.x - 8f, reasonNameHeight, 0f, -4f);
         // The description hangs under the name and gets the remaining height.
-        mReasonDesc.DockOutside(mReasonName, OuterDock.B, size.x - 8f, size.y - reasonNameHeight);
+        mReasonDesc.DockOutside(mReasonName, OuterDock.Bottom, size.x - 8f, size.y - reasonNameHeight);
         MarkDirtyRecursive();
     }
 

@@ -45,7 +45,7 @@ public class FResolutionPickerEntry : FUIScrollListItem
 	public override void Layout()
 	{
 		mBackground.DockInside(this, InnerDock.Center, mPageResolutionPickerParent.BackgroundSize, 0.0f, 0.0f);
-		mResolutionLabel.DockCustom(this, HorizSide.Left, 120.0f, this, HorizSide.Right, -120.0f, mBackground, VertSide.Center, 24.0f, mBackground, VertSide.Center, -24.0f);
+		mResolutionLabel.DockCustom(this, HorizSide.Left, 120.0f, this, HorizSide.Right, -120.0f, mBackground, VertSide.CenterY, 24.0f, mBackground, VertSide.CenterY, -24.0f);
 	}
 
 	protected void HandleRelease( FUICollider collider, FTouch touch )
@@ -160,7 +160,7 @@ public class FPageResolutionPicker : FUIPage
 
 		mTitleBar.Layout(new Vector2(mDialogSize.x, FUITitleBar.cDefaultHeight));
 
-		mTitleBar.DockInside(mDialog, InnerDock.TopCenter, titlebarSize, 0.0f, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titlebarSize, 0.0f, -mTitleBar.ExteriorMargin);
 
 		mEntryList.DockInside(mDialog, InnerDock.Center, mScrollSize, 0.0f, -36);
 		mEntryList.UpdateSizes(mScrollSize, mEntrySize, mScrollbarSize);

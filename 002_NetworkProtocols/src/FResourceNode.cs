@@ -91,7 +91,7 @@ public class FResourceNode : FNode
 		mResourceGoldLabel = new FLabel(Name + ".GoldLabel", "DefaultStyle", "0", 36.0f);
 		mResourceGoldLabel.Color = FColorNames.Get("UIBody");
 		mResourceGoldLabel.SetParent(this);
-		mResourceGoldLabel.Justify(Sides.Left, Sides.Center);
+		mResourceGoldLabel.Justify(Sides.Left, Sides.CenterY);
 
 		mButtonGold = new FUIButton(Name + ".ButtonGold");
 		mButtonGold.SetBackground("IconGold.96.png");
@@ -109,7 +109,7 @@ public class FResourceNode : FNode
 		mResourceGemsLabel = new FLabel(Name + ".GemLabel", "DefaultStyle", "0", 36.0f);
 		mResourceGemsLabel.Color = FColorNames.Get("UIBody");		
 		mResourceGemsLabel.SetParent(this);
-		mResourceGemsLabel.Justify(Sides.Left, Sides.Center);
+		mResourceGemsLabel.Justify(Sides.Left, Sides.CenterY);
 
 		mButtonGems = new FUIButton(Name + ".ButtonGems");
 		mButtonGems.SetBackground("IconGems.96.png");
@@ -124,7 +124,7 @@ public class FResourceNode : FNode
 		mResourceInksLabel = new FLabel(Name + ".GemLabel", "DefaultStyle", "0", 36.0f);
 		mResourceInksLabel.Color = FColorNames.Get("UIBody");		
 		mResourceInksLabel.SetParent(this);
-		mResourceInksLabel.Justify(Sides.Left, Sides.Center);
+		mResourceInksLabel.Justify(Sides.Left, Sides.CenterY);
 
 		mButtonInks = new FUIButton(Name + ".ButtonInks");
 		mButtonInks.SetBackground("SealRarity4.72.png");
@@ -135,7 +135,7 @@ public class FResourceNode : FNode
 		mButtonPlayerLevel.SetParent(this);
 		mButtonPlayerLevel.SetForegroundColor(FColorNames.Get("UIBody"));
 		mButtonPlayerLevel.SetText(string.Empty, "DefaultStyleStroke", 48, 14.0f);
-		mButtonPlayerLevel.TooltipDock = OuterDock.South;
+		mButtonPlayerLevel.TooltipDock = OuterDock.Bottom;
 		// Enlarges the tap area to 1.5 times the drawn size.
 		mButtonPlayerLevel.ColliderScale = new Vector2(1.5f, 1.5f);
 		
@@ -143,12 +143,12 @@ public class FResourceNode : FNode
 		mPlayerNameBackground.SetParent(this);
 
 		mPlayerName = new FLabel(Name + ".PlayerName", "DefaultStyle", string.Empty, 36.0f);
-		mPlayerName.Justify(Sides.Left, Sides.Center);
+		mPlayerName.Justify(Sides.Left, Sides.CenterY);
 		mPlayerName.Color = FColorNames.Get("UIDetail");
 		mPlayerName.SetParent(this);
 
 		mPlayerGuild = new FLabel(Name + ".PlayerGuild", "DefaultStyle", string.Empty, 24.0f);
-		mPlayerGuild.Justify(Sides.Left, Sides.Center);
+		mPlayerGuild.Justify(Sides.Left, Sides.CenterY);
 		mPlayerGuild.Color = FColorNames.Get("UIDetailGuild");
 		mPlayerGuild.SetParent(this);
 
@@ -157,34 +157,34 @@ public class FResourceNode : FNode
 		mButtonPlayerRank.SetParent(this);
 		mButtonPlayerRank.SetForegroundColor(FColorNames.Get("UIBody"));
 		mButtonPlayerRank.SetText(string.Empty, "DefaultStyleStroke", 48, 14.0f);
-		mButtonPlayerRank.TooltipDock = OuterDock.South;
+		mButtonPlayerRank.TooltipDock = OuterDock.Bottom;
 
 
 
 		mGoldDeltaLabel = new FLabel(Name + ".GoldDeltaLabel", "DefaultStyleStrokeDrop", string.Empty, 72.0f, false);
 		mGoldDeltaLabel.Color = FColorNames.Get("UITitle");
 		mGoldDeltaLabel.SetParent(this);
-		mGoldDeltaLabel.Justify(Sides.Right, Sides.Center);
+		mGoldDeltaLabel.Justify(Sides.Right, Sides.CenterY);
 
 		mGemsDeltaLabel = new FLabel(Name + ".GemsDeltaLabel", "DefaultStyleStrokeDrop", string.Empty, 72.0f, false);
 		mGemsDeltaLabel.Color = FColorNames.Get("UITitle");
 		mGemsDeltaLabel.SetParent(this);
-		mGemsDeltaLabel.Justify(Sides.Right, Sides.Center);
+		mGemsDeltaLabel.Justify(Sides.Right, Sides.CenterY);
 
 		mInksDeltaLabel = new FLabel(Name + ".InksDeltaLabel", "DefaultStyleStrokeDrop", string.Empty, 72.0f, false);
 		mInksDeltaLabel.Color = FColorNames.Get("UITitle");
 		mInksDeltaLabel.SetParent(this);
-		mInksDeltaLabel.Justify(Sides.Right, Sides.Center);
+		mInksDeltaLabel.Justify(Sides.Right, Sides.CenterY);
 
 		mXPDeltaLabel = new FLabel(Name + ".XPDeltaLabel", "DefaultStyleStrokeDrop", string.Empty, 72.0f, false);
 		mXPDeltaLabel.Color = FColorNames.Get("UITitle");
 		mXPDeltaLabel.SetParent(this);
-		mXPDeltaLabel.Justify(Sides.Right, Sides.Center);
+		mXPDeltaLabel.Justify(Sides.Right, Sides.CenterY);
 
 		mRankDeltaLabel = new FLabel(Name + ".RankDeltaLabel", "DefaultStyleStrokeDrop", string.Empty, 72.0f, false);
 		mRankDeltaLabel.Color = FColorNames.Get("UITitle");
 		mRankDeltaLabel.SetParent(this);
-		mRankDeltaLabel.Justify(Sides.Right, Sides.Center);
+		mRankDeltaLabel.Justify(Sides.Right, Sides.CenterY);
 		
 		mButtonPlayerRank.ColliderScale = new Vector2(1.5f, 1.5f);
 		
@@ -585,47 +585,47 @@ public class FResourceNode : FNode
 		Vector2 res_size_digits = new Vector2(106f, 64f);
 		Vector2 res_delta_size = new Vector2(150f, 80f);
 
-		mResourceNodeBackground.DockInside(this, InnerDock.North, new Vector2(mSize.x, 110.0f), 0, 16.0f);
-		mResourceCollider.DockInside(this, InnerDock.North, new Vector2(mSize.x, 110.0f), 0, 16.0f);
+		mResourceNodeBackground.DockInside(this, InnerDock.Top, new Vector2(mSize.x, 110.0f), 0, 16.0f);
+		mResourceCollider.DockInside(this, InnerDock.Top, new Vector2(mSize.x, 110.0f), 0, 16.0f);
 
 		// The avatar is a square with the bar's height as its side, docked at the top centre. The
 		// gold, gems and ink boxes are chained eastward from it.
 		Vector2 avatarButtonSize = new Vector2(mSize.y, mSize.y);
 		mButtonAvatar.Layout(avatarButtonSize);
-		mButtonAvatar.DockInside(this, InnerDock.North, avatarButtonSize, 0, 0);
+		mButtonAvatar.DockInside(this, InnerDock.Top, avatarButtonSize, 0, 0);
 
-		mButtonPlayerLevel.DockInside(this, InnerDock.SouthWest, new Vector2(88.0f, 88.0f), 16, -3);
+		mButtonPlayerLevel.DockInside(this, InnerDock.BottomLeft, new Vector2(88.0f, 88.0f), 16, -3);
 		mButtonPlayerLevel.SetTextExtents(new Vector2(96.0f, 96.0f), new Vector2(0,0));
-		mXPDeltaLabel.DockOutside(mButtonPlayerLevel, OuterDock.Northeast, res_delta_size, -8, -12);
+		mXPDeltaLabel.DockOutside(mButtonPlayerLevel, OuterDock.TopRight, res_delta_size, -8, -12);
 
-		mResourceGoldCollider.DockOutside(mButtonAvatar, OuterDock.South, res_size, 46, -18);
-		mResourceGoldLabelBackground.DockOutside(mButtonAvatar, OuterDock.South, res_size, 46, -18);
+		mResourceGoldCollider.DockOutside(mButtonAvatar, OuterDock.Bottom, res_size, 46, -18);
+		mResourceGoldLabelBackground.DockOutside(mButtonAvatar, OuterDock.Bottom, res_size, 46, -18);
 
-		mButtonGold.DockInside(mResourceGoldLabelBackground, InnerDock.East, new Vector2(72.0f, 72.0f), -32, 0);
+		mButtonGold.DockInside(mResourceGoldLabelBackground, InnerDock.Right, new Vector2(72.0f, 72.0f), -32, 0);
 
-		mResourceGoldAddMore.DockInside(mResourceGoldLabelBackground, InnerDock.Northeast, 40, 44.0f, -4, -4);
+		mResourceGoldAddMore.DockInside(mResourceGoldLabelBackground, InnerDock.TopRight, 40, 44.0f, -4, -4);
 
-		mResourceGoldLabel.DockInside(mResourceGoldLabelBackground, InnerDock.East, res_size_digits, 38, 0);
-		mGoldDeltaLabel.DockOutside(mResourceGoldLabel, OuterDock.Northeast, res_delta_size, -24, -26);
+		mResourceGoldLabel.DockInside(mResourceGoldLabelBackground, InnerDock.Right, res_size_digits, 38, 0);
+		mGoldDeltaLabel.DockOutside(mResourceGoldLabel, OuterDock.TopRight, res_delta_size, -24, -26);
 
-		mResourceGemsCollider.DockOutside(mResourceGoldLabelBackground, OuterDock.East, res_size, 40, 0);
-		mResourceGemsLabelBackground.DockOutside(mResourceGoldLabelBackground, OuterDock.East, res_size, 40, 0);
+		mResourceGemsCollider.DockOutside(mResourceGoldLabelBackground, OuterDock.Right, res_size, 40, 0);
+		mResourceGemsLabelBackground.DockOutside(mResourceGoldLabelBackground, OuterDock.Right, res_size, 40, 0);
 
-		mButtonGems.DockInside(mResourceGemsLabelBackground, InnerDock.East, new Vector2(72.0f, 72.0f), -32, 0);
+		mButtonGems.DockInside(mResourceGemsLabelBackground, InnerDock.Right, new Vector2(72.0f, 72.0f), -32, 0);
 
-		mResourceGemsAddMore.DockInside(mResourceGemsLabelBackground, InnerDock.Northeast, 40, 44.0f, -4, -4);
+		mResourceGemsAddMore.DockInside(mResourceGemsLabelBackground, InnerDock.TopRight, 40, 44.0f, -4, -4);
 
-		mResourceGemsLabel.DockInside(mResourceGemsLabelBackground, InnerDock.East, res_size_digits, 38, 0);
-		mGemsDeltaLabel.DockOutside(mResourceGemsLabel, OuterDock.Northeast, res_delta_size, -24, -26);
+		mResourceGemsLabel.DockInside(mResourceGemsLabelBackground, InnerDock.Right, res_size_digits, 38, 0);
+		mGemsDeltaLabel.DockOutside(mResourceGemsLabel, OuterDock.TopRight, res_delta_size, -24, -26);
 
 		// The ink box uses the narrower size, 140 wide rather than 180, and has no add-more icon.
-		mResourceInksCollider.DockOutside(mResourceGemsLabelBackground, OuterDock.East, res_size_interior, 40, 0);
-		mResourceInksLabelBackground.DockOutside(mResourceGemsLabelBackground, OuterDock.East, res_size_interior, 40, 0);
+		mResourceInksCollider.DockOutside(mResourceGemsLabelBackground, OuterDock.Right, res_size_interior, 40, 0);
+		mResourceInksLabelBackground.DockOutside(mResourceGemsLabelBackground, OuterDock.Right, res_size_interior, 40, 0);
 
-		mButtonInks.DockInside(mResourceInksLabelBackground, InnerDock.East, new Vector2(72.0f, 72.0f), -32, 0);
+		mButtonInks.DockInside(mResourceInksLabelBackground, InnerDock.Right, new Vector2(72.0f, 72.0f), -32, 0);
 
-		mResourceInksLabel.DockInside(mResourceInksLabelBackground, InnerDock.East, res_size_digits, 38, 0);
-		mInksDeltaLabel.DockOutside(mResourceInksLabel, OuterDock.Northeast, res_delta_size, -24, -26);
+		mResourceInksLabel.DockInside(mResourceInksLabelBackground, InnerDock.Right, res_size_digits, 38, 0);
+		mInksDeltaLabel.DockOutside(mResourceInksLabel, OuterDock.TopRight, res_delta_size, -24, -26);
 
 		Vector2 res_size_player_name = new Vector2(388, 48);
         Vector2 res_size_player_guild = new Vector2(388, 36);
@@ -634,19 +634,19 @@ public class FResourceNode : FNode
 		// guild label is always docked above and to the right of the name.
 		if (mPlayerGuild.Text != string.Empty)
 		{
-            mPlayerNameBackground.DockInside(this, InnerDock.SouthWest, res_size_player_name.x + 8, res_size_player_name.y + res_size_player_guild.y, 128, -4);
-			mPlayerName.DockInside(this, InnerDock.SouthWest, res_size_player_name, 132, -4);
+            mPlayerNameBackground.DockInside(this, InnerDock.BottomLeft, res_size_player_name.x + 8, res_size_player_name.y + res_size_player_guild.y, 128, -4);
+			mPlayerName.DockInside(this, InnerDock.BottomLeft, res_size_player_name, 132, -4);
 		}
 		else
 		{
-			mPlayerNameBackground.DockOutside(mButtonPlayerLevel, OuterDock.East, res_size_player_name.x + 8, res_size.y, 20, 3);
-			mPlayerName.DockOutside(mButtonPlayerLevel, OuterDock.East, res_size_player_name, 24, 3);
+			mPlayerNameBackground.DockOutside(mButtonPlayerLevel, OuterDock.Right, res_size_player_name.x + 8, res_size.y, 20, 3);
+			mPlayerName.DockOutside(mButtonPlayerLevel, OuterDock.Right, res_size_player_name, 24, 3);
 		}
-        mPlayerGuild.DockOutside(mPlayerName, OuterDock.Northeast, res_size_player_guild, 0, 0);
+        mPlayerGuild.DockOutside(mPlayerName, OuterDock.TopRight, res_size_player_guild, 0, 0);
 
-		mButtonPlayerRank.DockOutside(mButtonAvatar, OuterDock.SouthEast, new Vector2(88.0f, 88.0f), -16, -3);
+		mButtonPlayerRank.DockOutside(mButtonAvatar, OuterDock.BottomRight, new Vector2(88.0f, 88.0f), -16, -3);
 		mButtonPlayerRank.SetTextExtents(new Vector2(96.0f, 96.0f), new Vector2(0,0));
-		mRankDeltaLabel.DockOutside(mButtonPlayerRank, OuterDock.Northeast, res_delta_size, -8, -12);
+		mRankDeltaLabel.DockOutside(mButtonPlayerRank, OuterDock.TopRight, res_delta_size, -8, -12);
 	}
 
 	public override void HandleAddedToStage()
@@ -810,7 +810,7 @@ public class FResourceNode : FNode
 				mButtonAvatar.ClearTooltip();
 				mButtonAvatar.AddTooltipTextLine(unlock_title, false, FUI.Colors.UITitle);
 				mButtonAvatar.AddTooltipTextLine(unlock_details, false, FUI.Colors.UIBody);
-				mButtonAvatar.TooltipDock = OuterDock.South;
+				mButtonAvatar.TooltipDock = OuterDock.Bottom;
 			}
 			else
 			{

@@ -10,6 +10,25 @@ using TangoSim;
 using UnityEngine;
 
 
+public enum RoutingState
+ {
+  None,
+  Requesting,
+  Routed,
+  Rejected,
+  Failed
+ }
+
+// The router's answer; from Maintenance upward the player is shown a message.
+public enum RoutingResultCode
+ {
+  None,
+  Custom,
+  Maintenance,
+  Upgrade,
+  Error
+ }
+
 //=====================================================================================================================
 // FRouterManager
 //

@@ -1,7 +1,5 @@
 using UnityEngine;
 using TangoMeta;
-using Locker;
-using Reign;
 using TangoSim;
 
 
@@ -36,7 +34,7 @@ public class FSealCountItem : FNode
 
 		mSealCount = new FLabel(this.Name + ".SealCount", "DefaultStyleLight", "0", 48, true, true, false);
 		mSealCount.Color = FColorNames.Get("UIBody");
-		mSealCount.Justify(FNode.Sides.Center, FNode.Sides.Bottom);
+		mSealCount.Justify(FNode.Sides.CenterX, FNode.Sides.Bottom);
 		mSealCount.SetParent(this);
 	}
 
@@ -46,8 +44,8 @@ public class FSealCountItem : FNode
 		Vector2 imageSize = new Vector2(72f, 128);
 
 		// Only the icon width is used, so the icon is a 72 by 72 square.
-		mSealImage.DockInside(this, FNode.InnerDock.Bottom, imageSize.x, imageSize.x, 0, 0);
-		mSealCount.DockOutside(mSealImage, FNode.OuterDock.Top, size.x, 56, 0, 0);
+		mSealImage.DockInside(this, InnerDock.Bottom, imageSize.x, imageSize.x, 0, 0);
+		mSealCount.DockOutside(mSealImage, OuterDock.Top, size.x, 56, 0, 0);
 
 		MarkDirtyRecursive();
 	}

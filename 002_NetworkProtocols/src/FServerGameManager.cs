@@ -2,13 +2,9 @@ using UnityEngine;
 using System;
 using System.Text;
 
-using BSGBoardLib.Network.Messages;
-using TangoCore.Game.Constants;
-using TangoCore.Player;
 
 using NetworkProtocols;
 using TangoMeta.Messages;
-using BattleforgeNetworkProtocolHelpers;
 
 // This class handles a client's state wrt to connecting to and communicating with the matchmaking server.
 //
@@ -20,6 +16,33 @@ using BattleforgeNetworkProtocolHelpers;
 // * FServerGameManager.Cancel
 //				to cancel matchmaking or lobby
 
+
+public enum GameServerState
+{
+	None,
+	Invalid,
+	Connecting,
+	Creating,
+	InLobby,
+	Matchmaking,
+	HostingFriendlyGame,
+	InGame
+}
+
+public enum GameServerActionResult
+{
+	Success,
+	InvalidData,
+	InvalidState,
+	NotConnected
+}
+
+public enum OnNextIdleResult
+{
+	Executed,
+	Queued,
+	FailedAlreadyRegistered
+}
 
 public class FServerGameManager
 {
@@ -180,7 +203,7 @@ public class FServerGameManager
 		this.AllowCancel = true;
 		this.AllowRestart = false;
 		if (FApp.MetaConnection.SendMessageToServer(message))
-			return GameServerActionResult.OK;
+			return GameServerActionResult.Success;
 		else
 		{
 			this.CurrentState = oldState;
@@ -559,7 +582,7 @@ public class FServerGameManager
 		this.mGameIsMultiplayer = false;
 
 		if (FApp.MetaConnection.SendMessageToServer(message))
-			return GameServerActionResult.OK;
+			return GameServerActionResult.Success;
 		else
 		{
 			this.CurrentState = oldState;

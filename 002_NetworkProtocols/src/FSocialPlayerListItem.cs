@@ -45,7 +45,7 @@ public class FSocialPlayerListItem : FUIScrollListItem
 		mDisplayName = new FLabel(Name + ".DisplayName", "DefaultStyle"
 		                          , string.Empty, 36.0f, false, false, true);
 		mDisplayName.SetParent(this);
-		mDisplayName.Justify(FNode.Sides.Left, FNode.Sides.Middle);
+		mDisplayName.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		
 		mRankedLevelIcon = new FSprite(Name + ".RankIcon", "IconRank.96.png");
 		mRankedLevelIcon.SetParent(this);
@@ -56,7 +56,7 @@ public class FSocialPlayerListItem : FUIScrollListItem
 		mDisplayInfo = new FLabel(Name + ".DisplayInfo", "DefaultStyleLight", string.Empty, 36.0f, 
 		                          false, false, true);
 		mDisplayInfo.SetParent(this);
-		mDisplayInfo.Justify(FNode.Sides.Left, FNode.Sides.Middle);
+		mDisplayInfo.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 	}
 
 	/// <summary>
@@ -85,22 +85,22 @@ public class FSocialPlayerListItem : FUIScrollListItem
 		                               - avatarMargin * 2.0f - outerMargin * 2.0f
 		                               , ItemSize.y * 0.5f);
 		
-		mCollider.DockInside(this, FNode.InnerDock.Middle, ItemSize);
+		mCollider.DockInside(this, InnerDock.Center, ItemSize);
 		
-		mBackground.DockInside(this, FNode.InnerDock.Middle, ItemSize);
+		mBackground.DockInside(this, InnerDock.Center, ItemSize);
 		// The social rank and the avatar both dock to the right, so they share that edge.
-		mSocialRank.DockInside(this, FNode.InnerDock.Right, rankSize);
+		mSocialRank.DockInside(this, InnerDock.Right, rankSize);
 		
-		mAvatar.DockInside(this, FNode.InnerDock.Right, avatarContainerSize, avatarMargin);
+		mAvatar.DockInside(this, InnerDock.Right, avatarContainerSize, avatarMargin);
 		mAvatar.Layout(avatarContainerSize);
 		
 		// Name and info sit beside the avatar, one in the upper half and one in the lower half, so
 		// each gets half the row height.
-		mDisplayName.DockOutside(mAvatar, FNode.OuterDock.Right, textSize, avatarMargin);
-		mDisplayInfo.DockOutside(mAvatar, FNode.OuterDock.RightBot, textSize, avatarMargin);
+		mDisplayName.DockOutside(mAvatar, OuterDock.Right, textSize, avatarMargin);
+		mDisplayInfo.DockOutside(mAvatar, OuterDock.RightAlignBottom, textSize, avatarMargin);
 		
-		mRankedLevelIcon.DockInside(this, FNode.InnerDock.Left, rankSize, -outerMargin * 2.0f, -1.0f);
-		mRankedLevel.DockInside(mRankedLevelIcon, FNode.InnerDock.Middle, rankSize, 0.0f, 1.0f);
+		mRankedLevelIcon.DockInside(this, InnerDock.Left, rankSize, -outerMargin * 2.0f, -1.0f);
+		mRankedLevel.DockInside(mRankedLevelIcon, InnerDock.Center, rankSize, 0.0f, 1.0f);
 	}
 		
 	/// <summary>

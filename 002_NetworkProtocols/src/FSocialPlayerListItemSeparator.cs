@@ -30,6 +30,6 @@ public class FSocialPlayerListItemSeparator : FSocialPlayerListItem
 	{
 		// Fixed 48 high. The bar is 40% of the row width and 8 units tall, centred.
 		ItemSize = new Vector2(ItemSize.x, 48.0f);
-		mSprite.DockInside(this, FNode.InnerDock.Middle, ItemSize.x * 0.4f, 8.0f);
+		mSprite.DockInside(this, InnerDock.Center, ItemSize.x * 0.4f, 8.0f);
 	}
 }

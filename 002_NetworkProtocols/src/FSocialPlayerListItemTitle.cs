@@ -31,7 +31,7 @@ public class FSocialPlayerListItemTitle : FSocialPlayerListItem
 		// The height is forced to 68 on every layout, so whatever height the list sets is
 		// overridden.
 		ItemSize = new Vector2(ItemSize.x, 68.0f);		
-		mTitle.DockInside(this, FNode.InnerDock.Middle, ItemSize);
+		mTitle.DockInside(this, InnerDock.Center, ItemSize);
 
 	}
 }

@@ -55,7 +55,7 @@ public class FSpindleEntry : FNode
 		mIcon.SetParent(this);
 
 		mIconText = new FLabel("DefaultStyleStroke", FLoc.GetString(stringID), 36);
-		mIconText.Justify(Sides.Center, Sides.Middle);
+		mIconText.Justify(Sides.CenterX, Sides.CenterY);
 		mIconText.SetParent(this);
 
 		FApp.HUD.AllocateNewCount(Name + ".New", out mNewText, out mNewBackground);
@@ -80,12 +80,12 @@ public class FSpindleEntry : FNode
 
 	protected void Layout()
 	{
-		mBackground.DockInside(this, FNode.InnerDock.Center, mSize);
-		mSelectFX.DockInside(this, FNode.InnerDock.Center, new Vector2(1, 1));
-		mIcon.DockInside(this, FNode.InnerDock.Center, mIconSize);
-		mIconText.DockInside(this, FNode.InnerDock.Bottom, mSize.x, 48, 0, -8);
+		mBackground.DockInside(this, InnerDock.Center, mSize);
+		mSelectFX.DockInside(this, InnerDock.Center, new Vector2(1, 1));
+		mIcon.DockInside(this, InnerDock.Center, mIconSize);
+		mIconText.DockInside(this, InnerDock.Bottom, mSize.x, 48, 0, -8);
 		
-		mNewBackground.DockInside(this, FNode.InnerDock.TopRight, new Vector2(48, 48), 0, -4);
+		mNewBackground.DockInside(this, InnerDock.TopRight, new Vector2(48, 48), 0, -4);
 	}
 
 	public void SetSizes(Vector2 size, Vector2 iconSize)

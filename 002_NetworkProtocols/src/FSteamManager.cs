@@ -66,6 +66,30 @@ public partial class FSteamManager  {
 	    Init();	     
     } 
      
+    /// <summary>
+    /// True once a Steam client has started in this session.
+    /// </summary>
+    public static bool Initialized { get; private set; } 
+ 
+    /// <summary>
+    /// Starts the Steam client when Steam is turned on in config.
+    /// </summary>
     public void Init() { 
+	    if(FConfig.UseSteam == false) { 
+		    return; 
+	    } 
+	    if(SteamClient == null) { 
+		    SteamClient = new Client(FConfig.SteamAppId); 
+	    } 
+	    mFirstInitDone = true; 
+	    Initialized = SteamClient.IsValid; 
+    } 
+ 
+    public void Shutdown() { 
+	    if(SteamClient != null) { 
+		    SteamClient.Dispose(); 
+		    SteamClient = null; 
+	    } 
+	    Initialized = false; 
     } 
 } 

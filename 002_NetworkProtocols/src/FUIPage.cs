@@ -220,11 +220,11 @@ public class FUIPage : FNode
 	{
 		// The bars are 150 high, which is why the animations below move them by 150 and place
 		// their centres 75 from the screen edge.
-		mLetterboxTopBar.DockInside(this, InnerDock.TopCenter, Futile.Screen.Width, 150, 0, 0);
+		mLetterboxTopBar.DockInside(this, InnerDock.Top, Futile.Screen.Width, 150, 0, 0);
 		mLetterboxTopBarCollider.ExpandToFill(mLetterboxTopBar, 0, 0);
 		mLetterBoxTopBarBackground.ExpandToFill(mLetterboxTopBar, 0, 0);
 
-		mLetterboxBottomBar.DockInside(this, InnerDock.BottomCenter, Futile.Screen.Width, 150, 0, 0);
+		mLetterboxBottomBar.DockInside(this, InnerDock.Bottom, Futile.Screen.Width, 150, 0, 0);
 		mLetterboxBottomBarCollider.ExpandToFill(mLetterboxBottomBar, 0, 0);
 		mLetterboxBottomBarBackground.ExpandToFill(mLetterboxBottomBar, 0, 0);
 

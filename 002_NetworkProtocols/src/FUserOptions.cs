@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using BXPCoreUtil;
-using TangoShared;
 
 /// <summary>
 /// This static holder keeps the user's key bindings and stores them as XML in a save file.

@@ -3,7 +3,6 @@ using System.Text;
 using TangoMeta;
 using TangoSim;
 using UnityEngine;
-using Vexe.Runtime.Types;
 
 /// <summary>
 /// A scroll-list entry for one cosmetic variant of a card, showing a 3D model preview, the option
@@ -70,7 +69,7 @@ public class FVanityPickerEntry : FUIScrollListItem {
         this.mOptionName = new FLabel(base.Name + ".OptionName", "DefaultStyleLight", string.Empty, 28f, false, true, true);
         this.mOptionName.SetParent(this);
         this.mOptionName.Color = FUI.Colors.White;
-        this.mOptionName.Justify(FNode.Sides.Center, FNode.Sides.Top);
+        this.mOptionName.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
         this.mButtonPressAction = buttonPressAction;
     }
 

@@ -1,6 +1,5 @@
 using TangoSim;
 using UnityEngine;
-using Vexe.Runtime.Types;
 
 public class FVersionLabel : FLabel {
     public static Vector2 cVersionLabelSize = new Vector2(500f, 48f);

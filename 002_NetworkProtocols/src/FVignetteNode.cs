@@ -46,13 +46,13 @@ public class FVignetteNode : FNode
 		// Sizes are given with width and height swapped and rotation reset to zero, because each
 		// sprite is turned 90 degrees after docking; the top strip is 2×mAmount thick, so 20 at
 		// the default of 10.
-		mTopSprite.DockInside(this, InnerDock.Middle, 
+		mTopSprite.DockInside(this, InnerDock.Center, 
 		                      new Vector2(mAmount * 2, Extents.width),
 		                      0, Extents.height / 2f);	
 
 		// The bottom strip is three times as thick as the top one, 6×mAmount, which is 60 at the
 		// default.
-		mBottomSprite.DockInside(this, InnerDock.Middle,
+		mBottomSprite.DockInside(this, InnerDock.Center,
 		                         new Vector2(mAmount * 6, Extents.width),
 		                         0, -Extents.height / 2f);
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using SimpleJSON;
 using JsonWriter = SimpleJSON.JSONObject;
-using MCSimpleLib;
 using TangoMetaShared;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using SaveEnumAttribute = BXPCoreUtil.SaveEnumerationAttribute;
 
 public enum ExecutionStrategy
 {
@@ -83,48 +84,52 @@ public enum NewQuestFlags
     cAnyButWW = 5,
 }
 
-public enum FClientActionCategory
+namespace TangoMeta
 {
-	None,
-	Installation,
-	FTUEStep,
-	MetaGameEvent,
-	BattleEvent,
-	DynamicHint,
-	TechEvent,
-	PostDragError,
-	SummonCardError,
-	ShowError,
-	ConnectingDialog,
-	PageLoad,
-	WaitDialog,
-	IAPFlow,
-	TeachFlow,
-	AssetBundleEvent,
-	OutOfSync,
-	IronSource,
-}
+	public enum FClientActionCategory
+	{
+		None,
+		Installation,
+		FTUEStep,
+		MetaGameEvent,
+		BattleEvent,
+		DynamicHint,
+		TechEvent,
+		PostDragError,
+		SummonCardError,
+		ShowError,
+		ConnectingDialog,
+		PageLoad,
+		WaitDialog,
+		IAPFlow,
+		TeachFlow,
+		AssetBundleEvent,
+		OutOfSync,
+		IronSource,
+		FacebookAppInvite,
+	}
 
-public enum FFTUEStepType
-{
-	None,
-	Dialog,
-	GameAction,
-	MetaGameAction,
-	LoadScreen,
-	IntroSequence,
-	FTUEAI,
-}
+	public enum FFTUEStepType
+	{
+		None,
+		Dialog,
+		GameAction,
+		MetaGameAction,
+		LoadScreen,
+		IntroSequence,
+		FTUEAI,
+	}
 
-public enum FMetaGameActionType
-{
-	None,
-	Visit,
-	Select,
-	Tap,
-	Play,
-	Close,
-	Auto,
+	public enum FMetaGameActionType
+	{
+		None,
+		Visit,
+		Select,
+		Tap,
+		Play,
+		Close,
+		Auto,
+	}
 }
 
 public enum FWaitDialogAction

@@ -1,5 +1,7 @@
 using System.Xml;
 
+namespace TangoMeta;
+
 /// <summary>
 /// One client action definition read from a ClientAction XML element; LoadXml returns false on the
 /// first invalid attribute and leaves the fields set so far.

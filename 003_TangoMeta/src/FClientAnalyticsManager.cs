@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
+using TangoMeta;
 
 public class FClientAnalyticsManager {
   protected Dictionary<int, FClientAction> mClientActionsByDBID = new Dictionary<int, FClientAction>();

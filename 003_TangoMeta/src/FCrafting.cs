@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 
-using BXPXml;
 
 using TangoMeta;
 using TangoSim;

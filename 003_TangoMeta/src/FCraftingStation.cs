@@ -164,7 +164,8 @@ public class FCraftingStation : IBinReadWrite
 	public enum States {
 		None,
 		Crafting,
-		Complete
+		Complete,
+		Cancelled
 	}
 
 	public event System.Action<FMetaChange> StateChangeEvent;
@@ -229,11 +230,11 @@ public class FCraftingStation : IBinReadWrite
 	}
 
 	/// <summary>
-	/// Accepts only New changes and returns null for any other verb. Fills in a missing proto on
+	/// Accepts only Create changes and returns null for any other verb. Fills in a missing proto on
 	/// the incoming object itself before copying it.
 	/// </summary>
 	public static FCraftingStation Create( FMetaChangeCraftingStation change ) {
-		if( change.Verb != FMetaChange.Verbs.New ) {
+		if( change.Verb != MetaChangeVerb.Create ) {
 			FCoreUtil.Warning( "FCraftingStation.Create passed an FMetaChangeCraftingStation object with Verb={0}", change.Verb );
 			return null;
 		}

@@ -52,11 +52,11 @@ public class FFusionStation : IBinReadWrite
 	}
 
 	/// <summary>
-	/// Only Update changes carry a full station; any other verb logs a warning and yields null.
+	/// Only Create changes are accepted here; any other verb logs a warning and yields null.
 	/// </summary>
 	public static FFusionStation Create(FMetaChangeFusionStation change)
 	{
-		if (change.Verb != FMetaChange.Verbs.Update)
+		if (change.Verb != MetaChangeVerb.Create)
 		{
 			FCoreUtil.Warning("FFusionStation.Create passed an FMetaChangeFusionStation object with Verb={0}", change.Verb);
 			return null;

@@ -131,7 +131,7 @@ public class FGameEndData : IBinReadWrite
 
     foreach (GameServerResultPlayer serverPlayer in gameServerResult.Players)
     {
-      FGameStartPlayerData reportingPlayer = gameServerParameters.Clients[serverPlayer.Guid];
+      GameServerClient reportingPlayer = gameServerParameters.Clients[serverPlayer.Guid];
 
       FSimFaction faction = FSimFactionManager.GetFactionByDBID(serverPlayer.Deck.FactionID);
       string factionName = null;
@@ -152,10 +152,10 @@ public class FGameEndData : IBinReadWrite
 
       switch (serverPlayer.Outcome)
       {
-        case FSimPlayer.GameResults.Win:
+        case FSimPlayer.GameResults.Won:
           data.OverState = OverStates.Win;
           break;
-        case FSimPlayer.GameResults.Loss:
+        case FSimPlayer.GameResults.Lost:
           data.OverState = OverStates.LoseDefeat;
           break;
         default:

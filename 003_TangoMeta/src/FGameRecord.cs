@@ -64,8 +64,8 @@ public class FGameRecordPlayer : IBinReadWrite
         // Defaults double as the fallback values for LoadXml, so an attribute missing from the xml
         // keeps these values.
         this.Name = "";
-        this.Alliance = FSimPlayer.Alliances.Invalid;
-        this.PlayerType = FSimPlayer.Types.Invalid;
+        this.Alliance = FSimPlayer.Alliances.None;
+        this.PlayerType = FSimPlayer.Types.None;
         this.MyGameTime = Fix64.Zero;
         this.MyTurnTime = Fix64.Zero;
         this.MyWaitTime = Fix64.Zero;
@@ -115,7 +115,7 @@ public class FGameRecordPlayer : IBinReadWrite
         String lsAttrib = root.GetAttrib("Alliance", "");
         if (!String.IsNullOrEmpty(lsAttrib))
         {
-            FSimPlayer.Alliances lAlliance = FSimPlayer.Alliances.Invalid;
+            FSimPlayer.Alliances lAlliance = FSimPlayer.Alliances.None;
             if (FEnum.TryParse(lsAttrib, out lAlliance))
             {
                 Alliance = lAlliance;
@@ -125,7 +125,7 @@ public class FGameRecordPlayer : IBinReadWrite
         lsAttrib = root.GetAttrib("PlayerType", "");
         if (lsAttrib.Valid())
         {
-            FSimPlayer.Types ptype = FSimPlayer.Types.Invalid;
+            FSimPlayer.Types ptype = FSimPlayer.Types.None;
             if (FEnum.TryParse(lsAttrib, out ptype))
             {
                 PlayerType = ptype;
@@ -161,8 +161,8 @@ public class FGameRecordPlayer : IBinReadWrite
         Name = reader.ReadNullableString();                                 // string
         // Enums travel as raw ints, so renumbering Alliances or Types changes the meaning of
         // already stored records.
-        Alliance = reader.ReadUnremappedEnumFromInt(TangoSim.FSimPlayer.Alliances.Invalid);   // int
-        PlayerType = reader.ReadUnremappedEnumFromInt(FSimPlayer.Types.Invalid);              // enum
+        Alliance = reader.ReadUnremappedEnumFromInt(TangoSim.FSimPlayer.Alliances.None);   // int
+        PlayerType = reader.ReadUnremappedEnumFromInt(FSimPlayer.Types.None);              // enum
         MyGameTime = reader.ReadFix64();
         MyTurnTime = reader.ReadFix64();
         MyWaitTime = reader.ReadFix64();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TangoSim;
 using BXPCoreUtil;
 using System.Runtime.Serialization;
+using TangoMeta;
 
 
 /// <summary>

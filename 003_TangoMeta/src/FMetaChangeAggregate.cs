@@ -5,7 +5,7 @@ using TangoMeta;
 
 public partial class FMetaChangeAggregate : FMetaChange, System.IComparable<FMetaChangeAggregate>
 {
-    private MetaChangeBucket mBucket = 0;
+    private MetaChangeBucket mBucket = MetaChangeBucket.None;
     private List<FMetaChange> mChanges = new List<FMetaChange>();
 
     public FMetaChangeAggregate(MetaChangeBucket bucket)
@@ -56,6 +56,25 @@ public partial class FMetaChangeAggregate : FMetaChange, System.IComparable<FMet
     public override MetaChangeBucket GetBucket()
     {
         return mBucket;
+    }
+
+    /// <summary>
+    /// An aggregate has no loot string of its own.
+    /// </summary>
+    public override bool ParseDetail(MetaChangeVerb verb, List<string> detail, int quantity)
+    {
+        return false;
+    }
+
+    public override bool ReadChildData(FBinReader reader)
+    {
+        mChanges = FMetaChange.ReadList(reader);
+        return true;
+    }
+
+    public override void WriteChildData(FBinWriter writer)
+    {
+        FMetaChange.WriteList(writer, mChanges);
     }
 
     public int CompareTo(FMetaChangeAggregate other)

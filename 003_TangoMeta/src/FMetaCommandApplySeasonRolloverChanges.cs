@@ -102,10 +102,10 @@ using TangoMeta;
             int newScore;
             int newPeakScore;
 
-            newScore = FMeta.RankedScoreReset(OldScore);
+            newScore = (int)FMeta.RankedScoreReset(OldScore);
             newPeakScore = newScore;
             playerMeta.SetRankedScore(newScore, NewSeasonID);
-            retrievedLoot.Add(new FMetaChangeRankedScore(MetaChangeVerb.UpdateRankedScore, NewSeasonID, 0, 0, newScore));
+            retrievedLoot.Add(new FMetaChangeRankedScore(MetaChangeVerb.Set, NewSeasonID, 0, 0, newScore));
             
             // Figure out the current rank
             int rank;

@@ -59,7 +59,7 @@ public class FMetaCommandBatch : IBinReadWrite
 
         // The flag is only set here, so commands assigned directly to Commands or read by BinRead
         // never set it.
-        if (command.GetExecutionStrategy() == FMetaCommand.ExecutionStrategy.MasterOnly)
+        if (command.GetExecutionStrategy() == ExecutionStrategy.MasterOnly)
         {
             mContainsMasterOnlyCommands = true;
         }

@@ -69,7 +69,7 @@ public class FMetaCommandClaimChallengeCompletionReward : FMetaCommand
 
         List<FMetaChange> results = new List<FMetaChange>();
 
-        FMetaChange changePack = new FMetaChangePack(MetaChangeVerb.Gain, challenge.CompletionRewardName, timestamp);
+        FMetaChange changePack = new FMetaChangePack(MetaChangeVerb.Create, challenge.CompletionRewardName, timestamp);
         results.Add(changePack);
 
         FMetaCommandClaimChallengeCompletionRewardResult returnValue = new FMetaCommandClaimChallengeCompletionRewardResult(results);

@@ -1,3 +1,5 @@
+using TangoMeta;
+
 /// <summary>
 /// Removes all packs from the player and saves straight away.
 /// </summary>

@@ -61,7 +61,7 @@ public class FMetaCommandConvertSealsToInk : FMetaCommand
         {
             // One Add change carries the whole sum. With no seals it is still added, with a value
             // of 0.
-            changes.Add(new FMetaChangeResource(MetaChangeVerb.Add, ResourceType.Ink, totalInk));
+            changes.Add(new FMetaChangeResource(MetaChangeVerb.Earn, ResourceType.Ink, totalInk));
         }
 
 

@@ -75,16 +75,14 @@ public class FMetaCommandCraftingFastForward : FMetaCommand
         // Total cost rounds up again, e.g. 2 minutes at 1.5 gems gives 3 gems.
         int hardCost = (int)decimal.Ceiling(MinuteSkipCeiling * CostPerMinute);
 
-        FSimProtoCraftingFormula formulaParent = FSimProtoCraftingFormulaManager.GetProtoCraftingFormula(craftingStation.CraftingFormula);
-        // formulaParent and lootTable are used without null checks.
-        FSimLootTable lootTable = FSimLootTableManager.GetLootTable(formulaParent.OutputLootTable);
-
         int eggDBID = craftingStation.EggDBID;
-        FProtoEgg egg = FMeta.CraftingManager.GetProtoEggByDBID((uint)eggDBID);
+        FProtoEgg egg = FMeta.CraftingManager.GetProtoEggByDBID(eggDBID);
+        // The egg's loot table; it is read below without a null check.
+        FMetaLootTable lootTable = (egg == null) ? null : FMeta.LootTableManager.GetLootTable(egg.LootTable);
 
         // The result is built before the gem check so it carries the price details; the gem check
         // then returns a separate error result.
-        FMetaCommandCraftingFastForwardResult result =  new FMetaCommandCraftingFastForwardResult((int)MinuteSkipCeiling, hardCost, skipCostPerMinute, egg != null ? egg.Name : "");
+        FMetaCommandCraftingFastForwardResult result =  new FMetaCommandCraftingFastForwardResult((int)MinuteSkipCeiling, hardCost, skipCostPerMinute);
 
         // Validate purchase
         if(hardCost > playerMeta.Gems)
@@ -99,7 +97,7 @@ public class FMetaCommandCraftingFastForward : FMetaCommand
         awardContext.ConfigurationString = "type:"+GetType().ToString()+" preCraftGems = " + playerMeta.Gems;
 
         // NOTE: this fast forwards but doesnt collect, leaves that to the client
-        bool hasFinished = craftingStation.FastForwardCrafting(FastForwardSeconds);
+        bool hasFinished = craftingStation.FastForwardCrafting(FastForwardSeconds, awardContext.TransactionID);
         // Gems are spent only if the fast forward finishes the craft; otherwise the result is
         // returned with nothing charged.
         if(hasFinished)
@@ -124,7 +122,7 @@ public class FMetaCommandCraftingFastForward : FMetaCommand
 
             uint craftingStationDBID = craftingStation.ProtoCraftingStation.DBID;
 
-            FProtoEgg eggDefinition = FMeta.CraftingManager.GetProtoEggByDBID((uint)eggDBID);
+            FProtoEgg eggDefinition = FMeta.CraftingManager.GetProtoEggByDBID(eggDBID);
             ulong craftingStationGDBID = 0;
             if(eggDefinition != null && FItemGDBIDHelper.GetGDBID(MetaChangeEntity.CraftingStation, craftingStationDBID, out craftingStationGDBID))
             {
@@ -151,7 +149,7 @@ public class FMetaCommandCraftingFastForward : FMetaCommand
                 ulong lootTableGDBID = 0;
                 if(FItemGDBIDHelper.GetGDBID(MetaChangeEntity.LootTable, lootTable.DBID, out lootTableGDBID))
                 {
-                    AnalyticsHelper.CreateAndSendAnalyticsTransportFactTangoTimeGatedAwardAcceleration(metaManager, craftingStationGDBID, lootTableGDBID, skippedSeconds, effectiveSeconds, ResourceType.Gems, bananas, awardContext.TransactionID, awardContext.ConfigurationString);
+                    AnalyticsHelper.CreateAndSendAnalyticsTransportFactTangoTimeGatedAwardAcceleration(metaManager, craftingStationGDBID, lootTableGDBID, skippedSeconds, effectiveSeconds, ResourceType.Gems, bananas, awardContext.TransactionID);
                 }
             }
         }

@@ -23,6 +23,17 @@ public class FMetaCommandCraftingFastForwardResult : FMetaCommandResult
         FFGemSkipCostPerMinute = gemSkipCostPerMinute;
     }
 
+    /// <summary>
+    /// Sets the amount of a currency the fast forward cost ("Gems" is the one it has).
+    /// </summary>
+    public void SetCurrency(string currencyName, int amount)
+    {
+        if (currencyName == "Gems")
+        {
+            FFGemCount = amount;
+        }
+    }
+
     protected override bool ChildBinRead(FBinReader reader)
     {
         base.ChildBinRead(reader);

@@ -210,7 +210,7 @@ public class FMetaCommandCraftingStart : FMetaCommand
         {
             // Ink use is detected by any recipe slot naming the ink resource with a positive
             // count.
-            bool usesInk = recipe.RecipeSlots.Any(x => x.ResourceName == FCraftingManager.GetInkResourceName() && x.Count > 0);
+            bool usesInk = recipe.RecipeSlots.Any(x => x.ResourceName == FMetaChangeResource.INK && x.Count > 0);
             if (usesInk)
             {
                 if (statsManager.PlayerStatsReadable.FirstInkSpendOnLocalTime == DateTime.MinValue)
@@ -245,7 +245,7 @@ public class FMetaCommandCraftingStart : FMetaCommand
             UInt32 stationEntityPID = station.ProtoCraftingStation.DBID;
             UInt64 instanceGDBID = 0;
             bool fetchGDBID = FItemGDBIDHelper.GetGDBID(
-                MetaChangeEntity.MCETangoCraftingStationEntityPID, 
+                MetaChangeEntity.CraftingStation, 
                 stationEntityPID, 
                 out instanceGDBID);
 

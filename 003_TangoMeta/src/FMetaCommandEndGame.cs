@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TangoSim;
+using TangoMeta;
 
 public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 	public FGameEndData GameEndData { get; set; }
@@ -115,7 +116,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 			if( playedLevelInfo != null ) {
 				playedLevelInfo.Attempts += 1;
 				logAttempt = true;
-				metaManager.FireMetaChangeEvent( new TangoMeta.FMetaChangeLevel( MetaChangeVerb.Acquired, playedLevelListType, playedLevelListName,
+				metaManager.FireMetaChangeEvent( new TangoMeta.FMetaChangeLevel( MetaChangeVerb.Delta, playedLevelListType, playedLevelListName,
 					GameEndData.LevelName, GameEndData.Difficulty, "Attempts", 1 ) );
 			}
 		}
@@ -281,7 +282,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 		if( playerGameResult == OverStates.Win ) {
 			if( logAttempt ) {
 				playedLevelInfo.Wins += 1;
-				metaManager.FireMetaChangeEvent( new TangoMeta.FMetaChangeLevel( MetaChangeVerb.Acquired, playedLevelListType, playedLevelListName,
+				metaManager.FireMetaChangeEvent( new TangoMeta.FMetaChangeLevel( MetaChangeVerb.Delta, playedLevelListType, playedLevelListName,
 					GameEndData.LevelName, GameEndData.Difficulty, "Wins", 1 ) );
 			}
 
@@ -399,7 +400,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 		};
 
 		// Capture player state for after-action attribution facts
-		UInt64 prevPlayerRank = playerMeta.GetFullPlayerXp();
+		UInt64 prevPlayerRank = (UInt64)playerMeta.GetFullPlayerXp();
 		int prevPlayerLevel = playerMeta.PlayerLevel;
 
 		// Process the match results
@@ -420,7 +421,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 		}
 
 		// Save player state having awarded rewards
-		UInt64 newPlayerRank = playerMeta.GetFullPlayerXp();
+		UInt64 newPlayerRank = (UInt64)playerMeta.GetFullPlayerXp();
 		int newPlayerLevel = playerMeta.PlayerLevel;
 
 		// Record rewards for postGame attribution facts
@@ -456,7 +457,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 
 			// Apply score.
 			playerMeta.EarnRankedScore( scoreChange + winstreakBonus, winstreakBonus, CurrentSeasonID, scoreSign );
-			resultItems.Add( new TangoMeta.FMetaChangeRankedScore( MetaChangeVerb.Acquired,
+			resultItems.Add( new TangoMeta.FMetaChangeRankedScore( MetaChangeVerb.Delta,
 				CurrentSeasonID, winstreakBonus, scoreSign, scoreChange + winstreakBonus ) );
 		}
 

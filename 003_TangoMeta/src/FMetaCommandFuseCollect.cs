@@ -1,4 +1,5 @@
 using TangoSim;
+using TangoMeta;
 
 /// <summary>
 /// Collects a finished fusion. ShardName is validated but is not passed on to the collect.

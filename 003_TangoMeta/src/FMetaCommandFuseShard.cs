@@ -1,4 +1,5 @@
 using TangoSim;
+using TangoMeta;
 
 /// <summary>
 /// Starts fusing shards into a card on a station, using gold.

@@ -1,3 +1,5 @@
+using TangoMeta;
+
 /// <summary>
 /// Gives the player every crafting station in the catalogue that they do not already own.
 /// </summary>
@@ -46,7 +48,7 @@ public class FMetaCommandGrantAllCraftingStations : FMetaCommand, IMetaCommandRe
                 {
                     refineesChanged = true;
                     FConsoleCore.Output("Granting crafting station <" + proto.Name + ">");
-                    player.AddCraftingStation(proto.Name);
+                    player.AddCraftingStation(proto.Name, 1);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using TangoMeta;
 
 /// <summary>
 /// Grants shards for every non-base card that can be used in player decks.

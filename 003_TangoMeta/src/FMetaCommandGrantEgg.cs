@@ -1,3 +1,5 @@
+using TangoMeta;
+
 /// <summary>
 /// Grants Count eggs of the given prototype after checking that the prototype exists.
 /// </summary>

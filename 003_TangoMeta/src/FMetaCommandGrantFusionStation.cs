@@ -1,4 +1,5 @@
 using System;
+using TangoMeta;
 
 /// <summary>
 /// Adds the named fusion station Count times and saves; the name is not checked here.

@@ -1,3 +1,5 @@
+using TangoMeta;
+
 public class FMetaCommandGrantPack : FMetaCommand, IMetaCommandRestricted
 {
   private const uint cCurrentBinaryVersion = 0;

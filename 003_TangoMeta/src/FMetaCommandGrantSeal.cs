@@ -1,4 +1,5 @@
 using TangoSim;
+using TangoMeta;
 
 /// <summary>
 /// Grants Count seals of the given card rarity after checking that the rarity exists.

@@ -1,4 +1,5 @@
 using TangoSim;
+using TangoMeta;
 
 /// <summary>
 /// Grants Count shards of the named card, rejecting names that are not in the card catalogue.

@@ -1,3 +1,5 @@
+using TangoMeta;
+
 /// <summary>
 /// Sets the player flag that lets deck creation exceed the deck limit, and saves it.
 /// </summary>

@@ -177,7 +177,7 @@ public class FMetaCommandInit : FMetaCommand, IMetaCommandLimitQueued
 			{
 				var hadGemPass = masterPlatform.ObtainedPackBetween( 
 					accountId, 
-					(uint)FProtoPack.IDS.GemPass, 
+					(uint)FMetaProtoPack.IDS.GemPass, 
 					new DateTime( 2018, 3, 3 ), 
 					new DateTime( 2018, 3, 12 ) );
 
@@ -272,15 +272,15 @@ public class FMetaCommandInit : FMetaCommand, IMetaCommandLimitQueued
 			if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.DetentionCampaign )
 				&& !playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.DetentionCampaignUpdated ) )
 			{
-				var detentionCampaignPack = FMetaProtoPackManager.GetProtoPack( (uint)FProtoPack.IDS.DetentionCampaign );
+				var detentionCampaignPack = FMetaProtoPackManager.GetProtoPack( (uint)FMetaProtoPack.IDS.DetentionCampaign );
 				if( detentionCampaignPack != null )
 				{
 					var detentionCampaignPackLoot = detentionCampaignPack.GetLootTable( metaManager );
 					if( detentionCampaignPackLoot != null )
 					{
 						playerMeta.RollAndApplyLootTable( detentionCampaignPackLoot, metaManager, null );
-						playerMeta.AddPack( (uint)FProtoPack.IDS.NewPlayerGift, FRandom.Generic.NextInt() );
-						playerMeta.AddPack( (uint)FProtoPack.IDS.DetentionCampaignEgg, FRandom.Generic.NextInt() );
+						playerMeta.AddPack( (uint)FMetaProtoPack.IDS.NewPlayerGift, FRandom.Generic.NextInt() );
+						playerMeta.AddPack( (uint)FMetaProtoPack.IDS.DetentionCampaignEgg, FRandom.Generic.NextInt() );
 					}
 				}
 			}
@@ -426,7 +426,7 @@ public class FMetaCommandInit : FMetaCommand, IMetaCommandLimitQueued
 				// Did we get an egg? Put it back in the case.
 				if( result != null
 					&& result.Count == 1
-					&& result[0].Entity == MetaChangeEntity.EggID )
+					&& result[0].Entity == MetaChangeEntity.Egg )
 				{
 					var egg = FMeta.CraftingManager.GetProtoEggByDBID( ( ( FMetaChangeEgg )( result[0] ) ).DBID );
 					if( egg != null )
@@ -471,7 +471,7 @@ public class FMetaCommandInit : FMetaCommand, IMetaCommandLimitQueued
 			}
 
 			// Cancelled stations shouldn't be moved.
-			if( station.State == CraftingState.Cancelled )
+			if( station.State == FCraftingStation.States.Cancelled )
 			{
 				continue;
 			}

@@ -1,3 +1,5 @@
+using TangoMeta;
+
 /// <summary>
 /// Counts one client action in the player's stats; no awards are given.
 /// </summary>

@@ -74,7 +74,7 @@ public class FMetaCommandRedeemGameCode : FMetaCommand
         {
             return Result(FMetaCommandValidity.GameCodeLimitReached, "Redemption limit reached for game code '{0}'", GameCode);
         }
-        else if (game_code_redemption.Status != eGameCodeRedemptionStatus.SuccessfulRedeem)
+        else if (game_code_redemption.Status != eGameCodeRedemptionStatus.Success)
         {
             return Result(FMetaCommandValidity.GameCodeInvalid, "Invalid game code '{0}'", GameCode);
         }

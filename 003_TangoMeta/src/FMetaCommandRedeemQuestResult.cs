@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TangoMeta;
 
 /// <summary>
 /// Result of a quest redemption: quest name, its state after redemption and the changes applied.

@@ -1,4 +1,5 @@
 using System;
+using TangoMeta;
 
 /// <summary>
 /// Runs only on the master server and writes the reset both to the player data and to the returned

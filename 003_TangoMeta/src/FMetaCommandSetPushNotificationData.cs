@@ -1,5 +1,6 @@
 using System;
 using TangoSim;
+using TangoMeta;
 
 
 

@@ -2,11 +2,13 @@ using TangoMeta;
 
 public class FMetaCommandStartGame : FMetaCommand
 {
+	private const uint cCurrentBinaryVersion = 0;
+
 	public FGameStartData GameStartData { get; set; }
 
-	public FMetaCommandStartGame(FMetaManager metaManager): base(metaManager)
+	public FMetaCommandStartGame(FMetaManager metaManager)
 	{
-
+		SetMetaManager(metaManager);
 	}
 
 	/// <summary>
@@ -42,6 +44,20 @@ public class FMetaCommandStartGame : FMetaCommand
 		};
 
 		return result;
+	}
+
+	protected override bool ChildBinRead(FBinReader reader)
+	{
+		reader.ReadUInt();
+		GameStartData = new FGameStartData();
+		GameStartData.Load(reader);
+		return true;
+	}
+
+	protected override void ChildBinWrite(FBinWriter writer)
+	{
+		writer.Write(cCurrentBinaryVersion);
+		GameStartData.Save(writer);
 	}
 }
 

@@ -1,3 +1,5 @@
+using TangoMeta;
+
 /// <summary>
 /// Runs only on the master and carries no data; execution fetches the player but changes nothing
 /// and always succeeds.

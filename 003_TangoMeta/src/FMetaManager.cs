@@ -4,6 +4,8 @@ using System.Threading;
 using TangoMeta;
 using TangoSim;
 
+namespace TangoMeta;
+
 /// <summary>
 /// Implements all Meta-state management functionality
 /// </summary>

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Xml;
 using TangoMeta;
 
+namespace TangoMeta;
+
 /// <summary>
 /// Quest definition loaded from a single XML element: reward, optional per-quest cooldown, start
 /// requirements and completion requirements.

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 
-using TangoBinarySerialization;
 /// <summary>
 /// Keeps a ordered queue of random seeds that mirrors the client's
 /// 
@@ -111,14 +110,14 @@ public class FRandomSeedQueue : IBinReadWrite, IEnumerable<int>
         }
 
         // Fired after the dequeue, so listeners see the seed that has actually left the queue.
-        FireChangeEvent(new TangoMeta.FMetaChangeRandomSeed(MetaChangeVerb.RANDOM_SEED_POP, seed));
+        FireChangeEvent(new TangoMeta.FMetaChangeRandomSeed(MetaChangeVerb.Pop, seed));
         return seed;
     }
 
     public void Push(int seed)
     {
         mQueue.Enqueue(seed);
-        FireChangeEvent(new TangoMeta.FMetaChangeRandomSeed(MetaChangeVerb.RANDOM_SEED_PUSH, seed));
+        FireChangeEvent(new TangoMeta.FMetaChangeRandomSeed(MetaChangeVerb.Push, seed));
     }
 
     public override string ToString()
@@ -224,7 +223,7 @@ public class FRandomSeedQueue : IBinReadWrite, IEnumerable<int>
         foreach (var seed in mQueue)
         {
             // Replaying these PUSH changes in order rebuilds the same queue order, front first.
-            changes.Add(new TangoMeta.FMetaChangeRandomSeed(MetaChangeVerb.RANDOM_SEED_PUSH, seed));
+            changes.Add(new TangoMeta.FMetaChangeRandomSeed(MetaChangeVerb.Push, seed));
         }
 
         return changes;

@@ -1,4 +1,5 @@
 using System.Xml;
+using TangoMeta;
 
 /// <summary>
 /// Single-pack reward chest with an optional cooldown, gated by a per-chest availability

@@ -1,6 +1,5 @@
 using System;
 
-using TangoBinarySerialization;
 
 /// <summary>
 /// This header is used to provide server authentication.

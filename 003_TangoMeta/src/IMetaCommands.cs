@@ -1,5 +1,6 @@
 using System;
 using TangoSim;
+using TangoMeta;
 
 public interface IMetaCommandSeedProvider
 {
@@ -19,6 +20,16 @@ public interface IMetaCommandResultStateProvider
 }
 
 /// <summary>
-/// Invoked with the command and the result it produced.
+/// Marks a command refused by CommandController while RestrictCommands is on (cheats, debug grants).
 /// </summary>
-public delegate void MetaCommandCallback(FMetaCommand command, FMetaCommandResult result);
+public interface IMetaCommandRestricted
+{
+}
+
+/// <summary>
+/// Marks a command that only the platform's own services send; refused while
+/// RejectSpitfireInternalCommands is on.
+/// </summary>
+public interface IMetaCommandSpitfireInternal
+{
+}

@@ -8,6 +8,7 @@ public enum eTangoAuthStatus
 	None = 0,
 	Failed = 1,
 	Success = 2,
+	Provisional = 3,
 	Failed_DeviceIDNotFound = 4,
 	Failed_NotSerenityAccount = 5,
 	Failed_NoAccountFoundForSerenityAccount = 6,
@@ -22,6 +23,10 @@ public enum eTangoAuthStatus
 	Failed_InvalidSteamToken = 15,
 	Failed_NotSteamAccount = 16,
 	Failed_SteamError = 17,
+	SteamProvisional = 18,
+	SteamAccessLevel = 19,
+	SerenityCannotLinkAccounts = 20,
+	CredentialsMissing = 21,
 }
 
 /// <summary>

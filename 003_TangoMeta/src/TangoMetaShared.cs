@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using IXTENORCoreUtil;
+using BXPCoreUtil;
 
 using TangoSim;
 using TangoMeta;
@@ -868,7 +868,7 @@ public class FMetaCommandConvertExtraCards : FMetaCommand
                     //  - delete card
                     int numberToRemove = card.DeckLimit - numberOwned;
                     FMetaChangeCard change;
-                    if (!FMetaChangeCard.Create(MetaChangeVerb.Add, dbName, numberToRemove, out change))
+                    if (!FMetaChangeCard.Create(MetaChangeVerb.Delta, dbName, numberToRemove, out change))
                     {
                         FCoreUtil.Error("ConvertExtraCards - failed to generate ChangeCard for " + dbName + "! This isn't good!");
                         continue;
@@ -896,7 +896,7 @@ public class FMetaCommandConvertExtraCards : FMetaCommand
         // process ink
         if (inkAmount > 0)
         {
-            FMetaChangeResource inkChange = new FMetaChangeResource(MetaChangeVerb.Add, "Ink", inkAmount);
+            FMetaChangeResource inkChange = new FMetaChangeResource(MetaChangeVerb.Update, "Ink", inkAmount);
             playerMeta.SpecialRewards.Add(inkChange);
 
             playerMeta.HandleChangeUpdateResource(inkChange);

@@ -1,9 +1,12 @@
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
+
 namespace TangoSim
 {
     /// <summary>
     /// Fail is 0, so a default value reads as a failure. Success is last, so any new failure codes
     /// go before it.
     /// </summary>
+    [SaveEnum]
     public enum CanPlayCardResults
     {
         Fail = 0,
@@ -15,6 +18,9 @@ namespace TangoSim
         FailPassivePower,
         FailNotTurn,
         FailInvalidTarget,
+        FailInvalidTargetUnit,
+        FailInvalidTargetRow,
+        FailInvalidTargetTile,
         FailInvalidTargetUnitIsVeiled,
         FailAlreadyPlayedPower,
         FailCouldNotFindTargets,

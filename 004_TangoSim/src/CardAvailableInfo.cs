@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using BXPCoreUtil;
 
 
 namespace TangoSim

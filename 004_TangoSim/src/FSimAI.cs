@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 namespace TangoSim
 {

@@ -315,13 +315,13 @@ namespace TangoSim
 			return Map.GetTerrainPassable(x, z, terrainLayer);
 		}
 		
-		public bool GetPassable(FPoint2 point, List<int> ignoreUnits)
+		public bool GetPassable(FPoint2 point, List<int> ignoreUnits = null)
 		{
 			// This overload always checks terrain layer 0.
 			return GetPassable(point.x, point.z, 0, ignoreUnits);
 		}
 		
-		public bool GetPassable(int x, int z, int terrainLayer, List<int> ignoreUnits)
+		public bool GetPassable(int x, int z, int terrainLayer, List<int> ignoreUnits = null)
 		{
 			if(!GetTerrainPassable(x, z, terrainLayer)) return false;
 			// A single reused key point avoids allocating on every call, so this method is not

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BXPCoreUtil;
 
 namespace TangoSim
 {
@@ -130,7 +131,7 @@ namespace TangoSim
 
 			return mProtoCard.IsTag(id);
 		}
-		public bool IsTag(string tag, FSimPlayer referencePlayer)
+		public bool IsTag(string tag, FSimPlayer referencePlayer = null)
 		{
 			// With a reference player, alliance names are tried first. A tag that is not an
 			// alliance, or an alliance that does not hold, falls through to the tag table.

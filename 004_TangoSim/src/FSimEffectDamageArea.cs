@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using BXP.COREUTIL;
+using BXPCoreUtil;
 
 namespace TangoSim
 {

@@ -1,6 +1,5 @@
 using System;
-using BXP.COREUTIL;
-using BXP.NET;
+using BXPCoreUtil;
 using System.Xml;
 
 namespace TangoSim

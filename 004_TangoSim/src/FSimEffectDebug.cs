@@ -1,4 +1,4 @@
-using BXP.COREUTIL;
+using BXPCoreUtil;
 using System.Xml;
 
 namespace TangoSim

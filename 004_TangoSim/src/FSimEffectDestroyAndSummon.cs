@@ -1,6 +1,5 @@
 using System.Xml;
-using BXP.COREUTIL;
-using BXP.NET;
+using BXPCoreUtil;
 
 namespace TangoSim
 {

@@ -1,5 +1,5 @@
 using System.Xml;
-using BXP.COREUTIL;
+using BXPCoreUtil;
 
 namespace TangoSim
 {

@@ -1,4 +1,5 @@
 using System.Xml;
+using BXPCoreUtil;
 
 namespace TangoSim
 {

@@ -1,8 +1,9 @@
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 namespace TangoSim
 {
     using System;
     using System.Xml.Serialization;
-    using Tango;
+    using BXPCoreUtil;
 
     #region FSimEffect:ISaveRef
 

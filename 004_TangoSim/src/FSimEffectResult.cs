@@ -1,3 +1,4 @@
+using BXPCoreUtil;
 namespace TangoSim
 {
     /// <summary>

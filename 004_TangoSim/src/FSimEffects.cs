@@ -1,4 +1,4 @@
-using FTypes;
+using BXPCoreUtil;
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using TangoSim;
+using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 namespace TangoSim
 {

@@ -1,6 +1,5 @@
 namespace TangoSim
 {
-  using BXPCore;
   using SuperSocket.ClientEngine;
   using System;
   using System.Collections.Generic;
@@ -1121,7 +1120,7 @@ namespace TangoSim
         mPingPending = false;
         // The round trip is measured against the send time echoed back by the server, so no local
         // table of pings is needed.
-        mPingTimes.Put(elapsed.TotalMilliseconds);
+        mPingTimes.Add(elapsed.TotalMilliseconds);
 
         if (TurnTimeRemainingUpdateEvent != null)
         {

@@ -1,8 +1,8 @@
 using System;
+using BXPCoreUtil;
 
 namespace TangoSim {
     using Ops = FSimEffect.Ops;
-    using TargetTypes = FSimSpell.TargetTypes;
 
     [SaveVersion(0)]
     public class FSimGear : ISaveRef

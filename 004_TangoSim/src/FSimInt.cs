@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System;
+using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 namespace TangoSim
 {
@@ -141,28 +143,28 @@ namespace TangoSim
         /// Each Add call appends one entry and returns the recomputed value. A Set entry overrides
         /// everything before it but not entries added after it.
         /// </summary>
-        public int AddSet(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
+        public int AddSet(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID = -1, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
         {
             FSimIntEntry entry = new FSimIntEntry(FSimIntEntry.Modes.Set, value, uniqueID);
             mEntries.Add(entry);
             return CalculateValue(simWorld, ownerSimID, sendChangeEvents, waitEvent, applyFX);
         }
 
-        public int AddAdd(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
+        public int AddAdd(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID = -1, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
         {
             FSimIntEntry entry = new FSimIntEntry(FSimIntEntry.Modes.Add, value, uniqueID);
             mEntries.Add(entry);
             return CalculateValue(simWorld, ownerSimID, sendChangeEvents, waitEvent, applyFX);
         }
 
-        public int AddMultiply(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
+        public int AddMultiply(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID = -1, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
         {
             FSimIntEntry entry = new FSimIntEntry(FSimIntEntry.Modes.Multiply, value, uniqueID);
             mEntries.Add(entry);
             return CalculateValue(simWorld, ownerSimID, sendChangeEvents, waitEvent, applyFX);
         }
 
-        public int AddDivide(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
+        public int AddDivide(FSimWorld simWorld, FSimID ownerSimID, int value, int uniqueID = -1, string waitEvent = null, bool sendChangeEvents = true, string applyFX = "")
         {
             FSimIntEntry entry = new FSimIntEntry(FSimIntEntry.Modes.Divide, value, uniqueID);
             mEntries.Add(entry);

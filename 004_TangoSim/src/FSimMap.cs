@@ -1,3 +1,4 @@
+using BXPCoreUtil;
 namespace TangoSim
 {
     using System;
@@ -338,20 +339,20 @@ namespace TangoSim
         public bool GetPassable(
             FPoint2 tile,
             FSimUnit unit,
-            List<int> ignoreUnits)
+            List<int> ignoreUnits = null)
         {
             return GetPassable(tile.x, tile.z, unit, ignoreUnits);
         }
         public bool GetPassable(
             FPoint2 tile,
-            List<int> ignoreUnits)
+            List<int> ignoreUnits = null)
         {
             return GetPassable(tile.x, tile.z, 0, ignoreUnits);
         }
         public bool GetPassable(
             FPoint2 tile,
             int terrainLayer,
-            List<int> ignoreUnits)
+            List<int> ignoreUnits = null)
         {
             return GetPassable(tile.x, tile.z, terrainLayer, ignoreUnits);
         }
@@ -653,6 +654,14 @@ namespace TangoSim
                 unit.DoSpell(sourceID, FSimID.Invalid, unit.SimID, BuffSpell, false, false, true);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Terrain layers by the way a unit stands on the tile (see FSimProtoUnit.TerrainLayer).
+        /// </summary>
+        public static class PositionTypes
+        {
+            public const int Standing = 0;
         }
 
         public bool GetTerrainPassable(

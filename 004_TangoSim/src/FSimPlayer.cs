@@ -2,30 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 namespace TangoSim
 {
-	[SaveEnum]
-	public enum CanPlayCardResults
-	{
-		Success,
-		Fail,
-		FailInvalidPlayer,
-		FailNotTurn,
-		FailPassivePower,
-		FailNotInHand,
-		FailNotInPowers,
-		FailPop,
-		FailCost,
-		FailCouldNotFindTargets,
-		FailInvalidTarget,
-		FailInvalidTargetUnit,
-		FailInvalidTargetUnitIsVeiled,
-		FailInvalidTargetRow,
-		FailInvalidTargetTile,
-		FailAlreadyPlayedPower
-	}
-
 	[SaveVersion(12)]
 	public class FSimPlayer : FSimThing
 	{
@@ -833,7 +814,7 @@ namespace TangoSim
 			return false;
 		}
 
-		public bool IsTags(FSimPlayer referencePlayer, List<string> tags, int tagsStartIndex)
+		public bool IsTags(FSimPlayer referencePlayer, List<string> tags, int tagsStartIndex = 0)
 		{
 			// Every tag from the start index on must parse as an alliance that the reference
 			// player holds toward this player. An unparsable tag or a null reference fails unless
@@ -1835,7 +1816,12 @@ namespace TangoSim
 			return CanSummonUnitResults.Success;
 		}
 
-		public FSimUnit SummonUnit(string newUnitTypeName, FPoint2 newUnitPosition, FSimSpell.CastModes castMode, FSimID sourceID, FSimID secondarySourceID, bool checkPopCap, FSimID waitSimID, string waitEvent, string summonAnimation)
+		public FSimUnit SummonUnit(string newUnitTypeName, FPoint2 newUnitPosition, FSimSpell.CastModes castMode, FSimID sourceID, FSimID secondarySourceID, bool checkPopCap)
+		{
+			return SummonUnit(newUnitTypeName, newUnitPosition, castMode, sourceID, secondarySourceID, checkPopCap, FSimID.Invalid, null, null);
+		}
+
+		public FSimUnit SummonUnit(string newUnitTypeName, FPoint2 newUnitPosition, FSimSpell.CastModes castMode, FSimID sourceID, FSimID secondarySourceID, bool checkPopCap, FSimID waitSimID, string waitEvent, string summonAnimation = null)
 		{
 			if (CanSummonUnit(newUnitTypeName, newUnitPosition, castMode, checkPopCap) != CanSummonUnitResults.Success) {
 				return null;

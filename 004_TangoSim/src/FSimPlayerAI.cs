@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using TEngine;
 using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 namespace TangoSim
 {

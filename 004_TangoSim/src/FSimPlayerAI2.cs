@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Xml;
-using BXP.Core;
+using BXPCoreUtil;
 
 namespace TangoSim
 {
@@ -552,7 +552,7 @@ namespace TangoSim
 
         public bool GetGoingRight()
         {
-            FPoint vector = SimWorld.GetVectorToFaceEnemy(ID);
+            FPoint2 vector = SimWorld.GetVectorToFaceEnemy(ID);
             return vector.x > 0;
         }
 
@@ -3502,7 +3502,7 @@ namespace TangoSim
 
                                 if(planScore > 0)
                                 {
-                                    FSimAIPotentialCommandPlayCard potential = PlayCardOnUnit(world, SimPlayer.SimID,
+                                    FSimAIPotentialCommandPlayCard cardPotential = PlayCardOnUnit(world, SimPlayer.SimID,
                                                                                                card, targetUnit,
                                                                                                spellSecondTarget);
                                     FSimAIMoveset moveset = new FSimAIMoveset();
@@ -3511,7 +3511,7 @@ namespace TangoSim
                                         moveset.Commands.Add(PlayCardOnUnit(world, SimPlayer.SimID, addPoisonCard,
                                                                              targetUnit, null));
                                     }
-                                    moveset.Commands.Add(potential);
+                                    moveset.Commands.Add(cardPotential);
                                     scored.Add(new KeyValuePair<FSimAIMoveset, int>(moveset, planScore));
                                 }
                             }
@@ -3566,9 +3566,9 @@ namespace TangoSim
 
                     if(planScore > 0)
                     {
-                        FSimAIPotentialCommandPlayCard potential = PlayCardNoTarget(world, SimPlayer.SimID, card);
+                        FSimAIPotentialCommandPlayCard cardPotential = PlayCardNoTarget(world, SimPlayer.SimID, card);
                         FSimAIMoveset moveset = new FSimAIMoveset();
-                        moveset.Commands.Add(potential);
+                        moveset.Commands.Add(cardPotential);
                         scored.Add(new KeyValuePair<FSimAIMoveset, int>(moveset, planScore));
                     }
                 }

@@ -1,5 +1,4 @@
 using System;
-using TEngine;
 using BXPCoreUtil;
 
 namespace TangoSim

@@ -1,5 +1,4 @@
 using System.Linq;
-using TEngine;
 using BXPCoreUtil;
 using System.Xml;
 

@@ -4,7 +4,7 @@ namespace TangoSim
     using System.Collections.Generic;
     using System.Xml;
     using System.Xml.Serialization;
-    using Tango;
+    using BXPCoreUtil;
 
 	public class FSimRequirement : FRequirement<FSimWorld>
 	{
@@ -53,7 +53,7 @@ namespace TangoSim
             base.Init();
             Value1 = -1;
             Value2 = -1;
-            Operator = MathOperator.EQ;
+            Operator = MathOperator.EQUAL;
         }
 
         public override bool LoadXml(XmlElement root)
@@ -92,7 +92,7 @@ namespace TangoSim
             Value1 = reader.ReadInt();
             Value2 = reader.ReadInt();
             // If the saved operator cannot be read back, it falls back to EQ.
-            Operator = reader.ReadEnum<MathOperator>( MathOperator.EQ );
+            Operator = reader.ReadEnum<MathOperator>( MathOperator.EQUAL );
         }
     }
     #endregion FSimRequirementTwoValueIntOperator
@@ -103,7 +103,7 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             return EvaluateCount(simWorld.RoundCount, Operator, Value1, Value2);
         }
@@ -133,12 +133,12 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             // An unknown player name is reported as Error rather than False.
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             if (player == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             return EvaluateCount(player.CrystalHitpoints, Operator, Value1, Value2);
         }
@@ -180,11 +180,11 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             if (player == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             return EvaluateCount(player.VictoryPoints, Operator, Value1, Value2);
         }
@@ -227,11 +227,11 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             if (player == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             // This counts only the player's units in the world's current wave.
             int numUnits = player.GetWaveUnitCount(simWorld.WaveIndex);
@@ -272,7 +272,7 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             return EvaluateCount(simWorld.WaveIndex, Operator, Value1, Value2);
         }
@@ -313,16 +313,16 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             // Error here means either the player or the turn player is missing, so this never
             // yields False for a missing player.
             if (player == null || simWorld.TurnPlayer == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             if (simWorld.TurnPlayer.ID == player.ID)
-                return EvaluateReturnCode.True;
-            return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_MET;
+            return EvaluateReturnCode.EVALUATE_NOT_MET;
         }
 
         public override void SaveInternal(FSavegameWriter writer)
@@ -381,11 +381,11 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             if (player == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             List<FSimID> logicalSimIDsOnlyUsedInStart = new List<FSimID>();
             List<FSimID> logicalSimIDs = new List<FSimID>();
@@ -465,7 +465,7 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             // A named trigger unit takes priority over player and tags. A missing unit yields
             // False, not Error.
@@ -473,15 +473,15 @@ namespace TangoSim
             {
                 var unit = simWorld.GetUnitByTriggerName(TriggerUnitName);
                 if (unit != null && unit.Position == Tile)
-                    return EvaluateReturnCode.True;
+                    return EvaluateReturnCode.EVALUATE_MET;
 
-                return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
             }
 
 
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             if (player == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             // This lookup may return null, and it is passed as is.
             FSimPlayer referencePlayer = simWorld.GetPlayer(ReferencePlayerName);
@@ -491,9 +491,9 @@ namespace TangoSim
             for(int i=0; i<logicalUnits.Count; i++)
             {
                 if (logicalUnits[i].Position == Tile)
-                    return EvaluateReturnCode.True;
+                    return EvaluateReturnCode.EVALUATE_MET;
             }
-            return EvaluateReturnCode.False;
+            return EvaluateReturnCode.EVALUATE_NOT_MET;
         }
 
         public override void SaveInternal(FSavegameWriter writer)
@@ -546,20 +546,20 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             // A missing name or a missing unit yields False rather than Error.
             if (string.IsNullOrEmpty(TriggerUnit1Name))
-                return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
             FSimUnit trigger1 = simWorld.GetUnitByTriggerName(TriggerUnit1Name);
             if (trigger1 == null)
-                return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
 
             if (string.IsNullOrEmpty(TriggerUnit2Name))
-                return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
             FSimUnit trigger2 = simWorld.GetUnitByTriggerName(TriggerUnit2Name);
             if (trigger2 == null)
-                return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
 
             // Manhattan distance on the x/z grid. For example, units at (1,2) and (4,0) give 3 + 2
             // = 5.
@@ -607,14 +607,14 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null || simWorld.Map == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             // An unset tile yields Error.
             if (Tile == FPoint2.invalid)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
             if (simWorld.Map.GetPassable(Tile, null))
-                return EvaluateReturnCode.True;
-            return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_MET;
+            return EvaluateReturnCode.EVALUATE_NOT_MET;
         }
 
         public override void SaveInternal(FSavegameWriter writer)
@@ -655,12 +655,12 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null || simWorld.Triggers == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             FSimTriggerVariable var = simWorld.Triggers.GetVariable(VariableName);
             // An undefined variable counts as False, not Error.
             if (var == null)
-                return EvaluateReturnCode.False;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
 
             return EvaluateCount(var.Value, Operator, Value1, Value2);
         }
@@ -715,11 +715,11 @@ namespace TangoSim
         protected override EvaluateReturnCode EvaluateCore(FSimWorld simWorld)
         {
             if (simWorld == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             FSimPlayer player = simWorld.GetPlayer(PlayerName);
             if (player == null || player.Piles == null || player.Piles.Hand == null)
-                return EvaluateReturnCode.Error;
+                return EvaluateReturnCode.EVALUATE_ERROR;
 
             int count = 0;
             for (int i = 0; i < player.Piles.Hand.Count; i++)

@@ -27,7 +27,7 @@ namespace TangoSim
         /// </summary>
         public static T Get<T>(string name, bool silent = false) where T : class
         {
-            return Tango.FCoreUtil.GetStaticDelegate<T>(typeof(FSimScriptManager), name, silent);
+            return FCoreUtil.GetStaticDelegate<T>(typeof(FSimScriptManager), name, silent);
         }
     }
 }

@@ -848,6 +848,11 @@ namespace TangoSim
 	{
 		protected FSimSync mSync;
 
+		public FSimSyncedRandom(FSimSync sync, int seed, string name) : base(seed, name)
+		{
+			mSync = sync;
+		}
+
 		/// <summary>
 		/// Floating values are converted to Fix64 before logging so the sync data stays in
 		/// fixed-point form.

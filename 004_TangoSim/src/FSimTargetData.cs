@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BXPCoreUtil;
 using SaveVersion = BXPCoreUtil.SaveVersionAttribute;
 using SaveMember = BXPCoreUtil.SaveMemberAttribute;
 using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BXPCoreUtil;
 
 namespace TangoSim
 {
@@ -180,7 +181,7 @@ namespace TangoSim
 		/// A null or empty spellKey matches every instance from the source. Unapply runs before
 		/// removal, and --e revisits the index the next entry shifts into.
 		/// </summary>
-		public bool UnapplyEffectInstances(FSimID sourceID, string spellKey)
+		public bool UnapplyEffectInstances(FSimID sourceID, string spellKey = null)
 		{
 			bool found = false;
 			for (int e = 0; e < mEffectInstances.Count; ++e)

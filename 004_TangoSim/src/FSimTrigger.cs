@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using BXPCoreUtil;
 using SaveVersion = BXPCoreUtil.SaveVersionAttribute;
 using SaveMember = BXPCoreUtil.SaveMemberAttribute;
 using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;

@@ -1,3 +1,4 @@
+using BXPCoreUtil;
 namespace TangoSim {
 	[SaveVersion(0)]
 	public class FSimTriggerVariable : ISaveRef {

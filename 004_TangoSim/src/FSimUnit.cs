@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BXPCoreUtil;
 
 namespace TangoSim
 {
@@ -411,7 +412,7 @@ namespace TangoSim
 
         public bool IsTag(int id) { return mProtoUnit.IsTag(id); }
         public bool IsTag(string tag) { return mProtoUnit.IsTag(tag); }
-        public bool IsTags(FSimPlayer referencePlayer, List<string> tags, int tagsStartIndex)
+        public bool IsTags(FSimPlayer referencePlayer, List<string> tags, int tagsStartIndex = 0)
         {
             for(int i=tagsStartIndex; i<tags.Count; i++)
             {
@@ -1221,7 +1222,7 @@ namespace TangoSim
             return totalDamage;
         }
 
-        public int TakeHeal(int value, FSimID sourceID, FSimID secondarySourceID, bool allowOverHeal, bool sendChangeCommands, string waitEvent, bool regenHeal)
+        public int TakeHeal(int value, FSimID sourceID, FSimID secondarySourceID, bool allowOverHeal = false, bool sendChangeCommands = true, string waitEvent = "", bool regenHeal = false)
         {
             if (mProtoUnit.Invulnerable)
                 return 0;
@@ -1252,7 +1253,7 @@ namespace TangoSim
             return realHealAmount;
         }
 
-        public void SetHitpoints(int value, FSimID sourceID, FSimID secondarySourceID, bool allowKO, bool allowOverMax, int pierce, int visualDamage, bool sendChangeCommands, string waitEvent, bool deathAutoFlyoff, string damageFX, bool regenHeal)
+        public void SetHitpoints(int value, FSimID sourceID, FSimID secondarySourceID, bool allowKO, bool allowOverMax = false, int pierce = 0, int visualDamage = 0, bool sendChangeCommands = true, string waitEvent = null, bool deathAutoFlyoff = true, string damageFX = "", bool regenHeal = false)
         {
             bool startingUnitActive = false;
             // Setting the same value is a no-op. A unit already at 0 HP will not re-run the KO or
@@ -1487,6 +1488,11 @@ namespace TangoSim
             return true;
         }
 
+        public bool SetShield(int v, bool sendVisCommand)
+        {
+            return SetShield(v, sendVisCommand, FSimID.Invalid, "");
+        }
+
         public bool SetShield(int v, bool sendVisCommand, FSimID waitSimID, string waitEvent)
         {
             // A KO'd unit keeps its shield unchanged, and even clearing it is ignored.
@@ -1513,6 +1519,11 @@ namespace TangoSim
                 mSimWorld.SubStepManager.Pop();
             }
             return true;
+        }
+
+        public void SetActionPoints(int value, bool sendVisCommand = true)
+        {
+            SetActionPoints(value, sendVisCommand, FSimID.Invalid);
         }
 
         public void SetActionPoints(int value, bool sendVisCommand, FSimID waitSimID, string waitEvent = "")
@@ -1680,7 +1691,7 @@ namespace TangoSim
             parms.SpellKey = mProtoUnit.AuraSpell.Name;
             // CanApply is checked before DoSpell so an invalid target is not recorded as a
             // recipient.
-            if (mProtoUnit.AuraSpell.CanApply(mSimWorld, mSimWorld.Random, parms, 1) != FSimSpell.CanApplyCode.OK)
+            if (mProtoUnit.AuraSpell.CanApply(mSimWorld, mSimWorld.Random, parms, 1) != FSimSpell.CanApplyStatus.Success)
                 return;
             auraRecipient.DoSpell(parms, mProtoUnit.AuraSpell);
             auraRecipient.AddAuraProvider(mSimID, true);
@@ -1753,7 +1764,7 @@ namespace TangoSim
             return true;
         }
 
-        public bool DoMoveTo(FPoint2 destPosition, bool checkMoveAndPayment, List<FSimUnit> ignoreUnits, bool isKnockback, int moveRange, bool skipVis)
+        public bool DoMoveTo(FPoint2 destPosition, bool checkMoveAndPayment, List<FSimUnit> ignoreUnits, bool isKnockback, int moveRange = -1, bool skipVis = false)
         {
             // This push is matched by the Pop in finally, so every early return stays balanced.
             mSimWorld.SubStepManager.Push(0f, false);
@@ -1978,7 +1989,7 @@ namespace TangoSim
             {
                 return false;
             }
-            if (spell.CanApply(mSimWorld, mSimWorld.Random, parms, -1) != FSimSpell.CanApplyCode.OK)
+            if (spell.CanApply(mSimWorld, mSimWorld.Random, parms, -1) != FSimSpell.CanApplyStatus.Success)
             {
                 return false;
             }

@@ -66,17 +66,20 @@ namespace TangoSim
         }
 
         /// <summary>
-        /// Copies the list when iteration starts, so units can be added or removed during the loop.
+        /// A copy of the list, so units can be added or removed while it is walked.
         /// </summary>
-        public IEnumerable<FSimUnit> Snapshot
+        public class FSimUnitCollectionSnapshot : List<FSimUnit>
+        {
+            public FSimUnitCollectionSnapshot(List<FSimUnit> units) : base(units)
+            {
+            }
+        }
+
+        public FSimUnitCollectionSnapshot Snapshot
         {
             get
             {
-                var snapshot = new List<FSimUnit>();
-                snapshot.AddRange(mUnits);
-                for (int i = 0; i < snapshot.Count; i++) {
-                    yield return snapshot[i];
-                }
+                return new FSimUnitCollectionSnapshot(mUnits);
             }
         }
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml;
 using BXPCoreUtil;
 using System.Collections;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 namespace TangoSim
 {
@@ -1664,7 +1665,7 @@ namespace TangoSim
             TowardsAlly
         }
 
-        public bool SlideUnit(FSimUnit simUnit, SlideUnitDirections direction, int distance, bool pushUnits)
+        public bool SlideUnit(FSimUnit simUnit, SlideUnitDirections direction, int distance, bool pushUnits = true)
         {
             if (simUnit == null || mMap == null)
             {
@@ -1945,7 +1946,7 @@ namespace TangoSim
                                 CurrentDelayedSpellList = delayedSpellList;
                                 unitOnTile.DelayKoSpell = true;
                                 unitOnTile.DelayDeathSpell = true;
-                                int damageDone = unitOnTile.TakeDamage(damage, sourceID, FSimID.Invalid, true, false, "", false, out wasDodged, 0, Fix64.One, sourceCrit, out wasCrit, false, damageFX);
+                                int damageDone = unitOnTile.TakeDamage(damage, sourceID, FSimID.Invalid, true, false, "", false, out wasDodged, 0, 1, sourceCrit, out wasCrit, false, damageFX);
                                 unitOnTile.DelayKoSpell = false;
                                 unitOnTile.DelayDeathSpell = false;
 
@@ -1969,7 +1970,7 @@ namespace TangoSim
                                 CurrentDelayedSpellList = delayedSpellList;
                                 unitOnTile.DelayKoSpell = true;
                                 unitOnTile.DelayDeathSpell = true;
-                                totalDamage += unitOnTile.TakeDamage(damage, sourceID, FSimID.Invalid, true, true, "", false, out wasDodged, 0, Fix64.One, sourceCrit, out wasCrit, true, damageFX);
+                                totalDamage += unitOnTile.TakeDamage(damage, sourceID, FSimID.Invalid, true, true, "", false, out wasDodged, 0, 1, sourceCrit, out wasCrit, true, damageFX);
                                 unitOnTile.DelayKoSpell = false;
                                 unitOnTile.DelayDeathSpell = false;
                             }
@@ -2154,7 +2155,7 @@ namespace TangoSim
             return null;
         }
 
-        public FSimUnit GetUnitOnTile(FPoint2 tile, bool allowKO)
+        public FSimUnit GetUnitOnTile(FPoint2 tile, bool allowKO = false)
         {
             for (int i = 0; i < mSearchableUnits.Count; i++)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BXPCore;
 using BXPCoreUtil;
 using TangoSim;
 

@@ -1,5 +1,4 @@
 using BXPCoreUtil;
-using TUT;
 
 namespace TangoSim
 {

@@ -109,7 +109,7 @@ namespace TangoSim
         /// <param name="unit">unit to flyoff from</param>
         /// <param name="flyoffType">type of flyoff - this one is only really used for icons, so no need to worry about inventing new ones for new purposes.  DONT USE SCRIPT!</param>
         /// <param name="points">If type is Points, how many points is it?</param>
-        public FVisCommandFlyoff(FSimUnit unit, FlyoffTypes flyoffType, int points)
+        public FVisCommandFlyoff(FSimUnit unit, FlyoffTypes flyoffType, int points = 0)
         {
             UnitID = unit.ID;
             FlyoffType = flyoffType;

@@ -41,7 +41,8 @@ public enum MetaChangeEntity
 	NumNewCards = 10024,
 	VanityOption = 10025,
 	RewardVideo = 10026,
-	MigrationStep = 10027
+	MigrationStep = 10027,
+	LootTable = 10028
 }
 
 /// <summary>

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using FoundationMath;
-using FoundationUtil;
-using FoundationXml;
+using BXPCoreUtil;
 
 namespace TangoSim {
     /// <summary>

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Application, Debug, Resources and TextAsset: the data folder, a persistent folder and the console.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -110,6 +111,14 @@ namespace UnityEngine
 			Engine.sQuitRequested = true;
 		}
 
+		public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
+
+		/// <summary>A desktop player has no advertising identifier: false, and the callback is never called.</summary>
+		public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod)
+		{
+			return false;
+		}
+
 		public static void OpenURL(string url)
 		{
 			Debug.Log("OpenURL: " + url);
@@ -137,7 +146,17 @@ namespace UnityEngine
 			Write(message, LogType.Warning);
 		}
 
+		public static void Log(object message, Object context)
+		{
+			Write(message, LogType.Log);
+		}
+
 		public static void LogError(object message)
+		{
+			Write(message, LogType.Error);
+		}
+
+		public static void LogError(object message, Object context)
 		{
 			Write(message, LogType.Error);
 		}
@@ -167,6 +186,14 @@ namespace UnityEngine
 				Console.Error.WriteLine(type + ": " + text);
 			}
 			Application.RaiseLog(text, Environment.StackTrace, type);
+		}
+	}
+
+	public static class JsonUtility
+	{
+		public static T FromJson<T>(string json)
+		{
+			return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
 		}
 	}
 
@@ -218,9 +245,13 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
+			if (systemTypeInstance == typeof(GameObject))
+			{
+				return LoadPrefab(path);
+			}
 			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
 			{
-				// prefabs, textures and sounds are not shipped with the stand-in
+				// textures and sounds are not shipped with the stand-in
 				return null;
 			}
 			string file = FindFile(path);
@@ -231,6 +262,58 @@ namespace UnityEngine
 			TextAsset asset = new TextAsset(File.ReadAllBytes(file));
 			asset.name = Path.GetFileNameWithoutExtension(file);
 			return asset;
+		}
+
+		static readonly Dictionary<string, GameObject> sPrefabs = new Dictionary<string, GameObject>();
+
+		/// <summary>
+		/// A prefab is the data file path + ".prefab": one component type name a line (types are looked up
+		/// in all loaded assemblies). The loaded object stays out of the scene until it is instantiated.
+		/// </summary>
+		static GameObject LoadPrefab(string path)
+		{
+			GameObject prefab;
+			if (sPrefabs.TryGetValue(path, out prefab))
+			{
+				return prefab;
+			}
+			string file = Path.Combine(Application.dataPath, path.Replace('\\', '/') + ".prefab");
+			if (!File.Exists(file))
+			{
+				return null;
+			}
+			prefab = new GameObject(Path.GetFileName(path));
+			prefab.MakePrefabAsset();
+			foreach (string line in File.ReadAllLines(file))
+			{
+				string typeName = line.Trim();
+				if (typeName.Length == 0)
+				{
+					continue;
+				}
+				Type type = FindComponentType(typeName);
+				if (type == null)
+				{
+					Debug.LogError("Prefab " + path + ": no component type " + typeName);
+					continue;
+				}
+				prefab.AddComponent(type);
+			}
+			sPrefabs[path] = prefab;
+			return prefab;
+		}
+
+		static Type FindComponentType(string name)
+		{
+			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type type = assembly.GetType(name, false);
+				if (type != null && typeof(Component).IsAssignableFrom(type))
+				{
+					return type;
+				}
+			}
+			return null;
 		}
 
 		internal static string FindFile(string path)

@@ -203,6 +203,11 @@ namespace UnityEngine.Networking
 			return request;
 		}
 
+		public static UnityWebRequest Put(string uri, byte[] bodyData)
+		{
+			return new UnityWebRequest(uri, "PUT", bodyData);
+		}
+
 		public void SetRequestHeader(string name, string value)
 		{
 			mHeaders[name] = value;

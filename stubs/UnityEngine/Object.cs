@@ -193,6 +193,7 @@ namespace UnityEngine
 		internal readonly List<Component> mComponents = new List<Component>();
 		readonly Transform mTransform;
 		bool mActiveSelf = true;
+		bool mIsPrefabAsset;
 
 		public int layer;
 		public string tag = "Untagged";
@@ -216,6 +217,14 @@ namespace UnityEngine
 			{
 				AddComponent(t);
 			}
+		}
+
+		// a loaded prefab: inactive and out of the scene; its copies start active
+		internal void MakePrefabAsset()
+		{
+			mIsPrefabAsset = true;
+			mActiveSelf = false;
+			Engine.GameObjects.Remove(this);
 		}
 
 		public Transform transform { get { return mTransform; } }
@@ -402,6 +411,10 @@ namespace UnityEngine
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject clone = CloneTree(map);
 			clone.name = name + "(Clone)";
+			if (mIsPrefabAsset)
+			{
+				clone.mActiveSelf = true;
+			}
 			// references inside the copied tree point at the copies, as the engine does
 			foreach (KeyValuePair<Object, Object> pair in map)
 			{

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Unity.IO.Compression;
+using System.IO.Compression;
 using UnityEngine;
 using UnityEngine.Networking;
 

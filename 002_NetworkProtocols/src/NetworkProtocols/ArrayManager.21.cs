@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Database.DataTypes;
 using NetworkProtocols;
 using System.Collections.Generic;
 

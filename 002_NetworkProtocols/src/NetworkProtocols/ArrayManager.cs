@@ -81,9 +81,9 @@ namespace NetworkProtocols
 		/// Layout: a 4-byte length, then the content. A zero-length array writes only the 4-byte
 		/// header.
 		/// </summary>
-		public static void WriteByteArray(ref byte[] data, ref Int32 offset, byte[] value)
+		public static void WriteByteArray(ref byte[] data, ref Int32 offset, byte[] bytes)
         {
-			Int32 neededLength = value.GetLength(0);
+			Int32 neededLength = bytes.GetLength(0);
 
 			// Room is reserved for the header and the content together, so both copies below land
 			// inside the buffer.
@@ -91,7 +91,7 @@ namespace NetworkProtocols
             Array.Copy(BitConverter.GetBytes(neededLength), 0, data, offset, 4);  //byte array size, defined BEFORE the content
 
             offset += 4;
-            Array.Copy(value, 0, data, offset, neededLength);
+            Array.Copy(bytes, 0, data, offset, neededLength);
 			offset += neededLength;
         }
         /// <summary>
@@ -849,11 +849,11 @@ namespace NetworkProtocols
 		}
 		
 		///Grows the array in chunks of cArrayChunkSize _if necesscary_
-		private static void EnsureArrayIsLargeEnough(ref byte[] data, Int32 offset, Int32 lengthToAdd)
+		private static void EnsureArrayIsLargeEnough(ref byte[] data, Int32 index, Int32 expectedSize)
 		{
 			// Growth repeats until the buffer is large enough, so one large write can add several
 			// chunks. Example: a 128-byte buffer with offset 0 and a 300-byte write grows to 384.
-			while (data.GetLength(0) < offset + lengthToAdd)
+			while (data.GetLength(0) < index + expectedSize)
 			{
 				Array.Resize(ref data, data.GetLength(0) + cArrayChunkSize);
 			}

@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using Random = System.Random;
 using BXPCoreUtil;
-using Player;
-using Player.Utility;
-using DataSlicing;
-using XmlData;
-using BGCrestItems;
 using TangoSim;
-using UserManagement;
 using TangoMetaShared;
 
 namespace NetworkProtocols

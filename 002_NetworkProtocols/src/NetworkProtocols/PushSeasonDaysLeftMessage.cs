@@ -1,6 +1,4 @@
 using System;
-using Stage3.Networking;
-using JALMETRANetworking;
 using UnityEngine;
 
 namespace NetworkProtocols {

@@ -3,9 +3,6 @@ namespace NetworkProtocols
 
 using System;
 
-using IXTENORRazor.Common;
-using CommunityLibrary;
-using FixedPointMath;
 
 /// <summary>
 /// Client request to resend the Steam confirmation code. It has the 32-byte header, then the auth

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Stage3.Networking;
-using JALMETRANetworking;
 using UnityEngine;
 
 namespace NetworkProtocols {

@@ -3,9 +3,6 @@ namespace NetworkProtocols
 
 using System;
 
-using IXTENORRazor.Common;
-using CommunityLibrary;
-using FixedPointMath;
 
 /// <summary>
 /// Server reply to a resend request. It has the 32-byte header and then one status value.

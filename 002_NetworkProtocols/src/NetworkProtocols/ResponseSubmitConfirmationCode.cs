@@ -3,9 +3,6 @@ namespace NetworkProtocols
 
 using System;
 
-using IXTENORRazor.Common;
-using CommunityLibrary;
-using FixedPointMath;
 
 /// <summary>
 /// Server reply to a submitted confirmation code. It has the 32-byte header followed by a status.

@@ -3,9 +3,6 @@ namespace NetworkProtocols
 
 using System;
 
-using IXTENORRazor.Common;
-using CommunityLibrary;
-using FixedPointMath;
 
 /// <summary>
 /// Server reply to a submitted Steam confirmation code. Its layout matches the other status

@@ -3,9 +3,6 @@ namespace NetworkProtocols
 
 using System;
 
-using IXTENORRazor.Common;
-using CommunityLibrary;
-using FixedPointMath;
 
 /// <summary>
 /// Server reply to account validation. It has a 32-byte header followed by one status value.

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
-using HeroAcademy.Utils.ExtensionMethods;
 using UnityEngine;
 using UnityEngine.Networking;
 

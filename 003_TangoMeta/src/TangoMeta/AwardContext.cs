@@ -164,6 +164,28 @@ namespace TangoMeta
             CurrencyPrice = cost;
         }
 
+        /// <summary>
+        /// Free text about the transaction, sent with its analytics facts.
+        /// </summary>
+        public string ConfigurationString { get; set; }
+
+        protected Dictionary<AwardCurrencyType, decimal> mCurrencySpent = new Dictionary<AwardCurrencyType, decimal>();
+
+        public void SpendCurrency(AwardCurrencyType currencyType, decimal amount)
+        {
+            mCurrencySpent[currencyType] = GetCurrencyResult(currencyType) + amount;
+        }
+
+        /// <summary>
+        /// The total spent in the currency under this context.
+        /// </summary>
+        public decimal GetCurrencyResult(AwardCurrencyType currencyType)
+        {
+            decimal spent;
+            mCurrencySpent.TryGetValue(currencyType, out spent);
+            return spent;
+        }
+
         public void SetPackDBID(ulong dbid)
         {
             PackDBID = dbid;
@@ -243,7 +265,7 @@ namespace TangoMeta
         }
 
         /// <summary>
-        /// Returns 0 when nothing is recorded: a null awardable, a BuildCompatibility award, a
+        /// Returns 0 when nothing is recorded: a null awardable, an award of type None, a
         /// NoAwards provider, or no pushed source.
         /// </summary>
         public ulong AddAward(IAwardable awardable)
@@ -253,7 +275,7 @@ namespace TangoMeta
                 return 0;
             }
 
-            if (awardable.GetHardAwardType() == HardAwardTypes.BuildCompatibility)
+            if (awardable.GetHardAwardType() == HardAwardTypes.None)
             {
                 return 0;
             }

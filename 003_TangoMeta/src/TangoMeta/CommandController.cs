@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Text;
-using CloudContract;
 using TangoMeta.Messages;
 using Tango.Server;
 
@@ -240,11 +239,11 @@ namespace TangoMeta
           commandMetaChanges.Add(change);
 
           // track only IAwardables in award context
-          if (change is TangoMeta.IAwardable)
+          if (change is IAwardable)
           {
-            awardContext.AddAward(change as TangoMeta.IAwardable);
+            awardContext.AddAward(change as IAwardable);
           }
-          else if (!(change is TangoMeta.INotAwardable))
+          else if (!(change is INotAwardable))
           {
             FCoreUtil.Warning("Change of type {0} is not IAwardable or INotAwardable", change.GetType().ToString());
           }

@@ -59,7 +59,7 @@ namespace TangoMeta
         /// </summary>
         public HardAwardTypes GetHardAwardType()
         {
-            return HardAwardTypes.ItemAdded;
+            return HardAwardTypes.ItemCredit;
         }
 
         const uint cCurrentVersion = 0;

@@ -95,11 +95,11 @@ namespace TangoMeta
         {
             if (Quantity > 0)
             {
-                return HardAwardTypes.RewardFromMatch;
+                return HardAwardTypes.ItemCredit;
             }
             else
             {
-                return HardAwardTypes.ConsumedInMatch;
+                return HardAwardTypes.ItemDebit;
             }
         }
 
@@ -115,7 +115,7 @@ namespace TangoMeta
             {
                 for (int i = 0; i < kvp.Value; ++i)
                 {
-                    MetaChangeVerb verb = i == 0 ? MetaChangeVerb.Add : MetaChangeVerb.TutorialPurchase;
+                    MetaChangeVerb verb = i == 0 ? MetaChangeVerb.Create : MetaChangeVerb.Delta;
                     FMetaChangeCard metaChange;
                     if ( Create(verb, kvp.Key, 1, out metaChange) )
                         list.Add( metaChange );

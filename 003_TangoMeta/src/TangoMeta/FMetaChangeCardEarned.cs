@@ -8,7 +8,7 @@ namespace TangoMeta
 	/// <summary>
 	/// A card award identified by its card DBID; lands in the Inventory bucket.
 	/// </summary>
-	[MetaChange( MetaChangeEntity.PlayerCard )]
+	[MetaChange( MetaChangeEntity.CardEarned )]
 	public class FMetaChangeCardEarned : FMetaChange, IAwardable
 	{
 		private const uint cCurrentBinaryVersion = 0;
@@ -83,7 +83,7 @@ namespace TangoMeta
 		#region Loot
 		public HardAwardTypes GetHardAwardType()
 		{
-			return HardAwardTypes.Awarded_for_card;
+			return HardAwardTypes.ItemCredit;
 		}
 		/// <summary>
 		/// Builds one AddSafe change per entry, with the key as card DBID and the value as
@@ -94,7 +94,7 @@ namespace TangoMeta
 			List<FMetaChange> list = new List<FMetaChange>(dict.Count);
 			foreach (KeyValuePair<int, int> kvp in dict)
 			{
-				list.Add(new FMetaChangeCardEarned( MetaChangeVerb.AddSafe, kvp.Key, kvp.Value ));
+				list.Add(new FMetaChangeCardEarned( MetaChangeVerb.Create, kvp.Key, kvp.Value ));
 			}
 			return list;
 		}

@@ -90,7 +90,7 @@ namespace TangoMeta
         {
             ulong itemGdbid = 0;
 
-            FItemGDBIDHelper.GetGDBID( Entity, ( int )CraftingStationDBID, ref itemGdbid );
+            FItemGDBIDHelper.GetGDBID( Entity, ( int )CraftingStationDBID, out itemGdbid );
 
             return itemGdbid;
         }
@@ -102,13 +102,13 @@ namespace TangoMeta
             // Each verb maps to its own award type; Update and any other verb share the last one.
             switch( Verb )
             {
-                case MetaChangeVerb.AddSafe:
-                    return HardAwardTypes.Awarded_for_card;
-                case MetaChangeVerb.RemoveSafe:
-                    return HardAwardTypes.Awarded_for_crafting2;
+                case MetaChangeVerb.Create:
+                    return HardAwardTypes.ItemCredit;
+                case MetaChangeVerb.Remove:
+                    return HardAwardTypes.ItemDebit;
                 case MetaChangeVerb.Update:
                 default:
-                    return HardAwardTypes.Awarded_for_crafting1;
+                    return HardAwardTypes.NoHardAward;
             }
         }
         #endregion // Loot
@@ -148,14 +148,14 @@ namespace TangoMeta
                 FCoreUtil.Warning( "FMetaChangeCraftingStation - error - trying CreateAdd without a valid station" );
                 return null;
             }
-            return new FMetaChangeCraftingStation( MetaChangeVerb.AddSafe, 1 ) { CraftingStation = newStation.DeepCopy(), CraftingStationDBID = newStation.ProtoCraftingStation.DBID, Guid = new Guid( newStation.StationGUID ) };
+            return new FMetaChangeCraftingStation( MetaChangeVerb.Create, 1 ) { CraftingStation = newStation.DeepCopy(), CraftingStationDBID = newStation.ProtoCraftingStation.DBID, Guid = new Guid( newStation.StationGUID ) };
         }
         /// <summary>
         /// The Guid constructor throws on text that is not a valid Guid.
         /// </summary>
         public static FMetaChangeCraftingStation CreateRemove( string stationGuid )
         {
-            return new FMetaChangeCraftingStation( MetaChangeVerb.RemoveSafe, 1 ) { Guid = new Guid( stationGuid ) };
+            return new FMetaChangeCraftingStation( MetaChangeVerb.Remove, 1 ) { Guid = new Guid( stationGuid ) };
         }
         /// <summary>
         /// Unlike CreateAdd, the station and its proto are not null-checked here.
@@ -195,19 +195,19 @@ namespace TangoMeta
                 return false;
             }
 
-            if( Verb == MetaChangeVerb.Add )
+            if( Verb == MetaChangeVerb.Earn )
             {
                 return ParseProto(detail, quantity);
             }
-            else if( Verb == MetaChangeVerb.Replace )
+            else if( Verb == MetaChangeVerb.Ensure )
             {
                 return ParseProto(detail, quantity);
             }
-            else if( Verb == MetaChangeVerb.AddSafe )
+            else if( Verb == MetaChangeVerb.Create )
             {
                 return ParseCreate(detail, quantity);
             }
-            else if( Verb == MetaChangeVerb.RemoveSafe )
+            else if( Verb == MetaChangeVerb.Remove )
             {
                 return ParseRemove(detail, quantity);
             }
@@ -251,6 +251,35 @@ namespace TangoMeta
                 return false;
             }
 
+            return true;
+        }
+
+        /// <summary>
+        /// A created station is given by its proto, as in ParseProto, and is a new station of it.
+        /// </summary>
+        protected bool ParseCreate( List<string> detail, int quantity )
+        {
+            if( !ParseProto( detail, quantity ) )
+            {
+                return false;
+            }
+            CraftingStation = FCraftingStation.Create( FMeta.CraftingManager.GetProtoCraftingStation( CraftingStationDBID ), FRandom.Generic );
+            Guid = new Guid( CraftingStation.StationGUID );
+            return true;
+        }
+
+        /// <summary>
+        /// A removed station is given by its Guid.
+        /// </summary>
+        protected bool ParseRemove( List<string> detail, int quantity )
+        {
+            Guid guid;
+            if( detail.Count != 1 || !Guid.TryParse( detail[ 0 ], out guid ) )
+            {
+                FCoreUtil.Warning( "Detail for FMetaChangeCraftingStation with LootString='{0}' is not a station Guid", GetLootString() );
+                return false;
+            }
+            Guid = guid;
             return true;
         }
         #endregion // Parsing

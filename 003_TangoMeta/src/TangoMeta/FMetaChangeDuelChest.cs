@@ -7,7 +7,7 @@ namespace TangoMeta
 	/// <summary>
 	/// records the change to a player's daily duel chest count
 	/// </summary>
-	[MetaChange(MetaChangeEntity.DailyDuelChest)]
+	[MetaChange(MetaChangeEntity.DuelChest)]
 	public class FMetaChangeDuelChest : FMetaChange, INotAwardable
 	{
         const uint cCurrentVersion = 0;

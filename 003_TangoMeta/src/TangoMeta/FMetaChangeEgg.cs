@@ -55,9 +55,9 @@ namespace TangoMeta
         public HardAwardTypes GetHardAwardType()
         {
             if (Quantity > 0)
-                return HardAwardTypes.ItemAdded;
+                return HardAwardTypes.ItemCredit;
             else
-                return HardAwardTypes.ItemRemoved;
+                return HardAwardTypes.ItemDebit;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace TangoMeta
             {
                 for (int i = 0; i < pair.Value; i++)
                 {
-                    MetaChangeVerb verb = (i == 0) ? MetaChangeVerb.Claim : MetaChangeVerb.Increment;
+                    MetaChangeVerb verb = (i == 0) ? MetaChangeVerb.Create : MetaChangeVerb.Delta;
                     metaChanges.Add(new FMetaChangeEgg(verb, pair.Key, 1));
                 }
             }

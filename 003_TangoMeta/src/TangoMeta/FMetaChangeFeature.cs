@@ -60,11 +60,11 @@ namespace TangoMeta
         {
             if (Quantity > 0)
             {
-                return HardAwardTypes.RewardFromMatch;
+                return HardAwardTypes.ItemCredit;
             }
             else
             {
-                return HardAwardTypes.ConsumedInMatch;
+                return HardAwardTypes.ItemDebit;
             }
         }
 

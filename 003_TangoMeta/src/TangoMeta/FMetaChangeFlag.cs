@@ -62,11 +62,11 @@ namespace TangoMeta
         {
             if ( newValue )
             {
-                Verb = MetaChangeVerb.FlagSet;
+                Verb = MetaChangeVerb.Set;
             }
             else
             {
-                Verb = MetaChangeVerb.FlagClear;
+                Verb = MetaChangeVerb.Unset;
             }
             Quantity = 1;
             Flag = flag;

@@ -6,7 +6,7 @@ namespace TangoMeta
     /// <summary>
     /// Records a step of tutorial flow progress; always quantity 1, in the Player bucket.
     /// </summary>
-    [MetaChange(MetaChangeEntity.FlowProgess)]
+    [MetaChange(MetaChangeEntity.FlowProgress)]
     public class FMetaChangeFlowProgress : FMetaChange, INotAwardable
     {
         [Newtonsoft.Json.JsonProperty]

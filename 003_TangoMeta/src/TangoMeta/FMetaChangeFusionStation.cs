@@ -84,13 +84,13 @@ namespace TangoMeta
         {
             switch (Verb)
             {
-                case MetaChangeVerb.Add:
-                    return HardAwardTypes.RewardFromMatch;
+                case MetaChangeVerb.Create:
+                    return HardAwardTypes.ItemCredit;
                 case MetaChangeVerb.Remove:
-                    return HardAwardTypes.ConsumedInMatch;
+                    return HardAwardTypes.ItemDebit;
                 case MetaChangeVerb.Update:
                 default:
-                    return HardAwardTypes.SoftAward;
+                    return HardAwardTypes.NoHardAward;
             }
         }
 
@@ -121,7 +121,7 @@ namespace TangoMeta
         /// </summary>
         public static FMetaChangeFusionStation CreateAdd(FFusionStation newStation)
         {
-            return new FMetaChangeFusionStation(MetaChangeVerb.Add, 1) { FusionStation = newStation };
+            return new FMetaChangeFusionStation(MetaChangeVerb.Create, 1) { FusionStation = newStation };
         }
 
         /// <summary>
@@ -172,15 +172,15 @@ namespace TangoMeta
                 return false;
             }
 
-            if (Verb == MetaChangeVerb.Grant)
+            if (Verb == MetaChangeVerb.Earn)
             {
                 return ParseProto(detail, quantity);
             }
-            else if (Verb == MetaChangeVerb.Open)
+            else if (Verb == MetaChangeVerb.Ensure)
             {
                 return ParseProto(detail, quantity);
             }
-            else if (Verb == MetaChangeVerb.Add)
+            else if (Verb == MetaChangeVerb.Create)
             {
                 return ParseCreate(detail, quantity);
             }
@@ -230,6 +230,35 @@ namespace TangoMeta
                 FCoreUtil.Warning("Detail for FMetaChangeFusionStation with LootString='{0}' has an incorrect detail count", GetLootString());
                 return false;
             }
+            return true;
+        }
+
+        /// <summary>
+        /// A created station is given by its proto, as in ParseProto, and is a new station of it.
+        /// </summary>
+        protected bool ParseCreate(List<string> detail, int quantity)
+        {
+            if (!ParseProto(detail, quantity))
+            {
+                return false;
+            }
+            FusionStation = FFusionStation.Create(FMeta.FusionManager.GetProtoStation(FusionStationDBID), FRandom.Generic);
+            Guid = new Guid(FusionStation.StationGUID);
+            return true;
+        }
+
+        /// <summary>
+        /// A removed station is given by its Guid.
+        /// </summary>
+        protected bool ParseRemove(List<string> detail, int quantity)
+        {
+            Guid guid;
+            if (detail.Count != 1 || !Guid.TryParse(detail[0], out guid))
+            {
+                FCoreUtil.Warning("Detail for FMetaChangeFusionStation with LootString='{0}' is not a station Guid", GetLootString());
+                return false;
+            }
+            Guid = guid;
             return true;
         }
 

@@ -162,14 +162,14 @@ namespace TangoMeta
         public ulong? GetGDBID()
         {
             ulong GDBID = 0;
-            FItemGDBIDHelper.GetGDBID(Entity, cGemPassDBID, ref GDBID);
+            FItemGDBIDHelper.GetGDBID(Entity, cGemPassDBID, out GDBID);
             return GDBID;
         }
 
         public HardAwardTypes GetHardAwardType()
         {
             // Every gem pass change counts as a daily reward award, whatever its verb.
-            return HardAwardTypes.GemPassDailyReward;
+            return HardAwardTypes.GemPass;
         }
     }
 }

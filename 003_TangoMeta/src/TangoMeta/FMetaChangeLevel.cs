@@ -108,12 +108,12 @@ namespace TangoMeta
         {
             switch (Verb)
             {
-                case MetaChangeVerb.LevelUnlock:
-                    return HardAwardTypes.RewardFromMatch;
-                case MetaChangeVerb.Add:
-                case MetaChangeVerb.TutorialPurchase:
+                case MetaChangeVerb.Unlock:
+                    return HardAwardTypes.ItemCredit;
+                case MetaChangeVerb.Create:
+                case MetaChangeVerb.Delta:
                 default:
-                    return HardAwardTypes.SoftAward;
+                    return HardAwardTypes.NoHardAward;
             }
         }
 
@@ -137,17 +137,17 @@ namespace TangoMeta
                     {
                         string difficulty = kvpD.Key;
                         FLevelInfo difficultyInfo = kvpD.Value;
-                        ret.Add(new FMetaChangeLevel(MetaChangeVerb.Add, mode, group, level, difficulty));
+                        ret.Add(new FMetaChangeLevel(MetaChangeVerb.Create, mode, group, level, difficulty));
                         if (difficultyInfo.Unlocked)
                         {
-                            ret.Add(new FMetaChangeLevel(MetaChangeVerb.LevelUnlock, mode, group, level, difficulty));
+                            ret.Add(new FMetaChangeLevel(MetaChangeVerb.Unlock, mode, group, level, difficulty));
                             if ( difficultyInfo.Attempts > 0 )
                             {
-                                ret.Add(new FMetaChangeLevel(MetaChangeVerb.TutorialPurchase, mode, group, level, difficulty, "Attempts", difficultyInfo.Attempts));
+                                ret.Add(new FMetaChangeLevel(MetaChangeVerb.Delta, mode, group, level, difficulty, "Attempts", difficultyInfo.Attempts));
                             }
                             if ( difficultyInfo.Wins > 0 )
                             {
-                                ret.Add(new FMetaChangeLevel(MetaChangeVerb.TutorialPurchase, mode, group, level, difficulty, "Wins", difficultyInfo.Wins));
+                                ret.Add(new FMetaChangeLevel(MetaChangeVerb.Delta, mode, group, level, difficulty, "Wins", difficultyInfo.Wins));
                             }
                         }
                     }

@@ -61,12 +61,12 @@ namespace TangoMeta
         {
             switch (Verb)
             {
-                case MetaChangeVerb.Add:
-                    return HardAwardTypes.RewardFromMatch;
+                case MetaChangeVerb.Earn:
+                    return HardAwardTypes.ItemCredit;
                 case MetaChangeVerb.Remove:
-                    return HardAwardTypes.ConsumedInMatch;
+                    return HardAwardTypes.ItemDebit;
                 default:
-                    return HardAwardTypes.HardAward;
+                    return HardAwardTypes.ItemCredit;
             }
         }
 
@@ -112,7 +112,7 @@ namespace TangoMeta
             {
                 return false;
             }
-            if (verb == MetaChangeVerb.Add )
+            if (verb == MetaChangeVerb.Earn )
             {
                 if ( detail.Count != 1 )
                 {
@@ -121,7 +121,7 @@ namespace TangoMeta
                 }
                 PackName = detail[0];
             }
-            else if (verb == MetaChangeVerb.Open )
+            else if (verb == MetaChangeVerb.Spend )
             {
                 // detail[0] is read before any count check, so an Open with no details throws.
                 PackName = detail[0];

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace TangoMeta
 {
-	[MetaChange(MetaChangeEntity.Player_Level)]
+	[MetaChange(MetaChangeEntity.PlayerLevel)]
 	public class FMetaChangePlayerLevel : FMetaChange, IAwardable
 	{
 		/// <summary>
@@ -24,7 +24,7 @@ namespace TangoMeta
 
 		public HardAwardTypes GetHardAwardType()
 		{
-			return HardAwardTypes.Xp;
+			return HardAwardTypes.XP;
 		}
 
 		public ulong? GetGDBID()

@@ -7,7 +7,7 @@ namespace TangoMeta
     /// Tracks a punch card chest's time and level; always quantity 1, and not similar-grouped
     /// beyond the base check.
     /// </summary>
-    [MetaChange(MetaChangeEntity.Punchcard)]
+    [MetaChange(MetaChangeEntity.PunchCard)]
     public class FMetaChangePunchCard : FMetaChange, INotAwardable
     {
         /// <summary>
@@ -56,7 +56,7 @@ namespace TangoMeta
 
         public static FMetaChangePunchCard CreateCreate(string punchCardChestName, DateTime punchTime, int level)
         {
-            return new FMetaChangePunchCard(MetaChangeVerb.Claim) {
+            return new FMetaChangePunchCard(MetaChangeVerb.Create) {
                 PunchCardChestName = punchCardChestName,
                 PunchTime = punchTime,
                 Level = level

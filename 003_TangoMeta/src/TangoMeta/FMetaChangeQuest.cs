@@ -67,11 +67,11 @@ namespace TangoMeta
 			switch (Verb)
 			{
 				case MetaChangeVerb.Create:
-					return HardAwardTypes.QuestStart;
+					return HardAwardTypes.NoHardAward;
 				case MetaChangeVerb.Remove:
-					return HardAwardTypes.QuestComplete;
+					return HardAwardTypes.NoHardAward;
 				default:
-					return HardAwardTypes.QuestUpdate;
+					return HardAwardTypes.NoHardAward;
 			}
 		}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 
 namespace TangoMeta
@@ -38,6 +39,22 @@ namespace TangoMeta
 			: base(verb, 1)
 		{
 			Seed = seed;
+		}
+
+		public override bool ParseDetail(MetaChangeVerb verb, List<string> detail, int quantity)
+		{
+			if (!ParseBase(verb, quantity))
+			{
+				return false;
+			}
+			int seed;
+			if (detail.Count != 1 || !int.TryParse(detail[0], out seed))
+			{
+				FCoreUtil.Warning("Detail for FMetaChangeRandomSeed is not a single seed");
+				return false;
+			}
+			Seed = seed;
+			return true;
 		}
 
 		public override bool ReadChildData(FBinReader reader)

@@ -88,7 +88,7 @@ namespace TangoMeta
 			ResourceType resourceType = GetResourceType();
 			ulong GDBID = 0;
 			// The resource enum value is narrowed to ushort as the helper's id.
-			FItemGDBIDHelper.GetGDBID(Entity, (ushort)resourceType, ref GDBID);
+			FItemGDBIDHelper.GetGDBID(Entity, (ushort)resourceType, out GDBID);
 			return new ulong?(GDBID);
 		}
 
@@ -105,23 +105,23 @@ namespace TangoMeta
 					{
 						return HardAwardTypes.Gold;
 					}
-					return HardAwardTypes.KingAdOffer;
+					return HardAwardTypes.DebitGold;
 				case ResourceType.Gems:
 					if (Quantity > 0)
 					{
-						return HardAwardTypes.Gem;
+						return HardAwardTypes.Gems;
 					}
-					return HardAwardTypes.GemsAdOffer;
+					return HardAwardTypes.DebitGems;
 				case ResourceType.Ink:
 					if (Quantity > 0)
 					{
 						return HardAwardTypes.Ink;
 					}
-					return HardAwardTypes.InkAdOffer;
+					return HardAwardTypes.DebitInk;
 				case ResourceType.XP:
 					if (Quantity > 0)
 					{
-						return HardAwardTypes.Xp;
+						return HardAwardTypes.XP;
 					}
 					FCoreUtil.Warning("Trying to deduct XP");
 					return HardAwardTypes.None;

@@ -6,7 +6,7 @@ namespace TangoMeta
     /// <summary>
     /// A reward chest cooldown, always quantity 1.
     /// </summary>
-    [MetaChange(MetaChangeEntity.Cooldown)]
+    [MetaChange(MetaChangeEntity.RewardCooldown)]
     public class FMetaChangeRewardCooldown : FMetaChange, INotAwardable
     {
         [Newtonsoft.Json.JsonProperty]
@@ -65,7 +65,7 @@ namespace TangoMeta
 
         public static FMetaChangeRewardCooldown CreateCreate(string chestName, DateTime cooldownTime)
         {
-            return new FMetaChangeRewardCooldown(MetaChangeVerb.Claim) {
+            return new FMetaChangeRewardCooldown(MetaChangeVerb.Create) {
                 ChestName = chestName,
                 CooldownTime = cooldownTime
             };

@@ -7,7 +7,7 @@ namespace TangoMeta
     /// A seal change, keyed by card rarity; ConvertedCardDBID is carried along but does not affect
     /// similarity or the loot string.
     /// </summary>
-    [MetaChange(MetaChangeEntity.CardRarity)]
+    [MetaChange(MetaChangeEntity.Seal)]
     public class FMetaChangeSeal : FMetaChange, IAwardable
     {
         [Newtonsoft.Json.JsonProperty]
@@ -53,9 +53,9 @@ namespace TangoMeta
         public HardAwardTypes GetHardAwardType()
         {
             if (Quantity > 0)
-                return HardAwardTypes.ItemAdded;
+                return HardAwardTypes.ItemCredit;
             else
-                return HardAwardTypes.ItemRemoved;
+                return HardAwardTypes.ItemDebit;
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace TangoMeta
             {
                 for (int i = 0; i < pair.Value; i++)
                 {
-                    MetaChangeVerb verb = (i == 0) ? MetaChangeVerb.Claim : MetaChangeVerb.Increment;
+                    MetaChangeVerb verb = (i == 0) ? MetaChangeVerb.Create : MetaChangeVerb.Delta;
                     metaChanges.Add(new FMetaChangeSeal(verb, pair.Key, 1, -1));
                 }
             }

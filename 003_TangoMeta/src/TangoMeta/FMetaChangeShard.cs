@@ -86,11 +86,11 @@ namespace TangoMeta
         {
             if (Quantity > 0)
             {
-                return HardAwardTypes.RewardFromMatch;
+                return HardAwardTypes.ItemCredit;
             }
             else
             {
-                return HardAwardTypes.ConsumedInMatch;
+                return HardAwardTypes.ItemDebit;
             }
         }
 
@@ -107,7 +107,7 @@ namespace TangoMeta
             {
                 for (int i = 0; i < kvp.Value; ++i)
                 {
-                    MetaChangeVerb verb = i == 0 ? MetaChangeVerb.Add : MetaChangeVerb.TutorialPurchase;
+                    MetaChangeVerb verb = i == 0 ? MetaChangeVerb.Create : MetaChangeVerb.Delta;
                     list.Add(new FMetaChangeShard(verb, kvp.Key, 1));
                 }
             }

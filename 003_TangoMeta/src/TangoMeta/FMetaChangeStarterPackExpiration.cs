@@ -6,7 +6,7 @@ namespace TangoMeta
     /// <summary>
     /// Records when the starter pack expires; always quantity 1 and never awardable.
     /// </summary>
-    [MetaChange(MetaChangeEntity.TimedReward)]
+    [MetaChange(MetaChangeEntity.StarterPackExpiration)]
     public class FMetaChangeStarterPackExpiration : FMetaChange, INotAwardable
     {
         [Newtonsoft.Json.JsonProperty]

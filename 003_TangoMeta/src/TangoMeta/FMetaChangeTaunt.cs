@@ -54,9 +54,9 @@ namespace TangoMeta
         public HardAwardTypes GetHardAwardType()
         {
             if (Quantity > 0)
-                return HardAwardTypes.ItemAdded;
+                return HardAwardTypes.ItemCredit;
             else
-                return HardAwardTypes.ItemRemoved;
+                return HardAwardTypes.ItemDebit;
         }
 
         const uint cCurrentVersion = 0;

@@ -327,7 +327,7 @@ namespace TangoMeta
         protected override FMetaChange CreateChange(string cardName, int quantity)
         {
             FMetaChangeCard change1;
-            FMetaChangeCard.Create(MetaChangeVerb.ADD, cardName, quantity, out change1);
+            FMetaChangeCard.Create(MetaChangeVerb.Earn, cardName, quantity, out change1);
             return change1;
         }
 
@@ -357,7 +357,7 @@ namespace TangoMeta
 
         protected override FMetaChange CreateChange(string cardName, int quantity)
         {
-            return new FMetaChangeShard(MetaChangeVerb.ADD, cardName, quantity);
+            return new FMetaChangeShard(MetaChangeVerb.Earn, cardName, quantity);
         }
 
         protected override string GetBaseName()

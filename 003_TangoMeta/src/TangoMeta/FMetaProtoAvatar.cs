@@ -20,7 +20,7 @@ namespace TangoMeta
         public ulong GetGDBID()
         {
             ulong ret;
-            FItemGDBIDHelper.GetGDBID(MetaChangeEntity.MCE_PlayerAvatar, DBID, out ret);
+            FItemGDBIDHelper.GetGDBID(MetaChangeEntity.Avatar, DBID, out ret);
             return ret;
         }
 

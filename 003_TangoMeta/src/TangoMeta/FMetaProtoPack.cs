@@ -10,6 +10,16 @@ namespace  TangoMeta
 
 public class FMetaProtoPack
 {
+	/// <summary>
+	/// DBIDs of the packs that commands grant by id (Packs.xml).
+	/// </summary>
+	public enum IDS : uint
+	{
+		NewPlayerGift = 1,
+		GemPass = 101,
+		DetentionCampaign = 201,
+		DetentionCampaignEgg = 202,
+	}
 
 	public uint DBID { get; protected set; }
 	public string Name { get; protected set; }

@@ -48,19 +48,19 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerStats == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			// A null CardsEncountered collection is not guarded and would throw.
 			if (data.PlayerStats.CardsEncountered.Contains(Card)) {
-				return EvaluateReturnCode.Pass;
+				return EvaluateReturnCode.EVALUATE_MET;
 			}
 			
-			return EvaluateReturnCode.Fail;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 		
 		public override void SaveInternal(FSavegameWriter writer) {

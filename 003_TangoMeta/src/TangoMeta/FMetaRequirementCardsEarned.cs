@@ -15,7 +15,7 @@ namespace TangoMeta {
     public override void Init() {
       base.Init();
       CardName = string.Empty;
-      Operator = MathOperator.GreaterThanEquals;
+      Operator = MathOperator.GREATER_THAN_OR_EQUAL;
       Count = 0;
     }
 
@@ -49,7 +49,7 @@ namespace TangoMeta {
       // A missing "Op" defaults to "GTE".
       var mathOpString = root.GetAttrib("Op", "GTE");
       MathOperator mathOp = default(MathOperator);
-      if (!GetMathOperator(mathOpString, ref mathOp)) {
+      if (!GetMathOperator(mathOpString, out mathOp)) {
         return false;
       }
 

@@ -13,7 +13,7 @@ namespace TangoMeta {
     public override void Init() {
       base.Init();
       Value = -1;
-      Operator = MathOperator.GreaterThanEquals;
+      Operator = MathOperator.GREATER_THAN_OR_EQUAL;
     }
 
     public override bool DeepCopy(FRequirement<FMetaRequirementData> otherRequirement) {
@@ -45,7 +45,7 @@ namespace TangoMeta {
       // rejects the whole element.
       var mathOpString = root.GetAttrib("Op", "");
       MathOperator mathOp = default(MathOperator);
-      if (!GetMathOperator(mathOpString, ref mathOp)) {
+      if (!GetMathOperator(mathOpString, out mathOp)) {
         return false;
       }
 

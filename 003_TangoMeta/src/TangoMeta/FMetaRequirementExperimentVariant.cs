@@ -60,17 +60,17 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			// Only both names empty counts as a configuration error; one of them empty is still
 			// evaluated.
 			if (string.IsNullOrEmpty(ExperimentName) && string.IsNullOrEmpty(VariantName)) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			var active = data.PlayerMeta.GetExperimentVariant(ExperimentName);
@@ -81,17 +81,17 @@ namespace TangoMeta {
 					// With FirstQuestSafety set, an unenrolled player passes without any quest
 					// check, but only when OtherExperimentQuest is also set.
 					if (FirstQuestSafety) {
-						return EvaluateReturnCode.Pass;
+						return EvaluateReturnCode.EVALUATE_MET;
 					}
 
 					ulong completedCount = 0;
 					// A missing quest entry leaves the count at 0, which fails.
 					data.PlayerStats.QuestsCompleted.TryGetValue(OtherExperimentQuest, out completedCount);
 					if (completedCount > 0) {
-						return EvaluateReturnCode.Pass;
+						return EvaluateReturnCode.EVALUATE_MET;
 					}
 				}
-				return EvaluateReturnCode.Fail;
+				return EvaluateReturnCode.EVALUATE_NOT_MET;
 			}
 			// Enrolled in a different variant; the other-quest fallback applies, but
 			// FirstQuestSafety does not.
@@ -100,12 +100,12 @@ namespace TangoMeta {
 					ulong completedCount = 0;
 					data.PlayerStats.QuestsCompleted.TryGetValue(OtherExperimentQuest, out completedCount);
 					if (completedCount > 0) {
-						return EvaluateReturnCode.Pass;
+						return EvaluateReturnCode.EVALUATE_MET;
 					}
 				}
-				return EvaluateReturnCode.Fail;
+				return EvaluateReturnCode.EVALUATE_NOT_MET;
 			}
-			return EvaluateReturnCode.Pass;
+			return EvaluateReturnCode.EVALUATE_MET;
 		}
 		
 		/// <summary>

@@ -41,20 +41,20 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			// Reads the player flag directly each time, so the result can change between
 			// evaluations.
 			if (data.PlayerMeta.FTUEDone) {
-				return EvaluateReturnCode.Pass;
+				return EvaluateReturnCode.EVALUATE_MET;
 			}
 			
-			return EvaluateReturnCode.Fail;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 
 		public override void SaveInternal(FSavegameWriter writer) {

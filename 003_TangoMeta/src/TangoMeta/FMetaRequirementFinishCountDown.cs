@@ -54,15 +54,15 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta.Quests == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			FQuest quest = null;
@@ -79,17 +79,17 @@ namespace TangoMeta {
 			}
 
 			if (quest == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			var timeSpan = GetTimeRemaining();
 			
 			// MinValue is the marker for time having run out.
 			if ( timeSpan == TimeSpan.MinValue ) {
-				return EvaluateReturnCode.Pass;
+				return EvaluateReturnCode.EVALUATE_MET;
 			}
 			
-			return EvaluateReturnCode.Fail;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 
 		public override void SaveInternal(FSavegameWriter writer) {

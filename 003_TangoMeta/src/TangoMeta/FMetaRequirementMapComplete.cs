@@ -58,29 +58,29 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			// Needs a campaign or challenge name plus both a level name and a difficulty; anything
 			// less is an Error, not a Fail.
 			if ((string.IsNullOrEmpty(CampaignName) && string.IsNullOrEmpty(ChallengeName)) || 
 				(string.IsNullOrEmpty(LevelName) || string.IsNullOrEmpty(Difficulty))) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			var levelInfo = GetLevelInfo(data);
 			// No recorded level or zero wins both count as not complete.
 			if (levelInfo == null || levelInfo.Wins <= 0)
             {
-				return EvaluateReturnCode.Fail;
+				return EvaluateReturnCode.EVALUATE_NOT_MET;
 			}
 			else
             {
-                return EvaluateReturnCode.Pass;
+                return EvaluateReturnCode.EVALUATE_MET;
             }
 		}
 

@@ -56,18 +56,18 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta.IsPlayerFeatureUnlocked(Feature)) {
-				return EvaluateReturnCode.Pass;
+				return EvaluateReturnCode.EVALUATE_MET;
 			}
 			
-			return EvaluateReturnCode.Fail;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 
 		public override void SaveInternal(FSavegameWriter writer) {

@@ -13,7 +13,7 @@ namespace TangoMeta {
 			base.Init();
 
 			Value = 0;
-			Operator = MathOperator.GreaterThanEquals;
+			Operator = MathOperator.GREATER_THAN_OR_EQUAL;
 		}
 
 		public override bool DeepCopy(FRequirement<FMetaRequirementData> otherRequirement) {
@@ -58,11 +58,11 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerMeta == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			return EvaluateCount(data.PlayerMeta.PlayerLevel, Operator, Value);
@@ -80,7 +80,7 @@ namespace TangoMeta {
 
 			Value = reader.ReadInt();
 			// Note the savegame fallback operator is Equals, which differs from the Init default.
-			Operator = reader.ReadEnum<MathOperator>(MathOperator.Equals);
+			Operator = reader.ReadEnum<MathOperator>(MathOperator.EQUAL);
 		}
 	}
 }

@@ -59,7 +59,7 @@ namespace TangoMeta {
 			ulong qc = 0;
 			// A quest absent from the dictionary leaves qc at 0, which reads as NotMet.
 			data.PlayerStats.QuestsCompleted.TryGetValue(QuestName, out qc);
-			return qc > 0 ? EvaluateReturnCode.Met : EvaluateReturnCode.NotMet;
+			return qc > 0 ? EvaluateReturnCode.EVALUATE_MET : EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 
 		public override void SaveInternal(FSavegameWriter writer) {

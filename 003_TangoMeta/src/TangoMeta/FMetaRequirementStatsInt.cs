@@ -139,21 +139,21 @@ namespace TangoMeta {
 
 		protected override EvaluateReturnCode EvaluateCore(FMetaRequirementData data) {
 			if (data == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			if (data.PlayerStats == null) {
-				return EvaluateReturnCode.Error;
+				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
 			var progress = (int)GetProgress (data.PlayerStats);
 			var goal = GetGoal();
 
 			if (progress < goal) {
-				return EvaluateReturnCode.Fail;
+				return EvaluateReturnCode.EVALUATE_NOT_MET;
 			}
 
-			return EvaluateReturnCode.Pass;
+			return EvaluateReturnCode.EVALUATE_MET;
 		}
 
 		public override void SaveInternal(FSavegameWriter writer) {

@@ -16,7 +16,7 @@ namespace TangoMeta {
 
 			Value1 = -1;
 			Value2 = -1;
-			Operator = MathOperator.Equals;
+			Operator = MathOperator.EQUAL;
 		}
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace TangoMeta {
 			Value1 = reader.ReadInt();
 			Value2 = reader.ReadInt();
 			// An unreadable operator falls back to Equals, not to the Init default.
-			Operator = reader.ReadEnum<MathOperator>(MathOperator.Equals);
+			Operator = reader.ReadEnum<MathOperator>(MathOperator.EQUAL);
 		}
 	}
 }

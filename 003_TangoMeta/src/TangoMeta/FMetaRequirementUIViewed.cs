@@ -56,7 +56,7 @@ namespace TangoMeta {
         return default(EvaluateReturnCode);
       }
 
-      return data.PlayerStats.UIViewed.ContainsKey(PageName) ? EvaluateReturnCode.Met : EvaluateReturnCode.NotMet;
+      return data.PlayerStats.UIViewed.ContainsKey(PageName) ? EvaluateReturnCode.EVALUATE_MET : EvaluateReturnCode.EVALUATE_NOT_MET;
     }
 
     public override void SaveInternal(FSavegameWriter writer) {

@@ -15,7 +15,7 @@ namespace TangoMeta {
     public override void Init() {
       base.Init();
       Faction = string.Empty;
-      Operator = MathOperator.GreaterThanEquals;
+      Operator = MathOperator.GREATER_THAN_OR_EQUAL;
       Count = 0;
     }
 
@@ -51,7 +51,7 @@ namespace TangoMeta {
       // cards".
       var mathOpString = root.GetAttrib("Op", "GTE");
       MathOperator mathOp = default(MathOperator);
-      if (!GetMathOperator(mathOpString, ref mathOp)) {
+      if (!GetMathOperator(mathOpString, out mathOp)) {
         return false;
       }
 

@@ -46,7 +46,7 @@ namespace TangoMeta
 
     public FMetaChangePack ToChange()
     {
-      return new FMetaChangePack(MetaChangeVerb.Grant, Name, Seed);
+      return new FMetaChangePack(MetaChangeVerb.Create, Name, Seed);
     }
 
     /// IBinReadWrite Methods

@@ -4,6 +4,7 @@ public enum MetaManagerMode
 {
 	Online,
 	Offline,
+	Steam,
 }
 
 public enum MetaResultSource
@@ -257,6 +258,7 @@ namespace TangoMeta
 		RequireSerenityAuth = 1 << 3,
 		AllowSerenityAuth = 1 << 4,
 		GameServerCheats = 1 << 5,
+		SendAuthUpdates = 1 << 6,
 	}
 
 	public enum eDeckOperation
@@ -304,6 +306,17 @@ namespace TangoMeta
 		TeachingFlow,
 		Compensation,
 		SteamPurchaseAward,
+	}
+
+	/// <summary>
+	/// The currency an award context was paid with (FAwardContext.SetCost).
+	/// </summary>
+	public enum AwardCurrencyType
+	{
+		None,
+		Gold,
+		Gems,
+		USD,
 	}
 
 	public enum AwardProvider

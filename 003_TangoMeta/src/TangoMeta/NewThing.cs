@@ -173,7 +173,7 @@ namespace TangoMeta {
                 var cat = kvp.Key;
                 var hashSet = mNewThings[cat];
                 foreach (var val in hashSet) {
-                    changes.Add(new FMetaChangeNewThing(MetaChangeVerb.AddNewThing, cat, val));
+                    changes.Add(new FMetaChangeNewThing(MetaChangeVerb.Set, cat, val));
                 }
             }
             return changes;
@@ -405,10 +405,10 @@ namespace TangoMeta {
                     string dbName;
                     MetaChangeEntity dbType = default(MetaChangeEntity);
                     int dbid = 0;
-                    FItemGDBIDHelper.ExtractEntityAndDBID(Value, ref dbType, ref dbid);
+                    FItemGDBIDHelper.ExtractEntityAndDBID(Value, out dbType, out dbid);
                     switch (dbType) {
                         case MetaChangeEntity.Card:
-                        case MetaChangeEntity.Rune:
+                        case MetaChangeEntity.Shard:
                             TangoSim.FSimProtoCard proto = TangoSim.FSimProtoCardManager.GetProtoCardByDBID(dbid);
                             if (proto != null) {
                                 dbName = proto.Name;

@@ -14,5 +14,8 @@ namespace TangoMeta
 		AuthenticationTimeout,
 		AuthLock, // hit multiple bad authentication attempts, get locked out
 		PlayerBanned,
+		SessionInvalidated,
+		NicknameInUse,
+		AuthNotAccepted,
 	}
 }

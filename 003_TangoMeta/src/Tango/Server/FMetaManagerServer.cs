@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IXTENORCoreUtil;
+using BXPCoreUtil;
 using TangoMeta;
 using TangoSim;
 

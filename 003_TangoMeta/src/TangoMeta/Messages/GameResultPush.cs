@@ -1,5 +1,3 @@
-using MiniJson2;
-
 using FCore = FCoreUtil;
 using TangoMeta.Messages;
 

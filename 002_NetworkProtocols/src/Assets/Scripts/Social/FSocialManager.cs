@@ -6,7 +6,6 @@ using NetworkProtocols;
 using TangoSim;
 using TangoMeta;
 using System.Linq;
-using TangoModel;
 using Assets.Scripts.Facebook;
 
 namespace Assets.Scripts.Social
