@@ -34,7 +34,7 @@ public class FCraftingMaterialNode : FNode
         mLabel = new FLabel(Name + ".CraftingMaterialNodeLabel", "DefaultStyleLight", "0", 36);
         mLabel.Color = FColorNames.Get("UIBody");
 
-        mLabel.Justify(FNode.Sides.Center, FNode.Sides.Middle);
+        mLabel.Justify(FNode.Sides.CenterX, FNode.Sides.CenterY);
         mLabel.SetParent(mBackground);
 
 		string spriteName = FMaterialCostHelper.GetMaterialIcon(mType);
@@ -49,8 +49,8 @@ public class FCraftingMaterialNode : FNode
 
     public void Layout()
     {
-        mBackground.DockInside(this, InnerDock.Middle, cBackgroundSize, -8 * 2, 0);
-        mLabel.DockInside(mBackground, InnerDock.Middle, cLabelSize, 0, 0);
+        mBackground.DockInside(this, InnerDock.Center, cBackgroundSize, -8 * 2, 0);
+        mLabel.DockInside(mBackground, InnerDock.Center, cLabelSize, 0, 0);
 
         mIcon.DockOutside(mBackground, OuterDock.Middle, cIconSize.x, cIconSize.y, 36);
 

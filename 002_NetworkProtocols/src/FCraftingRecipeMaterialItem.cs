@@ -52,11 +52,11 @@ public class FCraftingRecipeMaterialItem : FNode
 		}
 
 		// A material type outside the cases above leaves the icon size at zero.
-		mIcon.DockInside(this, FNode.InnerDock.Left, iconSize, 0, 0);
+		mIcon.DockInside(this, InnerDock.Left, iconSize, 0, 0);
 
 		mProgressLabel.JustificationX = FNode.Sides.Right;
 		mProgressLabel.SetParent(this);
-		mProgressLabel.DockOutside(mIcon, FNode.OuterDock.Right, new Vector2(size.x - iconSize.x, 64), 0, 0);
+		mProgressLabel.DockOutside(mIcon, OuterDock.Right, new Vector2(size.x - iconSize.x, 64), 0, 0);
 
 		UpdateMaterialStatus();
 	}

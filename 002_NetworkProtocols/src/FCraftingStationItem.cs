@@ -50,7 +50,7 @@ public class FCraftingStationItem : FNode
 
 		mUsesLabel = new FLabel(this.Name + ".CraftingStation.UsesLabel", "DefaultStyleLight", string.Empty, 32, true, true, false);
 		mUsesLabel.SetParent(this);
-		mUsesLabel.Justify(FNode.Sides.Center, FNode.Sides.Bottom);
+		mUsesLabel.Justify(FNode.Sides.CenterX, FNode.Sides.Bottom);
 
 		mCraftButton = FUI.Buttons.AllocateStandardButton("CraftingStationItem.CraftButton", HandleCraftButton);
 		mCraftButton.SetParent(this);
@@ -93,8 +93,8 @@ public class FCraftingStationItem : FNode
 		// The station sprite is square, sized from the height left after the 96-unit label and 16
 		// units of padding. For example, a height of 400 gives a 288 by 288 sprite.
 		float stationSize = mSize.y - labelHeight - 16;
-		mStation.DockInside (this, FNode.InnerDock.Top, stationSize, stationSize, 0, -8);
-		mUsesLabel.DockInside (mStation, FNode.InnerDock.Bottom, stationSize, labelHeight, 0, 16);
+		mStation.DockInside (this, InnerDock.Top, stationSize, stationSize, 0, -8);
+		mUsesLabel.DockInside (mStation, InnerDock.Bottom, stationSize, labelHeight, 0, 16);
 
 		mIcon.Unparent();
 		mCraftButton.SetParent (this);
@@ -102,7 +102,7 @@ public class FCraftingStationItem : FNode
 		// line of Layout puts back the real Enabled state.
 		mCraftButton.Enable(true, false);
 		mCraftButton.TurnOffHighlight ();
-		mCraftButton.DockInside (this, FNode.InnerDock.Bottom, stationSize, 100, 0, 0);
+		mCraftButton.DockInside (this, InnerDock.Bottom, stationSize, 100, 0, 0);
 		mCollider.Enabled = true;
 
 		if (mCraftingStation == null || mCraftingStation.ProtoCraftingStation == null)

@@ -184,10 +184,10 @@ public class FDeckBuilderCurrentDeck : FNode
         mListEntrySize = new Vector2( entryWidth, entryHeight );
         mListSize = new Vector2( listWidth, listHeight );
 
-        mBackgroundCollider.DockInside( this, InnerDock.CenterMiddle, mSize, 0.0f, 0.0f );
-        mBackground.DockInside( this, InnerDock.CenterMiddle, mSize.x + 20.0f, mSize.y, 0.0f, 0.0f );
+        mBackgroundCollider.DockInside( this, InnerDock.Center, mSize, 0.0f, 0.0f );
+        mBackground.DockInside( this, InnerDock.Center, mSize.x + 20.0f, mSize.y, 0.0f, 0.0f );
 
-        mDeckEntry.DockInside( this, InnerDock.CenterTop, mDeckEntry.ItemSize, 0.0f, -24.0f );
+        mDeckEntry.DockInside( this, InnerDock.Top, mDeckEntry.ItemSize, 0.0f, -24.0f );
         mDeckEntry.Layout();
 
         // A separator spans the full list width, so it takes a whole row of the grid. This is
@@ -200,7 +200,7 @@ public class FDeckBuilderCurrentDeck : FNode
             }
         }
 
-        mHighlight.DockInside( mList, InnerDock.CenterTop, mListSize, 0.0f, 0.0f );
+        mHighlight.DockInside( mList, InnerDock.Top, mListSize, 0.0f, 0.0f );
 
         mList.UpdateSizes( mListSize, mListEntrySize, scrollbarSize );
 
@@ -210,12 +210,12 @@ public class FDeckBuilderCurrentDeck : FNode
         // CurrentDeckWidth setter.
         mList.AddSignalDeselect( HandleEntryDeselect, mListEntrySize.x * 0.5f );
         // Places the list below the deck entry, which is itself docked 24 down from the top.
-        mList.DockInside( this, InnerDock.CenterTop, mListSize, 0.0f, -20.0f - mDeckEntry.ItemSize.y - 36.0f );
+        mList.DockInside( this, InnerDock.Top, mListSize, 0.0f, -20.0f - mDeckEntry.ItemSize.y - 36.0f );
         mList.LayoutListContents( doCollider: true );
 
 
-        mButtonDetails.DockInside( this, InnerDock.CenterBottom, footerSize, 0.0f, 8.0f );
-        mButtonSuggestCards.DockOutside( mButtonDetails, OuterDock.TopMiddle, footerSize, 0.0f, 4.0f );
+        mButtonDetails.DockInside( this, InnerDock.Bottom, footerSize, 0.0f, 8.0f );
+        mButtonSuggestCards.DockOutside( mButtonDetails, OuterDock.Top, footerSize, 0.0f, 4.0f );
 
         MarkDirtyRecursive();
 

@@ -133,7 +133,7 @@ public class FDeckBuilderDeckEntry : FUIScrollListItem
             {
                 offset = -1;
             }
-            mCardIcon.DockInside( this, InnerDock.CenterMiddle, iconSize, 0.0f, offset );
+            mCardIcon.DockInside( this, InnerDock.Center, iconSize, 0.0f, offset );
         }
         else
         {

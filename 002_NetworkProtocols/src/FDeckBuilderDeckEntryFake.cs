@@ -98,6 +98,6 @@ public class FDeckBuilderDeckEntryFake : FNode
         {
             offset = -1;
         }
-        mCardIcon.DockInside( this, InnerDock.CenterMiddle, iconSize, 0.0f, offset );
+        mCardIcon.DockInside( this, InnerDock.Center, iconSize, 0.0f, offset );
     }
 }

@@ -92,7 +92,7 @@ public class FDeckBuilderInventory : FNode
 		
 		mCardCountLabel = new FLabel( Name + ".CardCount", "DefaultStyle", string.Empty, 36f, true );
 		mCardCountLabel.Color = FColorNames.Get( "UIDetail" );
-		mCardCountLabel.Justify( FNode.Sides.Right, FNode.Sides.TopInside );
+		mCardCountLabel.Justify(FNode.Sides.Right, FNode.Sides.TopInside);
 		mCardCountLabel.SetParent( this );
 		
 		mFilterBackground = new FUIButton( Name + ".FilterBackground" );
@@ -105,7 +105,7 @@ public class FDeckBuilderInventory : FNode
 		mFilterBackground.TooltipDock = OuterDock.Left;
 		
 		mFilterLabel = new FLabel(Name+".FilterText", "DefaultStyle", FLoc.GetString( "DeckBuilder.InventoryFilterMenu.Filter.AllCards", false ), 36f, true );
-		mFilterLabel.Justify( FNode.Sides.Left, FNode.Sides.TopInside );
+		mFilterLabel.Justify(FNode.Sides.Left, FNode.Sides.TopInside);
 		mFilterLabel.SetParent( this );
 		
 		mButtonFilter = new FUIButton( Name + ".ButtonFilter" );
@@ -127,7 +127,7 @@ public class FDeckBuilderInventory : FNode
 		mSortBackground.TooltipDock = OuterDock.Left;
 		
 		mSortLabel = new FLabel(Name+".SortText", "DefaultStyle", FLoc.GetString( "DeckBuilder.InventoryFilterMenu.Sort", false ), 36f, true );
-		mSortLabel.Justify( FNode.Sides.Left, FNode.Sides.TopInside );
+		mSortLabel.Justify(FNode.Sides.Left, FNode.Sides.TopInside);
 		mSortLabel.SetParent( this );
 		
 		
@@ -146,7 +146,7 @@ public class FDeckBuilderInventory : FNode
 		mButtonSearch.AddHandleRelease( HandleButtonSearch );
 
 		mButtonSearchLabel = new FLabel( Name + ".ButtonSearchText", "DefaultStyle", FLoc.GetString( "DeckBuilder.InventoryFilterMenu.Search", false ), 36f, true );
-		mButtonSearchLabel.Justify( FNode.Sides.Left, FNode.Sides.TopInside );
+		mButtonSearchLabel.Justify(FNode.Sides.Left, FNode.Sides.TopInside);
 		mButtonSearchLabel.SetParent( mButtonSearch );
 		
 		mList = new FUIScrollListGrid(Name+".List", FUIScrollListGrid.Orientations.Horizontal, false );
@@ -284,20 +284,20 @@ public class FDeckBuilderInventory : FNode
 		
 		Vector2 arrowSize = new Vector2(96f, 96f);
 	    Vector2 topBarSize = new Vector2(mSize.x - (arrowSize.x * 2f) - 32f, FUITitleBar.cDefaultHeight - 16f);
-		mListLeftButton.DockInside( mCardsBackground, InnerDock.West, arrowSize, 24f, -4f );	
-		mListRightButton.DockInside( mCardsBackground, InnerDock.East, arrowSize, -24f, -4f );		
+		mListLeftButton.DockInside( mCardsBackground, InnerDock.Left, arrowSize, 24f, -4f );	
+		mListRightButton.DockInside( mCardsBackground, InnerDock.Right, arrowSize, -24f, -4f );		
 		
 		Vector2 buttonSize = new Vector2(256f, 64f);
 		Vector2 searchButtonSize = new Vector2(384f, buttonSize.y);
 		
-		mSearchNode.DockInside( mCardsBackground, InnerDock.North, topBarSize, 40, -32f );
-		mCardCountLabel.DockInside( mCardsBackground, InnerDock.South, new Vector2(384, 48), 0f, 24 );
-		mFilterBackground.DockInside( mSearchNode, InnerDock.East, buttonSize, -16f, 0f );
+		mSearchNode.DockInside( mCardsBackground, InnerDock.Top, topBarSize, 40, -32f );
+		mCardCountLabel.DockInside( mCardsBackground, InnerDock.Bottom, new Vector2(384, 48), 0f, 24 );
+		mFilterBackground.DockInside( mSearchNode, InnerDock.Right, buttonSize, -16f, 0f );
 		mFilterLabel.DockInside( mFilterBackground, InnerDock.Center, buttonSize.x - 60, buttonSize.y, 24f, 0f );
-		mButtonFilter.DockInside( mFilterBackground, InnerDock.West, 72f, 72f, -36f, 0 );
+		mButtonFilter.DockInside( mFilterBackground, InnerDock.Left, 72f, 72f, -36f, 0 );
 		mSortBackground.DockOutside( mFilterBackground, OuterDock.Right, buttonSize, -56f, 0f );
 		mSortLabel.DockInside( mSortBackground, InnerDock.Center, buttonSize.x - 60, buttonSize.y, 24f, 0f );
-		mButtonSort.DockInside( mSortBackground, InnerDock.West, 72f, 72f, -36f, 0 );
+		mButtonSort.DockInside( mSortBackground, InnerDock.Left, 72f, 72f, -36f, 0 );
 		mButtonSearch.DockOutside( mSortBackground, OuterDock.Right, searchButtonSize, -56f, 0f );
 		mButtonSearchLabel.DockInside( mButtonSearch, InnerDock.Center, searchButtonSize.x - 24f, searchButtonSize.y, 0f, 0f );
 

@@ -184,7 +184,7 @@ public class FDeckBuilderInventoryEntry : FUIScrollListItem
 				mCard.Layout();
 				mCard.Scale = scaleRatio;
 				float yOffset = (ItemSize.y - mCard.Scale * FVisCard.cSizeFullDetails.y) / 2;
-				mCard.DockInside(this, InnerDock.Dead, FVisCard.cSizeFullDetails, 0, yOffset);
+				mCard.DockInside(this, InnerDock.Center, FVisCard.cSizeFullDetails, 0, yOffset);
 			}
 			else
 			{
@@ -193,7 +193,7 @@ public class FDeckBuilderInventoryEntry : FUIScrollListItem
 				mCard.Layout();
 				mCard.Scale = scaleRatio;
 				float yOffset = (ItemSize.y - mCard.Scale * FVisCard.cSizeNoDetails.y) / 2;
-				mCard.DockInside(this, InnerDock.Dead, FVisCard.cSizeNoDetails, 0, yOffset);
+				mCard.DockInside(this, InnerDock.Center, FVisCard.cSizeNoDetails, 0, yOffset);
 			}
 		}
 

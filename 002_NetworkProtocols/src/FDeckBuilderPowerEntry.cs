@@ -42,7 +42,7 @@ public class FDeckBuilderPowerEntry : FNode
 	{
 		mSize = size;
 		mPower.Layout(mSize);
-		mPower.DockInside(this, InnerDock.Dead, mSize, 0, 0);
+		mPower.DockInside(this, InnerDock.Center, mSize, 0, 0);
 		MarkDirtyRecursive();
 	}
 

@@ -225,14 +225,14 @@ public class FDeckPickerEntry : FUIScrollListItem
 			mLockedSprite.Unparent();
 		}
 
-		mBackground.DockInside(this, InnerDock.Dead, backgroundSize, 0, 0);
-		mBackgroundBorder.DockInside(this, InnerDock.Dead, backgroundBorderSize, 0, 0);
+		mBackground.DockInside(this, InnerDock.Center, backgroundSize, 0, 0);
+		mBackgroundBorder.DockInside(this, InnerDock.Center, backgroundBorderSize, 0, 0);
 		mTitleBackground.DockInside(this, InnerDock.Top, titleSize, 0, 0);
 		mDeckIcon.DockInside(mTitleBackground, InnerDock.Left, deckIconTrimSize, 4, 0);
 		mDeckIconBorder.DockInside(mTitleBackground, InnerDock.Left, deckIconSize, 0, 0);
-		mDeckName.DockOutside(mDeckIconBorder, OuterDock.MiddleRight, deckNameSize, padding / 2, -2);
+		mDeckName.DockOutside(mDeckIconBorder, OuterDock.Right, deckNameSize, padding / 2, -2);
 		mCardCountBackground.DockInside(mTitleBackground, InnerDock.Right, cardCountBackgroundSize, -padding, 0);
-		mCardCount.DockInside(mCardCountBackground, InnerDock.Dead, cardCountSize, 0, 0);
+		mCardCount.DockInside(mCardCountBackground, InnerDock.Center, cardCountSize, 0, 0);
 		mLockedSprite.DockInside(this, InnerDock.BottomRight, new Vector2(64, 64), 0, 0);
 
 		Vector2 powerSize = new Vector2(86, 86);

@@ -140,7 +140,7 @@ public class FDeckPickerEntry2 : FUIScrollListItem {
 
     mDeckIcon.SetSprite("DeckCreate.png");
     mDeckName.Text = FLoc.GetString("DeckBuilder.AddDeck", false);
-    mDeckName.Justify(FNode.Sides.Center, FNode.Sides.Middle);
+    mDeckName.Justify(FNode.Sides.CenterX, FNode.Sides.CenterY);
     mBackground.SetSprite("DeckBackground.New.png");
     mBackgroundBorder.SetSprite("DeckBorder.New.png");
 
@@ -343,12 +343,12 @@ public class FDeckPickerEntry2 : FUIScrollListItem {
     // Slot 0 is moved one icon width plus spacing further left than slot 1, so the two sit side by
     // side against the right edge.
     mButtonPowers[0].DockInside(
-      mBackground, InnerDock.MiddleRight, powerSize,
+      mBackground, InnerDock.Right, powerSize,
       -spacing - powerSize.x, spacing / 2.0f);
 
     mButtonPowers[1].Layout(powerSize);
     mButtonPowers[1].DockInside(
-      mBackground, InnerDock.MiddleRight, powerSize,
+      mBackground, InnerDock.Right, powerSize,
       -spacing, spacing / 2.0f);
 
     mDeckName.ClipWidth = -1;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.XPath;
-using BXPC.Util;
+using BXPCoreUtil;
 using UnityEngine;
 
 public partial class FGOTreeManager

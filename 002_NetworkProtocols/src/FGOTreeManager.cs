@@ -1,4 +1,3 @@
-using PsiloSDK;
 using UnityEngine;
 
 public partial class FGOTreeManager

@@ -62,14 +62,14 @@ public class FPageAbout : FUIPage {
 	public override void LayoutPage() {
 		base.LayoutPage();
 
-		mCollider.DockInside(this, InnerDock.CENTER, Futile.Screen.Size);
-		mDialog.DockInside(this, InnerDock.CENTER, cDialogSize);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+		mDialog.DockInside(this, InnerDock.Center, cDialogSize);
 		
 		Vector2 titleSize = new Vector2(cDialogSize.x, FUITitleBar.cDefaultHeight);
 		mTitleBar.Layout(titleSize);
-		mTitleBar.DockInside(mDialog, InnerDock.TOP, titleSize, 0, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titleSize, 0, -mTitleBar.ExteriorMargin);
 
-		mScrollList.DockInside(mDialog, InnerDock.BOTTOM, cScrollListSize, cScrollListOffset);
+		mScrollList.DockInside(mDialog, InnerDock.Bottom, cScrollListSize, cScrollListOffset);
 
 		// Wrapped heights are known only after layout, so item sizes are recomputed before the
 		// list lays out its contents again.

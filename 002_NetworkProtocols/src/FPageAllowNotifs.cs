@@ -75,7 +75,7 @@ public class FPageAllowNotifs : FUIPage
         {
             mTitleLabel = new FLabel(Name + ".TitleBar.TitleLabel", "DefaultStyle", string.Empty, 72);
             mTitleLabel.SetParent(mBackground);
-            mTitleLabel.Justify(FNode.Sides.Bottom, FNode.Sides.Center);
+            mTitleLabel.Justify(FNode.Sides.Bottom, FNode.Sides.CenterY);
             mTitleLabel.Text = FLoc.GetString("PageAllowNotifs.Title", false);
             mTitleLabel.Color = FUI.Colors.UITitle;
         }
@@ -84,7 +84,7 @@ public class FPageAllowNotifs : FUIPage
         {
             mDescriptionLabel = new FLabel(Name + ".NameNode.NameLabel", "DefaultStyleLightStroke", string.Empty, 36);
             mDescriptionLabel.SetParent(mBackground);
-            mDescriptionLabel.Justify(FNode.Sides.Bottom, FNode.Sides.Center);
+            mDescriptionLabel.Justify(FNode.Sides.Bottom, FNode.Sides.CenterY);
             mDescriptionLabel.Wrap = true;
             mDescriptionLabel.Text = FLoc.GetString("PageAllowNotifs.Description", false);
             mDescriptionLabel.Color = FUI.Colors.UITitle;

@@ -27,7 +27,7 @@ public class FPageBlocker : FUIPage {
 		
 		// A full-screen collider catches every touch so nothing reaches the pages below while this
 		// page is shown.
-		mCollider.DockInside(this, InnerDock.CENTER, Futile.Screen.Size);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 		
 		MarkDirtyRecursive();
 	}

@@ -89,14 +89,14 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
             // The sprite is parented again on every layout, so the banner stays attached to the
             // dialog even if it was re-parented since setup.
             mLevelMapSprite.SetParent(this.mDialog);
-            mLevelMapSprite.DockInside(this.mDialog, InnerDock.MiddleCenter, levelMapSize.x, levelMapSize.y);
+            mLevelMapSprite.DockInside(this.mDialog, InnerDock.Center, levelMapSize.x, levelMapSize.y);
             if (mLevelMapTitleLabel != null) {
                 mLevelMapTitleLabel.SetParent(this.mDialog);
-                mLevelMapTitleLabel.DockOutside(this.mTitleBar, OuterDock.BottomCenter, levelMapSize.x, 160);
+                mLevelMapTitleLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, levelMapSize.x, 160);
             }
             if(mLevelMapDetailsLabel != null) {
                 mLevelMapDetailsLabel.SetParent(this.mDialog);
-                mLevelMapDetailsLabel.DockOutside(this.mDialog, OuterDock.BottomCenter, levelMapSize.x, 128);
+                mLevelMapDetailsLabel.DockOutside(this.mDialog, OuterDock.Bottom, levelMapSize.x, 128);
             }
         }
 
@@ -110,12 +110,12 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
             Vector2 rewardPanelSize = new Vector2(rewardsNodeSize.x / mRewards.Count, rewardsNodeSize.y);
 
             Vector2 offset = Vector2.zero;
-            mRewardsNode.DockInside(this.mDialog, InnerDock.TopCenter, rewardsNodeSize, 0, -titleBarSize.y - titleBarExternalMarigin - levelMapSize.y - mBorderMargin * 2);
+            mRewardsNode.DockInside(this.mDialog, InnerDock.Top, rewardsNodeSize, 0, -titleBarSize.y - titleBarExternalMarigin - levelMapSize.y - mBorderMargin * 2);
             foreach(CampaignReward r in mRewards) {
                 r.mSize = rewardPanelSize;
                 r.mRewardSize = new Vector2(176, 176);
                 r.SetParent(this.mDialog);
-                r.DockInside(mRewardsNode, InnerDock.MiddleLeft, rewardPanelSize, offset);
+                r.DockInside(mRewardsNode, InnerDock.Left, rewardPanelSize, offset);
                 r.Layout();
                 // Panels are placed left to right by adding each panel's width; this relies on
                 // every panel getting the same width just above.
@@ -195,7 +195,7 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
 
         public void Layout() {
             float padding = 16.0f;
-            mContainer.DockInside(this, InnerDock.MiddleCenter, mSize);
+            mContainer.DockInside(this, InnerDock.Center, mSize);
             // The reward image is capped at 60% of the panel height, because the title label is
             // docked 0.6 of the height down from the top; with a panel 300 high, a 176 image
             // shrinks to 180x180 only if it was larger, so 176 stays.
@@ -212,7 +212,7 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
             if(mSprites != null) {
                 for (int i = 0; i < mSprites.Length; i++) {
                     mSprites[i].Rotation = rotation;
-                    mSprites[i].DockInside(mContainer, InnerDock.TopCenter, mRewardSize, offset);
+                    mSprites[i].DockInside(mContainer, InnerDock.Top, mRewardSize, offset);
                     // Each later item is moved to the bottom, so the first item in the list is
                     // drawn on top of the fanned stack.
                     mSprites[i].MoveToBottom();
@@ -231,9 +231,9 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
                     if(mRewardNodes[i] is FVisCard) {
                         float scale = mRewardSize.y / 420f;
                         mRewardNodes[i].Scale = scale * 1.2f;
-                        mRewardNodes[i].DockInside(mContainer, InnerDock.TopCenter, 300f, 420f, offset);
+                        mRewardNodes[i].DockInside(mContainer, InnerDock.Top, 300f, 420f, offset);
                     } else {
-                        mRewardNodes[i].DockInside(mContainer, InnerDock.TopCenter, mRewardSize, offset);
+                        mRewardNodes[i].DockInside(mContainer, InnerDock.Top, mRewardSize, offset);
                     }
                     mRewardNodes[i].MoveToBottom();
                     rotation += mRotationIncrement;
@@ -241,14 +241,14 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
                 }
             }
 
-            mTitleLabel.DockInside(mContainer, InnerDock.TopCenter, mSize.x, mSize.y * 0.2f - padding, 0, -mSize.y * 0.6f - padding);
-            mDetailsLabel.DockOutside(mTitleLabel, OuterDock.BottomCenter, mSize.x, mSize.y * 0.2f);
+            mTitleLabel.DockInside(mContainer, InnerDock.Top, mSize.x, mSize.y * 0.2f - padding, 0, -mSize.y * 0.6f - padding);
+            mDetailsLabel.DockOutside(mTitleLabel, OuterDock.Bottom, mSize.x, mSize.y * 0.2f);
 
             // The avatar frame is parented only at layout time and only for avatars, so non-avatar
             // rewards never show it.
             if(mIsAvatar) {
                 mFrame.SetParent(mContainer);
-                mFrame.DockInside(mContainer,InnerDock.TopCenter,mRewardSize,0,0);
+                mFrame.DockInside(mContainer,InnerDock.Top,mRewardSize,0,0);
             }
         }
     }

@@ -193,7 +193,7 @@ public class FPageCardFilterMenu : FUIPage
         mButtonSearch.AddHandleRelease( HandleButtonSearch );
 
         mButtonSearchLabel = new FLabel( Name + ".ButtonSearchText", "DefaultStyle", FLoc.GetString("DeckBuilder.InventoryFilterMenu.Search"), 36.0f );
-        mButtonSearchLabel.Justify( FNode.Sides.Left, FNode.Sides.Right );
+        mButtonSearchLabel.Justify(FNode.Sides.Left, FNode.Sides.Right);
         mButtonSearchLabel.SetParent( mButtonSearch );
 
         mSearchInstructions = new FLabel( "DefaultStyleLight", FLoc.GetString("DeckBuilder.InventoryFilterMenu.Search.Details"), 32.0f );
@@ -390,7 +390,7 @@ public class FPageCardFilterMenu : FUIPage
     public override void LayoutPage()
     {
         // Screen Collider
-        mScreenCollider.DockInside( this, InnerDock.Middle, Futile.Screen.Size );
+        mScreenCollider.DockInside( this, InnerDock.Center, Futile.Screen.Size );
 
         // Determine the size of the modal
         bool allCardsMode = FApp.HUD.PageCollection.AllCardsMode;
@@ -412,7 +412,7 @@ public class FPageCardFilterMenu : FUIPage
         Vector2 houseButtonSize = new Vector2( houseStackSize.x - cMargin.x * 2, rowHeight );
 
         // Position the main Menu in the center of the Screen
-        mDialog.DockInside( this, InnerDock.Middle, mSize );
+        mDialog.DockInside( this, InnerDock.Center, mSize );
         mBackground.DockInside( mDialog, InnerDock.Top, mainSize );
         mBackgroundCollider.DockInside( mDialog, InnerDock.Top, mainSize );
 
@@ -423,7 +423,7 @@ public class FPageCardFilterMenu : FUIPage
         // SEARCH
         Vector2 searchButtonSize = new Vector2( mSize.x * 0.74f, 96 );
         mButtonSearch.DockOutside( mTitleBar, OuterDock.Bottom, searchButtonSize, 0, -cMargin.y * 0.75f );
-        mButtonSearchLabel.DockInside( mButtonSearch, InnerDock.Middle, searchButtonSize.x - 24.0f, searchButtonSize.y );
+        mButtonSearchLabel.DockInside( mButtonSearch, InnerDock.Center, searchButtonSize.x - 24.0f, searchButtonSize.y );
 
         mSearchInstructions.DockOutside( mButtonSearch, OuterDock.Bottom, mSize.x * 0.9f, 96.0f, 0, -4.0f );
 
@@ -431,11 +431,11 @@ public class FPageCardFilterMenu : FUIPage
         float dockVert = -420.0f;
 
         mFilterStack.DockInside( mDialog, InnerDock.Left, cardFilterStackSize, cMargin.x * 3, dockVert );
-        mFilterButtonAllCards.DockInside( mFilterAllNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mFilterButtonHeroCards.DockInside( mFilterHeroNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mFilterButtonGearCards.DockInside( mFilterGearNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mFilterButtonSpellCards.DockInside( mFilterSpellNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mFilterButtonCraftableCards.DockInside( mFilterCraftableNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
+        mFilterButtonAllCards.DockInside( mFilterAllNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mFilterButtonHeroCards.DockInside( mFilterHeroNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mFilterButtonGearCards.DockInside( mFilterGearNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mFilterButtonSpellCards.DockInside( mFilterSpellNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mFilterButtonCraftableCards.DockInside( mFilterCraftableNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
 
         mFilterStack.StackChild( mFilterAllNode, cardFilterButtonSize );
         mFilterStack.StackChild( mFilterHeroNode, cardFilterButtonSize );
@@ -450,10 +450,10 @@ public class FPageCardFilterMenu : FUIPage
 
         // SORTS
         mSortStack.DockInside( mDialog, InnerDock.Right, sortStackSize, -cMargin.x * 3.0f, dockVert );
-        mSortButtonAlpha.DockInside( mSortAlphaNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mSortButtonManaInc.DockInside( mSortManaIncNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mSortButtonManaDec.DockInside( mSortManaDecNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-        mSortButtonNew.DockInside( mSortNewNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
+        mSortButtonAlpha.DockInside( mSortAlphaNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mSortButtonManaInc.DockInside( mSortManaIncNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mSortButtonManaDec.DockInside( mSortManaDecNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+        mSortButtonNew.DockInside( mSortNewNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
 
         mSortStack.StackChild( mSortAlphaNode, sortButtonSize );
         mSortStack.StackChild( mSortManaIncNode, sortButtonSize );
@@ -469,10 +469,10 @@ public class FPageCardFilterMenu : FUIPage
 
             mHouseStack.SetParent( mDialog );
             mHouseStack.DockInside( mDialog, InnerDock.Top, houseStackSize, -96, dockVert );
-            mHouseButtonHouseAll.DockInside( mHouseHouseAllNode, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-            mHouseButtonHouse000.DockInside( mHouseHouse000Node, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-            mHouseButtonHouse004.DockInside( mHouseHouse004Node, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
-            mHouseButtonHouse001.DockInside( mHouseHouse001Node, InnerDock.MiddleLeft, new Vector2( rowHeight, rowHeight ) );
+            mHouseButtonHouseAll.DockInside( mHouseHouseAllNode, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+            mHouseButtonHouse000.DockInside( mHouseHouse000Node, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+            mHouseButtonHouse004.DockInside( mHouseHouse004Node, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
+            mHouseButtonHouse001.DockInside( mHouseHouse001Node, InnerDock.Left, new Vector2( rowHeight, rowHeight ) );
 
             mHouseStack.StackChild( mHouseHouseAllNode, houseButtonSize );
             mHouseStack.StackChild( mHouseHouse000Node, houseButtonSize );

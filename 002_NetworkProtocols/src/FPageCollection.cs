@@ -33,7 +33,7 @@ public class FPageCollection : FPageGameMode
     mCallToActionText = new FLabel(Name + ".CallToActionText", "DefaultStyleLight", FLoc.GetString("CardCollection.CTA"), 48, true, true);
     mCallToActionText.SetParent(mSelectionNode);
     mCallToActionText.Wrap = true;
-    mCallToActionText.JustificationY = FNode.Sides.Low;
+    mCallToActionText.JustificationY = FNode.Sides.Bottom;
     mCallToActionText.Color = FColorNames.Get("UIBody");
 
     mPageIndicator = new FLabel("DefaultStyleLight", string.Empty, 32.0f, false, true);
@@ -57,7 +57,7 @@ public class FPageCollection : FPageGameMode
     mFilterButton.AddSmartTooltipLine("CardFilterButton.Rollover.Title");
     mFilterButton.AddSmartTooltipLine("CardFilterButton.Rollover.Details");
 
-    mFilterButton.TooltipDock = OuterDock.UpperLeft;
+    mFilterButton.TooltipDock = OuterDock.TopLeft;
 
     mFilterButtonHighlightFX = new FGameObjectNode(cFilterButtonHighlightFX);
     mFilterButtonHighlightFX.SetParent(mFilterButton);
@@ -70,7 +70,7 @@ public class FPageCollection : FPageGameMode
 
     mProgressLabel = new FLabel(this.Name + ".ProgressLabel", "DefaultStyleStroke", string.Empty, 48, true, true);
     mProgressLabel.SetParent(mCollectionNode);
-    mProgressLabel.Justify(FNode.Sides.High, FNode.Sides.Low);
+    mProgressLabel.Justify(FNode.Sides.Top, FNode.Sides.Bottom);
     mProgressLabel.Color = FUI.Colors.White;
 
     mDeckIcon = new FSprite(this.Name + ".DeckIcon", "DeckCouncil.png");
@@ -158,37 +158,37 @@ public class FPageCollection : FPageGameMode
     Vector2 collectionBackgroundSize = new Vector2(mContentsSize.x - selectionBackgroundSize.x - (gutter * 3.0f), selectionBackgroundSize.y);
 
     mCollectionNode.DockInside(mContents, InnerDock.Left, collectionBackgroundSize, gutter, -bottomMargin);
-    mCollectionBackground.DockInside(mCollectionNode, InnerDock.Middle, collectionBackgroundSize.x + 40.0f, collectionBackgroundSize.y + 10.0f, 0.0f, 16.0f);
+    mCollectionBackground.DockInside(mCollectionNode, InnerDock.Center, collectionBackgroundSize.x + 40.0f, collectionBackgroundSize.y + 10.0f, 0.0f, 16.0f);
 
 
     mSelectionNode.DockInside(mContents, InnerDock.Right, selectionBackgroundSize, -gutter, -bottomMargin);
-    mSelectionBackground.DockInside(mSelectionNode, InnerDock.Middle, selectionBackgroundSize.x + 20.0f, selectionBackgroundSize.y + 10.0f, 0.0f, 16.0f);
-    mCallToActionText.DockInside(mSelectionNode, InnerDock.UpperLeft, selectionBackgroundSize.x - 72, 512, 0.0f, -128.0f);
+    mSelectionBackground.DockInside(mSelectionNode, InnerDock.Center, selectionBackgroundSize.x + 20.0f, selectionBackgroundSize.y + 10.0f, 0.0f, 16.0f);
+    mCallToActionText.DockInside(mSelectionNode, InnerDock.TopLeft, selectionBackgroundSize.x - 72, 512, 0.0f, -128.0f);
 
     Vector2 titleBarSize = new Vector2(collectionBackgroundSize.x + 40.0f, FUITitleBar.cDefaultHeight);
     mTitleBar.Layout(titleBarSize);
-    mTitleBar.DockInside(mCollectionBackground, InnerDock.UpperLeft, titleBarSize, 0.0f, -mTitleBar.ExteriorMargin);
+    mTitleBar.DockInside(mCollectionBackground, InnerDock.TopLeft, titleBarSize, 0.0f, -mTitleBar.ExteriorMargin);
     mTitleBar.AllowBugButton = false;
     mTitleBar.AllowOptionButton = false;
 
     float titleOffsetX = FUITitleBar.cDefaultExteriorMargin + FUITitleBar.cDefaultBackButtonWidth + 24.0f;
-    mTitleLabel.DockInside(mTitleBar, InnerDock.MiddleLeft, collectionBackgroundSize.x * 0.45f, 72.0f, titleOffsetX, 0.0f);
+    mTitleLabel.DockInside(mTitleBar, InnerDock.Left, collectionBackgroundSize.x * 0.45f, 72.0f, titleOffsetX, 0.0f);
     mTitleLabel.Color = FUI.Colors.UITitle;
-    mPageIndicator.DockInside(mCollectionNode, InnerDock.MiddleDown, 225.0f, 72.0f, 0.0f, 24.0f);
+    mPageIndicator.DockInside(mCollectionNode, InnerDock.Bottom, 225.0f, 72.0f, 0.0f, 24.0f);
     mPageIndicator.Color = FUI.Colors.UITitle;
 
-    mFilterButton.DockInside(mTitleBar, InnerDock.MiddleRight, FUI.Buttons.BackButtonSize.y, FUI.Buttons.BackButtonSize.y, -36.0f, 0.0f);
+    mFilterButton.DockInside(mTitleBar, InnerDock.Right, FUI.Buttons.BackButtonSize.y, FUI.Buttons.BackButtonSize.y, -36.0f, 0.0f);
     float highlightDimensions = 75.0f;
-    mFilterButtonHighlightFX.DockInside(mFilterButton, InnerDock.Middle, new Vector2(highlightDimensions, highlightDimensions), 0.0f, 0.0f);
+    mFilterButtonHighlightFX.DockInside(mFilterButton, InnerDock.Center, new Vector2(highlightDimensions, highlightDimensions), 0.0f, 0.0f);
     mFilterButtonHighlightFX.MoveToBottom();
 
-    mProgressBar.DockOutside(mFilterButton, OuterDock.MiddleLeft, 300.0f, 72.0f, -24.0f, 0.0f);
-    mProgressLabel.DockInside(mProgressBar, InnerDock.Middle, new Vector2(240.0f, 48.0f), 0.0f, 0.0f);
-    mDeckIcon.DockOutside(mProgressBar, OuterDock.MiddleLeft, new Vector2(96.0f, 96.0f), 64.0f, 0.0f);
+    mProgressBar.DockOutside(mFilterButton, OuterDock.Left, 300.0f, 72.0f, -24.0f, 0.0f);
+    mProgressLabel.DockInside(mProgressBar, InnerDock.Center, new Vector2(240.0f, 48.0f), 0.0f, 0.0f);
+    mDeckIcon.DockOutside(mProgressBar, OuterDock.Left, new Vector2(96.0f, 96.0f), 64.0f, 0.0f);
 
     // This uses mListSize from the previous layout; on the first layout it is still zero, so the
     // error label starts with zero width.
-    mNoCardsFromFilterError.DockInside(mCollectionNode, InnerDock.Middle, mListSize.x * 0.7f, 256, 0, 128);
+    mNoCardsFromFilterError.DockInside(mCollectionNode, InnerDock.Center, mListSize.x * 0.7f, 256, 0, 128);
 
     Vector2 potentialListSize = new Vector2(collectionBackgroundSize.x - (entrySize.x * 2), collectionBackgroundSize.y - 256.0f);
 
@@ -229,20 +229,20 @@ public class FPageCollection : FPageGameMode
     mListSize = mList.CreateSize(potentialListSize, mListEntrySize, Vector2.zero);
 
     mList.UpdateSizes(mListSize, mListEntrySize, Vector2.zero);
-    mList.DockInside(mCollectionNode, InnerDock.Middle, mListSize.x, mListSize.y, 0.0f, -32.0f);
+    mList.DockInside(mCollectionNode, InnerDock.Center, mListSize.x, mListSize.y, 0.0f, -32.0f);
 
-    mListLeftButton.DockInside(mCollectionNode, InnerDock.MiddleLeft, entrySize, 0.0f, -4.0f);
-    mListRightButton.DockInside(mCollectionNode, InnerDock.MiddleRight, entrySize, 0.0f, -4.0f);
+    mListLeftButton.DockInside(mCollectionNode, InnerDock.Left, entrySize, 0.0f, -4.0f);
+    mListRightButton.DockInside(mCollectionNode, InnerDock.Right, entrySize, 0.0f, -4.0f);
 
     Vector2 buttonSize = new Vector2(360.0f - (cMargin.x * 2), (entrySize.y + cMargin.y) * 2.0f);
 
     if (Futile.Screen.IsWidescreen)
     {
-      mButtonStack.DockInside(mSelectionNode, InnerDock.MiddleDown, buttonSize, 0, 36);
+      mButtonStack.DockInside(mSelectionNode, InnerDock.Bottom, buttonSize, 0, 36);
     }
     else
     {
-      mButtonStack.DockInside(mSelectionNode, InnerDock.MiddleDown, buttonSize, 0, 54);
+      mButtonStack.DockInside(mSelectionNode, InnerDock.Bottom, buttonSize, 0, 54);
     }
 
     // SortCollection scrolls to page 0 itself; the page restore below has to come after it.
@@ -829,7 +829,7 @@ public class FPageCollection : FPageGameMode
       mRewardCardHint = new FLabel(Name + ".RewardCardHint", "DefaultStyleLight", string.Empty, 48, true, true);
       mRewardCardHint.SetParent(mSelectionNode);
       mRewardCardHint.Wrap = true;
-      mRewardCardHint.JustificationY = FNode.Sides.Low;
+      mRewardCardHint.JustificationY = FNode.Sides.Bottom;
       mRewardCardHint.Color = FColorNames.Get("UIBody");
     }
 
@@ -846,11 +846,11 @@ public class FPageCollection : FPageGameMode
       mSelectedCardVis.Layout();
       if (Futile.Screen.IsWidescreen)
       {
-        mSelectedCardVis.DockInside(mSelectionNode, InnerDock.UpperLeft, mSelectedCardVis.Size, 0.0f, -132.0f);
+        mSelectedCardVis.DockInside(mSelectionNode, InnerDock.TopLeft, mSelectedCardVis.Size, 0.0f, -132.0f);
       }
       else
       {
-        mSelectedCardVis.DockInside(mSelectionNode, InnerDock.UpperLeft, mSelectedCardVis.Size, 0.0f, -176.0f);
+        mSelectedCardVis.DockInside(mSelectionNode, InnerDock.TopLeft, mSelectedCardVis.Size, 0.0f, -176.0f);
       }
 
       mSelectedCardVis.Scale = detailScale;
@@ -944,13 +944,13 @@ public class FPageCollection : FPageGameMode
             if (mSelectedRewardProgressLabel == null)
             {
               mSelectedRewardProgressLabel = new FLabel(Name + ".SelectedRewardProgressLabel", "DefaultStyleStroke", string.Empty, 48, true, true);
-              mSelectedRewardProgressLabel.Justify(FNode.Sides.High, FNode.Sides.Low);
+              mSelectedRewardProgressLabel.Justify(FNode.Sides.Top, FNode.Sides.Bottom);
               mSelectedRewardProgressLabel.Color = FUI.Colors.White;
-              mSelectedRewardProgressLabel.JustificationY = FNode.Sides.High;
+              mSelectedRewardProgressLabel.JustificationY = FNode.Sides.Top;
             }
 
             mSelectedRewardProgressLabel.SetParent(mSelectionNode);
-            mSelectedRewardProgressLabel.DockInside(mSelectedRewardProgressBar, InnerDock.Middle, mSelectedCardVis.Size.x * 0.75f, 56.0f, 0.0f, 0.0f);
+            mSelectedRewardProgressLabel.DockInside(mSelectedRewardProgressBar, InnerDock.Center, mSelectedCardVis.Size.x * 0.75f, 56.0f, 0.0f, 0.0f);
             mSelectedRewardProgressLabel.Text = FLoc.Format("CardCollection.Faction.Progress", currentLevel, nextLevel);
 
             if (mSelectedRewardCollect == null)
@@ -973,9 +973,9 @@ public class FPageCollection : FPageGameMode
 
             // Bar and collect button share almost the same spot above the card; UpdateProgress
             // then shows exactly one of them.
-            mSelectedRewardProgressBar.DockOutside(mSelectedCardVis, OuterDock.UpperCenter, mSelectedCardVis.Size.x * 0.9f, 60.0f, 0.0f, -172.0f);
-            mSelectedRewardCollect.DockOutside(mSelectedCardVis, OuterDock.UpperCenter, 332.0f, 96.0f, 0.0f, -164.0f);
-            mRewardCardHint.DockOutside(mSelectedRewardCollect, OuterDock.UpperCenter, mSelectedCardVis.Size.x * mSelectedCardVis.Scale, 120.0f, 0.0f, 13.0f);
+            mSelectedRewardProgressBar.DockOutside(mSelectedCardVis, OuterDock.Top, mSelectedCardVis.Size.x * 0.9f, 60.0f, 0.0f, -172.0f);
+            mSelectedRewardCollect.DockOutside(mSelectedCardVis, OuterDock.Top, 332.0f, 96.0f, 0.0f, -164.0f);
+            mRewardCardHint.DockOutside(mSelectedRewardCollect, OuterDock.Top, mSelectedCardVis.Size.x * mSelectedCardVis.Scale, 120.0f, 0.0f, 13.0f);
 
             mNewBackground.DockInside(mSelectedRewardCollect, InnerDock.Right, new Vector2(48.0f, 48.0f), 0.0f, -4.0f);
 
@@ -1000,7 +1000,7 @@ public class FPageCollection : FPageGameMode
 
             mDirectBuyButtonHighlight = new FGameObjectNode("Prefabs/UI/FXChestsHighlight");
             mDirectBuyButtonHighlight.SetParent(mDirectBuyButton);
-            mDirectBuyButtonHighlight.DockInside(mDirectBuyButton, InnerDock.Middle, new Vector2(1.4f, 1.0f), 0, 0);
+            mDirectBuyButtonHighlight.DockInside(mDirectBuyButton, InnerDock.Center, new Vector2(1.4f, 1.0f), 0, 0);
             mDirectBuyButtonHighlight.MoveToBottom();
           }
 
@@ -1034,7 +1034,7 @@ public class FPageCollection : FPageGameMode
             }
             mDirectBuyErrorLabel.Text = FLoc.Format("Crafting.Error.HouseNotUnlocked", factionName);
             mDirectBuyErrorLabel.SetParent(mSelectionNode);
-            mDirectBuyErrorLabel.DockOutside(mSelectedCardVis, OuterDock.UpperCenter, mSelectedCardVis.Size.x * mSelectedCardVis.Scale, 160, 0.0f, -192.0f);
+            mDirectBuyErrorLabel.DockOutside(mSelectedCardVis, OuterDock.Top, mSelectedCardVis.Size.x * mSelectedCardVis.Scale, 160, 0.0f, -192.0f);
           }
 
           // When the reward hint is showing, it takes the place of the locked-house error, so the
@@ -1140,14 +1140,14 @@ public class FPageCollection : FPageGameMode
         // only on cards that also have a vanity entry, otherwise they are parented to a null
         // button.
         mSelectedGoldIcon.SetParent(mVanityButton);
-        mSelectedGoldIcon.DockInside(mVanityButton, InnerDock.MiddleLeft, goldIconSize, 8, -4);
+        mSelectedGoldIcon.DockInside(mVanityButton, InnerDock.Left, goldIconSize, 8, -4);
       }
 
       if (mSelectedGoldRing == null)
       {
         mSelectedGoldRing = new FRadialWipeSprite("GoldSkinRing.png");
         mSelectedGoldRing.SetParent(mVanityButton);
-        mSelectedGoldRing.DockInside(mSelectedGoldIcon, InnerDock.Middle, goldIconSize);
+        mSelectedGoldRing.DockInside(mSelectedGoldIcon, InnerDock.Center, goldIconSize);
       }
 
       mSelectedGoldIcon.SetParent(mVanityButton);
@@ -1177,11 +1177,11 @@ public class FPageCollection : FPageGameMode
     // time it is docked here.
     if (isUsingSteam)
     {
-      mSelectedHintButton.DockInside(mSelectedCardVis, InnerDock.UpperRight, 64.0f, 64.0f, 78.0f, -24.0f);
+      mSelectedHintButton.DockInside(mSelectedCardVis, InnerDock.TopRight, 64.0f, 64.0f, 78.0f, -24.0f);
     }
     else
     {
-      mSelectedHintButton.DockInside(mSelectedCardVis, InnerDock.UpperRight, 96.0f, 96.0f, 104.0f, -144.0f);
+      mSelectedHintButton.DockInside(mSelectedCardVis, InnerDock.TopRight, 96.0f, 96.0f, 104.0f, -144.0f);
     }
 
     // Clear old FX.
@@ -1203,13 +1203,13 @@ public class FPageCollection : FPageGameMode
     {
       mSelectedSummonCardFX.SetParent(entry);
       mSelectedSummonCardFX.MoveToBottom();
-      mSelectedSummonCardFX.DockInside(entry.VisCard, InnerDock.Middle, Vector2.one, 0.0f, 0.0f);
+      mSelectedSummonCardFX.DockInside(entry.VisCard, InnerDock.Center, Vector2.one, 0.0f, 0.0f);
     }
     else if (mSelectedCard.IsTag("SpellCard"))
     {
       mSelectedSpellCardFX.SetParent(entry);
       mSelectedSpellCardFX.MoveToBottom();
-      mSelectedSpellCardFX.DockInside(entry.VisCard, InnerDock.Middle, Vector2.one, 0.0f, -4.0f);
+      mSelectedSpellCardFX.DockInside(entry.VisCard, InnerDock.Center, Vector2.one, 0.0f, -4.0f);
     }
     else if (mSelectedCard.IsTag("PowerCard"))
     {
@@ -1217,13 +1217,13 @@ public class FPageCollection : FPageGameMode
       // prefab as the spell one.
       mSelectedSpellCardFX.SetParent(entry);
       mSelectedSpellCardFX.MoveToBottom();
-      mSelectedSpellCardFX.DockInside(entry.VisCard, InnerDock.Middle, Vector2.one);
+      mSelectedSpellCardFX.DockInside(entry.VisCard, InnerDock.Center, Vector2.one);
     }
     else if (mSelectedCard.IsTag("GearCard"))
     {
       mSelectedGearCardFX.SetParent(entry);
       mSelectedGearCardFX.MoveToBottom();
-      mSelectedGearCardFX.DockInside(entry.VisCard, InnerDock.Middle, Vector2.one);
+      mSelectedGearCardFX.DockInside(entry.VisCard, InnerDock.Center, Vector2.one);
     }
   }
 
@@ -1288,7 +1288,7 @@ public class FPageCollection : FPageGameMode
         // Reached when the station holds this card but is neither complete nor crafting; the label
         // is rebuilt each call because the method starts by unparenting it.
         mDirectBuyLabel.Text = FLoc.GetString("PageDirectBuy.Detail.SelectedCardInProgress");
-        mDirectBuyLabel.DockOutside(mDirectBuyButton, OuterDock.UpperRight, new Vector2(360.0f, 96.0f), 0, -6);
+        mDirectBuyLabel.DockOutside(mDirectBuyButton, OuterDock.TopRight, new Vector2(360.0f, 96.0f), 0, -6);
         mDirectBuyLabel.SetParent(mDirectBuyButton);
 
         mDirectBuyButton.SetText(FCraftingHelper.GetFinishNowText(), "DefaultStyleStroke", 36, 14.0f);        
@@ -1519,7 +1519,7 @@ public class FPageCollection : FPageGameMode
       mHintCollider.SetParent(this);
       mHintCollider.AddSignalRelease(HandleRelease);
       mHintCollider.ReleaseActivationDistance = float.MaxValue;
-      mHintCollider.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+      mHintCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
     }
     else
     {
@@ -1564,12 +1564,12 @@ public class FPageCollection : FPageGameMode
       unitStateSize.y = 64.0f;
     }
 
-    mUnitStateNode.DockOutside(mSelectionBackground, OuterDock.LowerCenter, unitStateSize, 0, -128);
+    mUnitStateNode.DockOutside(mSelectionBackground, OuterDock.Bottom, unitStateSize, 0, -128);
 
     mUnitStateBackground.SetParent(mUnitStateNode);
     mUnitStateBackground.MoveToBottom();
-    mUnitStateBackground.DockInside(mUnitStateNode, InnerDock.Middle, unitStateSize, 0, 0);
-    mUnitStateStack.DockInside(mUnitStateNode, InnerDock.Middle, new Vector2(unitStateSize.x - 24.0f, unitStateSize.y - 24.0f), 0, 0);
+    mUnitStateBackground.DockInside(mUnitStateNode, InnerDock.Center, unitStateSize, 0, 0);
+    mUnitStateStack.DockInside(mUnitStateNode, InnerDock.Center, new Vector2(unitStateSize.x - 24.0f, unitStateSize.y - 24.0f), 0, 0);
     MarkDirtyRecursive();
   }
 
@@ -1659,7 +1659,7 @@ public class FPageCollection : FPageGameMode
     // 60 by 27, so the stack is 3*60 + 4*3 = 192 wide and 31 tall.
     Vector2 slotStackSize = new Vector2(pipSize.x * cardCap + 4 * cardCap, pipSize.y + 4);
 
-    mCardSlotStack.DockOutside(mSelectedCardVis, OuterDock.UpperCenter, slotStackSize, 0, outerDockY);
+    mCardSlotStack.DockOutside(mSelectedCardVis, OuterDock.Top, slotStackSize, 0, outerDockY);
 
     mCardSlotStack.ClearStack();
     // Slots past the cap are skipped, not destroyed, so sprites made for a card with a higher
@@ -1890,7 +1890,7 @@ public class FPageCollection : FPageGameMode
 
     mList.ScrollToPage(entry.PageNumber);
 
-    AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.RewardCardFlow.Teach003.Details"), null, null, InnerDock.UpperRight, null, 0, 0);
+    AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.RewardCardFlow.Teach003.Details"), null, null, InnerDock.TopRight, null, 0, 0);
 
     // Clicking the entry calls SetSelected, which creates the collect button; the next step
     // depends on that button existing.

@@ -150,7 +150,7 @@ public class FPageCrafting : FPageShell
 			
 			mRandomCraftInstructionsDetailLabel = new FLabel("RandomCraftInstructionsDetailLabel", "DefaultStyleLight", FLoc.GetString("Crafting.CraftCardInstructions.Detail"), 36, true, true);
 			mRandomCraftInstructionsDetailLabel.Color = FColorNames.Get("UIBody");
-			mRandomCraftInstructionsDetailLabel.JustificationY = FNode.Sides.TOP;
+			mRandomCraftInstructionsDetailLabel.JustificationY = FNode.Sides.Top;
 			mRandomCraftInstructionsDetailLabel.ClipAndWrap();
 			mRandomCraftInstructionsDetailLabel.SetParent(mRandomCraftNode);
 			
@@ -209,7 +209,7 @@ public class FPageCrafting : FPageShell
 			
 			mInProgressCraftDetailLabel = new FLabel("InProgressCraftDetail", "DefaultStyleLight", string.Empty, 36, true, true);
 			mInProgressCraftDetailLabel.Color = FColorNames.Get("UIBody");
-			mInProgressCraftDetailLabel.JustificationY = FNode.Sides.TOP;
+			mInProgressCraftDetailLabel.JustificationY = FNode.Sides.Top;
 			mInProgressCraftDetailLabel.SetParent(mInProgressCraftNode);
 			mInProgressCraftDetailLabel.ClipAndWrap();
 			
@@ -228,7 +228,7 @@ public class FPageCrafting : FPageShell
 			mInkDisenchantLabel = new FLabel("InkDisenchantLabel", "DefaultStyle", string.Empty, 36, false, true);
 			mInkDisenchantLabel.Color = FColorNames.Get("UIBody");
 			mInkDisenchantLabel.SetParent(mInkDisenchantNode);
-			mInkDisenchantLabel.JustificationX = FNode.Sides.LEFT;
+			mInkDisenchantLabel.JustificationX = FNode.Sides.Left;
 			
 			mInkDisenchantButton = FUI.Buttons.AllocateStandardButton("Crafting.DisenchantButton.None", HandleDisenchantButton);
 			mInkDisenchantButton.SetParent(mInkDisenchantNode);
@@ -248,7 +248,7 @@ public class FPageCrafting : FPageShell
 			
 			mCardCollectionDetailLabel = new FLabel("CardCollectionDetailLabel", "DefaultStyleLight", FLoc.GetString("Crafting.CardCollection.Detail"), 36, false, true);
 			mCardCollectionDetailLabel.Color = FColorNames.Get("UIBody");
-			mCardCollectionDetailLabel.JustificationY = FNode.Sides.TOP;
+			mCardCollectionDetailLabel.JustificationY = FNode.Sides.Top;
 			mCardCollectionDetailLabel.ClipAndWrap();
 			mCardCollectionDetailLabel.SetParent(mCardCollectionNode);
 			
@@ -275,16 +275,16 @@ public class FPageCrafting : FPageShell
 		Vector2 titleSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
 		
 		mDialogCollider.SetSize(Futile.Screen.Size);
-		mDialogCollider.DockInside(this, InnerDock.CENTER, Futile.Screen.Size);
+		mDialogCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 		
-		mDialog.DockInside(this, InnerDock.CENTER, dialogSize);
-		mDialogBackground.DockInside(mDialog, InnerDock.CENTER, dialogSize);
+		mDialog.DockInside(this, InnerDock.Center, dialogSize);
+		mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize);
 		mTitleBar.Layout(titleSize);
-		mTitleBar.DockInside(mDialog, InnerDock.TOP, mTitleBar.Size, 0, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, mTitleBar.Size, 0, -mTitleBar.ExteriorMargin);
 		
 		
 		Vector2 headmasterSize = new Vector2(300, 666);
-		mHeadmaster.DockInside(mDialog, InnerDock.RIGHT, headmasterSize, 72, -24);
+		mHeadmaster.DockInside(mDialog, InnerDock.Right, headmasterSize, 72, -24);
 		// The headmaster is mirrored so it faces into the dialog.
 		mHeadmaster.ScaleX = -1;
 
@@ -299,74 +299,74 @@ public class FPageCrafting : FPageShell
 		int backgroundXOffset = -22;
 		
 		//random craft node
-		mRandomCraftNode.DockInside(mTitleBar, InnerDock.TOP_LEFT, cardCraftContainerSize, 36, -(titleSize.y + 24));
+		mRandomCraftNode.DockInside(mTitleBar, InnerDock.TopLeft, cardCraftContainerSize, 36, -(titleSize.y + 24));
 		
 		mRandomCraftBG.ExpandToFill(mRandomCraftNode, 0, 0);
 
-		mRandomCraftInstructionsTitleLabel.DockInside(mRandomCraftNode, InnerDock.TOP, cardCraftContainerSize.x, 100, 0, -12);
-		mRandomCraftInstructionsDetailLabel.DockOutside(mRandomCraftInstructionsTitleLabel, OuterDock.BOTTOM, cardCraftContainerSize.x, 100, 0, 24);
+		mRandomCraftInstructionsTitleLabel.DockInside(mRandomCraftNode, InnerDock.Top, cardCraftContainerSize.x, 100, 0, -12);
+		mRandomCraftInstructionsDetailLabel.DockOutside(mRandomCraftInstructionsTitleLabel, OuterDock.Bottom, cardCraftContainerSize.x, 100, 0, 24);
 		
-		mButtonBasicCard.DockInside(mRandomCraftNode, InnerDock.LEFT, randomCraftTypeButtonSize, -6, 2);
+		mButtonBasicCard.DockInside(mRandomCraftNode, InnerDock.Left, randomCraftTypeButtonSize, -6, 2);
 		
 		// The negative offset overlaps each rarity button with the previous one by 22 units. Five
 		// 195-wide buttons then fit in half the dialog width.
-		mButtonRareCard.DockOutside(mButtonBasicCard, OuterDock.RIGHT_MIDDLE, randomCraftTypeButtonSize, backgroundXOffset, 0);
-		mButtonFantasticCard.DockOutside(mButtonRareCard, OuterDock.RIGHT_MIDDLE, randomCraftTypeButtonSize, backgroundXOffset, 0);
-		mButtonEpicCard.DockOutside(mButtonFantasticCard, OuterDock.RIGHT_MIDDLE, randomCraftTypeButtonSize, backgroundXOffset, 0);
-		mButtonLegendaryCard.DockOutside(mButtonEpicCard, OuterDock.RIGHT_MIDDLE, randomCraftTypeButtonSize, backgroundXOffset, 0);
+		mButtonRareCard.DockOutside(mButtonBasicCard, OuterDock.Right, randomCraftTypeButtonSize, backgroundXOffset, 0);
+		mButtonFantasticCard.DockOutside(mButtonRareCard, OuterDock.Right, randomCraftTypeButtonSize, backgroundXOffset, 0);
+		mButtonEpicCard.DockOutside(mButtonFantasticCard, OuterDock.Right, randomCraftTypeButtonSize, backgroundXOffset, 0);
+		mButtonLegendaryCard.DockOutside(mButtonEpicCard, OuterDock.Right, randomCraftTypeButtonSize, backgroundXOffset, 0);
 		
-		mRandomCraftStartButton.DockInside(mRandomCraftNode, InnerDock.BOTTOM, 300, 144, 0, 16);
+		mRandomCraftStartButton.DockInside(mRandomCraftNode, InnerDock.Bottom, 300, 144, 0, 16);
 		// Start begins disabled. RefreshCardCraftNode enables it only when the player has the
 		// materials for the selected recipe.
 		mRandomCraftStartButton.Enable(false);
 		
-		mRandomCraftSelectTypeDetailLabel.JustificationX = Sides.RIGHT;
-		mRandomCraftSelectTypeDetailLabel.DockOutside(mRandomCraftStartButton, OuterDock.TOP, cardCraftContainerSize.x, 100, 0, 0);
+		mRandomCraftSelectTypeDetailLabel.JustificationX = Sides.Right;
+		mRandomCraftSelectTypeDetailLabel.DockOutside(mRandomCraftStartButton, OuterDock.Top, cardCraftContainerSize.x, 100, 0, 0);
 		
 		
 		//in progress craft node
 		Vector2 cardBusyContainerSize = new Vector2(1200, dialogSize.y - mTitleBar.Size.y - mTitleBar.ExteriorMargin - cCraftCardButtonHeight);
 		Vector2 cardBusyIconSize = new Vector2(randomCraftTypeButtonSize.y + 180, randomCraftTypeButtonSize.y + 180);
 		
-		mInProgressCraftNode.DockInside(mTitleBar, InnerDock.TOP_LEFT, cardBusyContainerSize, 136, -(titleSize.y + 24));
+		mInProgressCraftNode.DockInside(mTitleBar, InnerDock.TopLeft, cardBusyContainerSize, 136, -(titleSize.y + 24));
 		
 		mInProgressCraftBG.ExpandToFill(mInProgressCraftNode, 0, 0);
 
-		mInProgressCraftTitleLabel.DockInside(mInProgressCraftNode, InnerDock.TOP, 550, 128, 172, -48);
-		mInProgressCraftDetailLabel.DockOutside(mInProgressCraftTitleLabel, OuterDock.BOTTOM, 750, 150, 0, -24);
+		mInProgressCraftTitleLabel.DockInside(mInProgressCraftNode, InnerDock.Top, 550, 128, 172, -48);
+		mInProgressCraftDetailLabel.DockOutside(mInProgressCraftTitleLabel, OuterDock.Bottom, 750, 150, 0, -24);
 		
-		mInProgressCardIcon.DockOutside(mInProgressCraftDetailLabel, OuterDock.TOP_CENTER, cardBusyIconSize, 12, 0);
+		mInProgressCardIcon.DockOutside(mInProgressCraftDetailLabel, OuterDock.Top, cardBusyIconSize, 12, 0);
 		mInProgressCardIcon.SetRotation(-15);
 
-		mInProgressVisCard.DockOutside(mInProgressCraftDetailLabel, OuterDock.TOP_CENTER, FVisCard.cSizeFullDetails, 12, 0);
+		mInProgressVisCard.DockOutside(mInProgressCraftDetailLabel, OuterDock.Top, FVisCard.cSizeFullDetails, 12, 0);
 		mInProgressVisCard.SetRotation(-15);
 		mInProgressVisCard.Scale = 1;
 
-		mInProgressFastForwardButton.DockOutside(mInProgressCraftDetailLabel, OuterDock.BOTTOM, 400, 96, 0, -24);
+		mInProgressFastForwardButton.DockOutside(mInProgressCraftDetailLabel, OuterDock.Bottom, 400, 96, 0, -24);
 		
 		//ink disenchant buttons
 		Vector2 inkDisenchantContainerSize = new Vector2(950, 250);
-		mInkDisenchantNode.DockInside(mDialog, InnerDock.BOTTOM, inkDisenchantContainerSize, 0, -6);
+		mInkDisenchantNode.DockInside(mDialog, InnerDock.Bottom, inkDisenchantContainerSize, 0, -6);
 		
-		mInkDisenchantLabel.DockInside(mInkDisenchantNode, InnerDock.BOTTOM, 650, cCraftCardButtonHeight, -400, 0);
+		mInkDisenchantLabel.DockInside(mInkDisenchantNode, InnerDock.Bottom, 650, cCraftCardButtonHeight, -400, 0);
 
 		mInkDisenchantButton.SetTextExtents(new Vector2(300, 96), Vector2.zero);
-		mInkDisenchantButton.DockOutside(mInkDisenchantLabel, OuterDock.RIGHT_MIDDLE, 332, 96, 24, 0);
+		mInkDisenchantButton.DockOutside(mInkDisenchantLabel, OuterDock.Right, 332, 96, 24, 0);
 
 		//card collection buttons
 		Vector2 cardCollectionContainerSize = new Vector2(550, dialogSize.y - mTitleBar.Size.y - mTitleBar.ExteriorMargin - cCraftCardButtonHeight);
 		// The collection panel is pulled in from the right by the headmaster's width minus 36, so
 		// it stops short of the headmaster sprite.
-		mCardCollectionNode.DockInside(mTitleBar, InnerDock.TOP_RIGHT, cardCollectionContainerSize, -(headmasterSize.x - 36), -(titleSize.y + 24));
+		mCardCollectionNode.DockInside(mTitleBar, InnerDock.TopRight, cardCollectionContainerSize, -(headmasterSize.x - 36), -(titleSize.y + 24));
 		
 		mCardCollectionBG.ExpandToFill(mCardCollectionNode, 0, 0);
 
-		mCardCollectionTitleLabel.DockInside(mCardCollectionNode, InnerDock.TOP, cardCollectionContainerSize.x, 100, 0, -12);
-		mCardCollectionDetailLabel.DockOutside(mCardCollectionTitleLabel, OuterDock.BOTTOM, cardCollectionContainerSize.x, 180, 0, 24);
+		mCardCollectionTitleLabel.DockInside(mCardCollectionNode, InnerDock.Top, cardCollectionContainerSize.x, 100, 0, -12);
+		mCardCollectionDetailLabel.DockOutside(mCardCollectionTitleLabel, OuterDock.Bottom, cardCollectionContainerSize.x, 180, 0, 24);
 		
-		mCardCollectionSprite.DockOutside(mCardCollectionDetailLabel, OuterDock.BOTTOM, 256, 256, 0, 48);
+		mCardCollectionSprite.DockOutside(mCardCollectionDetailLabel, OuterDock.Bottom, 256, 256, 0, 48);
 		
-		mCardCollectionButton.DockInside(mCardCollectionNode, InnerDock.BOTTOM, 300, 96, 0, 16);
+		mCardCollectionButton.DockInside(mCardCollectionNode, InnerDock.Bottom, 300, 96, 0, 16);
 
 
 		MarkDirtyRecursive();
@@ -452,7 +452,7 @@ public class FPageCrafting : FPageShell
 		{
 			mResourceNode.SetParent(this);
 			mResourceNode.ClearPosition();
-			mResourceNode.DockInside(this, InnerDock.TOP, FResourceNode.cResourceNodeSize, 0, 0);
+			mResourceNode.DockInside(this, InnerDock.Top, FResourceNode.cResourceNodeSize, 0, 0);
 			mResourceNode.Layout();
 			FApp.HUD.PageBlade.ResourceNode.Alpha = 0.0f;
 		}
@@ -547,7 +547,7 @@ public class FPageCrafting : FPageShell
 		
 		mSelectedTypeBackground.SetParent(button);
 		mSelectedTypeBackground.MoveToBottom();
-		mSelectedTypeBackground.DockInside(button, InnerDock.CENTER, randomCraftTypeButtonSize.x - 14, randomCraftTypeButtonSize.y);
+		mSelectedTypeBackground.DockInside(button, InnerDock.Center, randomCraftTypeButtonSize.x - 14, randomCraftTypeButtonSize.y);
 	}
 
 	protected void HandleDisenchantButton(FUIButton button, FTouch touch)
@@ -1269,11 +1269,11 @@ public class FPageCrafting : FPageShell
 		AddTeachDialogue(FPageBlade.cTeachAvatar,
 		                 dialogueTitleString,
 		                 FLoc.GetString("FlowProgress.RandomCrafting.Teach002"),
-		                 anchor: InnerDock.RIGHT, dockOffset: -300, spacing: 0).DimValues = new TeachingDimValues(true);
+		                 anchor: InnerDock.Right, dockOffset: -300, spacing: 0).DimValues = new TeachingDimValues(true);
 		AddTeachDialogue(FPageBlade.cTeachAvatar,
 		                 dialogueTitleString,
 		                 FLoc.GetString("FlowProgress.RandomCrafting.Teach003"),
-		                 anchor: InnerDock.RIGHT, dockOffset: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
+		                 anchor: InnerDock.Right, dockOffset: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
 		// The teaching ink is granted before the start button is pointed at. The 3.2 s delay below
 		// gives the rewards popup and the cost refresh time to settle.
 		AddTeachMethodCall(() =>
@@ -1293,7 +1293,7 @@ public class FPageCrafting : FPageShell
 				AddTeachDialogueNonModal(FPageBlade.cTeachAvatar,
 				                         dialogueTitleString,
 				                         FLoc.GetString("FlowProgress.RandomCrafting.Teach004"),
-				                         anchor: InnerDock.RIGHT, dockOffset: -300);
+				                         anchor: InnerDock.Right, dockOffset: -300);
 				AddTeachClick(createButton, createButton.Collider);
 				AddTeachDialogueClose();
 			}
@@ -1306,7 +1306,7 @@ public class FPageCrafting : FPageShell
 			AddTeachDialogue(FPageBlade.cTeachAvatar,
 			                 dialogueTitleString,
 			                 FLoc.GetString("FlowProgress.RandomCrafting.Teach005"),
-			                 anchor: InnerDock.RIGHT, dockOffset: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
+			                 anchor: InnerDock.Right, dockOffset: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
 			AddTeachMethodCall(() =>
 			{
 				FApp.MetaManager.CallCollectTeachingResource(ResourceType.Rare, 30, HandleClaimTeachingResourceResult);
@@ -1326,7 +1326,7 @@ public class FPageCrafting : FPageShell
 				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.CraftingAnnounce, null);
 				AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, dialogueTitleString,
 				                         FLoc.GetString("FlowProgress.RandomCrafting.Teach006"),
-				                         anchor: InnerDock.RIGHT, dockOffset: -300);
+				                         anchor: InnerDock.Right, dockOffset: -300);
 				AddTeachClick(finishButton, finishButton.Collider);
 				AddTeachDialogueClose();
 				AddTeachDelay(1.5f);

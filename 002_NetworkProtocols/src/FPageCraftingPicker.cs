@@ -137,37 +137,37 @@ public class FPageCraftingPicker : FUIPage {
 		}
         
 		this.mBackground.SetSize (Futile.Screen.Size);
-		this.mBackground.DockInside (this, FNode.InnerDock.Center, Futile.Screen.Size, 0.0f, 0.0f);
-		this.mDialog.DockInside (this, FNode.InnerDock.Center, dialogSize);
-		this.mDialogBackground.DockInside (this.mDialog, FNode.InnerDock.Center, dialogSize);
+		this.mBackground.DockInside (this, InnerDock.Center, Futile.Screen.Size, 0.0f, 0.0f);
+		this.mDialog.DockInside (this, InnerDock.Center, dialogSize);
+		this.mDialogBackground.DockInside (this.mDialog, InnerDock.Center, dialogSize);
 
 		Vector2 titleBarSize = new Vector2 (dialogSize.x, FUITitleBar.cDefaultHeight);
 		this.mTitleBar.Layout (titleBarSize);
-		this.mTitleBar.DockInside (this.mDialog, FNode.InnerDock.Top, titleBarSize, 0.0f, -this.mTitleBar.ExteriorMargin);
-		this.mCraftingStationList.DockInside (this.mDialog, FNode.InnerDock.BottomLeft, listSize, dialogMargin * 3.0f, dialogMargin);
+		this.mTitleBar.DockInside (this.mDialog, InnerDock.Top, titleBarSize, 0.0f, -this.mTitleBar.ExteriorMargin);
+		this.mCraftingStationList.DockInside (this.mDialog, InnerDock.BottomLeft, listSize, dialogMargin * 3.0f, dialogMargin);
 		this.mCraftingStationList.ItemMargin = itemMargin;
 		this.mCraftingStationList.UpdateSizes (listSize, itemSize, scrollbarSize);
 
 		float craftStackWidth = 400.0f;
-		this.mDetailNode.DockInside (this.mDialog, FNode.InnerDock.BottomRight, listbaseSize, 0.0f, dialogMargin);
-		this.mDetailName.DockInside (this.mDetailNode, FNode.InnerDock.Top, listbaseSize.x, 64.0f);
-		this.mDetailInstructions.DockInside (this.mDetailNode, FNode.InnerDock.Top, listbaseSize.x, 300f);
+		this.mDetailNode.DockInside (this.mDialog, InnerDock.BottomRight, listbaseSize, 0.0f, dialogMargin);
+		this.mDetailName.DockInside (this.mDetailNode, InnerDock.Top, listbaseSize.x, 64.0f);
+		this.mDetailInstructions.DockInside (this.mDetailNode, InnerDock.Top, listbaseSize.x, 300f);
 		
-		this.mDetailCraft.DockOutside(this.mDetailName, FNode.OuterDock.Bottom, listbaseSize.x, 96.0f);
+		this.mDetailCraft.DockOutside(this.mDetailName, OuterDock.Bottom, listbaseSize.x, 96.0f);
 		Vector2 matStackSize = new Vector2 (2f*cMatStackItemSize.x, 128.0f);
-		this.mMaterialStack.DockOutside(this.mDetailCraft, FNode.OuterDock.Bottom, matStackSize);
+		this.mMaterialStack.DockOutside(this.mDetailCraft, OuterDock.Bottom, matStackSize);
 
-		this.mDetailCraftLocked.DockOutside(this.mMaterialStack, FNode.OuterDock.Bottom, listbaseSize.x, 96.0f);
-		this.mCraftButton.DockOutside(this.mMaterialStack, FNode.OuterDock.Bottom, craftStackWidth, 96.0f);
-		this.mPurchaseButton.DockOutside(this.mMaterialStack, FNode.OuterDock.Bottom, craftStackWidth, 96.0f);
+		this.mDetailCraftLocked.DockOutside(this.mMaterialStack, OuterDock.Bottom, listbaseSize.x, 96.0f);
+		this.mCraftButton.DockOutside(this.mMaterialStack, OuterDock.Bottom, craftStackWidth, 96.0f);
+		this.mPurchaseButton.DockOutside(this.mMaterialStack, OuterDock.Bottom, craftStackWidth, 96.0f);
 
-		this.mDisenchantButton.DockInside(this.mDetailNode, FNode.InnerDock.Bottom, craftStackWidth, 96.0f, 0f, 2f*dialogMargin);
+		this.mDisenchantButton.DockInside(this.mDetailNode, InnerDock.Bottom, craftStackWidth, 96.0f, 0f, 2f*dialogMargin);
 
 		Vector2 sealSize = new Vector2(70f, 126f);
 		// Each seal takes 70 plus the 8 gap, so five rarities give a 390-wide stack.
 		Vector2 sealStackSize = new Vector2(mSealCounts.Count * (sealSize.x + cStackMarginX), sealSize.y);
 
-		this.mSealStack.DockOutside(this.mDisenchantButton, FNode.OuterDock.Top, sealStackSize, 0f, dialogMargin);
+		this.mSealStack.DockOutside(this.mDisenchantButton, OuterDock.Top, sealStackSize, 0f, dialogMargin);
 		// The stack is rebuilt on every layout so seal nodes are never stacked twice.
 		mSealStack.ClearStack();
 		for(int i = 0; i< mSealCounts.Count; i++) {
@@ -855,7 +855,7 @@ public class FPageCraftingPicker : FUIPage {
 		{
 			int numCards = FApp.PlayerMeta.NumCardsToDust();
 			mDisenchantNewBackground.SetParent(mDisenchantButton);
-			mDisenchantNewBackground.DockInside(mDisenchantButton, FNode.InnerDock.TopRight, 48.0f, 48.0f, 16.0f, 8.0f);
+			mDisenchantNewBackground.DockInside(mDisenchantButton, InnerDock.TopRight, 48.0f, 48.0f, 16.0f, 8.0f);
 			mDisenchantNewLabel.Text = numCards.ToString();
 		}
 	}

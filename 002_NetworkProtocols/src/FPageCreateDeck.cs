@@ -81,7 +81,7 @@ public class FPageCreateDeck:FUIPage
         mDeckNameTextBackground = new FSlicedSprite(Name+".NameNode.NameTextBackground", "BlackSquare.png");
         mDeckNameTextBackground.SetParent(mNameNode);
 
-        mDeckNameTextEntry = new FTextEntry(Name+".NameNode.TextEntry", "DefaultStyleLight", 48.0f, HorizSide.Left, VertSide.Middle, FSimDeck.cMaximumNameLength, false, true);
+        mDeckNameTextEntry = new FTextEntry(Name+".NameNode.TextEntry", "DefaultStyleLight", 48.0f, HorizSide.Left, VertSide.CenterY, FSimDeck.cMaximumNameLength, false, true);
         mDeckNameTextEntry.SetKeyboardAutocorrect(false);        
         mDeckNameTextEntry.SetParent(mNameNode);
         mDeckNameTextEntry.AddHandleWantFocus(HandleChildWantFocus);
@@ -118,13 +118,13 @@ public class FPageCreateDeck:FUIPage
     {
         base.LayoutPage();
         Vector2 titleBarSize = new Vector2(mSize.x, FUITitleBar.cDefaultHeight);
-        mCollider.DockInside(this, InnerDock.East, Futile.Screen.Size, 0.0f, 0.0f);
+        mCollider.DockInside(this, InnerDock.Right, Futile.Screen.Size, 0.0f, 0.0f);
 
-        mDialog.DockInside(this, InnerDock.East, mSize, 0.0f, 0.0f);
-        mBackground.DockInside(mDialog, InnerDock.West, mSize, 0.0f, 0.0f);
-        mDialogCollider.DockInside(mBackground, InnerDock.East, mSize, 0.0f, 0.0f);
+        mDialog.DockInside(this, InnerDock.Right, mSize, 0.0f, 0.0f);
+        mBackground.DockInside(mDialog, InnerDock.Left, mSize, 0.0f, 0.0f);
+        mDialogCollider.DockInside(mBackground, InnerDock.Right, mSize, 0.0f, 0.0f);
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(mBackground, InnerDock.West, titleBarSize, 0.0f, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mBackground, InnerDock.Left, titleBarSize, 0.0f, -mTitleBar.ExteriorMargin);
 
         Vector2 fullNameSize = new Vector2(850.0f, 72.0f);
         Vector2 nameLabelSize = new Vector2(fullNameSize.x * 0.2f, fullNameSize.y);
@@ -132,30 +132,30 @@ public class FPageCreateDeck:FUIPage
 
 
         // The name row sits 156 below the top edge of the background, the sum of the two offsets.
-        mNameNode.DockInside(mBackground, InnerDock.West, fullNameSize, 0.0f, -117.0f - 39.0f);
-        mNameLabel.DockInside(mNameNode, InnerDock.NorthWest, nameLabelSize, 0.0f, 0.0f);
-        mDeckNameTextBackground.DockInside(mNameNode, InnerDock.NorthEast, nameEntrySize, 0.0f, 0.0f);
+        mNameNode.DockInside(mBackground, InnerDock.Left, fullNameSize, 0.0f, -117.0f - 39.0f);
+        mNameLabel.DockInside(mNameNode, InnerDock.TopLeft, nameLabelSize, 0.0f, 0.0f);
+        mDeckNameTextBackground.DockInside(mNameNode, InnerDock.TopRight, nameEntrySize, 0.0f, 0.0f);
         if(FApp.IsOnPC())
         {
             // On PC the entry is narrowed by the field height plus 8, which leaves a square gap at
             // the right end of the name box.
-            mDeckNameTextEntry.DockInside(mDeckNameTextBackground, InnerDock.NorthWest, nameEntrySize.x - (fullNameSize.y + 8.0f), nameEntrySize.y, 0.0f, 0.0f);
+            mDeckNameTextEntry.DockInside(mDeckNameTextBackground, InnerDock.TopLeft, nameEntrySize.x - (fullNameSize.y + 8.0f), nameEntrySize.y, 0.0f, 0.0f);
         }else
         {
-            mDeckNameTextEntry.DockInside(mDeckNameTextBackground, InnerDock.NorthWest, nameEntrySize, 0.0f, 0.0f);
+            mDeckNameTextEntry.DockInside(mDeckNameTextBackground, InnerDock.TopLeft, nameEntrySize, 0.0f, 0.0f);
         }
 
-        mFactionScrollList.DockInside(mBackground, InnerDock.East, mScrollListSize, 0.0f, -48.0f);
+        mFactionScrollList.DockInside(mBackground, InnerDock.Right, mScrollListSize, 0.0f, -48.0f);
 
         AddFactionItemsToList();
         // SetFaction runs again after the rebuild because the new entries start unselected and
         // need the highlight for the current faction.
         SetFaction(mFactionID);
 
-        mNextButton.DockInside(mBackground, InnerDock.SouthEast, new Vector2(300, 96), -cMargin, cMargin);
-        mInfoLabel.DockInside(mBackground, InnerDock.SouthWest, new Vector2(800, 128), cMargin, cMargin);
+        mNextButton.DockInside(mBackground, InnerDock.BottomRight, new Vector2(300, 96), -cMargin, cMargin);
+        mInfoLabel.DockInside(mBackground, InnerDock.BottomLeft, new Vector2(800, 128), cMargin, cMargin);
 
-        mLockedIcon.DockInside(mNextButton, InnerDock.NorthEast, new Vector2(64, 64), -8, 0);
+        mLockedIcon.DockInside(mNextButton, InnerDock.TopRight, new Vector2(64, 64), -8, 0);
         MarkDirtyRecursive();
     }
 
@@ -396,7 +396,7 @@ public class FPageCreateDeck:FUIPage
         FPageOkDialog dialog = new FPageOkDialog("StoreDetailPopup");
         dialog.SetupBackground(dialogSize, "DialogBackground004.png", string.Empty, 32);
         dialog.SetupVisual(posterSprite, iconSize, iconOffset);
-        dialog.SetupText(title, description, 36, FColorNames.Get("UIBody"), true, new Vector2(700.0f, 500.0f), new Vector2(-32, 0), InnerDock.NorthEast);
+        dialog.SetupText(title, description, 36, FColorNames.Get("UIBody"), true, new Vector2(700.0f, 500.0f), new Vector2(-32, 0), InnerDock.TopRight);
 
         dialog.SetupSingleButton(FLoc.GetString("OkButton"),
                                     FColorNames.Get("UIBody"),
@@ -714,10 +714,10 @@ public class FPageCreateDeckFactionEntry:FUIScrollListItem
         float mainBackgroundWidth = ItemSize.x * mainBackgroundSizeMul;
         Vector2 titleBackgroundSize = new Vector2(mainBackgroundWidth * 0.85f, 64.0f);
 
-        mSelectedBackground.DockInside(this, InnerDock.East, ItemSize.x * 1.2f, ItemSize.y * 0.9f, 0.0f, 0.0f);
-        mBackground.DockInside(this, InnerDock.East, ItemSize, 0.0f, 0.0f);
-        mTitleBackground.DockInside(this, InnerDock.West, titleBackgroundSize, 0.0f, -48);
-        mTitle.DockInside(mTitleBackground, InnerDock.East, titleBackgroundSize, 0.0f, 0.0f);
+        mSelectedBackground.DockInside(this, InnerDock.Right, ItemSize.x * 1.2f, ItemSize.y * 0.9f, 0.0f, 0.0f);
+        mBackground.DockInside(this, InnerDock.Right, ItemSize, 0.0f, 0.0f);
+        mTitleBackground.DockInside(this, InnerDock.Left, titleBackgroundSize, 0.0f, -48);
+        mTitle.DockInside(mTitleBackground, InnerDock.Right, titleBackgroundSize, 0.0f, 0.0f);
     }
 
     public void SetSelected(bool selected)

@@ -199,7 +199,7 @@ public class FPageDebugDockInside : FUIPage
         // Position the labels.
         mTitle.Text = "Debugging DockInside()";
         mTitle.Color = FUI.Colors.White;
-        mTitle.DockInside( mDialog, InnerDock.TopCenter, Futile.Screen.Width, 50 );
+        mTitle.DockInside( mDialog, InnerDock.Top, Futile.Screen.Width, 50 );
 
         mInstructions.Text = "Use numpad 0-9 to select node to modify.  Arrow keys to adjust offsets.  shift+arrow keys to adjust size.";
         mInstructions.Color = Color.blue;
@@ -223,40 +223,40 @@ public class FPageDebugDockInside : FUIPage
         mNode1.DockInside( mNode0, InnerDock.TopLeft, mNode1Width, mNode1Height, mNode1OffsetX, mNode1OffsetY );
         // The labels are parented to mDialog rather than to their nodes. They follow a node only
         // because this docking is redone on every layout pass.
-        mNode1Label.DockOutside( mNode1, OuterDock.AboveLeft, 300f, 50f );
+        mNode1Label.DockOutside( mNode1, OuterDock.TopLeft, 300f, 50f );
         // With the defaults this reads "(1) TopLeft: 100x100 + (0,0)".
         mNode1Label.Text = String.Format( "(1) TopLeft: {0}x{1} + ({2},{3})", this.mNode1Width, this.mNode1Height, this.mNode1OffsetX, this.mNode1OffsetY );
 
-        mNode2.DockInside( mNode0, InnerDock.TopCenter, mNode2Width, mNode2Height, mNode2OffsetX, mNode2OffsetY );
-        mNode2Label.DockOutside( mNode2, OuterDock.AboveLeft, 300f, 50f );
+        mNode2.DockInside( mNode0, InnerDock.Top, mNode2Width, mNode2Height, mNode2OffsetX, mNode2OffsetY );
+        mNode2Label.DockOutside( mNode2, OuterDock.TopLeft, 300f, 50f );
         mNode2Label.Text = String.Format( "(2) Top: {0}x{1} + ({2},{3})", this.mNode2Width, this.mNode2Height, this.mNode2OffsetX, this.mNode2OffsetY );
 
         mNode3.DockInside( mNode0, InnerDock.TopRight, mNode3Width, mNode3Height, mNode3OffsetX, mNode3OffsetY );
-        mNode3Label.DockOutside( mNode3, OuterDock.AboveLeft, 300f, 50f );
+        mNode3Label.DockOutside( mNode3, OuterDock.TopLeft, 300f, 50f );
         mNode3Label.Text = String.Format( "(3) TopRight: {0}x{1} + ({2},{3})", this.mNode3Width, this.mNode3Height, this.mNode3OffsetX, this.mNode3OffsetY );
 
-        mNode4.DockInside( mNode0, InnerDock.CenterLeft, mNode4Width, mNode4Height, mNode4OffsetX, mNode4OffsetY );
-        mNode4Label.DockOutside( mNode4, OuterDock.AboveLeft, 300f, 50f );
+        mNode4.DockInside( mNode0, InnerDock.Left, mNode4Width, mNode4Height, mNode4OffsetX, mNode4OffsetY );
+        mNode4Label.DockOutside( mNode4, OuterDock.TopLeft, 300f, 50f );
         mNode4Label.Text = String.Format( "(4) Left: {0}x{1} + ({2},{3})", this.mNode4Width, this.mNode4Height, this.mNode4OffsetX, this.mNode4OffsetY );
 
         mNode5.DockInside( mNode0, InnerDock.Center, mNode5Width, mNode5Height, mNode5OffsetX, mNode5OffsetY );
-        mNode5Label.DockOutside( mNode5, OuterDock.AboveLeft, 300f, 50f );
+        mNode5Label.DockOutside( mNode5, OuterDock.TopLeft, 300f, 50f );
         mNode5Label.Text = String.Format( "(5) Center: {0}x{1} + ({2},{3})", this.mNode5Width, this.mNode5Height, this.mNode5OffsetX, this.mNode5OffsetY );
 
-        mNode6.DockInside( mNode0, InnerDock.CenterRight, mNode6Width, mNode6Height, mNode6OffsetX, mNode6OffsetY );
-        mNode6Label.DockOutside( mNode6, OuterDock.AboveLeft, 300f, 50f );
+        mNode6.DockInside( mNode0, InnerDock.Right, mNode6Width, mNode6Height, mNode6OffsetX, mNode6OffsetY );
+        mNode6Label.DockOutside( mNode6, OuterDock.TopLeft, 300f, 50f );
         mNode6Label.Text = String.Format( "(6) Right: {0}x{1} + ({2},{3})", this.mNode6Width, this.mNode6Height, this.mNode6OffsetX, this.mNode6OffsetY );
 
         mNode7.DockInside( mNode0, InnerDock.BottomLeft, mNode7Width, mNode7Height, mNode7OffsetX, mNode7OffsetY );
-        mNode7Label.DockOutside( mNode7, OuterDock.AboveLeft, 300f, 50f );
+        mNode7Label.DockOutside( mNode7, OuterDock.TopLeft, 300f, 50f );
         mNode7Label.Text = String.Format( "(7) BottomLeft: {0}x{1} + ({2},{3})", this.mNode7Width, this.mNode7Height, this.mNode7OffsetX, this.mNode7OffsetY );
 
-        mNode8.DockInside( mNode0, InnerDock.BottomCenter, mNode8Width, mNode8Height, mNode8OffsetX, mNode8OffsetY );
-        mNode8Label.DockOutside( mNode8, OuterDock.AboveLeft, 300f, 50f );
+        mNode8.DockInside( mNode0, InnerDock.Bottom, mNode8Width, mNode8Height, mNode8OffsetX, mNode8OffsetY );
+        mNode8Label.DockOutside( mNode8, OuterDock.TopLeft, 300f, 50f );
         mNode8Label.Text = String.Format( "(8) Bottom: {0}x{1} + ({2},{3})", this.mNode8Width, this.mNode8Height, this.mNode8OffsetX, this.mNode8OffsetY );
 
         mNode9.DockInside( mNode0, InnerDock.BottomRight, mNode9Width, mNode9Height, mNode9OffsetX, mNode9OffsetY );
-        mNode9Label.DockOutside( mNode9, OuterDock.AboveLeft, 300f, 50f );
+        mNode9Label.DockOutside( mNode9, OuterDock.TopLeft, 300f, 50f );
         mNode9Label.Text = String.Format( "(9) BottomRight: {0}x{1} + ({2},{3})", this.mNode9Width, this.mNode9Height, this.mNode9OffsetX, this.mNode9OffsetY );
 
         // Reapplies the highlight for the stored selection; it starts at 0, so node 0 is red on

@@ -264,42 +264,42 @@ public class FPageDebugDockOutside : FUIPage
 		mBackground.SetSize( Futile.Screen.Size );
 		// The background collider is sized to the full screen and centred so it covers everything
 		// behind the dialog.
-		mBackground.DockInside( this, InnerDock.CenterCenter, Futile.Screen.Size );
+		mBackground.DockInside( this, InnerDock.Center, Futile.Screen.Size );
 
-		mDialog.DockInside( this, InnerDock.CenterCenter, Futile.Screen.Size );
+		mDialog.DockInside( this, InnerDock.Center, Futile.Screen.Size );
 		{
 			mTitle.Text = "Debugging DockOutside()";
 			mTitle.Color = FUI.Colors.UITitle;
-			mTitle.DockInside( mDialog, InnerDock.TopCenter, Futile.Screen.Width, 50.0f );
+			mTitle.DockInside( mDialog, InnerDock.Top, Futile.Screen.Width, 50.0f );
 
 			mInstructions.Text = "Use numpad 0-9 (excluding 5) to select node to modify.  Arrow keys to adjust offsets.  shift+arrow keys to adjust size.";
 			mInstructions.Color = Color.blue;
 			// The instructions are docked below the title, so the title must be laid out first.
-			mInstructions.DockOutside( mTitle, OuterDock.BottomCenter, Futile.Screen.Width, 50.0f );
+			mInstructions.DockOutside( mTitle, OuterDock.Bottom, Futile.Screen.Width, 50.0f );
 
 			mBackButton.DockInside( mDialog, InnerDock.TopLeft, FUI.Buttons.BackButtonSize, FUI.Buttons.BackButtonOffset );
 
 			// mNode0 must be docked before any of the boxes below, because each of them docks
 			// against mNode0's position and size for this pass.
-			mNode0.DockInside( mDialog, InnerDock.CenterCenter, mNode0Width, mNode0Height, mNode0OffsetX, mNode0OffsetY );
+			mNode0.DockInside( mDialog, InnerDock.Center, mNode0Width, mNode0Height, mNode0OffsetX, mNode0OffsetY );
 			{
 				// The reference label hangs under the instructions instead of beside mNode0, so it
 				// stays put when mNode0 moves.
-				mNode0Label.DockOutside( mInstructions, OuterDock.BottomCenter, 300.0f, 50.0f );
+				mNode0Label.DockOutside( mInstructions, OuterDock.Bottom, 300.0f, 50.0f );
 				// Example: with the defaults this reads "REF: 500x500 + (0,0)".
 				mNode0Label.Text = string.Format("REF: {0}x{1} + ({2},{3})", mNode0Width, mNode0Height, mNode0OffsetX, mNode0OffsetY);
 
 				mNode1.DockOutside( mNode0, OuterDock.TopLeft, mNode1Width, mNode1Height, mNode1OffsetX, mNode1OffsetY );
 				{
-					mNode1Label.DockOutside( mNode1, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode1Label.DockOutside( mNode1, OuterDock.Top, 300.0f, 50.0f );
 					// Example: after three Up presses with node 1 selected this reads "TopLeft:
 					// 100x100 + (0,15)".
 					mNode1Label.Text = string.Format("TopLeft: {0}x{1} + ({2},{3})", mNode1Width, mNode1Height, mNode1OffsetX, mNode1OffsetY);
 				}
 
-				mNode2.DockOutside( mNode0, OuterDock.TopCenter, mNode2Width, mNode2Height, mNode2OffsetX, mNode2OffsetY );
+				mNode2.DockOutside( mNode0, OuterDock.Top, mNode2Width, mNode2Height, mNode2OffsetX, mNode2OffsetY );
 				{
-					mNode2Label.DockOutside( mNode2, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode2Label.DockOutside( mNode2, OuterDock.Top, 300.0f, 50.0f );
 					mNode2Label.Text = string.Format("Top: {0}x{1} + ({2},{3})", mNode2Width, mNode2Height, mNode2OffsetX, mNode2OffsetY);
 				}
 
@@ -307,25 +307,25 @@ public class FPageDebugDockOutside : FUIPage
 				// are aligned to a corner instead of centred.
 				mNode2Left.DockOutside( mNode0, OuterDock.TopAlignLeft, mNode2LeftWidth, mNode2LeftHeight, mNode2LeftOffsetX, mNode2LeftOffsetY );
 				{
-					mNode2LeftLabel.DockOutside( mNode2Left, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode2LeftLabel.DockOutside( mNode2Left, OuterDock.Top, 300.0f, 50.0f );
 					mNode2LeftLabel.Text = string.Format("TopAlignLeft: {0}x{1} + ({2},{3})", mNode2LeftWidth, mNode2LeftHeight, mNode2LeftOffsetX, mNode2LeftOffsetY);
 				}
 
 				mNode2Right.DockOutside( mNode0, OuterDock.TopAlignRight, mNode2RightWidth, mNode2RightHeight, mNode2RightOffsetX, mNode2RightOffsetY );
 				{
-					mNode2RightLabel.DockOutside( mNode2Right, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode2RightLabel.DockOutside( mNode2Right, OuterDock.Top, 300.0f, 50.0f );
 					mNode2RightLabel.Text = string.Format("TopAlignRight: {0}x{1} + ({2},{3})", mNode2RightWidth, mNode2RightHeight, mNode2RightOffsetX, mNode2RightOffsetY);
 				}
 
 				mNode3.DockOutside( mNode0, OuterDock.TopRight, mNode3Width, mNode3Height, mNode3OffsetX, mNode3OffsetY );
 				{
-					mNode3Label.DockOutside( mNode3, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode3Label.DockOutside( mNode3, OuterDock.Top, 300.0f, 50.0f );
 					mNode3Label.Text = string.Format("TopRight: {0}x{1} + ({2},{3})", mNode3Width, mNode3Height, mNode3OffsetX, mNode3OffsetY);
 				}
 
-				mNode4.DockOutside( mNode0, OuterDock.CenterLeft, mNode4Width, mNode4Height, mNode4OffsetX, mNode4OffsetY );
+				mNode4.DockOutside( mNode0, OuterDock.Left, mNode4Width, mNode4Height, mNode4OffsetX, mNode4OffsetY );
 				{
-					mNode4Label.DockOutside( mNode4, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode4Label.DockOutside( mNode4, OuterDock.Top, 300.0f, 50.0f );
 					mNode4Label.Text = string.Format("Left: {0}x{1} + ({2},{3})", mNode4Width, mNode4Height, mNode4OffsetX, mNode4OffsetY);
 				}
 
@@ -334,61 +334,61 @@ public class FPageDebugDockOutside : FUIPage
 				// below.
 				mNode4Top.DockOutside( mNode0, OuterDock.LeftAlignTop, mNode4TopWidth, mNode4TopHeight, mNode4TopOffsetX, mNode4TopOffsetY );
 				{
-					mNode4TopLabel.DockOutside( mNode4Top, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode4TopLabel.DockOutside( mNode4Top, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode4TopLabel.Text = string.Format("LeftAlignTop: {0}x{1} + ({2},{3})", mNode4TopWidth, mNode4TopHeight, mNode4TopOffsetX, mNode4TopOffsetY);
 				}
 
 				mNode4Bottom.DockOutside( mNode0, OuterDock.LeftAlignBottom, mNode4BottomWidth, mNode4BottomHeight, mNode4BottomOffsetX, mNode4BottomOffsetY );
 				{
-					mNode4BottomLabel.DockOutside( mNode4Bottom, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode4BottomLabel.DockOutside( mNode4Bottom, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode4BottomLabel.Text = string.Format("LeftAlignBottom: {0}x{1} + ({2},{3})", mNode4BottomWidth, mNode4BottomHeight, mNode4BottomOffsetX, mNode4BottomOffsetY);
 				}
 
-				mNode6.DockOutside( mNode0, OuterDock.CenterRight, mNode6Width, mNode6Height, mNode6OffsetX, mNode6OffsetY );
+				mNode6.DockOutside( mNode0, OuterDock.Right, mNode6Width, mNode6Height, mNode6OffsetX, mNode6OffsetY );
 				{
-					mNode6Label.DockOutside( mNode6, OuterDock.TopCenter, 300.0f, 50.0f );
+					mNode6Label.DockOutside( mNode6, OuterDock.Top, 300.0f, 50.0f );
 					mNode6Label.Text = string.Format("Right: {0}x{1} + ({2},{3})", mNode6Width, mNode6Height, mNode6OffsetX, mNode6OffsetY);
 				}
 
 				mNode6Top.DockOutside( mNode0, OuterDock.RightAlignTop, mNode6TopWidth, mNode6TopHeight, mNode6TopOffsetX, mNode6TopOffsetY );
 				{
-					mNode6TopLabel.DockOutside( mNode6Top, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode6TopLabel.DockOutside( mNode6Top, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode6TopLabel.Text = string.Format("RightAlignTop: {0}x{1} + ({2},{3})", mNode6TopWidth, mNode6TopHeight, mNode6TopOffsetX, mNode6TopOffsetY);
 				}
 
 				mNode6Bottom.DockOutside( mNode0, OuterDock.RightAlignBottom, mNode6BottomWidth, mNode6BottomHeight, mNode6BottomOffsetX, mNode6BottomOffsetY );
 				{
-					mNode6BottomLabel.DockOutside( mNode6Bottom, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode6BottomLabel.DockOutside( mNode6Bottom, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode6BottomLabel.Text = string.Format("RightAlignBottom: {0}x{1} + ({2},{3})", mNode6BottomWidth, mNode6BottomHeight, mNode6BottomOffsetX, mNode6BottomOffsetY);
 				}
 
 				mNode7.DockOutside( mNode0, OuterDock.BottomLeft, mNode7Width, mNode7Height, mNode7OffsetX, mNode7OffsetY );
 				{
-					mNode7Label.DockOutside( mNode7, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode7Label.DockOutside( mNode7, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode7Label.Text = string.Format("BottomLeft: {0}x{1} + ({2},{3})", mNode7Width, mNode7Height, mNode7OffsetX, mNode7OffsetY);
 				}
 
-				mNode8.DockOutside( mNode0, OuterDock.BottomCenter, mNode8Width, mNode8Height, mNode8OffsetX, mNode8OffsetY );
+				mNode8.DockOutside( mNode0, OuterDock.Bottom, mNode8Width, mNode8Height, mNode8OffsetX, mNode8OffsetY );
 				{
-					mNode8Label.DockOutside( mNode8, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode8Label.DockOutside( mNode8, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode8Label.Text = string.Format("Bottom: {0}x{1} + ({2},{3})", mNode8Width, mNode8Height, mNode8OffsetX, mNode8OffsetY);
 				}
 
 				mNode8Left.DockOutside( mNode0, OuterDock.BottomAlignLeft, mNode8LeftWidth, mNode8LeftHeight, mNode8LeftOffsetX, mNode8LeftOffsetY );
 				{
-					mNode8LeftLabel.DockOutside( mNode8Left, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode8LeftLabel.DockOutside( mNode8Left, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode8LeftLabel.Text = string.Format("BottomAlignLeft: {0}x{1} + ({2},{3})", mNode8LeftWidth, mNode8LeftHeight, mNode8LeftOffsetX, mNode8LeftOffsetY);
 				}
 
 				mNode8Right.DockOutside( mNode0, OuterDock.BottomAlignRight, mNode8RightWidth, mNode8RightHeight, mNode8RightOffsetX, mNode8RightOffsetY );
 				{
-					mNode8RightLabel.DockOutside( mNode8Right, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode8RightLabel.DockOutside( mNode8Right, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode8RightLabel.Text = string.Format("BottomAlignRight: {0}x{1} + ({2},{3})", mNode8RightWidth, mNode8RightHeight, mNode8RightOffsetX, mNode8RightOffsetY);
 				}
 
 				mNode9.DockOutside( mNode0, OuterDock.BottomRight, mNode9Width, mNode9Height, mNode9OffsetX, mNode9OffsetY );
 				{
-					mNode9Label.DockOutside( mNode9, OuterDock.BottomCenter, 300.0f, 50.0f );
+					mNode9Label.DockOutside( mNode9, OuterDock.Bottom, 300.0f, 50.0f );
 					mNode9Label.Text = string.Format("BottomRight: {0}x{1} + ({2},{3})", mNode9Width, mNode9Height, mNode9OffsetX, mNode9OffsetY);
 				}
 			}

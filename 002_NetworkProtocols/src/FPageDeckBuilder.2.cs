@@ -155,21 +155,21 @@ public class FPageDeckEditorPicker : FPageGameMode
 
         // The vertical offset scales with the contents height relative to the default, so the
         // dialog shifts proportionally on other resolutions.
-        mDialogBackground.DockInside(mContents, InnerDock.CenterCenter, dialogSize, 0f, 
+        mDialogBackground.DockInside(mContents, InnerDock.Center, dialogSize, 0f, 
 			Mathf.Floor(72*mContentsSize.y/FPageTabbed.cDefaultContentsHeight));
 
         mTitleBar.Layout(titleSize);
-        mTitleBar.DockInside(mDialogBackground, InnerDock.TopCenter, titleSize, 0f, -mTitleBar.ExteriorMargin); 
+        mTitleBar.DockInside(mDialogBackground, InnerDock.Top, titleSize, 0f, -mTitleBar.ExteriorMargin); 
 
         
         // The bottom offset reserves room for the scroll area twice, matching the doubled scroll
         // height subtracted from the list height.
-        mDeckList.DockInside(mDialogBackground, InnerDock.BottomCenter, deckListSize, 0f, 16f + scrollSize.y * 2f);
+        mDeckList.DockInside(mDialogBackground, InnerDock.Bottom, deckListSize, 0f, 16f + scrollSize.y * 2f);
         mDeckList.UpdateSizes(deckListSize, deckSelectSize, scrollSize);
 
 		// The instructions share the bottom dock with the deck list but use a smaller offset, so
 		// they sit below the list.
-		mInstructions.DockInside(mDialogBackground, InnerDock.BottomCenter, 700, 72, 0, 10f);
+		mInstructions.DockInside(mDialogBackground, InnerDock.Bottom, 700, 72, 0, 10f);
 	}
 
 	/// <summary>
@@ -249,7 +249,7 @@ public class FPageDeckEditorPicker : FPageGameMode
         var body = FLoc.GetString("FlowProgress.CardReplace.DeckEditor.Body");
 
         var paddedInBottom = AddTeachDialogueCustomButtons(FPageBlade.cTeachAvatar, 
-			title, body, button1, button2, null, null, InnerDock.CenterRight, null, true, true, 0, -300);
+			title, body, button1, button2, null, null, InnerDock.Right, null, true, true, 0, -300);
         paddedInBottom.DimValues = new TeachingDimValues(true);
 
         AddTeachDialogueClose();

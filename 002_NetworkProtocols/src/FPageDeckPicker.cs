@@ -85,15 +85,15 @@ public class FPageDeckPicker : FUIPage
         }
 
         mBackground.SetSize(Futile.Screen.Size);
-        mBackground.DockInside(this, InnerDock.CenterCenter, Futile.Screen.Size, 0f, 0f);
+        mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
 
-        mDialog.DockInside(this, InnerDock.CenterCenter, dialogSize, 0f, 0f);
-        mDialogBackground.DockInside(mDialog, InnerDock.CenterCenter, dialogSize, 0f, 0f);
+        mDialog.DockInside(this, InnerDock.Center, dialogSize, 0f, 0f);
+        mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize, 0f, 0f);
 
         mTitleBar.Layout(titleSize);
-        mTitleBar.DockInside(mDialog, InnerDock.TopCenter, titleSize, 0f, -mTitleBar.ExteriorMargin); 
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleSize, 0f, -mTitleBar.ExteriorMargin); 
 
-        mDeckList.DockInside(mDialog, InnerDock.BottomCenter, deckListSize, 0f, margin * 2f);
+        mDeckList.DockInside(mDialog, InnerDock.Bottom, deckListSize, 0f, margin * 2f);
         mDeckList.UpdateSizes(deckListSize, deckSelectSize, scollSize);
     }
 

@@ -91,7 +91,7 @@ public partial class FPageEmail : FUIPage
         mEmailTextBackground.SetParent(mEmailNode);
 
         mEmailTextEntry = new FTextEntry(Name + ".EmailNode.TextEntry", "DefaultStyleLight",
-            48.0f, HorizSide.LEFT, VertSide.CENTER, 128, useCache: false, acceptsOnlyPrintableCharacters: true);
+            48.0f, HorizSide.Left, VertSide.CenterY, 128, useCache: false, acceptsOnlyPrintableCharacters: true);
         mEmailTextEntry.SetParent(mEmailNode);
         mEmailTextEntry.AddHandleWantFocus(HandleChildWantFocus);
         mEmailTextEntry.KeyboardOptions = FKeyboardOptions.DefaultEmail;
@@ -109,7 +109,7 @@ public partial class FPageEmail : FUIPage
         mPasswordTextBackground.SetParent(mPasswordNode);
 
         mPasswordTextEntry = new FTextEntry(Name + ".PasswordNode.TextEntry", "DefaultStyleLight",
-            48.0f, HorizSide.LEFT, VertSide.CENTER, 512, useCache: false, acceptsOnlyPrintableCharacters: true);
+            48.0f, HorizSide.Left, VertSide.CenterY, 512, useCache: false, acceptsOnlyPrintableCharacters: true);
         mPasswordTextEntry.SetParent(mPasswordNode);
         mPasswordTextEntry.AddHandleWantFocus(HandleChildWantFocus);
         mPasswordTextEntry.KeyboardOptions = FKeyboardOptions.DefaultPassword;
@@ -205,7 +205,7 @@ public partial class FPageEmail : FUIPage
 
         // The password row hangs 10 below the email row, so moving the email row moves both.
         mPasswordNode.DockOutside(mEmailNode, OuterDock.Bottom, passwordNodeSize, 0.0f,  -10.0f);
-        mPasswordLabel.DockInside(mPasswordNode, InnerDock.LowerLeft, passwordLabelSize, Vector2.zero);
+        mPasswordLabel.DockInside(mPasswordNode, InnerDock.BottomLeft, passwordLabelSize, Vector2.zero);
 
         mPasswordTextBackground.DockInside(mPasswordNode, InnerDock.Right, passwordTextEntrySize, Vector2.zero);
         mPasswordTextEntry.DockInside(mPasswordNode, InnerDock.Right, passwordTextEntrySize, Vector2.zero);

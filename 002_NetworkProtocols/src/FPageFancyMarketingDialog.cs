@@ -112,9 +112,9 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 						// The stack is docked to the east side, inset 24 from the edge, and the
 						// icon sits on the west side, so the two columns do not overlap in the
 						// 1160-wide dialog.
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.East, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
 
-						SetupIcon("StarterPackIcon", new FUILayoutData(new Vector2(512f, 512f), InnerDock.West, new Vector2(-48, 0), 0), "StarterPack001.png"); 
+						SetupIcon("StarterPackIcon", new FUILayoutData(new Vector2(512f, 512f), InnerDock.Left, new Vector2(-48, 0), 0), "StarterPack001.png"); 
 
 						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title1"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
 						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Details1"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center)); 
@@ -135,8 +135,8 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				else if(name == "StarterPack02")
 				{
 						SetupBackground(new Vector2(1160, 880), "GreenFancy.png", "FrameAvatar.png", 12); 
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.East, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
-						SetupIcon("CarePackageIcon", new FUILayoutData(new Vector2(768f, 768f), InnerDock.Southwest, new Vector2(-96, -16), 0), "CarePackage.png"); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupIcon("CarePackageIcon", new FUILayoutData(new Vector2(768f, 768f), InnerDock.BottomLeft, new Vector2(-96, -16), 0), "CarePackage.png"); 
 						
 						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title1"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center)); 
 						SetupTextBox("Sale", lineLd, true, lines, 16f, 0f, 0.5f); 
@@ -161,8 +161,8 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				if(name == "SteamPack01")
 				{
 						SetupBackground(new Vector2(1160, 830), "GreenFancy.png", "FrameAvatar.png", 12); 
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.East, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
-						SetupIcon("SteamStarterPackIcon", new FUILayoutData(new Vector2(512f, 512f), InnerDock.West, new Vector2(-48, 0), 0), "StarterPack001.png"); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupIcon("SteamStarterPackIcon", new FUILayoutData(new Vector2(512f, 512f), InnerDock.Left, new Vector2(-48, 0), 0), "StarterPack001.png"); 
 
 						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce01"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
 						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce02"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center)); 
@@ -185,10 +185,10 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				else if(name == "StarterPackKetsali01")
 				{
 						SetupBackground(new Vector2(1160, 880), "GreenFancy.png", "FrameAvatar.png", 12); 
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.East, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
 						// The same "CarePackageIcon" entry name is used as in StarterPack02, with
 						// different art.
-						SetupIcon("CarePackageIcon", new FUILayoutData(new Vector2(768f, 768f), InnerDock.Southwest, new Vector2(-96, -16), 0), "KetsaliPackage.png"); 
+						SetupIcon("CarePackageIcon", new FUILayoutData(new Vector2(768f, 768f), InnerDock.BottomLeft, new Vector2(-96, -16), 0), "KetsaliPackage.png"); 
 						
 						//Get price data for sale
 						if(FApp.PlayerMeta != null && FApp.PlayerMeta.MetaManager != null)
@@ -253,11 +253,11 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				oldLabel.SetParent(selfRoot);
 				// The label spans from 44 in from the left edge to 10 before the centre, and runs
 				// vertically from 14 below the top to 14 above the bottom.
-				oldLabel.DockCustom(selfRoot, HorizSide.Left, 44, selfRoot, HorizSide.Center, -10, selfRoot, VertSide.Top, -14, selfRoot, VertSide.Bottom, 14.0f);
+				oldLabel.DockCustom(selfRoot, HorizSide.Left, 44, selfRoot, HorizSide.CenterX, -10, selfRoot, VertSide.Top, -14, selfRoot, VertSide.Bottom, 14.0f);
 
 				FLabel newLabel = new FLabel(Name + ".NewPrice", "DefaultStyleStroke", string.Empty, 36.0f);
 				newLabel.SetParent (selfRoot); 
-				newLabel.DockCustom(selfRoot, HorizSide.Center, 10, selfRoot, HorizSide.Right, -44, selfRoot, VertSide.Top, -14, selfRoot, VertSide.Bottom, 14.0f);
+				newLabel.DockCustom(selfRoot, HorizSide.CenterX, 10, selfRoot, HorizSide.Right, -44, selfRoot, VertSide.Top, -14, selfRoot, VertSide.Bottom, 14.0f);
 
 				FSprite oldStrikeOut = new FSprite(Name + ".OldPriceCrossout", "StrikeOut.png"); 
 				oldStrikeOut.SetParent(oldLabel); 
@@ -290,8 +290,8 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				List<FUITextLine> lines = new List<FUITextLine>();
 				FUILayoutData lineLd = new FUILayoutData(new Vector2(600f, 96f), InnerDock.Center, new Vector2(0f, 0f), 0f);
 				SetupBackground(new Vector2(1088f,864f), "GreenFancy.png", "FrameAvatar.png", 12);
-				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.East, new Vector2(-48.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
-				SetupIcon("CramForExamsPoster", new FUILayoutData(new Vector2(352f, 560f), InnerDock.West, new Vector2(32, 0), 0), "PosterCramForExamsCampaign.png");
+				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-48.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
+				SetupIcon("CramForExamsPoster", new FUILayoutData(new Vector2(352f, 560f), InnerDock.Left, new Vector2(32, 0), 0), "PosterCramForExamsCampaign.png");
 
 				// The title's parent is the page, but it is docked to the first entry, the poster.
 				// That depends on SetupIcon having run first so that mEntries[0] exists.
@@ -300,7 +300,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				title.Color = FColorNames.Get("UIBody");
 				title.Text = FLoc.GetString("LevelGroup.CramForExamsCampaign.VisibleName"); 
 				title.SetParent(this); 
-				title.DockInside(mEntries[0], InnerDock.North, 352, 100, 0f, -32.0f);
+				title.DockInside(mEntries[0], InnerDock.Top, 352, 100, 0f, -32.0f);
 				// The title is brought to the top so that it draws over the poster.
 				title.MoveToTop(); 
 
@@ -323,7 +323,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				FUILayoutData lineLd = new FUILayoutData(new Vector2(600f, 96f), InnerDock.Center, new Vector2(0f, 0f), 0f);
 				// This screen has no icon entry; the background art fills the left side.
 				SetupBackground(new Vector2(1680f, 850f), "KetsaliAnnounce.png", "FrameAvatar.png", 12);
-				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.East, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
+				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
 
 				float alpha = 0.75f;
 				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach001.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
@@ -346,8 +346,8 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				List<FUITextLine> lines = new List<FUITextLine>(); 
 				FUILayoutData lineLd = new FUILayoutData(new Vector2(boxWidth, 96.0f), InnerDock.Center, new Vector2(0f, 0f), 0.0f); 
 				SetupBackground(new Vector2(1360.0f, 1024f), "GreenFancy.png", "FrameAvatar.png", 12);
-				SetupStack(new FUILayoutData(new Vector2(boxWidth, 900.0f), InnerDock.East, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
-				SetupIcon("MetaGame", new FUILayoutData(new Vector2(512.0f, 512f), InnerDock.Southwest, new Vector2(-96, -16), 0), "StarterPack001.png"); 
+				SetupStack(new FUILayoutData(new Vector2(boxWidth, 900.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
+				SetupIcon("MetaGame", new FUILayoutData(new Vector2(512.0f, 512f), InnerDock.BottomLeft, new Vector2(-96, -16), 0), "StarterPack001.png"); 
 				
 				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.02"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
 				SetupTextBox("Teach001", lineLd, true, lines, 16f, 0f, 0.5f);
@@ -383,15 +383,15 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 		{
 				// buttonAction is passed for both the press action and the second action slot, and
 				// closeAction is passed on its own.
-				SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.SouthEast, new Vector2(offsetX, offsetY), buttonAction, buttonAction, closeAction);
+				SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(offsetX, offsetY), buttonAction, buttonAction, closeAction);
 		}
 		
 		internal void Setup2Buttons(string buttonString, Action buttonAction, Action closeAction, string buttonString2, Action buttonAction2, Action closeAction2)
 		{
-				SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.SouthEast, new Vector2(-348f, 24f), buttonAction, buttonAction, closeAction);
+				SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(-348f, 24f), buttonAction, buttonAction, closeAction);
 				// The second button is placed 24 from the right edge; the first is at -348, so
 				// there is a 24 gap between the two 300-wide buttons.
-				SetupButton2(buttonString2, Color.white, "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.SouthEast, new Vector2(-24f, 24f), buttonAction2, closeAction2, closeAction2);
+				SetupButton2(buttonString2, Color.white, "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(-24f, 24f), buttonAction2, closeAction2, closeAction2);
 		}
 
 		internal void SetUpBuyButton(TangoMeta.FMetaProtoPack protoPack, Action buyAction, Action closeAction)
@@ -413,7 +413,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 								// "Loading", and this method never updates it later.
 								buttonString = FLoc.GetString("Loading");
 						}
-						SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.SouthEast, new Vector2(-174f, 24f), buyAction, closeAction, closeAction);
+						SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(-174f, 24f), buyAction, closeAction, closeAction);
 
 						// If the font cannot draw the localised price string, the button falls
 						// back to the ISO currency code plus the cost with two decimals, for
@@ -425,7 +425,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				}
 				else
 				{
-						SetupButton(FLoc.GetString("NotAvailable"), FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.SouthEast, new Vector2(-174f, 24f), closeAction, closeAction, closeAction); 
+						SetupButton(FLoc.GetString("NotAvailable"), FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(-174f, 24f), closeAction, closeAction, closeAction); 
 				}
 		}
 }

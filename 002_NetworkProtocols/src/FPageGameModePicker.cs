@@ -56,12 +56,12 @@ public class FPageGameModePicker : FUIPage
     {
         base.LayoutPage();
 
-        mScreenCollider.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
-        mDialog.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+        mScreenCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+        mDialog.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
         Vector2 posterSize = new Vector2(500.0f, 800.0f);
 
-        mPosterStack.DockInside(mDialog, InnerDock.Middle, 1100.0f, 800.0f);
+        mPosterStack.DockInside(mDialog, InnerDock.Center, 1100.0f, 800.0f);
         // The stack is cleared before restacking because LayoutPage can run more than once;
         // without it the posters would be stacked twice.
         mPosterStack.ClearStack();
@@ -70,7 +70,7 @@ public class FPageGameModePicker : FUIPage
         mPosterStack.StackChild(mPVPPoster, posterSize);
         mPVPPoster.Layout(posterSize);
 
-        mTitle.DockOutside(mPosterStack, OuterDock.NorthMiddle, 1100.0f, 96.0f, 0.0f, 16.0f);
+        mTitle.DockOutside(mPosterStack, OuterDock.Top, 1100.0f, 96.0f, 0.0f, 16.0f);
     }
 
     public override void HandleRemovedFromStage()

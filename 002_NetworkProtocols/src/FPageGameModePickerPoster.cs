@@ -95,13 +95,13 @@ public class FPageGameModePickerPoster : FNode
     {
         mSize = size;
 
-        mBackground.DockInside(this, InnerDock.North, mSize.x, mSize.y);
+        mBackground.DockInside(this, InnerDock.Top, mSize.x, mSize.y);
 
-        mIcon.DockInside(this, InnerDock.North, new Vector2(176.0f, 143.0f), 0.0f, -32.0f);
-        mTitle.DockOutside(mIcon, OuterDock.North, mSize.x - 40.0f, 72.0f);
+        mIcon.DockInside(this, InnerDock.Top, new Vector2(176.0f, 143.0f), 0.0f, -32.0f);
+        mTitle.DockOutside(mIcon, OuterDock.Top, mSize.x - 40.0f, 72.0f);
 
         // The description fills the poster below the top 256 units, with a 20-unit side margin,
         // e.g. 460 x 544 for a 500 x 800 poster.
-        mDesc.DockInside(this, InnerDock.South, mSize.x - 40.0f, mSize.y - 256.0f, 0.0f, 32.0f);
+        mDesc.DockInside(this, InnerDock.Bottom, mSize.x - 40.0f, mSize.y - 256.0f, 0.0f, 32.0f);
     }
 }

@@ -135,24 +135,24 @@ public class FPageGemPass : FUIPage
         Vector2 titleSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
 
         mBackground.SetSize(Futile.Screen.Size);
-        mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+        mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
-        mDialog.DockInside(this, InnerDock.Middle, dialogSize);
-        mDialogBackground.DockInside(mDialog, InnerDock.Middle, dialogSize);
+        mDialog.DockInside(this, InnerDock.Center, dialogSize);
+        mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize);
 
         mTitleBar.Layout(titleSize);
-        mTitleBar.DockInside(mDialog, InnerDock.North, titleSize, 0.0f, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleSize, 0.0f, -mTitleBar.ExteriorMargin);
 
-        mDescriptionText.DockOutside(mTitleBar, OuterDock.North, new Vector2(800.0f, 100.0f), 0.0f, -16.0f);
+        mDescriptionText.DockOutside(mTitleBar, OuterDock.Top, new Vector2(800.0f, 100.0f), 0.0f, -16.0f);
 
-        mActiveDayText.DockOutside(mDescriptionText, OuterDock.North, new Vector2(400.0f, 100.0f), 0.0f, -30.0f);
-        mClaimStatusText.DockOutside(mActiveDayText, OuterDock.North, new Vector2(400.0f,100.0f), 0.0f, 25.0f);
-        mClaimCooldown.DockOutside(mClaimStatusText, OuterDock.North, new Vector2(400.0f, 100.0f), 0.0f, 50.0f);
+        mActiveDayText.DockOutside(mDescriptionText, OuterDock.Top, new Vector2(400.0f, 100.0f), 0.0f, -30.0f);
+        mClaimStatusText.DockOutside(mActiveDayText, OuterDock.Top, new Vector2(400.0f,100.0f), 0.0f, 25.0f);
+        mClaimCooldown.DockOutside(mClaimStatusText, OuterDock.Top, new Vector2(400.0f, 100.0f), 0.0f, 50.0f);
 
         // Both buttons occupy the same bottom slot; which one is visible depends on which is
         // parented in HandleUpdate.
-        mClaimButton.DockInside(mDialog, InnerDock.South, mDefaultButtonSize, 0.0f, 50.0f);
-        mOKButton.DockInside(mDialog, InnerDock.South, mDefaultButtonSize, 0.0f, 50.0f);
+        mClaimButton.DockInside(mDialog, InnerDock.Bottom, mDefaultButtonSize, 0.0f, 50.0f);
+        mOKButton.DockInside(mDialog, InnerDock.Bottom, mDefaultButtonSize, 0.0f, 50.0f);
     }
 
     public override void HandleAddedToStage()

@@ -41,17 +41,17 @@ public class FPageGenericError : FUIPage
         // Set dialog size
 
         if (mDialog != null)
-            mDialog.DockInside(this, InnerDock.Middle, size);
+            mDialog.DockInside(this, InnerDock.Center, size);
 
         // Set error position, label size, background size
 
         Vector2 messageSize = new Vector2(Mathf.Floor(Futile.Screen.Width * 0.50f), 96.0f);
 
         // The banner is half the screen width and 96 high, raised 96 units above the bottom edge.
-        mErrorNode.DockInside(mDialog, InnerDock.South, messageSize, 0.0f, 96.0f);
+        mErrorNode.DockInside(mDialog, InnerDock.Bottom, messageSize, 0.0f, 96.0f);
         // A 2-unit inset on each side keeps the text inside the background, e.g. 536 x 92 inside a
         // 540 x 96 banner.
-        mErrorLabel.DockInside(mErrorNode, InnerDock.Middle, new Vector2(messageSize.x - 4.0f, messageSize.y - 4.0f), Vector2.zero);
+        mErrorLabel.DockInside(mErrorNode, InnerDock.Center, new Vector2(messageSize.x - 4.0f, messageSize.y - 4.0f), Vector2.zero);
         mErrorLabel.ClipWidth = messageSize.x - 4.0f;
 
         MarkDirtyRecursive();

@@ -182,13 +182,13 @@ public class FPageHousePowerPicker : FUIPage {
 		this.mDialog.DockInside(this, InnerDock.Center, mPowerNodeSize);
 		this.mPowersNode.DockInside(this, InnerDock.Center, mPowerNodeSize);
 		this.mTitleBar.Layout(ttitlesize);
-		this.mTitleBar.DockInside(this.mPowersNode, InnerDock.TopCenter, ttitlesize, 0f, -this.mTitleBar.ExteriorMargin);
+		this.mTitleBar.DockInside(this.mPowersNode, InnerDock.Top, ttitlesize, 0f, -this.mTitleBar.ExteriorMargin);
 		this.mPowersBackground.DockInside(this.mPowersNode, InnerDock.Center, mPowerNodeSize);
 		this.mPowersCollider.DockInside (this.mPowersNode, InnerDock.Center, mPowerNodeSize.x - tpopupmargin, mPowerNodeSize.y - tpopupmargin);
 		this.mList.UpdateSizes(mListSize, mListEntrySize, Vector2.zero);
-		this.mList.DockInside(this.mPowersNode, InnerDock.BottomCenter, mListSize, 64.0f, -32f);
+		this.mList.DockInside(this.mPowersNode, InnerDock.Bottom, mListSize, 64.0f, -32f);
 		this.mList.LayoutListContents(true);
-		this.mCreateButton.DockInside(this.mPowersNode, InnerDock.BotLeft, tbuttonsize, -tmargin * 2f, tmargin);
+		this.mCreateButton.DockInside(this.mPowersNode, InnerDock.BottomLeft, tbuttonsize, -tmargin * 2f, tmargin);
 		if (FApp.OnVeryWideScreen()) {
 			this.mReminderLabel.DockCustom(this.mList, HorizSide.Right, 32f, this.mPowersNode, HorizSide.Right, -tmargin * 2f, this.mTitleBar, VertSide.Top, -tmargin, this.mCreateButton, VertSide.Bottom, tmargin);
 		} else {

@@ -121,10 +121,10 @@ public class FPageInventoryFilterMenu : FUIPage {
 		this.mDialog.DockInside(this, InnerDock.Center, mSize);
 		
 		// dock panel contents
-		this.mBackground.DockInside(this.mDialog, InnerDock.TopCenter, tsize);
-		this.mBackgroundCollider.DockInside(this.mDialog, InnerDock.TopCenter, tsize);
+		this.mBackground.DockInside(this.mDialog, InnerDock.Top, tsize);
+		this.mBackgroundCollider.DockInside(this.mDialog, InnerDock.Top, tsize);
 		this.mTitleBar.Layout(titlebarsize);
-		this.mTitleBar.DockInside(this.mDialog, InnerDock.TopCenter, titlebarsize, 0.0f, -this.mTitleBar.ExteriorMargin);
+		this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, titlebarsize, 0.0f, -this.mTitleBar.ExteriorMargin);
 		mButtonStack.DockOutside(this.mTitleBar, OuterDock.Bottom, tbuttonstacksize, 48.0f, -16f);
 
 		// dock buttons

@@ -80,7 +80,7 @@ public class FPageInventorySortMenu : FUIPage
 
 	public override void LayoutPage()
 	{
-		this.mScreenCollider.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0, 0);
+		this.mScreenCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0, 0);
 
 		float buttonHeight = FLanguageManager.ModifyPointSize(96.0f);
 
@@ -98,12 +98,12 @@ public class FPageInventorySortMenu : FUIPage
 		                                           this.mSize.y - cMargin.y - titleBarSize.y - this.mTitleBar.ExteriorMargin - (cMargin.y * 2.0f));
 		Vector2 buttonSize = new Vector2(this.mSize.x - cMargin.x * 4.0f, buttonHeight);
 
-		this.mDialog.DockInside(this, FNode.InnerDock.Middle, this.mSize, 0, 0);
-		this.mBackground.DockInside(this.mDialog, FNode.InnerDock.Bottom, this.mSize, 0, 0);
-		this.mBackgroundCollider.DockInside(this.mDialog, FNode.InnerDock.Bottom, this.mSize, 0, 0);
+		this.mDialog.DockInside(this, InnerDock.Center, this.mSize, 0, 0);
+		this.mBackground.DockInside(this.mDialog, InnerDock.Bottom, this.mSize, 0, 0);
+		this.mBackgroundCollider.DockInside(this.mDialog, InnerDock.Bottom, this.mSize, 0, 0);
 		this.mTitleBar.Layout(titleBarSize);
-		this.mTitleBar.DockInside(this.mDialog, FNode.InnerDock.Bottom, titleBarSize, 0, -this.mTitleBar.ExteriorMargin);
-		this.mButtonStack.DockInside(this.mDialog, FNode.InnerDock.MiddleTop, availableContentSize, 0, (availableContentSize.y - buttonHeight * 8 - 8 * cMargin.y / 2.0f) / 2.0f);
+		this.mTitleBar.DockInside(this.mDialog, InnerDock.Bottom, titleBarSize, 0, -this.mTitleBar.ExteriorMargin);
+		this.mButtonStack.DockInside(this.mDialog, InnerDock.Top, availableContentSize, 0, (availableContentSize.y - buttonHeight * 8 - 8 * cMargin.y / 2.0f) / 2.0f);
 
 		// Tab Sort
 		string currMode = "Decks";

@@ -81,15 +81,15 @@ public class FPageIronSource : FUIPage
 		Vector2 titleBarSize = new Vector2(size.x, FUITitleBar.cDefaultHeight);
 
 		this.mBackground.SetSize(Futile.Screen.Size);
-		this.mBackground.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0, 0);
-		this.mDialog.DockInside(this, FNode.InnerDock.Middle, size, 0, 0);
-		this.mDialogBackground.DockInside(this.mDialog, FNode.InnerDock.Middle, size, 0, 0);
+		this.mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0, 0);
+		this.mDialog.DockInside(this, InnerDock.Center, size, 0, 0);
+		this.mDialogBackground.DockInside(this.mDialog, InnerDock.Center, size, 0, 0);
 		this.mTitleBar.Layout(titleBarSize);
-		this.mTitleBar.DockInside(this.mDialog, FNode.InnerDock.Bottom, titleBarSize, 0, -this.mTitleBar.ExteriorMargin);
+		this.mTitleBar.DockInside(this.mDialog, InnerDock.Bottom, titleBarSize, 0, -this.mTitleBar.ExteriorMargin);
 		// The description docks 16 units below the dialog's middle, which keeps it clear of the OK
 		// button docked from the top.
-		this.mDescriptionText.DockInside(this.mDialog, FNode.InnerDock.Middle, new Vector2(800, 200), 0, -16);
-		this.mOKButton.DockInside(this.mDialog, FNode.InnerDock.MiddleTop, mDefaultButtonSize, 0, 50);
+		this.mDescriptionText.DockInside(this.mDialog, InnerDock.Center, new Vector2(800, 200), 0, -16);
+		this.mOKButton.DockInside(this.mDialog, InnerDock.Top, mDefaultButtonSize, 0, 50);
 	}
 
 	public override void HandleAddedToStage()

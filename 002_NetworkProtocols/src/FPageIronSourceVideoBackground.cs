@@ -167,8 +167,8 @@ public class FPageIronSourceVideoBackground : FUIPage
 	{
 		base.LayoutPage();
 
-		mBackground.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0, 0);
-		mCollider.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0, 0);
+		mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0, 0);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0, 0);
 	}
 	#endregion
 

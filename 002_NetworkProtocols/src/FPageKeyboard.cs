@@ -71,14 +71,14 @@ public class FPageKeyboard : FUIPage
 	{
 		base.LayoutPage();
 
-		this.mScreenCollider.DockInside(this, FNode.InnerDock.LeftTop, Futile.Screen.Size, 0, 0);
-		this.mCollider.DockInside(this, FNode.InnerDock.MiddleTop, cDialogSize, cDialogOffset);
+		this.mScreenCollider.DockInside(this, InnerDock.TopLeft, Futile.Screen.Size, 0, 0);
+		this.mCollider.DockInside(this, InnerDock.Top, cDialogSize, cDialogOffset);
 
-		this.mDialog.DockInside(this, FNode.InnerDock.MiddleTop, Futile.Screen.Size, 0, 0);
-		this.mBackground.DockInside(mDialog, FNode.InnerDock.MiddleTop, cDialogSize, cDialogOffset);
+		this.mDialog.DockInside(this, InnerDock.Top, Futile.Screen.Size, 0, 0);
+		this.mBackground.DockInside(mDialog, InnerDock.Top, cDialogSize, cDialogOffset);
 
-		this.mEntryText.DockInside(mBackground, FNode.InnerDock.Bottom, cEntryTextSize, cEntryTextOffset);
-		this.mInstructionText.DockInside(mBackground, FNode.InnerDock.MiddleTop, cInstructionTextSize, cInstructionTextOffset);
+		this.mEntryText.DockInside(mBackground, InnerDock.Bottom, cEntryTextSize, cEntryTextOffset);
+		this.mInstructionText.DockInside(mBackground, InnerDock.Top, cInstructionTextSize, cInstructionTextOffset);
 
 		this.MarkDirtyRecursive();
 	}

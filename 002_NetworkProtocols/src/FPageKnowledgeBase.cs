@@ -153,7 +153,7 @@ public class FPageKnowledgeBase : FUIPage
 		mArticleLoadingDisplay.SetParent(mArticleBackgroundSprite);
 		mArticleLoadingLabel = new FLabel(Name + ".ArticleLoadingLabel", "DefaultStyleStroke", FLoc.GetString(Name + ".ArticleLoading"), 36f, true, true, false);
 		mArticleLoadingLabel.Wrap = true;
-		mArticleLoadingLabel.Justify(FNode.Sides.Center, FNode.Sides.Top);
+		mArticleLoadingLabel.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
 		mArticleLoadingLabel.SetParent(mArticleLoadingDisplay);
 		mArticleLoadingSpinner = new FUISpinner();
 		mArticleLoadingSpinner.InitializeSpinner();
@@ -164,7 +164,7 @@ public class FPageKnowledgeBase : FUIPage
 		mSectionLoadingDisplay.SetParent(mSectionBackgroundSprite);
 		mSectionLoadingLabel = new FLabel(Name + ".SectionLoadingLabel", "DefaultStyleStroke", FLoc.GetString(Name + ".SectionLoading"), 36f, true, true, false);
 		mSectionLoadingLabel.Wrap = true;
-		mSectionLoadingLabel.Justify(FNode.Sides.Center, FNode.Sides.Top);
+		mSectionLoadingLabel.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
 		mSectionLoadingLabel.SetParent(mSectionLoadingDisplay);
 		mSectionLoadingSpinner = new FUISpinner();
 		mSectionLoadingSpinner.InitializeSpinner();
@@ -182,33 +182,33 @@ public class FPageKnowledgeBase : FUIPage
 		base.LayoutPage();
 
 		// Layout the collider.
-		mCollider.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0f, 0f);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
 
 		// Layout the dialog.
-		mDialog.DockInside(this, FNode.InnerDock.Middle, cDialogSize, 0f, 0f);
+		mDialog.DockInside(this, InnerDock.Center, cDialogSize, 0f, 0f);
 
 		Vector2 vTitleBarSize = new Vector2(cDialogSize.x, FUITitleBar.cDefaultHeight);
 
 		// Relayout the title bar.
 		mTitleBar.Layout(vTitleBarSize);
-		mTitleBar.DockInside(mDialog, FNode.InnerDock.Top, vTitleBarSize, 0f, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, vTitleBarSize, 0f, -mTitleBar.ExteriorMargin);
 
-		mSectionBackgroundSprite.DockInside(mDialog, FNode.InnerDock.Left, cSectionScrollListSize, cSectionScrollListOffset);
+		mSectionBackgroundSprite.DockInside(mDialog, InnerDock.Left, cSectionScrollListSize, cSectionScrollListOffset);
 		mSectionScrollList.ExpandToFill(mSectionBackgroundSprite, 0f, -10f);
 
-		mArticleBackgroundSprite.DockInside(mDialog, FNode.InnerDock.Right, cArticleScrollListSize, cArticleScrollListOffset);
+		mArticleBackgroundSprite.DockInside(mDialog, InnerDock.Right, cArticleScrollListSize, cArticleScrollListOffset);
 		mArticleScrollList.ExpandToFill(mArticleBackgroundSprite, 0f, -10f);
 
-		mArticleLoadingDisplay.DockInside(mArticleBackgroundSprite, FNode.InnerDock.Middle, cArticleLoadingDisplaySize, Vector2.zero);
+		mArticleLoadingDisplay.DockInside(mArticleBackgroundSprite, InnerDock.Center, cArticleLoadingDisplaySize, Vector2.zero);
 		// Raising the 250-high label by half its height puts its bottom edge at the box centre.
-		mArticleLoadingLabel.DockInside(mArticleLoadingDisplay, FNode.InnerDock.Middle, cArticleLoadingLabelSize, 0f, cArticleLoadingLabelSize.y / 2f);
+		mArticleLoadingLabel.DockInside(mArticleLoadingDisplay, InnerDock.Center, cArticleLoadingLabelSize, 0f, cArticleLoadingLabelSize.y / 2f);
 		// Lowering the 75-high spinner by half its height puts its top edge at the box centre,
 		// just under the label.
-		mArticleLoadingSpinner.DockInside(mArticleLoadingDisplay, FNode.InnerDock.Middle, cSpinnerNodeDimensions, 0f, -cSpinnerNodeDimensions.y / 2f);
+		mArticleLoadingSpinner.DockInside(mArticleLoadingDisplay, InnerDock.Center, cSpinnerNodeDimensions, 0f, -cSpinnerNodeDimensions.y / 2f);
 
-		mSectionLoadingDisplay.DockInside(mSectionBackgroundSprite, FNode.InnerDock.Middle, cSectionLoadingDisplaySize, Vector2.zero);
-		mSectionLoadingLabel.DockInside(mSectionLoadingDisplay, FNode.InnerDock.Middle, cSectionLoadingLabelSize, 0f, cSectionLoadingLabelSize.y / 2f);
-		mSectionLoadingSpinner.DockInside(mSectionLoadingDisplay, FNode.InnerDock.Middle, cSpinnerNodeDimensions, 0f, -cSpinnerNodeDimensions.y / 2f);
+		mSectionLoadingDisplay.DockInside(mSectionBackgroundSprite, InnerDock.Center, cSectionLoadingDisplaySize, Vector2.zero);
+		mSectionLoadingLabel.DockInside(mSectionLoadingDisplay, InnerDock.Center, cSectionLoadingLabelSize, 0f, cSectionLoadingLabelSize.y / 2f);
+		mSectionLoadingSpinner.DockInside(mSectionLoadingDisplay, InnerDock.Center, cSpinnerNodeDimensions, 0f, -cSpinnerNodeDimensions.y / 2f);
 
 		MarkDirtyRecursive();
 	}

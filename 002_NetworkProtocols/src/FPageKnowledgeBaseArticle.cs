@@ -73,18 +73,18 @@ public class FPageKnowledgeBaseArticle : FUIPage
 		base.LayoutPage();
 
 		// Layout the collider.
-		mCollider.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0f, 0f);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
 
 		// Layout the dialog.
-		mDialog.DockInside(this, FNode.InnerDock.Middle, cDialogSize, 0f, 0f);
+		mDialog.DockInside(this, InnerDock.Center, cDialogSize, 0f, 0f);
 
 		Vector2 vTitleBarSize = new Vector2(cDialogSize.x, FUITitleBar.cDefaultHeight);
 
 		// Relayout the title bar.
 		mTitleBar.Layout(vTitleBarSize);
-		mTitleBar.DockInside(mDialog, FNode.InnerDock.Top, vTitleBarSize, 0f, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, vTitleBarSize, 0f, -mTitleBar.ExteriorMargin);
 
-		mSlicedSpriteBackground.DockInside(mDialog, FNode.InnerDock.Bottom, cScrollViewSize, cScrollViewOffset);
+		mSlicedSpriteBackground.DockInside(mDialog, InnerDock.Bottom, cScrollViewSize, cScrollViewOffset);
 		mScrollNode.ExpandToFill(mSlicedSpriteBackground, 0f, 0f);
 
 		// Item sizes are refreshed before LayoutListContents so the list's scroll range matches

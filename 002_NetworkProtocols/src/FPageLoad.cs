@@ -113,25 +113,25 @@ public class FPageLoad : FUIPage
 
         base.LayoutPage();
 
-        mBackgroundCollider.DockInside(this, InnerDock.Middle, Futile.Screen.Size, 0, 0);
+        mBackgroundCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0, 0);
 
-        mDialog.DockInside(this, InnerDock.Middle, Futile.Screen.Size, 0, 0);
+        mDialog.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0, 0);
 
-        mBackground.DockInside(mDialog, InnerDock.Middle, new Vector2(Futile.Screen.Height * FApp.GetMaxAspectRatio(), Futile.Screen.Height), 0, 0);
+        mBackground.DockInside(mDialog, InnerDock.Center, new Vector2(Futile.Screen.Height * FApp.GetMaxAspectRatio(), Futile.Screen.Height), 0, 0);
 
-        mBackground2.DockInside(mDialog, InnerDock.TopCenter, new Vector2(700 * scaleFactor, 700 * scaleFactor), 0, -128 * scaleFactor);
+        mBackground2.DockInside(mDialog, InnerDock.Top, new Vector2(700 * scaleFactor, 700 * scaleFactor), 0, -128 * scaleFactor);
 
         // The body and title stack above the cancel button's slot even when the button is
         // unparented, so the text keeps the same position either way.
-        mCancelButton.DockInside(mDialog, InnerDock.BottomCenter, 200, 96, 0, 16);
+        mCancelButton.DockInside(mDialog, InnerDock.Bottom, 200, 96, 0, 16);
 
-        mBodyLabel.DockOutside(mCancelButton, OuterDock.TopCenter, Futile.Screen.Width * 0.75f, 56, 0, 32);
+        mBodyLabel.DockOutside(mCancelButton, OuterDock.Top, Futile.Screen.Width * 0.75f, 56, 0, 32);
 
-        mTitleLabel.DockOutside(mBodyLabel, OuterDock.TopCenter, Futile.Screen.Width * 0.75f, 82, 0, 0);
+        mTitleLabel.DockOutside(mBodyLabel, OuterDock.Top, Futile.Screen.Width * 0.75f, 82, 0, 0);
 
         mSpinner.DockInside(mDialog, InnerDock.BottomRight, 64, 64, -16, 16);
 
-        mTipLabel.DockInside(mDialog, InnerDock.BottomCenter, Futile.Screen.Width, 128, 0, 0);
+        mTipLabel.DockInside(mDialog, InnerDock.Bottom, Futile.Screen.Width, 128, 0, 0);
 
         // Runs after docking so the button's parent and the tip state match the current cancel
         // action on every layout.

@@ -113,10 +113,10 @@ public class FPageOptions : FUIPage
 		// about 1949; the collider and dialog both use this reduced size.
 		if (FApp.OnIPhoneX()) dialogSize.x *= .8f;
 		mBackground.SetSize(dialogSize);
-		mBackground.DockInside(this, InnerDock.Middle, dialogSize);
+		mBackground.DockInside(this, InnerDock.Center, dialogSize);
 
-		mDialog.DockInside(this, InnerDock.Middle, dialogSize);
-		mDialogBackground.DockInside(mDialog, InnerDock.Middle, dialogSize);
+		mDialog.DockInside(this, InnerDock.Center, dialogSize);
+		mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize);
 		var titleBarSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
 		mTitleBar.Layout(titleBarSize);
 		mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);

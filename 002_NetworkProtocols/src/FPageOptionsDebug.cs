@@ -68,11 +68,11 @@ public class FPageOptionsDebug : FUIPage
 		base.LayoutPage();
 
 		mBackground.SetSize(Futile.Screen.Size);
-		mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+		mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
         // The dialog is fixed at 768 by 1024 whatever the screen size, while the collider behind
         // it fills the screen to block input.
-        mDialog.DockInside(this, InnerDock.Middle, 768, 1024);
+        mDialog.DockInside(this, InnerDock.Center, 768, 1024);
 
 		Vector2 titleBarSize = new Vector2(768, FUITitleBar.cDefaultHeight);
 		mTitleBar.Layout(titleBarSize);

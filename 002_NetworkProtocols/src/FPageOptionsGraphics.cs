@@ -111,10 +111,10 @@ public class FPageOptionsGraphics : FUIPage
         base.LayoutPage();
 
         mBackground.SetSize(Futile.Screen.Size);
-        mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+        mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
-        mDialog.DockInside(this, InnerDock.Middle, 1024.0f, 768.0f);
-        mDialogBackground.DockInside(mDialog, InnerDock.Middle, 1024.0f, 768.0f);
+        mDialog.DockInside(this, InnerDock.Center, 1024.0f, 768.0f);
+        mDialogBackground.DockInside(mDialog, InnerDock.Center, 1024.0f, 768.0f);
 
         Vector2 titleBarSize = new Vector2(1024.0f, FUITitleBar.cDefaultHeight);
         mTitleBar.Layout(titleBarSize);

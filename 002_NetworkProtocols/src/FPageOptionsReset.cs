@@ -63,7 +63,7 @@ public class FPageOptionsReset : FUIPage
         mCreateLabel = new FLabel("DefaultStyle", "DefaultStyleLight", string.Empty, 48.0f);
         mCreateLabel.SetParent(mDialog);
 
-        mCreateTextEntry = new FTextEntry("CreateFrozenStateEntry", "DefaultStyleLight", 48.0f, HorizSide.Left, VertSide.Middle, 200, false, true);
+        mCreateTextEntry = new FTextEntry("CreateFrozenStateEntry", "DefaultStyleLight", 48.0f, HorizSide.Left, VertSide.CenterY, 200, false, true);
         mCreateTextEntry.SetParent(mCreateLabel);
 
         mList = new FUIScrollListGrid(Name + ".List", FUIScrollListGrid.Orientations.Vertical, mShowScrollbar);
@@ -82,9 +82,9 @@ public class FPageOptionsReset : FUIPage
         Vector2 headerSize = new Vector2(mSize.x, FUITitleBar.cDefaultHeight);
 
         mBackground.SetSize(Futile.Screen.Size);
-        mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+        mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
-        mDialog.DockInside(this, InnerDock.Middle, mSize);
+        mDialog.DockInside(this, InnerDock.Center, mSize);
 
         mTitleBar.Layout(headerSize);
         mTitleBar.DockInside(mDialog, InnerDock.Top, headerSize, 0.0f, -mTitleBar.ExteriorMargin);
@@ -107,7 +107,7 @@ public class FPageOptionsReset : FUIPage
         {
             mCreateButton.DockInside(mDialog, InnerDock.BottomRight, createButtonSize);
             mCreateLabel.DockInside(mDialog, InnerDock.BottomLeft, createLabelSize);
-            mCreateTextEntry.DockInside(mCreateLabel, InnerDock.Middle, createLabelSize);
+            mCreateTextEntry.DockInside(mCreateLabel, InnerDock.Center, createLabelSize);
         }
         else
         {
@@ -153,7 +153,7 @@ public class FPageOptionsReset : FUIPage
             {
                 mSpinner.InitializeSpinner();
                 mSpinner.SetParent(mDialog);
-                mSpinner.DockInside(mDialog, InnerDock.Middle, 96.0f, 96.0f);
+                mSpinner.DockInside(mDialog, InnerDock.Center, 96.0f, 96.0f);
             }
         }
         MarkDirtyRecursive();

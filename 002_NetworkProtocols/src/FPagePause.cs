@@ -75,7 +75,7 @@ public class FPagePause : FUIPage
 		mMapDetails = new FLabel("DefaultStyleLight", "[map details]", 36.0f);
 		mMapDetails.Color = FColorNames.Get("UIBody");
 		mMapDetails.Wrap = true;
-		mMapDetails.Justify(FNode.Sides.Center, FNode.Sides.Top);
+		mMapDetails.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
 		mMapDetails.SetParent(mBackground);
 		
 		mButtonStack = new FNodeStack("PauseButtons", FNodeStack.Modes.Normal, cButtonMargin);
@@ -122,19 +122,19 @@ public class FPagePause : FUIPage
 		base.LayoutPage();
 	
 		// Collider covers the whole screen so a tap anywhere outside the dialog resumes on mobile.
-		mCollider.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
-		mDialog.DockInside(this, InnerDock.Middle, cSize);
-		mBackground.DockInside(mDialog, InnerDock.Middle, cSize);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+		mDialog.DockInside(this, InnerDock.Center, cSize);
+		mBackground.DockInside(mDialog, InnerDock.Center, cSize);
 		
 		Vector2 titleBarSize = new Vector2(cSize.x, FUITitleBar.cDefaultHeight);
 		mTitleBar.Layout(titleBarSize);
 		// Shifted up by the title bar's exterior margin so it sits flush with the dialog's top
 		// edge.
-		mTitleBar.DockInside(mDialog, InnerDock.TopMiddle, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 		
 		// Details area starts 144 below the top to clear the title bar and spans the width minus
 		// both margins, 820 - 64 = 756.
-		mMapDetails.DockInside(mBackground, InnerDock.TopMiddle, new Vector2(cSize.x - cMargin * 2, 230.0f), 0, -144.0f);
+		mMapDetails.DockInside(mBackground, InnerDock.Top, new Vector2(cSize.x - cMargin * 2, 230.0f), 0, -144.0f);
 		
 		// Get the map name.
 		string title = string.Empty;
@@ -178,7 +178,7 @@ public class FPagePause : FUIPage
 		mMapDetails.Text = details;
 
 		// Lifted by margin plus button spacing so the row clears the dialog's bottom border.
-		mButtonStack.DockInside(mBackground, InnerDock.BottomMiddle, cSize.x, cIconButtonSize.y, 0, cMargin + cButtonMargin);
+		mButtonStack.DockInside(mBackground, InnerDock.Bottom, cSize.x, cIconButtonSize.y, 0, cMargin + cButtonMargin);
 		// Cleared first because layout runs on every stage entry; without it buttons would stack
 		// twice.
 		mButtonStack.ClearStack();

@@ -89,15 +89,15 @@ public class FPagePauseMini : FUIPage
 			allowDebug = true;
 		}
 
-		mDialog.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+		mDialog.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 		
 		// Half-transparent black strip so the game stays visible behind the overlay.
 		mBackground.Alpha = 0.5f;
-		mBackground.DockInside(mDialog, InnerDock.TopMiddle, cBackgroundSize);
+		mBackground.DockInside(mDialog, InnerDock.Top, cBackgroundSize);
 		
 		mPausedText.Text = GetPausedString();
 		mPausedText.Color = FUI.Colors.UITitle;
-		mPausedText.DockInside(mDialog, InnerDock.TopMiddle, 512, 96);
+		mPausedText.DockInside(mDialog, InnerDock.Top, 512, 96);
 		
 		// Buttons sit directly under the paused label; the 512 width matches the label's.
 		mButtonStack.DockOutside(mPausedText, OuterDock.Bottom, 512, 72);

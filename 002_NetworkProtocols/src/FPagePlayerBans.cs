@@ -68,8 +68,8 @@ public class FPagePlayerBans : FUIPage
 
 		Vector2 titleBarSize = new Vector2(cDialogSize.x, FUITitleBar.cDefaultHeight);
 		mTitleBar.Layout(titleBarSize);
-		mTitleBar.DockInside(mDialog, InnerDock.TopCenter, titleBarSize, 0f, -mTitleBar.ExteriorMargin);
-		mScrollList.DockInside(mDialog, InnerDock.BottomCenter, cScrollListSize, cScrollListOffset);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0f, -mTitleBar.ExteriorMargin);
+		mScrollList.DockInside(mDialog, InnerDock.Bottom, cScrollListSize, cScrollListOffset);
 
 		// Items are resized before the list lays out its contents, so the grid uses the refreshed
 		// item sizes.
@@ -88,7 +88,7 @@ public class FPagePlayerBans : FUIPage
 		MarkDirtyRecursive();
 
 		mScrollList.ScrollToTop();
-		mSupportButton.DockOutside(mDialog, OuterDock.OutsideBottomCenter, cTextButtonSize, 0f, -28f);
+		mSupportButton.DockOutside(mDialog, OuterDock.Bottom, cTextButtonSize, 0f, -28f);
 	}
 
 	public override void HandleAddedToStage()

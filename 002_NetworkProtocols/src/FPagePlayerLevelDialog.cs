@@ -125,20 +125,20 @@ public class FPagePlayerLevelDialog : FUIPage
 		mDialogBackground.DockInside(this, InnerDock.Center, mSize);
 
 		mTitleBar.Layout(titleBarSize);
-		mTitleBar.DockInside(mDialog, InnerDock.TopCenter, titleBarSize, 0f, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0f, -mTitleBar.ExteriorMargin);
 
-		mLevelNode.DockInside(mDialog, InnerDock.LeftCenter, levelNodeSize, 32f, 0f);
+		mLevelNode.DockInside(mDialog, InnerDock.Left, levelNodeSize, 32f, 0f);
 		mLevelSprite.DockInside(mLevelNode, InnerDock.Center, 448f, 448f, 0, -32f);
 		mLevelHighlightFX.DockInside(mLevelSprite, InnerDock.Center, 1f, 3f);
-		mLevelNodeTitle.DockInside(mLevelSprite, InnerDock.TopCenter, 448f, 128f, 0f, 80f);
+		mLevelNodeTitle.DockInside(mLevelSprite, InnerDock.Top, 448f, 128f, 0f, 80f);
 		mLevelNodeBody.DockInside(mLevelSprite, InnerDock.Center, 448f, 448f);
-		mLevelProgressTitle.DockInside(mLevelSprite, InnerDock.BottomCenter, 448f, 64f, 0f, -16f);
-		mLevelProgress.DockOutside(mLevelProgressTitle, OuterDock.OutsideBottomCenter, 384f, 80f, 0f, 8f);
+		mLevelProgressTitle.DockInside(mLevelSprite, InnerDock.Bottom, 448f, 64f, 0f, -16f);
+		mLevelProgress.DockOutside(mLevelProgressTitle, OuterDock.Bottom, 384f, 80f, 0f, 8f);
 		mLevelProgressText.DockInside(mLevelProgress, InnerDock.Center, 448f, 80f);
 
-		mRewardNode.DockInside(mDialog, InnerDock.RightCenter, rewardNodeSize, -80f, 0f);
+		mRewardNode.DockInside(mDialog, InnerDock.Right, rewardNodeSize, -80f, 0f);
 		mRewardBackground.DockInside(mRewardNode, InnerDock.Center, rewardNodeSize);
-		mRewardTitle.DockInside(mRewardNode, InnerDock.TopCenter, rewardNodeSize.x, 64f);
+		mRewardTitle.DockInside(mRewardNode, InnerDock.Top, rewardNodeSize.x, 64f);
 		// Keeps the longer side of the reward image at 256: a ratio of 0.5 gives 128x256, a ratio
 		// of 2 gives 256x128.
 		if (mRewardImageRatio < 1.0f)
@@ -149,9 +149,9 @@ public class FPagePlayerLevelDialog : FUIPage
 		{
 			mRewardSprite.DockInside(mRewardNode, InnerDock.Center, 256f, 256f / mRewardImageRatio);
 		}
-		mRewardText.DockOutside(mRewardSprite, OuterDock.OutsideBottomCenter, rewardNodeSize.x, 64f);
+		mRewardText.DockOutside(mRewardSprite, OuterDock.Bottom, rewardNodeSize.x, 64f);
 
-		mOkButton.DockOutside(mRewardNode, OuterDock.OutsideBottomCenter, new Vector2(256f, 96f), 0f, -32f);
+		mOkButton.DockOutside(mRewardNode, OuterDock.Bottom, new Vector2(256f, 96f), 0f, -32f);
 
 		// These cases re-dock the title and sprite placed above, so they must stay after the
 		// general layout.
@@ -163,10 +163,10 @@ public class FPagePlayerLevelDialog : FUIPage
 		else if (FApp.PlayerMeta.PlayerLevel + 1 >= mRewardLevelThreshold)
 		{
 			mRewardTitle.ClipAndWrap(true);
-			mRewardTitle.DockInside(mRewardNode, InnerDock.LeftCenter, 416f, rewardNodeSize.y, 32f, 0);
+			mRewardTitle.DockInside(mRewardNode, InnerDock.Left, 416f, rewardNodeSize.y, 32f, 0);
 			// The height is divided by the ratio even when the ratio is below 1, so a 0.5 ratio
 			// gives 256x512 here.
-			mRewardSprite.DockInside(mRewardNode, InnerDock.RightCenter, 256f, 256f / mRewardImageRatio, -32f, 0);
+			mRewardSprite.DockInside(mRewardNode, InnerDock.Right, 256f, 256f / mRewardImageRatio, -32f, 0);
 		}
 	}
 

@@ -45,17 +45,17 @@ public class FPunchNode : FUIScrollListItem {
     }
 
     override public void Layout() {
-        mProgressCheckpoint.DockInside(this, InnerDock.TopCenter, 64, 64);
-        mInstructions.DockInside(mProgressCheckpoint, InnerDock.MiddleCenter, 64, 64);
+        mProgressCheckpoint.DockInside(this, InnerDock.Top, 64, 64);
+        mInstructions.DockInside(mProgressCheckpoint, InnerDock.Center, 64, 64);
 
         // Art keeps a 220:165 aspect at full item width, e.g. a 220-wide item gets 165-tall art.
         Vector2 artSize = new Vector2(ItemSize.x, ItemSize.x * 165.0f/220.0f);
-        mArt.DockInside(this, InnerDock.BottomCenter, artSize);
+        mArt.DockInside(this, InnerDock.Bottom, artSize);
 
         // Reward text fills the vertical gap between the 64-high checkpoint and the art.
         mReward.DockOutside(mProgressCheckpoint, OuterDock.Bottom, ItemSize.x, ItemSize.y - 64 - artSize.y);
 
-        mTimer.DockInside(this, InnerDock.BottomCenter, ItemSize.x, 50);
+        mTimer.DockInside(this, InnerDock.Bottom, ItemSize.x, 50);
     }
     override public void SetParentContainerCollider(FUICollider parentCollider) {
         if (mCollider != null) {
@@ -268,14 +268,14 @@ public class FPagePunchCardChest : FUIPage {
         float itemMargin = 32;
 
         mSize = new Vector2(1600, 800);
-        mScreenCollider.DockInside(this, InnerDock.MiddleCenter, Futile.Screen.Size);
-        mDialog.DockInside(this, InnerDock.MiddleCenter, mSize);
+        mScreenCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+        mDialog.DockInside(this, InnerDock.Center, mSize);
 
-        mBackground.DockInside(mDialog, InnerDock.MiddleCenter, mSize);
+        mBackground.DockInside(mDialog, InnerDock.Center, mSize);
 
         Vector2 titleBarSize = new Vector2(mSize.x, FUITitleBar.cDefaultHeight);
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(mBackground, InnerDock.TopCenter, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mBackground, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
         
         // The 32 above is unused; items sit 2 apart so seven fit across the holder.
         itemMargin = 2;
@@ -286,8 +286,8 @@ public class FPagePunchCardChest : FUIPage {
         Vector2 punchSize = new Vector2((punchHolderBGSize.x - itemMargin * 6) / 7, punchHolderBGSize.y );
         Vector2 minSize = new Vector2(punchHolderBGSize.x, 32);
 
-        mPunchHolderBG.DockInside(mBackground, InnerDock.TopCenter, punchHolderBGSize, 0, -150);
-        mPunchHolder.DockInside(mBackground, InnerDock.TopCenter, punchHolderBGSize, 0, -150);
+        mPunchHolderBG.DockInside(mBackground, InnerDock.Top, punchHolderBGSize, 0, -150);
+        mPunchHolder.DockInside(mBackground, InnerDock.Top, punchHolderBGSize, 0, -150);
 
         mPunchHolder.UpdateSizes(punchHolderBGSize, punchSize, minSize);
         // Items are added on every layout, and layout runs on each SetPunchCardChest and each time
@@ -307,8 +307,8 @@ public class FPagePunchCardChest : FUIPage {
         mChestProgress.MoveToBottom();
         
         mPunchButton.DockOutside(mPunchHolder, OuterDock.Bottom, 384, 96, 0, -64);
-        mComeBackLaterMessage.DockInside(mBackground, InnerDock.BottomCenter, punchHolderBGSize.x, 96, 0, 16);
-        mCardCompleteMessage.DockInside(mBackground, InnerDock.MiddleCenter, new Vector2(800,96));
+        mComeBackLaterMessage.DockInside(mBackground, InnerDock.Bottom, punchHolderBGSize.x, 96, 0, 16);
+        mCardCompleteMessage.DockInside(mBackground, InnerDock.Center, new Vector2(800,96));
         mCardCompleteMessage.SetRotation(-30);
 
         MarkDirtyRecursive();

@@ -848,7 +848,7 @@ public class FPageQuest : FPageTabbed
         AddTeachDialogueNonModal(
         cTeachAvatar,
         FLoc.GetString("FTUE.Headmaster"),
-        FLoc.GetString("FlowProgress.DuelAnnounce.Teach002.Details"), null, null, InnerDock.TopRight);
+        FLoc.GetString("FlowProgress.PVPAnnounce.Teach002.Details"), null, null, InnerDock.TopRight);
 
         // This flow is tied to the quest with DBID 70. If that card is absent, the flow is not set
         // up and false is returned.
@@ -883,9 +883,9 @@ public class FPageQuest : FPageTabbed
             {
                 teachable = true;
 
-                var teachDetail = FLoc.GetString("FlowProgress.QuestRedemption.Teach002.Details");
+                var teachDetail = FLoc.GetString("FlowProgress.DailyQuestRedemption.Teach002.Details");
                 if (FApp.OnMobile())
-                    teachDetail = FLoc.GetString("FlowProgress.QuestRedemption.Teach002.Details.Mobile");
+                    teachDetail = FLoc.GetString("FlowProgress.DailyQuestRedemption.Teach002.Details.Mobile");
 
                 AddTeachDialogueNonModal(
                     cTeachAvatar,

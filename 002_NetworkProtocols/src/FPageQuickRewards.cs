@@ -96,7 +96,7 @@ public class FPageQuickRewards : FUIPage
 		mRewardStack.DockInside(mDialog, InnerDock.Center, 1920f, 420f, 0f, 0f);
 
 		mResourceNode.ClearPosition();
-		mResourceNode.DockInside(mDialog, InnerDock.NorthWest, FResourceNode.cResourceNodeSize, 0.0f, 0.0f);
+		mResourceNode.DockInside(mDialog, InnerDock.TopLeft, FResourceNode.cResourceNodeSize, 0.0f, 0.0f);
 		mResourceNode.Layout();
 
 	    MarkDirtyRecursive();

@@ -17,7 +17,7 @@ public class FPageRankStatusDialog : FPageOkDialog {
     public FPageRankStatusDialog(string name) : base(name) {
         mRankLabel = new FLabel(Name + ".Rank", "DefaultStyleStroke", string.Empty, 172f, true, true, false);
         mRankLabel.Color = FColorNames.Get("UIBody");
-        mRankLabel.JustificationX = FNode.Sides.Center;
+        mRankLabel.JustificationX = FNode.Sides.CenterX;
         mTitleBar.SetQuestionButton(HandleQuestionButton, true);
     }
 
@@ -56,7 +56,7 @@ public class FPageRankStatusDialog : FPageOkDialog {
 
         mProgressBar.SetParent(mDialog);
         Vector2 defaultResourceSize2 = size;
-        mProgressBar.DockInside(mDialog, InnerDock.South, defaultResourceSize2, Offset);
+        mProgressBar.DockInside(mDialog, InnerDock.Bottom, defaultResourceSize2, Offset);
 
         mProgressBar.SetPercentage(value / maxValue, false, false);
 
@@ -65,7 +65,7 @@ public class FPageRankStatusDialog : FPageOkDialog {
         mProgressBarTextLabel = new FLabel(Name + ".LowerProgressDetails", "DefaultStyle", progressDetails, 72f, true, true, false);
         mProgressBarTextLabel.Color = FColorNames.Get("UIBody");
         mProgressBarTextLabel.SetParent(mDialog);
-        mProgressBarTextLabel.JustificationX = FNode.Sides.Center;
+        mProgressBarTextLabel.JustificationX = FNode.Sides.CenterX;
 
         mProgressBarTextLabel.DockInside(mProgressBar, InnerDock.Center, defaultResourceSize2, 0f, 0f);
     }

@@ -145,13 +145,13 @@ public class FPageRating : FUIPage
         this.mBackground.SetSize(Futile.Screen.Size);
         // The full-screen collider sits under the dialog as a modal backdrop, so touches outside
         // the dialog do not reach the pages beneath.
-        this.mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size, 0f, 0f);
-        this.mDialog.DockInside(this, InnerDock.Middle, this.mDialogSize, 0f, 0f);
+        this.mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+        this.mDialog.DockInside(this, InnerDock.Center, this.mDialogSize, 0f, 0f);
         Vector2 a = new Vector2(this.mDialogSize.x, FUITitleBar.cDefaultHeight);
         this.mTitleBar.Layout(a);
         this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, a, 0f, -this.mTitleBar.ExteriorMargin);
-        this.mInstructionsLabel.DockOutside(this.mTitleBar, OuterDock.Below, 700f, 128f, 0f, -8f);
-        this.mStarStack.DockOutside(this.mInstructionsLabel, OuterDock.Below, 760f, 96f, 0f, 0f);
+        this.mInstructionsLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, 700f, 128f, 0f, -8f);
+        this.mStarStack.DockOutside(this.mInstructionsLabel, OuterDock.Bottom, 760f, 96f, 0f, 0f);
    
         foreach (FUIToggleButton fUIToggleButton in this.mStarButtons)
         {
@@ -168,7 +168,7 @@ public class FPageRating : FUIPage
             this.mRating = this.ToggleAndReturnIndex(this.mStarButtons[this.mStarButtons.Length - 1], this.mStarButtons) + 1;
         }
        
-        this.mFeedbackEntry.DockOutside(this.mStarStack, OuterDock.Below, this.mDialogSize.x - 64f, 256f, 0f, -16f);
+        this.mFeedbackEntry.DockOutside(this.mStarStack, OuterDock.Bottom, this.mDialogSize.x - 64f, 256f, 0f, -16f);
         this.mOkayButton.DockInside(this.mDialog, InnerDock.Bottom, 300f, 96f, 175f, 40f);
         this.mCancelButton.DockInside(this.mDialog, InnerDock.Bottom, 300f, 96f, -175f, 40f);
         this.MarkDirtyRecursive();

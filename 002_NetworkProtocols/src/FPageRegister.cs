@@ -75,7 +75,7 @@ public class FPageRegister : FUIPage
 
         mEmailLabel = new FLabel( Name + ".EmailNode.Label", "DefaultStyleLight", string.Empty, 36, true );
         mEmailLabel.SetParent( mEmailNode );
-        mEmailLabel.Justify( FNode.Sides.Right, FNode.Sides.Center );
+        mEmailLabel.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mEmailLabel.Text = FLoc.GetString( Name + ".EmailLabel" );
         mEmailLabel.Color = FUI.Colors.UITitle;
 
@@ -92,7 +92,7 @@ public class FPageRegister : FUIPage
         mPasswordNode.SetParent( mDialog );
 
         mPasswordLabel = new FLabel( Name + ".PasswordNode.PasswordLabel", "DefaultStyleLight", string.Empty, 36, true );
-        mPasswordLabel.Justify( FNode.Sides.Right, FNode.Sides.Center );
+        mPasswordLabel.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mPasswordLabel.SetParent( mPasswordNode );
         mPasswordLabel.Text = FLoc.GetString( Name + ".PasswordLabel" );
         mPasswordLabel.Color = FUI.Colors.UITitle;
@@ -110,7 +110,7 @@ public class FPageRegister : FUIPage
         mConfirmPasswordNode.SetParent( mDialog );
 
         mConfirmPasswordLabel = new FLabel( Name + ".PasswordNode.PasswordLabel", "DefaultStyleLight", string.Empty, 36, true );
-        mConfirmPasswordLabel.Justify( FNode.Sides.Right, FNode.Sides.Center );
+        mConfirmPasswordLabel.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
         mConfirmPasswordLabel.SetParent( mConfirmPasswordNode );
         mConfirmPasswordLabel.Text = FLoc.GetString( Name + ".ConfirmPasswordLabel" );
         mConfirmPasswordLabel.Color = FUI.Colors.UITitle;
@@ -151,7 +151,7 @@ public class FPageRegister : FUIPage
 
         mUnlockLabel = new FLabel( Name + "UnlockLabel", "DefaultStyleLight", string.Empty, 36, true );
         mUnlockLabel.Text = FLoc.GetString( Name + ".Unlocks" );
-        mUnlockLabel.Justify( FNode.Sides.Left, FNode.Sides.Center );
+        mUnlockLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
         mUnlockLabel.SetParent( mDialog );
         mUnlockLabel.Color = FUI.Colors.UIEmphasis;
         
@@ -187,32 +187,32 @@ public class FPageRegister : FUIPage
         Vector2 nameTextEntrySize = new Vector2( nameSize.x, nameSize.y - labelSize.y );
         Vector2 submitSize = new Vector2( 300, 96 );
 
-        mCollider.DockInside( this, FNode.InnerDock.Center, Futile.Screen.Size );
+        mCollider.DockInside( this, InnerDock.Center, Futile.Screen.Size );
 
-        mDialog.DockInside( this, FNode.InnerDock.Center, dialogSize );
-        mBackground.DockInside( mDialog, FNode.InnerDock.Center, dialogSize );
+        mDialog.DockInside( this, InnerDock.Center, dialogSize );
+        mBackground.DockInside( mDialog, InnerDock.Center, dialogSize );
 
         mTitleBar.Layout( titlebarSize );
-        mTitleBar.DockInside( mDialog, FNode.InnerDock.Top, titlebarSize, 0, -mTitleBar.ExteriorMargin );
+        mTitleBar.DockInside( mDialog, InnerDock.Top, titlebarSize, 0, -mTitleBar.ExteriorMargin );
         
-        mEmailNode.DockOutside( mTitleBar, FNode.OuterDock.Bottom, nameSize, 0, -40 );
-        mEmailLabel.DockInside( mEmailNode, FNode.InnerDock.Top, labelSize, Vector2.zero );
-        mEmailTextBackground.DockInside( mEmailNode, FNode.InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
-        mEmailTextEntry.DockInside( mEmailNode, FNode.InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
+        mEmailNode.DockOutside( mTitleBar, OuterDock.Bottom, nameSize, 0, -40 );
+        mEmailLabel.DockInside( mEmailNode, InnerDock.Top, labelSize, Vector2.zero );
+        mEmailTextBackground.DockInside( mEmailNode, InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
+        mEmailTextEntry.DockInside( mEmailNode, InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
         
-        mPasswordNode.DockOutside( mEmailNode, FNode.OuterDock.Bottom, nameSize, 0, 0 );
-        mPasswordLabel.DockInside( mPasswordNode, FNode.InnerDock.Top, labelSize, Vector2.zero );
-        mPasswordTextBackground.DockInside( mPasswordNode, FNode.InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
-        mPasswordTextEntry.DockInside( mPasswordNode, FNode.InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
+        mPasswordNode.DockOutside( mEmailNode, OuterDock.Bottom, nameSize, 0, 0 );
+        mPasswordLabel.DockInside( mPasswordNode, InnerDock.Top, labelSize, Vector2.zero );
+        mPasswordTextBackground.DockInside( mPasswordNode, InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
+        mPasswordTextEntry.DockInside( mPasswordNode, InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
         
-        mConfirmPasswordNode.DockOutside( mPasswordNode, FNode.OuterDock.Bottom, nameSize, 0, 0 );
-        mConfirmPasswordLabel.DockInside( mConfirmPasswordNode, FNode.InnerDock.Top, labelSize, Vector2.zero );
-        mConfirmPasswordTextBackground.DockInside( mConfirmPasswordNode, FNode.InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
-        mConfirmPasswordTextEntry.DockInside( mConfirmPasswordNode, FNode.InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
+        mConfirmPasswordNode.DockOutside( mPasswordNode, OuterDock.Bottom, nameSize, 0, 0 );
+        mConfirmPasswordLabel.DockInside( mConfirmPasswordNode, InnerDock.Top, labelSize, Vector2.zero );
+        mConfirmPasswordTextBackground.DockInside( mConfirmPasswordNode, InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
+        mConfirmPasswordTextEntry.DockInside( mConfirmPasswordNode, InnerDock.Bottom, nameTextEntrySize, Vector2.zero );
 
-        mOptInButton.DockOutside( mConfirmPasswordNode, FNode.OuterDock.BottomLeft, 64f, 64f, 0, -10f );
+        mOptInButton.DockOutside( mConfirmPasswordNode, OuterDock.BottomLeft, 64f, 64f, 0, -10f );
 
-        mSubmitButton.DockInside( mDialog, FNode.InnerDock.BottomRight, submitSize, -cMargin * 2, cMargin * 2 );
+        mSubmitButton.DockInside( mDialog, InnerDock.BottomRight, submitSize, -cMargin * 2, cMargin * 2 );
         
         // Falls back to the plain square when there is no player meta or no icon for the
         // registration reward.
@@ -226,8 +226,8 @@ public class FPageRegister : FUIPage
         }
         
         mUnlockAvatar.Layout( cAvatarSize );
-        mUnlockAvatar.DockOutside( mOptInButton, FNode.OuterDock.BottomLeft, cAvatarSize, 0, -15 );
-        mUnlockLabel.DockOutside( mUnlockAvatar, FNode.OuterDock.Right, new Vector2( 600, 55 ), 15 );
+        mUnlockAvatar.DockOutside( mOptInButton, OuterDock.BottomLeft, cAvatarSize, 0, -15 );
+        mUnlockLabel.DockOutside( mUnlockAvatar, OuterDock.Right, new Vector2( 600, 55 ), 15 );
 
         MarkDirtyRecursive();
     }
@@ -523,7 +523,7 @@ public class FPageRegister : FUIPage
             {
                 this.mSpinner.InitializeSpinner();
                 this.mSpinner.SetParent(this.mDialog);
-                this.mSpinner.DockInside(this.mDialog, FNode.InnerDock.Bottom, 96f, 96f, 0f, cMargin * 2);
+                this.mSpinner.DockInside(this.mDialog, InnerDock.Bottom, 96f, 96f, 0f, cMargin * 2);
             }
         }
         //take away the submit button for the time being

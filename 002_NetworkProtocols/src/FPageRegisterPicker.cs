@@ -70,7 +70,7 @@ public class FPageRegisterPicker : FUIPage
         newLabel.Wrap = true;
         newLabel.Color = FColorNames.Get("UIBody");
         
-        newLabel.Justify(FNode.Sides.Center, FNode.Sides.Top);
+        newLabel.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
         return newLabel;
     }
     
@@ -89,7 +89,7 @@ public class FPageRegisterPicker : FUIPage
         newLabel.Wrap = true;
         newLabel.Color = FColorNames.Get("UIBody");
         
-        newLabel.Justify(FNode.Sides.Center, FNode.Sides.Top);
+        newLabel.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
         return newLabel;
     }
 
@@ -131,13 +131,13 @@ public class FPageRegisterPicker : FUIPage
         Vector2 dialogSize = new Vector2(1200, 840);
         Vector2 titleBarSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
         
-        mCollider.DockInside(this, InnerDock.C, Futile.Screen.Size);
-        mDialog.DockInside(this, InnerDock.C, dialogSize);
+        mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+        mDialog.DockInside(this, InnerDock.Center, dialogSize);
 
-        mBackground.DockInside(mDialog, InnerDock.C, dialogSize);
+        mBackground.DockInside(mDialog, InnerDock.Center, dialogSize);
         
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(mDialog, InnerDock.T, titleBarSize, 0.0f, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0.0f, -mTitleBar.ExteriorMargin);
 
         // Stacks get the dialog height minus 256 for the title bar and bottom inset, so 840 - 256
         // = 584 per column.
@@ -145,12 +145,12 @@ public class FPageRegisterPicker : FUIPage
         
         // Both stacks dock to the bottom, offset -305 and +305 from centre. With 500-wide stacks
         // in a 1200 dialog this leaves 110 between them and 45 at each edge.
-        mLeftStack.DockInside(mDialog, InnerDock.B, cStackWidth, mStackHeight, -305, 64);
+        mLeftStack.DockInside(mDialog, InnerDock.Bottom, cStackWidth, mStackHeight, -305, 64);
         // Clearing before restacking keeps repeated layouts from appending the same label and
         // button a second time.
         mLeftStack.ClearStack(false);
         
-        mRightStack.DockInside(mDialog, InnerDock.B, cStackWidth, mStackHeight, 305, 64);
+        mRightStack.DockInside(mDialog, InnerDock.Bottom, cStackWidth, mStackHeight, 305, 64);
         mRightStack.ClearStack(false);
         
         LayoutAndStackLabel(mRegisterLabel, mLeftStack);

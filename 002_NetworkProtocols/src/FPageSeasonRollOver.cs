@@ -74,11 +74,11 @@ public class FPageSeasonRollOver : FUIPage
 		Vector2 dialogSize = new Vector2(750, 550);
 
 		mBackground.SetSize(Futile.Screen.Size);
-		mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+		mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
-		mDialog.DockInside(this, InnerDock.Middle, dialogSize);
+		mDialog.DockInside(this, InnerDock.Center, dialogSize);
 
-		mDialogBackground.DockInside(mDialog, InnerDock.Middle, dialogSize);
+		mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize);
 
 		// Title bar
 		Vector2 titleBarSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);

@@ -1716,7 +1716,7 @@ public class FPageShell : FUIPage {
     protected List<InnerDock> mDocksToTry = new List<InnerDock> {
         InnerDock.Left, 
         InnerDock.TopRight, 
-        InnerDock.CenterRight, 
+        InnerDock.Right, 
         InnerDock.BottomLeft, 
         InnerDock.Top, 
         InnerDock.Bottom

@@ -7,7 +7,7 @@ using System.Xml;
 using TangoSim;
 using TangoMeta;
 
-using BXP;
+using BXPCoreUtil;
 
 /// <summary>
 /// Solo screen with campaign, challenge and practice tabs. Skirmish layout exists but no skirmish

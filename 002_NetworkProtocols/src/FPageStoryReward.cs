@@ -75,7 +75,7 @@ public class FPageStoryReward : FUIPage
 		mDialog.DockInside(this, InnerDock.Center, dialogSize);
 		
 		mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize);
-		mTitleBar.DockInside(mDialog, InnerDock.North, titleBarSize, 0, -mTitleBar.ExteriorMargin);		
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);		
 		// The reward stack is centred in the dialog, spans its full width and is a fixed 420 tall.
 		mRewardStack.DockInside(mDialog, InnerDock.Center, dialogSize.x, 420, 0, 0);
 	}

@@ -67,7 +67,7 @@ public class FPageSupport : FUIPage
 
 		mNameLabel = new FLabel(Name + ".NameNode.NameLabel", "DefaultStyleLight", string.Empty, 36, true);
 		mNameLabel.SetParent(mNameNode);
-		mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.Center);
+		mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mNameLabel.Text = FLoc.GetString("PageSupport.NameLabel");
 		mNameLabel.Color = FUI.Colors.UITitle;
 
@@ -84,7 +84,7 @@ public class FPageSupport : FUIPage
 
 		mEmailLabel = new FLabel(Name + ".EmailNode.EmailLabel", "DefaultStyleLight", string.Empty, 36, true);
 		mEmailLabel.SetParent(mEmailNode);
-		mEmailLabel.Justify(FNode.Sides.Left, FNode.Sides.Center);
+		mEmailLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mEmailLabel.Text = FLoc.GetString("PageSupport.EmailLabel");
 		mEmailLabel.Color = FUI.Colors.UITitle;
 
@@ -102,7 +102,7 @@ public class FPageSupport : FUIPage
 
 		mSubjectLabel = new FLabel(Name + ".SubjectNode.EmailLabel", "DefaultStyleLight", string.Empty, 36, true);
 		mSubjectLabel.SetParent(mSubjectNode);
-		mSubjectLabel.Justify(FNode.Sides.Left, FNode.Sides.Center);
+		mSubjectLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mSubjectLabel.Text = FLoc.GetString("PageSupport.SubjectLabel");
 		mSubjectLabel.Color = FUI.Colors.UITitle;
 
@@ -117,7 +117,7 @@ public class FPageSupport : FUIPage
 		mDetailsNode.SetParent(mDialog);
 
 		mDetailsLabel = new FLabel(Name + ".DetailsNode.DetailsLabel", "DefaultStyleLight", string.Empty, 36, true);
-		mDetailsLabel.Justify(FNode.Sides.Left, FNode.Sides.Center);
+		mDetailsLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mDetailsLabel.SetParent(mDialog);
 		mDetailsLabel.Text = FLoc.GetString("PageSupport.DetailsLabel");
 		mDetailsLabel.Color = FUI.Colors.UITitle;

@@ -239,7 +239,7 @@ public class FPageTabbed : FPageShell
 
             if (contentsNode != null && mTabMode == TabMode.Combined)
             {
-                mButtonTabNode.DockOutside(contentsNode, OuterDock.UpperCenter, tabNodeSize, 32f, 18f);
+                mButtonTabNode.DockOutside(contentsNode, OuterDock.Top, tabNodeSize, 32f, 18f);
             }
             else
             {

@@ -136,21 +136,21 @@ public class FPageTabbedTab : FNode
             case TabMode.Separated:
                 {
                     mSelectedBackground.MoveToBottom();
-                    mSelectedBackground.DockInside(this, InnerDock.Middle, mSize);
+                    mSelectedBackground.DockInside(this, InnerDock.Center, mSize);
                     // This leaves an 8px inset on each side, so the selected frame shows around
                     // the button.
-                    mButton.DockInside(this, InnerDock.Middle, new Vector2(mSize.x - 16f, mSize.y - 16f));
-                    mNewBackground.DockInside(this, InnerDock.Upper, new Vector2(48f, 48f));
+                    mButton.DockInside(this, InnerDock.Center, new Vector2(mSize.x - 16f, mSize.y - 16f));
+                    mNewBackground.DockInside(this, InnerDock.Top, new Vector2(48f, 48f));
                 }
                 break;
             case TabMode.Combined:
-                mButton.DockInside(this, InnerDock.Middle, new Vector2(mSize.x, mSize.y));
-                mNewBackground.DockInside(this, InnerDock.UpperRight, new Vector2(48f, 48f), 16f, -16f);
+                mButton.DockInside(this, InnerDock.Center, new Vector2(mSize.x, mSize.y));
+                mNewBackground.DockInside(this, InnerDock.TopRight, new Vector2(48f, 48f), 16f, -16f);
                 mButton.SetBackground("FrameLightTopSliced.png");
                 break;
         }
 
-        mSelectFX.DockInside(this, InnerDock.Middle, new Vector2(1, 1));
+        mSelectFX.DockInside(this, InnerDock.Center, new Vector2(1, 1));
 
         if (mSprite != null)
         {

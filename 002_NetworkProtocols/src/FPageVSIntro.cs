@@ -115,9 +115,9 @@ public class FPageVSIntro : FUIPage
         // The border is 32 larger than the panel, so it overhangs by 16 on every side.
         mDetailsNodeBorder.DockInside(mDetailsNode, InnerDock.Center, new Vector2(windowBottomWidth + 32.0f, windowBottomHeight + 32.0f), 0.0f, 0.0f);
         
-        mDetailsTitle.DockInside(mDetailsNode, InnerDock.North, new Vector2(windowBottomWidth, 56.0f), 0.0f, -24.0f);
+        mDetailsTitle.DockInside(mDetailsNode, InnerDock.Top, new Vector2(windowBottomWidth, 56.0f), 0.0f, -24.0f);
         // Leaves 104 of the panel height for the title row (56) and its margins.
-        mDetailsLabel.DockOutside(mDetailsTitle, OuterDock.South, new Vector2(windowBottomWidth, windowBottomHeight - 104.0f), 0.0f, 0.0f);
+        mDetailsLabel.DockOutside(mDetailsTitle, OuterDock.Bottom, new Vector2(windowBottomWidth, windowBottomHeight - 104.0f), 0.0f, 0.0f);
     }
 
     protected void HandleReadyButton(FUIButton button, FTouch touch)

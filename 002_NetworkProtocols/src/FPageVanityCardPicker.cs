@@ -60,10 +60,10 @@ public class FPageVanityCardPicker : FUIPage
         }
 
         mBackground.SetSize(Futile.Screen.Size);
-        mBackground.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+        mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
-        mDialog.DockInside(this, InnerDock.Middle, dialogSize, 0, 0);
-        mDialogBackground.DockInside(mDialog, InnerDock.Middle, dialogSize, 0, 0);
+        mDialog.DockInside(this, InnerDock.Center, dialogSize, 0, 0);
+        mDialogBackground.DockInside(mDialog, InnerDock.Center, dialogSize, 0, 0);
 
         Vector2 titleSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
         mTitleBar.Layout(titleSize);

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using TangoLib;
 using TangoSim;
-using GoKit;
 
 public partial class FPageVisWorld : FUIPage
 {

@@ -1,20 +1,9 @@
 #region Using
 
 using System.Collections.Generic;
-using CnUtils;
 using UnityEngine;
-using Deb = CnUtils.CnDebug;
-using FProtoGame.Code.Controllers;
-using UI2.Loc;
-using TangoLib.TxtLines.Model;
-using TangoLib.DB;
-using TangoLib.DB.Model;
-using TangoLib.DB.Client;
-using TangoLib.TxtLines;
 using TangoSim;
 using TangoMeta;
-using FB = Fabric;
-using TangoMetaClient;
 using TangoMetaShared;
 using UnityEngine.UI;
 

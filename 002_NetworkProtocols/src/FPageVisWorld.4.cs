@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Text;
 using TangoSim;
-using TangoSim.Steam;
 
 public partial class FPageVisWorld : FUIPage
 {

@@ -123,17 +123,17 @@ public class FPanelConsole : FNode
         mCommandLineBackground = new FSlicedSprite("BlackSquare.png");
         mCommandLineBackground.SetParent(this);
 
-        mCommandLineEntry = new FTextEntry("PanelConsoleCommandLineEntry", "FixedWidthStroke", 20.0f, HorizSide.Left, VertSide.Center, 256, false, false);
+        mCommandLineEntry = new FTextEntry("PanelConsoleCommandLineEntry", "FixedWidthStroke", 20.0f, HorizSide.Left, VertSide.CenterY, 256, false, false);
         mCommandLineEntry.SetParent(mCommandLineBackground);
         mCommandLineEntry.SetKeyboardAutocorrect(false);
 
         // Dock.
-        mBackground.DockInside(this, InnerDock.UpperLeft, mSize);
-        mButtonStack.DockInside(this, InnerDock.Up, mButtonStackSize, cDefaultMargin.x, -cDefaultMargin.y);
+        mBackground.DockInside(this, InnerDock.TopLeft, mSize);
+        mButtonStack.DockInside(this, InnerDock.Top, mButtonStackSize, cDefaultMargin.x, -cDefaultMargin.y);
         // The history sits below the button row plus a margin above and below that row.
-        mHistoryBackground.DockInside(this, InnerDock.Up, mHistorySize, 0.0f, -mButtonStackSize.y - (cDefaultMargin.y * 2.0f));
+        mHistoryBackground.DockInside(this, InnerDock.Top, mHistorySize, 0.0f, -mButtonStackSize.y - (cDefaultMargin.y * 2.0f));
         mHistoryList.ExpandToFill(mHistoryBackground, 0.0f, 0.0f);
-        mCommandLineBackground.DockInside(this, InnerDock.Down, mCommandLineSize, 0.0f, cDefaultMargin.y);
+        mCommandLineBackground.DockInside(this, InnerDock.Bottom, mCommandLineSize, 0.0f, cDefaultMargin.y);
         mCommandLineEntry.ExpandToFill(mCommandLineBackground, 0.0f, 0.0f);
         mCommandLineEntry.AddHandleAppKeyboardFinished(HandleAppKeyboardFinished);
 

@@ -71,15 +71,15 @@ public class FPanelCraftingSimple : FNode
 		mItemSize = mItemStackSize;
 		mItemStack.BetweenItemDefaultMargin = mItemMargin;
 
-		mBackground.DockInside (this, FNode.InnerDock.Center, mSize.x + 32, mSize.y, 0, 0);
+		mBackground.DockInside (this, InnerDock.Center, mSize.x + 32, mSize.y, 0, 0);
 		
 		if(!FConfig.NewCrafting)
 		{
-			mTitleBackground.DockInside(this, FNode.InnerDock.Top, titleSize, 0, -32);
-			mTitle.DockInside(mTitleBackground, FNode.InnerDock.Center, titleSize, 0, 0);
+			mTitleBackground.DockInside(this, InnerDock.Top, titleSize, 0, -32);
+			mTitle.DockInside(mTitleBackground, InnerDock.Center, titleSize, 0, 0);
 		}
 
-		mItemStack.DockInside(this, FNode.InnerDock.Center, mItemStackSize, 0, 0);
+		mItemStack.DockInside(this, InnerDock.Center, mItemStackSize, 0, 0);
 
 		LayoutCraftingStations();
 		MarkDirtyRecursive();

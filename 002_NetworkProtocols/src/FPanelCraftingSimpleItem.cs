@@ -45,7 +45,7 @@ public class FPanelCraftingSimpleItem : FNode
     mCraftingTextTop.SetParent(mBackground);
     mCraftingTextTop.Color = FColorNames.Get("UITitle");
 
-    mCraftingTextTop.Justify(FNode.Sides.Top, FNode.Sides.Center);
+    mCraftingTextTop.Justify(FNode.Sides.Top, FNode.Sides.CenterY);
 
     // Create label for the middle of the card.
     mCraftingTimeLeftLabel = new FLabel(Name + ".CraftingTextOpenNow", "DefaultStyleStroke",

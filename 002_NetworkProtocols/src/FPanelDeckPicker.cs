@@ -53,7 +53,7 @@ public class FPanelDeckPicker : FNode
         mBackButton.SetParent(this);
 
         mInstructions = new FLabel(Name + ".Instructions", "DefaultStyleLight", FLoc.GetString("DeckPicker.Instructions"), 24.0f, true);
-        mInstructions.Justify(FNode.Sides.Left, FNode.Sides.Up);
+        mInstructions.Justify(FNode.Sides.Left, FNode.Sides.Top);
         mInstructions.Wrap = true;
         mInstructions.Color = FColorNames.Get("UIDetail");
         mInstructions.SetParent(this);
@@ -79,15 +79,15 @@ public class FPanelDeckPicker : FNode
         Vector2 itemSize = new Vector2(listBoxSize.x - itemOffsetLoc.x, 172.0f);
 
         // Dock everything.
-        mBackground.DockInside(this, InnerDock.UpperLeft, size);
+        mBackground.DockInside(this, InnerDock.TopLeft, size);
 
-        mInstructions.DockInside(this, InnerDock.Up, new Vector2(size.x - margin * 2.0f, buttonHeight), 0.0f, -margin);
+        mInstructions.DockInside(this, InnerDock.Top, new Vector2(size.x - margin * 2.0f, buttonHeight), 0.0f, -margin);
 
-        mNewDeckButton.DockInside(this, InnerDock.Down, itemSize.x, 96.0f, 0.0f, 16.0f);
+        mNewDeckButton.DockInside(this, InnerDock.Bottom, itemSize.x, 96.0f, 0.0f, 16.0f);
         // The back button sits immediately left of the new-deck button, at the same size.
         mBackButton.DockOutside(mNewDeckButton, OuterDock.Left, itemSize.x, 96.0f, 0.0f, 0.0f);
 
-        mDeckList.DockOutside(mInstructions, OuterDock.Down, listBoxSize, 0.0f, -margin);
+        mDeckList.DockOutside(mInstructions, OuterDock.Bottom, listBoxSize, 0.0f, -margin);
         mDeckList.UpdateSizes(listBoxSize, itemSize, itemOffsetLoc);
 
         // Remove all old items.

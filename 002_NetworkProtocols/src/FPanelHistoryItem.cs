@@ -42,7 +42,7 @@ public class FPanelHistoryItem : FUIScrollListItem
 		mTextDisplay = new FLabel("DefaultStyleLightStroke", string.Empty, (FApp.OnMobileSmallScreen() ? 48 : 36), false);
 		mTextDisplay.SetParent(this);
 		mTextDisplay.JustificationX = FNode.Sides.Left;
-		mTextDisplay.JustificationY = FNode.Sides.Center;
+		mTextDisplay.JustificationY = FNode.Sides.CenterY;
 		mTextDisplay.ClipWidth = mItemWidth;
 		mTextDisplay.Text = ItemText;
 		mTextDisplay.Color = mItemData.TextColor;

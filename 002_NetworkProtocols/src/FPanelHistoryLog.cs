@@ -135,7 +135,7 @@ public class FPanelHistoryLog : FNode
 		mCommandLineBackground.SetParent (mBackground);
 
 		// Create command line text entry.
-		mCommandLineEntry = new FTextEntry (Name + ".CommandLineEntry", "DefaultStyleLightStroke", (FApp.OnMobileSmallScreen() ? 48 : 36), HorizSide.Left, VertSide.Middle, cMaxCharacters, false, true);
+		mCommandLineEntry = new FTextEntry (Name + ".CommandLineEntry", "DefaultStyleLightStroke", (FApp.OnMobileSmallScreen() ? 48 : 36), HorizSide.Left, VertSide.CenterY, cMaxCharacters, false, true);
 		mCommandLineEntry.SetParent (mCommandLineBackground);
 		mCommandLineEntry.ExpandToFill (mCommandLineBackground, 0f, 0f);
 		mCommandLineEntry.SetKeyboardAutocorrect (false);

@@ -88,7 +88,7 @@ public class FPanelPersona : FNode
         mFacebookButtonIcon.SetParent(mFacebookButton);
         // The icon sits 25 units in from the left edge of the button, so it stays clear of the
         // centred text.
-        mFacebookButtonIcon.DockInside(mFacebookButton, InnerDock.MiddleLeft, cFacebookIconSize, 25, 0);
+        mFacebookButtonIcon.DockInside(mFacebookButton, InnerDock.Left, cFacebookIconSize, 25, 0);
         // The Facebook button text follows social state changes through UpdateFacebookButtonLabel.
         FApp.SocialManager.AddOnFacebookStateChanged(UpdateFacebookButtonLabel);
 
@@ -96,7 +96,7 @@ public class FPanelPersona : FNode
         mGPGSAchievementsButton = AllocateButton("Achievements", HandleAchievmentsButton);
         mGPGSAchievementsButtonIcon = new FSprite(Name + ".GPGSAchievementsButtonIcon", "GooglePlayGamesShadow.png");
         mGPGSAchievementsButtonIcon.SetParent(mGPGSAchievementsButton);
-        mGPGSAchievementsButtonIcon.DockInside(mGPGSAchievementsButton, InnerDock.MiddleLeft, cGPGSIconSize, 25, 0);
+        mGPGSAchievementsButtonIcon.DockInside(mGPGSAchievementsButton, InnerDock.Left, cGPGSIconSize, 25, 0);
 
 		mNickButton = AllocateButton("Persona.ChangeNick", HandleNickButton);
 		mPasswordButton = AllocateButton("Persona.ChangePassword", HandlePasswordButton);
@@ -128,7 +128,7 @@ public class FPanelPersona : FNode
 
         mFacebookSocialButtonIcon = new FSprite(Name + ".FacebookSocialButtonIcon", "FBLogo.png");
         mFacebookSocialButtonIcon.SetParent(mFacebookSocialButton);
-        mFacebookSocialButtonIcon.DockInside(mFacebookSocialButton, InnerDock.MiddleCenter, cDefaultIconSize, 0, 0);
+        mFacebookSocialButtonIcon.DockInside(mFacebookSocialButton, InnerDock.Center, cDefaultIconSize, 0, 0);
 
         mTwitterSocialButton = new FUIButton("TwitterSocialButton");
         mTwitterSocialButton.SetBackground("SpindleButtonBlue.png");
@@ -137,7 +137,7 @@ public class FPanelPersona : FNode
 
         mTwitterSocialButtonIcon = new FSprite(Name + ".TwitterSocialButtonIcon", "TwitterLogo.png");
         mTwitterSocialButtonIcon.SetParent(mTwitterSocialButton);
-        mTwitterSocialButtonIcon.DockInside(mTwitterSocialButton, InnerDock.MiddleCenter, cDefaultIconSize, 0, 0);
+        mTwitterSocialButtonIcon.DockInside(mTwitterSocialButton, InnerDock.Center, cDefaultIconSize, 0, 0);
 
         mYouTubeSocialButton = new FUIButton("YouTubeSocialButton");
         mYouTubeSocialButton.SetBackground("SpindleButtonBlue.png");
@@ -146,7 +146,7 @@ public class FPanelPersona : FNode
 
         mYouTubeSocialButtonIcon = new FSprite(Name + ".YouTubeSocialButtonIcon", "YouTubeLogo.png");
         mYouTubeSocialButtonIcon.SetParent(mYouTubeSocialButton);
-        mYouTubeSocialButtonIcon.DockInside(mYouTubeSocialButton, InnerDock.MiddleCenter, cDefaultIconSize, 0, 0);
+        mYouTubeSocialButtonIcon.DockInside(mYouTubeSocialButton, InnerDock.Center, cDefaultIconSize, 0, 0);
 
         mTwitchSocialButton = new FUIButton("TwitchSocialButton");
         mTwitchSocialButton.SetBackground("SpindleButtonBlue.png");
@@ -155,7 +155,7 @@ public class FPanelPersona : FNode
 
         mTwitchSocialButtonIcon = new FSprite(Name + ".TwitchSocialButtonIcon", "TwitchLogo.png");
         mTwitchSocialButtonIcon.SetParent(mTwitchSocialButton);
-        mTwitchSocialButtonIcon.DockInside(mTwitchSocialButton, InnerDock.MiddleCenter, cTwitchIconSize, 0, 0);
+        mTwitchSocialButtonIcon.DockInside(mTwitchSocialButton, InnerDock.Center, cTwitchIconSize, 0, 0);
 
         mRedditSocialButton = new FUIButton("RedditSocialButton");
         mRedditSocialButton.SetBackground("SpindleButtonBlue.png");
@@ -164,7 +164,7 @@ public class FPanelPersona : FNode
 
         mRedditSocialButtonIcon = new FSprite(Name + ".RedditSocialButtonIcon", "RedditLogo.png");
         mRedditSocialButtonIcon.SetParent(mRedditSocialButton);
-        mRedditSocialButtonIcon.DockInside(mRedditSocialButton, InnerDock.MiddleCenter, cRedditIconSize, 0, 0);
+        mRedditSocialButtonIcon.DockInside(mRedditSocialButton, InnerDock.Center, cRedditIconSize, 0, 0);
 
         mGamepediaWikiButton = new FUIButton("GamepediaWikiButton");
         mGamepediaWikiButton.SetBackground("SpindleButtonBlue.png");
@@ -173,7 +173,7 @@ public class FPanelPersona : FNode
 
         mGamepediaWikiButtonIcon = new FSprite(Name + ".GamepediaWikiButtonIcon", "GamepediaLogo.png");
         mGamepediaWikiButtonIcon.SetParent(mGamepediaWikiButton);
-        mGamepediaWikiButtonIcon.DockInside(mGamepediaWikiButton, InnerDock.MiddleCenter, cGameopediaIconSize, 0, 0);
+        mGamepediaWikiButtonIcon.DockInside(mGamepediaWikiButton, InnerDock.Center, cGameopediaIconSize, 0, 0);
 	}
 
     public FLabel AllocateNickName()
@@ -258,25 +258,25 @@ public class FPanelPersona : FNode
 		mSize = size;
 		
 		// size the labels
-		mNickNameLabel.DockInside(this, InnerDock.TopCenter, new Vector2(mSize.x, 48), 0, -32);
+		mNickNameLabel.DockInside(this, InnerDock.Top, new Vector2(mSize.x, 48), 0, -32);
 		
-		mVersionLabel.DockOutside(mNickNameLabel, OuterDock.BelowCenter, new Vector2(mSize.x, 48), 0, 0);
-		mSupportLabel.DockOutside(mVersionLabel, OuterDock.BelowCenter, new Vector2(mSize.x, 48), 0, 0);
-		mServerLabel.DockOutside(mSupportLabel, OuterDock.BelowCenter, new Vector2(mSize.x, 48), 0, 0);
-		mEmailLabel.DockOutside(mServerLabel, OuterDock.BelowCenter, new Vector2(mSize.x, 48), 0, 0);
+		mVersionLabel.DockOutside(mNickNameLabel, OuterDock.Bottom, new Vector2(mSize.x, 48), 0, 0);
+		mSupportLabel.DockOutside(mVersionLabel, OuterDock.Bottom, new Vector2(mSize.x, 48), 0, 0);
+		mServerLabel.DockOutside(mSupportLabel, OuterDock.Bottom, new Vector2(mSize.x, 48), 0, 0);
+		mEmailLabel.DockOutside(mServerLabel, OuterDock.Bottom, new Vector2(mSize.x, 48), 0, 0);
 		
 		// clear the stacks
-		mLeftStack.DockInside(this, InnerDock.BottomCenter, cStackWidth, size.y - 256, -282, 32);
+		mLeftStack.DockInside(this, InnerDock.Bottom, cStackWidth, size.y - 256, -282, 32);
 		// The stacks are cleared on every Layout so that buttons can be restacked by the current
 		// registration state without being added twice.
 		mLeftStack.ClearStack(false);
 		
-		mRightStack.DockInside(this, InnerDock.BottomCenter, cStackWidth, size.y - 256, 282, 32);
+		mRightStack.DockInside(this, InnerDock.Bottom, cStackWidth, size.y - 256, 282, 32);
 		mRightStack.ClearStack(false);
 
         // The crystal is a square as tall as a text button (96 × 96), placed 16 units to the left
         // of the vanity button, outside it.
-        mCrystal.DockOutside(mVanityCrystalButton, OuterDock.LeftCenter, new Vector2(cTextButtonSize.y, cTextButtonSize.y), -16, 0);
+        mCrystal.DockOutside(mVanityCrystalButton, OuterDock.Left, new Vector2(cTextButtonSize.y, cTextButtonSize.y), -16, 0);
 
         // The Facebook label is refreshed before stacking so the button shows the current connect,
         // login or disconnect text.
@@ -335,41 +335,41 @@ public class FPanelPersona : FNode
 
                 // The node is 300 wide and 5.5 button sides tall (≈ 119.47 × 5.5 ≈ 657), which
                 // holds two columns of two plus the Twitch and Reddit pair below them.
-                mSocialNode.DockInside(this, InnerDock.MiddleRight, new Vector2(300.0f, socialMediaButtonSide * 5.5f), -32, 200);
+                mSocialNode.DockInside(this, InnerDock.Right, new Vector2(300.0f, socialMediaButtonSide * 5.5f), -32, 200);
 
                 // YouTube and Twitter form the left column. Facebook and the wiki form the right
                 // column. Each lower button hangs below the one above it with an 8-unit gap.
-                mYouTubeSocialButton.DockInside(mSocialNode, InnerDock.MiddleLeft, new Vector2(socialMediaButtonSide, socialMediaButtonSide), 8, 0);
-                mTwitterSocialButton.DockOutside(mYouTubeSocialButton, OuterDock.BelowCenter, new Vector2(socialMediaButtonSide, socialMediaButtonSide), 0, -spaceInBetween);
+                mYouTubeSocialButton.DockInside(mSocialNode, InnerDock.Left, new Vector2(socialMediaButtonSide, socialMediaButtonSide), 8, 0);
+                mTwitterSocialButton.DockOutside(mYouTubeSocialButton, OuterDock.Bottom, new Vector2(socialMediaButtonSide, socialMediaButtonSide), 0, -spaceInBetween);
                 
-                mFacebookSocialButton.DockInside(mSocialNode, InnerDock.MiddleRight, new Vector2(socialMediaButtonSide, socialMediaButtonSide), -14, 0);
-                mGamepediaWikiButton.DockOutside(mFacebookSocialButton, OuterDock.BelowCenter, new Vector2(socialMediaButtonSide, socialMediaButtonSide), 0, -spaceInBetween);
+                mFacebookSocialButton.DockInside(mSocialNode, InnerDock.Right, new Vector2(socialMediaButtonSide, socialMediaButtonSide), -14, 0);
+                mGamepediaWikiButton.DockOutside(mFacebookSocialButton, OuterDock.Bottom, new Vector2(socialMediaButtonSide, socialMediaButtonSide), 0, -spaceInBetween);
 
                 // Twitch is pinned to the bottom of the node and Reddit hangs below it, so these
                 // two sit under both columns.
-                mTwitchSocialButton.DockInside(mSocialNode, InnerDock.BottomCenter, new Vector2(twitchButtonAdjustedWidth, socialMediaButtonSide), 0, 0);
-                mRedditSocialButton.DockOutside(mTwitchSocialButton, OuterDock.BelowCenter, new Vector2(redditButtonAdjustedWidth, socialMediaButtonSide), 0, -spaceInBetween);
+                mTwitchSocialButton.DockInside(mSocialNode, InnerDock.Bottom, new Vector2(twitchButtonAdjustedWidth, socialMediaButtonSide), 0, 0);
+                mRedditSocialButton.DockOutside(mTwitchSocialButton, OuterDock.Bottom, new Vector2(redditButtonAdjustedWidth, socialMediaButtonSide), 0, -spaceInBetween);
             }
             else
             {
                 // The narrow layout anchors to the server label, not the email label, so the row
                 // is placed relative to the server label and not below the email line.
-                mSocialNode.DockOutside(mServerLabel, OuterDock.BelowCenter, new Vector2(mSize.x, 156), 0, -20);
+                mSocialNode.DockOutside(mServerLabel, OuterDock.Bottom, new Vector2(mSize.x, 156), 0, -20);
                 const float spacing = 96;
                 // This is 200 + 198 + 128 - 256 = 270. Moving YouTube left by half of it (135)
                 // roughly centres the row of six buttons, which extends further to the right than
                 // to the left.
                 float adjust = twitchButtonWidth + redditButtonWidth + socialMediaButtonSideLength - socialMediaButtonSideLength * 2.0f;
-                mYouTubeSocialButton.DockInside(mSocialNode, InnerDock.MiddleCenter, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), -(adjust * 0.5f), 0);
+                mYouTubeSocialButton.DockInside(mSocialNode, InnerDock.Center, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), -(adjust * 0.5f), 0);
                 // Twitter and Facebook chain leftwards from YouTube, and Twitch, Reddit and the
                 // wiki chain rightwards, each 96 units apart. Moving YouTube therefore moves the
                 // whole row.
-                mTwitterSocialButton.DockOutside(mYouTubeSocialButton, OuterDock.LeftCenter, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), -spacing, 0);
-                mFacebookSocialButton.DockOutside(mTwitterSocialButton, OuterDock.LeftCenter, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), -spacing, 0);
+                mTwitterSocialButton.DockOutside(mYouTubeSocialButton, OuterDock.Left, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), -spacing, 0);
+                mFacebookSocialButton.DockOutside(mTwitterSocialButton, OuterDock.Left, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), -spacing, 0);
 
-                mTwitchSocialButton.DockOutside(mYouTubeSocialButton, OuterDock.RightCenter, new Vector2(twitchButtonWidth, socialMediaButtonSideLength), spacing, 0);
-                mRedditSocialButton.DockOutside(mTwitchSocialButton, OuterDock.RightCenter, new Vector2(redditButtonWidth, socialMediaButtonSideLength), spacing, 0);
-                mGamepediaWikiButton.DockOutside(mRedditSocialButton, OuterDock.RightCenter, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), spacing, 0);
+                mTwitchSocialButton.DockOutside(mYouTubeSocialButton, OuterDock.Right, new Vector2(twitchButtonWidth, socialMediaButtonSideLength), spacing, 0);
+                mRedditSocialButton.DockOutside(mTwitchSocialButton, OuterDock.Right, new Vector2(redditButtonWidth, socialMediaButtonSideLength), spacing, 0);
+                mGamepediaWikiButton.DockOutside(mRedditSocialButton, OuterDock.Right, new Vector2(socialMediaButtonSideLength, socialMediaButtonSideLength), spacing, 0);
             }
 
         }

@@ -215,19 +215,19 @@ public class FPanelPlayDeck : FNode
 		mMode = Modes.Story;
 		mIsChallenge = isChallenge;
 		
-		mBackgroundCollider.DockInside(this, InnerDock.Fill, mSize);
+		mBackgroundCollider.DockInside(this, InnerDock.Center, mSize);
 		mBackground1.DockInside(this, InnerDock.Center, new Vector2(mSize.x, mSize.y));
 		
 		// The size of the active full-screen duel button.
 		Vector2 playButtonSize = new Vector2(mSize.x - 180f, 128f);
 		Vector2 playButtonTextExtents = new Vector2(playButtonSize.x - 32f, playButtonSize.y);
 		
-		mButtonPlay.DockInside(this, InnerDock.BottomCenter, playButtonSize, 0f, 32f);
+		mButtonPlay.DockInside(this, InnerDock.Bottom, playButtonSize, 0f, 32f);
 		mButtonPlay.SetTextExtents(playButtonTextExtents, new Vector2(0f, 8f));
 		
-		mButtonCancel.DockInside(this, InnerDock.BottomCenter, playButtonSize, 0f, 32f);
+		mButtonCancel.DockInside(this, InnerDock.Bottom, playButtonSize, 0f, 32f);
 		mButtonCancel.SetTextExtents(playButtonSize, new Vector2(0f, 8f));
-		mButtonPlayHighlight.DockInside(mButtonPlay, InnerDock.Fill, playButtonSize, 0f, 0f);
+		mButtonPlayHighlight.DockInside(mButtonPlay, InnerDock.Center, playButtonSize, 0f, 0f);
 		
 		mDeckEntry.ItemSize = new Vector2(mSize.x - 96f, 232f);
 		mDeckEntry.DockOutside(mButtonPlay, OuterDock.Top, mDeckEntry.ItemSize, 0f, 48f);
@@ -250,7 +250,7 @@ public class FPanelPlayDeck : FNode
 		mMode = Modes.HomePage;
 		mIsChallenge = false;
 		
-		mBackgroundCollider.DockInside(this, InnerDock.Fill, mSize);
+		mBackgroundCollider.DockInside(this, InnerDock.Center, mSize);
 		mBackground1.DockInside(this, InnerDock.Center, new Vector2(mSize.x, mSize.y));
 		
 		Vector2 deckChooseSize = new Vector2(420f, 48f);
@@ -269,8 +269,8 @@ public class FPanelPlayDeck : FNode
 		{
 			Vector2 duelChestPageSize = new Vector2(360f, 200f);
 			mDuelChestButton.SetParent(this);
-			mDuelChestButton.DockInside(this, InnerDock.TopCenter, duelChestPageSize, mSize.x / 4f - duelChestPageSize.x / 2f, 52f);
-			mDuelChestHighlight.DockInside(mDuelChestButton, InnerDock.Fill, new Vector2(1f, 1f), 0f, 0f);
+			mDuelChestButton.DockInside(this, InnerDock.Top, duelChestPageSize, mSize.x / 4f - duelChestPageSize.x / 2f, 52f);
+			mDuelChestHighlight.DockInside(mDuelChestButton, InnerDock.Center, new Vector2(1f, 1f), 0f, 0f);
 			mDuelChestButtonTitle.DockInside(mDuelChestButton, InnerDock.Right, 174f, 96, -16, -24);
 			mDuelChestForeground.DockInside(mDuelChestButton, InnerDock.Center, 210f, 210f, -32, 0);
 			mDuelChestProgress.DockInside(mDuelChestButton, InnerDock.BottomRight, 154, 48, -24, 28);
@@ -288,12 +288,12 @@ public class FPanelPlayDeck : FNode
 			// The size of the active full-screen duel button.
 			Vector2 playButtonSize = new Vector2(320f, 160f);
 			Vector2 playButtonTextExtents = new Vector2(playButtonSize.x - 32f, playButtonSize.y);
-			mButtonPlay.DockInside(mButtonPlayPicture, InnerDock.BottomCenter, playButtonSize, 0f, 32f);
+			mButtonPlay.DockInside(mButtonPlayPicture, InnerDock.Bottom, playButtonSize, 0f, 32f);
 			mButtonPlay.SetTextExtents(playButtonTextExtents, new Vector2(0f, 8f));
 			
-			mButtonCancel.DockInside(mButtonPlayPicture, InnerDock.BottomCenter, playButtonSize, 0f, 32f);
+			mButtonCancel.DockInside(mButtonPlayPicture, InnerDock.Bottom, playButtonSize, 0f, 32f);
 			mButtonCancel.SetTextExtents(playButtonTextExtents, new Vector2(0f, 8f));
-			mButtonPlayHighlight.DockInside(mButtonPlay, InnerDock.Fill, playButtonSize, 0f, 0f);
+			mButtonPlayHighlight.DockInside(mButtonPlay, InnerDock.Center, playButtonSize, 0f, 0f);
 			
 			mLockedImage.DockInside(mButtonPlay, InnerDock.Right, 96f, 96f, 24f, 24f);
 		}
@@ -306,8 +306,8 @@ public class FPanelPlayDeck : FNode
 		mIsChallenge = false;
 		
 		// The practice background and collider cover 90% of the panel.
-		mBackgroundCollider.DockInside(this, InnerDock.Fill, mSize * 0.9f);
-		mBackground1.DockInside(this, InnerDock.Fill, mSize * 0.9f);
+		mBackgroundCollider.DockInside(this, InnerDock.Center, mSize * 0.9f);
+		mBackground1.DockInside(this, InnerDock.Center, mSize * 0.9f);
 		
 		Vector2 deckChooseSize = new Vector2(420f, 48f);
 		mSelectDeckBackground.DockInside(this, InnerDock.TopLeft, deckChooseSize, mSize.x / 4.4f - deckChooseSize.x / 3.2f, -128);
@@ -335,12 +335,12 @@ public class FPanelPlayDeck : FNode
 		// The size of the active full-screen duel button.
 		Vector2 playButtonSize = new Vector2(320f, 160f);
 		Vector2 playButtonTextExtents = new Vector2(playButtonSize.x - 32f, playButtonSize.y);
-		mButtonPlay.DockInside(mButtonPlayPicture, InnerDock.BottomCenter, playButtonSize, 0f, 32f);
+		mButtonPlay.DockInside(mButtonPlayPicture, InnerDock.Bottom, playButtonSize, 0f, 32f);
 		mButtonPlay.SetTextExtents(playButtonTextExtents, new Vector2(0f, 8f));
 		
-		mButtonCancel.DockInside(mButtonPlayPicture, InnerDock.BottomCenter, playButtonSize, 0f, 32f);
+		mButtonCancel.DockInside(mButtonPlayPicture, InnerDock.Bottom, playButtonSize, 0f, 32f);
 		mButtonCancel.SetTextExtents(playButtonTextExtents, new Vector2(0f, 8f));
-		mButtonPlayHighlight.DockInside(mButtonPlay, InnerDock.Fill, playButtonSize, 0f, 0f);
+		mButtonPlayHighlight.DockInside(mButtonPlay, InnerDock.Center, playButtonSize, 0f, 0f);
 	}
 	
 	/// <summary>

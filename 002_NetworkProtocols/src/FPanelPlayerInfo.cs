@@ -491,42 +491,42 @@ public class FPanelPlayerInfo : FNode
             panelSocialInfoSize.y += 128;
         }
 
-        mDimmer.DockInside(this, FNode.InnerDock.Center, Futile.Screen.Size);
-        mCollider.DockInside(this, FNode.InnerDock.Center, Futile.Screen.Size);
+        mDimmer.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+        mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
-        mDialog.DockInside(this, FNode.InnerDock.Center, panelSize);
-        mDialogCollider.DockInside(mDialog, FNode.InnerDock.Center, panelSize);
-        mDialogBackground.DockInside(mDialog, FNode.InnerDock.Center, panelSize);
-        mDialogBackgroundBorder.DockInside(mDialog, FNode.InnerDock.Center, panelSize + new Vector2(32, 32));
+        mDialog.DockInside(this, InnerDock.Center, panelSize);
+        mDialogCollider.DockInside(mDialog, InnerDock.Center, panelSize);
+        mDialogBackground.DockInside(mDialog, InnerDock.Center, panelSize);
+        mDialogBackgroundBorder.DockInside(mDialog, InnerDock.Center, panelSize + new Vector2(32, 32));
 
-        mSocialInfoNode.DockInside(mDialog, FNode.InnerDock.TopRight, panelSocialInfoSize);
+        mSocialInfoNode.DockInside(mDialog, InnerDock.TopRight, panelSocialInfoSize);
 
-        mLabelGuildName.DockInside(mSocialInfoNode, FNode.InnerDock.TopLeft, new Vector2(labelLength, mLineHeight), 32, -mLineHeight - mMargin - 32);
-        mLabelCurrentRank.DockOutside(mLabelGuildName, FNode.OuterDock.Below, new Vector2(labelLength, mLineHeight), 0, -mMargin);
-        mLabelPeakRank.DockOutside(mLabelCurrentRank, FNode.OuterDock.Below, new Vector2(labelLength, mLineHeight), 0, -mMargin);
+        mLabelGuildName.DockInside(mSocialInfoNode, InnerDock.TopLeft, new Vector2(labelLength, mLineHeight), 32, -mLineHeight - mMargin - 32);
+        mLabelCurrentRank.DockOutside(mLabelGuildName, OuterDock.Bottom, new Vector2(labelLength, mLineHeight), 0, -mMargin);
+        mLabelPeakRank.DockOutside(mLabelCurrentRank, OuterDock.Bottom, new Vector2(labelLength, mLineHeight), 0, -mMargin);
 
-        mPlayerName.DockInside(mSocialInfoNode, FNode.InnerDock.TopLeft, new Vector2(mSize.x - squareSize.x - 64 - 16, mLineHeight), 32, -32);
-        mPresenceStatus.DockOutside(mPlayerName, FNode.OuterDock.Right, new Vector2(mSize.x - squareSize.x - 64 - 32, mLineHeight), 16, 4);
+        mPlayerName.DockInside(mSocialInfoNode, InnerDock.TopLeft, new Vector2(mSize.x - squareSize.x - 64 - 16, mLineHeight), 32, -32);
+        mPresenceStatus.DockOutside(mPlayerName, OuterDock.Right, new Vector2(mSize.x - squareSize.x - 64 - 32, mLineHeight), 16, 4);
 
-        mGuildName.DockOutside(mLabelGuildName, FNode.OuterDock.Inline, new Vector2(otherLength, mLineHeight), 32, 0);
+        mGuildName.DockOutside(mLabelGuildName, OuterDock.Inline, new Vector2(otherLength, mLineHeight), 32, 0);
 
         if (mHasDuelData)
         {
-            mCurrentRankIcon.DockOutside(mGuildName, FNode.OuterDock.Below, rankIconSize, 0, 4 - mMargin * 0.5f);
+            mCurrentRankIcon.DockOutside(mGuildName, OuterDock.Bottom, rankIconSize, 0, 4 - mMargin * 0.5f);
 
-            mCurrentRank.DockInside(mCurrentRankIcon, FNode.InnerDock.Center, new Vector2(128, mLineHeight + 2), 0, 2);
+            mCurrentRank.DockInside(mCurrentRankIcon, InnerDock.Center, new Vector2(128, mLineHeight + 2), 0, 2);
 
-            mPeakRankIcon.DockOutside(mCurrentRankIcon, FNode.OuterDock.Below, rankIconSize, 0, mMargin * 0.75f);
+            mPeakRankIcon.DockOutside(mCurrentRankIcon, OuterDock.Bottom, rankIconSize, 0, mMargin * 0.75f);
 
-            mPeakRank.DockInside(mPeakRankIcon, FNode.InnerDock.Center, new Vector2(128, mLineHeight + 2), 0, 2);
+            mPeakRank.DockInside(mPeakRankIcon, InnerDock.Center, new Vector2(128, mLineHeight + 2), 0, 2);
         }
         else
         {
-            mCurrentRank.DockOutside(mLabelCurrentRank, FNode.OuterDock.Inline, new Vector2(192, mLineHeight), mMargin * 4, 0);
-            mPeakRank.DockOutside(mLabelPeakRank, FNode.OuterDock.Inline, new Vector2(192, mLineHeight), mMargin * 4, 0);
+            mCurrentRank.DockOutside(mLabelCurrentRank, OuterDock.Inline, new Vector2(192, mLineHeight), mMargin * 4, 0);
+            mPeakRank.DockOutside(mLabelPeakRank, OuterDock.Inline, new Vector2(192, mLineHeight), mMargin * 4, 0);
         }
         
-        mAvatar.DockInside(mDialog, FNode.InnerDock.BottomLeft, squareSize, new Vector2(-32, -32));
+        mAvatar.DockInside(mDialog, InnerDock.BottomLeft, squareSize, new Vector2(-32, -32));
         mAvatar.Layout(squareSize);
 
         if (mButtons.Count > 0)
@@ -545,23 +545,23 @@ public class FPanelPlayerInfo : FNode
                 if (i >= 2)
                 {
                     //rows after 2
-                    mButtons[i].DockOutside(mButtons[i - 2], FNode.OuterDock.Above, FUIButton.DefaultSize, 0, 16);
+                    mButtons[i].DockOutside(mButtons[i - 2], OuterDock.Top, FUIButton.DefaultSize, 0, 16);
                 }
                 else if (i == 0)
                 {
                     //inital starting place
-                    mButtons[i].DockInside(mSocialInfoNode, FNode.InnerDock.Bottom, FUIButton.DefaultSize, -(FUIButton.DefaultSize.x + spacer) * 0.5f, 8);
+                    mButtons[i].DockInside(mSocialInfoNode, InnerDock.Bottom, FUIButton.DefaultSize, -(FUIButton.DefaultSize.x + spacer) * 0.5f, 8);
                 }
                 else
                 {
                     //second item, to right of first
-                    mButtons[i].DockOutside(mButtons[i - 1], FNode.OuterDock.Inline, FUIButton.DefaultSize, spacer, 0);
+                    mButtons[i].DockOutside(mButtons[i - 1], OuterDock.Inline, FUIButton.DefaultSize, spacer, 0);
                 }
 
                 if (mButtons[i].Button != null)
                 {
                     mButtons[i].Button.SetParent(mButtons[i]);
-                    mButtons[i].Button.DockInside(mButtons[i], FNode.InnerDock.Center, FUIButton.DefaultSize, 0, 0);
+                    mButtons[i].Button.DockInside(mButtons[i], InnerDock.Center, FUIButton.DefaultSize, 0, 0);
                 }
             }
         }
@@ -570,32 +570,32 @@ public class FPanelPlayerInfo : FNode
 
         if (FApp.OnMobileSmallScreen())
         {
-            mMoreInfoButton.DockOutside(mSocialInfoNode, FNode.OuterDock.BottomRight, new Vector2(60, 66), - 32 , 0);
-            mMoreInfoLabel.DockOutside(mMoreInfoButton, FNode.OuterDock.Left, new Vector2(192, mLineHeight), 0, 8);
-            mMoreInfoSeperator.DockOutside(mMoreInfoButton, FNode.OuterDock.Left, new Vector2(moreInfoLabelLength, 4), (-moreInfoLabelLength + 192 + 60) * 0.5f - mMargin, 8);
+            mMoreInfoButton.DockOutside(mSocialInfoNode, OuterDock.BottomRight, new Vector2(60, 66), - 32 , 0);
+            mMoreInfoLabel.DockOutside(mMoreInfoButton, OuterDock.Left, new Vector2(192, mLineHeight), 0, 8);
+            mMoreInfoSeperator.DockOutside(mMoreInfoButton, OuterDock.Left, new Vector2(moreInfoLabelLength, 4), (-moreInfoLabelLength + 192 + 60) * 0.5f - mMargin, 8);
         }
         else
         {
-            mMoreInfoButton.DockOutside(mSocialInfoNode, FNode.OuterDock.BottomRight, new Vector2(60, 66), - 32, 0);
-            mMoreInfoLabel.DockOutside(mMoreInfoButton, FNode.OuterDock.Left, new Vector2(192, mLineHeight), 12, 8);
-            mMoreInfoSeperator.DockOutside(mMoreInfoButton, FNode.OuterDock.Left, new Vector2(moreInfoLabelLength + 12, 4), -moreInfoLabelLength * 0.4f, 8);
+            mMoreInfoButton.DockOutside(mSocialInfoNode, OuterDock.BottomRight, new Vector2(60, 66), - 32, 0);
+            mMoreInfoLabel.DockOutside(mMoreInfoButton, OuterDock.Left, new Vector2(192, mLineHeight), 12, 8);
+            mMoreInfoSeperator.DockOutside(mMoreInfoButton, OuterDock.Left, new Vector2(moreInfoLabelLength + 12, 4), -moreInfoLabelLength * 0.4f, 8);
         }
 
         // Only one of the loading or duel nodes is laid out, matching the one parented by the tap
         // handler.
         if (mExpanded && !mHasDuelData)
         {
-            mLoadingNode.DockInside(mDialog, FNode.InnerDock.Bottom, panelDetailSize, 0, 32);
-            mLoadingNodeBackground.DockInside(mLoadingNode, FNode.InnerDock.Center, panelDetailSize, 0, 0);
-            mLoadingLabel.DockInside(mLoadingNode, FNode.InnerDock.Center, new Vector2(256, mLineHeight), 0, 16);
-            mSpinner.DockOutside(mLoadingLabel, FNode.OuterDock.Below, new Vector2(64, 64), 0, 0);
+            mLoadingNode.DockInside(mDialog, InnerDock.Bottom, panelDetailSize, 0, 32);
+            mLoadingNodeBackground.DockInside(mLoadingNode, InnerDock.Center, panelDetailSize, 0, 0);
+            mLoadingLabel.DockInside(mLoadingNode, InnerDock.Center, new Vector2(256, mLineHeight), 0, 16);
+            mSpinner.DockOutside(mLoadingLabel, OuterDock.Bottom, new Vector2(64, 64), 0, 0);
         }
         else if (mExpanded && mHasDuelData)
         {
-            mDuelNode.DockInside(mDialog, FNode.InnerDock.Bottom, panelDetailSize, 0, 32);
-            mDuelNodeBackground.DockInside(mDuelNode, FNode.InnerDock.Center, panelDetailSize);
+            mDuelNode.DockInside(mDialog, InnerDock.Bottom, panelDetailSize, 0, 32);
+            mDuelNodeBackground.DockInside(mDuelNode, InnerDock.Center, panelDetailSize);
      
-            mDuelStatsList.DockInside(mDuelNode, FNode.InnerDock.Center, panelDetailSize);
+            mDuelStatsList.DockInside(mDuelNode, InnerDock.Center, panelDetailSize);
 
             // The summary list is rebuilt and scrolled to the top on every layout while expanded.
             mDuelStatsList.UpdateSizes(panelDetailSize, new Vector2(panelDetailSize.x, panelDetailSize.y), new Vector2(16, panelDetailSize.y));

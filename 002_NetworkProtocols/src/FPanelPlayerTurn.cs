@@ -40,12 +40,12 @@ public class FPanelPlayerTurn :  FNode
 		UnityEngine.Vector2 referenceSize = new UnityEngine.Vector2(1024f, 248f);
 		this.mSize = size;
 		UnityEngine.Vector2 scale = new UnityEngine.Vector2(this.mSize.x / referenceSize.x, this.mSize.y / referenceSize.y);
-		this.mBackground.DockInside(this, FNode.InnerDock.Center, this.mSize, 0f, 0f);
-		this.mText.DockInside(this, FNode.InnerDock.Center, new UnityEngine.Vector2(this.mSize.x - (float)UnityEngine.Mathf.FloorToInt(420f * scale.x), (float)UnityEngine.Mathf.FloorToInt(96f * scale.y)), 0f, (float)UnityEngine.Mathf.FloorToInt(8f * scale.y));
+		this.mBackground.DockInside(this, InnerDock.Center, this.mSize, 0f, 0f);
+		this.mText.DockInside(this, InnerDock.Center, new UnityEngine.Vector2(this.mSize.x - (float)UnityEngine.Mathf.FloorToInt(420f * scale.x), (float)UnityEngine.Mathf.FloorToInt(96f * scale.y)), 0f, (float)UnityEngine.Mathf.FloorToInt(8f * scale.y));
 		UnityEngine.Vector2 anchorUnscaled = new UnityEngine.Vector2(this.mSize.x - (float)UnityEngine.Mathf.FloorToInt(402f * scale.x), (float)UnityEngine.Mathf.FloorToInt(48f * scale.y));
 		UnityEngine.Vector2 outlineSizeUnscaled = new UnityEngine.Vector2((float)UnityEngine.Mathf.FloorToInt(402f * scale.x), (float)UnityEngine.Mathf.FloorToInt(64f * scale.y));
-		this.mRoundTextBackground.DockInside(this, FNode.InnerDock.Bottom, outlineSizeUnscaled, 0f, (float)UnityEngine.Mathf.FloorToInt(8f * scale.y));
-		this.mRoundText.DockInside(this.mRoundTextBackground, FNode.InnerDock.Center, anchorUnscaled, 0f, -3f);
+		this.mRoundTextBackground.DockInside(this, InnerDock.Bottom, outlineSizeUnscaled, 0f, (float)UnityEngine.Mathf.FloorToInt(8f * scale.y));
+		this.mRoundText.DockInside(this.mRoundTextBackground, InnerDock.Center, anchorUnscaled, 0f, -3f);
 	}
 
 	/// <summary>
@@ -86,7 +86,7 @@ public class FPanelPlayerTurn :  FNode
 		// Moved to the bottom so the effect renders behind the labels.
 		this.mFX.MoveToBottom();
 
-		if ( this.mBackground != null ) this.mFX.DockInside(this.mBackground, FNode.InnerDock.Center, new UnityEngine.Vector2(1f, 1f), 0f, 0f);
+		if ( this.mBackground != null ) this.mFX.DockInside(this.mBackground, InnerDock.Center, new UnityEngine.Vector2(1f, 1f), 0f, 0f);
 		else this.mFX.ExpandToFill(this, 0f, 0f);
 	}
 
@@ -103,7 +103,7 @@ public class FPanelPlayerTurn :  FNode
         }
 
 		this.SetParent(container);
-		this.DockInside(container, FNode.InnerDock.Center, this.mSize, 0f, 100f);
+		this.DockInside(container, InnerDock.Center, this.mSize, 0f, 100f);
 		int factionID = visPlayer.UIFactionID;
 		// Faction art names use a three-digit, zero-padded id. For example, faction 7 maps to
 		// "PlayerTurnFaction007.png".

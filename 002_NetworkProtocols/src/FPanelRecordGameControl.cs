@@ -12,7 +12,7 @@ public class FPanelRecordGameControl : FNode
 	{
 		this.mBackground = new FSlicedSprite("PanelRecordGameControl.Background", "DialogBackground004.png");
 		this.mBackground.SetParent(this);
-		this.mBackground.DockInside(this, FNode.InnerDock.Center, FPanelRecordGameControl.cSize, 0f, 0f);
+		this.mBackground.DockInside(this, InnerDock.Center, FPanelRecordGameControl.cSize, 0f, 0f);
 		this.mRecordGameTitle = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.Title", new object[]
 		{
 			"None"
@@ -20,13 +20,13 @@ public class FPanelRecordGameControl : FNode
 		this.mRecordGameTitle.SetParent(this);
 		this.mRecordGameTitle.Color = FUI.Colors.UITitle;
 		this.mRecordGameTitle.Justify(FNode.Sides.Left, FNode.Sides.Bottom);
-		this.mRecordGameTitle.DockInside(this, FNode.InnerDock.TopLeft, FPanelRecordGameControl.cTitleSize, 16f, -16f);
+		this.mRecordGameTitle.DockInside(this, InnerDock.TopLeft, FPanelRecordGameControl.cTitleSize, 16f, -16f);
 		// This is a placeholder until HandleUpdate first runs and overwrites the status each
 		// frame.
 		this.mRecordGameStatus = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.GameStopped", new object[0]), 24f, true, true, false);
 		this.mRecordGameStatus.SetParent(this);
 		this.mRecordGameStatus.Justify(FNode.Sides.Right, FNode.Sides.Bottom);
-		this.mRecordGameStatus.DockInside(this, FNode.InnerDock.TopRight, FPanelRecordGameControl.cStatusSize, -16f, -16f);
+		this.mRecordGameStatus.DockInside(this, InnerDock.TopRight, FPanelRecordGameControl.cStatusSize, -16f, -16f);
 		this.mButtonStack = new FNodeStack("RecordGameControl.ButtonStack", FNodeStack.Modes.Horizontal, 16f);
 		this.mButtonStack.SetParent(this);
 		this.mStopButton = new FUIButton("RecordGameControl.ButtonStop");
@@ -38,7 +38,7 @@ public class FPanelRecordGameControl : FNode
 		this.mRestartButton = new FUIButton("RecordGameControl.ButtonRestart");
 		this.mRestartButton.AddHandleRelease(new Action<FUIButton, FTouch>(this.HandleButtonRestart));
 		this.mRestartButton.SetBackground("SpindleButtonReplay.png");
-		this.mButtonStack.DockInside(this, FNode.InnerDock.Bottom, new UnityEngine.Vector2(FPanelRecordGameControl.cSize.x - 32f, FPanelRecordGameControl.cButtonSize), 0f, 16f);
+		this.mButtonStack.DockInside(this, InnerDock.Bottom, new UnityEngine.Vector2(FPanelRecordGameControl.cSize.x - 32f, FPanelRecordGameControl.cButtonSize), 0f, 16f);
 		this.mButtonStack.ClearStack(false);
 		this.mButtonStack.StackChild(this.mStopButton, new UnityEngine.Vector2(FPanelRecordGameControl.cButtonSize, FPanelRecordGameControl.cButtonSize), default(UnityEngine.Vector2));
 		this.mButtonStack.StackChild(this.mFastForwardButton, new UnityEngine.Vector2(FPanelRecordGameControl.cButtonSize, FPanelRecordGameControl.cButtonSize), default(UnityEngine.Vector2));

@@ -33,18 +33,18 @@ public class FPanelSimGameList : FNode
 		this.mRefreshButton.SetBackground("SpindleButtonReplay.png");
 		this.mRefreshButton.AddHandleRelease(new Action<FUIButton, FTouch>(this.HandleRefreshButton));
 		this.mGameType = gameType;
-		this.mScreenCollider.DockInside(this, FNode.InnerDock.Center, Futile.Screen.Size, 0f, 0f);
-		this.mPanel.DockInside(this, FNode.InnerDock.Center, FPanelSimGameList.cBackgroundSize, 0f, 0f);
-		this.mBackgroundCollider.DockInside(this.mPanel, FNode.InnerDock.Center, FPanelSimGameList.cBackgroundSize, 0f, 0f);
-		this.mBackground.DockInside(this.mPanel, FNode.InnerDock.Center, FPanelSimGameList.cBackgroundSize, 0f, 0f);
+		this.mScreenCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+		this.mPanel.DockInside(this, InnerDock.Center, FPanelSimGameList.cBackgroundSize, 0f, 0f);
+		this.mBackgroundCollider.DockInside(this.mPanel, InnerDock.Center, FPanelSimGameList.cBackgroundSize, 0f, 0f);
+		this.mBackground.DockInside(this.mPanel, InnerDock.Center, FPanelSimGameList.cBackgroundSize, 0f, 0f);
 		this.mTitleBar.Layout(new UnityEngine.Vector2(FPanelSimGameList.cBackgroundSize.x, FUITitleBar.cDefaultHeight));
-		this.mTitleBar.DockInside(this.mBackground, FNode.InnerDock.Top, new UnityEngine.Vector2(FPanelSimGameList.cBackgroundSize.x, FUITitleBar.cDefaultHeight), 0f, -this.mTitleBar.ExteriorMargin);
-		this.mEntryList.DockInside(this.mPanel, FNode.InnerDock.Bottom, FPanelSimGameList.cScrollSize, 0f, 32f);
+		this.mTitleBar.DockInside(this.mBackground, InnerDock.Top, new UnityEngine.Vector2(FPanelSimGameList.cBackgroundSize.x, FUITitleBar.cDefaultHeight), 0f, -this.mTitleBar.ExteriorMargin);
+		this.mEntryList.DockInside(this.mPanel, InnerDock.Bottom, FPanelSimGameList.cScrollSize, 0f, 32f);
 		// The list is laid out empty here, and HandleAddedToStage refills it.
 		this.mEntryList.LayoutListContents(true);
 		this.mEntryList.MarkDirtyRecursive();
 		this.mEntryList.DeselectDistance = FUISimGameListEntry.cEntrySize.x * 0.5f;
-		this.mRefreshButton.DockInside(this.mTitleBar, FNode.InnerDock.TopLeft, 128f, 128f, 16f, 0f);
+		this.mRefreshButton.DockInside(this.mTitleBar, InnerDock.TopLeft, 128f, 128f, 16f, 0f);
 	}
 
 	public GameTypes GameType

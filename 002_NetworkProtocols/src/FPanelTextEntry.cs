@@ -65,7 +65,7 @@ public class FPanelTextEntry : FNode
         mTextBackground = new FSlicedSprite(this.Name + ".TextBackground", "BlackSquare.png", -1);
         mTextBackground.SetParent(this);
 
-        mText = new FTextEntry(this.Name + ".TextEntry", "DefaultStyleLight", 48, HorizSide.LEFT, VertSide.CENTER, maxInputLength, false, true);
+        mText = new FTextEntry(this.Name + ".TextEntry", "DefaultStyleLight", 48, HorizSide.Left, VertSide.CenterY, maxInputLength, false, true);
         mText.SetParent(this);
         mText.KeyboardOptions = keyboardOptions;
 
@@ -77,7 +77,7 @@ public class FPanelTextEntry : FNode
         mInstruction.SetParent(this);
         mInstruction.Color = FUI.Colors.UIEmphasis;
         mInstruction.Wrap = true;
-        mInstruction.Justify(FNode.Sides.MIDDLE, FNode.Sides.BOTTOM);
+        mInstruction.Justify(FNode.Sides.CenterX, FNode.Sides.Bottom);
 
         mOkButton = new FUIButton(this.Name + ".CloseButton");
         mOkButton.SetBackground("SpindleButtonGreen.png");
@@ -93,7 +93,7 @@ public class FPanelTextEntry : FNode
     {
         // A collider twice the screen size catches presses anywhere outside the dialog; such a
         // press closes the dialog without calling the done callback.
-        mScreenCollider.DockInside(this, InnerDock.MIDDLE, Futile.Screen.Size * 2f, 0, 0);
+        mScreenCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size * 2f, 0, 0);
 
         mSize = new Vector2(768, 512);
 
@@ -110,21 +110,21 @@ public class FPanelTextEntry : FNode
         // text field: 512 - 32 - 96 - 32 - 160 - 96 = 96.
         Vector2 textInstructionSize = new Vector2(mSize.x - kMargin * 4, mSize.y - 32 - 96 - 32 - 160 - textSize.y);
 
-        mBackground.DockInside(this, InnerDock.MIDDLE, mSize);
+        mBackground.DockInside(this, InnerDock.Center, mSize);
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(this, InnerDock.TOP_RIGHT, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(this, InnerDock.TopRight, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 
-        mTextBackground.DockInside(this, InnerDock.TOP, textSize, kMargin * 2, -160);
-        mText.DockInside(mTextBackground, InnerDock.MIDDLE, textSize, 0, 0);
+        mTextBackground.DockInside(this, InnerDock.Top, textSize, kMargin * 2, -160);
+        mText.DockInside(mTextBackground, InnerDock.Center, textSize, 0, 0);
 
         if  (mRandomizeButton != null)
         {
-            mRandomizeButton.DockOutside(mTextBackground, OuterDock.RIGHT_MIDDLE, new Vector2(72, 72), kMargin, 0);
+            mRandomizeButton.DockOutside(mTextBackground, OuterDock.Right, new Vector2(72, 72), kMargin, 0);
         }
 
-        mOkButton.DockInside(this, InnerDock.BOTTOM_CENTER, new Vector2(300, 96), 0, 32);
+        mOkButton.DockInside(this, InnerDock.Bottom, new Vector2(300, 96), 0, 32);
         // Docked above the OK button, so it must come after the OK button has been placed.
-        mInstruction.DockOutside(mOkButton, OuterDock.TOP_CENTER, textInstructionSize, 0, 0);
+        mInstruction.DockOutside(mOkButton, OuterDock.Top, textInstructionSize, 0, 0);
 
 		// Applied once only; later Layout calls keep whatever the user has typed or randomized.
 		if (mNeedToSetDefaultText)

@@ -73,13 +73,13 @@ public class FPanelVisCardPlayHistory : FNode
         mDetailsNodeBorder.SetParent(mDetailsNode);
 
         mDetailsTitle = new FLabel("DefaultStyle", string.Empty, 48, true, true);
-        mDetailsTitle.JustificationY = FNode.Sides.TOP;
+        mDetailsTitle.JustificationY = FNode.Sides.Top;
         mDetailsTitle.Wrap = true;
         mDetailsTitle.Color = FColorNames.Get("UITitle");
         mDetailsTitle.SetParent(mDetailsNode);
 
         mDetailsLabel = new FLabel("DefaultStyleLight", string.Empty, 48, true, true);
-        mDetailsLabel.JustificationY = FNode.Sides.TOP;
+        mDetailsLabel.JustificationY = FNode.Sides.Top;
         mDetailsLabel.Wrap = true;
         mDetailsLabel.Color = FColorNames.Get("UIBody");
         mDetailsLabel.SetParent(mDetailsNode);
@@ -104,10 +104,10 @@ public class FPanelVisCardPlayHistory : FNode
     {
         mSize = size;
 
-        mContainer.DockInside(this, InnerDock.MIDDLE, mSize);
-        mBackground.DockInside(mContainer, InnerDock.TOP_RIGHT, mSize);
+        mContainer.DockInside(this, InnerDock.Center, mSize);
+        mBackground.DockInside(mContainer, InnerDock.TopRight, mSize);
 
-        mHistoryList.DockInside(mContainer, InnerDock.MIDDLE, mHistoryListSize);
+        mHistoryList.DockInside(mContainer, InnerDock.Center, mHistoryListSize);
         mHistoryList.UpdateSizes(mHistoryListSize, mHistoryEntrySize, Vector2.zero);
     }
 
@@ -375,12 +375,12 @@ public class FPanelVisCardPlayHistory : FNode
         }
 
         mDetailsNode.SetParent(FApp.PageVisWorld.UIContainer);
-        mDetailsNode.DockInside(FApp.PageVisWorld, InnerDock.MIDDLE, sizeToUse, panelPosition);
-        mDetailsBackground.DockInside(mDetailsNode, InnerDock.MIDDLE, sizeToUse);
-        mDetailsNodeBorder.DockInside(mDetailsNode, InnerDock.MIDDLE, sizeToUse + new Vector2(32, 32));
-        mDetailsTitle.DockInside(mDetailsNode, InnerDock.TOP_LEFT, 432f, titleOffset, -8, -16);
-        mDetailsTargetNode.DockInside(mDetailsNode, InnerDock.BOTTOM_RIGHT, targetIconSize, -128, 24);
-        mDetailsLabel.DockInside(mDetailsNode, InnerDock.BOTTOM_LEFT, 432, sizeToUse.y - targetIconSize.y - 208, -8, 16);
+        mDetailsNode.DockInside(FApp.PageVisWorld, InnerDock.Center, sizeToUse, panelPosition);
+        mDetailsBackground.DockInside(mDetailsNode, InnerDock.Center, sizeToUse);
+        mDetailsNodeBorder.DockInside(mDetailsNode, InnerDock.Center, sizeToUse + new Vector2(32, 32));
+        mDetailsTitle.DockInside(mDetailsNode, InnerDock.TopLeft, 432f, titleOffset, -8, -16);
+        mDetailsTargetNode.DockInside(mDetailsNode, InnerDock.BottomRight, targetIconSize, -128, 24);
+        mDetailsLabel.DockInside(mDetailsNode, InnerDock.BottomLeft, 432, sizeToUse.y - targetIconSize.y - 208, -8, 16);
 
         if (showVisCard)
         {
@@ -395,7 +395,7 @@ public class FPanelVisCardPlayHistory : FNode
             mDetailsInitiatedCard.Layout();
             mDetailsInitiatedCard.EnableCollider(false);
             mDetailsInitiatedCard.Scale = cardScale;
-            mDetailsInitiatedCard.DockInside(mDetailsNode, InnerDock.MIDDLE_RIGHT, 300, 420, 48, 0);
+            mDetailsInitiatedCard.DockInside(mDetailsNode, InnerDock.Right, 300, 420, 48, 0);
             mDetailsInitiatedCard.ManualRemoveSignalUpdate();
         }
         else if (mDetailsInitiatedCard != null)
@@ -447,7 +447,7 @@ public class FPanelVisCardPlayHistory : FNode
                 mDetailsTargetBackground.ExpandToFill(mDetailsTargetNode);
 
                 mDetailsTargetIcon.SetSprite(card.Icon);
-                mDetailsTargetIcon.DockInside(mDetailsTargetNode, InnerDock.MIDDLE, targetIconSize * 0.75f);
+                mDetailsTargetIcon.DockInside(mDetailsTargetNode, InnerDock.Center, targetIconSize * 0.75f);
 
                 mDetailsTargetIconBorder.SetSprite(borderSprite);
                 mDetailsTargetIconBorder.ExpandToFill(mDetailsTargetNode);
@@ -456,7 +456,7 @@ public class FPanelVisCardPlayHistory : FNode
             {
                 mDetailsTargetNode.Unparent();
                 mDetailsTargetText.SetParent(mDetailsNode);
-                mDetailsTargetText.DockInside(mDetailsNode, InnerDock.BOTTOM_RIGHT, 432, 256f, 0, 0);
+                mDetailsTargetText.DockInside(mDetailsNode, InnerDock.BottomRight, 432, 256f, 0, 0);
                 string colorHex = (targetUnit.PlayerID == FApp.VisWorld.ControlPlayerID) ? cSelfColorHex : targetUnit.PlayerID == 0 ? cNeturalColorHex : cEnemyColorHex;
                 string visibleName = String.IsNullOrEmpty(targetUnit.VisibleName) ? "Environmental Object" : targetUnit.VisibleName;
                 mDetailsTargetText.Text = FLoc.Format("VisCardHistory.ColorText", colorHex, visibleName);

@@ -50,7 +50,7 @@ public class FRewardChampionRankNode : FRewardRankedUpNode
 
         mAvatar.SetData("RankIconElo.png");
         mAvatar.ShowFrame(false);
-        mAvatar.DockInside(this, InnerDock.TopCenter, size2, 0.0f, 0.0f);
+        mAvatar.DockInside(this, InnerDock.Top, size2, 0.0f, 0.0f);
         mAvatar.Layout(size2);
 
         mRankLabel = new FLabel(Name + " .ChampionRankLabel", "DefaultStyleStroke", mAfterRank.ToString(), 72, true, true, false);

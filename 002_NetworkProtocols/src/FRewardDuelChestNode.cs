@@ -50,7 +50,7 @@ public class FRewardDuelChestNode : FNode
 
         mDuelChestCelebrationLabel = new FLabel(Name + ".DuelChestCelebrationLabel", "DefaultStyleStroke", string.Empty, 48, false, true, false);
         mDuelChestCelebrationLabel.Color = FColorNames.Get("UIEmphasis");
-        mDuelChestCelebrationLabel.Justify(FNode.Sides.Center, FNode.Sides.Bottom);
+        mDuelChestCelebrationLabel.Justify(FNode.Sides.CenterX, FNode.Sides.Bottom);
         mDuelChestCelebrationLabel.SetParent(this);
 
         DuelChestDBID = -1;
@@ -174,7 +174,7 @@ public class FRewardDuelChestNode : FNode
         // 64-high bar.
         Vector2 celebrationTextSize = new Vector2(mSize.x, mSize.y - chestSize.y - progressBarSize.y);
 
-        mDuelChestProgress.DockInside(this, InnerDock.BottomCenter, progressBarSize);
+        mDuelChestProgress.DockInside(this, InnerDock.Bottom, progressBarSize);
         mDuelChestProgressLabel.DockInside(mDuelChestProgress, InnerDock.Center, progressBarSize);
 
         mDuelChestProgress.RemoveAllActions();
@@ -186,9 +186,9 @@ public class FRewardDuelChestNode : FNode
         mDuelChestProgress.SetPercentage(startingPercentage, true, true);
 
         mDuelChestBackground.SetSprite(protoDuelChest.Image);
-        mDuelChestBackground.DockOutside(mDuelChestProgress, OuterDock.TopCenter, chestSize);
+        mDuelChestBackground.DockOutside(mDuelChestProgress, OuterDock.Top, chestSize);
 
-        mDuelChestCelebrationLabel.DockInside(this, InnerDock.TopCenter, celebrationTextSize);
+        mDuelChestCelebrationLabel.DockInside(this, InnerDock.Top, celebrationTextSize);
 
         AnimationDuration = 0.0f;
         FEntityActionSequence crystalAction = null;

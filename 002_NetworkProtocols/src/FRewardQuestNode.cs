@@ -118,21 +118,21 @@ public class FRewardQuestNode : FNode
             {
                 // The first row sits at the bottom and each later row docks 4 above the previous
                 // one.
-                quest.DockInside(this, InnerDock.BottomCenter, entSize);
+                quest.DockInside(this, InnerDock.Bottom, entSize);
             }
             else
             {
-                quest.DockOutside(mQuests[index -1], OuterDock.TopCenter, entSize, 0, 4);
+                quest.DockOutside(mQuests[index -1], OuterDock.Top, entSize, 0, 4);
             }
             index++;
         }
 
         // Assumes at least one row; with an empty list index-1 is out of range.
-        mTitle.DockOutside(mQuests[index - 1], OuterDock.TopCenter, entSize, 0, 4);
+        mTitle.DockOutside(mQuests[index - 1], OuterDock.Top, entSize, 0, 4);
 
         // Background height covers all rows plus the title row, each with 8 of spacing, e.g. 2
         // rows of 100 gives 324.
-        mBackground.DockInside(this, InnerDock.BottomCenter, entSize.x + 64, entSize.y * (index + 1) + (index + 1) * 8, 0, -12);
+        mBackground.DockInside(this, InnerDock.Bottom, entSize.x + 64, entSize.y * (index + 1) + (index + 1) * 8, 0, -12);
     }
 
     public void StartAnimation()

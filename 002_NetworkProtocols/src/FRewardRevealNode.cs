@@ -473,7 +473,7 @@ public class FRewardRevealNode : FNode
     {
         mTitle = new FLabel(Name + ".Title", "DefaultStyleStroke", text, 48.0f, true, true);
         mTitle.Color = FColorNames.Get("UIBody");
-        mTitle.Justify(FNode.Sides.Center, FNode.Sides.Top);
+        mTitle.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
         mTitle.SetParent(this);
         if (singleLine)
         {
@@ -590,7 +590,7 @@ public class FRewardRevealNode : FNode
         mLowerDetails = new FLabel(Name + ".LowerProgressDetails", "DefaultStyle", text, 72.0f, true, true);
         mLowerDetails.Color = FColorNames.Get("UIBody");
         mLowerDetails.SetParent(this);
-        mLowerDetails.JustificationX = FNode.Sides.Center;
+        mLowerDetails.JustificationX = FNode.Sides.CenterX;
         mLowerDetails.DockInside(mLowerProgress, InnerDock.Center, progressSize, 0.0f, 0.0f);
     }
 
@@ -924,7 +924,7 @@ public class FRewardRevealNode : FNode
         mLowerDetails = new FLabel(Name + ".LowerProgressDetails", "DefaultStyleLightStroke", text, 36.0f, true, true);
         mLowerDetails.Color = FColorNames.Get("UIBody");
         mLowerDetails.SetParent(this);
-        mLowerDetails.JustificationX = FNode.Sides.Center;
+        mLowerDetails.JustificationX = FNode.Sides.CenterX;
         mLowerDetails.DockInside(mLowerProgress, InnerDock.Center, progressSize, 0.0f, 0.0f);
 
         mLowerIcon = new FSprite(Name + ".LowerIcon", "GoldSkinIcon.png");

@@ -108,11 +108,11 @@ public class FRewardWinStreakNode : FNode
 		if (Positions != null)
 			Positions.Clear();
 
-		mResourceIconHolder.DockInside(this, InnerDock.Middle, mSize - new Vector2(0.0f, 60.0f));
+		mResourceIconHolder.DockInside(this, InnerDock.Center, mSize - new Vector2(0.0f, 60.0f));
 		mResourceIconHolder.MoveToBottom();
 
         mResourceIcon.SetParent(mResourceIconHolder);
-        mResourceIcon.DockInside(mResourceIconHolder, InnerDock.MiddleRight, mSize, 288.0f, 0.0f);
+        mResourceIcon.DockInside(mResourceIconHolder, InnerDock.Right, mSize, 288.0f, 0.0f);
 
 		mWin1Off.SetParent(this);
         mWin1On.SetParent(this);
@@ -141,7 +141,7 @@ public class FRewardWinStreakNode : FNode
         mWin3On.Visible = false;
 		mWin3On.Scale = 2.0f;
 
-        mResourceLabel.DockInside(this, InnerDock.BottomCenter, new Vector2(mSize.x, mSize.x / 2.0f));
+        mResourceLabel.DockInside(this, InnerDock.Bottom, new Vector2(mSize.x, mSize.x / 2.0f));
 		mResourceLabel.MoveToTop();
 		
         if (mResourceName == "Gold")
@@ -475,7 +475,7 @@ public class FRewardWinStreakNode : FNode
 
 		FSprite sprite = new FSprite(projectileName);
 		sprite.SetParent(FApp.HUD.PageRewards);
-		sprite.DockInside(mResourceIcon, InnerDock.Middle, 64, 64, FRandom.Generic.RangeFloat(-mSize.x / 2.0f, mSize.x / 2.0f), FRandom.Generic.RangeFloat(-20, 20));
+		sprite.DockInside(mResourceIcon, InnerDock.Center, 64, 64, FRandom.Generic.RangeFloat(-mSize.x / 2.0f, mSize.x / 2.0f), FRandom.Generic.RangeFloat(-20, 20));
 
 		FEntityActionSequence action = new FEntityActionSequence(
 			new FEntityActionTweenPropertyToFloat(0.15f, "y", sprite.Position.y + 150.0f, Go.easeInSine),

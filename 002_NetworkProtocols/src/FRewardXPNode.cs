@@ -119,10 +119,10 @@ public class FRewardXPNode : FNode
     Vector2 progressSize = new Vector2(mSize.x, mSize.x * 30f / 136f);
 
     // Arrange the labels
-    mIcon.DockInside(this, InnerDock.LeftCenter, iconSize, 0, 0);
+    mIcon.DockInside(this, InnerDock.Left, iconSize, 0, 0);
     mXPLevelLabel.DockInside(mIcon, InnerDock.Center, iconSize, 0, 0);
 
-    mXPProgress.DockOutside(mIcon, OuterDock.RightMiddle, progressSize, 0, 0);
+    mXPProgress.DockOutside(mIcon, OuterDock.Right, progressSize, 0, 0);
 
     mXPLabel.DockInside(mXPProgress, InnerDock.Center, progressSize, 0, -2);
 
@@ -350,7 +350,7 @@ public class FRewardXPNode : FNode
     // This label is attached to the node only when a level is gained, so it stays hidden
     // otherwise.
     mXPLevelUpLabel.SetParent(this);
-    mXPLevelUpLabel.DockOutside(mXPProgress, FNode.OuterDock.RightMiddle, new Vector2(mSize.x, 96f), 0, 0);
+    mXPLevelUpLabel.DockOutside(mXPProgress, OuterDock.Right, new Vector2(mSize.x, 96f), 0, 0);
 
     mXPLevelUpLabel.Alpha = 0.0f;
     xpBarAnim = new FEntityActionSequence

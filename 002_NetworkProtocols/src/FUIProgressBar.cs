@@ -100,8 +100,8 @@ public class FUIProgressBar : FNode {
 		}
 		
 		// Both fills get the same width; only their colours set them apart.
-		this.mMidground.DockInside(this, InnerDock.L, width * percentage, height, this.mInternalMargin, 0f);
-		this.mForeground.DockInside(this, InnerDock.L, width * percentage, height, this.mInternalMargin, 0f);
+		this.mMidground.DockInside(this, InnerDock.Left, width * percentage, height, this.mInternalMargin, 0f);
+		this.mForeground.DockInside(this, InnerDock.Left, width * percentage, height, this.mInternalMargin, 0f);
 	}
 
 	public void SetInternalMargin (float v) {

@@ -35,7 +35,7 @@ public abstract class FUIScrollList : FScrollNode {
 		this.mNodeToScroll.SetParent(this);
 		// The container is docked to the top at the default list size; UpdateSizes repeats this
 		// when sizes change.
-		this.mNodeToScroll.DockInside(this, InnerDock.T, defaultListSize);
+		this.mNodeToScroll.DockInside(this, InnerDock.Top, defaultListSize);
 
 		this.ButtonScrollIncrement = Vector2.zero;
 		this.ItemMargin = Vector2.zero;
@@ -60,7 +60,7 @@ public abstract class FUIScrollList : FScrollNode {
 		this.mScrollbarSize = scrollbarSize;
 
 		if (this.mNodeToScroll != null) {
-			this.mNodeToScroll.DockInside(this, InnerDock.T, this.mDefaultListSize);
+			this.mNodeToScroll.DockInside(this, InnerDock.Top, this.mDefaultListSize);
 		}
 	}
 

@@ -19,12 +19,12 @@ public class FUIScrollListItemSeparator : FUIScrollListItem
         mLabel = new FLabel( "ScrollListItemSeparator", "DefaultStyleLight", Name, 36.0f, true, true, false );
         mLabel.SetParent( this );
         mLabel.Color = FColorNames.Get( "UIBody" );
-        mLabel.JustificationY = FNode.Sides.TOP;
+        mLabel.JustificationY = FNode.Sides.Top;
     }
 
     public override void Layout()
     {
-        mLabel.DockInside( this, InnerDock.CenterMiddle, 300.0f, cLabelHeight, 0.0f, 0.0f );
+        mLabel.DockInside( this, InnerDock.Center, 300.0f, cLabelHeight, 0.0f, 0.0f );
     }
 
     /// <summary>

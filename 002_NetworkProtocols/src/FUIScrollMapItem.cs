@@ -215,7 +215,7 @@ public class FUIScrollMapItem : FNode
                 mRewardFrame = new FSlicedSprite("FrameAvatar.png", -1);
             }
             mRewardFrame.SetParent(mParentNode);
-            mRewardFrame.DockInside(this, InnerDock.Middle, mRewardIconSize, mRewardNodeOffset);
+            mRewardFrame.DockInside(this, InnerDock.Center, mRewardIconSize, mRewardNodeOffset);
         }
 
         if (string.IsNullOrEmpty(mRewardIconName) && !string.IsNullOrEmpty(rewardIconName)) {
@@ -223,7 +223,7 @@ public class FUIScrollMapItem : FNode
             // A reward icon removed earlier is reused and re-attached instead of being rebuilt.
             if (mRewardIcon != null && mRewardCollider != null) {
                 mRewardIcon.SetParent(mParentNode);
-                mRewardIcon.DockInside(this, InnerDock.Middle, mRewardIconSize, mRewardNodeOffset);
+                mRewardIcon.DockInside(this, InnerDock.Center, mRewardIconSize, mRewardNodeOffset);
 
                 mRewardCollider.SetParent(mParentNode);
                 // AddSignalRelease runs on each reattach; whether repeated registration stacks
@@ -233,10 +233,10 @@ public class FUIScrollMapItem : FNode
             } else {
                 mRewardIcon = new FSprite(Name + ".RewardIcon", mRewardIconName);
                 mRewardIcon.SetParent(mParentNode);
-                mRewardIcon.DockInside(this, InnerDock.Middle, mRewardIconSize, mRewardNodeOffset);
+                mRewardIcon.DockInside(this, InnerDock.Center, mRewardIconSize, mRewardNodeOffset);
 
                 mRewardCheckMark = new FSprite(Name + ".RewardCheckMark", "CheckMark.png");
-                mRewardCheckMark.DockInside(mRewardIcon, InnerDock.Middle, cRewardCheckSize);
+                mRewardCheckMark.DockInside(mRewardIcon, InnerDock.Center, cRewardCheckSize);
                 mRewardCheckMark.SetParent(mRewardIcon);
 
                 mRewardCollider = new FUICollider("FPageGameModeLevel2." + mIndex + ".RewardCollider", false);
@@ -267,7 +267,7 @@ public class FUIScrollMapItem : FNode
                 mRewardIcon.SetSprite(mRewardIconName);
 
                 mRewardIcon.SetParent(mParentNode);
-                mRewardIcon.DockInside(this, InnerDock.Middle, mRewardIconSize, mRewardNodeOffset);
+                mRewardIcon.DockInside(this, InnerDock.Center, mRewardIconSize, mRewardNodeOffset);
 
                 // This path assumes the collider exists whenever the icon does, as the creation
                 // paths build them together.
@@ -277,10 +277,10 @@ public class FUIScrollMapItem : FNode
             } else {
                 mRewardIcon = new FSprite(Name + ".RewardIcon", mRewardIconName);
                 mRewardIcon.SetParent(mParentNode);
-                mRewardIcon.DockInside(this, InnerDock.Middle, mRewardIconSize, mRewardNodeOffset);
+                mRewardIcon.DockInside(this, InnerDock.Center, mRewardIconSize, mRewardNodeOffset);
 
                 mRewardCheckMark = new FSprite(Name + ".RewardCheckMark", "CheckMark.png");
-                mRewardCheckMark.DockInside(mRewardIcon, InnerDock.Middle, cRewardCheckSize);
+                mRewardCheckMark.DockInside(mRewardIcon, InnerDock.Center, cRewardCheckSize);
                 mRewardCheckMark.SetParent(mRewardIcon);
 
                 mRewardCollider = new FUICollider("FPageGameModeLevel2." + mIndex + ".RewardCollider", false);
@@ -311,7 +311,7 @@ public class FUIScrollMapItem : FNode
             // Layout and animations reset only on an actual state change, so reselecting does not
             // restart the hover tween.
             if (oldState != States.Locked) {
-                mLabel.DockInside(mIcon, InnerDock.Middle, mSize, 2, -16);
+                mLabel.DockInside(mIcon, InnerDock.Center, mSize, 2, -16);
                 MarkDirtyRecursive();
 
                 mIcon.RemoveAllActions();
@@ -325,7 +325,7 @@ public class FUIScrollMapItem : FNode
             }
 
             if (oldState != States.Beaten) {
-                mLabel.DockInside(mIcon, InnerDock.Middle, mSize, -2, 22);
+                mLabel.DockInside(mIcon, InnerDock.Center, mSize, -2, 22);
                 MarkDirtyRecursive();
 
                 mIcon.RemoveAllActions();
@@ -340,7 +340,7 @@ public class FUIScrollMapItem : FNode
             }
 
             if (oldState != States.Unlocked) {
-                mLabel.DockInside(mIcon, InnerDock.Middle, mSize);
+                mLabel.DockInside(mIcon, InnerDock.Center, mSize);
 
                 // The icon starts raised and loops down and back up every 0.5s forever, until a
                 // state change calls RemoveAllActions.

@@ -171,27 +171,27 @@ public class FUIScrollbar : FNode {
 
 	public void Layout () {
 		if (this.mGutter != null) {
-			this.mGutter.DockInside(this, InnerDock.C, this.GutterSize);
+			this.mGutter.DockInside(this, InnerDock.Center, this.GutterSize);
 		}
 
 		if (this.IsVertical) {
 			if (this.mButtonUp != null) {
-				this.mButtonUp.DockInside(this, InnerDock.T, this.ButtonSize);
+				this.mButtonUp.DockInside(this, InnerDock.Top, this.ButtonSize);
 			}
 			if (this.mButtonDown != null) {
-				this.mButtonDown.DockInside(this, InnerDock.B, this.ButtonSize);
+				this.mButtonDown.DockInside(this, InnerDock.Bottom, this.ButtonSize);
 			}
 		} else {
 			if (this.mButtonUp != null) {
-				this.mButtonUp.DockInside(this, InnerDock.L, this.ButtonSize);
+				this.mButtonUp.DockInside(this, InnerDock.Left, this.ButtonSize);
 			}
 			if (this.mButtonDown != null) {
-				this.mButtonDown.DockInside(this, InnerDock.R, this.ButtonSize);
+				this.mButtonDown.DockInside(this, InnerDock.Right, this.ButtonSize);
 			}
 		}
 
 		if (this.mThumb != null) {
-			this.mThumb.DockInside(this.mGutter, InnerDock.C, this.ThumbSize);
+			this.mThumb.DockInside(this.mGutter, InnerDock.Center, this.ThumbSize);
 		}
 	}
 	
@@ -286,7 +286,7 @@ public class FUIScrollbar : FNode {
 					// Content fits inside the list, so the bar is hidden.
 					if (ratio >= 1f) {
 						this.ThumbSize = new Vector2(this.ThumbSize.x, this.GutterSize.y);
-						this.mThumb.DockInside(this.mGutter, InnerDock.C, this.ThumbSize);
+						this.mThumb.DockInside(this.mGutter, InnerDock.Center, this.ThumbSize);
 						this.Visible = false;
 					} else {
 						this.Visible = true;
@@ -301,7 +301,7 @@ public class FUIScrollbar : FNode {
 						float scrollNodeOFfset = -(this.mList.ScrollNodeHeight-this.mList.Height)/2f;
 						float adjustedScrollPosition = (Mathf.Clamp(this.mList.ScrollPosition.y, this.mList.GetMinScrollY(), this.mList.GetMaxScrollY()) - scrollNodeOFfset)/this.mList.ScrollNodeHeight;
 						float pct = adjustedScrollPosition*this.GutterSize.y;
-						this.mThumb.DockInside(this.mGutter, InnerDock.T, this.ThumbSize, 0f, -pct);
+						this.mThumb.DockInside(this.mGutter, InnerDock.Top, this.ThumbSize, 0f, -pct);
 					}
 				}
 			}
@@ -311,7 +311,7 @@ public class FUIScrollbar : FNode {
 					float ratio = this.mList.Width/this.mList.ScrollNodeWidth;
 					if (ratio >= 1f) {
 						this.ThumbSize = new Vector2(this.GutterSize.x, this.ThumbSize.y);
-						this.mThumb.DockInside(this.mGutter, InnerDock.C, this.ThumbSize);
+						this.mThumb.DockInside(this.mGutter, InnerDock.Center, this.ThumbSize);
 						this.Visible = false;
 					} else {
 						this.Visible = true;
@@ -322,7 +322,7 @@ public class FUIScrollbar : FNode {
 						float scrollNodeOFfset = -(this.mList.ScrollNodeWidth-this.mList.Width)/2f;
 						float adjustedScrollPosition = (Mathf.Clamp(this.mList.ScrollPosition.x, this.mList.GetMinScrollX(), this.mList.GetMaxScrollX()) - scrollNodeOFfset)/this.mList.ScrollNodeWidth;
 						float pct = adjustedScrollPosition*this.GutterSize.x;
-						this.mThumb.DockInside(this.mGutter, InnerDock.R, this.ThumbSize, -pct, 0f);
+						this.mThumb.DockInside(this.mGutter, InnerDock.Right, this.ThumbSize, -pct, 0f);
 					}
 				}
 			}
@@ -479,7 +479,7 @@ public class FUIScrollbar : FNode {
 			this.mList.ScrollToPercentageY(pct);
 
 			float yAdjust = offset.y-max;
-			this.mThumb.DockInside(this.mGutter, InnerDock.T, this.ThumbSize, 0f, yAdjust);
+			this.mThumb.DockInside(this.mGutter, InnerDock.Top, this.ThumbSize, 0f, yAdjust);
 		} else {
 			float max = (this.GutterSize.x/2f)-(this.ThumbSize.x/2f);
 			float min = -(this.GutterSize.x/2f)+(this.ThumbSize.x/2f);
@@ -490,7 +490,7 @@ public class FUIScrollbar : FNode {
 			this.mList.ScrollToPercentageX(pct);
 
 			float xAdjust = offset.x-min;
-			this.mThumb.DockInside(this.mGutter, InnerDock.L, this.ThumbSize, xAdjust, 0f);
+			this.mThumb.DockInside(this.mGutter, InnerDock.Left, this.ThumbSize, xAdjust, 0f);
 		}
 	}
 

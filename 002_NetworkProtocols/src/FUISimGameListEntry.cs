@@ -43,7 +43,7 @@ public class FUISimGameListEntry : FUIScrollListItem {
 
         mBackground = new FSlicedSprite("BlackSquare.png", -1);
         mBackground.SetParent(this);
-        mBackground.DockInside(this, InnerDock.Middle, cEntrySize);
+        mBackground.DockInside(this, InnerDock.Center, cEntrySize);
 
         mGameName = new FLabel("DefaultStyle", gameInfo.GameName, 72, true, true, false);
         mGameName.SetParent(this);

@@ -147,7 +147,7 @@ public class FUISliderBar : FDimNode
 				mSliderButton.AddHandleRelease(HandleButtonRelease);
 				mSliderButton.AddHandleCancel(HandleButtonCancel);
 				mSliderButton.SetParent(this);
-				mSliderButton.DockInside(this, InnerDock.Middle, width, height, 0, 0);
+				mSliderButton.DockInside(this, InnerDock.Center, width, height, 0, 0);
 			}
 
 			mSliderButton.SetBackground(buttonBackground);

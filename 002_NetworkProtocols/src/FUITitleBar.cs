@@ -243,7 +243,7 @@ public class FUITitleBar : FNode
 		else
 		{
 			// Otherwise, let the text take up the remaining horizontal space, with mInteriorMargin of buffer on each side
-			mTitleLabel.DockInside(this, InnerDock.Middle, mTitleLabelMaximumSize, 0, 0);
+			mTitleLabel.DockInside(this, InnerDock.Center, mTitleLabelMaximumSize, 0, 0);
 		}
 
 		if( mCloseButton != null)

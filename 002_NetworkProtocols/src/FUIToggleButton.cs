@@ -90,11 +90,11 @@ public class FUIToggleButton : FUIButton
 			
 		// On the left the label spans from width-offset left of the button's left edge to offset,
 		// so it sits beside the button rather than over it.
-		mLabel.DockCustom(this, HorizSide.Left, -width+offset, this, HorizSide.Left, offset, this, VertSide.Middle, 0, this, VertSide.Bottom, 0);
+		mLabel.DockCustom(this, HorizSide.Left, -width+offset, this, HorizSide.Left, offset, this, VertSide.CenterY, 0, this, VertSide.Bottom, 0);
 		}	
 		else
 		{
-		mLabel.DockCustom(this, HorizSide.Right, offset, this, HorizSide.Right, width+offset, this, VertSide.Middle, 0, this, VertSide.Bottom, 0);
+		mLabel.DockCustom(this, HorizSide.Right, offset, this, HorizSide.Right, width+offset, this, VertSide.CenterY, 0, this, VertSide.Bottom, 0);
 		}
 	}
 	

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TangoSim;
-using TangoVis;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TangoSim;
-using TangoNet;
 
 /// <summary>
 /// Preview of a unit's hitpoints and armor after queued damage and healing, measured against the

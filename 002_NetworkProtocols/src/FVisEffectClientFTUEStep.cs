@@ -1,6 +1,7 @@
 using System.Xml;
 using UnityEngine;
 using TangoSim;
+using BXPCoreUtil;
 
 
 /// <summary>

@@ -1,5 +1,6 @@
 using System.Xml;
 using UnityEngine;
+using BXPCoreUtil;
 
 /// <summary>
 /// Only the last "Hint" child element is kept, since each one overwrites the fields. A delay of -1

@@ -1,5 +1,6 @@
 using System.Xml;
 using UnityEngine;
+using BXPCoreUtil;
 
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System.Xml;
 using TangoSim;
 using UnityEngine;
+using BXPCoreUtil;
 
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System.Xml;
+using BXPCoreUtil;
 
 /// <summary>
 /// Plays the mission's music-intensity change. Op is "set", "add" or "sub" in any letter case, and

@@ -1,5 +1,6 @@
 using System.Xml;
 using UnityEngine;
+using BXPCoreUtil;
 
 /// <summary>
 /// Plays a named sound set when the trigger fires.

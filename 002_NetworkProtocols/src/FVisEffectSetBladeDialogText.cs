@@ -1,5 +1,6 @@
 using System.Xml;
 using UnityEngine;
+using BXPCoreUtil;
 
 /// <summary>
 /// Sets the title and description of the last entered dialog on the blade page.

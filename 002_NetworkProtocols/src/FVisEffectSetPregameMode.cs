@@ -1,5 +1,6 @@
 using System.Xml;
 using UnityEngine;
+using BXPCoreUtil;
 
 /// <summary>
 /// Records the mode and sub-mode as the last entered mode on the blade page.

@@ -1,4 +1,5 @@
 using System.Xml;
+using BXPCoreUtil;
 
 /// <summary>
 /// Forces a wind gust with the given duration and speed.

@@ -1,8 +1,5 @@
 using UnityEngine;
 using TangoSim;
-using TangoNet;
-using TangoAsset;
-using TangoAsset.Vis;
 
 public class FVisGear : FGOTreeItemInterface
 {

@@ -1,5 +1,4 @@
 using System;
-using Facebook.Unity;
 using TangoMeta;
 using TangoSim;
 

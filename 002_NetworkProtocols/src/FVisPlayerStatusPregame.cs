@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TangoSim;
 using System;
 using TangoMeta;
-using TangoEvent;
 
 /// <summary>
 /// One player's pregame card: name banner, avatar, up to two power icons, ready text, faction art

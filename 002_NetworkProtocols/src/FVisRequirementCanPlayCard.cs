@@ -1,6 +1,5 @@
 using System.Xml;
 using TangoSim;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Asks the sim whether the named player could play the named card right now.

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Compares the tile distance between two units with the operator and values.

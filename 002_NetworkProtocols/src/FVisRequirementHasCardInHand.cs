@@ -1,5 +1,4 @@
 using System.Xml;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Checks whether the local player's hand holds a card with the given name.

@@ -1,6 +1,7 @@
 using System.Xml;
 using TangoSim;
 using UnityEngine;
+using BXPCoreUtil;
 
 /// <summary>
 /// Met when the named player's mana satisfies the operator against Value and Value2.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using TangoSim;
+using BXPCoreUtil;
 
 /// <summary>
 /// Met when the number of a player's units matching Tags satisfies the operator.

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
+using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 /// <summary>
 /// Version 1 added OrRequirements to the save format; LoadInternal branches on it.

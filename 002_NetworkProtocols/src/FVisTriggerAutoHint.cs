@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TangoSim;
+using BXPCoreUtil;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 /// <summary>
 /// The save version gates which fields LoadInternal reads. Raise it whenever SaveInternal gains a

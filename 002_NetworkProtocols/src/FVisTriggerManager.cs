@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using BXPCoreUtil;
 
 /// <summary>
 /// Save version 1 adds the auto-hint list, which LoadInternal checks against cAutoHintVersion.

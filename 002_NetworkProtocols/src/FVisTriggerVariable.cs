@@ -1,3 +1,4 @@
+using BXPCoreUtil;
 /// <summary>
 /// Save version 0: the stored fields are Name followed by Value.
 /// </summary>

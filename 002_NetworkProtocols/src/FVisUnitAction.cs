@@ -1,5 +1,4 @@
 using System;
-using FuturLib;
 using TangoSim;
 
 /// <summary>

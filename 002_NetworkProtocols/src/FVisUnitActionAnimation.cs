@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FuturLib;
 using TangoSim;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using FuturLib;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 /// <summary>
 /// All of our unit deaths happen through this action.  A death is a death is a death...

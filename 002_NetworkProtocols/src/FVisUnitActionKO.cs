@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 public class FVisUnitActionKO : FVisUnitAction
 {

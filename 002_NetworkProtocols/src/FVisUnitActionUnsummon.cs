@@ -1,5 +1,6 @@
 using TangoMeta;
 using System;
+using SaveEnum = BXPCoreUtil.SaveEnumerationAttribute;
 
 /// <summary>
 /// Unsummon: The action for the opposite of a Summon.  This might be done in preparation for deleting a unit.

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System;
 using System.Xml;
 using System.IO;
-using Facepunch.Steamworks;
 using BXPCoreUtil;
 using System.Xml.Linq;
 using System.Threading;
@@ -1606,12 +1605,12 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         return cp;
     }
 
-    public Vector3 GetTileCenterPoint(TangoSim.FPoint2 p)
+    public Vector3 GetTileCenterPoint(FPoint2 p)
     {
         return GetTileCenterPoint(p.x, p.z);
     }
 
-    public Vector3 GetTileVisualCenterPoint(TangoSim.FPoint2 p)
+    public Vector3 GetTileVisualCenterPoint(FPoint2 p)
     {
         Vector3 cp = new Vector3();
         cp.x = cTileSize * p.x + cHalfTileSize;
@@ -1621,7 +1620,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         return cp;
     }
 
-    public Vector3 GetRowCenterPoint(TangoSim.FPoint2 tile)
+    public Vector3 GetRowCenterPoint(FPoint2 tile)
     {
         return GetRowCenterPoint(tile.z);
     }
@@ -1631,7 +1630,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         return new Vector3(cTileSize * 0.5f * SimWorld.Map.Size.x, 0, cTileSize * row + cHalfTileSize);
     }
 
-    public Vector3 GetRowFirstTileOnPlayerSide(TangoSim.FPoint2 tile, int playerID)
+    public Vector3 GetRowFirstTileOnPlayerSide(FPoint2 tile, int playerID)
     {
         return GetRowFirstTileOnPlayerSide(tile.z, playerID);
     }
@@ -1651,7 +1650,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         return new Vector3(cTileSize * column + cHalfTileSize, 0, cTileSize * row + cHalfTileSize);
     }
 
-    public Vector3 GetRowLastTileOnPlayerSide(TangoSim.FPoint2 tile, int playerID)
+    public Vector3 GetRowLastTileOnPlayerSide(FPoint2 tile, int playerID)
     {
         return GetRowLastTileOnPlayerSide(tile.z, playerID);
     }
@@ -1853,7 +1852,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
     /// Prefers a selectable unit on the tile. If none is selectable, the first unit found there is
     /// returned.
     /// </summary>
-    public FVisUnit GetUnitByTile(TangoSim.FPoint2 tile, bool onlySelectable)
+    public FVisUnit GetUnitByTile(FPoint2 tile, bool onlySelectable)
     {
         FVisUnit firstUnit = null;
         foreach (FVisUnit visUnit in mVisUnits.Values)
@@ -2034,7 +2033,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         }
     }
 
-    public void TurnOnRowColumnHighlight(TangoSim.FPoint2 tile, bool valid, int buffer)
+    public void TurnOnRowColumnHighlight(FPoint2 tile, bool valid, int buffer)
     {
         if (!FApp.PlayerData.ShowRowColumnHighlight)
         {
@@ -2046,7 +2045,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             return;
         }
 
-        TangoSim.FPoint2 p = new TangoSim.FPoint2();
+        FPoint2 p = new FPoint2();
         for (int x = 0; x < SimWorld.Map.Size.x; x++)
         {
             for (int z = 0; z < SimWorld.Map.Size.z; z++)
@@ -2055,7 +2054,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 GameObject go = mTileGOs[p];
                 if (go != null)
                 {
-                    if (tile == TangoSim.FPoint2.invalid)
+                    if (tile == FPoint2.invalid)
                     {
                         go.SetMaterialTintColorRecursive(Color.black);
                     }
@@ -2116,7 +2115,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         }
     }
 
-    public void TurnOnRowHighlight(TangoSim.FPoint2 tile, bool valid)
+    public void TurnOnRowHighlight(FPoint2 tile, bool valid)
     {
         if (!FApp.PlayerData.ShowRowColumnHighlight)
         {
@@ -2128,7 +2127,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             return;
         }
 
-        TangoSim.FPoint2 p = new TangoSim.FPoint2();
+        FPoint2 p = new FPoint2();
         for (int x = 0; x < SimWorld.Map.Size.x; x++)
         {
             for (int z = 0; z < SimWorld.Map.Size.z; z++)
@@ -2169,7 +2168,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             return;
         }
 
-        TangoSim.FPoint2 p = new TangoSim.FPoint2();
+        FPoint2 p = new FPoint2();
         for (int x = 0; x < SimWorld.Map.Size.x; x++)
         {
             for (int z = 0; z < SimWorld.Map.Size.z; z++)
@@ -2203,7 +2202,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             return;
         }
 
-        TangoSim.FPoint2 p = new TangoSim.FPoint2();
+        FPoint2 p = new FPoint2();
         for (int x = 0; x < SimWorld.Map.Size.x; x++)
         {
             for (int z = 0; z < SimWorld.Map.Size.z; z++)
@@ -2218,9 +2217,9 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         }
     }
 
-    public TangoSim.FPoint2 GetTileFromWorldPosition(Vector3 position)
+    public FPoint2 GetTileFromWorldPosition(Vector3 position)
     {
-        TangoSim.FPoint2 result = new TangoSim.FPoint2();
+        FPoint2 result = new FPoint2();
 
         result.x = Mathf.FloorToInt(position.x * cRecipTileSize);
         result.z = Mathf.FloorToInt(position.z * cRecipTileSize);
@@ -2235,7 +2234,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         return result;
     }
 
-    public bool TryGetTileFromWorldPosition(Vector3 position, out TangoSim.FPoint2 result)
+    public bool TryGetTileFromWorldPosition(Vector3 position, out FPoint2 result)
     {
         result.x = Mathf.FloorToInt(position.x * cRecipTileSize);
         result.z = Mathf.FloorToInt(position.z * cRecipTileSize);
@@ -2479,7 +2478,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         mFlashSummonColumnTimer = -1.0f;
     }
 
-    public FPotentialAction GetPotentialAction(TangoSim.FPoint2 tile)
+    public FPotentialAction GetPotentialAction(FPoint2 tile)
     {
         for (int i = 0; i < mPotentialActions.Count; i++)
         {
@@ -2496,7 +2495,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
     /// Switches a marker between its offered and taken looks. Each Type has a matching Taken type,
     /// and the swap goes both ways. Calling with the state it already has does nothing.
     /// </summary>
-    public void TakePotentialAction(TangoSim.FPoint2 tile, bool take)
+    public void TakePotentialAction(FPoint2 tile, bool take)
     {
         for (int i = 0; i < mPotentialActions.Count; i++)
         {
@@ -2819,7 +2818,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
         int distanceToCheck;
         TangoSim.FSimPather.PathResult result = FSimPather.PathResult.Abort;
-        List<TangoSim.FPoint2> path = new List<TangoSim.FPoint2>();
+        List<FPoint2> path = new List<FPoint2>();
 
         FPoint2 curTilePos = visUnit.GetTilePosition();
 
@@ -2862,7 +2861,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 }
 
                 // If we can't reach it due from our tile distance.
-                distanceToCheck = unit.DistanceToTile(new TangoSim.FPoint2(x, z) );
+                distanceToCheck = unit.DistanceToTile(new FPoint2(x, z) );
                 if (distanceToCheck > moveRange)
                 {
                     continue;
@@ -3425,7 +3424,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
             for (int z = 0; z < SimWorld.Map.Size.z; z++)
             {
-                TangoSim.FPoint2 tile = new TangoSim.FPoint2(column, z);
+                FPoint2 tile = new FPoint2(column, z);
                 if (!SimWorld.Map.GetTerrainPassable(tile, 0))
                 {
                     continue;
@@ -3467,7 +3466,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
         for (int z = 0; z < SimWorld.Map.Size.z; z++)
         {
-            TangoSim.FPoint2 tile = new TangoSim.FPoint2(column, z);
+            FPoint2 tile = new FPoint2(column, z);
             if (!SimWorld.Map.GetTerrainPassable(tile, 0))
             {
                 continue;

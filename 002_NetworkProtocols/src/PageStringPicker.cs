@@ -103,7 +103,7 @@ public class FStringPickerEntry : FUIScrollListItem
 					iconSize.x *= mDefaultIconSize.x / mDefaultIconSize.y;
 				}
 			}
-			mIcon.DockInside(this,InnerDock.West, iconSize, 2.0f * mPageStringPickerParent.EntryMargin.x, 0);
+			mIcon.DockInside(this,InnerDock.Left, iconSize, 2.0f * mPageStringPickerParent.EntryMargin.x, 0);
             
 			// Docked first with a guessed 48-high text band, then again below using the real
 			// TextHeight once the label is placed.
@@ -131,7 +131,7 @@ public class FStringPickerEntry : FUIScrollListItem
 		}
 		if(mNewLabel != null)
 		{
-			mNewLabel.DockInside(this, InnerDock.NorthEast, ItemSize.x, ItemSize.y / 2.0f);
+			mNewLabel.DockInside(this, InnerDock.TopRight, ItemSize.x, ItemSize.y / 2.0f);
 		}
 	}
 	
@@ -301,10 +301,10 @@ public class FPageStringPicker : FUIPage
 		
 		Vector2 titleBarSize = new Vector2(mDialogSize.x, FUITitleBar.cDefaultHeight);
 		mTitleBar.Layout(titleBarSize);
-		mTitleBar.DockInside(mDialog, InnerDock.North, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 
 		mEmptyLabel.Color = FUI.Colors.UITitle;
-		mEmptyLabel.DockOutside(mTitleBar, OuterDock.South, 480f, 300f, 0f, -32f);
+		mEmptyLabel.DockOutside(mTitleBar, OuterDock.Bottom, 480f, 300f, 0f, -32f);
 		
 		mEntryList.AddSignalDeselect(HandleDeselect, mEntrySize.x * 0.5f);
 		mEntryList.DockCustom(mDialog, HorizSide.Left, 32, mDialog, HorizSide.Right, -32, mDialog, VertSide.Top, -160, mDialog, VertSide.Bottom, 64);

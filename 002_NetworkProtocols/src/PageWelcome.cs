@@ -94,7 +94,7 @@ mNicknameInstructions.Text = FLoc.FormatEscapeText(existingName, suggestedName);
 mNicknameTextBackground = new FSlicedSprite("NicknameTextBackground", "BlackSquare.png");
 mNicknameTextBackground.SetParent(mNicknameNode);
 
-mNicknameTextEntry = new FTextEntry("NicknameEntry", "DefaultStyleLight", 48, HorizSide.Center, VertSide.Top, cMaxNameLength);
+mNicknameTextEntry = new FTextEntry("NicknameEntry", "DefaultStyleLight", 48, HorizSide.CenterX, VertSide.Top, cMaxNameLength);
 mNicknameTextEntry.SetParent(mNicknameNode);
 mNicknameTextEntry.SetKeyboardAutocorrect(false); // Disable autocorrect
 mNicknameTextEntry.SetText(suggestedName, false); // Start the field with the existing name
@@ -143,12 +143,12 @@ Vector2 newNicknameSize = new Vector2(600, 96);
 if(FConfig.UseSteam)
 {
 // Only a single button at the bottom
-mAdvanceButton.DockInside(mInset, InnerDock.Below, buttonSize, 0, buttonSize.y + 32);
+mAdvanceButton.DockInside(mInset, InnerDock.Bottom, buttonSize, 0, buttonSize.y + 32);
 }
 else
 {
 // One or two buttons
-mAdvanceButton.DockInside(mInset, InnerDock.Below, buttonSize, 0, 24);
+mAdvanceButton.DockInside(mInset, InnerDock.Bottom, buttonSize, 0, 24);
 }
 
 //////
@@ -156,9 +156,9 @@ mAdvanceButton.DockInside(mInset, InnerDock.Below, buttonSize, 0, 24);
 mNicknameNode.DockInside(mInset, InnerDock.Top, titleSize.x, labelSize.y + 72, 0, -32);
 if(!FConfig.UseSteam)
 {
-mNewNicknameButton.DockInside(mNicknameNode, InnerDock.Below, newNicknameSize, 0, 0);
+mNewNicknameButton.DockInside(mNicknameNode, InnerDock.Bottom, newNicknameSize, 0, 0);
 
-mNicknameTextBackground.DockInside(mNicknameNode, InnerDock.Below, labelSize, 0, 0);
+mNicknameTextBackground.DockInside(mNicknameNode, InnerDock.Bottom, labelSize, 0, 0);
 mNicknameTextEntry.DockInside(mNicknameTextBackground, InnerDock.Center, accountNameSize, 0, 0);
 }
 mNicknameInstructions.DockInside(mNicknameNode, InnerDock.Top, new Vector2(labelSize.x, 64), 0, 0);
@@ -166,11 +166,11 @@ mNicknameInstructions.DockInside(mNicknameNode, InnerDock.Top, new Vector2(label
 // Login Button
 if(FConfig.UseSteam)
 {
-mLoginButton.DockOutside(mAdvanceButton, OuterDock.Below, buttonSize, 0, -16);
+mLoginButton.DockOutside(mAdvanceButton, OuterDock.Bottom, buttonSize, 0, -16);
 }
 else
 {
-mLoginButton.DockOutside(mInset, OuterDock.BelowRight, 180, 120, 0, -16);
+mLoginButton.DockOutside(mInset, OuterDock.BottomRight, 180, 120, 0, -16);
 }
 
 MarkDirtyRecursive();
@@ -246,7 +246,7 @@ case States.GetNickname:
         
 		// A device-authenticated session that already has a personal account skips nickname entry.
 		// This check runs every frame while in GetNickname.
-		if (currentUserAuth != null && session != null && currentUserAuth.AuthSystemIsAny(TangoMeta.AuthSystem.Device) && session.FlagsIsAny(eTangoSessionFlags.PersonalAccountCreated))
+		if (currentUserAuth != null && session != null && currentUserAuth.AuthSystemIsAny(TangoMeta.AuthSystem.DeviceID) && session.FlagsIsAny(eTangoSessionFlags.PersonalAccountCreated))
 		{
 			AdvanceToNextFlowStateOrCloseDialog();
 		}
@@ -571,7 +571,7 @@ mSpinner = new FUISpinner();
 if(mSpinner != null) {
 mSpinner.InitializeSpinner();
 mSpinner.SetParent(mDialog);
-mSpinner.DockInside(mBackground, InnerDock.Below, new Vector2(96, 96), new Vector2(0, 30));
+mSpinner.DockInside(mBackground, InnerDock.Bottom, new Vector2(96, 96), new Vector2(0, 30));
 }
 }
 MarkDirtyRecursive();

@@ -3,6 +3,7 @@ using System.Xml;
 using System.Reflection;
 using System.Collections.Generic;
 using UnityEngine;
+using BXPCoreUtil;
 
 /// <summary>
 /// Base for scripted effects built from XML by their "Type" attribute, copied with DeepCopy, and

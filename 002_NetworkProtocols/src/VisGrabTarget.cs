@@ -1,6 +1,4 @@
 using UnityEngine;
-using TangoAsset.Vis;
-using TangoAsset;
 using TangoSim;
 
 /// <summary>

@@ -18,7 +18,7 @@ namespace Assets.Scripts
             PresentedOn = DateTime.Now;
 
             mDialog = new FNode();
-            mDialog.DockInside(this, InnerDock.Middle, Futile.Screen.Size);
+            mDialog.DockInside(this, InnerDock.Center, Futile.Screen.Size);
 
             mToastSize = new Vector2(400f, 80f);
 
@@ -52,7 +52,7 @@ namespace Assets.Scripts
             mCollider.ExpandToFill(mContentsBackground);
             mCollider.SetParent(this);
 
-            mText.DockInside(mContentsBackground, InnerDock.Middle, mToastSize);
+            mText.DockInside(mContentsBackground, InnerDock.Center, mToastSize);
             mText.SetParent(this);
 
             SetDefaultTransitionInTop();

@@ -88,18 +88,18 @@ namespace Game.UIMetaLobby
             Vector2 vector6 = new Vector2(vector5.x * 0.2f, vector5.y);
             Vector2 vector7 = new Vector2(vector5.x - vector6.x, vector5.y);
             Vector2 vector8 = new Vector2(300f, 96f);
-            this.mCollider.DockInside(this, FNode.InnerDock.Center, Futile.Screen.Size, 0f, 0f);
-            this.mDialog.DockInside(this, FNode.InnerDock.Center, asp, 0f, 0f);
-            this.mBackground.DockInside(this.mDialog, FNode.InnerDock.Center, asp, 0f, 0f);
+            this.mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+            this.mDialog.DockInside(this, InnerDock.Center, asp, 0f, 0f);
+            this.mBackground.DockInside(this.mDialog, InnerDock.Center, asp, 0f, 0f);
             this.mTitleBar.Layout(vector2);
-            this.mTitleBar.DockInside(this.mDialog, FNode.InnerDock.Top, vector2, 0f, -this.mTitleBar.ExteriorMargin);
-            this.mGameCodeNode.DockInside(this.mDialog, FNode.InnerDock.Center, size, new Vector2(0f, cMargin));
-            this.mGameCodeLabel.DockInside(this.mGameCodeNode, FNode.InnerDock.Left, vector6, Vector2.zero);
-            this.mGameCodeTextBackground.DockInside(this.mGameCodeNode, FNode.InnerDock.Right, vector7, Vector2.zero);
+            this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, vector2, 0f, -this.mTitleBar.ExteriorMargin);
+            this.mGameCodeNode.DockInside(this.mDialog, InnerDock.Center, size, new Vector2(0f, cMargin));
+            this.mGameCodeLabel.DockInside(this.mGameCodeNode, InnerDock.Left, vector6, Vector2.zero);
+            this.mGameCodeTextBackground.DockInside(this.mGameCodeNode, InnerDock.Right, vector7, Vector2.zero);
             // Background and entry are docked to the same rectangle so the entry draws over the
             // black box.
-            this.mGameCodeTextEntry.DockInside(this.mGameCodeNode, FNode.InnerDock.Right, vector7, Vector2.zero);
-            this.mSubmitButton.DockInside(this.mDialog, FNode.InnerDock.Bottom, vector8, 0f, 64f);
+            this.mGameCodeTextEntry.DockInside(this.mGameCodeNode, InnerDock.Right, vector7, Vector2.zero);
+            this.mSubmitButton.DockInside(this.mDialog, InnerDock.Bottom, vector8, 0f, 64f);
             this.MarkDirtyRecursive();
         }
 
@@ -395,7 +395,7 @@ namespace Game.UIMetaLobby
                 {
                     this.mSpinner.InitializeSpinner();
                     this.mSpinner.SetParent(this.mDialog);
-                    this.mSpinner.DockInside(this.mDialog, FNode.InnerDock.Bottom, new Vector2(96f, 96f), 0f, 64f);
+                    this.mSpinner.DockInside(this.mDialog, InnerDock.Bottom, new Vector2(96f, 96f), 0f, 64f);
                 }
             }
             this.mSpinnerTimeout = 15f;

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TangoMeta;
+using TangoMeta.Messages;
+using TangoSim;
+using Xunit;
+
+namespace Tango.Tests
+{
+    /// <summary>
+    /// The meta server as the client's embedded connection (FMetaConnectionEmbedded) joins it: an
+    /// FTangoProtocolHandler hands a dev login to HackEmailAuthHandler and batches to a
+    /// CommandController over a TangoFileMetaDatabase in a temporary folder.
+    /// </summary>
+    public class MetaServerTests : IDisposable
+    {
+        static readonly object sDataLock = new object();
+        static bool sDataLoaded;
+
+        readonly string mRoot = Path.Combine(Path.GetTempPath(), "MetaServerTests-" + Guid.NewGuid().ToString("N"));
+        readonly TangoFileMetaDatabase mDatabase;
+        readonly FTangoProtocolHandler mProtocolHandler = new FTangoProtocolHandler();
+        readonly List<BaseMessage> mReceived = new List<BaseMessage>();
+        CommandController mCommandController;
+        FTangoSession mSession;
+        int mBatchId;
+
+        public MetaServerTests()
+        {
+            LoadData();
+            mDatabase = new TangoFileMetaDatabase(mRoot);
+            mProtocolHandler.ConnectionId = "embedded";
+            mProtocolHandler.AuthSupported = AuthSystem.HackMeta;
+            mProtocolHandler.SendMessageEvent += data => mReceived.Add(BaseMessage.BinRead(data));
+            mProtocolHandler.RegisterUnauthenticatedClientMessageHandler(typeof(AuthRequest), HandleAuth);
+            mProtocolHandler.RegisterAuthenticatedClientMessageHandler(typeof(MetaBatchMessage), (token, message) =>
+                mCommandController.HandleBatchMessage(mDatabase.GetSessionByToken(token), message as MetaBatchMessage));
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(mRoot))
+            {
+                Directory.Delete(mRoot, true);
+            }
+        }
+
+        /// <summary>
+        /// The sim and meta data from the shared data folder, loaded once for all tests.
+        /// </summary>
+        public static void LoadData()
+        {
+            lock (sDataLock)
+            {
+                if (sDataLoaded)
+                {
+                    return;
+                }
+                string dir = AppContext.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(dir, "Data", "TangoSimData")))
+                {
+                    dir = Path.GetDirectoryName(dir);
+                }
+                string dataFolder = Path.Combine(dir, "Data", "TangoSimData");
+                FSim.AssetLoadHandler = name => File.Exists(Path.Combine(dataFolder, name)) ? File.OpenRead(Path.Combine(dataFolder, name)) : null;
+                FSim.LoadData();
+                FMeta.LoadData();
+                sDataLoaded = true;
+            }
+        }
+
+        /// <summary>
+        /// As FMetaConnectionEmbedded.HandleAuth: log the dev account in, store its session and
+        /// make the command controller for it.
+        /// </summary>
+        void HandleAuth(string connectionId, BaseMessage message)
+        {
+            FTangoAuth auth = ((AuthRequest)message).Auth;
+            mSession = new HackEmailAuthHandler(mDatabase).Handle(auth);
+            mSession.SessionToken = FTangoSession.GenerateToken();
+            mDatabase.StoreSession(mSession, "embedded-machine", 1u, "127.0.0.1", connectionId, 0, auth.AuthSystem, auth.HardwarePlatform,
+                auth.DeviceId, auth.Model, auth.OS, auth.Store, auth.UserAcquisitionID, auth.Language, auth.AreNotificationsEnabled);
+
+            mCommandController = new CommandController(mDatabase, new FServerPlatformManager());
+            mCommandController.RegisterBatchResponseHandler((token, result, batchId, wasSuccess, requireAcked) =>
+            {
+                if (wasSuccess)
+                {
+                    mDatabase.StoreLastSuccessfulBatchId(token, batchId);
+                }
+                mProtocolHandler.SendMessageToClient(result);
+            });
+            mCommandController.RestrictCommands = (mProtocolHandler.Capabilities & ServerCapabilities.RestrictedMetaCommands) == 0;
+            mProtocolHandler.SendMessageToClient(new AuthResult(mSession));
+        }
+
+        AuthResult Login()
+        {
+            var auth = new FTangoAuth() { AuthSystem = AuthSystem.HackMeta, HackMetaEmailAddress = "dev@localhost", Username = "Dev" };
+            mProtocolHandler.HandleMessageFromUnauthenticatedClient("embedded", new AuthRequest() { Auth = auth }.ToByteArray());
+            return (AuthResult)mReceived.Last();
+        }
+
+        FMetaCommandBatchResult Send(params FMetaCommand[] commands)
+        {
+            var batch = new FMetaCommandBatch(++mBatchId);
+            foreach (FMetaCommand command in commands)
+            {
+                command.UtcNow = DateTime.UtcNow;
+                batch.AddCommand(command);
+            }
+            mProtocolHandler.HandleMessageFromAuthenticatedClient(mSession.SessionToken, new MetaBatchMessage() { Batch = batch }.ToByteArray());
+            return ((MetaBatchResultMessage)mReceived.Last()).BatchResult;
+        }
+
+        FPlayerMeta Stored()
+        {
+            return mDatabase.LoadFullPlayerState(mSession.AccountId);
+        }
+
+        [Fact]
+        public void DevAccountInitsAndCommandsChangeTheStoredPlayerMeta()
+        {
+            mProtocolHandler.Capabilities = ServerCapabilities.RestrictedMetaCommands;
+            Assert.Equal(eTangoAuthStatus.Success, Login().Session.Status);
+
+            Assert.True(Send(new FMetaCommandInit("Dev")).Success());
+            FPlayerMeta created = Stored();
+            Assert.Equal("Dev", created.UserName);
+            Assert.Equal(4, created.CardsOwned("SoldierCard"));
+
+            FMetaCommandBatchResult bought = Send(new FMetaCommandGrantGold(500), new FMetaCommandBuyPack("BasicPack", 1, 100));
+            Assert.All(bought.CommandResults, result => Assert.True(result.WasSuccessful(), result.Detail));
+            FPlayerPack pack = Stored().Packs.Single();
+
+            FMetaCommandBatchResult opened = Send(new FMetaCommandOpenPack(pack.DBID, pack.Seed),
+                new FMetaCommandCreateDeck() { DeckName = "Mine", FactionID = 1 },
+                new FMetaCommandAddCardToDeck() { DeckName = "Mine", CardName = "ArcherCard" });
+            Assert.All(opened.CommandResults, result => Assert.True(result.WasSuccessful(), result.Detail));
+
+            FPlayerMeta stored = Stored();
+            Assert.Equal(created.Gold + 500 - 100 + 10, stored.Gold);
+            Assert.Empty(stored.Packs);
+            Assert.Equal(4, stored.CardsOwned("ArcherCard"));
+            Assert.Equal(1, stored.GetSimDeck("Mine").GetCardCount("ArcherCard"));
+        }
+
+        [Fact]
+        public void RefusedCommandsComeBackAsFailuresAndChangeNothing()
+        {
+            Login();
+            Send(new FMetaCommandInit("Dev"));
+            int gold = Stored().Gold;
+
+            FMetaCommandResult tooDear = Send(new FMetaCommandBuyPack("BasicPack", 3, 300)).CommandResults.Single();
+            Assert.Equal(FMetaCommandValidity.InsufficientResources, tooDear.Validity);
+            FMetaCommandResult restricted = Send(new FMetaCommandGrantGold(500)).CommandResults.Single();
+            Assert.Equal(FMetaCommandValidity.RestrictedCommand, restricted.Validity);
+
+            Assert.Equal(gold, Stored().Gold);
+            Assert.Empty(Stored().Packs);
+        }
+    }
+}
