@@ -107,6 +107,7 @@ namespace TangoMeta
 		OutOfSync,
 		IronSource,
 		FacebookAppInvite,
+		FacebookTiming,
 	}
 
 	public enum FFTUEStepType

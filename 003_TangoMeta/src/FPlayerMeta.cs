@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 
 namespace TangoMeta;
 
+[DataContract]
 public partial class FPlayerMeta : IBinReadWrite
 {
     public const int cResetInventoryVersion = 23;

@@ -644,16 +644,19 @@ namespace TangoSim
 
 		/// <summary>
 		/// Finds a path for the unit on this world's board: the map is brought up to this world's
-		/// units first, and the waypoints are cleared before the pather fills them.
+		/// units first, and the waypoints are cleared before the pather fills them. A unit already
+		/// within stopRange of the goal gets InRangeAtStart unless it must move.
 		/// </summary>
 		public FSimPather.PathResult PatherLowLevel(FSimPather pather, FSimAIMap map, FSimAIUnit unit, FPoint2 start, FSimAIUnit target, FPoint2 goal, int stopRange, int moveRange, List<FPoint2> waypoints, bool smooth, bool mustMove)
 		{
+			waypoints.Clear();
+			if (!mustMove && stopRange >= 0 && start.ManhattanDistanceTo(goal) <= stopRange)
+				return FSimPather.PathResult.InRangeAtStart;
 			map.SetAIWorld(this);
 			pather.CleanUp();
 			pather.SetStopRange(stopRange);
 			pather.SetMoveRange(moveRange);
 			pather.SetTerrainLayer(unit.ProtoUnit.TerrainLayer);
-			waypoints.Clear();
 			return pather.FindPath(start, goal, unit.SimID.ID, target != null ? target.SimID.ID : 0, waypoints, smooth, mustMove);
 		}
 

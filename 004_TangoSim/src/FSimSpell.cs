@@ -100,6 +100,8 @@ namespace TangoSim
             TargetTile,
             Unit,     // For Gear-owned spells (such as attacking)
             UnitSelf,
+            Column,
+            SummonEnemy,
         };
 
 

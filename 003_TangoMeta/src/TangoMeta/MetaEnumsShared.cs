@@ -60,7 +60,7 @@ namespace TangoMeta
 
 	/// <summary>
 	/// SealRarity1 through SealRarity5 take values 1 to 5, which matches their rarity number. Ink
-	/// is last, at 7.
+	/// is 7, and None (no material) comes after it.
 	/// </summary>
 	public enum MaterialType
 	{
@@ -72,6 +72,7 @@ namespace TangoMeta
 		SealRarity5,
 		Gems,
 		Ink, // only used in code!
+		None,
 	}
 
 	/// <summary>
@@ -236,6 +237,7 @@ namespace TangoMeta
 		Fail_ChangedRecently,
 		Fail_SameFriendlyName,
 		Fail_NotConnected,
+		Fail_Forbidden,
 	}
 
 	public enum RecipeIngredientType

@@ -51,7 +51,6 @@ public class FBinReader : IDisposable
 
 	public long Length { get { return mStream.Length; } }
 
-	public bool EndOfStream { get { return mStream.Position >= mStream.Length; } }
 
 	public virtual void Close()
 	{
@@ -117,7 +116,6 @@ public class FBinReader : IDisposable
 	public double ReadDouble() { return BitConverter.Int64BitsToDouble(ReadLong()); }
 	public Fix64 ReadFix64() { return Fix64.FromRaw(ReadLong()); }
 	public DateTime ReadDateTime() { return DateTime.FromBinary(ReadLong()); }
-	public TimeSpan ReadTimeSpan() { return new TimeSpan(ReadLong()); }
 	public Guid ReadGuid() { return new Guid(ReadRawBytes(16)); }
 
 	public decimal ReadDecimal()
@@ -194,13 +192,6 @@ public class FBinReader : IDisposable
 		int x = ReadInt();
 		int z = ReadInt();
 		return new FPoint2(x, z);
-	}
-
-	public FixVector2 ReadFixVector2()
-	{
-		Fix64 x = ReadFix64();
-		Fix64 y = ReadFix64();
-		return new FixVector2(x, y);
 	}
 
 	public FixVector3 ReadFixVector3()
@@ -414,11 +405,9 @@ public class FBinReader : IDisposable
 
 	public List<string> ReadStringList(bool nullable = true) { return ReadItems(nullable, r => r.ReadString()); }
 	public List<int> ReadIntList(bool nullable = true) { return ReadItems(nullable, r => r.ReadInt()); }
-	public List<uint> ReadUIntList(bool nullable = true) { return ReadItems(nullable, r => r.ReadUInt()); }
 	public List<bool> ReadBoolList(bool nullable = true) { return ReadItems(nullable, r => r.ReadBool()); }
 	public List<short> ReadShortList(bool nullable = true) { return ReadItems(nullable, r => r.ReadShort()); }
 	public List<long> ReadLongList(bool nullable = true) { return ReadItems(nullable, r => r.ReadLong()); }
-	public List<ulong> ReadUlongList(bool nullable = true) { return ReadItems(nullable, r => r.ReadUlong()); }
 	public List<float> ReadFloatList(bool nullable = true) { return ReadItems(nullable, r => r.ReadFloat()); }
 	public List<double> ReadDoubleList(bool nullable = true) { return ReadItems(nullable, r => r.ReadDouble()); }
 	public List<Guid> ReadGuidList(bool nullable = true) { return ReadItems(nullable, r => r.ReadGuid()); }
@@ -445,12 +434,6 @@ public class FBinReader : IDisposable
 		return list == null ? null : new HashSet<int>(list);
 	}
 
-	public HashSet<string> ReadStringHashSet(bool nullable = true)
-	{
-		List<string> list = ReadStringList(nullable);
-		return list == null ? null : new HashSet<string>(list);
-	}
-
 	public Queue<int> ReadIntQueue(bool nullable = true)
 	{
 		List<int> list = ReadIntList(nullable);
@@ -459,7 +442,6 @@ public class FBinReader : IDisposable
 
 	public Dictionary<string, ulong> ReadStringUlongDictionary(bool nullable = true) { return ReadItems(nullable, r => r.ReadString(), r => r.ReadUlong()); }
 	public Dictionary<string, int> ReadStringIntDictionary(bool nullable = true) { return ReadItems(nullable, r => r.ReadString(), r => r.ReadInt()); }
-	public Dictionary<string, string> ReadStringStringDictionary(bool nullable = true) { return ReadItems(nullable, r => r.ReadString(), r => r.ReadString()); }
 	public Dictionary<string, DateTime> ReadStringDateTimeDictionary(bool nullable = true) { return ReadItems(nullable, r => r.ReadString(), r => r.ReadDateTime()); }
 	public Dictionary<int, int> ReadIntIntDictionary(bool nullable = true) { return ReadItems(nullable, r => r.ReadInt(), r => r.ReadInt()); }
 	public Dictionary<int, string> ReadIntStringDictionary(bool nullable = true) { return ReadItems(nullable, r => r.ReadInt(), r => r.ReadString()); }

@@ -114,7 +114,6 @@ public class FBinWriter : IDisposable
 	// -------- primitives --------
 	public void Write(bool value) { mStream.WriteByte(value ? (byte)1 : (byte)0); }
 	public void Write(byte value) { mStream.WriteByte(value); }
-	public void Write(sbyte value) { mStream.WriteByte((byte)value); }
 	public void Write(short value) { WriteLE((ulong)(ushort)value, 2); }
 	public void Write(ushort value) { WriteLE(value, 2); }
 	public void Write(int value) { WriteLE((ulong)(uint)value, 4); }
@@ -125,7 +124,6 @@ public class FBinWriter : IDisposable
 	public void Write(double value) { Write(BitConverter.DoubleToInt64Bits(value)); }
 	public void Write(Fix64 value) { Write(value.RawValue); }
 	public void Write(DateTime value) { Write(value.ToBinary()); }
-	public void Write(TimeSpan value) { Write(value.Ticks); }
 	public void Write(Guid value) { var bytes = value.ToByteArray(); mStream.Write(bytes, 0, bytes.Length); }
 
 	public void Write(decimal value)
@@ -193,12 +191,6 @@ public class FBinWriter : IDisposable
 	{
 		Write(value.x);
 		Write(value.z);
-	}
-
-	public void Write(FixVector2 value)
-	{
-		Write(value.x);
-		Write(value.y);
 	}
 
 	public void Write(FixVector3 value)
@@ -363,11 +355,9 @@ public class FBinWriter : IDisposable
 
 	public void Write(List<string> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<int> list) { WriteItems(list, (w, v) => w.Write(v)); }
-	public void Write(List<uint> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<bool> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<short> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<long> list) { WriteItems(list, (w, v) => w.Write(v)); }
-	public void Write(List<ulong> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<float> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<double> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(List<Guid> list) { WriteItems(list, (w, v) => w.Write(v)); }
@@ -375,12 +365,10 @@ public class FBinWriter : IDisposable
 	public void Write(List<FPoint2> list) { WriteItems(list, (w, v) => w.Write(v)); }
 	public void Write(int[] array) { WriteItems(array, (w, v) => w.Write(v)); }
 	public void Write(HashSet<int> set) { WriteItems(set, (w, v) => w.Write(v)); }
-	public void Write(HashSet<string> set) { WriteItems(set, (w, v) => w.Write(v)); }
 	public void WriteIntQueue(Queue<int> queue) { WriteItems(queue == null ? null : new List<int>(queue), (w, v) => w.Write(v)); }
 
 	public void Write(Dictionary<string, ulong> dict) { WriteItems(dict, (w, k) => w.Write(k), (w, v) => w.Write(v)); }
 	public void Write(Dictionary<string, int> dict) { WriteItems(dict, (w, k) => w.Write(k), (w, v) => w.Write(v)); }
-	public void Write(Dictionary<string, string> dict) { WriteItems(dict, (w, k) => w.Write(k), (w, v) => w.Write(v)); }
 	public void Write(Dictionary<string, DateTime> dict) { WriteItems(dict, (w, k) => w.Write(k), (w, v) => w.Write(v)); }
 	public void Write(Dictionary<int, int> dict) { WriteItems(dict, (w, k) => w.Write(k), (w, v) => w.Write(v)); }
 	public void Write(Dictionary<int, string> dict) { WriteItems(dict, (w, k) => w.Write(k), (w, v) => w.Write(v)); }

@@ -86,6 +86,10 @@ public class CircularBuffer<T> : IEnumerable<T>
 	protected int mCount;
 	protected bool mOverwrite;
 
+	public CircularBuffer(int capacity) : this(capacity, true)
+	{
+	}
+
 	public CircularBuffer(int capacity, bool overwrite)
 	{
 		mItems = new T[capacity];
@@ -107,9 +111,27 @@ public class CircularBuffer<T> : IEnumerable<T>
 		return true;
 	}
 
+	public int Size { get { return mCount; } }
+
 	public bool IsEmpty()
 	{
 		return mCount == 0;
+	}
+
+	/// <summary>The oldest item; the buffer must not be empty.</summary>
+	public T PeekFirst()
+	{
+		if (mCount == 0)
+			throw new InvalidOperationException("CircularBuffer is empty.");
+		return mItems[mStart];
+	}
+
+	/// <summary>The i-th item back from the newest (0 is the newest).</summary>
+	public T PeekBack(int i)
+	{
+		if (i < 0 || i >= mCount)
+			throw new ArgumentOutOfRangeException("i");
+		return mItems[(mStart + mCount - 1 - i) % mItems.Length];
 	}
 
 	/// <summary>The newest item; the buffer must not be empty.</summary>
@@ -141,24 +163,38 @@ public class CircularBuffer<T> : IEnumerable<T>
 }
 
 /// <summary>
-/// Queues actions from any thread to run later on the thread that calls ExecutePendingActions.
+/// Queues actions from any thread to run later on the thread that calls ExecutePendingActions;
+/// in Immediate mode Invoke runs them at once.
 /// </summary>
 public class FDispatcher
 {
 	protected readonly object mLock = new object();
 	protected List<Action> mPending = new List<Action>();
 
+	public bool Immediate { get; set; }
+
 	public void Invoke(Action action)
 	{
+		if (Immediate)
+		{
+			action();
+			return;
+		}
 		lock (mLock)
 			mPending.Add(action);
+	}
+
+	public int CountPendingActions()
+	{
+		lock (mLock)
+			return mPending.Count;
 	}
 
 	/// <summary>
 	/// Runs the queued actions in order. With all false only those queued before the call run;
 	/// with all true, actions they queue run too.
 	/// </summary>
-	public void ExecutePendingActions(bool all)
+	public void ExecutePendingActions(bool all = false)
 	{
 		do
 		{

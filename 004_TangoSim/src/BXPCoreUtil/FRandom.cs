@@ -123,6 +123,19 @@ public class FRandom
 		return RangeIntExclusive(0, 2, reason) == 1;
 	}
 
+	/// <summary>A random direction of length one (drawn inside the unit ball, then normalized).</summary>
+	public FixVector3 RandomDirectionFixVector3()
+	{
+		while (true)
+		{
+			var v = new FixVector3(RangeFix64(Fix64.MinusOne, Fix64.One), RangeFix64(Fix64.MinusOne, Fix64.One), RangeFix64(Fix64.MinusOne, Fix64.One));
+			Fix64 lengthSquared = v.sqrMagnitude;
+			if (lengthSquared > Fix64.One || lengthSquared < (Fix64)0.0001)
+				continue;
+			return v / Fix64.Sqrt(lengthSquared);
+		}
+	}
+
 	public Guid NextGuid()
 	{
 		var bytes = new byte[16];
@@ -154,9 +167,21 @@ public static class FRandomExtensions
 	/// <summary>Fisher-Yates shuffle driven by random.</summary>
 	public static void Shuffle<T>(this IList<T> list, FRandom random)
 	{
-		for (int i = list.Count - 1; i > 0; --i)
+		Shuffle(list, 0, -1, random);
+	}
+
+	/// <summary>Shuffles count items from start (count -1: to the end) with FRandom.Generic.</summary>
+	public static void Shuffle<T>(this IList<T> list, int start, int count)
+	{
+		Shuffle(list, start, count, FRandom.Generic);
+	}
+
+	static void Shuffle<T>(IList<T> list, int start, int count, FRandom random)
+	{
+		int end = count < 0 ? list.Count : Math.Min(list.Count, start + count);
+		for (int i = end - 1; i > start; --i)
 		{
-			int j = random.RangeInt(0, i);
+			int j = random.RangeInt(start, i);
 			T t = list[i];
 			list[i] = list[j];
 			list[j] = t;

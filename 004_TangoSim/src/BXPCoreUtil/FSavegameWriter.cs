@@ -155,10 +155,17 @@ public static class FSavegameStaticData
 	/// <summary>
 	/// The SaveVersion of every marked class in the loaded assemblies, keyed by type name.
 	/// </summary>
+	static SortedDictionary<string, int> sCurrentVersions;
+	static int sCurrentVersionsAssemblyCount;
+
 	public static SortedDictionary<string, int> CurrentVersions
 	{
 		get
 		{
+			// Worked out again only when assemblies were loaded since the last time.
+			int assemblyCount = AppDomain.CurrentDomain.GetAssemblies().Length;
+			if (sCurrentVersions != null && sCurrentVersionsAssemblyCount == assemblyCount)
+				return sCurrentVersions;
 			var result = new SortedDictionary<string, int>(StringComparer.Ordinal);
 			Assembly core = typeof(SaveVersionAttribute).Assembly;
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -183,6 +190,8 @@ public static class FSavegameStaticData
 						result[TypeName(type)] = attrib.Version;
 				}
 			}
+			sCurrentVersions = result;
+			sCurrentVersionsAssemblyCount = assemblyCount;
 			return result;
 		}
 	}

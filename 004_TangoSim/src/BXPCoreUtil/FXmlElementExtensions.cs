@@ -161,6 +161,16 @@ public static class FXmlElementExtensions
 		}
 	}
 
+	/// <summary>The child elements with that name (all of them for a null name).</summary>
+	public static IEnumerable<XmlElement> Elements(this XmlElement element, string name)
+	{
+		foreach (XmlElement child in element.Elements())
+		{
+			if (name == null || child.Name == name)
+				yield return child;
+		}
+	}
+
 	/// <summary>The first child element with that name, or null.</summary>
 	public static XmlElement GetChild(this XmlElement element, string name)
 	{

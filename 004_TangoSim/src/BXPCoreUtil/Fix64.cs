@@ -3,7 +3,8 @@ using System.Globalization;
 
 /// <summary>
 /// Signed 32.32 fixed-point number. All arithmetic is integer arithmetic on RawValue, so results
-/// are the same on every machine; floats only enter and leave through the explicit conversions.
+/// are the same on every machine; floats only enter through the explicit conversions (the client reads
+/// a Fix64 as a float without a cast).
 /// </summary>
 [Serializable]
 public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
@@ -39,7 +40,6 @@ public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
 	/// <summary>The smallest positive value.</summary>
 	public static readonly Fix64 Epsilon = new Fix64(1L);
 	public static readonly Fix64 MinValue = new Fix64(long.MinValue);
-	public static readonly Fix64 MaxValue = new Fix64(long.MaxValue);
 
 	// -------- conversions --------
 	public static implicit operator Fix64(int value) { return new Fix64((long)value << FractionalBits); }
@@ -51,7 +51,7 @@ public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
 	/// <summary>Whole part, rounded down (as FloorToInt).</summary>
 	public static explicit operator int(Fix64 value) { return (int)(value.RawValue >> FractionalBits); }
 	public static explicit operator long(Fix64 value) { return value.RawValue >> FractionalBits; }
-	public static explicit operator float(Fix64 value) { return (float)((double)value.RawValue / OneRaw); }
+	public static implicit operator float(Fix64 value) { return (float)((double)value.RawValue / OneRaw); }
 	public static explicit operator double(Fix64 value) { return (double)value.RawValue / OneRaw; }
 	public static explicit operator decimal(Fix64 value) { return (decimal)value.RawValue / OneRaw; }
 
@@ -97,22 +97,12 @@ public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
 
 	// -------- functions --------
 	public static Fix64 Abs(Fix64 x) { return x.RawValue < 0 ? new Fix64(-x.RawValue) : x; }
-	public static Fix64 Floor(Fix64 x) { return new Fix64(x.RawValue & ~FractionMask); }
 	public static Fix64 Ceiling(Fix64 x) { return (x.RawValue & FractionMask) != 0 ? new Fix64((x.RawValue & ~FractionMask) + OneRaw) : x; }
-
-	/// <summary>Rounds to the nearest whole number, halves away from zero.</summary>
-	public static Fix64 Round(Fix64 x)
-	{
-		long half = OneRaw / 2;
-		return x.RawValue >= 0 ? Floor(new Fix64(x.RawValue + half)) : -Floor(new Fix64(-x.RawValue + half));
-	}
 
 	public static int FloorToInt(Fix64 x) { return (int)(x.RawValue >> FractionalBits); }
 	public static int CeilToInt(Fix64 x) { return (int)(Ceiling(x).RawValue >> FractionalBits); }
-	public static int RoundToInt(Fix64 x) { return (int)(Round(x).RawValue >> FractionalBits); }
 
 	public static Fix64 Max(Fix64 x, Fix64 y) { return x.RawValue >= y.RawValue ? x : y; }
-	public static Fix64 Min(Fix64 x, Fix64 y) { return x.RawValue <= y.RawValue ? x : y; }
 
 	public static Fix64 Clamp(Fix64 value, Fix64 min, Fix64 max)
 	{

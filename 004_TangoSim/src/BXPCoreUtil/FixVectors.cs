@@ -17,9 +17,6 @@ public struct FixVector2 : IEquatable<FixVector2>
 
 	public static readonly FixVector2 zero = new FixVector2(Fix64.Zero, Fix64.Zero);
 
-	public static FixVector2 operator +(FixVector2 a, FixVector2 b) { return new FixVector2(a.x + b.x, a.y + b.y); }
-	public static FixVector2 operator -(FixVector2 a, FixVector2 b) { return new FixVector2(a.x - b.x, a.y - b.y); }
-	public static FixVector2 operator *(FixVector2 a, Fix64 s) { return new FixVector2(a.x * s, a.y * s); }
 	public static bool operator ==(FixVector2 a, FixVector2 b) { return a.x == b.x && a.y == b.y; }
 	public static bool operator !=(FixVector2 a, FixVector2 b) { return !(a == b); }
 
@@ -84,8 +81,6 @@ public struct FixQuaternion : IEquatable<FixQuaternion>
 		this.z = z;
 		this.w = w;
 	}
-
-	public static readonly FixQuaternion identity = new FixQuaternion(Fix64.Zero, Fix64.Zero, Fix64.Zero, Fix64.One);
 
 	public static bool operator ==(FixQuaternion a, FixQuaternion b) { return a.x == b.x && a.y == b.y && a.z == b.z && a.w == b.w; }
 	public static bool operator !=(FixQuaternion a, FixQuaternion b) { return !(a == b); }

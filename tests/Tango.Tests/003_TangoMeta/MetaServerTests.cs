@@ -48,26 +48,18 @@ namespace Tango.Tests
         }
 
         /// <summary>
-        /// The sim and meta data from the shared data folder, loaded once for all tests.
+        /// The sim data (SimTestData) and the meta data beside it, loaded once for all tests.
         /// </summary>
-        public static void LoadData()
+        static void LoadData()
         {
             lock (sDataLock)
             {
-                if (sDataLoaded)
+                if (!sDataLoaded)
                 {
-                    return;
+                    SimTestData.Load();
+                    FMeta.LoadData();
+                    sDataLoaded = true;
                 }
-                string dir = AppContext.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(dir, "Data", "TangoSimData")))
-                {
-                    dir = Path.GetDirectoryName(dir);
-                }
-                string dataFolder = Path.Combine(dir, "Data", "TangoSimData");
-                FSim.AssetLoadHandler = name => File.Exists(Path.Combine(dataFolder, name)) ? File.OpenRead(Path.Combine(dataFolder, name)) : null;
-                FSim.LoadData();
-                FMeta.LoadData();
-                sDataLoaded = true;
             }
         }
 
@@ -145,6 +137,29 @@ namespace Tango.Tests
             Assert.Empty(stored.Packs);
             Assert.Equal(4, stored.CardsOwned("ArcherCard"));
             Assert.Equal(1, stored.GetSimDeck("Mine").GetCardCount("ArcherCard"));
+            Assert.Equal(1ul, mDatabase.LoadPlayerStats(mSession.AccountId).CardPacksBought["BasicPack"]);
+        }
+
+        [Fact]
+        public void DatabaseKeepsSessionsAndNicknamesPerAccount()
+        {
+            FNicknameResultData nickname;
+            FTangoAccount first = mDatabase.CreateAccount("Alpha", NicknameSource.User, out nickname);
+            FTangoAccount second = mDatabase.CreateAccount("alpha", NicknameSource.User, out nickname);
+            Assert.Equal(NicknameResultStatus.Fail_NameTaken, nickname.Status);
+            string applied;
+            Assert.Equal(NicknameResultStatus.Fail_NameRestricted, mDatabase.SetNickname(second.AccountId, 0, "Bad!Name", false, out applied));
+            Assert.Equal(NicknameResultStatus.Success, mDatabase.SetNickname(second.AccountId, 0, "Beta", false, out applied));
+
+            mDatabase.StoreSession(new FTangoSession() { AccountId = first.AccountId, SessionToken = 11 }, "m", 1, "127.0.0.1", "c1", 0, AuthSystem.HackMeta, default(HardwarePlatform), null, null, null, null, null, null, false);
+            mDatabase.StoreSession(new FTangoSession() { AccountId = first.AccountId, SessionToken = 12 }, "m", 1, "127.0.0.1", "c2", 0, AuthSystem.HackMeta, default(HardwarePlatform), null, null, null, null, null, null, false);
+            mDatabase.StoreLastSuccessfulBatchId(12, 7);
+            mDatabase.EndSession(12);
+            var reopened = new TangoFileMetaDatabase(mRoot);
+            Assert.Equal(12ul, reopened.GetLatestSessionByAccountId(first.AccountId).SessionToken);
+            Assert.Equal(11ul, reopened.GetActiveSessionByAccountId(first.AccountId).SessionToken);
+            Assert.Equal(7, reopened.GetLastSuccessfulBatchId(12));
+            Assert.Equal(-1, reopened.GetLastSuccessfulBatchId(11));
         }
 
         [Fact]

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using TangoSim;
+
+namespace Tango.Tests
+{
+    /// <summary>
+    /// Loads the sim data (Data/TangoSimData) once per test run, as the client does: FSim reads its
+    /// files through FSim.AssetLoadHandler. FSim.LoadData may run only once a process, so every test
+    /// that needs the sim data calls Load.
+    /// </summary>
+    public static class SimTestData
+    {
+        static readonly object sLock = new object();
+        static bool sLoaded;
+
+        /// <summary>
+        /// The AIs of all worlds share one think thread and its static StopThinking flag, so test
+        /// classes that run battles share this collection and never run battles at once.
+        /// </summary>
+        public const string Battles = "SimBattles";
+
+        public static string Folder { get; private set; }
+
+        public static void Load([CallerFilePath] string sourceFile = "")
+        {
+            lock (sLock)
+            {
+                if (sLoaded)
+                    return;
+                string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", ".."));
+                Folder = Path.Combine(root, "Data", "TangoSimData");
+                FSim.AssetLoadHandler = name => File.Exists(Path.Combine(Folder, name)) ? File.OpenRead(Path.Combine(Folder, name)) : null;
+                FSim.Init();
+                FSim.LoadVersion();
+                FSim.LoadData();
+                sLoaded = true;
+            }
+        }
+
+        /// <summary>
+        /// Destroy stops the think thread only at its next poll, and the next battle's AIs clear
+        /// StopThinking again, so wait for the thread to end before another battle starts.
+        /// </summary>
+        public static void EndBattle(FSimWorld world)
+        {
+            Thread thinker = FSimPlayerAI2.ThinkThread;
+            world.Destroy();
+            if (thinker != null && thinker.IsAlive)
+                thinker.Join();
+        }
+    }
+}
