@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -16,6 +17,16 @@ public abstract class FEntityAction
 	}
 
 	public abstract bool Update(float dt);
+
+	// jumps to the end, as if the time had run out (see FNode.StopAllActions)
+	public virtual void Finish()
+	{
+	}
+
+	public virtual bool TweensProperty(string property)
+	{
+		return false;
+	}
 }
 
 /// <summary>
@@ -23,19 +34,29 @@ public abstract class FEntityAction
 /// </summary>
 public class FEntityActionSequence : FEntityAction
 {
-	protected FEntityAction[] mActions;
+	protected List<FEntityAction> mActions;
 	protected int mIndex;
 
 	public FEntityActionSequence(params FEntityAction[] actions)
 	{
-		mActions = actions;
+		mActions = new List<FEntityAction>(actions);
+	}
+
+	public void Add(FEntityAction action)
+	{
+		mActions.Add(action);
+	}
+
+	public void AddAction(FEntityAction action)
+	{
+		Add(action);
 	}
 
 	public override void Start(object target)
 	{
 		base.Start(target);
 		mIndex = 0;
-		if (mActions.Length > 0)
+		if (mActions.Count > 0)
 		{
 			mActions[0].Start(target);
 		}
@@ -43,7 +64,7 @@ public class FEntityActionSequence : FEntityAction
 
 	public override bool Update(float dt)
 	{
-		while (mIndex < mActions.Length)
+		while (mIndex < mActions.Count)
 		{
 			if (!mActions[mIndex].Update(dt))
 			{
@@ -51,12 +72,29 @@ public class FEntityActionSequence : FEntityAction
 			}
 			dt = 0f;
 			mIndex++;
-			if (mIndex < mActions.Length)
+			if (mIndex < mActions.Count)
 			{
 				mActions[mIndex].Start(mTarget);
 			}
 		}
 		return true;
+	}
+
+	public override void Finish()
+	{
+		for (; mIndex < mActions.Count; mIndex++)
+		{
+			mActions[mIndex].Finish();
+			if (mIndex + 1 < mActions.Count)
+			{
+				mActions[mIndex + 1].Start(mTarget);
+			}
+		}
+	}
+
+	public override bool TweensProperty(string property)
+	{
+		return mActions.Exists(a => a.TweensProperty(property));
 	}
 }
 
@@ -65,18 +103,23 @@ public class FEntityActionSequence : FEntityAction
 /// </summary>
 public class FEntityActionSpawn : FEntityAction
 {
-	protected FEntityAction[] mActions;
+	protected List<FEntityAction> mActions;
 	protected bool[] mDone;
 
 	public FEntityActionSpawn(params FEntityAction[] actions)
 	{
-		mActions = actions;
+		mActions = new List<FEntityAction>(actions);
+	}
+
+	public void Add(FEntityAction action)
+	{
+		mActions.Add(action);
 	}
 
 	public override void Start(object target)
 	{
 		base.Start(target);
-		mDone = new bool[mActions.Length];
+		mDone = new bool[mActions.Count];
 		foreach (FEntityAction action in mActions)
 		{
 			action.Start(target);
@@ -86,7 +129,7 @@ public class FEntityActionSpawn : FEntityAction
 	public override bool Update(float dt)
 	{
 		bool all = true;
-		for (int i = 0; i < mActions.Length; i++)
+		for (int i = 0; i < mActions.Count; i++)
 		{
 			if (!mDone[i])
 			{
@@ -95,6 +138,23 @@ public class FEntityActionSpawn : FEntityAction
 			}
 		}
 		return all;
+	}
+
+	public override void Finish()
+	{
+		for (int i = 0; i < mActions.Count; i++)
+		{
+			if (!mDone[i])
+			{
+				mDone[i] = true;
+				mActions[i].Finish();
+			}
+		}
+	}
+
+	public override bool TweensProperty(string property)
+	{
+		return mActions.Exists(a => a.TweensProperty(property));
 	}
 }
 
@@ -134,24 +194,47 @@ public class FEntityActionRepeat : FEntityAction
 		mAction.Start(mTarget);
 		return false;
 	}
+
+	public override void Finish()
+	{
+		mAction.Finish();
+	}
+
+	public override bool TweensProperty(string property)
+	{
+		return mAction.TweensProperty(property);
+	}
 }
 
 /// <summary>
-/// Calls a method once.
+/// Calls a method once; an action finished early (FNode.StopAllActions) still calls it when
+/// callOnFinish is set.
 /// </summary>
 public class FEntityActionCallMethod : FEntityAction
 {
 	protected Action mMethod;
+	protected bool mCallOnFinish;
+	protected bool mCalled;
 
-	public FEntityActionCallMethod(Action method)
+	public FEntityActionCallMethod(Action method, bool callOnFinish = true)
 	{
 		mMethod = method;
+		mCallOnFinish = callOnFinish;
 	}
 
 	public override bool Update(float dt)
 	{
+		mCalled = true;
 		mMethod();
 		return true;
+	}
+
+	public override void Finish()
+	{
+		if (!mCalled && mCallOnFinish)
+		{
+			Update(0f);
+		}
 	}
 }
 
@@ -196,18 +279,34 @@ public abstract class FEntityActionTweenProperty<T> : FEntityAction
 		mInfo.SetValue(mTarget, Lerp(mFrom, mTo, Go.Ease(mEase, t)));
 		return t >= 1f;
 	}
+
+	public override void Finish()
+	{
+		if (mInfo == null)
+		{
+			Start(mTarget);
+		}
+		mElapsed = mDuration;
+		Update(0f);
+	}
+
+	// a null name asks for any property
+	public override bool TweensProperty(string property)
+	{
+		return property == null || mProperty == property;
+	}
 }
 
 public class FEntityActionTweenPropertyToFloat : FEntityActionTweenProperty<float>
 {
-	public FEntityActionTweenPropertyToFloat(float duration, string property, float from, float to, GoEaseType ease) : base(duration, property, ease)
+	public FEntityActionTweenPropertyToFloat(float duration, string property, float from, float to, GoEaseType ease = GoEaseType.Linear) : base(duration, property, ease)
 	{
 		mFrom = from;
 		mTo = to;
 		mHasFrom = true;
 	}
 
-	public FEntityActionTweenPropertyToFloat(float duration, string property, float to, GoEaseType ease) : base(duration, property, ease)
+	public FEntityActionTweenPropertyToFloat(float duration, string property, float to, GoEaseType ease = GoEaseType.Linear) : base(duration, property, ease)
 	{
 		mTo = to;
 	}
@@ -220,9 +319,16 @@ public class FEntityActionTweenPropertyToFloat : FEntityActionTweenProperty<floa
 
 public class FEntityActionTweenPropertyToColor : FEntityActionTweenProperty<Color>
 {
-	public FEntityActionTweenPropertyToColor(float duration, string property, Color to, GoEaseType ease) : base(duration, property, ease)
+	public FEntityActionTweenPropertyToColor(float duration, string property, Color to, GoEaseType ease = GoEaseType.Linear) : base(duration, property, ease)
 	{
 		mTo = to;
+	}
+
+	public FEntityActionTweenPropertyToColor(float duration, string property, Color from, Color to, GoEaseType ease) : base(duration, property, ease)
+	{
+		mFrom = from;
+		mTo = to;
+		mHasFrom = true;
 	}
 
 	protected override Color Lerp(Color from, Color to, float t)

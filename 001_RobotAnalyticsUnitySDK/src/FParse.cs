@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public static class FParse
 {
-	public static bool TryParseFloat(string s, out float value, float defaultValue)
+	public static bool TryParseFloat(string s, out float value, float defaultValue = 0f)
 	{
 		if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 		{
@@ -50,7 +50,7 @@ public static class FParse
 /// </summary>
 public static class FParseUnityTypes
 {
-	public static bool TryParseVector3(string s, out Vector3 value, Vector3 defaultValue)
+	public static bool TryParseVector3(string s, out Vector3 value, Vector3 defaultValue = default(Vector3))
 	{
 		value = defaultValue;
 		if (string.IsNullOrEmpty(s))

@@ -161,7 +161,7 @@ public class FUIButton : FDimNode
 		this.mCollider.AddTooltipTextLine(locString);
 	}
 
-	public void AddTooltipTextLine(string locString, bool localize, Color color, HorizSide justifyX)
+	public void AddTooltipTextLine(string locString, bool localize, Color color, HorizSide justifyX = HorizSide.CenterX)
 	{
 		mCollider.AddTooltipTextLine(locString, localize, color, justifyX);
 	}
@@ -310,7 +310,7 @@ public class FUIButton : FDimNode
 		}
 	}
 
-	public void SetText(string text, string font, float pointSize, float border = 14)
+	public void SetText(string text, string font, float pointSize = FLabel.cDefaultPointSize, float border = 14)
 	{
 		if (this.mLabel == null)
 		{
@@ -475,7 +475,7 @@ public class FUIButton : FDimNode
 		CheckHandleCancel(touch);
 	}
 
-	public virtual void Enable(bool v, bool force = false)
+	public virtual void Enable(bool v = true, bool force = false)
 	{
 		// Setting the current state again is skipped unless force is set; Color becomes white when
 		// enabled and grey when disabled.
@@ -488,7 +488,7 @@ public class FUIButton : FDimNode
 		this.Color = mEnabled ? Color.white : Color.grey;
 	}
 
-	public virtual void Disable(bool changeColor, bool force)
+	public virtual void Disable(bool changeColor = true, bool force = false)
 	{
 		if (!force && !mEnabled)
 		{

@@ -173,7 +173,7 @@ public class FUICollider : FNode, FSingleTouchableInterface
 		mTooltip.MarkDirtyRecursive();
 	}
 	
-	public void AddTooltipTextLine(string locString, bool localize, Color color, HorizSide justifyX)
+	public void AddTooltipTextLine(string locString, bool localize, Color color, HorizSide justifyX = HorizSide.CenterX)
 	{
 		AllocateTooltip();
 

@@ -14,7 +14,10 @@ public struct FUITooltipLine{
 	private Color mTextColor;
 	private HorizSide mJustifyX;
 
-	public FUITooltipLine(string text, bool usesMarkup, bool wrap, string fontName, float pointSize, Color textColor, HorizSide justifyX) {
+	public FUITooltipLine(string text, bool usesMarkup, bool wrap, string fontName, float pointSize) : this(text, usesMarkup, wrap, fontName, pointSize, Color.white, HorizSide.CenterX) {
+	}
+
+	public FUITooltipLine(string text, bool usesMarkup, bool wrap, string fontName, float pointSize, Color textColor, HorizSide justifyX = HorizSide.CenterX) {
 		this.mText = text == null ? string.Empty : text;
 		this.mUsesMarkup = usesMarkup;
 		this.mWrap = wrap;
@@ -150,7 +153,7 @@ public class FUITooltipDialog : FUITooltip
 	
 	protected FUICollider mBackgroundCollider;	
 	
-	public FUITooltipDialog(string name, bool screenCollider) : base(name)
+	public FUITooltipDialog(string name, bool screenCollider = true) : base(name)
 	{
 		mBackgroundCollider = new FUICollider(this.Name+".BackgroundCollider");
 		if(screenCollider)

@@ -1,12 +1,22 @@
 using System.Collections.Generic;
+using TangoSim;
 
 /// <summary>
-/// Vis event names and the IDs they are known by: each new name gets the next ID, so raising and
-/// listening code compare ints.
+/// A vis event raised for a sim object (a unit, a tile, or Invalid for none). Event names are known
+/// by IDs: each new name gets the next ID, so raising and listening code compare ints.
 /// </summary>
-public static class FVisEvent
+public class FVisEvent
 {
 	static Dictionary<string, int> sIDs = new Dictionary<string, int>();
+
+	public FSimID SimID;
+	public int TagID;
+
+	public FVisEvent(FSimID simID, string eventString)
+	{
+		SimID = simID;
+		TagID = GetVisEventID(eventString);
+	}
 
 	public static int GetVisEventID(string name)
 	{

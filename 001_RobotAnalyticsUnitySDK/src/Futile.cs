@@ -1315,7 +1315,7 @@ public partial class Futile : MonoBehaviour
 	/// A double collect overrides any pending count with 2; otherwise at least one is kept. Every
 	/// call pushes the time back, so repeated calls postpone the collection.
 	/// </summary>
-	public static void QueueGCCollect(bool doubleCollect, float delay = 1.0f)
+	public static void QueueGCCollect(bool doubleCollect = false, float delay = 1.0f)
 	{
 		if(doubleCollect)
 		{

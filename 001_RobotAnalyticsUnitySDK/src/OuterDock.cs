@@ -7,7 +7,7 @@ using System;
 public enum OuterDock
 {
 	/// <summary>
-	/// Implicit values run 0 to 15; inserting a member renumbers those after it.
+	/// Implicit values run 0 to 16; inserting a member renumbers those after it.
 	/// </summary>
 	TopLeft,
 	Top,
@@ -25,4 +25,5 @@ public enum OuterDock
 	BottomAlignLeft,
 	BottomAlignRight,
 	BottomRight,
+	Center,
 }

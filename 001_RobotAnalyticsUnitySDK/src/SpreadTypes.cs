@@ -9,5 +9,6 @@ public enum SpreadTypes
 	OnEvent,
 	Random,
 	Remaining,
-	Reset
+	Reset,
+	Expand
 }

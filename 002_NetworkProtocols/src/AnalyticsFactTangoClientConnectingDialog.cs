@@ -59,7 +59,7 @@ public class AnalyticsFactTangoClientConnectingDialog : RobotAnalyticsClientEven
             return false;
         }
 
-        if (clientAction.Category != FClientActionCategory.ConnectDialog)
+        if (clientAction.Category != FClientActionCategory.ConnectingDialog)
         {
             return false;
         }

@@ -36,7 +36,7 @@ public class AnalyticsFactTangoClientOutOfSync : AnalyticsBaseTangoClientEvent
         }
 
         // Verify correct action type
-        if (clientAction.Category != TangoMeta.FClientActionCategory.Sync)
+        if (clientAction.Category != TangoMeta.FClientActionCategory.OutOfSync)
         {
             return false;
         }

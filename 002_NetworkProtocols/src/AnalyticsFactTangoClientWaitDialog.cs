@@ -65,7 +65,7 @@ public class AnalyticsFactTangoClientWaitDialog : RobotAnalyticsClientEvent
         }
 
         // Verify correct event cat
-        if (clientAction.Category != TangoMeta.FClientActionCategory.ClientWaitDialog)
+        if (clientAction.Category != TangoMeta.FClientActionCategory.WaitDialog)
         {
             return false;
         }

@@ -112,10 +112,10 @@ public class AnalyticsHelper
         System.Nullable<RoutingState> _prevRoutingState,
         int _consecutiveFailures,
         string _serverURI,
-        System.Nullable<RoutingResultCode> _resultCode,
-        string _redirectURI,
-        System.Nullable<int> _override,
-        string _routerString)
+        System.Nullable<RoutingResultCode> _resultCode = null,
+        string _redirectURI = null,
+        System.Nullable<int> _override = null,
+        string _routerString = null)
     {
         AnalyticsFactTangoClientRouterManagerState eventData = null;
         try
@@ -587,7 +587,7 @@ public class AnalyticsHelper
             {
                 // A missing ControlPlayer leaves this false. In that case a single recorded win
                 // for the map is treated as an earlier win, and the event is suppressed.
-                lastGameWonByMe = (FApp.VisWorld.ControlPlayer.GameResult == FSimPlayer.GameResults.Win);
+                lastGameWonByMe = (FApp.VisWorld.ControlPlayer.GameResult == FSimPlayer.GameResults.Won);
             }
 
             IPlayerStats stats = statsManager.PlayerStatsReadable;
@@ -698,7 +698,7 @@ public class AnalyticsHelper
 
     /// <summary>
     /// Out-of-sync reports skip the session and map filters. They are sent whenever the action is
-    /// in the GameSyncEvents category.
+    /// in the OutOfSync category.
     /// </summary>
     public static void CreateAndSendAnalyticsFactOutOfSync(FMetaManager _metaManager, string _clientActionName, string _information)
     {
@@ -719,7 +719,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.GameSyncEvents)
+            if (clientAction.Category != FClientActionCategory.OutOfSync)
             {
                 return;
             }

@@ -615,7 +615,7 @@ public class FApp
 			yield return null;
 		}
 		
-		while (FConfig.UseSteam && FConfig.MetaServerMode == MetaManagerMode.STEAM) {
+		while (FConfig.UseSteam && FConfig.MetaServerMode == MetaManagerMode.Steam) {
 			yield return new WaitForSeconds(1);
 		}
 
@@ -1023,7 +1023,7 @@ public class FApp
 	public static void OnResized() {
 		if (!OnMobile() && PlayerData != null) {
 			if(!Screen.fullScreen) {
-				PlayerData.SetResolution(Screen.width, Screen.height, Screen.currentResolution.refreshRate, Screen.fullScreen);
+				PlayerData.SetResolution(Screen.width, Screen.height, Screen.currentResolution.refreshRate, Screen.fullScreen, false);
 			}
 		}
 	}
@@ -1108,8 +1108,8 @@ public class FApp
 		if(MetaConnection == null) {
 			MetaManagerMode mmm = FConfig.MetaServerMode;
 
-			if(!Application.isEditor && mmm == MetaManagerMode.STEAM){
-				mmm = MetaManagerMode.DEFAULT;
+			if(!Application.isEditor && mmm == MetaManagerMode.Steam){
+				mmm = MetaManagerMode.Online;
 			}
 
 
@@ -1169,7 +1169,7 @@ public class FApp
 
 		if(botNetMessage is NetworkProtocols.BaseMessageCarrier) {
 			BaseMessageCarrier bmc = botNetMessage as BaseMessageCarrier;
-			MetaConnection.OnConnectionMessage(bmc.CarriedMessage);
+			MetaConnection.OnConnectionMessage(bmc.CarriedMessage, null);
 		} else if (botNetMessage == null) {
 			FCoreUtil.Warning("Received BotNetMessageCarrier, but Payload ({0} bytes) did not deserialize", carrier.Payload.Length);
 		} else {
@@ -1371,7 +1371,7 @@ public class FApp
 
 	}
 
-	public static void DestroyVisWorld(bool loadDefaultLevel) {
+	public static void DestroyVisWorld(bool loadDefaultLevel = true) {
 		if (VisWorld == null) {
 			return;
 		}
@@ -2005,7 +2005,7 @@ public class FApp
 	}
 
 	protected static void HandleResetDataResult(FMetaCommand command, FMetaCommandResult result) {
-		if (result.Validity == FMetaCommandValidity.NotPermitted) {
+		if (result.Validity == FMetaCommandValidity.RestrictedCommand) {
 			HUD.OpenOkDialog(FLoc.GetString("ResetData.NotPermitted.Title"), FLoc.GetString("ResetData.NotPermitted.Description"));
 			return;
 		}
@@ -2277,7 +2277,7 @@ public class FApp
 
 		mIsStartingGame = true;
 
-		if (gameMode == GameModes.GAMEMODE_MANUAL_SERVER) {
+		if (gameMode == GameModes.ManualServer) {
 			StartManualServerSimGame(mapName, difficulty, gameServerClient);
 			return;
 		}

@@ -98,7 +98,7 @@ public class FAuthManager
 		auth.HardwarePlatform = TangoMeta.HardwarePlatform.None;
 		
 		// Default to Android.
-		auth. HardwarePlatform = TangoMeta.HardwarePlatform.AndroidGooglePlay;
+		auth. HardwarePlatform = TangoMeta.HardwarePlatform.Android;
 	}
 
 	/// <summary>
@@ -509,7 +509,7 @@ public class FAuthManager
                     FApp.HUD.PageEmail.ShowBadAccountCredentials();
                     return false;
                 }
-				else if (session.Status == eTangoAuthStatus.InvalidUser)
+				else if (session.Status == eTangoAuthStatus.Failed_NoAccountFoundForSerenityAccount)
 				{
 					FCoreUtil.Log("Session establishment failed, Did not find a tango account for the serenity account: " + session.Message);
 					// A missing account turns the next attempt into a Steam account creation that
@@ -558,7 +558,7 @@ public class FAuthManager
 
 			bool bSerenityDefault = false;
 			//Some error codes mean we should ask for Serenity.
-			if (session.Status == eTangoAuthStatus.AccessLevel)
+			if (session.Status == eTangoAuthStatus.Failed_DeviceIDNotFound)
 			{
 				bSerenityDefault = FApp.MetaConnection.RequiresSerenityAuth;
 			}
@@ -572,7 +572,7 @@ public class FAuthManager
 				//NOTE - success may be forced by the user skipping Serenity's credential entry.
 			}
 			//A Device auth attempt - unknown device with no linked account.
-			else if (session.Status == eTangoAuthStatus.AccessLevel && FApp.MetaConnection.AllowSerenityAuth )
+			else if (session.Status == eTangoAuthStatus.Failed_DeviceIDNotFound && FApp.MetaConnection.AllowSerenityAuth )
 			{
 				if (mAuth.AuthSystem == TangoMeta.AuthSystem.DeviceID)
 				{
@@ -584,7 +584,7 @@ public class FAuthManager
 				FApp.AuthManager.AttemptDeviceAuthNoSerenity(null); 
 				return false; //but keep trying the other way!
 			}
-			else if (session.Status == eTangoAuthStatus.InvalidUser)
+			else if (session.Status == eTangoAuthStatus.Failed_NoAccountFoundForSerenityAccount)
 			{
 				//Auth succeeded, but there's a bad user name.
 				State = AuthState.AuthenticationFailed;
@@ -597,7 +597,7 @@ public class FAuthManager
 			{
 				// Only an accepted nickname is passed on; any other nickname status is ignored and
 				// sign-in still succeeds.
-				if (session.NicknameResultData.Status == NicknameResultStatus.Accepted)
+				if (session.NicknameResultData.Status == NicknameResultStatus.Success)
 				{
 					FApp.MetaConnection.HandleSetNicknameResult(session.NicknameResultData);
 				}

@@ -67,7 +67,7 @@ public class FAvatarPickerEntry : FUIScrollListItem
 	/// A null proto leaves the entry showing whatever it last held. Locked entries hide the name,
 	/// grey out icon and frame, and reparent the lock icon; unlocking detaches it.
 	/// </summary>
-	public void SetData(FMetaProtoAvatar protoAvatar, bool isLocked, bool isNew)
+	public void SetData(FMetaProtoAvatar protoAvatar, bool isLocked, bool isNew = false)
 	{
 		if (protoAvatar == null) {
 			return;

@@ -217,7 +217,7 @@ public class FBootstrap : MonoBehaviour
 				}
 
 				// Check Unsupported Configurations
-				else if (FConfig.UseSteam && FConfig.MetaServerMode == MetaManagerMode.Embedded) {
+				else if (FConfig.UseSteam && FConfig.MetaServerMode == MetaManagerMode.Offline) {
 					BuildMismatchPanel.SetActive(true);
 					BuildMismatchTitle.text = "Unsupported Config";
 					BuildMismatchBody.text = "Steam cannot be used while running in Embeded Mode";

@@ -410,7 +410,7 @@ public class FButtonEndTurn : FNode
         if (mTurnButtonWait && !mTurnButtonSpinner.OnStage)
         {
             mTurnButtonSpinner.SetParent(mTurnButton);
-            mTurnButton.Disable(ignoreClickSFX: false);
+            mTurnButton.Disable(true, false);
             mTurnButton.Label.Visible = false;
         }
         else if (!mTurnButtonWait && mTurnButtonSpinner.OnStage)

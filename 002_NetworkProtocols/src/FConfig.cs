@@ -25,7 +25,7 @@ public class FConfig : FConfigCore
 	public static uint SteamAppId = 0;
 
 	// Meta Server Mode
-	public static MetaManagerMode MetaServerMode = MetaManagerMode.Sandbox;
+	public static MetaManagerMode MetaServerMode = MetaManagerMode.Online;
 	public static string MetaServerString = string.Empty; // For sandbox testing, should be url to your local PC, like ws://192.168.2.1:8088/
 	public static string MetaServerName = "embedded"; // name of the openway server to use. If sandbox string is non-empty, we use that and ignore name.
 	public static string MetaServerLogs = string.Empty; // path to where we should store logs. Should be the same between client and server. Logs are disabled when path is null/empty.

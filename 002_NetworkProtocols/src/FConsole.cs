@@ -217,7 +217,7 @@ public static class FConsoleCommands
 			// Keeps the current view from reverting data while the new world loads.
 			FApp.VisWorld.PageVisWorld.DontRevertData = true;
 		}
-		FSimWorld newSimWorld = new FSimWorld(SimModes.EmptyForLoad);
+		FSimWorld newSimWorld = new FSimWorld(SimModes.Local);
 		try
 		{
 			newSimWorld.LoadClientInfoCallback = FApp.FSaveGameClientInfo.LoadClientInfo;

@@ -5,7 +5,6 @@ using SimpleJSON;
 using TangoSim;
 using TangoMeta;
 
-using MCSimpleLib;
 using TangoMetaShared;
 
 /// <summary>

@@ -52,7 +52,7 @@ public class FCraftingMaterialNode : FNode
         mBackground.DockInside(this, InnerDock.Center, cBackgroundSize, -8 * 2, 0);
         mLabel.DockInside(mBackground, InnerDock.Center, cLabelSize, 0, 0);
 
-        mIcon.DockOutside(mBackground, OuterDock.Middle, cIconSize.x, cIconSize.y, 36);
+        mIcon.DockOutside(mBackground, OuterDock.Center, cIconSize.x, cIconSize.y, 36);
 
         MarkDirtyRecursive();
     }

@@ -38,15 +38,15 @@ public class FCraftingRecipeMaterialItem : FNode
 		switch(Type)
 		{
 		case MaterialType.Gold:
-		case MaterialType.Gem:
+		case MaterialType.Gems:
 			iconSize = cGoldIconSize;
 			break;
 
-		case MaterialType.Condition_One:
-		case MaterialType.Condition_Two:
-		case MaterialType.Condition_Three:
-		case MaterialType.Condition_Four:
-		case MaterialType.Condition_Five:
+		case MaterialType.SealRarity1:
+		case MaterialType.SealRarity2:
+		case MaterialType.SealRarity3:
+		case MaterialType.SealRarity4:
+		case MaterialType.SealRarity5:
 			iconSize = cRarityIconSize;
 			break;
 		}
@@ -77,16 +77,16 @@ public class FCraftingRecipeMaterialItem : FNode
 			CurrentQuantity = FApp.PlayerMeta.Gold;
 			break;
 
-		case MaterialType.Gem:
+		case MaterialType.Gems:
 			spriteName = "IconGems.96.png";
 			CurrentQuantity = FApp.PlayerMeta.Gems;
 			break;
 
-		case MaterialType.Condition_One:
-		case MaterialType.Condition_Two:
-		case MaterialType.Condition_Three:
-		case MaterialType.Condition_Four:
-		case MaterialType.Condition_Five:
+		case MaterialType.SealRarity1:
+		case MaterialType.SealRarity2:
+		case MaterialType.SealRarity3:
+		case MaterialType.SealRarity4:
+		case MaterialType.SealRarity5:
 			spriteName = FMaterialCostHelper.GetMaterialIcon(Type);
 			// For seal conditions, the enum value is used directly as the rarity DBID.
 			CurrentQuantity = FApp.PlayerMeta.SealsOwned((int)Type);

@@ -2,7 +2,6 @@ using System;
 using TangoSim;
 using TangoMeta;
 using UnityEngine;
-using Reign;
 using Assets.Scripts;
 
 /// <summary>
@@ -180,14 +179,14 @@ public class FCraftingStationItem : FNode
 		base.HandleAddedToStage();
 		// Removing before adding prevents a double update subscription if the node is added to the
 		// stage again without being removed.
-		Futile.instance.RemoveSignalUpdate(HandleUpdate);
-		Futile.instance.AddSignalUpdate(HandleUpdate);
+		Futile.Instance.RemoveSignalUpdate(HandleUpdate);
+		Futile.Instance.AddSignalUpdate(HandleUpdate);
 	}
 
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();
-		Futile.instance.RemoveSignalUpdate(HandleUpdate);
+		Futile.Instance.RemoveSignalUpdate(HandleUpdate);
 	}
 
 	public void HandleCraftEvent()

@@ -68,7 +68,7 @@ public class FCrystalPickerEntry : FUIScrollListItem
 	/// <summary>
 	/// A null crystal leaves the tile unchanged, including its lock state.
 	/// </summary>
-	public void SetData(TangoMeta.FMetaProtoVanityCrystal protoCrystal, bool isLocked, bool isNew)
+	public void SetData(TangoMeta.FMetaProtoVanityCrystal protoCrystal, bool locked, bool isNew = false)
 	{
 		if (protoCrystal == null)
 		{
@@ -77,7 +77,7 @@ public class FCrystalPickerEntry : FUIScrollListItem
 
 		Name = protoCrystal.Name;
 		mCrystalIcon.SetSprite(protoCrystal.Icon);
-		mLocked = isLocked;
+		mLocked = locked;
 		mNew = isNew;
 
 		// Cache the crystal for when the player clicks on it, we will probably need this for multiple purposes later on.

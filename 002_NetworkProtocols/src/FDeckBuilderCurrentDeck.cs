@@ -211,7 +211,7 @@ public class FDeckBuilderCurrentDeck : FNode
         mList.AddSignalDeselect( HandleEntryDeselect, mListEntrySize.x * 0.5f );
         // Places the list below the deck entry, which is itself docked 24 down from the top.
         mList.DockInside( this, InnerDock.Top, mListSize, 0.0f, -20.0f - mDeckEntry.ItemSize.y - 36.0f );
-        mList.LayoutListContents( doCollider: true );
+        mList.LayoutListContents( layoutItems: true );
 
 
         mButtonDetails.DockInside( this, InnerDock.Bottom, footerSize, 0.0f, 8.0f );
@@ -411,7 +411,7 @@ public class FDeckBuilderCurrentDeck : FNode
             Layout( mSize );
         }
 
-        mList.LayoutListContents( doCollider: true );
+        mList.LayoutListContents( layoutItems: true );
 
         if( isRefilling )
         {
@@ -440,7 +440,7 @@ public class FDeckBuilderCurrentDeck : FNode
 
     public void HandleCloseButton( FUIButton button, FTouch touch )
     {
-        FApp.HUD.PageDeckBuilder.SetCurrentDeck( null, leftSide: true );
+        FApp.HUD.PageDeckBuilder.SetCurrentDeck( null, force: true );
     }
 
     protected void HandleButtonMenu( FUIButton button, FTouch touch )

@@ -92,7 +92,7 @@ public class FDeckBuilderInventory : FNode
 		
 		mCardCountLabel = new FLabel( Name + ".CardCount", "DefaultStyle", string.Empty, 36f, true );
 		mCardCountLabel.Color = FColorNames.Get( "UIDetail" );
-		mCardCountLabel.Justify(FNode.Sides.Right, FNode.Sides.TopInside);
+		mCardCountLabel.Justify(FNode.Sides.Right, FNode.Sides.Top);
 		mCardCountLabel.SetParent( this );
 		
 		mFilterBackground = new FUIButton( Name + ".FilterBackground" );
@@ -105,7 +105,7 @@ public class FDeckBuilderInventory : FNode
 		mFilterBackground.TooltipDock = OuterDock.Left;
 		
 		mFilterLabel = new FLabel(Name+".FilterText", "DefaultStyle", FLoc.GetString( "DeckBuilder.InventoryFilterMenu.Filter.AllCards", false ), 36f, true );
-		mFilterLabel.Justify(FNode.Sides.Left, FNode.Sides.TopInside);
+		mFilterLabel.Justify(FNode.Sides.Left, FNode.Sides.Top);
 		mFilterLabel.SetParent( this );
 		
 		mButtonFilter = new FUIButton( Name + ".ButtonFilter" );
@@ -127,7 +127,7 @@ public class FDeckBuilderInventory : FNode
 		mSortBackground.TooltipDock = OuterDock.Left;
 		
 		mSortLabel = new FLabel(Name+".SortText", "DefaultStyle", FLoc.GetString( "DeckBuilder.InventoryFilterMenu.Sort", false ), 36f, true );
-		mSortLabel.Justify(FNode.Sides.Left, FNode.Sides.TopInside);
+		mSortLabel.Justify(FNode.Sides.Left, FNode.Sides.Top);
 		mSortLabel.SetParent( this );
 		
 		
@@ -146,7 +146,7 @@ public class FDeckBuilderInventory : FNode
 		mButtonSearch.AddHandleRelease( HandleButtonSearch );
 
 		mButtonSearchLabel = new FLabel( Name + ".ButtonSearchText", "DefaultStyle", FLoc.GetString( "DeckBuilder.InventoryFilterMenu.Search", false ), 36f, true );
-		mButtonSearchLabel.Justify(FNode.Sides.Left, FNode.Sides.TopInside);
+		mButtonSearchLabel.Justify(FNode.Sides.Left, FNode.Sides.Top);
 		mButtonSearchLabel.SetParent( mButtonSearch );
 		
 		mList = new FUIScrollListGrid(Name+".List", FUIScrollListGrid.Orientations.Horizontal, false );
@@ -224,7 +224,7 @@ public class FDeckBuilderInventory : FNode
 	/// The grid layout reruns only when forced, when the size changes, or when the deck builder
 	/// mode changes; the background is redocked every time.
 	/// </summary>
-	public void Layout( Vector2 size, bool force )
+	public void Layout( Vector2 size, bool force = false )
 	{
 		if (size.x <= 0f || size.y <= 0f)
 		{

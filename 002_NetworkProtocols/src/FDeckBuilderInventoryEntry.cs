@@ -276,7 +276,7 @@ public class FDeckBuilderInventoryEntry : FUIScrollListItem
 		if(mSimProtoCard != null)
 		{
 			// The badge shows only while player meta marks this proto card as new inventory.
-			if(FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.ProtoCard, mSimProtoCard.DBID) == true)
+			if(FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.Card, mSimProtoCard.DBID) == true)
 			{
 				mNewSprite.SetParent(this);
 				mNewSprite.MoveToTop();

@@ -29,7 +29,7 @@ public class FDeckPickerEntry : FUIScrollListItem
     protected bool mValid = true;
 	protected int mUniqueKey = -1;
 
-	public FDeckPickerEntry(string name, System.Action<FUICollider, FTouch> buttonPressAction, bool ignoreInvalid, int uniqueKey, IDeckBuilderCardEntryRecipient powerButtonRecipient, bool showPowerCost)
+	public FDeckPickerEntry(string name, System.Action<FUICollider, FTouch> buttonPressAction, bool ignoreInvalid, int uniqueKey = -1, IDeckBuilderCardEntryRecipient powerButtonRecipient = null, bool showPowerCost = false)
 	{
 		Name = name;
 		mUniqueKey = uniqueKey;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using BXP.Scene;
 using TangoSim;
 
 /// <summary>
@@ -41,10 +40,10 @@ public class FDeckPickerEntry2 : FUIScrollListItem {
   public FDeckPickerEntry2(
     string name,
     Action<FUICollider, bool> buttonPressAction,
-    bool ignoreInvalid,
-    int uniqueKey,
-    IDeckBuilderCardEntryRecipient powerButtonRecipient,
-    bool showPowerCost) {
+    bool ignoreInvalid = false,
+    int uniqueKey = -1,
+    IDeckBuilderCardEntryRecipient powerButtonRecipient = null,
+    bool showPowerCost = false) {
 
     Name = name;
     mUniqueKey = uniqueKey;
@@ -159,7 +158,7 @@ public class FDeckPickerEntry2 : FUIScrollListItem {
   /// whatever it showed before.
   /// </summary>
   public void SetData(
-    FSimDeck deck, bool locked, Action powerButtonAction) {
+    FSimDeck deck, bool locked = false, Action powerButtonAction = null) {
 
     if (deck == null) {
       return;

@@ -120,7 +120,7 @@ public class FDynamicHint_WeaponClass : FDynamicHint
                 // CanPlayCard receives a random source, so the check may depend on it. The -1 is
                 // passed as given.
                 CanPlayCardResults result = mVisWorld.ControlPlayer.CanPlayCard(FRandom.Generic, card, cardData, -1);
-                if (result == CanPlayCardResults.Play_Success)
+                if (result == CanPlayCardResults.Success)
                 {
                     mGearCard = card;
                     mHeroWithSameGear = unit;

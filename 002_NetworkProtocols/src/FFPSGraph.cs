@@ -82,7 +82,7 @@ public class FFPSGraph : MonoBehaviour
 		mLastTime = Time.realtimeSinceStartup;
 		
 		float val = deltaTime;
-		mFrameTimes.Put(val);
+		mFrameTimes.Add(val);
 		
 		if (mGraph == null)
 			return;

@@ -20,7 +20,7 @@ public class FFriendsFriendItem : FSocialPlayerListItem
         mFacebookSocialIcon.DockInside(mAvatar, InnerDock.TopRight, 36, 36, 6, 0);
 	}
     
-    public void SetData(int friendRank, SocialPlayerData socialData)
+    public void SetData(int friendRank, Assets.Scripts.Social.SocialPlayerData socialData)
     {
 		SetSocialPlayerData(socialData);
 		

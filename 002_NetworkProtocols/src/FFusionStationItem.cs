@@ -465,11 +465,11 @@ public class FFusionStationItem : FUIScrollListItemButton
             // the station-specific one.
             if(string.IsNullOrEmpty(stationProtoVisibleName))
             {
-                FApp.HUD.PageRewards.SetupDisplay(FLoc.GetString("FusionStation.Collect", false), FPageRewards.Styles.Good);
+                FApp.HUD.PageRewards.SetupDisplay(FLoc.GetString("FusionStation.Collect", false), "Good");
             }
             else
             {
-				FApp.HUD.PageRewards.SetupDisplay(FLoc.Format("FusionStation.Collect.Specific", stationProtoVisibleName), FPageRewards.Styles.Good);
+				FApp.HUD.PageRewards.SetupDisplay(FLoc.Format("FusionStation.Collect.Specific", stationProtoVisibleName), "Good");
 			}
 
 			FApp.HUD.PageRewards.AddFusionCollect(collectCommand.ShardName, 1);

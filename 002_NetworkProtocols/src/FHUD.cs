@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+using Game.UIMetaLobby;
 using UnityEngine;
 
 public class FHUD : MonoBehaviour
@@ -22,6 +23,7 @@ public class FHUD : MonoBehaviour
     public FPageGuildSearch PageGuildSearch { get; set; }
     public FPageAddFriends PageAddFriend { get; set; }
     public FPageGuildSettings PageGuildSettings { get; set; }
+    public FPageGuildLeaderboard PageGuildLeaderboard { get; set; }
     public FPageFriendRequestCreate PageFriendRequestCreate { get; set; }
 
     public FPageSolo PageSolo { get; set; }
@@ -314,6 +316,7 @@ public class FHUD : MonoBehaviour
         this.PageGuildSearch = new FPageGuildSearch();
         this.PageAddFriend = new FPageAddFriends();
         this.PageGuildSettings = new FPageGuildSettings();
+        this.PageGuildLeaderboard = new FPageGuildLeaderboard("PageGuildLeaderboard");
         this.PageFriendRequestCreate = new FPageFriendRequestCreate();
 
         this.PageSolo = new FPageSolo("Solo");
@@ -510,7 +513,7 @@ public class FHUD : MonoBehaviour
         return true;
     }
 
-    public bool RemovePagesOver(FUIPage page,bool playTransition)
+    public bool RemovePagesOver(FUIPage page,bool playTransition = true)
     {
         if (page == null) return false;
         if (!this.mPageStack.Contains(page)) return false;
@@ -1030,9 +1033,9 @@ public class FHUD : MonoBehaviour
                                          string buttonText0,
                                          System.Action press0,
                                          string buttonText1,
-                                         System.Action press1,
-                                         System.Action returnPress,
-                                         System.Action escapePress,
+                                         System.Action press1 = null,
+                                         System.Action returnPress = null,
+                                         System.Action escapePress = null,
                                          FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade,
                                          FPageOkDialog.AndroidBackButtonType androidBackButton = FPageOkDialog.AndroidBackButtonType.Button1
                                          )
@@ -1195,7 +1198,7 @@ public class FHUD : MonoBehaviour
 
     public FPageOkDialog OpenConnectingDialog(string titleText,
                                               string bodyText,
-                                              float secondsToShowDetails,
+                                              float secondsToShowDetails = 5f,
                                               FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade,
                                               bool spinner = true
                                               )

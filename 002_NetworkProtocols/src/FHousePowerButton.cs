@@ -160,7 +160,7 @@ public class FHousePowerButton : FUIButton
 	/// @param cost
 	/// @param resetGlow reset the glow
 	// -------------------------------------------------------------------
-	public void SetData(int factionID, bool self, string icon, string name, bool passive, int cost, bool resetGlow)
+	public void SetData(int factionID, bool self, string icon, string name, bool passive, int cost, bool resetGlow = true)
 	{
 		// icon and name
 		SetIconAndName(icon, name);

@@ -585,7 +585,7 @@ public class FIAPManager
                         // they are.
                         kitemdef_name = kitemdef_name.Substring( 18 );
                     }
-                    FStorekit.PurchaseComplete( kitemdef_name, receiptBase64 );
+                    FStorekit.PurchaseComplete( kitemdef_name, receiptBase64, true, false );
                 }
             }
         }

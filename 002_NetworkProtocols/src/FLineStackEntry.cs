@@ -40,7 +40,7 @@ public class FLineStackEntry : FNode
     {
         // The stack is docked to the size reached so far, so all lines should be added before
         // Layout.
-        mLineStack.DockInside(this, InnerDock.Inside, mSize);
+        mLineStack.DockInside(this, InnerDock.Center, mSize);
 
         for (int i=0; i<mEntries.Count; i++)
         {

@@ -41,6 +41,6 @@ public class FLineStackEntryLine : FNode
 
     public void Layout()
     {
-        mLabel.DockInside(this, InnerDock.Inside, mSize);
+        mLabel.DockInside(this, InnerDock.Center, mSize);
     }
 }

@@ -7,7 +7,7 @@ public class FLineStackNode : FNodeStack
 {
     protected Vector2 mSize = Vector2.zero;
 
-    public FLineStackNode(string name, FNodeStack.Modes mode, float margin) : base(name, mode, margin)
+    public FLineStackNode(string name, FNodeStack.Modes mode, float margin = 0f) : base(name, mode, margin)
     {
         DefaultFont = "Plain";
         DefaultPointSize = 20;

@@ -74,7 +74,6 @@ public class FLocalAutomationModeLocalAIBattles : FLocalAutomationModePerfStats
             false, 
             true, 
             true, 
-            true,
-            FApp.AutomationMonkeyPatternType.None);
+            true);
     }
 }

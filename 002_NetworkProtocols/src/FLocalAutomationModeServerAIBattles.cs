@@ -54,7 +54,7 @@ public class FLocalAutomationModeServerAIBattles : FLocalAutomationModePerfStats
         client.Deck = FSim.DefaultSimDecks.GetRandomDeck(FRandom.Generic, true, aiDifficulty);
 
         //local real server startup
-        FApp.StartHackMetaServerGame(GameModes.NormalGame, GameTypes.Pvai, gameLevel, aiDifficulty, true, client, 
+        FApp.StartHackMetaServerGame(GameModes.Multiplayer, GameTypes.PVP, gameLevel, aiDifficulty, true, client, 
             delegate () { }, 
             delegate (string msg) { }, 
             delegate () { });

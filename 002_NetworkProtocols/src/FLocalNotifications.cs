@@ -121,7 +121,7 @@ public static class FLocalNotifications
    // ----------------------------------------------
    // - CoreUtil methods.                          -
    // ----------------------------------------------
-   public static void RegisterForNotifications( bool registerForRemote )
+   public static void RegisterForNotifications( bool registerForRemote = true )
    {
    }
 
@@ -152,7 +152,7 @@ public static class FLocalNotifications
       if( bAreNotificationsEnabled == false ) { return; }
 
       // load all available chests
-      if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.RewardChest ) )
+      if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.MealtimeChests ) )
       {
          List<FRewardChest> chests = FMeta.RewardChestManager.RewardChests;
          if( chests != null )
@@ -185,7 +185,7 @@ public static class FLocalNotifications
       }
 
       // do the same thing, but with punch card chests
-      if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.PunchCardChest ) )
+      if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.PunchCardChests ) )
       {
          List<FPunchCardChest> chests = FMeta.RewardChestManager.PunchCardChests;
          if( chests != null )
@@ -244,7 +244,7 @@ public static class FLocalNotifications
       }
 
       // do the same for crafting stations
-      if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.CraftingStation ) )
+      if( playerMeta.IsPlayerFeatureUnlocked( PlayerFeatures.Crafting ) )
       {
          Dictionary<string, FCraftingStation> crafters = playerMeta.OwnedCraftingStations;
          if( crafters != null )

@@ -96,7 +96,7 @@ public class FMatchmakingAvatarHolder : FMatchmakingAvatarEventNode
       mOverlay.SetParent( this );
       FEntityActionSequence lossSequence = new FEntityActionSequence(
          new FEntityActionSpawn(
-            new FEntityActionTweenPropertyToFloat( 0.2f, "Scale", 0.10f, 1.0f, GoEaseType.BackEaseOut )
+            new FEntityActionTweenPropertyToFloat( 0.2f, "Scale", 0.10f, 1.0f, GoEaseType.BackOut )
          )
       );
       mOverlay.AddAction( lossSequence );

@@ -13,7 +13,7 @@ public class FMetaChangeString : FMetaChange {
         String = other.String;
     }
 
-    public FMetaChangeString( string theString, int quantity ) : base( MetaChangeVerb.Grant, quantity ) {
+    public FMetaChangeString( string theString, int quantity ) : base( MetaChangeVerb.Earn, quantity ) {
         String = theString;
     }
 

@@ -116,23 +116,23 @@ public abstract class FMetaConnection : MonoBehaviour {
 	/// HACK_CMD_BOT_NET_MESSAGE_RESULT, also known as MSG_BOT_NET_MESSAGE_CARRIER
 	/// </summary>
 	public bool SupportsBotNetMessages {
-		get { return ((Capabilities & ServerCapabilities.BotNetMessages) != 0); }
+		get { return ((Capabilities & ServerCapabilities.BotNetMessage) != 0); }
 	}
 
 	public bool RequiresSerenityAuth {
-		get { return ((Capabilities & ServerCapabilities.AuthRequired) != 0); }
+		get { return ((Capabilities & ServerCapabilities.RequireSerenityAuth) != 0); }
 	}
 
 	public bool AllowSerenityAuth {
-		get { return ((Capabilities & ServerCapabilities.AuthAllowed) != 0); }
+		get { return ((Capabilities & ServerCapabilities.AllowSerenityAuth) != 0); }
 	}
 
 	public bool AllowRestrictedMetaCommands {
-		get { return ((Capabilities & ServerCapabilities.AllowRestrictedMetaCommands) != 0); }
+		get { return ((Capabilities & ServerCapabilities.RestrictedMetaCommands) != 0); }
 	}
 
 	public bool AllowGameServerCheats {
-		get { return ((Capabilities & ServerCapabilities.AllowGameServerCheats) != 0); }
+		get { return ((Capabilities & ServerCapabilities.GameServerCheats) != 0); }
 	}
 
 	/// <summary>
@@ -303,7 +303,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 		GameObject serverGameObject = new GameObject("MetaServer");
 		DontDestroyOnLoad(serverGameObject);
 
-		if (mode == MetaManagerMode.Embedded) {
+		if (mode == MetaManagerMode.Offline) {
 			FMetaConnectionEmbedded embedded = serverGameObject.AddComponent<FMetaConnectionEmbedded>();
 			sSingleton = embedded;
 		} else {
@@ -754,7 +754,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 			}
 		} else if (session == null) {
 			FailSession();
-		} else if ((session.NicknameResultData != null && session.NicknameResultData.Status != NicknameResultStatus.Success && session.NicknameResultData.Status != NicknameResultStatus.NickTaken)) {
+		} else if ((session.NicknameResultData != null && session.NicknameResultData.Status != NicknameResultStatus.Success && session.NicknameResultData.Status != NicknameResultStatus.Fail_NameTaken)) {
 			FailSession();
 		} else if (FConfig.UseSteam && FApp.AuthManager.State == AuthState.AuthenticationFailed && session.Status == eTangoAuthStatus.Failed_InvalidSteamToken) {
 			// retry, with another steam ticket
@@ -763,7 +763,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 			}
 		} else if (FConfig.UseSteam && FApp.AuthManager.State == AuthState.AuthenticationFailed && !FApp.AuthManager.TooManySteamAttempts) {
 			FCoreUtil.Log("Steam authentication failed, but we're going to try again");
-			if (FApp.AuthManager.ActiveAuth.AuthSystemIsAny(AuthSystem.SteamLegacy)) {
+			if (FApp.AuthManager.ActiveAuth.AuthSystemIsAny(AuthSystem.Steam)) {
 				FApp.AuthManager.AttemptSteamAuth(true);
 			}
 		} else {

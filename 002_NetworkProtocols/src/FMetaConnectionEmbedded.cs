@@ -134,7 +134,7 @@ internal class FMetaConnectionEmbedded : FMetaConnection
             case DisconnectPurpose.FailedSession:
                 // For now this is the only way this can happen — if our session becomes corrupt so we can't resume.
                 closeCode = CloseStatusCode.Normal;
-                tangoCloseCode = TangoCloseStatusCode.SessionInvalid;
+                tangoCloseCode = TangoCloseStatusCode.SessionInvalidated;
                 break;
             }
 
@@ -185,7 +185,7 @@ internal class FMetaConnectionEmbedded : FMetaConnection
         }
         else
         {
-            nicknameStatus = sMetaDatabase.SetNickname(mSession.AccountId, mSession.SessionToken, setNickname.Nickname, out suggestedName);
+            nicknameStatus = sMetaDatabase.SetNickname(mSession.AccountId, mSession.SessionToken, setNickname.Nickname, false, out suggestedName);
         }
         SetNicknameResult result = new SetNicknameResult();
         result.StatusMessage = statusMessage;
@@ -284,7 +284,7 @@ internal class FMetaConnectionEmbedded : FMetaConnection
         mCommandController.RegisterBatchResponseHandler(BatchResultHandler);
         // Commands are restricted unless FullTrackingCommands is advertised. The capabilities set
         // at connect include only SendAuthUpdates, so restriction is on here.
-        mCommandController.RestrictCommands = (mProtocolHandler.Capabilities & ServerCapabilities.FullTrackingCommands) == 0;
+        mCommandController.RestrictCommands = (mProtocolHandler.Capabilities & ServerCapabilities.RestrictedMetaCommands) == 0;
 
         // Opened before the AuthResult is sent, so the handler already treats the connection as
         // authenticated when the client reacts.

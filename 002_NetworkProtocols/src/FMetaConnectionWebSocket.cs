@@ -193,7 +193,7 @@ internal class FMetaConnectionWebSocket : FMetaConnection
                 case DisconnectPurpose.FailedSession:
                     // For now this is the only way this can happen — if our session becomes corrupt so we can't resume.
                     closeCode = CloseStatusCode.Normal;
-                    tangoCloseCode = TangoCloseStatusCode.SessionInvalid;
+                    tangoCloseCode = TangoCloseStatusCode.SessionInvalidated;
                     break;
                 }
 

@@ -586,7 +586,7 @@ public class FMetaManagerClient : FMetaManager
         Call(command, callback);
     }
 
-    public void CallResetNumNewCards(MetaCommandCallback callback)
+    public void CallResetNumNewCards(MetaCommandCallback callback = null)
     {
         FMetaCommandResetNumNewCards command = new FMetaCommandResetNumNewCards();
         Call(command, callback);
@@ -1419,11 +1419,11 @@ public class FMetaManagerClient : FMetaManager
         }
         else
         {
-            // On this non-master client, LocalOnly commands never reach the server, ServerOnly
+            // On this non-master client, SlaveOnly commands never reach the server, MasterOnly
             // commands never run locally, and every other strategy runs in both places.
             ExecutionStrategy strategy = command.GetExecutionStrategy();
-            executeRemote = (strategy != ExecutionStrategy.LocalOnly);
-            executeLocal = (strategy != ExecutionStrategy.ServerOnly);
+            executeRemote = (strategy != ExecutionStrategy.SlaveOnly);
+            executeLocal = (strategy != ExecutionStrategy.MasterOnly);
         }
 
         if (executeLocal)
@@ -1883,11 +1883,11 @@ public class FMetaManagerClient : FMetaManager
                     // the batch would index past its commands.
                     FMetaCommand sentCommand = sentBatch.Commands[i];
                     
-                    remoteResult.SetSource(MetaResultSource.Server);
+                    remoteResult.SetSource(MetaResultSource.Remote);
 
                     switch (sentCommand.GetExecutionStrategy())
                     {
-                        case ExecutionStrategy.ClientAndServer:
+                        case ExecutionStrategy.Predicted:
                             // A command that also ran on the client was predicted to succeed,
                             // since a failed local run cancels remote execution in Call. A server
                             // failure therefore means the local state has diverged, and processing
@@ -1899,7 +1899,7 @@ public class FMetaManagerClient : FMetaManager
                                 return;
                             }
                             break;
-                        case ExecutionStrategy.ServerOnly:
+                        case ExecutionStrategy.MasterOnly:
                             break;
                     }
 

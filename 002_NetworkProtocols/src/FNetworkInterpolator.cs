@@ -42,7 +42,7 @@ public class FNetworkInterpolator : MonoBehaviour {
 			state.Position = position;
 			state.Rotation = rotation;
 			
-			mStateBuffer.Put( state );
+			mStateBuffer.Add( state );
 		}
 	}
 	

@@ -65,7 +65,7 @@ public class FObjectManager : MonoBehaviour {
 			if (target == null || target.Length == 0) continue;
 			
 			int count = 0;
-			if (!FParse.TryParseInt( element.GetAttribute( "count" ), ref count, 0)) continue;
+			if (!FParse.TryParseInt( element.GetAttribute( "count" ), out count, 0)) continue;
 
 			
 			GameObject template = FAssetBundleManager.Get<GameObject>("Prefabs/" + target);

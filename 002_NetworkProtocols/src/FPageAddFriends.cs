@@ -81,22 +81,22 @@ public class FPageAddFriends : FUIPage {
 		
 		Vector2 titleSize = new Vector2(mSize.x, FUITitleBar.cDefaultHeight);
 
-		mDialog.DockInside(this, InnerDock.CENTER, mSize);		
-		mBackground.DockInside(mDialog, InnerDock.TOP, mSize);
+		mDialog.DockInside(this, InnerDock.Center, mSize);		
+		mBackground.DockInside(mDialog, InnerDock.Top, mSize);
 
 		// A full-screen collider behind the dialog closes it when the player taps outside the
 		// dialog.
-		mBackgroundCollider.DockInside(mDialog, InnerDock.CENTER, Futile.Screen.Size);
+		mBackgroundCollider.DockInside(mDialog, InnerDock.Center, Futile.Screen.Size);
 		// This collider lies over the dialog area, so taps inside the dialog do not reach the
 		// background collider.
-		mCollider.DockInside(mDialog, InnerDock.TOP, mSize);
+		mCollider.DockInside(mDialog, InnerDock.Top, mSize);
 
 		mTitleBar.Layout(titleSize);
-		mTitleBar.DockInside(mBackground, InnerDock.TOP, titleSize, 0f, mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mBackground, InnerDock.Top, titleSize, 0f, mTitleBar.ExteriorMargin);
 
-		mFacebookInviteDetailsLabel.DockInside(mBackground, InnerDock.LEFT, new Vector2(450f, 50f), 96f, -cMargin.y);
-		mFacebookInviteButton.DockInside(mBackground, InnerDock.RIGHT, cDefaultButtonSize, -64f, -cMargin.y);
-		mFacebookInviteButtonFacebookIcon.DockInside(mFacebookInviteButton, InnerDock.LEFT, cFacebookIconSize, 25f, 0f);
+		mFacebookInviteDetailsLabel.DockInside(mBackground, InnerDock.Left, new Vector2(450f, 50f), 96f, -cMargin.y);
+		mFacebookInviteButton.DockInside(mBackground, InnerDock.Right, cDefaultButtonSize, -64f, -cMargin.y);
+		mFacebookInviteButtonFacebookIcon.DockInside(mFacebookInviteButton, InnerDock.Left, cFacebookIconSize, 25f, 0f);
 	}
 
 

@@ -1,14 +1,10 @@
-using BXPCoreClientShared;
-using BXPGameShared;
-using Portkey;
 using RobotAnalyticsUnitySDK;
 using System;
 using System.Text;
 using TangoSim;
 using UnityEngine;
-using SplitMind;
 
-using NotificationChoice = BXPGameShared.AnalyticsFactClientNotificationOption.NotificationChoice;
+using NotificationChoice = AnalyticsFactTangoClientNotificationOption.NotificationChoice;
 
 public class FPageAllowNotifs : FUIPage
 {

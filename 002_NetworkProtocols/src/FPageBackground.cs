@@ -13,9 +13,9 @@ public class FPageBackground : FPageShell
     {
         Modal = true;
 
-        cdm = new FSprite(Name + ".FullscreenBackground", "PregameBackground.png");
-        cdm.SetParent(mDialog);
-        cdm.DisableRenderLayerSharingRecursive();
+        mBackgroundSprite = new FSprite(Name + ".FullscreenBackground", "PregameBackground.png");
+        mBackgroundSprite.SetParent(mDialog);
+        mBackgroundSprite.DisableRenderLayerSharingRecursive();
     }
 
     //== FUIPage overrides ==
@@ -23,11 +23,11 @@ public class FPageBackground : FPageShell
     {
         base.LayoutPage();
 
-        if (cdm != null)
+        if (mBackgroundSprite != null)
         {
             // Width is the screen height times the widest allowed aspect ratio, so the image
             // covers the screen on any supported shape.
-            cdm.DockInside(mDialog, InnerDock.Center, Futile.Screen.Height * FApp.GetMaxAspectRatio(), Futile.Screen.Height, 0, 0);
+            mBackgroundSprite.DockInside(mDialog, InnerDock.Center, Futile.Screen.Height * FApp.GetMaxAspectRatio(), Futile.Screen.Height, 0, 0);
         }
 
         MarkDirtyRecursive();

@@ -63,7 +63,7 @@ public class FPageBackupInput : FUIPage
         mInputBackground.Color = FColorNames.Get("DarkGray");
         mInputBackground.SetParent(mInputNode);
 
-        mInputTextEntry = new FTextEntry(Name + ".NicknameNode.TextEntry", "FixedWidthStroke", 20, HorizSide.Left, VertSide.CenterY, 5000, cutoffTextAtBoundary:false, isMultiTap:true);
+        mInputTextEntry = new FTextEntry(Name + ".NicknameNode.TextEntry", "FixedWidthStroke", 20, HorizSide.Left, VertSide.CenterY, 5000, allowWrap:false, needsEscaped:true);
         mInputTextEntry.SetKeyboardAutocorrect(false);
         mInputTextEntry.SetParent(mInputNode);
         mInputTextEntry.AddHandleWantFocus(HandleChildWantFocus);

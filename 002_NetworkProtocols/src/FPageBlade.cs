@@ -863,7 +863,7 @@ public partial class FPageBlade : FPageShell
 
         FPlayerMeta playerMeta = FApp.PlayerMeta;
 
-        if (playerMeta != null && playerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.BuiltInStarterPack) && playerMeta.StarterPackExpiration == System.DateTime.MinValue)
+        if (playerMeta != null && playerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.StarterPack) && playerMeta.StarterPackExpiration == System.DateTime.MinValue)
         {
             // Attempt to unlock built-in starter pack (only needed for upgrading from old clients.)
             FApp.MetaManager.CallInitStarterPack(FApp.UtcNow, null);
@@ -1543,7 +1543,7 @@ public partial class FPageBlade : FPageShell
         return page;
     }
     
-    public void SetMode(FPageBlade.Modes newMode, bool force, string subModeString)
+    public void SetMode(FPageBlade.Modes newMode, bool force, string subModeString = "")
     {
         if (newMode == mMode && !force)
         {
@@ -1678,7 +1678,7 @@ public partial class FPageBlade : FPageShell
         FPregameSceneManager.DeactivateAll();
     }
 
-    public void SetNextMode(FPageBlade.Modes mode, string subModeString)
+    public void SetNextMode(FPageBlade.Modes mode, string subModeString = "")
     {
         if (mMode == mode)
         {
@@ -2088,7 +2088,7 @@ public partial class FPageBlade : FPageShell
     {
         base.OnCompleteTransitionIn(tween);
 
-        if (LastEnteredMode != Modes.None && LastEnteredMode != Modes.FirstEnter)
+        if (LastEnteredMode != Modes.None && LastEnteredMode != Modes.Uninitialized)
         {
             if (FApp.PlayerMeta != null && FApp.PlayerMeta.FTUEDone && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DailyQuestAnnounce))
             {
@@ -2205,7 +2205,7 @@ public partial class FPageBlade : FPageShell
         FApp.IsStartingGame = true;
         if (!FApp.MetaConnection.IsEmbedded)
         {
-            FApp.HUD.ShowLoadScreen(string.Empty, string.Empty, null);
+            FApp.HUD.ShowLoadScreen(string.Empty, string.Empty, (System.Action)null);
         }
         FApp.HUD.PageSolo.HackStuffCampaignMode("FTUECampaign", "MapStoryFTUE001", "Normal");
         if (spitfire || FApp.MetaConnection is FMetaConnectionEmbedded)
@@ -2527,7 +2527,7 @@ public partial class FPageBlade : FPageShell
 
         if (mMode == Modes.None)
         {
-            if (mLastEnteredMode == Modes.FirstEnter || mLastEnteredMode == Modes.None)
+            if (mLastEnteredMode == Modes.Uninitialized || mLastEnteredMode == Modes.None)
             {
                 if (specialFTUESeen < lastFTUE)
                 {
@@ -2549,7 +2549,7 @@ public partial class FPageBlade : FPageShell
             return FFlowDesc.FlowFuncReturnValue.FF_Fail;
         }
 
-        AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", "NewAnnounce", eTeachFlowState.TUTORIAL_LANDED, 1, 1);
+        AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", "NewAnnounce", eTeachFlowState.Start, 1, 1);
         FNewsManager.mShowedNews = true;
         FApp.HUD.PushPage(FApp.HUD.PageNews);
         return FFlowDesc.FlowFuncReturnValue.FF_Success;
@@ -2819,7 +2819,7 @@ public partial class FPageBlade : FPageShell
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
 
-            if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.PurchasingQuestsByGems) == false)
+            if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DailyQuests) == false)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -2875,7 +2875,7 @@ public partial class FPageBlade : FPageShell
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
 
-            if ( FVisPlayerFeatureHelper.GetFeatureAvailable( PlayerFeatures.PurchasingQuestsByGems ) == false )
+            if ( FVisPlayerFeatureHelper.GetFeatureAvailable( PlayerFeatures.DailyQuests ) == false )
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -2920,7 +2920,7 @@ public partial class FPageBlade : FPageShell
                 return FFlowDesc.FlowFuncReturnValue.FF_Remove;
             }
 
-            if( FVisPlayerFeatureHelper.GetFeatureAvailable( PlayerFeatures.MultiplayerChallenges ) == false )
+            if( FVisPlayerFeatureHelper.GetFeatureAvailable( PlayerFeatures.DuelChests ) == false )
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -2974,7 +2974,7 @@ public partial class FPageBlade : FPageShell
 
         if (force == false)
         {
-            if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.PurchasingQuestsByGems) == false)
+            if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DailyQuests) == false)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -3111,7 +3111,7 @@ public partial class FPageBlade : FPageShell
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, 
                                                                             "TeachFlowEvent",
                                                                             "ShowSealConversion",
-                                                                            TangoMeta.eTeachFlowState.ShowMessage,
+                                                                            TangoMeta.eTeachFlowState.Step,
                                                                             1, 1);
         }
 
@@ -3132,7 +3132,7 @@ public partial class FPageBlade : FPageShell
         string okButtonText = FLoc.GetString("OkButton");
         // If the only conversion result is entity 10001 granting a positive gem quantity, the
         // button reads Next instead of OK, because another step follows.
-        if (typedResult.ConvertResults != null && typedResult.ConvertResults.Count == 1 && typedResult.ConvertResults[0].Entity == 10001)
+        if (typedResult.ConvertResults != null && typedResult.ConvertResults.Count == 1 && typedResult.ConvertResults[0].Entity == MetaChangeEntity.Resource)
         {
             var metaChange = typedResult.ConvertResults[0] as TangoMeta.FMetaChangeResource;
             if (metaChange.GetResourceType() == ResourceType.Gems && ((FMetaChange)metaChange).Quantity > 0)
@@ -3190,7 +3190,7 @@ public partial class FPageBlade : FPageShell
 				return FFlowDesc.FlowFuncReturnValue.FF_Remove;
 			}
 
-            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.RewardVideoAds) == false)
+            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.IronSource) == false)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -3275,7 +3275,7 @@ public partial class FPageBlade : FPageShell
 				return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 			}
 
-			if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.SteamExclusiveStarterPacks) == false)
+			if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.SteamPack) == false)
 			{
 				return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 			}
@@ -3370,7 +3370,7 @@ public partial class FPageBlade : FPageShell
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
 
-            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Advertising) == false)
+            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.IronSource) == false)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -3397,7 +3397,7 @@ public partial class FPageBlade : FPageShell
             }
 
             // This repeats the Advertising check above and always passes at this point.
-            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Advertising) == false)
+            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.IronSource) == false)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -3488,7 +3488,7 @@ public partial class FPageBlade : FPageShell
                 return FFlowDesc.FlowFuncReturnValue.FF_Remove;
             }
 
-            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Advertising) == false)
+            if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.IronSource) == false)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -3587,7 +3587,7 @@ public partial class FPageBlade : FPageShell
         {
             for(int i = 0; i < result.PlayerDelta.NewPacks.Count; i++)
             {
-                pChanges.Add(new FMetaChangePack(MetaChangeVerb.NewPack, result.PlayerDelta.NewPacks[i].Name, result.PlayerDelta.NewPacks[i].Seed));
+                pChanges.Add(new FMetaChangePack(MetaChangeVerb.Create, result.PlayerDelta.NewPacks[i].Name, result.PlayerDelta.NewPacks[i].Seed));
             }
         }
 
@@ -3630,7 +3630,7 @@ public partial class FPageBlade : FPageShell
 
         // force bypasses the unlock and already-seen checks but not the null player or download
         // checks above.
-        if (force == true || (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.CramForExams) == true && FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CramForExamsAnnounce) == false))
+        if (force == true || (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.CramForExamsCampaign) == true && FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CramForExamsAnnounce) == false))
         {
             FPageFancyMarketingDialog pPageDialog = new FPageFancyMarketingDialog("CramForExamAnnounce");
             pPageDialog.SetupTitleBar(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Title"), "BlackSquare.png", 0.5f, 8f, () => { ResetFlows(); }, true);
@@ -3824,7 +3824,7 @@ public partial class FPageBlade : FPageShell
                         // entry.
                         AddTeachDelay(0.1f);
 
-                        AddTeachClick(lCollectionEntry, lCollectionEntry.Collider, resetHighlight: true, stretchHighlightToFitWidth: true, pRectScale: 1.0f);
+                        AddTeachClick(lCollectionEntry, lCollectionEntry.Collider, highlightScale: 1.0f);
 
                         AddTeachMethodCall
                         (
@@ -4037,7 +4037,7 @@ public partial class FPageBlade : FPageShell
             return FFlowDesc.FlowFuncReturnValue.FF_Fail;
         }
 
-        if (force == true || (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.DarkElves) == true && FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DarkElvesAnnounce) == false))
+        if (force == true || (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.HouseDarkElves) == true && FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DarkElvesAnnounce) == false))
         {
             FSprite pSprite = new FSprite("DarkElfAnnounceDialog.Sprite", "DarkElvesUnlock.png");
 
@@ -4126,7 +4126,7 @@ public partial class FPageBlade : FPageShell
             return FFlowDesc.FlowFuncReturnValue.FF_Fail;
         }
 
-        if (force == true || (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Warden) == true && FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.WardenAnnounce) == false))
+        if (force == true || (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.HouseWardens) == true && FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.WardenAnnounce) == false))
         {
             FSprite pSprite = new FSprite("WardenAnnounceDialog.Sprite", "WardenUnlock.png");
 
@@ -4769,7 +4769,7 @@ public partial class FPageBlade : FPageShell
 			// plus " B".
 			if (!string.IsNullOrEmpty(preDialogMessage)) { preDialogMessage += " "; }
 			if (!String.IsNullOrEmpty(postDialogMessage)) { postDialogMessage = postDialogMessage.Insert(0," "); }
-			FTeachingDialogue dialog = AddTeachDialogueNonModal(cTeachAvatar, FLoc.GetString("FTUE.Headmaster"),
+			FTeachingDialogueNonModal dialog = AddTeachDialogueNonModal(cTeachAvatar, FLoc.GetString("FTUE.Headmaster"),
 				preDialogMessage + FLoc.Format("Generic.SwitchPage", entry.GetFlowName() + postDialogMessage ),
 				null, entry, InnerDock.Left);
 			dialog.OffsetX = 170f;
@@ -5475,7 +5475,7 @@ public partial class FPageBlade : FPageShell
 		FApp.IsStartingGame = true;
 		if( !FApp.MetaConnection.IsEmbedded ) FApp.HUD.ShowLoadScreen( string.Empty, string.Empty );
 		FApp.HUD.PageSolo.HackStuffCampaignMode( "FTUECampaign", "MapStoryFTUE002", "Normal" );
-		FApp.MetaManager.CallNewThingsClear( new TangoMeta.FNewThing( TangoMeta.NewThingCategory.Solo, 1 ) );
+		FApp.MetaManager.CallNewThingsClear( new TangoMeta.FNewThing( TangoMeta.NewThingCategory.Feature, 1 ) );
 		FApp.HUD.PageSolo.PickLatestUnlockCampaignLevel();
 		SetSubMode( FPageBlade.Modes.Solo, "Campaign" );
 
@@ -5859,7 +5859,7 @@ public partial class FPageBlade : FPageShell
 	{
 		// A null PlayerMeta also opens the retcon dialog, unlike the other checks which fail on
 		// null.
-		if( FApp.PlayerMeta == null || FApp.PlayerMeta.IsNewThing( TangoMeta.NewThingCategory.Store, 62 ) )
+		if( FApp.PlayerMeta == null || FApp.PlayerMeta.IsNewThing( TangoMeta.NewThingCategory.Pack, 62 ) )
 		{
 			OpenRetconDialog( PreviousDetentionPurchaseDialogComplete_Yes );
 			return FFlowDesc.FlowFuncReturnValue.FF_Success;
@@ -5911,7 +5911,7 @@ public partial class FPageBlade : FPageShell
 			if( FApp.PlayerMeta.IsFlowProgressComplete( TangoMeta.FlowProgress.ChallengesAnnounce ) ) return FFlowDesc.FlowFuncReturnValue.FF_Remove;
 
 			// Earth challenge: 8th FTUE dbid
-			if( !FVisPlayerFeatureHelper.GetFeatureAvailable( TangoMeta.PlayerFeatures.FTUECouncilCampaign8 ) ) return FFlowDesc.FlowFuncReturnValue.FF_Fail;
+			if( !FVisPlayerFeatureHelper.GetFeatureAvailable( TangoMeta.PlayerFeatures.CouncilRescueCampaign ) ) return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 
 			// Check if player has player challenge once
 			// Note: we need this because of previous version, that didn't have this flag
@@ -6006,7 +6006,7 @@ public partial class FPageBlade : FPageShell
 			// Cards of another non-neutral faction are skipped; a card whose faction lookup fails
 			// is kept.
 			if( cardFaction != null && cardFaction.DBID != curDeck.FactionID && !cardFaction.Neutral ) continue;
-			if( !FApp.PlayerMeta.HasNewInventory( TangoMeta.MetaChangeEntity.Card, card.DBID ) ) continue;
+			if( !FApp.PlayerMeta.HasNewInventory( MetaChangeEntity.Card, card.DBID ) ) continue;
 			if( card.IsTag( "HousePowerCard" ) ) continue;
 			if( curDeck.GetCardCount( kvp.Key ) >= card.DeckLimit ) continue; // full on this card!
 
@@ -6153,7 +6153,7 @@ public partial class FPageBlade : FPageShell
 			if( FApp.PlayerMeta == null ) return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 			if( FApp.PlayerMeta.IsFlowProgressComplete( TangoMeta.FlowProgress.PVPAnnounce ) ) return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 
-			if( !FVisPlayerFeatureHelper.GetFeatureAvailable( TangoMeta.PlayerFeatures.PVPDuel ) ) return FFlowDesc.FlowFuncReturnValue.FF_Fail;
+			if( !FVisPlayerFeatureHelper.GetFeatureAvailable( TangoMeta.PlayerFeatures.PVP ) ) return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 
 			// Check if player has played duel once
 			// Note: we need this because of previous version, that didn't have this flag

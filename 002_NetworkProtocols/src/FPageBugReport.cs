@@ -61,12 +61,12 @@ public class FPageBugReport : FUIPage
 		mTitleBar.SetTitle(FLoc.GetString("PageBugReport.TitleLabel", false));
 		mTitleBar.SetCloseButton(CloseButtonPress, true);
 		mTitleBar.SetParent(mDialog);
-		mContents = new FNodeStack(base.Name + ".Contents", FNodeStack.Modes.StackColumn, cMargin);
+		mContents = new FNodeStack(base.Name + ".Contents", FNodeStack.Modes.Vertical, cMargin);
 		mContents.SetParent(mDialog);
 		mNameNode = new FNode(base.Name + ".NameNode");
 		mNameLabel = new FLabel(base.Name + ".NameNode.NameLabel", "DefaultStyleLight", string.Empty, 36f, true, true, false);
 		mNameLabel.SetParent(mNameNode);
-		mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.Middle);
+		mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mNameLabel.Text = FLoc.GetString("PageBugReport.NameLabel", false);
 		mNameLabel.Color = FUI.Colors.UITitle;
 		mNameTextBackground = new FSlicedSprite(base.Name + ".NameNode.NameTextBackground", "BlackSquare.png", -1f);
@@ -78,7 +78,7 @@ public class FPageBugReport : FUIPage
 		mNameTextEntry.AddHandleWantFocus(HandleChildWantFocus);
 		mDetailsNode = new FNode(base.Name + ".DetailsNode");
 		mDetailsLabel = new FLabel(base.Name + ".DetailsNode.DetailsLabel", "DefaultStyleLight", string.Empty, 36f, true, true, false);
-		mDetailsLabel.Justify(FNode.Sides.Left, FNode.Sides.Middle);
+		mDetailsLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		mDetailsLabel.SetParent(mDetailsNode);
 		mDetailsLabel.Text = FLoc.GetString("PageBugReport.DetailsLabel", false);
 		mDetailsLabel.Color = FUI.Colors.UITitle;
@@ -100,32 +100,32 @@ public class FPageBugReport : FUIPage
 		base.LayoutPage();
 		Vector2 dialogSize = new Vector2(1200f, 800f);
 		Vector2 titleBarSize = new Vector2(dialogSize.x, (float)FUITitleBar.cDefaultHeight);
-		mCollider.DockInside(this, InnerDock.MiddleCenter, Futile.Screen.Size, 0f, 0f);
-		mDialog.DockInside(this, InnerDock.MiddleCenter, dialogSize, 0f, 0f);
-		mBackground.DockInside(mDialog, InnerDock.MiddleCenter, dialogSize, 0f, 0f);
+		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+		mDialog.DockInside(this, InnerDock.Center, dialogSize, 0f, 0f);
+		mBackground.DockInside(mDialog, InnerDock.Center, dialogSize, 0f, 0f);
 		mTitleBar.Layout(titleBarSize);
-		mTitleBar.DockInside(mDialog, InnerDock.UpperCenter, mTitleBar.Size, 0f, 0f - mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Top, mTitleBar.Size, 0f, 0f - mTitleBar.ExteriorMargin);
 		// Example: 1200x800 dialog with a 24 margin gives a contents width of 1200-96=1104, and a
 		// height of 800-24-title-96.
 		Vector2 contentsSize = new Vector2(dialogSize.x - cMargin * 4f, dialogSize.y - cMargin - titleBarSize.y - cMargin * 4f);
-		mContents.DockInside(mDialog, InnerDock.LowerCenter, contentsSize, new Vector2(0f, cMargin));
+		mContents.DockInside(mDialog, InnerDock.Bottom, contentsSize, new Vector2(0f, cMargin));
 		mContents.ClearStack(false);
 		Vector2 nameNodeSize = new Vector2(contentsSize.x, cNameNodeHeight);
 		mContents.StackChild(mNameNode, nameNodeSize, default(Vector2));
 		Vector2 nameLabelSize = new Vector2(nameNodeSize.x * 0.2f, nameNodeSize.y);
-		mNameLabel.DockInside(mNameNode, InnerDock.MiddleLeft, nameLabelSize, Vector2.zero);
+		mNameLabel.DockInside(mNameNode, InnerDock.Left, nameLabelSize, Vector2.zero);
 		Vector2 nameTextSize = new Vector2(nameNodeSize.x - nameLabelSize.x, nameNodeSize.y);
-		mNameTextBackground.DockInside(mNameNode, InnerDock.MiddleRight, nameTextSize, Vector2.zero);
-		mNameTextEntry.DockInside(mNameNode, InnerDock.MiddleRight, nameTextSize, Vector2.zero);
+		mNameTextBackground.DockInside(mNameNode, InnerDock.Right, nameTextSize, Vector2.zero);
+		mNameTextEntry.DockInside(mNameNode, InnerDock.Right, nameTextSize, Vector2.zero);
 		// Details take whatever height remains after the name row, the submit button and two stack
 		// gaps.
 		Vector2 detailsNodeSize = new Vector2(contentsSize.x, contentsSize.y - nameNodeSize.y - cMargin - cSubmitButtonHeight - cMargin);
 		mContents.StackChild(mDetailsNode, detailsNodeSize, default(Vector2));
 		Vector2 detailsLabelSize = new Vector2(detailsNodeSize.x, cNameNodeHeight);
-		mDetailsLabel.DockInside(mDetailsNode, InnerDock.UpperLeft, detailsLabelSize, Vector2.zero);
+		mDetailsLabel.DockInside(mDetailsNode, InnerDock.TopLeft, detailsLabelSize, Vector2.zero);
 		Vector2 detailsTextSize = new Vector2(detailsNodeSize.x, detailsNodeSize.y - detailsLabelSize.y);
-		mDetailsTextBackground.DockInside(mDetailsNode, InnerDock.LowerCenter, detailsTextSize, Vector2.zero);
-		mDetailsTextEntry.DockInside(mDetailsNode, InnerDock.LowerCenter, detailsTextSize, Vector2.zero);
+		mDetailsTextBackground.DockInside(mDetailsNode, InnerDock.Bottom, detailsTextSize, Vector2.zero);
+		mDetailsTextEntry.DockInside(mDetailsNode, InnerDock.Bottom, detailsTextSize, Vector2.zero);
 		Vector2 submitButtonSize = new Vector2(cSubmitButtonHeight * 3f, cSubmitButtonHeight);
 		mContents.StackChild(mSubmitButton, submitButtonSize, default(Vector2));
 		MarkDirtyRecursive();

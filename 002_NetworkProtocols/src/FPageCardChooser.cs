@@ -59,7 +59,7 @@ public class FPageCardChooser : FUIPage
 
 		// Reward stack
 
-		mRewardStack = new FNodeStack(Name + ".RewardStack", FNodeStack.Modes.FanCentered, cDefaultRewardStackMargin);
+		mRewardStack = new FNodeStack(Name + ".RewardStack", FNodeStack.Modes.Fan, cDefaultRewardStackMargin);
 		mRewardStack.FanDimensions = new Vector2(1920.0f, 64.0f);
 		mRewardStack.FanEndRotation = 5.0f;
 		mRewardStack.FanRadius = 1000.0f;
@@ -547,7 +547,7 @@ public class FPageCardChooser : FUIPage
 		// focused and leaves the highlight and the continue button unchanged.
 		mFocusNode = null;
 		MetaChangeEntity entity = loot.Entity;
-		if (entity == MetaChangeEntity.CARD)
+		if (entity == MetaChangeEntity.Card)
 		{
 			mFocusNode = lootNode;
 		}
@@ -598,7 +598,7 @@ public class FPageCardChooser : FUIPage
 				FApp.SoundManager.PlaySoundSet(node.SoundSetName);
 			}, false),
 			new FEntityActionDelay(delay),
-			new FEntityActionTweenPropertyToFloat(0.1f, "Scale", 1.0f, GoEaseType.CubicEaseOut),
+			new FEntityActionTweenPropertyToFloat(0.1f, "Scale", 1.0f, GoEaseType.CubicOut),
 			new FEntityActionCallMethod(()=>
 			{
 				SelectLandFX(node);

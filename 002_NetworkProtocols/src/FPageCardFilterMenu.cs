@@ -210,7 +210,7 @@ public class FPageCardFilterMenu : FUIPage
         mFilterLabel.SetParent( mBackground );
         mFilterLabel.Color = titleColor;
 
-        mFilterStack = new FNodeStack( Name + ".FilterStack", FNodeStack.Modes.FromTop, cMargin.y );
+        mFilterStack = new FNodeStack( Name + ".FilterStack", FNodeStack.Modes.Vertical, cMargin.y );
         mFilterStack.SetParent( mDialog );
 
         mFilterAllNode = new FNode( Name + ".AllNode" );
@@ -268,7 +268,7 @@ public class FPageCardFilterMenu : FUIPage
         mSortLabel.SetParent( mBackground );
         mSortLabel.Color = titleColor;
 
-        mSortStack = new FNodeStack( Name + ".SortStack", FNodeStack.Modes.FromTop, cMargin.y );
+        mSortStack = new FNodeStack( Name + ".SortStack", FNodeStack.Modes.Vertical, cMargin.y );
         mSortStack.SetParent( mDialog );
 
         mSortAlphaNode = new FNode( Name + ".AlphaNode" );
@@ -318,7 +318,7 @@ public class FPageCardFilterMenu : FUIPage
 
         // This name repeats the sort stack's ".SortStack". Names are not unique between these two
         // nodes.
-        mHouseStack = new FNodeStack( Name + ".SortStack", FNodeStack.Modes.FromTop, cMargin.y );
+        mHouseStack = new FNodeStack( Name + ".SortStack", FNodeStack.Modes.Vertical, cMargin.y );
         mHouseStack.SetParent( mDialog );
 
         mHouseHouseAllNode = new FNode( Name + ".AllNode" );

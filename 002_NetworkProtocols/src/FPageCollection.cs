@@ -2,7 +2,6 @@ using System;
 
 using System.Collections.Generic;
 using UnityEngine;
-using FUtilityExtensions;
 using TangoMeta;
 using System.Linq;
 using TangoMetaShared;
@@ -46,7 +45,7 @@ public class FPageCollection : FPageGameMode
 
     mTitleLabel = new FLabel("DefaultStyle", FLoc.GetString("CardCollection.Page.Title.Generic"), 48.0f, false);
     mTitleLabel.SetParent(mCollectionNode);
-    mTitleLabel.JustificationX = FNode.Sides.Low;
+    mTitleLabel.JustificationX = FNode.Sides.Left;
 
     mFilterButton = new FUIButton(this.Name + "FilterButton");
     mFilterButton.SetBackground("SpindleButtonFilter.png");
@@ -1090,16 +1089,16 @@ public class FPageCollection : FPageGameMode
       if (vCard != null && FApp.PlayerMeta != null)
       {
         int goldIndex = -1;
-        foreach (KeyValuePair<int, FProtoVanityCardOption> entry in vCard.VanityOptions)
+        foreach (KeyValuePair<int, FProtoVanityCardOption> option in vCard.VanityOptions)
         {
-          if (entry.Value == null)
+          if (option.Value == null)
           {
             continue;
           }
           // Matched by the option's literal name; only the first option named this way is used.
-          if (entry.Value.Name == "GoldSkin")
+          if (option.Value.Name == "GoldSkin")
           {
-            goldIndex = entry.Key;
+            goldIndex = option.Key;
             break;
           }
         }
@@ -1264,19 +1263,19 @@ public class FPageCollection : FPageGameMode
     if (craftingstate == null || craftingstate.CardDBID != mSelectedCard.DBID)
     {
       mDirectBuyButton.SetText(FLoc.GetString("PageDirectBuy.ButtonBuy"), "DefaultStyleStroke", 36, baseTextSize);
-      mDirectBuyButton.JustifyText(FNode.Sides.High, FNode.Sides.Middle);
+      mDirectBuyButton.JustifyText(FNode.Sides.Right, FNode.Sides.CenterY);
     }
     else
     {
       if (craftingstate.Complete)
       {
         mDirectBuyButton.SetText(FLoc.Format("CraftingStation.CollectButton"), "DefaultStyleStroke", 36, baseTextSize);
-        mDirectBuyButton.JustifyText(FNode.Sides.High, FNode.Sides.Middle);
+        mDirectBuyButton.JustifyText(FNode.Sides.Right, FNode.Sides.CenterY);
       }
       else if (craftingstate.IsCrafting)
       {
         mDirectBuyButton.SetText(FLoc.GetString("PageDirectBuy.ButtonBuy.CraftingInProgress"), "DefaultStyleStroke", 36, baseTextSize);
-        mDirectBuyButton.JustifyText(FNode.Sides.High, FNode.Sides.Middle);
+        mDirectBuyButton.JustifyText(FNode.Sides.Right, FNode.Sides.CenterY);
       }
       else
       {
@@ -1479,14 +1478,14 @@ public class FPageCollection : FPageGameMode
       }
       else
       {
-        FDebug.LogError("FMetaCommandRewardCardCollectResult is NULL");
+        Debug.LogError("FMetaCommandRewardCardCollectResult is NULL");
       }
 
       mCollectionDirty = true;
     }
     else
     {
-      FDebug.LogError("Reward card collect failed with result: " + result.Validity);
+      Debug.LogError("Reward card collect failed with result: " + result.Validity);
     }
   }
 
@@ -1636,7 +1635,7 @@ public class FPageCollection : FPageGameMode
 
     if (mCardSlotStack == null)
     {
-      mCardSlotStack = new FNodeStack(Name + ".CardSlotStack", FNodeStack.Modes.LeftToRight, 4);
+      mCardSlotStack = new FNodeStack(Name + ".CardSlotStack", FNodeStack.Modes.Right, 4);
     }
 
     float outerDockY = -128;
@@ -1932,9 +1931,9 @@ public class FPageCollection : FPageGameMode
       {
         FApp.HUD.PageBlade.ResetFlows();
         FApp.HUD.PageBlade.SkipTeachingInProgressCheck = false;
-        if (FApp.PlayerMeta != null && FApp.MetaManager != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.RewardCardFlow_StartStarterDeckOptions))
+        if (FApp.PlayerMeta != null && FApp.MetaManager != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.RewardCardFlow))
         {
-          FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.RewardCardFlow_StartStarterDeckOptions);
+          FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.RewardCardFlow);
         }
       });
     });

@@ -1269,11 +1269,11 @@ public class FPageCrafting : FPageShell
 		AddTeachDialogue(FPageBlade.cTeachAvatar,
 		                 dialogueTitleString,
 		                 FLoc.GetString("FlowProgress.RandomCrafting.Teach002"),
-		                 anchor: InnerDock.Right, dockOffset: -300, spacing: 0).DimValues = new TeachingDimValues(true);
+		                 placement: InnerDock.Right, offsetX: -300).DimValues = new TeachingDimValues(true);
 		AddTeachDialogue(FPageBlade.cTeachAvatar,
 		                 dialogueTitleString,
 		                 FLoc.GetString("FlowProgress.RandomCrafting.Teach003"),
-		                 anchor: InnerDock.Right, dockOffset: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
+		                 placement: InnerDock.Right, offsetX: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
 		// The teaching ink is granted before the start button is pointed at. The 3.2 s delay below
 		// gives the rewards popup and the cost refresh time to settle.
 		AddTeachMethodCall(() =>
@@ -1293,7 +1293,7 @@ public class FPageCrafting : FPageShell
 				AddTeachDialogueNonModal(FPageBlade.cTeachAvatar,
 				                         dialogueTitleString,
 				                         FLoc.GetString("FlowProgress.RandomCrafting.Teach004"),
-				                         anchor: InnerDock.Right, dockOffset: -300);
+				                         placement: InnerDock.Right, offsetX: -300);
 				AddTeachClick(createButton, createButton.Collider);
 				AddTeachDialogueClose();
 			}
@@ -1306,10 +1306,10 @@ public class FPageCrafting : FPageShell
 			AddTeachDialogue(FPageBlade.cTeachAvatar,
 			                 dialogueTitleString,
 			                 FLoc.GetString("FlowProgress.RandomCrafting.Teach005"),
-			                 anchor: InnerDock.Right, dockOffset: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
+			                 placement: InnerDock.Right, offsetX: -300, buttonText: FLoc.GetString("FlowProgress.RandomCrafting.CollectButton")).DimValues = new TeachingDimValues(true);
 			AddTeachMethodCall(() =>
 			{
-				FApp.MetaManager.CallCollectTeachingResource(ResourceType.Rare, 30, HandleClaimTeachingResourceResult);
+				FApp.MetaManager.CallCollectTeachingResource(ResourceType.Gems, 30, HandleClaimTeachingResourceResult);
 				RefreshCardBusyContainer();
 			});
 			AddTeachDelay(3.2f);
@@ -1326,7 +1326,7 @@ public class FPageCrafting : FPageShell
 				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.CraftingAnnounce, null);
 				AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, dialogueTitleString,
 				                         FLoc.GetString("FlowProgress.RandomCrafting.Teach006"),
-				                         anchor: InnerDock.Right, dockOffset: -300);
+				                         placement: InnerDock.Right, offsetX: -300);
 				AddTeachClick(finishButton, finishButton.Collider);
 				AddTeachDialogueClose();
 				AddTeachDelay(1.5f);
@@ -1352,9 +1352,9 @@ public class FPageCrafting : FPageShell
 		if (lResult != null && lResult.Validity == FMetaCommandValidity.Success)
 		{
 			List<FMetaChange> rewardChanges = new List<FMetaChange>();
-			rewardChanges.Add(new FMetaChangeResource(MetaChangeVerb.NumAdd, lResult.Type, lResult.Quantity));
+			rewardChanges.Add(new FMetaChangeResource(MetaChangeVerb.Earn, lResult.Type, lResult.Quantity));
 			FApp.HUD.PageQuickRewards.AddRewards(rewardChanges);
-			FApp.HUD.PushPage(FApp.HUD.PageQuickRewards, playSound: true);
+			FApp.HUD.PushPage(FApp.HUD.PageQuickRewards, doTransition: true);
 		}
 	}
 

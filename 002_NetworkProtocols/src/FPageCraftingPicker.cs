@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TangoMeta;
 using TangoSim;
 using UnityEngine;
-using EasyAssetStreaming;
 
 public class FPageCraftingPicker : FUIPage {
 	public FPageCraftingPicker(string name, int slot) : base(name) {
@@ -955,7 +954,7 @@ public class FPageCraftingPicker : FUIPage {
 		}
 		// The tutorial flow step is marked complete before the start command is sent and whatever
 		// the command's result.
-		FApp.MetaManager.CallCompleteForcedFlowProgress (FlowProgress.TutorEggCrafted, null);
+		FApp.MetaManager.CallCompleteForcedFlowProgress (FlowProgress.CraftingAnnounce, null);
 		FApp.MetaManager.CallCraftingStart(station.StationGUID, -1, eggDBID, cardDBID, craftingSlot, 
 			(FMetaCommand returnedCommand, FMetaCommandResult result) => {
 				if(result.WasSuccessful()) {
@@ -1025,7 +1024,7 @@ public class FPageCraftingPicker : FUIPage {
 					FApp.HUD.PageRewards.AddRewards (craftingResult.CraftResults);
 					FApp.HUD.PageRewards.ShowStats = false;
 					FApp.HUD.PageRewards.ContinuePressAction += delegate() {
-						if (FApp.PlayerMeta.IsPlayerFeatureUnlocked (PlayerFeatures.RenovationCrafting)) {
+						if (FApp.PlayerMeta.IsPlayerFeatureUnlocked (PlayerFeatures.Notifications)) {
 							FApp.HUD.PageBlade.RequestLocalNotifs = true;
 						}
 					};

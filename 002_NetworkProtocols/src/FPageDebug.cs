@@ -62,7 +62,7 @@ public class FPageDebug : FUIPage
 		
 		mFPSBackground.DockInside( mFPSDisplay, InnerDock.Center, cFpsDisplaySize );
 		
-		mFPSText.Justify(FNode.Sides.Min, FNode.Sides.Top);
+		mFPSText.Justify(FNode.Sides.Left, FNode.Sides.Top);
 		mFPSText.DockInside( mFPSDisplay, InnerDock.Center, cFpsDisplaySize );
 		
 		FFPSGraph.PageDebugInit( this );

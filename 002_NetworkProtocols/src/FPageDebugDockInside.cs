@@ -382,7 +382,7 @@ public class FPageDebugDockInside : FUIPage
     /// checks are skipped for that frame. Returns false when no key here applies, which lets the
     /// input go elsewhere.
     /// </summary>
-    public override bool HandleInput( float deltaTime )
+    public override bool HandleInput()
     {
         if ( Input.GetKeyDown( KeyCode.Escape ) )
         {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GoEase;
-using SimpleJson;
 
 public class FPageDebugDockOutside : FUIPage
 {
@@ -469,7 +467,7 @@ public class FPageDebugDockOutside : FUIPage
 	/// Handles at most one key per frame: every branch that acts returns true right away, and false
 	/// means no key here was used.
 	/// </summary>
-	public override bool HandleInput(float deltaTime)
+	public override bool HandleInput()
 	{
 		// Escape only plays the close sound and reports the key as used. The page is removed only
 		// through the back button handler.

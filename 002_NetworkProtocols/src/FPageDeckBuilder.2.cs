@@ -195,8 +195,8 @@ public class FPageDeckEditorPicker : FPageGameMode
 		// Neither replace flow may be complete, and the current deck must belong to Faction000.
 		if (FApp.PlayerMeta != null
 			&& (FApp.PlayerMeta.GetNumberPackPurchases("Any") > 0 || lastLevelFinish >= 2)
-			&& !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CardReplaceFlow1)
-			&& !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CardReplaceFlow2)
+			&& !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CardReplaceFlow)
+			&& !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CardReplaceFlow)
 			&& FApp.PlayerMeta.SimDecks != null
 			&& FApp.PlayerMeta.SimDecks.GetCurrentDeck() != null
 			&& FApp.PlayerMeta.SimDecks.GetCurrentDeck().FactionID == TangoSim.FSimFactionManager.GetFaction("Faction000").DBID)
@@ -424,11 +424,11 @@ public class FPageDeckEditorPicker : FPageGameMode
 		FApp.SoundManager.PlaySoundSet("UIButton");
 
         // A locked feature shows an explanation dialog instead of opening the create page.
-        if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.CreateCustomDecks))
+        if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DeckEditing))
         {
             FApp.HUD.OpenOkDialog(
-                FVisPlayerFeatureHelper.GetFeatureString(PlayerFeatures.CreateCustomDecks),
-                FVisPlayerFeatureHelper.GetFeatureLockedString(PlayerFeatures.CreateCustomDecks));
+                FVisPlayerFeatureHelper.GetFeatureString(PlayerFeatures.DeckEditing),
+                FVisPlayerFeatureHelper.GetFeatureLockedString(PlayerFeatures.DeckEditing));
 
             return;
         }

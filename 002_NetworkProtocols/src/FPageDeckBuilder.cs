@@ -202,11 +202,11 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         // 1280-wide content area gives an inventory 900 wide.
         mInventorySize = new Vector2(Mathf.Floor(mContentsSize.x - mRightPanelSize.x), mContentsSize.y);
 
-        if (!FVisPlayerFeatureHelper.GetFeatureAvailable(TangoMeta.PlayerFeatures.DeckBuilding))
+        if (!FVisPlayerFeatureHelper.GetFeatureAvailable(TangoMeta.PlayerFeatures.DeckEditing))
         {
             mInventory.Unparent();
 
-            var featureLockedString = FVisPlayerFeatureHelper.GetFeatureLockedString(TangoMeta.PlayerFeatures.DeckBuilding);
+            var featureLockedString = FVisPlayerFeatureHelper.GetFeatureLockedString(TangoMeta.PlayerFeatures.DeckEditing);
             TurnOnFeatureUnavailableLabel(featureLockedString, FColorNames.Get("UIEmphasis"));
         }
         else
@@ -284,10 +284,10 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
 
         if (FApp.MetaManager != null &&
             FApp.PlayerMeta != null &&
-            !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.FLAG_Cup2Started_DeckBuilder_VisitNewCardsLayer) &&
+            !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DeckEditReminder) &&
             FApp.PlayerMeta.NumNewCardsNotViewed > 0)
         {
-            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FLAG_Cup2Started_DeckBuilder_VisitNewCardsLayer, null);
+            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DeckEditReminder, null);
         }
 
         bool loadDeck = true;
@@ -406,7 +406,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         FPublicLogManager.Log(new FPublicLogEntrySetDeck(null));
     }
 
-    public void SetCurrentDeck(FSimDeck deck, bool force, bool animate = true)
+    public void SetCurrentDeck(FSimDeck deck = null, bool force = false, bool animate = true)
     {
         if (deck == null)
         {
@@ -488,6 +488,12 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         }
     }
 
+    // Listeners (the fusion stations) that lay themselves out again when the player fuses.
+    protected event Action mFuseActionEvent;
+
+    public void AddFuseActionEvent(Action a) { mFuseActionEvent -= a; mFuseActionEvent += a; }
+    public void RemoveFuseActionEvent(Action a) { mFuseActionEvent -= a; }
+
     public void NewCardEvent(int dbid, int count)
     {
         HandleNewItems();
@@ -500,11 +506,11 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
 
     public void HandleButtonSelectDeck(FUIButton button, FTouch touch)
     {
-        if (!FVisPlayerFeatureHelper.GetFeatureAvailable(TangoMeta.PlayerFeatures.DeckBuilding))
+        if (!FVisPlayerFeatureHelper.GetFeatureAvailable(TangoMeta.PlayerFeatures.DeckEditing))
         {
             FApp.HUD.OpenOkDialog(
-                FVisPlayerFeatureHelper.GetFeatureString(TangoMeta.PlayerFeatures.DeckBuilding),
-                FVisPlayerFeatureHelper.GetFeatureLockedString(TangoMeta.PlayerFeatures.DeckBuilding),
+                FVisPlayerFeatureHelper.GetFeatureString(TangoMeta.PlayerFeatures.DeckEditing),
+                FVisPlayerFeatureHelper.GetFeatureLockedString(TangoMeta.PlayerFeatures.DeckEditing),
                 null,
                 null,
                 null,
@@ -616,11 +622,11 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         {
             FApp.SoundManager.PlaySoundSet("UIButton");
 
-            if (!FVisPlayerFeatureHelper.GetFeatureAvailable(TangoMeta.PlayerFeatures.DeckBuilding))
+            if (!FVisPlayerFeatureHelper.GetFeatureAvailable(TangoMeta.PlayerFeatures.DeckEditing))
             {
                 FApp.HUD.OpenOkDialog(
-                    FVisPlayerFeatureHelper.GetFeatureString(TangoMeta.PlayerFeatures.DeckBuilding),
-                    FVisPlayerFeatureHelper.GetFeatureLockedString(TangoMeta.PlayerFeatures.DeckBuilding),
+                    FVisPlayerFeatureHelper.GetFeatureString(TangoMeta.PlayerFeatures.DeckEditing),
+                    FVisPlayerFeatureHelper.GetFeatureLockedString(TangoMeta.PlayerFeatures.DeckEditing),
                     null,
                     null,
                     null,
@@ -685,12 +691,12 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         if (powers == null)
             return false;
 
-        if (FApp.MetaManager.GetConcernLevel() >= TangoMeta.ConcernLevel.Warning_Modal)
+        if (FApp.MetaManager.GetConcernLevel() >= MetaConcernLevel.Modal)
             return false;
 
-        if (!FApp.PlayerMeta.IsFlowProgressComplete(TangoMeta.FlowProgress.FLAG_Cup2Started_DeckBuilder_VisitNewCardsLayer))
+        if (!FApp.PlayerMeta.IsFlowProgressComplete(TangoMeta.FlowProgress.DeckEditReminder))
         {
-            FApp.MetaManager.CallCompleteForcedFlowProgress(TangoMeta.FlowProgress.FLAG_Cup2Started_DeckBuilder_VisitNewCardsLayer, null);
+            FApp.MetaManager.CallCompleteForcedFlowProgress(TangoMeta.FlowProgress.DeckEditReminder, null);
         }
 
         foreach (var protoCard in powers)
@@ -737,9 +743,9 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             SetCurrentDeck(FApp.PlayerMeta.GetSimDeck(createDeckCommand.DeckName), false, true);
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "DeckCreationDeckCreated");
             if (FApp.MetaManager != null &&
-                !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.FLAG_Cup2Started_ChooseStartingHouse_CreateDeck))
+                !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DeckEditAnnounce))
             {
-                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FLAG_Cup2Started_ChooseStartingHouse_CreateDeck, null);
+                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DeckEditAnnounce, null);
             }
 
         }
@@ -915,9 +921,9 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             }
 
             if (FApp.MetaManager != null &&
-                !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.FLAG_Cup2Started_ChooseStartingHouse_CreateDeck))
+                !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DeckEditAnnounce))
             {
-                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FLAG_Cup2Started_ChooseStartingHouse_CreateDeck, null);
+                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DeckEditAnnounce, null);
             }
         }
         else
@@ -977,9 +983,9 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             HighlightClickedNode(false);
 
             if (FApp.MetaManager != null &&
-                !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.FLAG_Cup2Started_ChooseStartingHouse_CreateDeck))
+                !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DeckEditAnnounce))
             {
-                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FLAG_Cup2Started_ChooseStartingHouse_CreateDeck, null);
+                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DeckEditAnnounce, null);
             }
         }
         else
@@ -1020,9 +1026,9 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             }
         }
 
-        if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.CardShard, simProtoCard.DBID))
+        if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.Shard, simProtoCard.DBID))
         {
-            clearThings.Add(new FNewThing(MetaChangeEntity.CardShard, simProtoCard.DBID));
+            clearThings.Add(new FNewThing(MetaChangeEntity.Shard, simProtoCard.DBID));
 
             if (mInventory != null)
             {
@@ -1703,7 +1709,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             // deck-entry copy keeps a scale of 1.
             var scale = mInventory.ListEntrySize.x / FVisCard.cSizeFullDetails.x;
 
-            mDragCard = FVisCard.PopupAtPosition(mDialog, simProtoCard, null, screenPosition, 0f, false, scale, showCommandHandle: false);
+            mDragCard = FVisCard.PopupAtPosition(mDialog, simProtoCard, null, screenPosition, 0f, false, scale, addState: false);
             mDragEntry = new FDeckBuilderDeckEntryFake(this, simProtoCard, mCurrentDeck.ListEntrySize);
 
             mNodeScales[mDragCard] = scale;
@@ -1780,7 +1786,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
 
         // The first time, an intro dialog is shown instead of the suggestions. Every way of
         // closing it completes the flag and calls this method again, so the panel opens afterward.
-        if (!FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.FLAG_Cup2Completed_MysteryEvent_DeckRecommendations))
+        if (!FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CardSuggestionAnnounce))
         {
             mShowCardSuggestionFinishPopup = true;
 
@@ -1808,7 +1814,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
 
     protected void CardSuggesterizerIntroShown()
     {
-        FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FLAG_Cup2Completed_MysteryEvent_DeckRecommendations, null);
+        FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.CardSuggestionAnnounce, null);
 
         ShowCardSuggesterizer();
     }
@@ -2418,8 +2424,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             mInventory.List.ListItems[rookIndex],
             mCurrentDeck,
              FLoc.GetString("DeckBuilder.Teach004.Objective"),
-            mCurrentDeck.List.ListItems[mCurrentDeck.List.NumberItems - 1],
-            objectiveLayer: false);
+            mCurrentDeck.List.ListItems[mCurrentDeck.List.NumberItems - 1]);
 
         AddTeachMethodCall(() =>
         {
@@ -2851,7 +2856,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             error = "Crafting Slots was not set up correctly";
             return false;
         }
-        if (slot != FCraftingManager.CraftSlotIdentifier.ONE)
+        if (slot != FCraftingManager.CraftSlotIdentifier.Slot1)
         {
             error = "Only supporting slot 1 for the time being";
             return false;

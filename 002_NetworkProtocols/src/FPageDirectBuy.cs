@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using TangoEnums;
 using TangoMetaShared;
-using TangoMetaShared.Messages;
 using TangoMeta;
 using TangoSim;
 using WebSocketSharp;

@@ -91,7 +91,7 @@ public partial class FPageEmail : FUIPage
         mEmailTextBackground.SetParent(mEmailNode);
 
         mEmailTextEntry = new FTextEntry(Name + ".EmailNode.TextEntry", "DefaultStyleLight",
-            48.0f, HorizSide.Left, VertSide.CenterY, 128, useCache: false, acceptsOnlyPrintableCharacters: true);
+            48.0f, HorizSide.Left, VertSide.CenterY, 128, allowWrap: false, needsEscaped: true);
         mEmailTextEntry.SetParent(mEmailNode);
         mEmailTextEntry.AddHandleWantFocus(HandleChildWantFocus);
         mEmailTextEntry.KeyboardOptions = FKeyboardOptions.DefaultEmail;
@@ -109,7 +109,7 @@ public partial class FPageEmail : FUIPage
         mPasswordTextBackground.SetParent(mPasswordNode);
 
         mPasswordTextEntry = new FTextEntry(Name + ".PasswordNode.TextEntry", "DefaultStyleLight",
-            48.0f, HorizSide.Left, VertSide.CenterY, 512, useCache: false, acceptsOnlyPrintableCharacters: true);
+            48.0f, HorizSide.Left, VertSide.CenterY, 512, allowWrap: false, needsEscaped: true);
         mPasswordTextEntry.SetParent(mPasswordNode);
         mPasswordTextEntry.AddHandleWantFocus(HandleChildWantFocus);
         mPasswordTextEntry.KeyboardOptions = FKeyboardOptions.DefaultPassword;
@@ -925,13 +925,19 @@ public partial class FPageEmail : FUIPage
         }
     }
 
+    // The account is a Serenity (email and password) account when the active auth uses that system.
+    protected bool IsSerenity()
+    {
+        return FApp.AuthManager.ActiveAuth != null && FApp.AuthManager.ActiveAuth.AuthSystemIsAny(TangoMeta.AuthSystem.Serenity);
+    }
+
     protected void HandleNicknameResult(TangoMeta.FNicknameResultData resultData)
     {
         ClearWaitingForAuth();
 
         // A successful link closes the dialog. The success dialog is opened in every case, and
         // each of its buttons runs OnEmailSuccessOK.
-        if (resultData.Status == NicknameResultStatus.SUCCESS_LINK)
+        if (resultData.Status == NicknameResultStatus.Success)
         {
             CloseDialog();
         }
@@ -996,7 +1002,7 @@ public partial class FPageEmail : FUIPage
 
     public void OnCanAuthResult(FTangoSession session)
     {
-        if (session.Status == eTangoAuthStatus.TANGO_AUTH_ALREADY_EXISTS)
+        if (session.Status == eTangoAuthStatus.Failed_AccountAlreadyExists)
         {
             // put it back.
             FApp.AuthManager.RestoreActiveAuthBackup();
@@ -1015,7 +1021,7 @@ public partial class FPageEmail : FUIPage
                                          FLoc.GetString("YesButton"), YesToAlreadyLinked, FLoc.GetString("NoButton"), NoToAlreadyLinked, NoToAlreadyLinked, NoToAlreadyLinked);
             }
         }
-        else if (session.Status == eTangoAuthStatus.TANGO_AUTH_BAD_CREDENTIALS)
+        else if (session.Status == eTangoAuthStatus.Failed_InvalidSerenityAccount)
         {
             // put it back.
             FApp.AuthManager.RestoreActiveAuthBackup();

@@ -52,7 +52,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				// Every text box gets the same dark backing, and alpha sets how much of the art
 				// shows through. The default is 0.5, and the announce screens use 0.75.
 				entry.SetupBackground("BlackSquare.png", alpha); 
-				entry.SetupTextLineStack(FNodeStack.Modes.List, stackMargin, stackItemMargin);
+				entry.SetupTextLineStack(FNodeStack.Modes.Vertical, stackMargin, stackItemMargin);
 				for(int i = 0; i < lines.Count; i++)
 				{
 						entry.AddTextLine(lines[i]);
@@ -112,80 +112,80 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 						// The stack is docked to the east side, inset 24 from the edge, and the
 						// icon sits on the west side, so the two columns do not overlap in the
 						// 1160-wide dialog.
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f); 
 
 						SetupIcon("StarterPackIcon", new FUILayoutData(new Vector2(512f, 512f), InnerDock.Left, new Vector2(-48, 0), 0), "StarterPack001.png"); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title1"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Details1"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title1"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Details1"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX)); 
 						SetupTextBox("Sale", lineLd, true, lines, 16f, 0f, 0.5f); 
 						// The same list is reused for the next box, so it is cleared between
 						// boxes.
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title2"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Details2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title2"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Details2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("PremiumPacks", lineLd, true, lines, 16f, 0f, 0.5f); 
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title3.1"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title3.2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title3.1"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack01.Title3.2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("Loot", lineLd, true, lines, 16f, 0f, 0.5f); 
 				}
 				else if(name == "StarterPack02")
 				{
 						SetupBackground(new Vector2(1160, 880), "GreenFancy.png", "FrameAvatar.png", 12); 
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f); 
 						SetupIcon("CarePackageIcon", new FUILayoutData(new Vector2(768f, 768f), InnerDock.BottomLeft, new Vector2(-96, -16), 0), "CarePackage.png"); 
 						
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title1"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title1"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX)); 
 						SetupTextBox("Sale", lineLd, true, lines, 16f, 0f, 0.5f); 
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title2"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Details2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title2"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Details2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("UltraPacks", lineLd, true, lines, 16f, 0f, 0.5f); 
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title3"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Details3"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title3"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Details3"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("PremiumPacks", lineLd, true, lines, 16f, 0f, 0.5f);
 						lines.Clear(); 
 						
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title4.1"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title4.2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title4.3"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title4.1"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title4.2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPack02.Title4.3"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("Box5", lineLd, true, lines, 16f, 0f, 0.5f);
 				}
 
 				if(name == "SteamPack01")
 				{
 						SetupBackground(new Vector2(1160, 830), "GreenFancy.png", "FrameAvatar.png", 12); 
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f); 
 						SetupIcon("SteamStarterPackIcon", new FUILayoutData(new Vector2(512f, 512f), InnerDock.Left, new Vector2(-48, 0), 0), "StarterPack001.png"); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce01"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce02"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce01"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce02"), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX)); 
 						SetupTextBox("Sale", lineLd, true, lines, 16f, 0f, 0.5f); 
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce03"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce04"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce03"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce04"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("PremiumPacks", lineLd, true, lines, 16f, 0f, 0.5f); 
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce05"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce06"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce07"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce08"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
-						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce09"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce05"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce06"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce07"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce08"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
+						lines.Add(new FUITextLine(FLoc.GetString("SteamStarterPackAnnounce09"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX)); 
 						SetupTextBox("Loot", lineLd, true, lines, 16f, 0f, 0.5f); 
 				}
 
 				else if(name == "StarterPackKetsali01")
 				{
 						SetupBackground(new Vector2(1160, 880), "GreenFancy.png", "FrameAvatar.png", 12); 
-						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f); 
+						SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f); 
 						// The same "CarePackageIcon" entry name is used as in StarterPack02, with
 						// different art.
 						SetupIcon("CarePackageIcon", new FUILayoutData(new Vector2(768f, 768f), InnerDock.BottomLeft, new Vector2(-96, -16), 0), "KetsaliPackage.png"); 
@@ -203,8 +203,8 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 								{
 										if(info.CurrencyType == ResourceType.Gems)
 										{
-												lines.Add(new FUITextLine(FLoc.Format("Store.Details.StarterPackKetsaliSale01", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center, true, true)); 
-												lines.Add(new FUITextLine(FLoc.Format("Store.GemsSale.DiscountOnly", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center, true, true)); 
+												lines.Add(new FUITextLine(FLoc.Format("Store.Details.StarterPackKetsaliSale01", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX, true, true)); 
+												lines.Add(new FUITextLine(FLoc.Format("Store.GemsSale.DiscountOnly", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX, true, true)); 
 												SetupTextBox("Sale", lineLd, true, lines, 16f, 0f, 0.5f); 
 
 												// The button shows the regular price crossed out
@@ -213,8 +213,8 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 										}
 										else if(info.CurrencyType == ResourceType.Gold)
 										{
-												lines.Add(new FUITextLine(FLoc.Format("Store.Details.StarterPackKetsaliSale01", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center, true, true)); 
-												lines.Add(new FUITextLine(FLoc.Format("Store.GoldSale.DiscountOnly", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.Center, true, true)); 
+												lines.Add(new FUITextLine(FLoc.Format("Store.Details.StarterPackKetsaliSale01", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX, true, true)); 
+												lines.Add(new FUITextLine(FLoc.Format("Store.GoldSale.DiscountOnly", info.PercentDiscount), "DefaultStyle", 36f, FColorNames.Get("FancyMarketingDialogSale"), FNode.Sides.CenterX, true, true)); 
 												SetupTextBox("Sale", lineLd, true, lines, 16f, 0f, 0.5f); 
 
 												SetupSaleBuyButton(info.TotalCostMSRP, info.TotalCostFinal, ResourceType.Gold);
@@ -225,12 +225,12 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 						// The list is cleared here as well, in case no sale box was added, so that
 						// the next box starts empty.
 						lines.Clear(); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPackKetsali01.Title2"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center, true, true)); 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPackKetsali01.Details2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPackKetsali01.Title2"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX, true, true)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPackKetsali01.Details2"), "DefaultStyleLight", 36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true)); 
 						SetupTextBox("UltraPacks", lineLd, true, lines, 16f, 0f, 0.5f); 
 						lines.Clear(); 
 
-						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPackKetsali01.Title3"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.Center, true, true)); 
+						lines.Add(new FUITextLine(FLoc.GetString("Store.StarterPackKetsali01.Title3"), "DefaultStyle", 36f, FColorNames.Get("UITitle"), FNode.Sides.CenterX, true, true)); 
 						SetupTextBox("PremiumPacks", lineLd, true, lines, 16f, 0f, 0.5f);
 				}
 		}
@@ -290,7 +290,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				List<FUITextLine> lines = new List<FUITextLine>();
 				FUILayoutData lineLd = new FUILayoutData(new Vector2(600f, 96f), InnerDock.Center, new Vector2(0f, 0f), 0f);
 				SetupBackground(new Vector2(1088f,864f), "GreenFancy.png", "FrameAvatar.png", 12);
-				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-48.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
+				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-48.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f);
 				SetupIcon("CramForExamsPoster", new FUILayoutData(new Vector2(352f, 560f), InnerDock.Left, new Vector2(32, 0), 0), "PosterCramForExamsCampaign.png");
 
 				// The title's parent is the page, but it is docked to the first entry, the poster.
@@ -305,15 +305,15 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				title.MoveToTop(); 
 
 				float alpha = 0.75f;
-				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach001.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach001.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach001", lineLd, true, lines, 16f, 0f, alpha);
 				lines.Clear ();
 
-				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach002.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach002.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach002", lineLd, true, lines, 16f, 0f, alpha);
 				lines.Clear ();
 
-				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach003.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach003.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach003", lineLd, true, lines, 16f, 0f, alpha);
 		}
 
@@ -323,18 +323,18 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				FUILayoutData lineLd = new FUILayoutData(new Vector2(600f, 96f), InnerDock.Center, new Vector2(0f, 0f), 0f);
 				// This screen has no icon entry; the background art fills the left side.
 				SetupBackground(new Vector2(1680f, 850f), "KetsaliAnnounce.png", "FrameAvatar.png", 12);
-				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
+				SetupStack(new FUILayoutData(new Vector2(600.0f, 600.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f);
 
 				float alpha = 0.75f;
-				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach001.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach001.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach001", lineLd, true, lines, 16f, 0f, alpha);
 				lines.Clear ();
 
-				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach002.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach002.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach002", lineLd, true, lines, 16f, 0f, alpha);
 				lines.Clear ();
 
-				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach003.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("FlowProgress.KetsaliAnnounce.Teach003.Details"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach003", lineLd, true, lines, 16f, 0f, alpha);
 		}
 
@@ -346,27 +346,27 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				List<FUITextLine> lines = new List<FUITextLine>(); 
 				FUILayoutData lineLd = new FUILayoutData(new Vector2(boxWidth, 96.0f), InnerDock.Center, new Vector2(0f, 0f), 0.0f); 
 				SetupBackground(new Vector2(1360.0f, 1024f), "GreenFancy.png", "FrameAvatar.png", 12);
-				SetupStack(new FUILayoutData(new Vector2(boxWidth, 900.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.List, 32.0f);
+				SetupStack(new FUILayoutData(new Vector2(boxWidth, 900.0f), InnerDock.Right, new Vector2(-24.0f, 0.0f), 0.0f), FNodeStack.Modes.Vertical, 32.0f);
 				SetupIcon("MetaGame", new FUILayoutData(new Vector2(512.0f, 512f), InnerDock.BottomLeft, new Vector2(-96, -16), 0), "StarterPack001.png"); 
 				
-				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.02"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.02"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach001", lineLd, true, lines, 16f, 0f, 0.5f);
 				lines.Clear();
 
-				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details1.04"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details1.04"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach002", lineLd, true, lines, 16f, 0f, 0.5f);
 				lines.Clear();
 
-				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.04"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.04"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach003", lineLd, true, lines, 16f, 0f, 0.5f);
 				lines.Clear();
 
-				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.05"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.05"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				// The same entry name, "Teach003", is given to two boxes.
 				SetupTextBox("Teach003", lineLd, true, lines, 16f, 0f, 0.5f);
 				lines.Clear();
 
-				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.06"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(FLoc.GetString("NewMetaEconomy.Details2.06"), "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach004", lineLd, true, lines, 16f, 0f, 0.5f);
 				lines.Clear();
 
@@ -375,7 +375,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				// as its second.
 				string body = FLoc.Format("NewMetaEconomy.Details1.08", 3, premiumString);
 
-				lines.Add(new FUITextLine(body, "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.Center, true, true));
+				lines.Add(new FUITextLine(body, "DefaultStyleLight",36f, FColorNames.Get("UIBody"), FNode.Sides.CenterX, true, true));
 				SetupTextBox("Teach005", lineLd, true, lines, 16f, 0f, 0.5f);
 		}
 
@@ -386,7 +386,7 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
 				SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(offsetX, offsetY), buttonAction, buttonAction, closeAction);
 		}
 		
-		internal void Setup2Buttons(string buttonString, Action buttonAction, Action closeAction, string buttonString2, Action buttonAction2, Action closeAction2)
+		internal void Setup2Buttons(string buttonString, Action buttonAction, Action closeAction, string buttonString2, Action buttonAction2, Action closeAction2 = null)
 		{
 				SetupButton(buttonString, FColorNames.Get("UIBody"), "SpindleButtonBlue.png", new Vector2(300f, 96f), InnerDock.BottomRight, new Vector2(-348f, 24f), buttonAction, buttonAction, closeAction);
 				// The second button is placed 24 from the right edge; the first is at -348, so

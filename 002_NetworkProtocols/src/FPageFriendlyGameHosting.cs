@@ -55,7 +55,7 @@ public class FPageFriendlyGameHosting : FUIPage
 						{
 								mPlayerCount.SetText(FLoc.Format("Social.FriendlyGameRequest.HostDirect", mFriendlyGameInfo.GuestSocialName));
 								mCountDownLabel.Text = FApp.SocialManager.GetSecondsLeftForDirectInvite(mFriendlyGameInfo.DocID).ToString();
-								mCountDownLabel.DockOutside(mPlayerCount, OuterDock.South, new Vector2(48.0f, 48.0f), -80.0f);
+								mCountDownLabel.DockOutside(mPlayerCount, OuterDock.Bottom, new Vector2(48.0f, 48.0f), -80.0f);
 								mCountDownLabel.SetParent(mPlayerCount); 
 						}
 						else
@@ -67,13 +67,13 @@ public class FPageFriendlyGameHosting : FUIPage
 				}
 
 				mPlayerCount.ClearPosition();
-				mPlayerCount.DockInside(this, InnerDock.Southwest, FMatchmakingPlayerCount.cDefaultSize, FApp.GetIPhoneXCornerOffset() + 8.0f, 8f);
+				mPlayerCount.DockInside(this, InnerDock.BottomLeft, FMatchmakingPlayerCount.cDefaultSize, FApp.GetIPhoneXCornerOffset() + 8.0f, 8f);
 
 				// The panel slides in from its own width to the left over 0.2 seconds, ending at
 				// the docked x position.
 				mPlayerCount.AddAction(new FEntityActionTweenPropertyToFloat(0.2f, "x", mPlayerCount.x + FMatchmakingPlayerCount.cDefaultSize.x, mPlayerCount.x));
 
-				mCancelButton.DockInside(mPlayerCount, InnerDock.East, new Vector2(72f, 72f), 36f, 0f);
+				mCancelButton.DockInside(mPlayerCount, InnerDock.Right, new Vector2(72f, 72f), 36f, 0f);
 				mGameFound.Unparent();
 		}
 

@@ -115,7 +115,7 @@ public class FPageGameMode : FPageTabbed
         {
             // Only tutorial and practice ask for one player; other modes ask the hosting service
             // for two.
-            bool solo = (mGameMode == GameModes.PlayTutorial || mGameMode == GameModes.PlayPractice);
+            bool solo = (mGameMode == GameModes.SoloSkirmish || mGameMode == GameModes.Practice);
             HandleStartGameButtonConfirm(solo);
         });
     }
@@ -139,7 +139,7 @@ public class FPageGameMode : FPageTabbed
         {
             // While downloading, only campaign levels whose map is already present may start, and
             // that story map also needs the starter deck.
-            if (mGameMode != GameModes.PlayCampaign || !FAssetBundleManager.CanStartMap(mCampaignLevelSetName) || (mCampaignLevelSetName == "MapStoryFTUE003" && !isStarterDeck))
+            if (mGameMode != GameModes.Campaign || !FAssetBundleManager.CanStartMap(mCampaignLevelSetName) || (mCampaignLevelSetName == "MapStoryFTUE003" && !isStarterDeck))
             {
                 if (showDialog)
                 {
@@ -332,10 +332,10 @@ public class FPageGameMode : FPageTabbed
 
                 // Online play may be replaced by a scripted fake-PVP match; when it is, that match
                 // has already been started, so this one stops here.
-                if (mGameMode == GameModes.PlayOnline && CheckForFakePVP())
+                if (mGameMode == GameModes.Multiplayer && CheckForFakePVP())
                     return;
 
-                SetStatsGameType(mGameMode != GameModes.PlayOnline);
+                SetStatsGameType(mGameMode != GameModes.Multiplayer);
 
                 if (mGameType == GameTypes.Campaign)
                 {
@@ -350,7 +350,7 @@ public class FPageGameMode : FPageTabbed
                         mCampaignDifficultyName);
 
 					if (camp != null)
-						FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.CampaignLevel, camp.DBID));
+						FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.Campaign, camp.DBID));
                 }
                 else if (mGameType == GameTypes.Challenge)
                 {
@@ -365,14 +365,14 @@ public class FPageGameMode : FPageTabbed
                         mChallengeDifficultyName);
 
 					if (chal != null)
-						FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.ChallengeLevel, chal.DBID));
+						FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Challenge, chal.DBID));
                 }
 
                 SyncNewFeatureClear();
 
                 // PlayOnline counts as solo here because a local game has no second human client.
-                bool isSolo = mGameMode == GameModes.PlayTutorial || mGameMode == GameModes.PlayPractice || mGameMode == GameModes.PlayOnline;
-                bool showDebug = (mGameMode != GameModes.PlayOnline);
+                bool isSolo = mGameMode == GameModes.SoloSkirmish || mGameMode == GameModes.Practice || mGameMode == GameModes.Multiplayer;
+                bool showDebug = (mGameMode != GameModes.Multiplayer);
                 bool preserveSimWorld = false;
 
 				// Zero is passed when the solo page is not on stage, so only practice started from
@@ -430,19 +430,19 @@ public class FPageGameMode : FPageTabbed
         {
             if (fPageSolo.IsInCampaign)
             {
-                FApp.LastStatsGameType = eStatsGameType.Campaign;
+                FApp.LastStatsGameType = eStatsGameType.cSoloStory;
             }
             else if (fPageSolo.IsInChallenge)
             {
-                FApp.LastStatsGameType = eStatsGameType.Challenge;
+                FApp.LastStatsGameType = eStatsGameType.cSoloChallenge;
             }
             else if (fPageSolo.IsInSkirmish)
             {
-                FApp.LastStatsGameType = eStatsGameType.Skirmish;
+                FApp.LastStatsGameType = eStatsGameType.cSoloBattle;
             }
             else if (fPageSolo.IsInPractice)
             {
-                FApp.LastStatsGameType = eStatsGameType.Skirmish;
+                FApp.LastStatsGameType = eStatsGameType.cSoloBattle;
             }
 
             return;
@@ -455,11 +455,11 @@ public class FPageGameMode : FPageTabbed
             // leaves the previous stats type.
             if (solo)
             {
-                FApp.LastStatsGameType = eStatsGameType.Skirmish;
+                FApp.LastStatsGameType = eStatsGameType.cSoloBattle;
             }
             else if (fPageMultiplayer.IsInPVP)
             {
-                FApp.LastStatsGameType = eStatsGameType.PVP;
+                FApp.LastStatsGameType = eStatsGameType.cMultiDuel;
             }
 
             return;
@@ -469,14 +469,14 @@ public class FPageGameMode : FPageTabbed
     public void HackStuffCampaignMode(string campaignName, string campaignLevelSetName, string campaignDifficulty)
     {
         mGameType = GameTypes.Campaign;
-        mGameMode = GameModes.PlayCampaign;
+        mGameMode = GameModes.Campaign;
         mCampaignGroupName = campaignName;
         mCampaignLevelSetName = campaignLevelSetName;
         mCampaignDifficultyName = campaignDifficulty;
 
 		FMetaProtoLevel campLevel = FMeta.LevelDefManager.GetCampaignLevel(mCampaignGroupName,mCampaignLevelSetName,mCampaignDifficultyName);
 		if (campLevel != null)
-			FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.CampaignLevel, campLevel.DBID));
+			FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.Campaign, campLevel.DBID));
 
 		// Assumes PageSolo exists; unlike other uses here there is no null check.
 		FApp.HUD.PageSolo.SetClearMapItemsFlag(true);
@@ -485,14 +485,14 @@ public class FPageGameMode : FPageTabbed
     public void HackStuffChallengeMode(string challengeName, string challengeLevelSetName, string challengeDifficulty)
     {
         mGameType = GameTypes.Challenge;
-        mGameMode = GameModes.PlayChallenge;
+        mGameMode = GameModes.Challenge;
         mChallengeGroupName = challengeName;
         mChallengeLevelSetName = challengeLevelSetName;
         mChallengeDifficultyName = challengeDifficulty;
 
 		FMetaProtoLevel chalLevel = FMeta.LevelDefManager.GetChallengeLevel(mChallengeGroupName,mChallengeLevelSetName,mChallengeDifficultyName);
 		if (chalLevel != null)
-			FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.ChallengeLevel, chalLevel.DBID));
+			FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.Challenge, chalLevel.DBID));
     }
 
 
@@ -506,29 +506,29 @@ public class FPageGameMode : FPageTabbed
         if (FApp.PlayerMeta == null)
             return;
 
-        if (mGameMode == GameModes.PlayCampaign && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.Campaign))
+        if (mGameMode == GameModes.Campaign && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.Campaign))
         {
 			FApp.MetaManager.CallNewThingsClear( new FNewThing(PlayerFeatures.Campaign));
         }
 
-        if (mGameMode == GameModes.PlayChallenge && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.Challenges))
+        if (mGameMode == GameModes.Challenge && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.Challenges))
         {
 			FApp.MetaManager.CallNewThingsClear( new FNewThing(PlayerFeatures.Challenges));
         }
 
-        if (mGameMode == GameModes.PlayTutorial && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.Tutorial))
+        if (mGameMode == GameModes.SoloSkirmish && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.SoloSkirmish))
         {
-			FApp.MetaManager.CallNewThingsClear( new FNewThing(PlayerFeatures.Tutorial));
+			FApp.MetaManager.CallNewThingsClear( new FNewThing(PlayerFeatures.SoloSkirmish));
         }
 
-        if (mGameMode == GameModes.PlayOnline)
+        if (mGameMode == GameModes.Multiplayer)
         {
-            if (mGameType == GameTypes.TangoVersus && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.PVP))
+            if (mGameType == GameTypes.PVP && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.PVP))
             {
 				FApp.MetaManager.CallNewThingsClear( new FNewThing(PlayerFeatures.PVP));
             }
 
-            if (mGameType == GameTypes.TangoCoOp && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.CoOp))
+            if (mGameType == GameTypes.CoOp && FApp.PlayerMeta.HasNewFeature(PlayerFeatures.CoOp))
             {
 				FApp.MetaManager.CallNewThingsClear( new FNewThing(PlayerFeatures.CoOp));
             }
@@ -536,11 +536,11 @@ public class FPageGameMode : FPageTabbed
 
         // Challenge starts also finish the ChallengeModeVisited flow step, whether or not the
         // badge was still new.
-        if (mGameMode == GameModes.PlayChallenge)
+        if (mGameMode == GameModes.Challenge)
         {
 			//This should probably occur right before Challenge mode has been visited,
 			//but just do it here to get it out there while we have time
-			FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.ChallengeModeVisited);
+			FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.ChallengesAnnounce);
 		}
 
         // Forced flows are turned off for every start, whatever the mode.
@@ -568,7 +568,7 @@ public class FPageGameMode : FPageTabbed
 
         // Server-sim games bypass the hosted list and its bookkeeping, so the last campaign or
         // challenge data is not saved on this path.
-        if (mGameMode == GameModes.PlayServerSim)
+        if (mGameMode == GameModes.ManualServer)
         {
             FApp.StartManualServerSimGame(
                 GetResolvedMapName(),
@@ -577,7 +577,7 @@ public class FPageGameMode : FPageTabbed
             return;
         }
 
-        mMultiplayerMode = MultiplayerMode.HackyMetaServerHost;
+        mMultiplayerMode = MultiplayerMode.Arranged;
 
         // The request is built before level data is saved, but it is only sent after the wait
         // dialog is shown below.
@@ -587,7 +587,7 @@ public class FPageGameMode : FPageTabbed
             "GameName", FApp.PlayerMeta.UserFriendlyName + "'s Game",
             "MapName", GetResolvedMapName(),
             "Difficulty", GetResolvedDifficulty(),
-            "RandomPlayerOrder", (mGameMode == GameModes.PlayPractice || mGameMode == GameModes.PlayTutorial) ? true.ToString() : false.ToString(),
+            "RandomPlayerOrder", (mGameMode == GameModes.Practice || mGameMode == GameModes.SoloSkirmish) ? true.ToString() : false.ToString(),
             "DeckName", deckName,
             "ClientBuildNumber", FVersionInfo.CoreBuildNumber.ToString(),
             "SessionToken", FApp.AuthManager.ActiveAuth.SessionToken.ToString());
@@ -605,7 +605,7 @@ public class FPageGameMode : FPageTabbed
                 mCampaignDifficultyName);
 
 			if (camp != null)
-				FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.CampaignLevel, camp.DBID));
+				FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.Campaign, camp.DBID));
         }
         else if (mGameType == GameTypes.Challenge)
         {
@@ -620,7 +620,7 @@ public class FPageGameMode : FPageTabbed
                 mChallengeDifficultyName);
 
 			if (chal != null)
-				FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.ChallengeLevel, chal.DBID));
+				FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Challenge, chal.DBID));
         }
 
         ShowWaitDialog(FLoc.GetString("GameServer.StartGame", false));
@@ -705,7 +705,7 @@ public class FPageGameMode : FPageTabbed
             return;
         }
 
-        mMultiplayerMode = MultiplayerMode.Spitfire;
+        mMultiplayerMode = MultiplayerMode.MatchMade;
 
         FSimDeck fsimDeck = FApp.PlayerMeta.GetCurrentSimDeck();
 
@@ -729,7 +729,7 @@ public class FPageGameMode : FPageTabbed
 
             switch (mGameMode)
             {
-                case GameModes.PlayCampaign:
+                case GameModes.Campaign:
                     FMetaProtoLevel campLevel = FMeta.LevelDefManager.GetCampaignLevel(
                         mCampaignGroupName,
                         mCampaignLevelSetName,
@@ -755,7 +755,7 @@ public class FPageGameMode : FPageTabbed
                                 mCampaignLevelSetName,
                                 mCampaignDifficultyName);
 
-							FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.CampaignLevel, campLevel.DBID));
+							FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.Campaign, campLevel.DBID));
                         }
                     }
                     else
@@ -767,7 +767,7 @@ public class FPageGameMode : FPageTabbed
 
                     break;
 
-                case GameModes.PlayChallenge:
+                case GameModes.Challenge:
                     FMetaProtoLevel chalLevel = FMeta.LevelDefManager.GetChallengeLevel(
                         mChallengeGroupName,
                         mChallengeLevelSetName,
@@ -791,7 +791,7 @@ public class FPageGameMode : FPageTabbed
                                 mChallengeLevelSetName,
                                 mChallengeDifficultyName);
 
-							FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.ChallengeLevel, chalLevel.DBID));
+							FApp.MetaManager.CallNewThingsClear( new FNewThing(NewThingCategory.Challenge, chalLevel.DBID));
                         }
                     }
                     else
@@ -801,9 +801,9 @@ public class FPageGameMode : FPageTabbed
 
                     break;
 
-                case GameModes.PlayTutorial:
-                case GameModes.PlayPractice:
-                case GameModes.PlayOnline:
+                case GameModes.SoloSkirmish:
+                case GameModes.Practice:
+                case GameModes.Multiplayer:
                     {
                         bool isPracticeMode = false;
 
@@ -957,8 +957,8 @@ public class FPageGameMode : FPageTabbed
         // versus.
         switch (mGameMode)
         {
-            case GameModes.PlayOnline:
-                if (mGameType == GameTypes.TangoCoOp)
+            case GameModes.Multiplayer:
+                if (mGameType == GameTypes.CoOp)
                 {
                     gameType = NetworkProtocols.eGameType.TangoCoOp;
 
@@ -1053,7 +1053,7 @@ public class FPageGameMode : FPageTabbed
         var prevMode = mGameMode;
         // Forced to PlayTutorial before any check; with the fields restored at the end, this only
         // matters during the nested start calls.
-        mGameMode = GameModes.PlayTutorial;
+        mGameMode = GameModes.SoloSkirmish;
         var prevType = mGameType;
 
         var prevMap = mPVPMapName;
@@ -1083,8 +1083,8 @@ public class FPageGameMode : FPageTabbed
             if (!string.IsNullOrEmpty(fakeMap))
             {
                 startFake = true;
-                mGameMode = GameModes.PlayTutorial;
-                mGameType = GameTypes.TangoVersus;
+                mGameMode = GameModes.SoloSkirmish;
+                mGameType = GameTypes.PVP;
                 mPVPMapName = fakeMap;
             }
         }
@@ -1135,11 +1135,11 @@ public class FPageGameMode : FPageTabbed
 
     protected string GetSkirmishMapVisibleName()
     {
-        if (mGameType == GameTypes.TangoVersus || mGameType == GameTypes.TangoCoOp)
+        if (mGameType == GameTypes.PVP || mGameType == GameTypes.CoOp)
         {
             string choice = mPVPMapName;
 
-            if (mGameType == GameTypes.TangoCoOp)
+            if (mGameType == GameTypes.CoOp)
             {
                 choice = mCoOpMapName;
             }
@@ -1196,7 +1196,7 @@ public class FPageGameMode : FPageTabbed
 
                 break;
 
-            case GameTypes.TangoVersus:
+            case GameTypes.PVP:
                 // A random map is chosen on each call, so two calls during one start may give
                 // different maps.
                 if (mPVPMapName == cRandomMap)
@@ -1206,7 +1206,7 @@ public class FPageGameMode : FPageTabbed
 
                 return mPVPMapName;
 
-            case GameTypes.TangoCoOp:
+            case GameTypes.CoOp:
                 if (mCoOpMapName == cRandomMap)
                 {
                     return FMeta.GameVariables.RandomCoOpLevel();
@@ -1229,10 +1229,10 @@ public class FPageGameMode : FPageTabbed
             case GameTypes.Challenge:
                 return mChallengeDifficultyName;
 
-            case GameTypes.TangoVersus:
+            case GameTypes.PVP:
                 // Online versus ignores the chosen difficulty and uses ranked score: below 500 is
                 // Easy, above 1300 Hard, so 500 and 1300 themselves are Normal.
-                if (mGameMode == GameModes.PlayOnline && FApp.PlayerMeta != null)
+                if (mGameMode == GameModes.Multiplayer && FApp.PlayerMeta != null)
                 {
                     if (FApp.PlayerMeta.RankedScore < 500)
                     {
@@ -1244,7 +1244,7 @@ public class FPageGameMode : FPageTabbed
                     }
                     return "Normal";
                 }
-                else if (mGameMode == GameModes.PlayPractice && FApp.HUD.PageSolo.OnStage)
+                else if (mGameMode == GameModes.Practice && FApp.HUD.PageSolo.OnStage)
                 {
                     return FApp.HUD.PageSolo.PracticeDifficulty;
                 }
@@ -1255,7 +1255,7 @@ public class FPageGameMode : FPageTabbed
 
                 return mPVPDifficulty;
 
-            case GameTypes.TangoCoOp:
+            case GameTypes.CoOp:
                 if (mCoOpDifficulty == "Normal" && FApp.PlayerMeta != null && FApp.PlayerMeta.PlayerLevel < 4)
                 {
                     return "Easy";
@@ -1277,7 +1277,7 @@ public class FPageGameMode : FPageTabbed
     protected void OpenMapPicker()
     {
         // The picker is only for versus and co-op; other types ignore the button without a sound.
-        if (mGameType != GameTypes.TangoVersus && mGameType != GameTypes.TangoCoOp)
+        if (mGameType != GameTypes.PVP && mGameType != GameTypes.CoOp)
         {
             return;
         }
@@ -1290,7 +1290,7 @@ public class FPageGameMode : FPageTabbed
         picker.SetTitle(FLoc.GetString("LevelPicker.TitlePregame", true));
 
         // The current choice is set before the list is cleared and refilled.
-        if (mGameType == GameTypes.TangoVersus)
+        if (mGameType == GameTypes.PVP)
         {
             picker.CurrentChoice = mPVPMapName;
         }
@@ -1301,7 +1301,7 @@ public class FPageGameMode : FPageTabbed
 
         picker.ClearChoices();
 
-        if (mGameType == GameTypes.TangoCoOp)
+        if (mGameType == GameTypes.CoOp)
         {
             for (int i = 0; i < FMeta.GameVariables.CoOpLevels.Count; i++)
             {
@@ -1334,11 +1334,11 @@ public class FPageGameMode : FPageTabbed
         // An empty or null choice leaves the map unchanged and skips relayout.
         if (!string.IsNullOrEmpty(name))
         {
-            if (mGameType == GameTypes.TangoVersus)
+            if (mGameType == GameTypes.PVP)
             {
                 mPVPMapName = name;
             }
-            else if (mGameType == GameTypes.TangoCoOp)
+            else if (mGameType == GameTypes.CoOp)
             {
                 mCoOpMapName = name;
             }

@@ -28,7 +28,7 @@ public class FPageGameModePicker : FUIPage
 
         // Posters are stacked with 32 units of spacing; two 500-wide posters plus the gap fit
         // inside the 1100-wide stack.
-        mPosterStack = new FNodeStack(Name + ".PosterStack", FNodeStack.Modes.Expand, 32.0f);
+        mPosterStack = new FNodeStack(Name + ".PosterStack", FNodeStack.Modes.Horizontal, 32.0f);
         mPosterStack.SetParent(mDialog);
 
         mStoryPoster = new FPageGameModePickerPoster(Name + ".Story", FPageBlade.Modes.Solo, HandlePosterRelease);

@@ -51,11 +51,11 @@ public class FPageGameModePickerPoster : FNode
 
         mTitle = new FLabel(Name + ".Title", "DefaultStyle", FLoc.GetString("FlowProgress.GameModePicker." + gameMode), 72.0f);
         mTitle.Color = FColorNames.Get("UITitle");
-        mTitle.Justify(FLabel.RIGHT, FLabel.TOP);
+        mTitle.Justify(FNode.Sides.Right, FNode.Sides.Top);
         mTitle.SetParent(this);
 
         mDesc = new FLabel(Name + ".Desc", "DefaultStyleLight", FLoc.GetString("FlowProgress.GameModePicker." + gameMode + ".Details"), 36.0f);
-        mDesc.Justify(FLabel.RIGHT, FLabel.BOTTOM);
+        mDesc.Justify(FNode.Sides.Right, FNode.Sides.Bottom);
         mDesc.Wrap = true;
         mDesc.SetParent(this);
 

@@ -81,7 +81,7 @@ public class FPageGenericError : FUIPage
         }
     }
 
-    public void TurnOnMessage(string text, bool immediate, float timer = 2.0f)
+    public void TurnOnMessage(string text, bool immediate = false, float timer = 2.0f)
     {
         if (mErrorNode == null || mErrorLabel == null)
             return;
@@ -105,7 +105,7 @@ public class FPageGenericError : FUIPage
         mErrorTimer = timer;
     }
 
-    public void TurnOnError(string text, bool immediate, float timer = 2.0f)
+    public void TurnOnError(string text, bool immediate = false, float timer = 2.0f)
     {
         if (mErrorNode == null || mErrorLabel == null)
             return;

@@ -56,10 +56,10 @@ public class FPageGuildApplicationDetails : FUIPage
         // Title and details are parented to the background sprite, so they move with it rather
         // than with the dialog node directly.
         mGuildTitle.SetParent(mBackground);
-        mGuildTitle.JustificationX = FLabel.LEFT;
+        mGuildTitle.JustificationX = FNode.Sides.Left;
 
         mGuildDetails = new FLabel("DefaultStyleLight", "_details_", 48.0f);
-        mGuildDetails.Justify(FLabel.LEFT, FLabel.TOP);
+        mGuildDetails.Justify(FNode.Sides.Left, FNode.Sides.Top);
         mGuildDetails.SetParent(mBackground);
         mGuildDetails.ClipAndWrap();
 
@@ -107,19 +107,19 @@ public class FPageGuildApplicationDetails : FUIPage
         Vector2 messageSize = new Vector2(titleSize.x - 96.0f, 128.0f);
         float offs = -32.0f;
 
-        mDialog.DockInside(this, InnerDock.Middle, mSize);
+        mDialog.DockInside(this, InnerDock.Center, mSize);
 
-        mBackground.DockInside(mDialog, InnerDock.North, mSize);
+        mBackground.DockInside(mDialog, InnerDock.Top, mSize);
         // The screen-sized collider behind the dialog closes it on any press outside.
-        mBackgroundCollider.DockInside(mDialog, InnerDock.Middle, Futile.Screen.Size);
+        mBackgroundCollider.DockInside(mDialog, InnerDock.Center, Futile.Screen.Size);
         // The dialog-sized collider sits above the background collider and catches touches on the
         // dialog so they do not close it.
-        mCollider.DockInside(mDialog, InnerDock.North, mSize);
+        mCollider.DockInside(mDialog, InnerDock.Top, mSize);
 
         mTitleBar.Layout(titleSize);
-        mTitleBar.DockInside(mDialog, InnerDock.North, titleSize, 0.0f, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleSize, 0.0f, -mTitleBar.ExteriorMargin);
 
-        mGuildEmblem.DockOutside(mTitleBar, OuterDock.SouthWest, emblemSize, emblemOffsetHint);
+        mGuildEmblem.DockOutside(mTitleBar, OuterDock.BottomLeft, emblemSize, emblemOffsetHint);
 
         mGuildTitle.DockCustom(mGuildEmblem, HorizSide.Right, 16.0f, mBackground, HorizSide.Right, -cMargin.x, mTitleBar, VertSide.Bottom, -8.0f, mGuildEmblem, VertSide.Bottom);
         // Details span from the emblem's left edge to the title's right edge, starting 32 below
@@ -128,10 +128,10 @@ public class FPageGuildApplicationDetails : FUIPage
 
         // Cancel and Accept share one position under the details; UpdateButtons parents at most
         // one of them.
-        mButtonCancel.DockOutside(mGuildDetails, OuterDock.South, buttonSize, 0, offs);
-        mButtonAccept.DockOutside(mGuildDetails, OuterDock.South, buttonSize, 0, offs);
+        mButtonCancel.DockOutside(mGuildDetails, OuterDock.Bottom, buttonSize, 0, offs);
+        mButtonAccept.DockOutside(mGuildDetails, OuterDock.Bottom, buttonSize, 0, offs);
         // Reject sits 8 units to the left of Accept.
-        mButtonReject.DockOutside(mButtonAccept, OuterDock.West, buttonSize, -8.0f, 0.0f);
+        mButtonReject.DockOutside(mButtonAccept, OuterDock.Left, buttonSize, -8.0f, 0.0f);
 
         UpdateButtons();
     }

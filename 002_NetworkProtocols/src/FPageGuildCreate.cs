@@ -87,11 +87,11 @@ public class FPageGuildCreate : FUIPage
         mNameLabelString = FLoc.GetString("GuildCreate.GuildName");
         mGuildNameLabel = new FLabel("DefaultStyleLightStroke", mNameLabelString, 48, true, true);
         mGuildNameLabel.SetParent(mDialog);
-        mGuildNameLabel.JustificationX = FNode.Sides.Center;
+        mGuildNameLabel.JustificationX = FNode.Sides.CenterX;
         mGuildNameTextBackground = new FSlicedSprite("GuildNameTextBackground", "BlackSquare.png", -1f);
         mGuildNameTextBackground.Color = FColorNames.Get("DarkGray");
         mGuildNameTextBackground.SetParent(mDialog);
-        mGuildNameEntry = new FGuildTextEntry("GuildNameEntry", "DefaultStyleLight", 48, HorizSide.Left, VertSide.Middle, cMaxNameLength);
+        mGuildNameEntry = new FGuildTextEntry("GuildNameEntry", "DefaultStyleLight", 48, HorizSide.Left, VertSide.CenterY, cMaxNameLength);
         mGuildNameEntry.SetParent(mDialog);
         mGuildNameEntry.AddHandleWantFocus(HandleChildWantFocus);
         mGuildNameEntry.AddInputChangedEvent(NameChangedEvent);
@@ -102,11 +102,11 @@ public class FPageGuildCreate : FUIPage
         mTagLabelString = FLoc.GetString("GuildCreate.GuildTag");
         mGuildTagLabel = new FLabel("DefaultStyleLightStroke", mTagLabelString, 48, true, true);
         mGuildTagLabel.SetParent(mDialog);
-        mGuildTagLabel.JustificationX = FNode.Sides.Center;
+        mGuildTagLabel.JustificationX = FNode.Sides.CenterX;
         mGuildTagTextBackground = new FSlicedSprite("GuildTagTextBackground", "BlackSquare.png", -1f);
         mGuildTagTextBackground.Color = FColorNames.Get("DarkGray");
         mGuildTagTextBackground.SetParent(mDialog);
-        mGuildTagEntry = new FGuildTextEntry("GuildTagEntry", "DefaultStyleLight", 48, HorizSide.Left, VertSide.Middle, cMaxTagLength);
+        mGuildTagEntry = new FGuildTextEntry("GuildTagEntry", "DefaultStyleLight", 48, HorizSide.Left, VertSide.CenterY, cMaxTagLength);
         mGuildTagEntry.SetParent(mDialog);
         mGuildTagEntry.AddHandleWantFocus(HandleChildWantFocus);
         mGuildTagEntry.AddInputChangedEvent(TagChangedEvent);
@@ -121,7 +121,7 @@ public class FPageGuildCreate : FUIPage
         // Open status check buttons.
         float statusSideOffset = -20f;
         float statusHeight = 48f;
-        mOpenStatusStack = new FNodeStack("OpenStatusStack", FNodeStack.Modes.GrowDown, 8f);
+        mOpenStatusStack = new FNodeStack("OpenStatusStack", FNodeStack.Modes.Vertical, 8f);
         mOpenStatusStack.SetParent(mDialog);
 
         mOpenStatusOpen = new FUIToggleButton("OpenStatusOpen");
@@ -165,26 +165,26 @@ public class FPageGuildCreate : FUIPage
         Vector2 labelSize = new Vector2(124f, 84f);
 
         mDialog.DockInside(this, InnerDock.Center, mSize);
-        mBackground.DockInside(mDialog, InnerDock.NorthWest, mSize);
+        mBackground.DockInside(mDialog, InnerDock.TopLeft, mSize);
         // Sized to the whole screen behind the dialog, so a touch anywhere outside it closes the
         // page. mCollider covers the dialog area and catches touches inside it, so they do not
         // close the page.
         mBackgroundCollider.DockInside(mDialog, InnerDock.Center, Futile.Screen.Size);
-        mCollider.DockInside(mDialog, InnerDock.NorthWest, mSize);
+        mCollider.DockInside(mDialog, InnerDock.TopLeft, mSize);
         mTitleBar.Layout(titleSize);
-        mTitleBar.DockInside(mDialog, InnerDock.NorthWest, titleSize, 0f, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.TopLeft, titleSize, 0f, -mTitleBar.ExteriorMargin);
 
         // Apply button.
-        mCreateButton.DockInside(mBackground, InnerDock.South, buttonSize, 0f, 32f);
+        mCreateButton.DockInside(mBackground, InnerDock.Bottom, buttonSize, 0f, 32f);
 
         // Name text entry.
-        mGuildNameLabel.DockOutside(mTitleBar, OuterDock.South, labelSize, 190f, -48f);
-        mGuildNameTextBackground.DockOutside(mGuildNameLabel, OuterDock.East, new Vector2(500f, 96f), 24f, 0f);
+        mGuildNameLabel.DockOutside(mTitleBar, OuterDock.Bottom, labelSize, 190f, -48f);
+        mGuildNameTextBackground.DockOutside(mGuildNameLabel, OuterDock.Right, new Vector2(500f, 96f), 24f, 0f);
         mGuildNameEntry.DockInside(mGuildNameTextBackground, InnerDock.Center, new Vector2(480f, 96f), 0f, 0f);
 
         // Tag text entry.
-        mGuildTagLabel.DockOutside(mGuildNameLabel, OuterDock.SouthWest, labelSize, 0f, -32f);
-        mGuildTagTextBackground.DockOutside(mGuildTagLabel, OuterDock.East, new Vector2(500f, 96f), 24f, 0f);
+        mGuildTagLabel.DockOutside(mGuildNameLabel, OuterDock.BottomLeft, labelSize, 0f, -32f);
+        mGuildTagTextBackground.DockOutside(mGuildTagLabel, OuterDock.Right, new Vector2(500f, 96f), 24f, 0f);
         mGuildTagEntry.DockInside(mGuildTagTextBackground, InnerDock.Center, new Vector2(480f, 96f), 0f, 0f);
 
         // Open Status setting.

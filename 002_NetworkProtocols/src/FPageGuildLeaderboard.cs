@@ -146,19 +146,19 @@ public class FPageGuildLeaderboard : FUIPage
         if (FApp.GuildManager.CurrentState == GuildManagerState.HasGuild)
         {
             mNodeMyGuild.SetParent(mDialog);
-            mNodeMyGuild.DockInside(mDialog, FNode.InnerDock.Bottom, mNodeMyGuildSize, new Vector2(0, 24f));
+            mNodeMyGuild.DockInside(mDialog, InnerDock.Bottom, mNodeMyGuildSize, new Vector2(0, 24f));
 
             mMyGuildBackground.ExpandToFill(mNodeMyGuild);
 
-            mMyGuildNodeLabel.DockInside(mNodeMyGuild, FNode.InnerDock.Top, new Vector2(200, 80f), new Vector2(0, -8f));
-            mMyGuildRankLabel.DockInside(mNodeMyGuild, FNode.InnerDock.BottomLeft, new Vector2(50f, 60f), new Vector2(30f, 12f));
+            mMyGuildNodeLabel.DockInside(mNodeMyGuild, InnerDock.Top, new Vector2(200, 80f), new Vector2(0, -8f));
+            mMyGuildRankLabel.DockInside(mNodeMyGuild, InnerDock.BottomLeft, new Vector2(50f, 60f), new Vector2(30f, 12f));
 
-            mMyGuildNameLabel.DockOutside(mMyGuildRankLabel, FNode.OuterDock.Right, new Vector2(300f, 80f), new Vector2(6f, 0));
+            mMyGuildNameLabel.DockOutside(mMyGuildRankLabel, OuterDock.Right, new Vector2(300f, 80f), new Vector2(6f, 0));
 
-            mMyGuildRankedScoreLabel.DockInside(mNodeMyGuild, FNode.InnerDock.BottomRight, new Vector2(200f, 60f), new Vector2(-10, 12f));
+            mMyGuildRankedScoreLabel.DockInside(mNodeMyGuild, InnerDock.BottomRight, new Vector2(200f, 60f), new Vector2(-10, 12f));
 
-            mMyGuildMemberCountLabel.DockOutside(mMyGuildRankedScoreLabel, FNode.OuterDock.Left, new Vector2(100f, 60f), new Vector2(0, 0));
-            mMyGuildMemberCountSprite.DockOutside(mMyGuildMemberCountLabel, FNode.OuterDock.Left, new Vector2(48f, 48f), new Vector2(0, 0));
+            mMyGuildMemberCountLabel.DockOutside(mMyGuildRankedScoreLabel, OuterDock.Left, new Vector2(100f, 60f), new Vector2(0, 0));
+            mMyGuildMemberCountSprite.DockOutside(mMyGuildMemberCountLabel, OuterDock.Left, new Vector2(48f, 48f), new Vector2(0, 0));
 
             mBackgroundSize = mDialogSize;
         }
@@ -172,12 +172,12 @@ public class FPageGuildLeaderboard : FUIPage
         }
 
         // Layout the dialog and its background.
-        mDialog.DockInside(this, FNode.InnerDock.Center, mDialogSize);
+        mDialog.DockInside(this, InnerDock.Center, mDialogSize);
         // The click-to-close collider gets the same size as the visible background, so a tap on
         // the freed space below it does not count as inside the dialog.
         mBackground.SetSize(mBackgroundSize);
-        mBackground.DockInside(mDialog, FNode.InnerDock.Top, mBackgroundSize);
-        mDialogBackground.DockInside(mDialog, FNode.InnerDock.Top, mBackgroundSize);
+        mBackground.DockInside(mDialog, InnerDock.Top, mBackgroundSize);
+        mDialogBackground.DockInside(mDialog, InnerDock.Top, mBackgroundSize);
         mDialogBackground.SetParent(mDialog);
         // The background is reparented every layout, so it is moved to the bottom each time to
         // stay behind the title bar and lists.
@@ -185,17 +185,17 @@ public class FPageGuildLeaderboard : FUIPage
 
         Vector2 titleBarSize = new Vector2(mDialogSize.x, FUITitleBar.cDefaultHeight);
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(mDialog, FNode.InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 
-        mSeasonEndLabel.DockOutside(mTitleBar, FNode.OuterDock.Bottom, 750, 100, center: 0, middle: 40);
+        mSeasonEndLabel.DockOutside(mTitleBar, OuterDock.Bottom, 750, 100, 0, 40);
 
         Vector2 guildsListSize = new Vector2(mDialogSize.x * 0.55f, mDialogSize.y * 0.65f);
-        mGuildListNode.DockInside(mDialog, FNode.InnerDock.Right, guildsListSize, new Vector2(-24, 0f));
-        mGuildListBackground.DockInside(mGuildListNode, FNode.InnerDock.Center, guildsListSize);
-        mGuildListNodeLabel.DockInside(mGuildListNode, FNode.InnerDock.Top, new Vector2(200f, 100), new Vector2(0f, 0));
+        mGuildListNode.DockInside(mDialog, InnerDock.Right, guildsListSize, new Vector2(-24, 0f));
+        mGuildListBackground.DockInside(mGuildListNode, InnerDock.Center, guildsListSize);
+        mGuildListNodeLabel.DockInside(mGuildListNode, InnerDock.Top, new Vector2(200f, 100), new Vector2(0f, 0));
 
         Vector2 guildsListAreaSize = new Vector2(mDialogSize.x * 0.52f, mDialogSize.y * 0.53f);
-        mGuildsListGrid.DockInside(mGuildListNode, FNode.InnerDock.Center, guildsListAreaSize, new Vector2(0f, -20f));
+        mGuildsListGrid.DockInside(mGuildListNode, InnerDock.Center, guildsListAreaSize, new Vector2(0f, -20f));
 
         // The vertical margin equals the whole list-area height, and the item width leaves 32 + 8
         // for the scrollbar. Example: 1600 * 0.52 = 832 wide gives items 792 by 60.
@@ -210,9 +210,9 @@ public class FPageGuildLeaderboard : FUIPage
 
         // The callouts sit 225 apart vertically, each 200 high, which leaves a 25-unit gap between
         // them.
-        mFirstPlaceGuildCallout.DockInside(mDialog, FNode.InnerDock.Left, new Vector2(650, 200), new Vector2(32, 225));
-        mSecondPlaceGuildCallout.DockInside(mDialog, FNode.InnerDock.Left, new Vector2(650, 200), new Vector2(32, 0));
-        mThirdPlaceGuildCallout.DockInside(mDialog, FNode.InnerDock.Left, new Vector2(650, 200), new Vector2(32, -225));
+        mFirstPlaceGuildCallout.DockInside(mDialog, InnerDock.Left, new Vector2(650, 200), new Vector2(32, 225));
+        mSecondPlaceGuildCallout.DockInside(mDialog, InnerDock.Left, new Vector2(650, 200), new Vector2(32, 0));
+        mThirdPlaceGuildCallout.DockInside(mDialog, InnerDock.Left, new Vector2(650, 200), new Vector2(32, -225));
     }
 
     public override void HandleAddedToStage()
@@ -272,8 +272,8 @@ public class FPageGuildLeaderboard : FUIPage
                 FGuildLeaderboardCalloutItem matchingCallout = normalEntries.FirstOrDefault();
                 if (matchingCallout != null)
                 {
-                    matchingCallout.SetData(entry);
-                    matchingCallout.Layout();
+                    matchingCallout.SetData(entry, i + 1);
+                    matchingCallout.Layout(new Vector2(650, 200));
                     normalEntries.Remove(matchingCallout);
                 }
                 else

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Assets.Scripts.Social.ServerMessages.GuildMessages;
 using Assets.Scripts.Social;
 
 /// <summary>
@@ -31,12 +30,12 @@ public class FPageGuildMemberDetails : FPageSocialPlayerDetails
 		mButtonKick.SetBackground("SpindleButtonRed.png");
 	}
 
-	public override void SetData (SocialPlayerData entry)
+	public override void SetData (Assets.Scripts.Social.SocialPlayerData entry)
 	{
 		base.SetData (entry);
 		// Rank compares as ordered values; only ranks above NotAMember get a localized label,
 		// built as "Guild.Member.Rank." plus the enum name.
-		if (entry.MemberRank > NetworkProtocols.eGuildMemberRank.NotAMember)
+		if (entry.MemberRank > NetworkProtocols.eGuildMemberRank.None)
 		{
 			mPanelPlayerInfo.SetGuildMemberRank(FLoc.GetString("Guild.Member.Rank."+entry.MemberRank));
 		}

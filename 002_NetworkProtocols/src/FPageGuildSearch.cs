@@ -105,11 +105,11 @@ public class FPageGuildSearch : FUIPage
 		
 		Vector2 titleSize = new Vector2(mSize.x, FUITitleBar.cDefaultHeight);
 		
-		mDialog.DockInside(this, InnerDock.Middle, mSize);
+		mDialog.DockInside(this, InnerDock.Center, mSize);
 		
 		mBackground.DockInside(mDialog, InnerDock.Bottom, mSize);
 		// Screen-sized so that presses anywhere around the dialog reach the close handler.
-		mBackgroundCollider.DockInside(mDialog, InnerDock.Middle, Futile.Screen.Size);
+		mBackgroundCollider.DockInside(mDialog, InnerDock.Center, Futile.Screen.Size);
 		mCollider.DockInside(mDialog, InnerDock.Bottom, mSize);
 		
 		mTitleBar.Layout(titleSize);
@@ -180,7 +180,7 @@ public class FPageGuildSearch : FUIPage
 		mGuildsList.UpdateSizes(contentSize, elementSize, scrollBarSize);
 		mGuildsList.ItemMargin = new Vector2(0f, 8f);
 		mGuildsList.SetParent(mDialog);
-		mGuildsList.DockOutside(mSearchEntry, OuterDock.LeftBottom, contentSize, 0, -100);
+		mGuildsList.DockOutside(mSearchEntry, OuterDock.LeftAlignBottom, contentSize, 0, -100);
 		
 		// Create Guild List
 		for (int i = 0; i < 15; ++i)

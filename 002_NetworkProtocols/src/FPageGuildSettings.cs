@@ -77,7 +77,7 @@ public class FPageGuildSettings : FUIPage
 		float signalCaptionOffset = -20f;
 		float buttonTextHeight = 48f;
 
-		mOpenStatusStack = new FNodeStack("OpenStatusStack", FNodeStack.Modes.GridRow, 8f);
+		mOpenStatusStack = new FNodeStack("OpenStatusStack", FNodeStack.Modes.Horizontal, 8f);
 		mOpenStatusStack.SetParent(mDialog);
 
 		mOpenStatusOpen = new FUIToggleButton("OpenStatusOpen");
@@ -119,12 +119,12 @@ public class FPageGuildSettings : FUIPage
 		Vector2 textEntrySize = new Vector2(mSize.x - (cMargin.x*2), 200f);
 		Vector2 labelSize = new Vector2(196, 84);
 
-		mDialog.DockInside(this, InnerDock.Middle, mSize);
-		mBackground.DockInside(mDialog, InnerDock.Grow, mSize);
+		mDialog.DockInside(this, InnerDock.Center, mSize);
+		mBackground.DockInside(mDialog, InnerDock.Center, mSize);
 		
 		// The background collider covers the whole screen behind the dialog, so a press outside
 		// the dialog closes it.
-		mBackgroundCollider.DockInside(mDialog, InnerDock.Middle, Futile.Screen.Size);
+		mBackgroundCollider.DockInside(mDialog, InnerDock.Center, Futile.Screen.Size);
 
 		mDisbandButton.DockInside(mDialog, InnerDock.Bottom, buttonSize, -buttonSize.x * 0.75f, 32);
 		mDisbandButton.SetParent(mDialog);
@@ -134,15 +134,15 @@ public class FPageGuildSettings : FUIPage
 
 		// The dialog collider is docked after the background collider and over the same area as
 		// the dialog, so presses inside the dialog do not count as background presses.
-		mCollider.DockInside(mDialog, InnerDock.Grow, mSize);
+		mCollider.DockInside(mDialog, InnerDock.Center, mSize);
 
 		mTitleBar.Layout(titleBarSize);
-		mTitleBar.DockInside(mDialog, InnerDock.Grow, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+		mTitleBar.DockInside(mDialog, InnerDock.Center, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 
 		// The text box sits below the title bar and below room for the label plus a 36-unit gap;
 		// the label is then docked just above it.
-		mGuildMOTDTextBackground.DockInside(mDialog, InnerDock.Grow, textEntrySize, 0, -titleBarSize.y - labelSize.y - 36f);
-		mGuildMOTDEntry.DockInside(mGuildMOTDTextBackground, InnerDock.Grow, textEntrySize, 0, 0);
+		mGuildMOTDTextBackground.DockInside(mDialog, InnerDock.Center, textEntrySize, 0, -titleBarSize.y - labelSize.y - 36f);
+		mGuildMOTDEntry.DockInside(mGuildMOTDTextBackground, InnerDock.Center, textEntrySize, 0, 0);
 		mGuildMOTDLabel.DockOutside(mGuildMOTDTextBackground, OuterDock.Top, labelSize, 0, 4);
 
 		// The toggle row fills the space between the text entry and the accept button, inset 32

@@ -45,11 +45,11 @@ public class FPageHostingFriendlyGame : FUIPage
         mPlayerCount.SetText(FLoc.GetString("Social.Guild.LookingForFriendlyGame"));
 
         mPlayerCount.ClearPosition();
-        mPlayerCount.DockInside(this, FNode.InnerDock.BottomLeft, FMatchmakingPlayerCount.cDefaultSize, 8.0f + FApp.GetIPhoneXCornerOffset(), 8.0f);
+        mPlayerCount.DockInside(this, InnerDock.BottomLeft, FMatchmakingPlayerCount.cDefaultSize, 8.0f + FApp.GetIPhoneXCornerOffset(), 8.0f);
         // Slides the banner in from the left over 0.2 seconds, ending at its docked x.
         mPlayerCount.AddAction(new FEntityActionTweenPropertyToFloat(0.2f, "x", mPlayerCount.x + FMatchmakingPlayerCount.cDefaultSize.x, mPlayerCount.x));
 
-        mCancelButton.DockInside(mPlayerCount, FNode.InnerDock.Right, 72.0f, 72.0f, center: 36.0f);
+        mCancelButton.DockInside(mPlayerCount, InnerDock.Right, 72.0f, 72.0f, 36.0f);
 
         // The "game found" label is only shown once a state change brings it back.
         mGameFound.Unparent();
@@ -98,7 +98,7 @@ public class FPageHostingFriendlyGame : FUIPage
             FApp.SoundManager.PlaySoundSet("UISuccess");
 
             mGameFound.SetParent(this);
-            mGameFound.DockInside(this, FNode.InnerDock.Center, 512f, 96f);
+            mGameFound.DockInside(this, InnerDock.Center, 512f, 96f);
 
             // Over 4 seconds the label drifts up 100 units while it fades out in the first 0.5
             // seconds.

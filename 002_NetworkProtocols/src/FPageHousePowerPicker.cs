@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TangoSim;
+using TangoMeta;
 using UnityEngine;
 
 /// <summary>

@@ -56,7 +56,7 @@ public class FPageInventoryFilterMenu : FUIPage {
 		this.mTitleBar.SetParent(this.mDialog);
 
 		// stack
-		this.mButtonStack = new FNodeStack(this.Name + ".ButtonStack", FNodeStack.Modes.Size, cMargin.y);
+		this.mButtonStack = new FNodeStack(this.Name + ".ButtonStack", FNodeStack.Modes.Vertical, cMargin.y);
 		this.mButtonStack.SetParent(this.mDialog);
 
 		Color tcolor = FColorNames.Get ("UIBody");

@@ -1,3 +1,4 @@
+using TangoMeta;
 using UnityEngine;
 
 public class FPageIronSourceVideoBackground : FUIPage
@@ -81,7 +82,7 @@ public class FPageIronSourceVideoBackground : FUIPage
 		FRewardVideoVariables rewardVars = TangoMeta.FMeta.GameVariables.GetRewardVideoVariablesForPlacement(placementName);
 		if (rewardVars == null) return IronSourceVideoStatus.NotAvailable_Error;
 
-		if (!pdm.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.RewardVideo))
+		if (!pdm.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.IronSource))
 		{
 			return IronSourceVideoStatus.NotAvailable_FeatureLocked;
 		}

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TangoSim;
 using TangoMeta;
-using BxPCoreUtil;
+using BXPCoreUtil;
 
 public class FPageMultiplayer : FPageGameMode 
 {
@@ -160,7 +160,7 @@ public class FPageMultiplayer : FPageGameMode
         mNodeDebugBackground.ExpandToFill(mNodeDebug);
         mNodeDebugBackground.SetParent(mNodeDebug);
 
-        mDebugButtonList = new FUIScrollListGrid(Name + ".DebugButtons", FUIScrollListGrid.Orientations.Vertical);
+        mDebugButtonList = new FUIScrollListGrid(Name + ".DebugButtons", FUIScrollListGrid.Orientations.Vertical, true);
         mDebugButtonList.ExpandToFill(mNodeDebug);
         mDebugButtonList.SetParent(mNodeDebug);
 
@@ -185,7 +185,7 @@ public class FPageMultiplayer : FPageGameMode
         mOfferButton.ClearTooltip();
         mOfferButton.AddSmartTooltipLine("OfferButton.Rollover.Title");
         mOfferButton.AddSmartTooltipLine("OfferButton.Rollover.Details");
-        mOfferButton.TooltipDock = OuterDock.Below;
+        mOfferButton.TooltipDock = OuterDock.Bottom;
 
         mOfferButtonHighlight = new FGameObjectNode(cHomePageChestHighlightFX);
         mOfferButtonHighlight.SetParent(mOfferButton);
@@ -223,7 +223,7 @@ public class FPageMultiplayer : FPageGameMode
 
         FApp.HUD.AllocateNewCount(Name + ".WatchVideoButtonCount", out mWatchVideoCountText, out mWatchVideoCountBackground);
         mWatchVideoCountBackground.SetParent(mWatchVideoButton);
-        mWatchVideoCountBackground.DockInside(mWatchVideoButton, InnerDock.Northeast, 48, 48);
+        mWatchVideoCountBackground.DockInside(mWatchVideoButton, InnerDock.TopRight, 48, 48);
 
         mOpenPackButton = new FUIButton(name + ".OpenPackButton");
         mOpenPackButton.SetBackground("InkCrateBG.png");
@@ -255,7 +255,7 @@ public class FPageMultiplayer : FPageGameMode
         mWelcomeWeekButton.ClearTooltip();
         mWelcomeWeekButton.AddTooltipTextLine("WelcomeWeekButton.Rollover.Title", true, FUI.Colors.UITitle);
         mWelcomeWeekButton.AddTooltipTextLine("WelcomeWeekButton.Rollover.Details", true, FUI.Colors.UIBody);
-        mWelcomeWeekButton.TooltipDock = OuterDock.Below;
+        mWelcomeWeekButton.TooltipDock = OuterDock.Bottom;
 
         mWelcomeWeekHighlight = new FGameObjectNode(cHomePageChestHighlightFX);
 
@@ -290,7 +290,7 @@ public class FPageMultiplayer : FPageGameMode
         mGemPassButton.ClearTooltip();
         mGemPassButton.AddTooltipTextLine("ClaimGemPassButton.Rollover.Title", true, FUI.Colors.UITitle);
         mGemPassButton.AddTooltipTextLine("ClaimGemPassButton.Rollover.Details", true, FUI.Colors.UIBody);
-        mGemPassButton.TooltipDock = OuterDock.Below;
+        mGemPassButton.TooltipDock = OuterDock.Bottom;
 
         mGemPassClaimHighlight = new FGameObjectNode(cHomePageChestHighlightFX);
 
@@ -322,7 +322,7 @@ public class FPageMultiplayer : FPageGameMode
         mSnackBoxButton.ClearTooltip();
         mSnackBoxButton.AddTooltipTextLine("FreeChestButton.Rollover.Title", true, FUI.Colors.UITitle);
         mSnackBoxButton.AddTooltipTextLine("FreeChestButton.Rollover.Details", true, FUI.Colors.UIBody);
-        mSnackBoxButton.TooltipDock = OuterDock.Below;
+        mSnackBoxButton.TooltipDock = OuterDock.Bottom;
 
         mSnackBoxHighlight = new FGameObjectNode(cHomePageChestHighlightFX);
 
@@ -340,10 +340,10 @@ public class FPageMultiplayer : FPageGameMode
         FApp.HUD.AllocateNewCount(Name + ".SnackBoxNotif", out mSnackBoxCountText, out mSnackBoxCountBackground);
         mSnackBoxCountBackground.SetParent(mSnackBoxButton);
 
-        mBottomButtons = new FNodeStack(name + ".BottomButtons", FNodeStack.Modes.ItemCount, 16f);
+        mBottomButtons = new FNodeStack(name + ".BottomButtons", FNodeStack.Modes.Horizontal, 16f);
         mBottomButtons.SetParent(this.mWholeNode);
 
-        mCraftingSimple = new FPanelCraftingSimple(this.mWholeNode, Name + ".CraftingSimple", FPanelCraftingSimpleItem.Style.Stacked);
+        mCraftingSimple = new FPanelCraftingSimple(this.mWholeNode, Name + ".CraftingSimple", 3);
         mCraftingCollectHighlight = new FGameObjectNode(cHomePageChestHighlightFX);
 
         mAvatarEventRandom = FRandom.Generic;
@@ -423,7 +423,7 @@ public class FPageMultiplayer : FPageGameMode
 
         if (modeID == mModePVP)
         {
-            return FApp.PlayerMeta.HasNewFeature(PlayerFeatures.BasicOversight);
+            return FApp.PlayerMeta.HasNewFeature(PlayerFeatures.PVP);
         }
 
         return false;
@@ -445,7 +445,7 @@ public class FPageMultiplayer : FPageGameMode
             retVal += playerMeta.Packs.Count;
         }
 
-        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.RewardChest))
+        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.MealtimeChests))
         {
             // Reward Chests
             for (int i = 0; i < FMeta.RewardChestManager.RewardChests.Count; i++)
@@ -459,11 +459,11 @@ public class FPageMultiplayer : FPageGameMode
             }
         }
 
-        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DuelChest))
+        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DuelChests))
         {
             FDuelChest duelChestProto = null;
             FPlayerMeta.DuelChestState state = playerMeta.GetDuelChestState(out duelChestProto);
-            if (state == FPlayerMeta.DuelChestState.Ready)
+            if (state == FPlayerMeta.DuelChestState.Complete)
                 retVal++;
         }
 
@@ -497,9 +497,9 @@ public class FPageMultiplayer : FPageGameMode
         mDebugButtonList.UpdateSizes(new Vector2(200, 500), new Vector2(200f, 96f), Vector2.zero);
         mDebugButtonList.ItemMargin = new Vector2(0f, 0f);
 
-        mNodeDebug.DockInside(parentNode, InnerDock.Southwest, new Vector2(200, 500), 0f, 16f);
+        mNodeDebug.DockInside(parentNode, InnerDock.BottomLeft, new Vector2(200, 500), 0f, 16f);
 
-        mSlideButton.DockOutside(mNodeDebug, OuterDock.North, 64f, 64f);
+        mSlideButton.DockOutside(mNodeDebug, OuterDock.Top, 64f, 64f);
 
         // Map
         mSkirmishMapButton.SetText(FLoc.Format("Solo.ButtonMap", GetSkirmishMapVisibleName()));
@@ -561,7 +561,7 @@ public class FPageMultiplayer : FPageGameMode
         }
 
         mPlayDeckLocal = false;
-        if (mGameMode == GameModes.PVPLocal)
+        if (mGameMode == GameModes.Practice)
         {
             mPlayDeckLocal = CalculatePlayDeckLocal();
         }
@@ -837,7 +837,7 @@ public class FPageMultiplayer : FPageGameMode
 
         if (this.mSnackBoxButton != null)
         {
-            if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.RewardChest))
+            if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.MealtimeChests))
             {
                 FRewardChest rewardChest = FMeta.RewardChestManager.GetRewardChest(this.mSnackBoxID);
                 if (rewardChest != null)
@@ -1069,7 +1069,7 @@ public class FPageMultiplayer : FPageGameMode
             return false;
         }
 
-        if (!playerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.SoftCurrencyPurchase))
+        if (!playerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Store))
         {
             return false;
         }
@@ -1128,7 +1128,7 @@ public class FPageMultiplayer : FPageGameMode
 
         switch (mGameMode)
         {
-            case GameModes.Demo:
+            case GameModes.ManualServer:
                 {
                     this.mFeatureLockedBackground.Unparent();
                     this.mFeatureLockedLabel.Unparent();
@@ -1173,10 +1173,10 @@ public class FPageMultiplayer : FPageGameMode
                         this.LayoutDebugPregameButtons(this.mWholeNode);
 
                         Vector2 craftingSimpleSize = new Vector2(FApp.HUD.PageBlade.SpindleSize.x + 112, mPlayDeck.Size.y - 200);
-                        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.GenericCrafting))
+                        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Crafting))
                         {
                             this.mCraftingSimple.SetParent(mWholeNode);
-                            this.mCraftingSimple.DockInside(mWholeNode, InnerDock.East, craftingSimpleSize, 16f, 0f);
+                            this.mCraftingSimple.DockInside(mWholeNode, InnerDock.Right, craftingSimpleSize, 16f, 0f);
                             // The highlight size is passed as a scale ratio relative to the 276 by
                             // 200 button, not in pixels.
                             this.mCraftingCollectHighlight.DockInside(mCraftingSimple, InnerDock.Center, new Vector2(craftingSimpleSize.x / highlightButtonSize.x, craftingSimpleSize.y / highlightButtonSize.y), 0f, 0f);
@@ -1192,11 +1192,11 @@ public class FPageMultiplayer : FPageGameMode
 
                         if (FApp.OnIPhoneX())
                         {
-                            this.mBottomButtons.DockInside(mWholeNode, InnerDock.South, new Vector2(mWholeNodeSize.x - craftingSimpleSize.x, highlightButtonSize.y), -FApp.HUD.PageBlade.SpindleSize.x / 2f, 16f);
+                            this.mBottomButtons.DockInside(mWholeNode, InnerDock.Bottom, new Vector2(mWholeNodeSize.x - craftingSimpleSize.x, highlightButtonSize.y), -FApp.HUD.PageBlade.SpindleSize.x / 2f, 16f);
                         }
                         else
                         {
-                            this.mBottomButtons.DockInside(mWholeNode, InnerDock.South, new Vector2(mWholeNodeSize.x - craftingSimpleSize.x, highlightButtonSize.y), -FApp.HUD.PageBlade.SpindleSize.x / 2f, 4f);
+                            this.mBottomButtons.DockInside(mWholeNode, InnerDock.Bottom, new Vector2(mWholeNodeSize.x - craftingSimpleSize.x, highlightButtonSize.y), -FApp.HUD.PageBlade.SpindleSize.x / 2f, 4f);
                         }
                         
                         // The stack is rebuilt from scratch on each layout; buttons are re-added
@@ -1205,11 +1205,11 @@ public class FPageMultiplayer : FPageGameMode
 
                         // OpenPack
                         this.mOpenPackHighlight.DockInside(mOpenPackButton, InnerDock.Center, new Vector2(1f, 1f), 0f, 0f);
-                        this.mOpenPackIcon.DockInside(mOpenPackButton, InnerDock.Northwest, highlightIconSize, -32f, 12f);
+                        this.mOpenPackIcon.DockInside(mOpenPackButton, InnerDock.TopLeft, highlightIconSize, -32f, 12f);
                         this.mOpenPackIcon.Rotation = -10f;
-                        this.mOpenPackText.DockInside(mOpenPackButton, InnerDock.East, new Vector2(highlightButtonSize.x - 64f, 96f), 0f, 0f);
-                        this.mOpenPackCountBackground.DockInside(mOpenPackButton, InnerDock.Northeast, new Vector2(48, 48), 0f, 0f);
-                        this.mOpenPackNoPacksText.DockInside(mOpenPackButton, InnerDock.East, new Vector2(highlightButtonSize.x - 128f, highlightButtonSize.y - 32f), -16f, 0f);
+                        this.mOpenPackText.DockInside(mOpenPackButton, InnerDock.Right, new Vector2(highlightButtonSize.x - 64f, 96f), 0f, 0f);
+                        this.mOpenPackCountBackground.DockInside(mOpenPackButton, InnerDock.TopRight, new Vector2(48, 48), 0f, 0f);
+                        this.mOpenPackNoPacksText.DockInside(mOpenPackButton, InnerDock.Right, new Vector2(highlightButtonSize.x - 128f, highlightButtonSize.y - 32f), -16f, 0f);
                         this.RefreshOpenPackButton();
                         this.mBottomButtons.StackChild(this.mOpenPackButton, highlightButtonSize);
                         
@@ -1217,9 +1217,9 @@ public class FPageMultiplayer : FPageGameMode
                         if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasGemPass())
                         {
                             this.mGemPassClaimHighlight.DockInside(mGemPassButton, InnerDock.Center, new Vector2(1f, 1f), 0f, 0f);
-                            this.mGemPassButtonTitle.DockInside(mGemPassButton, InnerDock.North, highlightButtonSize.x - 128f, 96f, 24f, -24f);
-                            this.mGemPassIcon.DockInside(mGemPassButton, InnerDock.East, 136, 114, 16f, 12f);
-                            this.mGemPassText.DockInside(mGemPassButton, InnerDock.South, highlightButtonSize.x - 32f, 36, 0f, 15f);
+                            this.mGemPassButtonTitle.DockInside(mGemPassButton, InnerDock.Top, highlightButtonSize.x - 128f, 96f, 24f, -24f);
+                            this.mGemPassIcon.DockInside(mGemPassButton, InnerDock.Right, 136, 114, 16f, 12f);
+                            this.mGemPassText.DockInside(mGemPassButton, InnerDock.Bottom, highlightButtonSize.x - 32f, 36, 0f, 15f);
 
                             this.mBottomButtons.StackChild(this.mGemPassButton, highlightButtonSize);
                         }
@@ -1231,12 +1231,12 @@ public class FPageMultiplayer : FPageGameMode
                         if (quest != null)
                         {
                             this.mWelcomeWeekHighlight.DockInside(mWelcomeWeekButton, InnerDock.Center, new Vector2(1f, 1f), 0f, 0f);
-                            this.mWelcomeWeekButtonTitle.DockInside(mWelcomeWeekButton, InnerDock.North, highlightButtonSize.x - 128f, 96f, 24f, -24f);
-                            this.mWelcomeWeekIcon1.DockInside(mWelcomeWeekButton, InnerDock.East, 160f, 160f, 20f, 0f);
-                            this.mWelcomeWeekIcon2.DockInside(mWelcomeWeekButton, InnerDock.East, 160f, 160f, 16f, 22f);
-                            this.mWelcomeWeekIcon3.DockInside(mWelcomeWeekButton, InnerDock.East, 160f, 160f, 24f, 12f);
-                            this.mWelcomeWeekText.DockInside(mWelcomeWeekButton, InnerDock.South, highlightButtonSize.x - 32f, 36, 0f, 15f);
-                            this.mWelcomeWeekCountBackground.DockInside(mWelcomeWeekButton, InnerDock.Northeast, new Vector2(48, 48), 0f, 0f);
+                            this.mWelcomeWeekButtonTitle.DockInside(mWelcomeWeekButton, InnerDock.Top, highlightButtonSize.x - 128f, 96f, 24f, -24f);
+                            this.mWelcomeWeekIcon1.DockInside(mWelcomeWeekButton, InnerDock.Right, 160f, 160f, 20f, 0f);
+                            this.mWelcomeWeekIcon2.DockInside(mWelcomeWeekButton, InnerDock.Right, 160f, 160f, 16f, 22f);
+                            this.mWelcomeWeekIcon3.DockInside(mWelcomeWeekButton, InnerDock.Right, 160f, 160f, 24f, 12f);
+                            this.mWelcomeWeekText.DockInside(mWelcomeWeekButton, InnerDock.Bottom, highlightButtonSize.x - 32f, 36, 0f, 15f);
+                            this.mWelcomeWeekCountBackground.DockInside(mWelcomeWeekButton, InnerDock.TopRight, new Vector2(48, 48), 0f, 0f);
 
                             this.mBottomButtons.StackChild(this.mWelcomeWeekButton, highlightButtonSize);
                         }
@@ -1246,13 +1246,13 @@ public class FPageMultiplayer : FPageGameMode
                         }
 
                         // Snack box
-                        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.RewardChest))
+                        if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.MealtimeChests))
                         {
                             this.mSnackBoxHighlight.DockInside(mSnackBoxButton, InnerDock.Center, new Vector2(1f, 1f), 0f, 0f);
-                            this.mSnackBoxTitle.DockInside(mSnackBoxButton, InnerDock.North, highlightButtonSize.x - 128f, 96f, 24f, -24f);
-                            this.mSnackBoxIcon.DockInside(mSnackBoxButton, InnerDock.East, 136f, 148f, 16f, 24f);
-                            this.mSnackBoxText.DockInside(mSnackBoxButton, InnerDock.South, highlightButtonSize.x - 32f, 36f, 0f, 15f);
-                            this.mSnackBoxCountBackground.DockInside(mSnackBoxButton, InnerDock.Northeast, new Vector2(48, 48), 0f, 0f);
+                            this.mSnackBoxTitle.DockInside(mSnackBoxButton, InnerDock.Top, highlightButtonSize.x - 128f, 96f, 24f, -24f);
+                            this.mSnackBoxIcon.DockInside(mSnackBoxButton, InnerDock.Right, 136f, 148f, 16f, 24f);
+                            this.mSnackBoxText.DockInside(mSnackBoxButton, InnerDock.Bottom, highlightButtonSize.x - 32f, 36f, 0f, 15f);
+                            this.mSnackBoxCountBackground.DockInside(mSnackBoxButton, InnerDock.TopRight, new Vector2(48, 48), 0f, 0f);
 
                             this.mBottomButtons.StackChild(this.mSnackBoxButton, highlightButtonSize);
                         }
@@ -1266,13 +1266,13 @@ public class FPageMultiplayer : FPageGameMode
                         {
                             this.mOfferButtonHighlight.DockInside(mOfferButton, InnerDock.Center, new Vector2(1.4f, 1f));
                             this.mOfferButtonHighlight.MoveToBottom();
-                            this.mOfferButtonText.DockInside(mOfferButton, InnerDock.Northwest, new Vector2(offerButtonSize.x - 200f, 140f), 24f, 0f);
+                            this.mOfferButtonText.DockInside(mOfferButton, InnerDock.TopLeft, new Vector2(offerButtonSize.x - 200f, 140f), 24f, 0f);
                             if (FConfig.UseSteam)
                             {
-                                this.mOfferIcon1.DockInside(mOfferButton, InnerDock.East, 128f, 128f, -65f, 48f);
-                                this.mOfferIcon2.DockInside(mOfferButton, InnerDock.East, 128f, 128f, -22f, 66f);
-                                this.mOfferIcon3.DockInside(mOfferButton, InnerDock.East, 128f, 128f, 24f, 59f);
-                                this.mOfferButtonForeground.DockInside(mOfferButton, InnerDock.Southeast, 172f, 172f);
+                                this.mOfferIcon1.DockInside(mOfferButton, InnerDock.Right, 128f, 128f, -65f, 48f);
+                                this.mOfferIcon2.DockInside(mOfferButton, InnerDock.Right, 128f, 128f, -22f, 66f);
+                                this.mOfferIcon3.DockInside(mOfferButton, InnerDock.Right, 128f, 128f, 24f, 59f);
+                                this.mOfferButtonForeground.DockInside(mOfferButton, InnerDock.BottomRight, 172f, 172f);
                                 this.mOfferSpinner.DockInside(mOfferButton, InnerDock.Center, new Vector2(110f, 110f));
 
                                 // The spinner stays visible across relayouts while a Steam pack
@@ -1287,7 +1287,7 @@ public class FPageMultiplayer : FPageGameMode
                                 this.mOfferIcon1.Unparent();
                                 this.mOfferIcon2.Unparent();
                                 this.mOfferIcon3.Unparent();
-                                this.mOfferButtonForeground.DockInside(mOfferButton, InnerDock.Southeast, 200f, 200f);
+                                this.mOfferButtonForeground.DockInside(mOfferButton, InnerDock.BottomRight, 200f, 200f);
                                 this.mOfferSpinner.Unparent();
                             }
 
@@ -1316,7 +1316,7 @@ public class FPageMultiplayer : FPageGameMode
                 mPlayDeck.SwitchToPlayButton();
             }
 
-            bool showButtonPVP = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.BasicOversight);
+            bool showButtonPVP = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.PVP);
             if (!showButtonPVP)
             {
                 mPlayDeck.SetPlayButtonState(true, false, false, true);
@@ -1381,10 +1381,10 @@ public class FPageMultiplayer : FPageGameMode
             if(mCraftingSimple.OnStage)
                 this.mWatchVideoButton.DockOutside(mCraftingSimple, OuterDock.Right, buttonSize, 0f, 0f);
             else
-                this.mWatchVideoButton.DockInside(mWholeNode, InnerDock.East, buttonSize, -8f, 0f);
-            this.mWatchVideoIcon.DockInside(mWatchVideoButton, InnerDock.West, 150f, 150f, 0f, -8f);
+                this.mWatchVideoButton.DockInside(mWholeNode, InnerDock.Right, buttonSize, -8f, 0f);
+            this.mWatchVideoIcon.DockInside(mWatchVideoButton, InnerDock.Left, 150f, 150f, 0f, -8f);
 
-            this.mWatchVideoText.DockInside(mWatchVideoButton, InnerDock.South, buttonSize.x - 32f, 36, 0f, 15f);
+            this.mWatchVideoText.DockInside(mWatchVideoButton, InnerDock.Bottom, buttonSize.x - 32f, 36, 0f, 15f);
         }
         
         if(status == IronSourceVideoStatus.NotAvailable_InPreGame ||
@@ -1447,7 +1447,7 @@ public class FPageMultiplayer : FPageGameMode
             mOpenPackButton.ClearTooltip();
             this.mOpenPackButton.AddTooltipTextLine("Multiplayer.OpenPackButton.NoPacks.Rollover.Title", true, FUI.Colors.UITitle);
             this.mOpenPackButton.AddTooltipTextLine("Multiplayer.OpenPackButton.NoPacks.Rollover.Details", true, FUI.Colors.UIBody);
-            this.mOpenPackButton.TooltipDock = OuterDock.Below;
+            this.mOpenPackButton.TooltipDock = OuterDock.Bottom;
         }
         else
         {
@@ -1471,7 +1471,7 @@ public class FPageMultiplayer : FPageGameMode
             mOpenPackButton.ClearTooltip();
             this.mOpenPackButton.AddTooltipTextLine("Multiplayer.OpenPackButton.OpenPack.Rollover.Title", true, FUI.Colors.UITitle);
             this.mOpenPackButton.AddTooltipTextLine("Multiplayer.OpenPackButton.OpenPack.Rollover.Details", true, FUI.Colors.UIBody);
-            this.mOpenPackButton.TooltipDock = OuterDock.Below;
+            this.mOpenPackButton.TooltipDock = OuterDock.Bottom;
 
             // The newest pack is scanned first, so the icon shows the last pack with an open image
             // and falls back to the default when none has one.
@@ -1701,14 +1701,14 @@ public class FPageMultiplayer : FPageGameMode
 
         // Opening a pack during the first-pack flow completes that forced flow before the server
         // call.
-        if(FApp.HUD.PageBlade.CurrentFlow == FlowProgress.OpenFirstPack && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.OpenFirstPack))
+        if(FApp.HUD.PageBlade.CurrentFlow == FlowProgress.PackOpenAnnounce && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.PackOpenAnnounce))
         {
             if(!string.IsNullOrEmpty(FApp.HUD.PageStore.FocusItem))
             {
                 FApp.HUD.PageStore.SetFocusItem(string.Empty);
             }
             
-            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.OpenFirstPack, null);
+            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.PackOpenAnnounce, null);
             FApp.HUD.PageBlade.FinishFlow();
         }
         
@@ -1827,7 +1827,7 @@ public class FPageMultiplayer : FPageGameMode
                         FApp.HUD.PageStore.ItemInUse = false;
 
                         // local notif signalling
-                        if(FApp.PlayerMeta != null && FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.LocalNotifs))
+                        if(FApp.PlayerMeta != null && FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Notifications))
                             FApp.HUD.PageBlade.RequestLocalNotifs = true;
                     };
                 }
@@ -1980,7 +1980,7 @@ public class FPageMultiplayer : FPageGameMode
             }
         }
         
-        if(FApp.HUD.PageBlade.CurrentFlow == FlowProgress.DailyChestAnnounce)
+        if(FApp.HUD.PageBlade.CurrentFlow == FlowProgress.PunchCardAnnounce)
         {
             FApp.HUD.PageRewards.ContinuePressAction += FApp.HUD.PageBlade.DailyChestAnnounceFlowComplete;
         }
@@ -2003,8 +2003,8 @@ public class FPageMultiplayer : FPageGameMode
     {
         if (mMode == mModePVP)
         {
-            mGameMode = GameModes.PVPServer;
-            mGameType = GameTypes.Matchmaking;
+            mGameMode = GameModes.Multiplayer;
+            mGameType = GameTypes.PVP;
         }
 
         LayoutContent();
@@ -2013,7 +2013,7 @@ public class FPageMultiplayer : FPageGameMode
     protected void HandleButtonPVP(FUIButton button, FTouch touch)
     {
         FApp.SoundManager.PlaySoundSet("UIButtonSpindleTab");
-        SetMode(mModePVP);
+        SetMode(mModePVP, false);
     }
 
     protected void HandleButtonSkirmishDifficulty(FUIButton button, FTouch touch)
@@ -2027,8 +2027,8 @@ public class FPageMultiplayer : FPageGameMode
 
         pagePicker.ClearChoices();
 
-        pagePicker.AddChoice("Normal", FLoc.GetString("Solo.SkirmishDifficulty.Normal"), FLoc.GetString("Solo.SkirmishDifficulty.Normal.Details"));
-        pagePicker.AddChoice("Hard", FLoc.GetString("Solo.SkirmishDifficulty.Hard"), FLoc.GetString("Solo.SkirmishDifficulty.Hard.Details"));
+        pagePicker.AddChoice("Normal", FLoc.GetString("Solo.SkirmishDifficulty.Normal"), FLoc.GetString("Solo.SkirmishDifficulty.Normal.Details"), null, true, false);
+        pagePicker.AddChoice("Hard", FLoc.GetString("Solo.SkirmishDifficulty.Hard"), FLoc.GetString("Solo.SkirmishDifficulty.Hard.Details"), null, true, false);
 
         FApp.HUD.FinishStringPicker(pagePicker);
     }
@@ -2060,7 +2060,7 @@ public class FPageMultiplayer : FPageGameMode
 
         if (mMode == mModePVP)
         {
-            if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.BasicOversight))
+            if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.PVP))
             {
                 return false;
             }
@@ -2090,7 +2090,7 @@ public class FPageMultiplayer : FPageGameMode
     {
         // Play always forces PVPServer mode. An embedded meta connection starts a local game
         // instead of matchmaking.
-        mGameMode = GameModes.PVPServer;
+        mGameMode = GameModes.Multiplayer;
 
         if (FApp.MetaConnection.IsEmbedded)
         {
@@ -2106,10 +2106,10 @@ public class FPageMultiplayer : FPageGameMode
     {
         if (mMode == mModePVP)
         {
-            if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.BasicOversight))
+            if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.PVP))
             {
                 string featureLockedText = string.Empty;
-                int pvpLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.BasicOversight);
+                int pvpLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.PVP);
                 if (pvpLevel > FMetaProtoPlayerLevelManager.MaxLevel)
                 {
                     featureLockedText = FLoc.Format("PageBlade.FeatureLockedRelease");
@@ -2475,12 +2475,12 @@ public class FPageMultiplayer : FPageGameMode
     private bool SetupDailyChestFlowTeaching()
     {
         this.AddTeachDelay(0.3f, true);
-        this.AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FlowProgress.PunchCardAnnounce.Title"), FLoc.GetString("FlowProgress.PunchCardAnnounce.Details"), null, null, InnerDock.East, null, 0, 0);
+        this.AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FlowProgress.PunchCardAnnounce.Title"), FLoc.GetString("FlowProgress.PunchCardAnnounce.Details"), null, null, InnerDock.Right, null, 0, 0);
         this.AddTeachClick(this.mWelcomeWeekButton, this.mWelcomeWeekButton.Collider);
         this.AddTeachDialogueClose();
         this.AddTeachMethodCall(() =>
         {
-            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DailyChestAnnounce, null);
+            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.PunchCardAnnounce, null);
         });
         return true;
     }
@@ -2488,12 +2488,12 @@ public class FPageMultiplayer : FPageGameMode
     private bool SetupFirstPackOpenTeaching()
     {
         this.AddTeachDelay(0.3f, true);
-        this.AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.OpenFirstPack.Teach001.Details"));
+        this.AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.PackOpenAnnounce.Teach001.Details"));
         this.AddTeachClick(this.mOpenPackButton, this.mOpenPackButton.Collider);
         this.AddTeachDialogueClose();
         this.AddTeachMethodCall(() =>
         {
-            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FirstPackOpenAnnounce, null);
+            FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.PackOpenAnnounce, null);
         });
         return true;
     }
@@ -2521,9 +2521,9 @@ public class FPageMultiplayer : FPageGameMode
                 int imageHeight = 180;
                 
                 FUIButton button = this.mWatchVideoButton;
-                InnerDock dock = InnerDock.Northwest;
+                InnerDock dock = InnerDock.TopLeft;
                 string confirmButtonName = FLoc.GetString("OkButton");
-                this.AddTeachDialogue(avatar, title, msg, imageName, button, dock, imageStyle, true, true, imageWidth, imageHeight, confirmButtonName).DimValues = new TeachingDimValues(true);
+                this.AddTeachDialogue(avatar, title, msg, imageName, button, dock, null, true, true, imageWidth, imageHeight, confirmButtonName).DimValues = new TeachingDimValues(true);
             }
             
             this.AddTeachMethodCall(() =>
@@ -2561,10 +2561,10 @@ public class FPageMultiplayer : FPageGameMode
             string imageName = null;
             string imageStyle = null;
 
-            InnerDock dock = InnerDock.East;
+            InnerDock dock = InnerDock.Right;
             FUIButton button = null;
 
-            FPageTutorialDialog dialog = this.AddTeachDialogueNonModal(avatar, title, msg, imageName, button, dock, imageStyle, 0, -300);
+            FTeachingDialogueNonModal dialog = this.AddTeachDialogueNonModal(avatar, title, msg, imageName, button, dock, null, 0, -300);
             dialog.DimValues = new TeachingDimValues(true);
 
             this.AddTeachClick(target, target.Collider);
@@ -2629,9 +2629,9 @@ public class FPageMultiplayer : FPageGameMode
             int imageHeight = 0;
             
             FUIButton button = this.mPlayDeck.DuelChestButton;
-            InnerDock dock = InnerDock.North;
+            InnerDock dock = InnerDock.Top;
             
-            this.AddTeachDialogueNonModal(avatar, title, msg, imageName, button, dock, imageStyle, imageWidth, imageHeight);
+            this.AddTeachDialogueNonModal(avatar, title, msg, imageName, button, dock, null, imageWidth, imageHeight);
             this.AddTeachClick(this.mPlayDeck.DuelChestButton, this.mPlayDeck.DuelChestButton.Collider);
             this.AddTeachDialogueClose();
             

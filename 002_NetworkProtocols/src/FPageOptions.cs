@@ -65,9 +65,9 @@ public class FPageOptions : FUIPage
 		mTitleBar.SetCloseButton(CloseDialog, true);
 		mTitleBar.SetParent(mDialog);
 
-		mLeftStack = new FNodeStack("LeftStack", FNodeStack.Modes.List, cMargin.y);
+		mLeftStack = new FNodeStack("LeftStack", FNodeStack.Modes.Vertical, cMargin.y);
 		mLeftStack.SetParent(mDialog);
-		mRightStack = new FNodeStack("RightStack", FNodeStack.Modes.List, cMargin.y);
+		mRightStack = new FNodeStack("RightStack", FNodeStack.Modes.Vertical, cMargin.y);
 		mRightStack.SetParent(mDialog);
 
 

@@ -62,7 +62,7 @@ public class FPageOptionsGraphics : FUIPage
         mTitleBar.SetTitle(FLoc.GetString("GraphicsOptions"));
         mTitleBar.SetParent(mDialog);
 
-        mStack = new FNodeStack("Stack", FNodeStack.Modes.VerticalTopAlign, 32.0f);
+        mStack = new FNodeStack("Stack", FNodeStack.Modes.Vertical, 32.0f);
         mStack.SetParent(mDialog);
 
         mOkButton = FUI.Buttons.AllocateStandardButton2("OkButton", HandleOkButton);
@@ -198,7 +198,7 @@ public class FPageOptionsGraphics : FUIPage
         // Only the 64x64 box itself is stacked. The 166-unit x offset leaves room on the left for
         // the right-justified label text.
         stack.StackChild(button, new Vector2(64.0f, 64.0f), new Vector2(166.0f, 0.0f));
-        button.JustifyText(FNode.Sides.Right, FNode.Sides.Middle);
+        button.JustifyText(FNode.Sides.Right, FNode.Sides.CenterY);
     }
 
     /// <summary>

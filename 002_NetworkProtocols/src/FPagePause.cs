@@ -78,7 +78,7 @@ public class FPagePause : FUIPage
 		mMapDetails.Justify(FNode.Sides.CenterX, FNode.Sides.Top);
 		mMapDetails.SetParent(mBackground);
 		
-		mButtonStack = new FNodeStack("PauseButtons", FNodeStack.Modes.Normal, cButtonMargin);
+		mButtonStack = new FNodeStack("PauseButtons", FNodeStack.Modes.Vertical, cButtonMargin);
 		mButtonStack.SetParent(mBackground);
 		
 		mMainMenuButton = new FUIButton("PauseMainMenuButton");
@@ -235,7 +235,7 @@ public class FPagePause : FUIPage
 		{
 			// Conceding only makes sense while the match is running or paused; any other state, or
 			// no world, shows Exit instead.
-			if (FApp.VisWorld.SimWorld.State == FSimWorld.States.Playing || FApp.VisWorld.SimWorld.State == FSimWorld.States.Paused)
+			if (FApp.VisWorld.SimWorld.State == FSimWorld.States.Active || FApp.VisWorld.SimWorld.State == FSimWorld.States.Active)
 			{
 				SetCanConcede(true);
 			}
@@ -388,7 +388,7 @@ public class FPagePause : FUIPage
 	protected void ConfirmRestart(int foo)
 	{
         // Rewind replay back to the pregame state
-        if (FApp.VisWorld != null && FApp.VisWorld.SimWorld.SimMode == SimModes.Playback)
+        if (FApp.VisWorld != null && FApp.VisWorld.SimWorld.SimMode == SimModes.Observer)
         {
 			FApp.RestartGame();
         }

@@ -49,7 +49,7 @@ public class FPagePauseMini : FUIPage
 		mPausedText = new FLabel("DefaultStyleStroke", string.Empty, 72);
 		mPausedText.SetParent(mDialog);
 		
-		mButtonStack = new FNodeStack("PauseMiniButtons", FNodeStack.Modes.Normal, 16);
+		mButtonStack = new FNodeStack("PauseMiniButtons", FNodeStack.Modes.Vertical, 16);
 		mButtonStack.SetParent(mDialog);
 		
 		mMainMenuButton = new FUIButton("PauseMiniMainMenuButton");
@@ -84,7 +84,7 @@ public class FPagePauseMini : FUIPage
 		 bool allowDebug = false;
 		
 		// Restart only appears in playback, and this check reads SimWorld without a null check.
-		if (FApp.VisWorld != null && FApp.VisWorld.SimWorld.SimMode == SimModes.Playback)
+		if (FApp.VisWorld != null && FApp.VisWorld.SimWorld.SimMode == SimModes.Observer)
 		{
 			allowDebug = true;
 		}
@@ -158,7 +158,7 @@ public class FPagePauseMini : FUIPage
 		base.HandleUpdate();
 			if (FApp.VisWorld != null && FApp.VisWorld.SimWorld != null) 
 			{
-				if (FApp.VisWorld.SimWorld.State == FSimWorld.States.Playing || FApp.VisWorld.SimWorld.State == FSimWorld.States.Paused)
+				if (FApp.VisWorld.SimWorld.State == FSimWorld.States.Active || FApp.VisWorld.SimWorld.State == FSimWorld.States.Active)
 				{
 					mMainMenuButton.Enable(true, false);
 				}

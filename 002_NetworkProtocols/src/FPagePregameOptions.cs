@@ -77,10 +77,10 @@ public class FPagePregameOptions : FPageTabbed
 		mContentsBackground = new FSlicedSprite(Name + ".Background", "DialogBackground004.png", -1);
 		mContentsBackground.SetParent(mContents);
 
-		mLeftStack = new FNodeStack("LeftStack", FNodeStack.Modes.TopToBottom, cMargin.y);
+		mLeftStack = new FNodeStack("LeftStack", FNodeStack.Modes.Vertical, cMargin.y);
 		mLeftStack.SetParent(mContents);
 
-		mRightStack = new FNodeStack("RightStack", FNodeStack.Modes.TopToBottom, cMargin.y);
+		mRightStack = new FNodeStack("RightStack", FNodeStack.Modes.Vertical, cMargin.y);
 		mRightStack.SetParent(mContents);
 
 		// Audio settings

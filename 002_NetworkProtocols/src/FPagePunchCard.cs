@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TangoMeta;
 using UnityEngine;
 
 /// <summary>
@@ -375,7 +376,7 @@ public class FPagePunchCardChest : FUIPage {
                 // Added before the pack opens so the handler runs when the player continues from
                 // the rewards page.
                 FApp.HUD.PageRewards.ContinuePressAction += () => {
-                    if (playerMeta.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.SupportButton)) {
+                    if (playerMeta.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.Notifications)) {
                         FApp.HUD.PageBlade.RequestLocalNotifs = true;
                     }
                 };
@@ -505,7 +506,7 @@ public class FPagePunchCardChest : FUIPage {
         }
 
         // Ends the daily chest announcement flow so it does not stay waiting on this dialog.
-        if (FApp.HUD.PageBlade.CurrentFlow == FPageBlade.FlowType.DailyChestAnnounce) {
+        if (FApp.HUD.PageBlade.CurrentFlow == TangoMeta.FlowProgress.PunchCardDaily) {
             FApp.HUD.PageBlade.DailyChestAnnounceFlowComplete();
         }
 

@@ -44,7 +44,7 @@ public class FPageQuest : FPageTabbed
 
         mResourceNode = new FResourceNode(Name + ".ResourceNode", true);
 
-        mQuestStack = new FNodeStack(this.Name + ".QuestStack", FNodeStack.Modes.NORMALIZED_PARAMETER, 64f);
+        mQuestStack = new FNodeStack(this.Name + ".QuestStack", FNodeStack.Modes.Horizontal, 64f);
         mQuestStack.SetParent(mContents);
 
         for (int i = 0; i < FQuestManager.MaxActiveNonWelcomeWeekQuests; i++)
@@ -171,7 +171,7 @@ public class FPageQuest : FPageTabbed
         {
             // A cooldown is shown only if the player could actually receive a quest at their
             // level. Otherwise the "all slots empty" text stays.
-            if (FApp.PlayerMeta != null && FMeta.QuestManager.GetNewQuest(FRandom.Generic, FApp.MetaManager, FQuestManager.NewQuestFlags.CheckPlayerLevel, null) != null)
+            if (FApp.PlayerMeta != null && FMeta.QuestManager.GetNewQuest(FRandom.Generic, FApp.MetaManager, NewQuestFlags.cAnyButWW, null) != null)
             {
                 // The next quest arrives at midnight of the day after the last pick. For example,
                 // a pick at 15:00 means a new quest at 00:00 the next day, which is a 9h cooldown.
@@ -665,7 +665,7 @@ public class FPageQuest : FPageTabbed
                 {
                     continue;
                 }
-                if (quest.State != FQuest.States.ASSIGNED && quest.State != FQuest.States.ONGOING)
+                if (quest.State != FQuest.States.Active && quest.State != FQuest.States.Active)
                 {
                     continue;
                 }
@@ -794,7 +794,7 @@ public class FPageQuest : FPageTabbed
             {
                 continue;
             }
-            if (mQuestItems[i].Quest.Complete && mQuestItems[i].RedeemButton.OnStage && mQuestItems[i].Quest.Quest.QuestType == FProtoQuest.QuestTypes.TEACHING)
+            if (mQuestItems[i].Quest.Complete && mQuestItems[i].RedeemButton.OnStage && mQuestItems[i].Quest.Quest.QuestType == FProtoQuest.QuestTypes.Teaching)
             {
                 teachable = true;
                 break;
@@ -819,7 +819,7 @@ public class FPageQuest : FPageTabbed
                 continue;
             }
             if (mQuestItems[i].Quest.Complete && mQuestItems[i].RedeemButton.OnStage
-                && mQuestItems[i].Quest.Quest.QuestType == FProtoQuest.QuestTypes.TEACHING)
+                && mQuestItems[i].Quest.Quest.QuestType == FProtoQuest.QuestTypes.Teaching)
             {
                 teachable = true;
 
@@ -828,7 +828,7 @@ public class FPageQuest : FPageTabbed
                     teachDetail = FLoc.GetString("FlowProgress.TeachingQuestRedemption.Teach002.Details.Mobile");
 
                 AddTeachDialogueNonModal(
-                    cTeachAvatar,
+                    FPageBlade.cTeachAvatar,
                     FLoc.GetString("FTUE.Headmaster"),
                     teachDetail, null, null, InnerDock.BottomLeft);
 
@@ -846,7 +846,7 @@ public class FPageQuest : FPageTabbed
     private bool SetupDuelAnnounceFlow()
     {
         AddTeachDialogueNonModal(
-        cTeachAvatar,
+        FPageBlade.cTeachAvatar,
         FLoc.GetString("FTUE.Headmaster"),
         FLoc.GetString("FlowProgress.PVPAnnounce.Teach002.Details"), null, null, InnerDock.TopRight);
 
@@ -888,7 +888,7 @@ public class FPageQuest : FPageTabbed
                     teachDetail = FLoc.GetString("FlowProgress.DailyQuestRedemption.Teach002.Details.Mobile");
 
                 AddTeachDialogueNonModal(
-                    cTeachAvatar,
+                    FPageBlade.cTeachAvatar,
                     FLoc.GetString("FTUE.Headmaster"),
                     teachDetail, null, null, InnerDock.BottomLeft);
 
@@ -912,7 +912,7 @@ public class FPageQuest : FPageTabbed
             return false;
 
         AddTeachDialogueNonModal(
-            cTeachAvatar,
+            FPageBlade.cTeachAvatar,
             FLoc.GetString("FTUE.Headmaster"),
             FLoc.GetString("FlowProgress.CouncilCampaignAnnounce.Teach002.Details"), null, councilQuestItem.GoToButton, InnerDock.BottomRight);
 

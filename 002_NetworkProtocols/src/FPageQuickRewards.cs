@@ -268,7 +268,7 @@ public class FPageQuickRewards : FUIPage
 		{
 			return false;
 		}
-		else if (change is FMetaChangeDeck && change.Verb == FMetaChange.Verbs.MetaChangeDeckAddCard)
+		else if (change is FMetaChangeDeck && change.Verb == MetaChangeVerb.Delta)
 		{
 			return false;
 		}
@@ -278,7 +278,7 @@ public class FPageQuickRewards : FUIPage
 	    }
 	    else if (change is FMetaChangeRankedScore)
 	    {
-	        if (change.Verb != FMetaChange.Verbs.MetaChangeRankedScoreDelta)
+	        if (change.Verb != MetaChangeVerb.Delta)
 	            return false;
 	    }
 		return true;
@@ -333,7 +333,7 @@ public class FPageQuickRewards : FUIPage
 		AddAction(action);
 	}
 
-	public void AddRewards(List<FMetaChange> rewards, bool showSeals, FNode flyoffDestNode = null)
+	public void AddRewards(List<FMetaChange> rewards, bool showSeals = true, FNode flyoffDestNode = null)
 	{
 		// Check if there are no rewards - just close to be safe
 		if (rewards == null)
@@ -410,7 +410,7 @@ public class FPageQuickRewards : FUIPage
 		{
 			time = 0.7f;
 		}
-		else if (node.LootEntity == MetaChangeEntity.General)
+		else if (node.LootEntity == MetaChangeEntity.None)
 		{
 			time = 0.1f;
 		}
@@ -422,13 +422,13 @@ public class FPageQuickRewards : FUIPage
 				FApp.SoundManager.PlaySoundSet(node.SoundSetName);
 			}),
 			new FEntityActionDelay(delay),
-			new FEntityActionTweenPropertyToFloat(0.1f, "Scale", 1.0f, GoEaseType.BackEaseOut),
+			new FEntityActionTweenPropertyToFloat(0.1f, "Scale", 1.0f, GoEaseType.BackOut),
 
 	        new FEntityActionCallMethod(() => {
 	            SelectLandFX(node); //Green sparks
 	        }),
 			new FEntityActionTweenPropertyToFloat(0.05f, "Scale", 0.8f, GoEaseType.Linear),
-			new FEntityActionTweenPropertyToFloat(0.075f, "Scale", 1.0f, GoEaseType.BounceEaseOut),
+			new FEntityActionTweenPropertyToFloat(0.075f, "Scale", 1.0f, GoEaseType.BounceOut),
 			new FEntityActionCallMethod(node.DoSpawnAction),
 			new FEntityActionDelay(time),
 			new FEntityActionCallMethod(node.DoFlyoffAction)
@@ -558,7 +558,7 @@ public class FPageQuickRewards : FUIPage
 		}
 
 		// if this flow has already been done, don't kick it off again
-		if (FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CARD_COLLECTION_ACCUM_INTRO_CARD_LEGENDARY_REPLACE) == true)
+		if (FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CardReplaceFlow) == true)
 		{
 			return;
 		}

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Fabric;
-using Rigby.Core;
-using Trello;
 using UnityEngine;
 
 public class FPageRating : FUIPage
@@ -65,7 +62,7 @@ public class FPageRating : FUIPage
         this.mInstructionsLabel.Color = FColorNames.Get("UIBody");
         this.mInstructionsLabel.SetParent(this.mDialog);
         this.mInstructionsLabel.Wrap = true;
-        this.mStarStack = new FNodeStack(base.Name + ".StarStack", FNodeStack.Modes.AlignCenterMiddle, 16f);
+        this.mStarStack = new FNodeStack(base.Name + ".StarStack", FNodeStack.Modes.Horizontal, 16f);
         this.mStarStack.SetParent(this.mDialog);
         this.mOkayButton = FUI.Buttons.AllocateStandardButton2("Submit", new Action<FUIButton, FTouch>(this.HandleOkayButton));
         this.mOkayButton.SetBackground("SpindleButtonBlue.png");

@@ -132,7 +132,7 @@ public class FPageRegister : FUIPage
                                 "DefaultStyleLight", 36, 1100);
         mOptInButton.SetTextColor( FColorNames.Get( "UIBody" ) );
         mOptInButton.Checked = false;
-        mOptInButton.JustifyText( FNode.Sides.Left, FNode.Sides.Center );
+        mOptInButton.JustifyText( FNode.Sides.Left, FNode.Sides.CenterY );
         mOptInButton.SetParent( mDialog );
         mOptInButton.SetTextWrap( true );
 

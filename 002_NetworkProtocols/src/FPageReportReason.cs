@@ -73,15 +73,15 @@ public class FPageReportReason : FUIPage {
         Vector2 titleBarSize = new Vector2(cDialogSize.x, FUITitleBar.cDefaultHeight);
 
         mBackground.SetSize(Futile.Screen.Size);
-        mBackground.DockInside(this, InnerDock.C, Futile.Screen.Size);
-        mDialog.DockInside(this, InnerDock.C, cDialogSize);
-        mDialogBackground.DockInside(mDialog, InnerDock.C, cDialogSize);
+        mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size);
+        mDialog.DockInside(this, InnerDock.Center, cDialogSize);
+        mDialogBackground.DockInside(mDialog, InnerDock.Center, cDialogSize);
         
 
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(mDialog, InnerDock.T, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 
-        mReasonList.DockInside(mDialog, InnerDock.B, cScrollViewSize, 0, 32f);
+        mReasonList.DockInside(mDialog, InnerDock.Bottom, cScrollViewSize, 0, 32f);
 
         // Sizes are recomputed on every layout because text height can change once the labels are
         // staged.

@@ -73,12 +73,12 @@ public class FPageReportUser : FUIPage {
         mNameNode = new FNode(Name + ".NameNode");
         mNameLabel = new FLabel("DefaultStyleLight", Name + ".NameNode.NameLabel", 36f);
         mNameLabel.SetParent(mNameNode);
-        mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.Middle);
+        mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
         mNameLabel.Text = FLoc.GetString(Name + ".NameNode.NameLabel");
         mNameLabel.Color = FUI.Colors.UITitle;
         mNameTextBackground = new FSlicedSprite(Name + ".NameNode.NameTextBackground", "BlackSquare.png");
         mNameTextBackground.SetParent(mNameNode);
-        mNameTextEntry = new FTextEntry(Name + ".NameNode.TextEntry", "DefaultStyleLight", 48f, HorizSide.L, VertSide.B, MAX_NAME_LENGTH, false);
+        mNameTextEntry = new FTextEntry(Name + ".NameNode.TextEntry", "DefaultStyleLight", 48f, HorizSide.Left, VertSide.Bottom, MAX_NAME_LENGTH, false);
         mNameTextEntry.SetParent(mNameNode);
         mNameTextEntry.AddHandleWantFocus(HandleChildWantFocus);
         mNameTextEntry.SetKeyboardAutocorrect(false);
@@ -104,16 +104,16 @@ public class FPageReportUser : FUIPage {
         base.LayoutPage();
         
         //background
-        mCollider.DockInside(this, InnerDock.C, Futile.Screen.Size);
+        mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size);
         
-        mDialog.DockInside(this, InnerDock.C, cDialogSize);
+        mDialog.DockInside(this, InnerDock.Center, cDialogSize);
         Vector2 titleBarSize = new Vector2(cDialogSize.x, FUITitleBar.cDefaultHeight);
         mTitleBar.Layout(titleBarSize);
-        mTitleBar.DockInside(mDialog, InnerDock.T, titleBarSize, 0, -mTitleBar.ExteriorMargin);
+        mTitleBar.DockInside(mDialog, InnerDock.Top, titleBarSize, 0, -mTitleBar.ExteriorMargin);
 
         // Example: width 1000 - 4*24 = 904; height 650 - 24 - title bar - 96.
         Vector2 contentSize = new Vector2(cDialogSize.x - cMargin * 4, cDialogSize.y - cMargin - titleBarSize.y - cMargin * 4);
-        mContents.DockInside(mDialog, InnerDock.B, contentSize, new Vector2(0, cMargin));
+        mContents.DockInside(mDialog, InnerDock.Bottom, contentSize, new Vector2(0, cMargin));
         mContents.ClearStack(false);
         mContents.BetweenItemDefaultMargin = cMargin;
         // The stack is built horizontal but switched to vertical on each layout.
@@ -125,19 +125,19 @@ public class FPageReportUser : FUIPage {
         mContents.StackChild(mNameNode, nameNodeSize);
 
         Vector2 nameLabelSize = new Vector2(nameNodeSize.x * 0.3f, nameNodeSize.y);
-        mNameLabel.DockInside(mNameNode, InnerDock.L, nameLabelSize, Vector2.zero);
+        mNameLabel.DockInside(mNameNode, InnerDock.Left, nameLabelSize, Vector2.zero);
         Vector2 nameTextSize = new Vector2(nameNodeSize.x - nameLabelSize.x, nameNodeSize.y);
-        mNameTextBackground.DockInside(mNameNode, InnerDock.R, nameTextSize, Vector2.zero);
+        mNameTextBackground.DockInside(mNameNode, InnerDock.Right, nameTextSize, Vector2.zero);
         
         if(FApp.IsOnPC())
         {
             // On PC the entry is narrowed by its own height plus 8 and moved left by the same
             // amount, leaving a square slot at the right of the field.
-            mNameTextEntry.DockInside(mNameNode, InnerDock.R, nameTextSize.x - nameTextSize.y - 8, nameTextSize.y, -nameTextSize.y - 8, 0.0f);
+            mNameTextEntry.DockInside(mNameNode, InnerDock.Right, nameTextSize.x - nameTextSize.y - 8, nameTextSize.y, -nameTextSize.y - 8, 0.0f);
         }
         else
         {
-            mNameTextEntry.DockInside(mNameNode, InnerDock.R, nameTextSize, Vector2.zero);
+            mNameTextEntry.DockInside(mNameNode, InnerDock.Right, nameTextSize, Vector2.zero);
         }
 
         // Report Reason

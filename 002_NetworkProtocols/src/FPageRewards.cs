@@ -198,12 +198,12 @@ public class FPageRewards : FUIPage
 		mDarkenBackground.ExpandToFill(this);
 
         // Vignette effect
-        mVignette = new FVignetteNode(Name + ".Vignette");
+        mVignette = new FVignetteNode(Name + ".Vignette", 10f);
 		mVignette.SetParent(mDialog);
 		mVignette.ExpandToFill(this);
 
 		// RewardStack
-        mRewardStack = new FNodeStack(Name + ".RewardStack", FNodeStack.Modes.Row, cDefaultRewardStackMargin);
+        mRewardStack = new FNodeStack(Name + ".RewardStack", FNodeStack.Modes.Horizontal, cDefaultRewardStackMargin);
 		mRewardStack.FanDimensions = new Vector2(1920f, 64f);
 		mRewardStack.FanEndRotation = 5;
 		mRewardStack.FanRadius = 1000f;
@@ -357,11 +357,11 @@ public class FPageRewards : FUIPage
 		}
 
 		mRewardStack.DockInside(mDialog, InnerDock.Center, 1920f, 420f, 0f, 0f);
-		mContinueButton.DockInside(mDialog, InnerDock.South, 448f, 96f, -48f, 16f);
+		mContinueButton.DockInside(mDialog, InnerDock.Bottom, 448f, 96f, -48f, 16f);
 		
 		// Resource node.
 		mResourceNode.ClearPosition();
-		mResourceNode.DockInside(mDialog, InnerDock.NorthWest, FResourceNode.cResourceNodeSize, 0f, 0f);
+		mResourceNode.DockInside(mDialog, InnerDock.TopLeft, FResourceNode.cResourceNodeSize, 0f, 0f);
 		mResourceNode.Layout();
 
 		// Destory Deck Edit button
@@ -952,17 +952,17 @@ public class FPageRewards : FUIPage
 			return false;
 		}
 
-		if (change is TangoMeta.FMetaChangeCard && change.Verb != MetaChangeVerb.GIVE)
+		if (change is TangoMeta.FMetaChangeCard && change.Verb != MetaChangeVerb.Earn)
 		{
 			return false;
 		}
 
-		if( change is TangoMeta.FMetaChangeRankedScore && (int)change.Verb != (int)Tango.MetaData.MetaSample.MetaChangeVerb.GIVE)
+		if( change is TangoMeta.FMetaChangeRankedScore && (int)change.Verb != (int)MetaChangeVerb.Earn)
 		{
 			return false;
 		}
 
-		if ( change is FMetaChangeDeck && (int)change.Verb == (int)Tango.MetaData.MetaSample.MetaChangeVerb.EQ)
+		if ( change is FMetaChangeDeck && (int)change.Verb == (int)MetaChangeVerb.Delta)
 		{
 			return false;
 		}
@@ -995,7 +995,7 @@ public class FPageRewards : FUIPage
 	}
 	// Add a set of rewards to the mix.
 	//=========================================
-	public void AddRewards(List<FMetaChange> rewards, bool showSeals)
+	public void AddRewards(List<FMetaChange> rewards, bool showSeals = true)
 	//=========================================
 	{
 		if (rewards == null)
@@ -1054,7 +1054,7 @@ public class FPageRewards : FUIPage
 					}
 					// A player level change is shown as a player_xp resource of the same quantity,
 					// not as a level change.
-					mEndGameRewards.Add(new TangoMeta.FMetaChangeResource(MetaChangeVerb.GIVE, TangoMeta.ResourceType.player_xp, playerLevelReward.Quantity));
+					mEndGameRewards.Add(new TangoMeta.FMetaChangeResource(MetaChangeVerb.Earn, TangoMeta.ResourceType.XP, playerLevelReward.Quantity));
 					this.AddNextState(States.Loot);
 				}
 				else
@@ -1082,7 +1082,7 @@ public class FPageRewards : FUIPage
 	}
 
 	//=============================
-	public void AddQuestUpdates(List<FCompletedQuest> completedQuests, List<FUpdatedQuest> updatedQuests, bool addAsGeneralReward, bool alwaysShowQuests)
+	public void AddQuestUpdates(List<FCompletedQuest> completedQuests, List<FUpdatedQuest> updatedQuests, bool addAsGeneralReward = false, bool alwaysShowQuests = false)
 	//=============================
 	{
 		mQuests = new List<FMetaChangeString>();
@@ -1096,7 +1096,7 @@ public class FPageRewards : FUIPage
 				{
 
 					IEnumerable<FMetaChangeString> toAdd = FApp.PlayerMeta.Quests
-						.Where((q) => q.State == FQuest.States.Accepted && CachedQuests.Any((cQ) => cQ.Name == q.Name))
+						.Where((q) => q.State == FQuest.States.Active && CachedQuests.Any((cQ) => cQ.Name == q.Name))
 						.Select(q => ConvertQuestToString(q)).Where(sQ => sQ != null).Where(sQ => mQuests.All(q => q.String != sQ.String))
 						.Take(FQuestManager.MaxActiveNonWelcomeWeekQuests - mQuests.Count);
 					mQuests.AddRange(toAdd);
@@ -1201,7 +1201,7 @@ public class FPageRewards : FUIPage
 	//=============================================
 	{
 		TangoMeta.FMetaChangeCard card;
-		if (TangoMeta.FMetaChangeCard.Create(MetaChangeVerb.GIVE, cardName, quantity, out card))
+		if (TangoMeta.FMetaChangeCard.Create(MetaChangeVerb.Earn, cardName, quantity, out card))
 		{
 			mEndGameRewards.Add(card);
 		}
@@ -1349,7 +1349,7 @@ public class FPageRewards : FUIPage
 				// During the reward-card teaching flow, continue and the failsafe are held back.
 				// The teaching dialog's close callback moves the page forward instead.
 				bool okToContinue = true;
-				if(FApp.PlayerMeta != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.TeachRewardCardPopup))
+				if(FApp.PlayerMeta != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.RewardCardAnnounce))
 				{
 					// this is a teaching reward display page... don't show continue
 					okToContinue = false;
@@ -1479,7 +1479,7 @@ public class FPageRewards : FUIPage
 		
 		mDuelChestNode.Position2 = Vector2.zero;
 		mDuelChestNode.SetParent(this);
-		mDuelChestNode.DockInside(this, InnerDock.North, mDuelChestNode.Size, 192f, 16f);
+		mDuelChestNode.DockInside(this, InnerDock.Top, mDuelChestNode.Size, 192f, 16f);
 		mDuelChestNode.ResizeConstraintsInGraph();
 		mDuelChestNode.Alpha = 0f;
 
@@ -1791,7 +1791,7 @@ public class FPageRewards : FUIPage
 		mQuestNode.Position1 = Vector2.zero;
 		mQuestNode.Position2 = Vector2.zero;
 		mQuestNode.SetParent( this );
-		mQuestNode.DockOutside( mContinueButton, OuterDock.North, mQuestNode.Size, 0f, 24f );
+		mQuestNode.DockOutside( mContinueButton, OuterDock.Top, mQuestNode.Size, 0f, 24f );
 		mQuestNode.ResizeConstraintsInGraph();
 		
 
@@ -1964,7 +1964,7 @@ public class FPageRewards : FUIPage
 		mActionList.Clear();
 
 		// Set up the reward stack mode to the the bottomless stack
-		mRewardStack.SetMode(FNodeStack.Modes.BottomlessFan);
+		mRewardStack.SetMode(FNodeStack.Modes.Fan);
 		mContinueButtonFailsafeTimer = 2f;
 
 		// Determine the loot position
@@ -1984,7 +1984,7 @@ public class FPageRewards : FUIPage
 
 			FRewardRevealNode node = new FRewardRevealNode(Name + ".RewardNode." + i);
 			node.Setup(endGameRewards[i], FRewardRevealNode.cDefaultRewardNodeSize, showSeals, false);
-			if(node.Mode != FRewardRevealNode.Modes.Blank)
+			if(node.Mode != FRewardRevealNode.Modes.None)
 			{
 				node.HandlePressAction = this.HandleLootPress;
 				mRewardNodes.Add(node);
@@ -1996,7 +1996,7 @@ public class FPageRewards : FUIPage
 				else 
 				{
 					node.SetParent(mDialog);
-					node.DockInside(mDialog, InnerDock.NorthEast, node.Size, 0, 32);
+					node.DockInside(mDialog, InnerDock.TopRight, node.Size, 0, 32);
 				}
 				// The failsafe grows by each node's animation time, so long loot reveals do not
 				// trigger a forced continue too early.
@@ -2066,7 +2066,7 @@ public class FPageRewards : FUIPage
 		// Enlarge card
 		mFocusNode = null;
 		MetaChangeEntity entity = loot.Entity;
-		if( entity == MetaChangeEntity.CARD )
+		if( entity == MetaChangeEntity.Card )
 		{
 			mFocusNode = lootNode;
 		}
@@ -2466,7 +2466,7 @@ public class FPageRewards : FUIPage
 		{
             mRewardCardInfo = new FLabel(Name + ".RewardCardInfo", "DefaultStyleLightStroke", string.Empty, 48f, true, true);
 			mRewardCardInfo.SetParent( mDialog );
-			mRewardCardInfo.DockOutside(mRewardCardTitle, OuterDock.South, 900f, 56f, 0f, 8f);
+			mRewardCardInfo.DockOutside(mRewardCardTitle, OuterDock.Bottom, 900f, 56f, 0f, 8f);
 		}
         
 		string factionString = FLocUtil.VisibleName(faction);
@@ -2487,7 +2487,7 @@ public class FPageRewards : FUIPage
 			mRewardProgress.DefaultForegroundColor = FUI.Colors.UITitle;
             mRewardProgress.DefaultMidgroundColor = Color.white;
 			mRewardProgress.SetParent(mDialog);
-            mRewardProgress.DockOutside(mRewardCardInfo, OuterDock.South, progressBarSize, 0f, -16f);
+            mRewardProgress.DockOutside(mRewardCardInfo, OuterDock.Bottom, progressBarSize, 0f, -16f);
         }
 
 		if(!string.IsNullOrEmpty(faction.ProgressColorLight))
@@ -2510,7 +2510,7 @@ public class FPageRewards : FUIPage
 			mDeckIcon = new FSprite(Name + ".DeckIcon", "DeckCouncil.png");
 			mDeckIcon.SetParent( mDialog );
 			mDeckIcon.Rotation = -10f;
-			mDeckIcon.DockInside( mRewardProgress, InnerDock.West, 96f, 96f, -32f, 0f );
+			mDeckIcon.DockInside( mRewardProgress, InnerDock.Left, 96f, 96f, -32f, 0f );
 		}
 		if(string.IsNullOrEmpty(faction.DeckArt))
 		{
@@ -2628,7 +2628,7 @@ public class FPageRewards : FUIPage
 			);              
 		mDeckIcon.AddAction(deckArtSequence);
 
-		if ( FApp.PlayerMeta != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.TeachRewardCardPopup))
+		if ( FApp.PlayerMeta != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.RewardCardAnnounce))
 		{
 			InnerDock position = InnerDock.Center;
 			Vector2 offsets = new Vector2(0,128);
@@ -2653,7 +2653,7 @@ public class FPageRewards : FUIPage
 			FApp.HUD.PushPage(this.mTeachDialog, true, false);
 
 			// Unlock the player when the window comes up or when its hidden due to skipping
-			FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.TeachRewardCardPopup, null);
+			FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.RewardCardAnnounce, null);
 		}
 	}
 	
@@ -2671,7 +2671,7 @@ public class FPageRewards : FUIPage
 
 		// Block from clearing the card reward popup if the player has an active teach window
 		bool okToContinue = true;
-		if(FApp.PlayerMeta != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.TeachRewardCardPopup))
+		if(FApp.PlayerMeta != null && !FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.RewardCardAnnounce))
 		{
 			okToContinue = false;
 		}
@@ -2823,11 +2823,11 @@ public class FPageRewards : FUIPage
 		// Some overlap issues on mobile landscape, need to handle it.
 		if(mDuelChestNode != null && mDuelChestNode.HasParent && mDuelChestNode.OnStage)
 		{
-			mDetailsNode.DockInside(mDialog, InnerDock.NorthEast, mDetailsNode.Size, 0, 16);
+			mDetailsNode.DockInside(mDialog, InnerDock.TopRight, mDetailsNode.Size, 0, 16);
 		}
 		else
 		{
-			mDetailsNode.DockInside(mDialog, InnerDock.North, mDetailsNode.Size, 16f + FApp.GetIPhoneXCornerOffset(), 16f);
+			mDetailsNode.DockInside(mDialog, InnerDock.Top, mDetailsNode.Size, 16f + FApp.GetIPhoneXCornerOffset(), 16f);
 		}
 		mDetailsNode.ResizeConstraintsInGraph();
 		mDetailsNode.Position1 = new Vector2( mDetailsNode.Position.x, -Futile.Screen.HalfHeight - mDetailsNode.Size.y - 32f );
@@ -3237,17 +3237,17 @@ public class FPageRewards : FUIPage
 			mDeckEditButton.AddHandleRelease(this.HandleCardFlowButton);
 			mDeckEditButton.SetParent(mDialog);
 
-			mDeckEditButton.DockOutside(mContinueButton, OuterDock.North, 448f, 96f, 0, 0);
+			mDeckEditButton.DockOutside(mContinueButton, OuterDock.Top, 448f, 96f, 0, 0);
 
 			// This registers the resource that StartContinue checks to hold back the vanity
 			// announcement.
 			FPageShell.AddTeachResource("CardReplaceFlow.CardDBID", newLordLegCard.CardDBID);
 
 			mTeachDialog = new FPageConversationDialog("CardReplaceFlowDialog");
-			mTeachDialog.SetupData(false, -1f, FPageBlade.cTeachAvatar + ".png", FLoc.GetString("FlowProgress.CardReplace.PageRewards.Title"), FUI.Colors.UITitle, FLoc.Format("FlowProgress.CardReplace.PageRewards.Body", FLocUtil.VisibleName(newLordLegProto)), InnerDock.North, null, 0, 0, false, string.Empty, this.PickNextState);
+			mTeachDialog.SetupData(false, -1f, FPageBlade.cTeachAvatar + ".png", FLoc.GetString("FlowProgress.CardReplace.PageRewards.Title"), FUI.Colors.UITitle, FLoc.Format("FlowProgress.CardReplace.PageRewards.Body", FLocUtil.VisibleName(newLordLegProto)), InnerDock.Top, null, 0, 0, false, string.Empty, this.PickNextState);
 			FApp.HUD.PushPage(mTeachDialog, true, false);
 		
-			AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", "CardReplaceFlowIntro", eTeachFlowState.Offered, 1, 1, "FTeachClick");
+			AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", "CardReplaceFlowIntro", eTeachFlowState.Start, 1, 1, "FTeachClick");
 		}
 	}
 

@@ -32,7 +32,7 @@ public class FPageShell : FUIPage {
     protected bool mIsTeaching;
     private ScreenOrientation mLastOrientation;
 
-    public FPageShell(string name, string backgroundImage, bool useCollider) : base(name) {
+    public FPageShell(string name, string backgroundImage = null, bool useCollider = true) : base(name) {
         Modal = true;
         mBackgroundImage = backgroundImage;
 
@@ -619,7 +619,7 @@ public class FPageShell : FUIPage {
     /// </summary>
     public virtual void BeginTeaching(string module, Action completeAction = null) {
         //Analytics event that the player has just started doing some tutorial steps
-        AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", module, TangoMeta.eTeachFlowState.TeachStart, mCurrentStep, mTeachingSteps.Count, null);
+        AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", module, TangoMeta.eTeachFlowState.Start, mCurrentStep, mTeachingSteps.Count, null);
 
         mIsTeaching = true;
         mCurrentModule = module;
@@ -991,7 +991,7 @@ public class FPageShell : FUIPage {
 
     public virtual void CompleteTeaching() {
         //Analytics for the completion of a tutorial module or for the completion of a set of teaching steps
-        AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", mCurrentModule, TangoMeta.eTeachFlowState.TeachEnd, mCurrentStep, mTeachingSteps.Count, null);
+        AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTeachFlow(FApp.MetaManager, "TeachFlowEvent", mCurrentModule, TangoMeta.eTeachFlowState.Complete, mCurrentStep, mTeachingSteps.Count, null);
 
         // The steps are cleared first, so CompleteTeaching and HideTouchHelper leave no step for
         // NextTeachStep or the touch handlers to act on.
@@ -1230,7 +1230,7 @@ public class FPageShell : FUIPage {
     /// <param name="time"></param>
     /// <param name="blockInput"></param>
     /// <returns></returns>
-    public FTeachingDelay AddTeachDelay(float time, bool blockInput = false) {
+    public FTeachingDelay AddTeachDelay(float time = -1f, bool blockInput = false) {
         FTeachingDelay delay = new FTeachingDelay();
 
         delay.Time = time;
@@ -1519,7 +1519,7 @@ public class FPageShell : FUIPage {
             new FEntityActionTweenPropertyToFloat(0.3f, "Scale", 0f, mLazyHandFX.Scale, GoEaseType.BackIn),
             new FEntityActionSpawn(new FEntityActionTweenPropertyToFloat(2f, "x", startPos.x, endPos.x, GoEaseType.Linear),
                                    new FEntityActionTweenPropertyToFloat(2f, "y", startPos.y, endPos.y, GoEaseType.Linear)),
-            new FEntityActionTweenPropertyToFloat(0.3f, "Scale", mLazyHandFX.Scale, 0f, GoEaseType.ElasticPunch));
+            new FEntityActionTweenPropertyToFloat(0.3f, "Scale", mLazyHandFX.Scale, 0f, GoEaseType.Punch));
         
         FEntityActionRepeat repeat3 = new FEntityActionRepeat(-1, seq3);
         mLazyHandFX.AddAction(repeat3);

@@ -22,7 +22,7 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 		this.mPanelPlayerInfo = new FPanelPlayerInfo(base.Name + ".PlayerInfoPanel");
 		// Closing the panel runs CloseDialog, which unsubscribes the SocialManager handlers.
 		// Anything else combined here runs on the same close.
-		this.mPanelPlayerInfo.OnPanelCloseAction = (Action)Delegate.Combine(this.mPanelPlayerInfo.OnPanelCloseAction, new Action(this.CloseDialog));
+		this.mPanelPlayerInfo.OnPanelCloseAction += new Action(this.CloseDialog);
 		this.mPanelPlayerInfo.SetParent(this);
 		this.mAddFriendButton = FUI.Buttons.AllocateStandardButton2("Friends.AddFriendButton", new Action<FUIButton, FTouch>(this.HandleAddFriendButton));
 		this.mAddFriendButton.SetBackground("SpindleButtonGreen.png");
@@ -42,7 +42,7 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 	public override void LayoutPage()
 	{
 		base.LayoutPage();
-		this.mPanelPlayerInfo.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0f, 0f);
+		this.mPanelPlayerInfo.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
 		this.mPanelPlayerInfo.Layout();
 	}
 
@@ -148,7 +148,7 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 		{
 			this.mFriendlyGameButton.Enable(false, false);
 		}
-		else if (FApp.PlayerMeta != null && !FApp.PlayerMeta.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.kPlayerFeature_FriendlyGames))
+		else if (FApp.PlayerMeta != null && !FApp.PlayerMeta.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.DirectFriendlyGames))
 		{
 			this.mPanelPlayerInfo.RemoveButton(this.mFriendlyGameButton);
 			this.mPanelPlayerInfo.RemoveButton(this.mBlockFriendlyGamesButton);
@@ -191,7 +191,7 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 	{
 		if (this.mPanelPlayerInfo != null)
 		{
-			this.mPanelPlayerInfo.OnPanelCloseAction = (Action)Delegate.Combine(this.mPanelPlayerInfo.OnPanelCloseAction, action);
+			this.mPanelPlayerInfo.OnPanelCloseAction += action;
 		}
 	}
 

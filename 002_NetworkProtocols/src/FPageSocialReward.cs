@@ -79,14 +79,14 @@ public class FPageSocialReward : FUIPage
 		Vector2 vector = new Vector2(900f, 650f);
 		Vector2 vector2 = new Vector2(vector.x, FUITitleBar.cDefaultHeight);
 		this.mBackground.SetSize(Futile.Screen.Size);
-		this.mBackground.DockInside(this, FNode.InnerDock.Middle, Futile.Screen.Size, 0f, 0f);
-		this.mDialog.DockInside(this, FNode.InnerDock.Middle, vector, 0f, 0f);
-		this.mDialogBackground.DockInside(this.mDialog, FNode.InnerDock.Middle, vector, 0f, 0f);
+		this.mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+		this.mDialog.DockInside(this, InnerDock.Center, vector, 0f, 0f);
+		this.mDialogBackground.DockInside(this.mDialog, InnerDock.Center, vector, 0f, 0f);
 		this.mTitleBar.Layout(vector2);
-		this.mTitleBar.DockInside(this.mDialog, FNode.InnerDock.Top, vector2, 0f, -this.mTitleBar.ExteriorMargin);
-		this.mPlayerName.DockOutside(this.mTitleBar, FNode.OuterDock.Bottom, new Vector2(this.mSize.x - (float)(this.mBorderMargin * 2), 68f), 0f, -72f);
-		this.mDetail.DockOutside(this.mPlayerName, FNode.OuterDock.Bottom, new Vector2(this.mSize.x - this.mTitleBar.x - (float)(this.mBorderMargin * 2), this.mSize.y * 0.66f), 0f, -120f);
-		this.mRewardsButton.DockInside(this.mDialog, FNode.InnerDock.BottomCenter, new Vector2(300f, 96f), 0f, 50f);
+		this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, vector2, 0f, -this.mTitleBar.ExteriorMargin);
+		this.mPlayerName.DockOutside(this.mTitleBar, OuterDock.Bottom, new Vector2(this.mSize.x - (float)(this.mBorderMargin * 2), 68f), 0f, -72f);
+		this.mDetail.DockOutside(this.mPlayerName, OuterDock.Bottom, new Vector2(this.mSize.x - this.mTitleBar.x - (float)(this.mBorderMargin * 2), this.mSize.y * 0.66f), 0f, -120f);
+		this.mRewardsButton.DockInside(this.mDialog, InnerDock.Bottom, new Vector2(300f, 96f), 0f, 50f);
 	}
 
 	protected override void HandleUpdate()

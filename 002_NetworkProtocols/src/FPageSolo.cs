@@ -384,7 +384,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 	}
 
 	public bool IsInPracticeGame {
-		get { return (mGameMode == GameModes.PRACTICE); }
+		get { return (mGameMode == GameModes.Practice); }
 	}
 
 	public string PracticeDifficulty {
@@ -458,7 +458,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 		} else if(modeID == mModeChallenge) {
 			return (FApp.PlayerMeta.HasNewChallenge());
 		} else if(modeID == mModeSkirmish) {
-			return (FApp.PlayerMeta.HasNewFeature((TangoMeta.PlayerFeatures.Skirmish)));
+			return (FApp.PlayerMeta.HasNewFeature((TangoMeta.PlayerFeatures.SoloSkirmish)));
 		}
 		return false;
 	}
@@ -536,7 +536,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 									Vector2.zero);
 		mDebugButtonList.ItemMargin = new Vector2(0f, 0f);
 		// Fixed 200x240 panel at the top left of the given parent, 16 below its top edge.
-		mNodeDebug.DockInside(parentNode, FNode.InnerDock.TopLeft, new Vector2(200f, 240f), 0f, 16f);
+		mNodeDebug.DockInside(parentNode, InnerDock.TopLeft, new Vector2(200f, 240f), 0f, 16f);
 
 		mButtonSkirmishMap.SetText(FLoc.Format("Solo.ButtonMap", new object[] {GetSkirmishMapVisibleName()} ));
 		mButtonPlayManualServer.Enable(false, true);
@@ -562,7 +562,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mPlayDeck.Unparent();
 			mPlayDeck.SetParent(parentNode);
 		}
-		mPlayDeck.DockInside(parentNode, FNode.InnerDock.Bottom, mPlayDeck.Size, 0f, 0f);
+		mPlayDeck.DockInside(parentNode, InnerDock.Bottom, mPlayDeck.Size, 0f, 0f);
 
 		// A deck is shown only when full or when the player may not pick another; an incomplete
 		// selectable deck falls back to Fill(null) so the panel offers a choice.
@@ -677,8 +677,8 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mNeedToClearMapItems = true;
 		}
 		if(mMode == mModeCampaign) {
-			mGameMode = GameModes.CAMPAIGN;
-			mGameType = GameTypes.CAMPAIGN;
+			mGameMode = GameModes.Campaign;
+			mGameType = GameTypes.Campaign;
 
 			// Before the first-time experience is finished, the campaign tab always opens the FTUE
 			// campaign regardless of what was chosen.
@@ -694,8 +694,8 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				PickDefaultCampaignLevel();
 			}
 		} else if(mMode == mModeChallenge) {
-			mGameMode = GameModes.CHALLENGE;
-			mGameType = GameTypes.CHALLENGE;
+			mGameMode = GameModes.Challenge;
+			mGameType = GameTypes.Challenge;
 
 			bool needsLevelSet = false;
 			if(!string.IsNullOrEmpty(mChallengeGroupName) && string.IsNullOrEmpty(mChallengeLevelSetName)) {
@@ -707,13 +707,13 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				PickDefaultChallengeLevel();
 			}
 		} else if(mMode == mModeSkirmish) {
-			mGameMode = GameModes.SKIRMISH;
-			mGameType = GameTypes.SKIRMISH;
+			mGameMode = GameModes.SoloSkirmish;
+			mGameType = GameTypes.PVP;
 			SyncLevelSelectSkirmish();
 		} else if(mMode == mModePractice) {
-			mGameMode = GameModes.PRACTICE;
+			mGameMode = GameModes.Practice;
 			// Practice reuses the skirmish game type while keeping its own game mode.
-			mGameType = GameTypes.SKIRMISH;
+			mGameType = GameTypes.PVP;
 			SetupPracticePlayDeck();
 		}
 
@@ -786,7 +786,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				return true;
 			}
 			// Non-FTUE campaigns need the Social feature unlocked before any level can start.
-			bool playerSocialFeaturesUnlocked = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Social);
+			bool playerSocialFeaturesUnlocked = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Friends);
 			if(!playerSocialFeaturesUnlocked) {
 				return false;
 			}
@@ -806,7 +806,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				return false;
 			}
 		} else if(mMode == mModeSkirmish) {
-			bool playerSkirmishUnlocked = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Skirmish);
+			bool playerSkirmishUnlocked = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.SoloSkirmish);
 			if(!playerSkirmishUnlocked) {
 				return false;
 			}
@@ -872,12 +872,12 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mNodePosterGridBackground.SetParent(mNodeCampaign);
 			// Bottom gap scales with screen height: 72 at the default contents height, e.g. 36 at
 			// half of it.
-			mNodePosterGridBackground.DockInside(mNodeCampaign, FNode.InnerDock.Bottom, gridSize, 0f, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
+			mNodePosterGridBackground.DockInside(mNodeCampaign, InnerDock.Bottom, gridSize, 0f, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
 			mNodePosterGridBackground.SetSprite("FrameLight3.png");
 
 			mCampaignPosterGrid.SetParent(mNodeCampaign);
 			mCampaignPosterGrid.UpdateSizes(mCampaignPosterGridSize, mCampaignPosterGridItemSize, gridItemSpacing);
-			mCampaignPosterGrid.DockInside(mNodePosterGridBackground, FNode.InnerDock.Bottom, mCampaignPosterGridSize, 0f, 0f);
+			mCampaignPosterGrid.DockInside(mNodePosterGridBackground, InnerDock.Bottom, mCampaignPosterGridSize, 0f, 0f);
 			FillCampaignPosters();
 
 			ShowTabs(true);
@@ -886,7 +886,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mNodePosterGridBackground.Unparent();
 			mCampaignPosterGrid.Unparent();
 			mNodeCampaignSidebarBackground.SetParent(mNodeCampaign);
-			mNodeCampaignSidebarBackground.DockInside(mNodeCampaign, FNode.InnerDock.Right, cSidebarWidth, 800f, cTitleOffset, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
+			mNodeCampaignSidebarBackground.DockInside(mNodeCampaign, InnerDock.Right, cSidebarWidth, 800f, cTitleOffset, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
 			bool debugShown = LayoutDebugPregameButtons(mNodeCampaign);
 
 			if(isFTUECampaign) {
@@ -909,13 +909,13 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			Vector2 churchSize = new Vector2(mContentsSize.x - cSidebarWidth - cTextSize, 800f + (gridItemSpacing.y * 2));
 
 			mNodeCampaignContents.SetParent(mNodeCampaign);
-			mNodeCampaignContents.DockOutside(mNodeCampaignSidebarBackground, FNode.OuterDock.Left, churchSize, 0f, 0f);
-			mNodeCampaignBackground.DockInside(mNodeCampaignContents, FNode.InnerDock.Bottom, churchSize, 0f, 0f);
+			mNodeCampaignContents.DockOutside(mNodeCampaignSidebarBackground, OuterDock.Left, churchSize, 0f, 0f);
+			mNodeCampaignBackground.DockInside(mNodeCampaignContents, InnerDock.Bottom, churchSize, 0f, 0f);
 
 			mMapSize = new Vector2(churchSize.x - 128f, 512f);
 			Vector2 detailsSize = new Vector2(960f, 170f);
 			float detailsMargin = mShowScrollBars ? 24 : 32;
-			mCampaignDetails.DockInside(mNodeCampaignContents, FNode.InnerDock.BottomRight, detailsSize, 0f, detailsMargin);
+			mCampaignDetails.DockInside(mNodeCampaignContents, InnerDock.BottomRight, detailsSize, 0f, detailsMargin);
 			mCampaignDetails.Layout(detailsSize);
 
 			if(mShowScrollBars) {
@@ -923,7 +923,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				mMapSize.y += (gridItemSpacing.y * 2);
 			}
 			// Docked 90 above its top anchor so the map overlaps under the title bar region.
-			mMapScroll.DockInside(mNodeCampaignContents, FNode.InnerDock.Top, mMapSize, 0f, -90f);
+			mMapScroll.DockInside(mNodeCampaignContents, InnerDock.Top, mMapSize, 0f, -90f);
 			mMapScroll.UpdateSizes(mMapSize, mMapSize, gridItemSpacing);
 
 			// Tabs are raised so they draw above the newly attached campaign content.
@@ -932,17 +932,17 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			if(!isFTUECampaign) {
 				mNodeCampaignDifficulty.SetParent(mNodeCampaignSidebarBackground);
 				Vector2 difficultyNodeSize = new Vector2(mPlayDeckSize.x - 128f, 200f);
-				mNodeCampaignDifficulty.DockInside(mNodeCampaignSidebarBackground, FNode.InnerDock.Top, difficultyNodeSize, 0f, -48f);
-				mNodeCampaignDifficultyTitle.DockInside(mNodeCampaignDifficulty, FNode.InnerDock.Top, difficultyNodeSize.x, 48f, 0f, -8f);
+				mNodeCampaignDifficulty.DockInside(mNodeCampaignSidebarBackground, InnerDock.Top, difficultyNodeSize, 0f, -48f);
+				mNodeCampaignDifficultyTitle.DockInside(mNodeCampaignDifficulty, InnerDock.Top, difficultyNodeSize.x, 48f, 0f, -8f);
 				FNode dock = mNodeCampaignDifficultyTitle;
 				for(int i = 0; i < mNodeCampaignDifficultyButtons.Count; i++) {
 					mNodeCampaignDifficultyButtons[i].SetParent(mNodeCampaignDifficulty);
 					if(dock == mNodeCampaignDifficultyTitle) {
 						// The first button is shifted 96 left from under the title; the rest stack
 						// below the previous button.
-						mNodeCampaignDifficultyButtons[i].DockOutside(dock, FNode.OuterDock.BottomLeft, new Vector2(48f, 48f), -96f, cTitleOffset);
+						mNodeCampaignDifficultyButtons[i].DockOutside(dock, OuterDock.BottomLeft, new Vector2(48f, 48f), -96f, cTitleOffset);
 					} else {
-						mNodeCampaignDifficultyButtons[i].DockOutside(dock, FNode.OuterDock.BottomLeft, new Vector2(48f, 48f), 0f, cTitleOffset);
+						mNodeCampaignDifficultyButtons[i].DockOutside(dock, OuterDock.BottomLeft, new Vector2(48f, 48f), 0f, cTitleOffset);
 					}
 					dock = mNodeCampaignDifficultyButtons[i];
 				}
@@ -957,7 +957,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mNodeCampaignTitleBar.SetParent(mNodeCampaignContents);
 			Vector2 titleBarSize = new Vector2(churchSize.x, FUITitleBar.cDefaultHeight);
 			mNodeCampaignTitleBar.Layout(titleBarSize);
-			mNodeCampaignTitleBar.DockInside(mNodeCampaignContents, FNode.InnerDock.Top, mNodeCampaignTitleBar.Size, 0f, -mNodeCampaignTitleBar.ExteriorMargin);
+			mNodeCampaignTitleBar.DockInside(mNodeCampaignContents, InnerDock.Top, mNodeCampaignTitleBar.Size, 0f, -mNodeCampaignTitleBar.ExteriorMargin);
 
 			// Map levels are laid out after the title bar and details so SyncLevelSelectCampaign
 			// can fill the docked details panel.
@@ -1072,7 +1072,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				}
 
 				string icon = string.Empty;
-				LevelSetRewardTypes rewardType = LevelSetRewardTypes.None;
+				LevelSetRewardTypes rewardType = LevelSetRewardTypes.Unknown;
 
 				// A "None" or empty normal icon name means no reward icon on normal difficulty.
 				if(campaignLevel.Difficulty == "Normal" && !string.IsNullOrEmpty(campaignSet.NormalRewardIconName) && campaignSet.NormalRewardIconName != "None") {
@@ -1089,10 +1089,10 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 						case LevelSetRewardTypes.Avatar:
 							icon = FMeta.AvatarManager.GetAvatarIcon(campaignSet.HardRewardDBID);
 							break;
-						case LevelSetRewardTypes.Crystal:
+						case LevelSetRewardTypes.VanityCrystal:
 							icon = FMeta.VanityManager.GetCrystalIcon(campaignSet.HardRewardDBID);
 							break;
-						case LevelSetRewardTypes.Pack:
+						case LevelSetRewardTypes.CardPack:
 							icon = FMetaProtoPackManager.GetProtoPackCampaignMapImage((uint)campaignSet.HardRewardDBID);
 							break;
 					}
@@ -1236,7 +1236,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 
 	protected void HandleButtonCampaign(FUIButton button, FTouch touch) {
 		FApp.SoundManager.PlaySoundSet("UIButtonSpindleTab");
-		SetMode("Campaign"); // No teaching for this
+		SetMode("Campaign", false); // No teaching for this
 	}
 
 	/// <summary>
@@ -1345,7 +1345,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 		if (entry == null) {return;}
 
 		// Map markers call in here; ignored unless the campaign game type is active.
-		if(mGameType == GameTypes.CAMPAIGN) {
+		if(mGameType == GameTypes.Campaign) {
 			if(entry.LevelName != mCampaignLevelSetName) {
 				mCampaignLevelSetName = entry.LevelName;
 				FMetaProtoLevel level = FMeta.LevelDefManager.GetCampaignLevel(mCampaignGroupName, mCampaignLevelSetName, mCampaignDifficultyName);
@@ -1444,7 +1444,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 		if(!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Challenges)) {
 			int challengeUnlockLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.Challenges);
 			mChallengeFeatureLockedLabel.Text = FLoc.Format("PageBlade.FeatureLockedUntilLevel", new object[] { challengeUnlockLevel });
-			mChallengeFeatureLockedBackground.DockInside(mNodeChallenge, FNode.InnerDock.Bottom, 1024, 256, 0, 0);
+			mChallengeFeatureLockedBackground.DockInside(mNodeChallenge, InnerDock.Bottom, 1024, 256, 0, 0);
 			mChallengeFeatureLockedBackground.SetParent(mNodeChallenge);
 
 			mPlayDeck.Unparent();
@@ -1477,12 +1477,12 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 					mNodePosterGridBackground.Unparent();
 				}
 				mNodePosterGridBackground.SetParent(mNodeChallenge);
-				mNodePosterGridBackground.DockInside(mNodeChallenge, FNode.InnerDock.Bottom, gridSize, 0f, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
+				mNodePosterGridBackground.DockInside(mNodeChallenge, InnerDock.Bottom, gridSize, 0f, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
 				mNodePosterGridBackground.SetSprite("FrameLight3.png");
 
 				mChallengePosterGrid.SetParent(mNodeChallenge);
 				mChallengePosterGrid.UpdateSizes(mChallengePosterGridSize, mChallengePosterGridItemSize, gridItemSpacing);
-				mChallengePosterGrid.DockInside(mNodePosterGridBackground, FNode.InnerDock.Bottom, mChallengePosterGridSize, 0f, 0f);
+				mChallengePosterGrid.DockInside(mNodePosterGridBackground, InnerDock.Bottom, mChallengePosterGridSize, 0f, 0f);
 				FillChallengePosters();
 
 				ShowTabs(true);
@@ -1491,7 +1491,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				mNodePosterGridBackground.Unparent();
 				mChallengePosterGrid.Unparent();
 				mNodeChallengeSidebarBackground.SetParent(mNodeChallenge);
-				mNodeChallengeSidebarBackground.DockInside(mNodeChallenge, FNode.InnerDock.Right, cSidebarWidth, 800f, cTitleOffset, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
+				mNodeChallengeSidebarBackground.DockInside(mNodeChallenge, InnerDock.Right, cSidebarWidth, 800f, cTitleOffset, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
 
 				FMetaProtoLevelGroup challengeGroup = FMeta.LevelDefManager.GetChallengeGroup(mChallengeGroupName);
 				if(challengeGroup == null) {
@@ -1523,14 +1523,14 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 					
 						Vector2 rewardSize = new Vector2(mPlayDeckSize.x - 128f, 160f);
 						Vector2 rewardIconSize = new Vector2(160f, 160f);
-						mNodeChallengeReward.DockInside(mNodeChallengeSidebarBackground, FNode.InnerDock.Top, rewardSize, 0f, -48f);
+						mNodeChallengeReward.DockInside(mNodeChallengeSidebarBackground, InnerDock.Top, rewardSize, 0f, -48f);
 					
-						mChallengeRewardIcon.DockInside(mNodeChallengeReward, FNode.InnerDock.Left, rewardIconSize, -32f, 0f);
+						mChallengeRewardIcon.DockInside(mNodeChallengeReward, InnerDock.Left, rewardIconSize, -32f, 0f);
 						mChallengeRewardIcon.Rotation = -10f;
-						mChallengeRewardTitle.DockInside(mNodeChallengeReward, FNode.InnerDock.TopRight, rewardSize.x - rewardIconSize.x, 48f, -32f, -8f);
-						mChallengeRewardCheckMark.DockInside(mChallengeRewardIcon, FNode.InnerDock.Bottom, 72f, 72f, 0f, 0f);
-						mChallengeRewardCollectButton.DockInside(mNodeChallengeReward, FNode.InnerDock.Center, rewardSize.x - rewardIconSize.x - 32f, 96f, -48f, 24f);
-						mChallengeProgressBar.DockInside(mNodeChallengeReward, FNode.InnerDock.Center, rewardSize.x - rewardIconSize.x, 64f, -32f, 16f);
+						mChallengeRewardTitle.DockInside(mNodeChallengeReward, InnerDock.TopRight, rewardSize.x - rewardIconSize.x, 48f, -32f, -8f);
+						mChallengeRewardCheckMark.DockInside(mChallengeRewardIcon, InnerDock.Bottom, 72f, 72f, 0f, 0f);
+						mChallengeRewardCollectButton.DockInside(mNodeChallengeReward, InnerDock.Center, rewardSize.x - rewardIconSize.x - 32f, 96f, -48f, 24f);
+						mChallengeProgressBar.DockInside(mNodeChallengeReward, InnerDock.Center, rewardSize.x - rewardIconSize.x, 64f, -32f, 16f);
 						SetupChallengeRewardNode();
 					} else {
 						mNodeChallengeReward.Unparent();
@@ -1539,12 +1539,12 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 					Vector2 challengeSize = new Vector2(mContentsSize.x - cSidebarWidth - cTextSize, 800f);
 
 					mNodeChallengeContents.SetParent(mNodeChallenge);
-					mNodeChallengeContents.DockOutside(mNodeChallengeSidebarBackground, FNode.OuterDock.Left, challengeSize, 0f, 0f);
-					mNodeChallengeBackground.DockInside(mNodeChallengeContents, FNode.InnerDock.Bottom, challengeSize, 0f, 0f);
+					mNodeChallengeContents.DockOutside(mNodeChallengeSidebarBackground, OuterDock.Left, challengeSize, 0f, 0f);
+					mNodeChallengeBackground.DockInside(mNodeChallengeContents, InnerDock.Bottom, challengeSize, 0f, 0f);
 
 					Vector2 titleBarSize = new Vector2(challengeSize.x, FUITitleBar.cDefaultHeight);
 					mNodeChallengeTitleBar.Layout(titleBarSize);
-					mNodeChallengeTitleBar.DockInside(mNodeChallengeContents, FNode.InnerDock.Top, mNodeChallengeTitleBar.Size, 0f, -mNodeChallengeTitleBar.ExteriorMargin);
+					mNodeChallengeTitleBar.DockInside(mNodeChallengeContents, InnerDock.Top, mNodeChallengeTitleBar.Size, 0f, -mNodeChallengeTitleBar.ExteriorMargin);
 
 					bool debugShown = LayoutDebugPregameButtons(mNodeChallenge);
 
@@ -1556,14 +1556,14 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 					mChallengeListSize = mChallengeGrid.CreateSize(mChallengeListSize, mChallengeEntrySize, mChallengeGrid.ItemMargin);
 					Vector2 detailsSize = new Vector2(960f, 170f);
 
-					mChallengeDetails.DockInside(mNodeChallengeContents, FNode.InnerDock.BottomRight, detailsSize, 0f, 32f);
+					mChallengeDetails.DockInside(mNodeChallengeContents, InnerDock.BottomRight, detailsSize, 0f, 32f);
 					mChallengeDetails.Layout(detailsSize);
 				
 					mChallengeGrid.UpdateSizes(mChallengeListSize, mChallengeEntrySize, Vector2.zero);
-					mChallengeGrid.DockOutside(mNodeChallengeTitleBar, FNode.OuterDock.BottomLeft, mChallengeListSize, 0f, cTitleOffset);
+					mChallengeGrid.DockOutside(mNodeChallengeTitleBar, OuterDock.BottomLeft, mChallengeListSize, 0f, cTitleOffset);
 				
-					mChallengeListLeftButton.DockOutside(mChallengeGrid, FNode.OuterDock.Left, new Vector2(72f, 170f), -32f, 0f);
-					mChallengeListRightButton.DockOutside(mChallengeGrid, FNode.OuterDock.Right, new Vector2(72f, 170f), 32f, 0f);
+					mChallengeListLeftButton.DockOutside(mChallengeGrid, OuterDock.Left, new Vector2(72f, 170f), -32f, 0f);
+					mChallengeListRightButton.DockOutside(mChallengeGrid, OuterDock.Right, new Vector2(72f, 170f), 32f, 0f);
 					int selectedChallengeSetIndex = -1;
 					foreach(var pairSet in challengeGroup.LevelSets) {
 						var levelSet = pairSet.Value;
@@ -1640,7 +1640,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				Vector2 rewardIconSize = new Vector2(160f, 160f);
 				// The icon is docked again here before the check mark is shown on the completed
 				// reward.
-				mChallengeRewardIcon.DockInside(mNodeChallengeReward, FNode.InnerDock.Left, rewardIconSize, -32f, 0f);
+				mChallengeRewardIcon.DockInside(mNodeChallengeReward, InnerDock.Left, rewardIconSize, -32f, 0f);
 				
 				mChallengeRewardCheckMark.SetParent(mNodeChallengeReward);
 			}
@@ -1814,7 +1814,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 
 	protected void HandleButtonChallenges(FUIButton button, FTouch touch) {
 		FApp.SoundManager.PlaySoundSet("UIButtonSpindleTab");
-		SetMode("Challenge"); // No teaching for this
+		SetMode("Challenge", false); // No teaching for this
 	}
 
 	public void SelectChallenge(string name) {
@@ -2059,10 +2059,10 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 		mNodeSkirmish.SetParent(mContents);
 		mNodePractice.Unparent();
 
-		if(!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Skirmish)) {
-			int skirmishUnlockLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.Skirmish);
+		if(!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.SoloSkirmish)) {
+			int skirmishUnlockLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.SoloSkirmish);
 			mSkirmishFeatureLockedLabel.Text = FLoc.Format("PageBlade.FeatureLockedUntilLevel", new object[] { skirmishUnlockLevel });
-			mSkirmishFeatureLockedBackground.DockInside(mNodeSkirmish, FNode.InnerDock.Bottom, 1024, 256, 0, 0);
+			mSkirmishFeatureLockedBackground.DockInside(mNodeSkirmish, InnerDock.Bottom, 1024, 256, 0, 0);
 			mSkirmishFeatureLockedBackground.SetParent(mNodeSkirmish);
 			mPlayDeck.Unparent();
 			mSkirmishDifficultyButton.Unparent();
@@ -2082,7 +2082,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 
 			SetSkirmishDifficultyButtonName();
 			mSkirmishDifficultyButton.SetParent(mNodeSkirmish);
-			mSkirmishDifficultyButton.DockOutside(mPlayDeck, FNode.OuterDock.Top, new Vector2(400, Mathf.FloorToInt(96f * difficultyButtonScale)), -32f, 0f);
+			mSkirmishDifficultyButton.DockOutside(mPlayDeck, OuterDock.Top, new Vector2(400, Mathf.FloorToInt(96f * difficultyButtonScale)), -32f, 0f);
 
 			LayoutDebugPregameButtons(mNodeSkirmish);
 		}
@@ -2095,7 +2095,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 
 	protected void HandleButtonSkirmish(FUIButton button, FTouch touch) {
 		FApp.SoundManager.PlaySoundSet("UIButtonSpindleTab");
-		SetMode("Skirmish"); // No teaching for this
+		SetMode("Skirmish", false); // No teaching for this
 	}
 
 	protected void SetSkirmishDifficultyButtonName() {
@@ -2170,18 +2170,18 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mNodePosterGridBackground.Unparent();
 		}
 		mNodePosterGridBackground.SetParent(mNodePractice);
-		mNodePosterGridBackground.DockInside(mNodePractice, FNode.InnerDock.Bottom, gridSize, 0f, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
+		mNodePosterGridBackground.DockInside(mNodePractice, InnerDock.Bottom, gridSize, 0f, Mathf.Floor(72f * mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
 		mNodePosterGridBackground.SetSprite("DialogBackground004.png");
 
 		mNodePracticeContents.SetParent(mNodePractice);
-		mNodePracticeContents.DockInside(mNodePosterGridBackground, FNode.InnerDock.Bottom, gridSize, 0f, 0f);
+		mNodePracticeContents.DockInside(mNodePosterGridBackground, InnerDock.Bottom, gridSize, 0f, 0f);
 
-		mNodePracticeTitle.DockInside(mNodePracticeContents, FNode.InnerDock.Top, cTitleSize, 0f, cTitleOffset);
+		mNodePracticeTitle.DockInside(mNodePracticeContents, InnerDock.Top, cTitleSize, 0f, cTitleOffset);
 
 		mPracticeDifficultySelectTitle.SetParent(mNodePracticeContents);
-		mPracticeDifficultySelectTitle.DockInside(mNodePracticeContents, FNode.InnerDock.Right, cTitleSize, 0f, 256f);
+		mPracticeDifficultySelectTitle.DockInside(mNodePracticeContents, InnerDock.Right, cTitleSize, 0f, 256f);
 		mPracticeFactionSelectTitle.SetParent(mNodePracticeContents);
-		mPracticeFactionSelectTitle.DockInside(mNodePracticeContents, FNode.InnerDock.Right, cTitleSize, 0f, -64f);
+		mPracticeFactionSelectTitle.DockInside(mNodePracticeContents, InnerDock.Right, cTitleSize, 0f, -64f);
 
 		Vector2 deckSize = new Vector2(1100f, 600f);
 		// Moves the shared play deck here from any other mode's node.
@@ -2189,21 +2189,21 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			mPlayDeck.Unparent();
 		}
 		mPlayDeck.SetParent(mNodePractice);
-		mPlayDeck.DockInside(mNodePracticeContents, FNode.InnerDock.BottomLeft, deckSize, 16, 16);
+		mPlayDeck.DockInside(mNodePracticeContents, InnerDock.BottomLeft, deckSize, 16, 16);
 		SetupPracticePlayDeck();
 		mPlayDeck.SetBackground("FrameLight3.png");
 		mPlayDeck.LayoutPractice(deckSize);
 
 		mPracticeFactionPickerButton.Layout(new Vector2(448, 128));
-		mPracticeFactionPickerButton.DockOutside(mPracticeFactionSelectTitle, FNode.OuterDock.BottomLeft, new Vector2(448, 128), 0, 0);
+		mPracticeFactionPickerButton.DockOutside(mPracticeFactionSelectTitle, OuterDock.BottomLeft, new Vector2(448, 128), 0, 0);
 
 		mNodePracticeDetails.SetParent(mNodePracticeContents);
-		mNodePracticeDetails.DockInside(mNodePracticeContents, FNode.InnerDock.BottomRight, gridSize.x, 72, 0f, 32f);
+		mNodePracticeDetails.DockInside(mNodePracticeContents, InnerDock.BottomRight, gridSize.x, 72, 0f, 32f);
 		// Each difficulty button is placed 64 further along from the title: 0, -64, -128.
 		float x = 0;
 		for(int i = 0; i < mPracticeDifficultyButtons.Count; i++) {
 			mPracticeDifficultyButtons[i].SetParent(mNodePracticeContents);
-			mPracticeDifficultyButtons[i].DockOutside(mPracticeDifficultySelectTitle, FNode.OuterDock.BottomLeft, new Vector2(48f, 48f), -32f, x);
+			mPracticeDifficultyButtons[i].DockOutside(mPracticeDifficultySelectTitle, OuterDock.BottomLeft, new Vector2(48f, 48f), -32f, x);
 			x -= 64f;
 		}
 
@@ -2212,7 +2212,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 
 	protected void HandleButtonPractice(FUIButton button, FTouch touch) {
 		FApp.SoundManager.PlaySoundSet("UIButtonSpindleTab");
-		SetMode("Practice"); // No teaching for this
+		SetMode("Practice", false); // No teaching for this
 	}
 
 	protected void HandleDifficultyButton(FUIButton button, FTouch touch) {
@@ -2278,15 +2278,15 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				break;
 			} case "DarkElvesFlow": {
 				// Flow progress is recorded when the flow starts, not when it finishes.
-				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FlowProgressInitial1, null);
+				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DarkElvesAnnounce, null);
 				AddTeachStepsNavigateToCampaign("DarkElfCampaign");
 				break;
 			} case "WardenFlow": {
-				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FlowProgressWarden, null);
+				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.WardenAnnounce, null);
 				AddTeachStepsNavigateToCampaign("WardenCampaign");
 				break;
 			} case "CramForExamsFlow": {
-				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.FlowProgressCramForExams, null);
+				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.CramForExamsAnnounce, null);
 				AddTeachStepsNavigateToCampaign("CramForExamsCampaign");
 				break;
 			} case "ForceToChallenges": {
@@ -2314,7 +2314,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 		AddTeachMethodCall(delegate {
 			AddTeachDelay(0.1f, false);
 			FUIButton button = mPlayDeck.ButtonPlay;
-			AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.CouncilCampaignAnnounce.Teach004.Details"), null, button, FNode.InnerDock.Right);
+			AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.CouncilCampaignAnnounce.Teach004.Details"), null, button, InnerDock.Right);
 			AddTeachClick(button, button.Collider, null, true, true, false, false);
 			AddTeachDialogueClose();
 		});
@@ -2397,7 +2397,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				} else if (mTeachingModule == "CouncilReminderFlow") {
 					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("Solo.CouncilReminderFlow.Final.Title"), FLoc.GetString("Solo.CouncilReminderFlow.Final.Dialogue"));
 				} else if (FApp.HUD.PageBlade.CurrentModule == "CramForExamsAnnounceFlow") {
-					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach005.Details"), null, null, FNode.InnerDock.TopRight);
+					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.CramForExamsAnnounce.Teach005.Details"), null, null, InnerDock.TopRight);
 				}
 
 				AddTeachClick(poster, poster.Collider, null, true, true, false, false, 1.5f);
@@ -2406,7 +2406,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			AddTeachDelay(0.1f, false);
 			if (FApp.HUD.PageBlade.CurrentModule == "CouncilCampaignAnnounce") {
 				AddTeachMethodCall(delegate {
-					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.CouncilCampaignAnnounce.Teach004.Details"), null, null, FNode.InnerDock.Right);
+					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.CouncilCampaignAnnounce.Teach004.Details"), null, null, InnerDock.Right);
 					AddTeachClick(mPlayDeck.ButtonPlay, mPlayDeck.ButtonPlay.Collider, null, true, true, false, false, 1f);
 					AddTeachDialogueClose();
 				});
@@ -2455,7 +2455,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 				AddTeachDelay(0.1f, false);
 
 				if (FApp.HUD.PageBlade.CurrentModule == "ChallengesAnnounce") {
-					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.ChallengesAnnounce.Teach003.Details"), null, null, FNode.InnerDock.Right);
+					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.ChallengesAnnounce.Teach003.Details"), null, null, InnerDock.Right);
 				}
 				AddTeachClick(poster, poster.Collider, null, true, true, false, false);
 				AddTeachDialogueClose();
@@ -2463,7 +2463,7 @@ public class FPageSolo : FPageGameMode, IPageGameModeLevelRecipient
 			AddTeachDelay(0.1f, false);
 			AddTeachMethodCall(delegate {
 				if (FApp.HUD.PageBlade.CurrentModule == "ChallengesAnnounce") {
-					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.ChallengesAnnounce.Teach004.Details"), null, null, FNode.InnerDock.Right);
+					AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("FlowProgress.ChallengesAnnounce.Teach004.Details"), null, null, InnerDock.Right);
 					AddTeachClick(mPlayDeck.ButtonPlay, mPlayDeck.ButtonPlay.Collider, null, true, true, false, false, 1f);
 					AddTeachDialogueClose();
 				}

@@ -4,7 +4,6 @@ using System.Linq;
 using System;
 using TangoMeta;
 using TangoMetaShared;
-using FutileParticle;
 
 /// <summary>
 /// A page (and page base class) represent an individual screen, typically full-screen.
@@ -129,7 +128,7 @@ public class FPageStore : FPageTabbed
 		FocusItem = string.Empty;
 		RefreshLists = false;
 
-		mItemGrid = new FUIScrollListGrid("ChestsList", Orientation: FUIScrollListGrid.Orientations.Horizontal, ShowScrollBars: mShowScrollbars);
+		mItemGrid = new FUIScrollListGrid("ChestsList", orientation: FUIScrollListGrid.Orientations.Horizontal, allocateScrollbar: mShowScrollbars);
 		mItemGrid.ClipToExtents = true;
 		mItemGrid.ItemMargin = new Vector2(0f, 0f);
 		mItemGrid.SetParent(mContentsBackground);
@@ -195,7 +194,7 @@ public class FPageStore : FPageTabbed
 			FApp.SoundManager.PlaySoundSet("UIButton");
 			mItemGrid.StopMovement();
 			mItemGrid.ScrollToLeft();
-			SetMode(mModeChests, animate : false);
+			SetMode(mModeChests, force : false);
 		}
 
 	}
@@ -207,7 +206,7 @@ public class FPageStore : FPageTabbed
 			FApp.SoundManager.PlaySoundSet("UIButton");
 			mItemGrid.StopMovement();
 			mItemGrid.ScrollIndexToLeft(mGemIndex);
-			SetMode(mModeGems, animate : false);
+			SetMode(mModeGems, force : false);
 		}
 	}
 
@@ -218,7 +217,7 @@ public class FPageStore : FPageTabbed
 			FApp.SoundManager.PlaySoundSet("UIButton");
 			mItemGrid.StopMovement();
 			mItemGrid.ScrollIndexToLeft(mGoldIndex);
-			SetMode(mModeGold, animate : false);
+			SetMode(mModeGold, force : false);
 		}
 
 	}
@@ -230,7 +229,7 @@ public class FPageStore : FPageTabbed
 			FApp.SoundManager.PlaySoundSet("UIButton");
 			mItemGrid.StopMovement();
 			mItemGrid.ScrollIndexToLeft(mSoloIndex);
-			SetMode(mModeCampaigns, animate : false);
+			SetMode(mModeCampaigns, force : false);
 		}
 	}
 
@@ -350,7 +349,7 @@ public class FPageStore : FPageTabbed
 		ItemInUse = false;
 
 		// This is pretty gross but some dependies means modes are unknown when going into page (FTUE was)
-		if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasUIViewedQuest("PageStore") && FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.FirstChestPurchases))
+		if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasUIViewedQuest("PageStore") && FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Store))
 		{
 			FApp.MetaManager.CallUIViewed("PageStore");
 		}
@@ -467,10 +466,10 @@ public class FPageStore : FPageTabbed
 
 		// When the first-chest feature is locked, the store shows only the lock message and the
 		// list is not built.
-		if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.FirstChestPurchases ))
+		if (!FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.Store ))
 		{
 			lockPage = true;
-			lockedUntilLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.FirstChestPurchases );
+			lockedUntilLevel = FVisPlayerFeatureHelper.GetFeatureLockedLevel(PlayerFeatures.Store );
 		}
 
 
@@ -537,7 +536,7 @@ public class FPageStore : FPageTabbed
 				continue;
 
 			// If it's the video reward AND the player hasn't reached the correct level, don't show it.
-			if (mItems[i].Name == "GoldVideoReward" && playerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.VideoAds) == false)
+			if (mItems[i].Name == "GoldVideoReward" && playerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.IronSource) == false)
 			{
 				continue;
 			}
@@ -564,7 +563,7 @@ public class FPageStore : FPageTabbed
 		}
 		mItemGrid.DockInside(mContentsBackground, InnerDock.Center, gridSize, 0f, 0f);
 		mItemGrid.UpdateSizes(gridSize, itemSize, itemMargin);
-		mItemGrid.LayoutListContents(queueExecute: true, additive: false);
+		mItemGrid.LayoutListContents(layoutItems: true, layoutInColums: false);
 
 		// The layout above is queued, so NumberItems and scroll limits are only final on the next
 		// frame. itemCounts was taken before RemoveItems. A different count, or a scroll position
@@ -840,7 +839,7 @@ public class FPageStore : FPageTabbed
 				AddTeachMethodCall(() => mItemGrid.AllowDragging = false);
 
 				AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("Store.FTUEBuyChest.Teach001.Dialogue"));
-				AddTeachClick(chest.BuyButton, chest.BuyButton.Collider, FLoc.GetString("Store.FTUEBuyChest.Teach002.Objective"), point: true);
+				AddTeachClick(chest.BuyButton, chest.BuyButton.Collider, FLoc.GetString("Store.FTUEBuyChest.Teach002.Objective"), useHighlightFXs: true);
 				AddTeachDialogueClose();
 
 				AddTeachMethodCall(() => mItemGrid.AllowDragging = true);
@@ -876,7 +875,7 @@ public class FPageStore : FPageTabbed
 				AddTeachMethodCall(() => mItemGrid.AllowDragging = false);
 
 				AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"), FLoc.GetString("Store.FTUESecondBuyChest.Teach001.Dialogue"));
-				AddTeachClick(chest.BuyButton, chest.BuyButton.Collider, FLoc.GetString("Store.FTUESecondBuyChest.Teach002.Objective"), point: true);
+				AddTeachClick(chest.BuyButton, chest.BuyButton.Collider, FLoc.GetString("Store.FTUESecondBuyChest.Teach002.Objective"), useHighlightFXs: true);
 				AddTeachDialogueClose();
 
 				AddTeachMethodCall(() => mItemGrid.AllowDragging = true);

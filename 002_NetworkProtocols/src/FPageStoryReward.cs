@@ -49,7 +49,7 @@ public class FPageStoryReward : FUIPage
 		mTitleBar.SetCloseButton(CloseDialog);
 		mTitleBar.SetParent(mDialog);
 		
-		mRewardStack = new FNodeStack(Name + ".RewardStack", FNodeStack.Modes.FannedHCenter, 32.0f);
+		mRewardStack = new FNodeStack(Name + ".RewardStack", FNodeStack.Modes.Fan, 32.0f);
 		mRewardStack.FanDimensions = new Vector2(1920.0f, 64.0f);
 		mRewardStack.FanEndRotation = 5.0f;
 		mRewardStack.FanRadius = 1000.0f;
@@ -115,7 +115,7 @@ public class FPageStoryReward : FUIPage
 		foreach(KeyValuePair<string, int> cardReward in mCardRewards)
 		{
 			TangoMeta.FMetaChangeCard changeCard;
-			if(TangoMeta.FMetaChangeCard.Create(MetaChangeVerb.Add, cardReward.Key, cardReward.Value, out changeCard))
+			if(TangoMeta.FMetaChangeCard.Create(MetaChangeVerb.Earn, cardReward.Key, cardReward.Value, out changeCard))
 			{
 				loot = new FRewardRevealNode(Name + ".CardReward");
 				loot.Setup(changeCard, FVisCard.cSizeFullDetails);
@@ -265,21 +265,21 @@ public class FPageStoryReward : FUIPage
 		// failed lookup, shows no popup.
 		switch(loot.Entity)
 		{
-			case TangoMeta.MetaChangeEntity.Card:
+			case MetaChangeEntity.Card:
 				TangoMeta.FMetaChangeCard changeCard = loot as TangoMeta.FMetaChangeCard;
 				if(changeCard != null && !string.IsNullOrEmpty(changeCard.CardName))
 				{
 					protoCard = FSimProtoCardManager.GetProtoCard(changeCard.CardName);
 				}
 				break;
-			case TangoMeta.MetaChangeEntity.Shard:
+			case MetaChangeEntity.Shard:
 				TangoMeta.FMetaChangeShard changeShard = loot as TangoMeta.FMetaChangeShard;
 				if(changeShard != null && !string.IsNullOrEmpty(changeShard.ShardName))
 				{
 					protoCard = FSimProtoCardManager.GetProtoCard(changeShard.ShardName);
 				}
 				break;
-			case TangoMeta.MetaChangeEntity.Seal:
+			case MetaChangeEntity.Seal:
 				TangoMeta.FMetaChangeSeal changeSeal = loot as TangoMeta.FMetaChangeSeal;
 				// A DBID of -1 or lower is treated as no converted card.
 				if(changeSeal != null && changeSeal.ConvertedCardDBID > -1)

@@ -33,7 +33,7 @@ public class FPageTabbed : FPageShell
         mButtonTabNodeBackground.ExpandToFill(mButtonTabNode);
 
         // Create stack manager for buttons.
-        mButtonTabStack = new FNodeStack(Name + ".ButtonTabStack", FNodeStack.Modes.Down, 32f);
+        mButtonTabStack = new FNodeStack(Name + ".ButtonTabStack", FNodeStack.Modes.Horizontal, 32f);
         mButtonTabStack.SetParent(mButtonTabNode);
         mButtonTabStack.ExpandToFill(mButtonTabNode);
 
@@ -401,7 +401,7 @@ public class FPageTabbed : FPageShell
         return true;
     }
 
-    public void SetMode(int newMode, bool force)
+    public void SetMode(int newMode, bool force = false)
     {
         // With force, OnSetMode still runs for the same mode, which is useful for re-laying out
         // content.
@@ -446,7 +446,7 @@ public class FPageTabbed : FPageShell
             // closing the dialog.
             double elapsedTime = Math.Max(0.0, timeSpan.TotalSeconds);
 
-            AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientWaitDialog(FApp.MetaManager, "ClearWaitDialog", FWaitDialogAction.Confirm, utcNow, mWaitDialogOpenedTime, elapsedTime, mWaitDialog.GetTitleText(), mWaitDialog.GetBodyText());
+            AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientWaitDialog(FApp.MetaManager, "ClearWaitDialog", FWaitDialogAction.ClearWaitDialog, utcNow, mWaitDialogOpenedTime, elapsedTime, mWaitDialog.GetTitleText(), mWaitDialog.GetBodyText());
 
             mWaitDialog.Close();
             mWaitDialog = null;
@@ -461,7 +461,7 @@ public class FPageTabbed : FPageShell
             TimeSpan timeSpan = (utcNow - mWaitDialogOpenedTime);
             double elapsedTime = Math.Max(0.0, timeSpan.TotalSeconds);
 
-            AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientWaitDialog(FApp.MetaManager, "EndWaitWithMessage", FWaitDialogAction.Confirm, utcNow, mWaitDialogOpenedTime, elapsedTime, mWaitDialog.GetTitleText(), message);
+            AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientWaitDialog(FApp.MetaManager, "EndWaitWithMessage", FWaitDialogAction.EndWaitWithMessage, utcNow, mWaitDialogOpenedTime, elapsedTime, mWaitDialog.GetTitleText(), message);
 
             mWaitDialog.SetButton0Visible(true);
             mWaitDialog.SetButton0Text(FLoc.GetString("OkButton"));
@@ -474,7 +474,7 @@ public class FPageTabbed : FPageShell
         }
     }
 
-    protected void ShowWaitDialog(string title, string body, Action cancelPress = null)
+    protected void ShowWaitDialog(string title, string body = "", Action cancelPress = null)
     {
         // Only one wait dialog can be open at a time. Later calls are ignored until it is cleared
         // or ended.
@@ -487,7 +487,7 @@ public class FPageTabbed : FPageShell
             TimeSpan timeSpan = (utcNow - mWaitDialogOpenedTime);
             double elapsedTime = Math.Max(0.0, timeSpan.TotalSeconds);
 
-            AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientWaitDialog(FApp.MetaManager, "ShowWaitDialog", FWaitDialogAction.Confirm, utcNow, mWaitDialogOpenedTime, elapsedTime, title, body);
+            AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientWaitDialog(FApp.MetaManager, "ShowWaitDialog", FWaitDialogAction.ShowWaitDialog, utcNow, mWaitDialogOpenedTime, elapsedTime, title, body);
 
             // The cancel action is passed as both the button and the back handler, and the cancel
             // button shows only when an action is given.
@@ -548,12 +548,12 @@ public class FPageTabbed : FPageShell
 
         FApp.SoundManager.PlaySoundSet("UI.PanelSlide");
 
-        if (cdm != null)
+        if (mBackgroundSprite != null)
         {
-            cdm.Visible = false;
-            // cdm is shown again after the delay, when the slide starts.
+            mBackgroundSprite.Visible = false;
+            // mBackgroundSprite is shown again after the delay, when the slide starts.
             FGameUtil.DelayExecute(transitionInTime, () => {
-                cdm.Visible = true;
+                mBackgroundSprite.Visible = true;
             });
         }
     }
@@ -570,9 +570,9 @@ public class FPageTabbed : FPageShell
             mWholeNode.ResizeConstraintsInGraph();
         }
 
-        if (cdm != null)
+        if (mBackgroundSprite != null)
         {
-            cdm.Visible = true;
+            mBackgroundSprite.Visible = true;
         }
 
         TransitionOutInProgress = true;

@@ -114,7 +114,7 @@ public class FPageTabbedTab : FNode
         mButton.SetText(FLoc.GetString(locKey), "DefaultStyleStroke", 36f, 0f);
     }
 
-    public void SetTextJustify(FNode.Sides jx, FNode.Sides jy = FNode.Sides.Middle)
+    public void SetTextJustify(FNode.Sides jx, FNode.Sides jy = FNode.Sides.CenterY)
     {
         mButton.JustifyText(jx, jy);
     }

@@ -130,7 +130,7 @@ public class FPageVSIntro : FUIPage
         if (FApp.VisWorld.GameConnection != null)
             FApp.VisWorld.GameConnection.SendBeginGameplayCommand();
 
-        if (FApp.VisWorld.SimWorld.SimMode == SimModes.Pregame)
+        if (FApp.VisWorld.SimWorld.State == FSimWorld.States.PreGame)
         {            
             if (FApp.PageVisWorld != null && FApp.PageVisWorld.OnStage && FApp.VisWorld != null)
             {
@@ -195,7 +195,7 @@ public class FPageVSIntro : FUIPage
             {
                 mReadyButton.Enable(false);
 
-                if (FApp.VisWorld.SimWorld.SimMode == SimModes.Pregame)
+                if (FApp.VisWorld.SimWorld.State == FSimWorld.States.PreGame)
                 {            
                     if (FApp.PageVisWorld != null && FApp.PageVisWorld.OnStage && FApp.VisWorld != null)
                     {

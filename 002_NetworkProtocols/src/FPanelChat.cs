@@ -91,15 +91,15 @@ public class FPanelChat : FNode
 		mCollider.SetParent(this);
 		mCollider.ExpandToFill(this);
 		FApp.ChatManager.AddChatChannelUpdatedEvent(MarkChatChannelDirtyFlag);
-		mHistoryList = new FUIScrollListGrid(base.Name + ".HistoryList", FUIScrollListGrid.Orientations.Vertical);
+		mHistoryList = new FUIScrollListGrid(base.Name + ".HistoryList", FUIScrollListGrid.Orientations.Vertical, true);
 		mHistoryList.SetParent(this);
 		mHistoryList.ItemsUseScrollNodeAsRootMotionParent = true;
 		mHistoryList.CanScrollAgainstTensionWhenHeightFits = true;
-		mHistoryList.SetNestedClippingRecursive(useClipping: true);
+		mHistoryList.SetNestedClippingRecursive(true);
 		mCommandLineBackground = new FSlicedSprite(base.Name + ".CommandLineBackground", "FrameRoundedCorners3.png");
 		mCommandLineBackground.Color = new Color(0.7f, 0.7f, 0.8f);
 		mCommandLineBackground.SetParent(this);
-		mCommandLineEntry = new FTextEntry(base.Name + ".CommandLineEntry", "DefaultStyleLightStroke", mChatSize, FNode.Sides.Left, FNode.Sides.Center);
+		mCommandLineEntry = new FTextEntry(base.Name + ".CommandLineEntry", "DefaultStyleLightStroke", mChatSize, HorizSide.Left, VertSide.CenterY, 512);
 		mCommandLineEntry.SetParent(this);
 		mCommandLineEntry.AddHandleAppKeyboardFinished(HandleAppKeyboardFinished);
 		mReportButton = FUI.Buttons.AllocateStandardButton2(base.Name + ".ReportButton", HandleReportButton);
@@ -177,9 +177,9 @@ public class FPanelChat : FNode
 		mHistoryListSize = new Vector2(mSize.x - margin.x * 2f, mSize.y - inputFieldBkSize.y - margin.y * 3f);
 		mHistoryListItemSize = new Vector2(mHistoryListSize.x - 32f - margin.x, mChatSize);
 		mHistoryScrollbarSize = new Vector2(32f, mHistoryListSize.y);
-		mHistoryList.DockInside(this, FNode.InnerDock.Center, mHistoryListSize, 0f, 0f - margin.y);
-		mCommandLineBackground.DockInside(this, FNode.InnerDock.SouthEast, inputFieldBkSize, 8f, 8f);
-		mCommandLineEntry.DockInside(mCommandLineBackground, FNode.InnerDock.West, inputFieldEntrySize);
+		mHistoryList.DockInside(this, InnerDock.Center, mHistoryListSize, 0f, 0f - margin.y);
+		mCommandLineBackground.DockInside(this, InnerDock.BottomRight, inputFieldBkSize, 8f, 8f);
+		mCommandLineEntry.DockInside(mCommandLineBackground, InnerDock.Left, inputFieldEntrySize);
 		// Only clears the entry when it is already empty, so typed text survives a relayout.
 		ClearCommandLine(onlyIfEmpty: true);
 		RefreshHistory();
@@ -188,7 +188,7 @@ public class FPanelChat : FNode
 	public void RefreshHistory()
 	{
 		mHistoryList.UpdateSizes(mHistoryListSize, mHistoryListItemSize, mHistoryScrollbarSize);
-		mHistoryList.LayoutListContents(rewindToTopOfScrollWindow: true, ignoreRebuilds: false);
+		mHistoryList.LayoutListContents(true, false);
 		mHistoryList.MarkDirtyRecursive();
 		// Scroll restore is deferred one frame because the list needs a frame to settle after
 		// layout; the flag blocks HandleUpdate from recording the scroll position while it is
@@ -356,7 +356,7 @@ public class FPanelChat : FNode
 			FApp.SocialManager.SendRequestCreateFriendRequestBySUID(mSelectedChatItem.SenderID);
 			// Disabled right after sending so a second tap does not send a duplicate request;
 			// removing the friend enables it again.
-			button.Enable(enabled: false);
+			button.Enable(false);
 		}
 	}
 
@@ -375,7 +375,7 @@ public class FPanelChat : FNode
 				mPanelPlayerInfo.RemoveButton(mRemoveFriendButton);
 				mPanelPlayerInfo.RemoveButton(mFriendlyGameButton);
 				mPanelPlayerInfo.AddButton(mAddFriendButton, 0);
-				mAddFriendButton.Enable(enabled: true);
+				mAddFriendButton.Enable(true);
 			}, FLoc.GetString("NoButton"), null, null, null, FUIPage.TransitionStyles.Right, FPageOkDialog.AndroidBackButtonType.Button1);
 		}
 	}
@@ -667,7 +667,7 @@ public class FPanelChat : FNode
 				mPanelPlayerInfo.RemoveButton(mAddFriendButton);
 				mPanelPlayerInfo.AddButton(mRemoveFriendButton, 0);
 			}
-			mFriendlyGameButton.Enable(enabled: true);
+			mFriendlyGameButton.Enable(true);
 			mPanelPlayerInfo.AddButton(mFriendlyGameButton, 2);
 			mPanelPlayerInfo.AddButton(mBlockFriendlyGamesButton, 3);
 			if (friendData.FriendlyGamesBlocked)
@@ -684,7 +684,7 @@ public class FPanelChat : FNode
 			// locked, then able to host, then already hosting with this player.
 			if (friendData.Presence == NetworkProtocols.ePlayerPresence.PlayerPresence_Offline)
 			{
-				mFriendlyGameButton.Enable(enabled: false);
+				mFriendlyGameButton.Enable(false);
 			}
 			else if (FApp.PlayerMeta != null && !FApp.PlayerMeta.IsPlayerFeatureUnlocked(TangoMeta.PlayerFeatures.DirectFriendlyGames))
 			{
@@ -693,26 +693,26 @@ public class FPanelChat : FNode
 			}
 			else if (FApp.SocialManager.CanHostDirectFriendlyGame())
 			{
-				mFriendlyGameButton.Enable(enabled: true);
-				mCancelFriendlyGameButton.Enable(enabled: false);
+				mFriendlyGameButton.Enable(true);
+				mCancelFriendlyGameButton.Enable(false);
 				mPanelPlayerInfo.RemoveButton(mCancelFriendlyGameButton);
 			}
 			else if (FApp.SocialManager.IsHostingDirectFriendlyGameWith(friendData.AccountSUID))
 			{
-				mFriendlyGameButton.Enable(enabled: false);
+				mFriendlyGameButton.Enable(false);
 				mPanelPlayerInfo.RemoveButton(mFriendlyGameButton);
-				mRemoveFriendButton.Enable(enabled: false);
-				mCancelFriendlyGameButton.Enable(enabled: true);
+				mRemoveFriendButton.Enable(false);
+				mCancelFriendlyGameButton.Enable(true);
 				mPanelPlayerInfo.AddButton(mCancelFriendlyGameButton, 2);
 			}
 			else
 			{
-				mFriendlyGameButton.Enable(enabled: false);
+				mFriendlyGameButton.Enable(false);
 			}
 		}
 		else
 		{
-			mAddFriendButton.Enable(enabled: true);
+			mAddFriendButton.Enable(true);
 			mPanelPlayerInfo.RemoveButton(mFriendlyGameButton);
 			mPanelPlayerInfo.RemoveButton(mRemoveFriendButton);
 			mPanelPlayerInfo.AddButton(mAddFriendButton, 0);

@@ -83,7 +83,7 @@ public class FPanelConsole : FNode
         mBackground.Color = new Color(cDefaultHeight, cDefaultHeight, cDefaultHeight);
 
         // Buttons.
-        mButtonStack = new FNodeStack("ConsoleButtonStack", FNodeStack.Modes.Ordered, 32.0f);
+        mButtonStack = new FNodeStack("ConsoleButtonStack", FNodeStack.Modes.Horizontal, 32.0f);
         mButtonStack.SetParent(this);
 
         mCloseButton = new FUIButton(Name + ".CloseButton");

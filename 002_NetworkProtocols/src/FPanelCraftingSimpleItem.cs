@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Text;
-using TangoAsset.DataTypes;
 
 /// <summary>
 /// One crafting-station tile. Layout derives one of three looks from the station: empty or
@@ -292,8 +291,8 @@ public class FPanelCraftingSimpleItem : FNode
     base.HandleAddedToStage();
 
     // Removing first keeps HandleUpdate registered once if the node is added to the stage again.
-    Futile.instance.RemoveSignalUpdate(HandleUpdate);
-    Futile.instance.AddSignalUpdate(HandleUpdate);
+    Futile.Instance.RemoveSignalUpdate(HandleUpdate);
+    Futile.Instance.AddSignalUpdate(HandleUpdate);
 
     // Listeners are attached only when player data exists. HandleRemovedFromStage detaches the
     // same set.
@@ -313,7 +312,7 @@ public class FPanelCraftingSimpleItem : FNode
   {
     base.HandleRemovedFromStage();
 
-    Futile.instance.RemoveSignalUpdate(HandleUpdate);
+    Futile.Instance.RemoveSignalUpdate(HandleUpdate);
 
     if (FApp.PlayerMeta != null)
     {

@@ -158,7 +158,7 @@ public class FPanelGuildInfo : FNode
 			
 			FGuildMemberItem item = new FGuildMemberItem("GuildInfo.");
 
-			SocialPlayerData socialPlayer = ConvertGuildMemberEntryToSocialPlayerData(entry);
+			Assets.Scripts.Social.SocialPlayerData socialPlayer = ConvertGuildMemberEntryToSocialPlayerData(entry);
 
 			item.SetData(socialPlayer);
 			mGuildRoster.AddItem (item);
@@ -182,9 +182,9 @@ public class FPanelGuildInfo : FNode
 		Layout();
 	}
 
-	protected SocialPlayerData ConvertGuildMemberEntryToSocialPlayerData(NetworkProtocols.GuildMemberEntry e)
+	protected Assets.Scripts.Social.SocialPlayerData ConvertGuildMemberEntryToSocialPlayerData(NetworkProtocols.GuildMemberEntry e)
 	{
-		SocialPlayerData socialPlayer = new SocialPlayerData();
+		Assets.Scripts.Social.SocialPlayerData socialPlayer = new Assets.Scripts.Social.SocialPlayerData();
 		socialPlayer.AccountSUID = e.AccountSUID;
 
 		// Fall back to the default avatar when none is set
@@ -376,7 +376,7 @@ public class FPanelGuildInfo : FNode
 		mDialogBackgroundBorder.DockInside(mDialog, InnerDock.Center, thisSize + new Vector2(32,32));
 
 
-		mGuildInfoNode.DockInside(mDialog, InnerDock.TopCenter, guildInfoSize);
+		mGuildInfoNode.DockInside(mDialog, InnerDock.Top, guildInfoSize);
 		
 		// Guild info: titles on the left, values to their right
 		mLabelGuildLeaderboard.DockInside(mGuildInfoNode, InnerDock.TopLeft, new Vector2(midLineX, mLineHeight), 32, -mLineHeight-mMargin-32);
@@ -411,7 +411,7 @@ public class FPanelGuildInfo : FNode
 				}
 				else if(i == 0)
 				{
-					mButtons[i].DockInside(mGuildInfoNode, InnerDock.BottomCenter, FUIButton.DefaultSize, -(FUIButton.DefaultSize.x+buttonSpacer)*0.5f, -16);
+					mButtons[i].DockInside(mGuildInfoNode, InnerDock.Bottom, FUIButton.DefaultSize, -(FUIButton.DefaultSize.x+buttonSpacer)*0.5f, -16);
 				}
 				else
 				{
@@ -425,21 +425,21 @@ public class FPanelGuildInfo : FNode
 		if(FApp.OnMobileSmallScreen())
 		{
 			mMoreInfoButton.DockOutside(mGuildInfoNode, OuterDock.BottomRight, new Vector2(60, 66), -32, 0); // + 4 extra height for seperator
-			mMoreInfoLabel.DockOutside(mMoreInfoButton, OuterDock.LeftTop, new Vector2(192, mLineHeight), 0, 8);
-			mMoreInfoSeperator.DockOutside(mMoreInfoButton, OuterDock.LeftTop, new Vector2(endOffset, 4), (-endOffset + 192 + 60)*0.5f - mMargin, 8);
+			mMoreInfoLabel.DockOutside(mMoreInfoButton, OuterDock.LeftAlignTop, new Vector2(192, mLineHeight), 0, 8);
+			mMoreInfoSeperator.DockOutside(mMoreInfoButton, OuterDock.LeftAlignTop, new Vector2(endOffset, 4), (-endOffset + 192 + 60)*0.5f - mMargin, 8);
 		}
 		else
 		{
 			mMoreInfoButton.DockOutside(mGuildInfoNode, OuterDock.BottomRight, new Vector2(60, 66), -32, 0); // + 4 extra height for seperator
-			mMoreInfoLabel.DockOutside(mMoreInfoButton, OuterDock.LeftTop, new Vector2(192, mLineHeight), mMargin*1.5f, 8);
-			mMoreInfoSeperator.DockOutside(mMoreInfoButton, OuterDock.LeftTop, new Vector2(endOffset + mMargin*1.5f, 4), -(endOffset)*0.4f, 8);
+			mMoreInfoLabel.DockOutside(mMoreInfoButton, OuterDock.LeftAlignTop, new Vector2(192, mLineHeight), mMargin*1.5f, 8);
+			mMoreInfoSeperator.DockOutside(mMoreInfoButton, OuterDock.LeftAlignTop, new Vector2(endOffset + mMargin*1.5f, 4), -(endOffset)*0.4f, 8);
 		}
 		
 		// The loading and roster branches must mirror HandleTapMoreInfo, which decides which of
 		// the two nodes is attached.
 		if(mExpanded && !mHasMemberData)
 		{
-			mLoadingNode.DockInside(mDialog, InnerDock.BottomCenter, guildRosterSize, 0, 32);						
+			mLoadingNode.DockInside(mDialog, InnerDock.Bottom, guildRosterSize, 0, 32);						
 			
 			mLoadingNodeBackground.DockInside(mLoadingNode, InnerDock.Center, new Vector2(guildRosterSize.x - guildRosterPadding, guildRosterSize.y), 0, 0);
 			
@@ -449,9 +449,9 @@ public class FPanelGuildInfo : FNode
 		else if(mExpanded && mHasMemberData)
 		{
 			// Add roster after receiving data from member request
-			mGuildRosterNode.DockInside(mDialog, InnerDock.BottomCenter, guildRosterSize, 0, 32);
+			mGuildRosterNode.DockInside(mDialog, InnerDock.Bottom, guildRosterSize, 0, 32);
 			
-			mGuildRosterNodeBackground.DockInside(mGuildRosterNode, InnerDock.CenterLeft, new Vector2(guildRosterSize.x - guildRosterPadding, guildRosterSize.y), 0, 0);
+			mGuildRosterNodeBackground.DockInside(mGuildRosterNode, InnerDock.Left, new Vector2(guildRosterSize.x - guildRosterPadding, guildRosterSize.y), 0, 0);
 			mGuildRoster.DockInside(mGuildRosterNode, InnerDock.Center, guildRosterSize, 0, 0);
 
 			// Changing size of parent won't automatically reset sizing of child list items

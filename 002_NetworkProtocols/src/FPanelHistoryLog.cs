@@ -99,7 +99,7 @@ public class FPanelHistoryLog : FNode
 		mBackground = new FSlicedSprite (Name + ".Background", "DialogBackground004.png", -1f);
 		mBackground.SetParent (this);
 
-		mTauntStack = new FNodeStack (Name + ".TauntStack", FNodeStack.Modes.PackRight, 4);
+		mTauntStack = new FNodeStack (Name + ".TauntStack", FNodeStack.Modes.Right, 4);
 		mTauntStack.SetParent (mBackground);
 
 		// One button per taunt category that has a current taunt. Button.Data holds the category

@@ -1,4 +1,5 @@
 using System;
+using Game.UIMetaLobby;
 using UnityEngine;
 
 public class FPanelPersona : FNode

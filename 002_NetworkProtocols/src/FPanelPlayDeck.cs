@@ -72,7 +72,7 @@ public class FPanelPlayDeck : FNode
 	/// </summary>
 	protected int mDuelChestDBID = -1;
 	private bool mRefreshDuelChestState = true;
-	private FPlayerMeta.DuelChestState mLastUIDuelChestState = FPlayerMeta.DuelChestState.None;
+	private FPlayerMeta.DuelChestState mLastUIDuelChestState = FPlayerMeta.DuelChestState.NoChest;
 	protected FSprite mDuelChestCountBackground;
 	protected FLabel mDuelChestCountText;
 	
@@ -264,7 +264,7 @@ public class FPanelPlayDeck : FNode
 
 		// The chest is laid out only when the feature is on and this is a home-page panel, the
 		// only kind that creates the chest button.
-		if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.OpenPackUi)
+		if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DuelChests)
 			&& mDuelChestButton != null)
 		{
 			Vector2 duelChestPageSize = new Vector2(360f, 200f);
@@ -502,15 +502,15 @@ public class FPanelPlayDeck : FNode
 		
 		// The handler is removed before it is added, so adding the panel to the stage twice never
 		// registers the update twice.
-		Futile.instance.RemoveSignalUpdate(HandleUpdate);
-		Futile.instance.AddSignalUpdate(HandleUpdate);
+		Futile.Instance.RemoveSignalUpdate(HandleUpdate);
+		Futile.Instance.AddSignalUpdate(HandleUpdate);
 	}
 	
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();
 		
-		Futile.instance.RemoveSignalUpdate(HandleUpdate);
+		Futile.Instance.RemoveSignalUpdate(HandleUpdate);
 	}
 	
 	protected override void HandleUpdate()
@@ -534,7 +534,7 @@ public class FPanelPlayDeck : FNode
 		
 		if (mDuelChestButton != null)
 		{
-			if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.OpenPackUi))
+			if (FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DuelChests))
 			{
 				FDuelChest duelChest;
 				FPlayerMeta.DuelChestState duelChestState = playerMeta.GetDuelChestState(
@@ -549,7 +549,7 @@ public class FPanelPlayDeck : FNode
 					mDuelChestButtonTitle.Text = FLoc.GetString(string.Format("DuelChest.VisibleName.Button.{0}", duelChest.Name));
 				}
 				
-				if (duelChestState == FPlayerMeta.DuelChestState.Open)
+				if (duelChestState == FPlayerMeta.DuelChestState.Complete)
 				{
 					mDuelChestText.Text = FLoc.GetString("DuelChest.Complete");
 				}
@@ -557,7 +557,7 @@ public class FPanelPlayDeck : FNode
 				{
 					mDuelChestText.Text = playerMeta.DuelChestCooldown.GetTimeLeft();
 				}
-				else if (duelChestState == FPlayerMeta.DuelChestState.Progress)
+				else if (duelChestState == FPlayerMeta.DuelChestState.Normal)
 				{
 					// Progress is floored to a whole percent before being handed to the bar, so 37
 					// of 40 points gives 92, shown as 0.92. The text still shows the raw points
@@ -569,9 +569,9 @@ public class FPanelPlayDeck : FNode
 						"DuelChest.ProgressXOfY",
 						playerMeta.DuelChestPoints,
 						duelChest.Capacity);
-					mDuelChestProgress.SetPercentage(pct, markChanged: true, instant: true);
+					mDuelChestProgress.SetPercentage(pct, force: true, skipTween: true);
 				}
-				else if (duelChestState == FPlayerMeta.DuelChestState.None)
+				else if (duelChestState == FPlayerMeta.DuelChestState.NoChest)
 				{
 					mDuelChestText.Text = string.Empty;
 				}
@@ -582,7 +582,7 @@ public class FPanelPlayDeck : FNode
 					mRefreshDuelChestState = false;
 					mLastUIDuelChestState = duelChestState;
 					
-					if (duelChestState == FPlayerMeta.DuelChestState.Open)
+					if (duelChestState == FPlayerMeta.DuelChestState.Complete)
 					{
 						mDuelChestHighlight.SetParent(mDuelChestButton);
 						mDuelChestHighlight.MoveToBottom();
@@ -602,7 +602,7 @@ public class FPanelPlayDeck : FNode
 						mDuelChestProgress.Unparent();
 						mDuelChestCountBackground.Unparent();
 					}
-					else if (duelChestState == FPlayerMeta.DuelChestState.Progress)
+					else if (duelChestState == FPlayerMeta.DuelChestState.Normal)
 					{
 						mDuelChestHighlight.Unparent();
 						mDuelChestForeground.SetParent(mDuelChestButton);
@@ -611,7 +611,7 @@ public class FPanelPlayDeck : FNode
 						mDuelChestText.SetParent(mDuelChestButton);
 						mDuelChestCountBackground.Unparent();
 					}
-					else if (duelChestState == FPlayerMeta.DuelChestState.None)
+					else if (duelChestState == FPlayerMeta.DuelChestState.NoChest)
 					{
 						mDuelChestHighlight.Unparent();
 						// In the None state the whole button is removed from the panel. It only
@@ -825,7 +825,7 @@ public class FPanelPlayDeck : FNode
 		
 		FDuelChest duelChest;
 		FPlayerMeta.DuelChestState duelChestState = playerMeta.GetDuelChestState(out duelChest);
-		if (duelChestState == FPlayerMeta.DuelChestState.None)
+		if (duelChestState == FPlayerMeta.DuelChestState.NoChest)
 		{
 			// should only have an active button if we can get a valid state
 			return;
@@ -836,7 +836,7 @@ public class FPanelPlayDeck : FNode
 			return;
 		}
 		
-		if (duelChestState == FPlayerMeta.DuelChestState.Progress)
+		if (duelChestState == FPlayerMeta.DuelChestState.Normal)
 		{
 			FApp.SoundManager.PlaySoundSet("UIButton");
 			string visibleName = FLoc.GetString(string.Format("DuelChest.VisibleName.{0}", duelChest.Name));
@@ -923,7 +923,7 @@ public class FPanelPlayDeck : FNode
 				FUIPage.TransitionStyles.Fade,
 			    FPageOkDialog.AndroidBackButtonType.Button1);
 		}
-		else if (duelChestState == FPlayerMeta.DuelChestState.Open)
+		else if (duelChestState == FPlayerMeta.DuelChestState.Complete)
 		{
 			// Claiming needs both no concern block and a live multiplayer connection; either one
 			// failing leaves the chest unclaimed without a sound.
@@ -1012,11 +1012,11 @@ public class FPanelPlayDeck : FNode
 		FApp.HUD.PageRewards.AddRewards(claimResult.LootResults, true);
 		FApp.HUD.PageRewards.SetupDisplay(openingTitle, "Good", true);
 		FApp.HUD.PageRewards.ShowStats = false;
-		FApp.HUD.PushPage(FApp.HUD.PageRewards, playSlide: true, playSound: false);
+		FApp.HUD.PushPage(FApp.HUD.PageRewards, doTransition: true);
 
 		// During the daily chest announce flow, pressing Continue on the rewards page also
 		// finishes that flow.
-		if (FApp.HUD.PageBlade.CurrentFlow == FPageHome.BladFlow.DailyChestAnnounce)
+		if (FApp.HUD.PageBlade.CurrentFlow == FlowProgress.PunchCardDaily)
 		{
 			FApp.HUD.PageRewards.ContinuePressAction += FApp.HUD.PageBlade.DailyChestAnnounceFlowComplete;
 		}

@@ -508,7 +508,7 @@ public class FPanelPlayerInfo : FNode
         mPlayerName.DockInside(mSocialInfoNode, InnerDock.TopLeft, new Vector2(mSize.x - squareSize.x - 64 - 16, mLineHeight), 32, -32);
         mPresenceStatus.DockOutside(mPlayerName, OuterDock.Right, new Vector2(mSize.x - squareSize.x - 64 - 32, mLineHeight), 16, 4);
 
-        mGuildName.DockOutside(mLabelGuildName, OuterDock.Inline, new Vector2(otherLength, mLineHeight), 32, 0);
+        mGuildName.DockOutside(mLabelGuildName, OuterDock.Right, new Vector2(otherLength, mLineHeight), 32, 0);
 
         if (mHasDuelData)
         {
@@ -522,8 +522,8 @@ public class FPanelPlayerInfo : FNode
         }
         else
         {
-            mCurrentRank.DockOutside(mLabelCurrentRank, OuterDock.Inline, new Vector2(192, mLineHeight), mMargin * 4, 0);
-            mPeakRank.DockOutside(mLabelPeakRank, OuterDock.Inline, new Vector2(192, mLineHeight), mMargin * 4, 0);
+            mCurrentRank.DockOutside(mLabelCurrentRank, OuterDock.Right, new Vector2(192, mLineHeight), mMargin * 4, 0);
+            mPeakRank.DockOutside(mLabelPeakRank, OuterDock.Right, new Vector2(192, mLineHeight), mMargin * 4, 0);
         }
         
         mAvatar.DockInside(mDialog, InnerDock.BottomLeft, squareSize, new Vector2(-32, -32));
@@ -555,7 +555,7 @@ public class FPanelPlayerInfo : FNode
                 else
                 {
                     //second item, to right of first
-                    mButtons[i].DockOutside(mButtons[i - 1], OuterDock.Inline, FUIButton.DefaultSize, spacer, 0);
+                    mButtons[i].DockOutside(mButtons[i - 1], OuterDock.Right, FUIButton.DefaultSize, spacer, 0);
                 }
 
                 if (mButtons[i].Button != null)

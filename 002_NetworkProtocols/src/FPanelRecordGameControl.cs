@@ -97,7 +97,7 @@ public class FPanelRecordGameControl : FNode
 		{
 			return;
 		}
-		if (simWorld.PlaybackState != FSimWorld.PlaybackStates.Active)
+		if (simWorld.PlaybackState != FSimWorld.PlaybackStates.Playing)
 		{
 			this.mRecordGameStatus.Text = FLoc.GetString("RecordGameControl.GameOver");
 			this.mStopButton.SetBackground("SpindleButtonStop.png");

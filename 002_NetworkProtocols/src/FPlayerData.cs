@@ -1675,7 +1675,7 @@ public class FPlayerData
         return false;
     }
 
-    public void SetEnableAA(bool aa, bool apply)
+    public void SetEnableAA(bool aa, bool apply = false)
     {
         mEnableAA = aa;
         if (apply)
@@ -1684,7 +1684,7 @@ public class FPlayerData
         }
     }
 
-    public void SetEnableHDTextures(bool hdTextures, bool apply)
+    public void SetEnableHDTextures(bool hdTextures, bool apply = false)
     {
         mEnableHDTextures = hdTextures;
         if (apply)
@@ -1705,7 +1705,7 @@ public class FPlayerData
     /// <summary>
     /// Unlike the ShadowQuality property, this lets the caller defer applying the quality change.
     /// </summary>
-    public void SetShadowQuality(int quality, bool apply)
+    public void SetShadowQuality(int quality, bool apply = false)
     {
         mShadowQuality = quality;
         if (apply)

@@ -27,7 +27,7 @@ public class FPublicLogManager
 
 	public class SnakeCasePropertyNamesContractResolver : DefaultContractResolver
 	{
-		public SnakeCasePropertyNamesContractResolver() : base(true) { }
+		public SnakeCasePropertyNamesContractResolver() : base() { }
 
 		/// <summary>
 		/// Inserts an underscore before each capital after the first letter and lowercases all of

@@ -296,7 +296,7 @@ public class FQuestItem : FNode
 			return;
 		}
 		
-		if (quest.Reward.Entity == MetaChangeEntity.RESOURCE)
+		if (quest.Reward.Entity == MetaChangeEntity.Resource)
 		{
 			FMetaChangeResource metaChangeResource = quest.Reward as FMetaChangeResource;
 			
@@ -310,7 +310,7 @@ public class FQuestItem : FNode
 				}
 			}
 		}
-		else if (quest.Reward.Entity == MetaChangeEntity.PACK)
+		else if (quest.Reward.Entity == MetaChangeEntity.Pack)
 		{
 			FMetaChangePack metaChangePack = quest.Reward as FMetaChangePack;
 			FMetaProtoPack protoPack = FMetaProtoPackManager.GetProtoPack(metaChangePack.PackName);
@@ -319,7 +319,7 @@ public class FQuestItem : FNode
 				iconString = protoPack.StoreImage;
 			}
 		}
-		else if (quest.Reward.Entity == MetaChangeEntity.CARD)
+		else if (quest.Reward.Entity == MetaChangeEntity.Card)
 		{
 			if (!string.IsNullOrEmpty(quest.RewardIcon))
 			{
@@ -348,7 +348,7 @@ public class FQuestItem : FNode
 	/// Sizes are scaled against a 440x700 reference card. The reward page variant gives less height
 	/// to the details and sits the rewards lower.
 	/// </summary>
-	public void Layout(Vector2 size, bool fromRewardPage)
+	public void Layout(Vector2 size, bool fromRewardPage = false)
 	{
 		Size = size;
 
@@ -535,7 +535,7 @@ public class FQuestItem : FNode
 	/// matters: later blocks override earlier ones. The completed state runs last and removes the
 	/// play, go-to and cancel buttons, the rewards and the progress bar.
 	/// </summary>
-	public void SetQuest(FQuest userQuest, bool fromRewardScreen)
+	public void SetQuest(FQuest userQuest, bool fromRewardScreen = false)
 	{
 		if (FApp.PlayerMeta == null)
 		{
@@ -1148,7 +1148,7 @@ public class FQuestItem : FNode
 			return;
 		}
 
-		if (Quest.State != FQuest.States.COMPLETE)
+		if (Quest.State != FQuest.States.Complete)
 		{
 			return;
 		}
@@ -1610,7 +1610,7 @@ public class FQuestItem : FNode
 	/// Arrive effect: all card actions are stopped first so a leftover pulse cannot fight the
 	/// pop-in scale.
 	/// </summary>
-	public void StartQuestArriveFX(FQuest q, float playtime)
+	public void StartQuestArriveFX(FQuest q, float playtime = 1.0f)
 	{
 		if (mQuestArriveAboveFX != null)
 		{

@@ -76,7 +76,7 @@ public class FResourceNode : FNode
 		mResourceNodeBackground = new FSlicedSprite(Name + ".ResourceNodeBackground1", "FrameRoundedCorners.png", -1);
 		mResourceNodeBackground.SetParent(this);		
 		
-		mButtonAvatar = new FUIAvatarButton(Name + ".Button.Avatar", "BlackSquare.png");
+		mButtonAvatar = new FUIAvatarButton(Name + ".Button.Avatar", "BlackSquare.png", true);
 		mButtonAvatar.SetParent(this);
 
 		mResourceGoldCollider = new FUICollider(Name + ".GoldCollider", false);

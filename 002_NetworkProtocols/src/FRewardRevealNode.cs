@@ -350,11 +350,11 @@ public class FRewardRevealNode : FNode
                 }
                 break;
 
-            case MetaChangeEntity.PlayerFeature:
+            case MetaChangeEntity.Feature:
                 {
                     // Other verbs, such as a removal, leave the feature tile empty with the mode
                     // still FeatureUnlock unset.
-                    if (loot.Verb == MetaChangeVerb.Unlock || loot.Verb == MetaChangeVerb.Grant || loot.Verb == MetaChangeVerb.Add)
+                    if (loot.Verb == MetaChangeVerb.Unlock || loot.Verb == MetaChangeVerb.Earn || loot.Verb == MetaChangeVerb.Earn)
                     {
                         FMetaChangeFeature feature = loot as FMetaChangeFeature;
                         SetupFeatureUnlock(feature.Feature.ToString());
@@ -607,7 +607,7 @@ public class FRewardRevealNode : FNode
     {
         mMode = Modes.Card;
         AddTitle(loot.Entity.ToString(), true);
-        AddLowerDetails(loot.Verb + ":" + loot.Quantity, true, FNode.Sides.Center);
+        AddLowerDetails(loot.Verb + ":" + loot.Quantity, true, FNode.Sides.CenterX);
     }
 
     protected void SetupResource(FMetaChangeResource resource, int quantity)
@@ -947,7 +947,7 @@ public class FRewardRevealNode : FNode
             float startOffset = 0.2f;
             FEntityActionSpawn spawn = new FEntityActionSpawn(new FEntityAction[] {
                 new FEntityActionTweenPropertyToFloat(0.2f, "Alpha", 1.0f),
-                new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 1.0f, GoEaseType.EaseOutBounce)
+                new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 1.0f, GoEaseType.BounceOut)
             });
 
             FEntityActionSequence progressBarTweeen = new FEntityActionSequence(new FEntityAction[]
@@ -973,7 +973,7 @@ public class FRewardRevealNode : FNode
             mLowerDetails.AddAction(progressTextTween);
             FEntityActionSpawn iconTween = new FEntityActionSpawn(new FEntityAction[] {
                 new FEntityActionTweenPropertyToFloat(0.2f, "Alpha", 1.0f),
-                new FEntityActionTweenPropertyToFloat(0.4f, "Scale", 1.0f, GoEaseType.EaseOutBounce)
+                new FEntityActionTweenPropertyToFloat(0.4f, "Scale", 1.0f, GoEaseType.BounceOut)
             });
 
             FEntityActionSequence iconTweenSequence = new FEntityActionSequence(new FEntityAction[]
@@ -1494,7 +1494,7 @@ public class FRewardRevealNode : FNode
         AddTitle(FLoc.GetString("RankedScore.WinStreak"), true);
         mTitleSize.y = 128.0f;
         mTitle.DockInside(this, InnerDock.Top, mTitleSize, 0.0f, -mMargin.y);
-        AddLowerDetails(FLoc.Format("RankedScore.RankDelta", delta), true, FNode.Sides.Center);
+        AddLowerDetails(FLoc.Format("RankedScore.RankDelta", delta), true, FNode.Sides.CenterX);
     }
 
     
@@ -1562,7 +1562,7 @@ public class FRewardRevealNode : FNode
 
         // Hatch time is formatted as a short localized interval.
         string hatchTimeString = FGameUtil.LocalizedTimeIntervalToShortString(protoEgg.HatchTimeInSeconds, 3, false, 1, 1, 1, 2, 1);
-        AddLowerDetails(FLoc.Format("CraftingStation.Egg.HatchesInFormat", hatchTimeString), true, FNode.Sides.Center);
+        AddLowerDetails(FLoc.Format("CraftingStation.Egg.HatchesInFormat", hatchTimeString), true, FNode.Sides.CenterX);
     }
 
     protected void SetupDeck(string deckName)
@@ -1620,7 +1620,7 @@ public class FRewardRevealNode : FNode
         // The art is a square the height of the node, so it overflows the node's width.
         mBodyIcon.DockInside(this, InnerDock.Center, new UnityEngine.Vector2(mSize.y, mSize.y), 0.0f, 0.0f);
 
-        AddLowerDetails(FLoc.Format("RewardReveal.StarterDeck", FLocUtil.VisibleName(faction)), false, FNode.Sides.Center);
+        AddLowerDetails(FLoc.Format("RewardReveal.StarterDeck", FLocUtil.VisibleName(faction)), false, FNode.Sides.CenterX);
         mLowerDetails.Color = FColorNames.Get("UIBody");
         mLowerDetails.DockOutside(this, OuterDock.Bottom, new UnityEngine.Vector2(mSize.x, 128.0f), 0.0f, mMargin.y * 2);
 
@@ -1718,9 +1718,9 @@ public class FRewardRevealNode : FNode
             // the screen at double scale.
             visCard.Position = endPos;
             FEntityActionSpawn action = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 2.0f, 1.0f, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(0.2f, "x", startPos.x, endPos.x, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(0.2f, "y", startPos.y, endPos.y, GoEaseType.EaseOutQuarticin));
+                new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 2.0f, 1.0f, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "x", startPos.x, endPos.x, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "y", startPos.y, endPos.y, GoEaseType.QuartOut));
 
             if (!landFX.Visible)
             {
@@ -1767,13 +1767,13 @@ public class FRewardRevealNode : FNode
         foreach (FVisCard visCard in spawnedCards)
         {
             FEntityActionSpawn moveOff = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(0.3f, "x", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.EaseLinear),
-                new FEntityActionTweenPropertyToFloat(0.3f, "y", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.EaseLinear));
+                new FEntityActionTweenPropertyToFloat(0.3f, "x", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.Linear),
+                new FEntityActionTweenPropertyToFloat(0.3f, "y", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.Linear));
 
             FEntityActionSpawn heldOnScreen = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(0.2f, "x", 0.0f, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(0.2f, "y", 0.0f, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(0.2f, "Rotation", 0.0f, GoEaseType.EaseOutQuadratic));
+                new FEntityActionTweenPropertyToFloat(0.2f, "x", 0.0f, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "y", 0.0f, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "Rotation", 0.0f, GoEaseType.QuadOut));
 
             seq = new FEntityActionSequence(
                 moveOff,
@@ -1870,10 +1870,10 @@ public class FRewardRevealNode : FNode
 
             visCard.Position = endPos;
             FEntityActionSpawn action = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 2.0f, 1.0f, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(0.2f, "x", startPos.x, endPos.x, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(0.2f, "y", startPos.y, endPos.y, GoEaseType.EaseOutQuarticin),
-                new FEntityActionTweenPropertyToFloat(0.2f, "Rotation", 0.0f, GoEaseType.EaseOutQuadratic));
+                new FEntityActionTweenPropertyToFloat(0.2f, "Scale", 2.0f, 1.0f, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "x", startPos.x, endPos.x, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "y", startPos.y, endPos.y, GoEaseType.QuartOut),
+                new FEntityActionTweenPropertyToFloat(0.2f, "Rotation", 0.0f, GoEaseType.QuadOut));
 
             if (!landFX.Visible)
             {
@@ -1914,13 +1914,13 @@ public class FRewardRevealNode : FNode
         foreach (FVisCard visCard in spawnedCards)
         {
             FEntityActionSpawn moveOff = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(1.3f, "x", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.EaseLinear),
-                new FEntityActionTweenPropertyToFloat(1.3f, "y", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.EaseLinear));
+                new FEntityActionTweenPropertyToFloat(1.3f, "x", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.Linear),
+                new FEntityActionTweenPropertyToFloat(1.3f, "y", FRandom.Generic.RangeFloat(-400.0f, 400.0f), GoEaseType.Linear));
 
             FEntityActionSpawn heldOnScreen = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(1.2f, "x", 0.0f, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(1.2f, "y", 0.0f, GoEaseType.EaseOutQuadratic),
-                new FEntityActionTweenPropertyToFloat(1.2f, "Rotation", 180.0f, GoEaseType.EaseOutQuadratic));
+                new FEntityActionTweenPropertyToFloat(1.2f, "x", 0.0f, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(1.2f, "y", 0.0f, GoEaseType.QuadOut),
+                new FEntityActionTweenPropertyToFloat(1.2f, "Rotation", 180.0f, GoEaseType.QuadOut));
 
             seq = new FEntityActionSequence(
                 moveOff,

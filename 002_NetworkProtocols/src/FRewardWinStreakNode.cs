@@ -210,7 +210,7 @@ public class FRewardWinStreakNode : FNode
                     mWin1On.MoveToTop();
                     FApp.SoundManager.PlaySoundSet("UI.PostGame.Gold");
 					}),
-					new FEntityActionTweenPropertyToFloat(0.25f, "Scale", 3.0f, 1.0f, Go.to_linear)
+					new FEntityActionTweenPropertyToFloat(0.25f, "Scale", 3.0f, 1.0f, GoEaseType.Linear)
 				)
 			);
 			mWin1On.AddAction(action);
@@ -234,7 +234,7 @@ public class FRewardWinStreakNode : FNode
                         mWin2On.MoveToTop();
                         FApp.SoundManager.PlaySoundSet("UI.PostGame.Gold");
 					}),
-					new FEntityActionTweenPropertyToFloat(0.25f, "Scale", 3.0f, 1.0f, Go.to_linear)
+					new FEntityActionTweenPropertyToFloat(0.25f, "Scale", 3.0f, 1.0f, GoEaseType.Linear)
 				)
 			);
 			mWin2On.AddAction(action);
@@ -255,7 +255,7 @@ public class FRewardWinStreakNode : FNode
                         mWin3On.MoveToTop();
                         FApp.SoundManager.PlaySoundSet("UI.PostGame.Gold");
 					}),
-					new FEntityActionTweenPropertyToFloat(0.25f, "Scale", 3.0f, 1.0f, Go.to_linear)
+					new FEntityActionTweenPropertyToFloat(0.25f, "Scale", 3.0f, 1.0f, GoEaseType.Linear)
 				)
 			);
 			mWin3On.AddAction(action);
@@ -268,9 +268,9 @@ public class FRewardWinStreakNode : FNode
 		if (IsGivingGold)
 		{
             FEntityActionSequence shakeAction = new FEntityActionSequence(
-				new FEntityActionTweenPropertyToFloat(0.025f, "x", 288, 283, Go.easeInOutSine), // Quick go to the left
-				new FEntityActionTweenPropertyToFloat(0.05f, "x", 283, 298, Go.easeInOutSine),  // Quick slide to the right
-				new FEntityActionTweenPropertyToFloat(0.05f, "x", 298, 288, Go.easeInOutSine)); // Quick settle
+				new FEntityActionTweenPropertyToFloat(0.025f, "x", 288, 283, GoEaseType.SineInOut), // Quick go to the left
+				new FEntityActionTweenPropertyToFloat(0.05f, "x", 283, 298, GoEaseType.SineInOut),  // Quick slide to the right
+				new FEntityActionTweenPropertyToFloat(0.05f, "x", 298, 288, GoEaseType.SineInOut)); // Quick settle
 
 			FEntityActionSequence moveAction = new FEntityActionSequence(
 
@@ -278,7 +278,7 @@ public class FRewardWinStreakNode : FNode
 
                 new FEntityActionSpawn(
                     new FEntityActionRepeat(16, shakeAction),
-					new FEntityActionTweenPropertyToFloat(2.0f, "y", 0.0f, -mSize.y + 40.0f, Go.easeOutSine)
+					new FEntityActionTweenPropertyToFloat(2.0f, "y", 0.0f, -mSize.y + 40.0f, GoEaseType.SineOut)
 				)
 			);
 
@@ -288,7 +288,7 @@ public class FRewardWinStreakNode : FNode
 			// Update label
 			shakeAction = new FEntityActionSequence(															
 				new FEntityActionDelay(winStreakActionEndTime),
-				new FEntityActionTweenPropertyToInt(2.0f, "RewardQuantity", RewardQuantity, 0, Go.to_linear)
+				new FEntityActionTweenPropertyToInt(2.0f, "RewardQuantity", RewardQuantity, 0, GoEaseType.Linear)
             );
 
             AddAction(shakeAction);
@@ -316,8 +316,8 @@ public class FRewardWinStreakNode : FNode
 				}),
 
 				new FEntityActionSpawn(
-					new FEntityActionTweenPropertyToFloat(0.5f, "Alpha", 1.0f, 0.0f, Go.easeOutQuad),
-					new FEntityActionTweenPropertyToFloat(0.5f, "Scale", 1.0f, 3.0f, Go.easeOutQuad)
+					new FEntityActionTweenPropertyToFloat(0.5f, "Alpha", 1.0f, 0.0f, GoEaseType.QuadOut),
+					new FEntityActionTweenPropertyToFloat(0.5f, "Scale", 1.0f, 3.0f, GoEaseType.QuadOut)
 					),
 
 				new FEntityActionCallMethod(()=>{
@@ -478,10 +478,10 @@ public class FRewardWinStreakNode : FNode
 		sprite.DockInside(mResourceIcon, InnerDock.Center, 64, 64, FRandom.Generic.RangeFloat(-mSize.x / 2.0f, mSize.x / 2.0f), FRandom.Generic.RangeFloat(-20, 20));
 
 		FEntityActionSequence action = new FEntityActionSequence(
-			new FEntityActionTweenPropertyToFloat(0.15f, "y", sprite.Position.y + 150.0f, Go.easeInSine),
+			new FEntityActionTweenPropertyToFloat(0.15f, "y", sprite.Position.y + 150.0f, GoEaseType.SineIn),
 			new FEntityActionSpawn(
-				new FEntityActionTweenPropertyToFloat(0.3f, "y", targetPos.y,  FRandom.Generic.RandBool() ? Go.easeInElastic : Go.easeOutBack),
-				new FEntityActionTweenPropertyToFloat(0.3f, "x", targetPos.x,  Go.easeInSine)
+				new FEntityActionTweenPropertyToFloat(0.3f, "y", targetPos.y,  FRandom.Generic.RandBool() ? GoEaseType.ElasticIn : GoEaseType.BackOut),
+				new FEntityActionTweenPropertyToFloat(0.3f, "x", targetPos.x,  GoEaseType.SineIn)
 				)
 			);
 
@@ -501,7 +501,7 @@ public class FRewardWinStreakNode : FNode
 			mResourceIcon.Rotation = FRandom.Generic.RangeFloat(0.0f, 360.0f);
 		
 		// A repeat count of -1 spins forever, until StopSpin clears the pile's actions.
-		mResourceIcon.AddAction(new FEntityActionRepeat(-1, new FEntityActionTweenPropertyByFloat(0.4f, "Rotation", 360.0f, Go.easeLinear)));
+		mResourceIcon.AddAction(new FEntityActionRepeat(-1, new FEntityActionTweenPropertyByFloat(0.4f, "Rotation", 360.0f, GoEaseType.Linear)));
 	}
 
 	public void StopSpin()
@@ -547,6 +547,6 @@ public class FRewardWinStreakNode : FNode
 	public void MoveToPosition(int index, float time = 0.3f)
 	{
 		Vector2 pos = GetPosition(index);
-		AddAction(new FEntityActionTweenPropertyToVector2(time, "Position", pos, Go.to_linear));
+		AddAction(new FEntityActionTweenPropertyToVector2(time, "Position", pos, GoEaseType.Linear));
 	}
 }

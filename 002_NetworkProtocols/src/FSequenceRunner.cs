@@ -427,7 +427,7 @@ public class FSequenceRunner : IVisEventWatcher, IResolveRuntimeValue
                      FPoint2 pos = FApp.VisWorld.SimWorld.ConvertIDToFPoint2(targets[0].ID);
                      return pos.ToStringSimple();
                 }
-                if (targets[0].IDType == FSimID.IDTypes.DBPos)
+                if (targets[0].IDType == FSimID.IDTypes.DBPosition)
                 {
                      FVisPositionDB.FPos pos = FApp.VisWorld.VisPositionDB.TryGetPosition(targets[0].ID);
                      if (pos != null)

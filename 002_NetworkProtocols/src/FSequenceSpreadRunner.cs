@@ -113,16 +113,16 @@ public class FSequenceSpreadRunner : IVisEventWatcher, IResolveRuntimeValue
         {
             Next();
         }
-        if ((tag.SpreadType == SpreadTypes.Event))
+        if ((tag.SpreadType == SpreadTypes.OnEvent))
         {
             mWatchingEvents = true;
             mWatchedEventTags.Add(tag.SpreadEvent);
         }
         // Recurring re-resolves the targets first; SpreadInverse keeps whatever targets remain
         // from before.
-        if ((tag.SpreadType == SpreadTypes.Recurring || tag.SpreadType == SpreadTypes.SpreadInverse))
+        if ((tag.SpreadType == SpreadTypes.All || tag.SpreadType == SpreadTypes.Remaining))
         {
-            if (tag.SpreadType == SpreadTypes.Recurring)
+            if (tag.SpreadType == SpreadTypes.All)
             {
                 this.Init();
             }
@@ -135,7 +135,7 @@ public class FSequenceSpreadRunner : IVisEventWatcher, IResolveRuntimeValue
                 while (Next() == true) ;
             }
         }
-        if (tag.SpreadType == SpreadTypes.Cancel)
+        if (tag.SpreadType == SpreadTypes.Reset)
         {
             // Cancel re-resolves the target list rather than clearing it, so already launched
             // children keep running.
@@ -210,7 +210,7 @@ public class FSequenceSpreadRunner : IVisEventWatcher, IResolveRuntimeValue
         this.mSpreadInterval = RunSpreadTag.SpreadTime / (mTargets.Count);
         this.mNextTimedRelease = 0;
 
-        if (this.RunSpreadTag.SpreadType == SpreadTypes.Event)
+        if (this.RunSpreadTag.SpreadType == SpreadTypes.OnEvent)
         {
             this.mWatchingEvents = true;
         }

@@ -95,7 +95,7 @@ public class FSimGameConnectionHelper : MonoBehaviour
 
     ClearWaitDialog();
 
-    SendConnectionCompleteAnalytic( mGameStateId, eGameServerConnectionOutcome.Success, response.ConnectionResult );
+    SendConnectionCompleteAnalytic( mGameStateId, eGameServerConnectionOutcome.Connected, response.ConnectionResult );
 
     // The server game is finished only when no sim world is running yet.
     if ( FApp.VisWorld == null || FApp.VisWorld.SimWorld == null ) {
@@ -110,7 +110,7 @@ public class FSimGameConnectionHelper : MonoBehaviour
       return;
     }
 
-    SendConnectionCompleteAnalytic( mGameStateId, eGameServerConnectionOutcome.Cancelled, null );
+    SendConnectionCompleteAnalytic( mGameStateId, eGameServerConnectionOutcome.Canceled, null );
 
     if ( FApp.MetaConnection.SupportsBotNetMessages )
     {
@@ -125,7 +125,7 @@ public class FSimGameConnectionHelper : MonoBehaviour
   {
     string dialogText = FLoc.GetString( "GameServer.ConnectionFailed" );
 
-    SendConnectionCompleteAnalytic( mGameStateId, eGameServerConnectionOutcome.Failure, connectResult );
+    SendConnectionCompleteAnalytic( mGameStateId, eGameServerConnectionOutcome.Failed, connectResult );
 
     // With a live game the failure is treated as a disconnect; otherwise the wait dialog turns
     // into an OK message and the helper is destroyed.
@@ -224,8 +224,8 @@ public class FSimGameConnectionHelper : MonoBehaviour
     FCoreUtil.Log( "Had a graceful disconnect and we're going to show a message, reason: " + reason + ", sim world state: " + FApp.VisWorld.SimWorld.State );
 
     string title, body;
-    if ( reason == FGameServerMessageDisconnect.Reasons.OtherPlayerDisconnected
-      || reason == FGameServerMessageDisconnect.Reasons.OtherPlayerNotReady ) {
+    if ( reason == FGameServerMessageDisconnect.Reasons.ClientDisconnect
+      || reason == FGameServerMessageDisconnect.Reasons.ClientIdleTooLong ) {
       title = FLoc.GetString( "MP.OtherPlayerDisconnectedTitle" );
       body = FLoc.GetString( "MP.OtherPlayerDisconnectedBody" );
     }

@@ -18,7 +18,7 @@ public class FSocialPlayerListItem : FUIScrollListItem
 	protected FLabel mDisplayInfo;
 	protected FSprite mRankedLevelIcon;
 	protected FLabel mRankedLevel;
-	protected SocialPlayerData mSocialEntry = null;
+	protected Assets.Scripts.Social.SocialPlayerData mSocialEntry = null;
 	protected FUICollider mCollider;
 	
 	public FSocialPlayerListItem(string name)
@@ -107,7 +107,7 @@ public class FSocialPlayerListItem : FUIScrollListItem
 	/// entry must not be null, because its fields are read before any check. The presence colour is
 	/// applied to both the name and the info line.
 	/// </summary>
-	public void SetSocialPlayerData(SocialPlayerData entry)
+	public void SetSocialPlayerData(Assets.Scripts.Social.SocialPlayerData entry)
 	{
 		mSocialEntry = entry;
 		

@@ -600,7 +600,7 @@ public class FSoundManager
 	}
 	
 	
-	public bool FadeOutAmbientBed(float fadeTime){
+	public bool FadeOutAmbientBed(float fadeTime = 0.25f){
 		return mAmbientBed.FadeOut(fadeTime);
 	}
     #endregion

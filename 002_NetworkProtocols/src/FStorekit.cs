@@ -404,7 +404,7 @@ public class FStorekit
                         FMetaCommandGenerateXsollaTokenResult xsollaTokenResult = result as FMetaCommandGenerateXsollaTokenResult;
                         if (xsollaTokenResult != null)
                         {
-                            FIAPManager.LaunchXsolla(xsollaTokenResult.XsollaToken, xsollaTokenResult.IsSandbox);
+                            FIAPManager.LaunchXsolla(xsollaTokenResult.XsollaToken, xsollaTokenResult.IsSandbox, false);
                         }
                     }
                 }
@@ -451,7 +451,7 @@ public class FStorekit
     {
         AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientIAPFlow(FApp.MetaManager,
                                                                         "SKSteamAuthResponse",
-                                                                        orderID: orderId.ToString());
+                                                                        iapTransactionData: orderId.ToString());
         
         if (FApp.MetaManager.TryConcernBlock(true))
         {

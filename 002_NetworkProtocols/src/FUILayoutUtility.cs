@@ -44,8 +44,8 @@ public class FUITextLine
 		float		pointSize,
 		Color		textColor,
 		FNode.Sides justifyX,
-		bool		usesMarkup,
-		bool		wrap)
+		bool		usesMarkup = true,
+		bool		wrap = false)
 	{		
 		Text		= text;
 		Font		= font;
@@ -99,7 +99,7 @@ public class FUITextLineStack : FNode
 			FLabel cachedLabel = new FLabel(mLines[i].Font, mLines[i].Text, mLines[i].PointSize, !mLines[i].Wrap, mLines[i].UsesMarkup, false);
 			cachedLabel.Color = mLines[i].TextColor;
 			cachedLabel.Wrap = mLines[i].Wrap;
-			cachedLabel.Justify(mLines[i].JustifyX, FNode.Sides.Center);
+			cachedLabel.Justify(mLines[i].JustifyX, FNode.Sides.CenterY);
 			
 			// The label is briefly parented and docked at the given width so that its wrapped
 			// TextHeight can be measured. It is then detached before being stacked.

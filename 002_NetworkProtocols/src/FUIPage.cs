@@ -242,10 +242,10 @@ public class FUIPage : FNode
 	{
 		TransitionStyle = TransitionStyles.Fade;
         TransitionInPosition = Vector2.zero;
-        TransitionDialogInEaseType = GoEaseType.BackEaseOut;
+        TransitionDialogInEaseType = GoEaseType.BackOut;
 
         TransitionOutPosition = Vector2.zero;
-        TransitionDialogOutEaseType = GoEaseType.BackEaseIn;
+        TransitionDialogOutEaseType = GoEaseType.BackIn;
 
         TransitionDialogInTime = 0.25f;
         TransitionDialogOutTime = 0.25f;
@@ -257,10 +257,10 @@ public class FUIPage : FNode
 	{
 		TransitionStyle = TransitionStyles.Top;
         TransitionInPosition = Vector2.zero;
-        TransitionDialogInEaseType = GoEaseType.ExpoEaseInOut;
+        TransitionDialogInEaseType = GoEaseType.ExpoInOut;
 
         TransitionOutPosition = Vector2.zero;
-        TransitionDialogOutEaseType = GoEaseType.CubicEaseIn;
+        TransitionDialogOutEaseType = GoEaseType.CubicIn;
 
         TransitionDialogInTime = 0.25f;
         TransitionDialogOutTime = 0.25f;
@@ -271,8 +271,8 @@ public class FUIPage : FNode
 	protected void SetDefaultTransitionInRight()
 	{
 		TransitionStyle = TransitionStyles.Right;
-        TransitionDialogInEaseType = GoEaseType.ExpoEaseOut;
-        TransitionDialogOutEaseType = GoEaseType.CubicEaseIn;
+        TransitionDialogInEaseType = GoEaseType.ExpoOut;
+        TransitionDialogOutEaseType = GoEaseType.CubicIn;
 
         TransitionDialogInTime = 0.25f;
         TransitionDialogOutTime = 0.25f;
@@ -283,8 +283,8 @@ public class FUIPage : FNode
 	protected void SetDefaultTransitionInLeft()
 	{
 		TransitionStyle = TransitionStyles.Left;
-        TransitionDialogInEaseType = GoEaseType.ExpoEaseOut;
-        TransitionDialogOutEaseType = GoEaseType.CubicEaseIn;
+        TransitionDialogInEaseType = GoEaseType.ExpoOut;
+        TransitionDialogOutEaseType = GoEaseType.CubicIn;
 
         TransitionDialogInTime = 0.25f;
         TransitionDialogOutTime = 0.25f;
@@ -709,19 +709,19 @@ public class FUIPage : FNode
 
         FEntityActionSequence pActionSeq = new FEntityActionSequence();
 		pActionSeq.Add(new FEntityActionDelay(delay));
-		pActionSeq.Add(new FEntityActionTweenPropertyToFloat(0.05f,  "Scale", 0.5f, GoEaseType.CubicEaseInOut));
+		pActionSeq.Add(new FEntityActionTweenPropertyToFloat(0.05f,  "Scale", 0.5f, GoEaseType.CubicInOut));
 
 		FEntityActionSpawn pActionParallel2 = new FEntityActionSpawn();
-		pActionParallel2.Add(new FEntityActionTweenPropertyToVector2(0.3f, "Position", startPosition, endPosition, GoEaseType.CubicEaseInOut));
-		pActionParallel2.Add(new FEntityActionTweenPropertyToFloat(0.3f,   "Scale", 1.0f, GoEaseType.CubicEaseInOut));
+		pActionParallel2.Add(new FEntityActionTweenPropertyToVector2(0.3f, "Position", startPosition, endPosition, GoEaseType.CubicInOut));
+		pActionParallel2.Add(new FEntityActionTweenPropertyToFloat(0.3f,   "Scale", 1.0f, GoEaseType.CubicInOut));
 		pActionSeq.Add(pActionParallel2);
 
 		FEntityActionSpawn pActionParallel = new FEntityActionSpawn();
-		pActionParallel.Add(new FEntityActionTweenPropertyToFloat(0.5f, "Scale", endScale, GoEaseType.CubicEaseInOut));
+		pActionParallel.Add(new FEntityActionTweenPropertyToFloat(0.5f, "Scale", endScale, GoEaseType.CubicInOut));
 		pActionSeq.Add(pActionParallel);
 
 		FEntityActionSpawn pActionParallel3 = new FEntityActionSpawn();
-		pActionParallel3.Add(new FEntityActionTweenPropertyToFloat(0.2f, "Alpha", 0.0f, GoEaseType.CubicEaseInOut));
+		pActionParallel3.Add(new FEntityActionTweenPropertyToFloat(0.2f, "Alpha", 0.0f, GoEaseType.CubicInOut));
 		pActionSeq.Add(pActionParallel3);
 
 		pActionSeq.Add(new FEntityActionCallMethod(() => label.Unparent()));
@@ -760,8 +760,8 @@ public class FUIPage : FNode
         FEntityActionSequence pActionSeq = new FEntityActionSequence();
         FEntityActionSpawn pActionParallel = new FEntityActionSpawn();
         pActionParallel.Add(new FEntityActionTweenPropertyToFloat(0.1f, "Alpha", 1.0f));
-        pActionParallel.Add(new FEntityActionTweenPropertyToVector2(0.5f, "Position", position, GoEaseType.BackEaseOut));
-        pActionParallel.Add(new FEntityActionTweenPropertyToFloat(0.5f, "SkewX", 0.0f, GoEaseType.BackEaseOut));
+        pActionParallel.Add(new FEntityActionTweenPropertyToVector2(0.5f, "Position", position, GoEaseType.BackOut));
+        pActionParallel.Add(new FEntityActionTweenPropertyToFloat(0.5f, "SkewX", 0.0f, GoEaseType.BackOut));
         pActionSeq.Add(pActionParallel);
 
 
@@ -770,7 +770,7 @@ public class FUIPage : FNode
 
         FEntityActionSpawn pActionParallel2 = new FEntityActionSpawn();
         pActionParallel2.Add(new FEntityActionTweenPropertyToFloat(0.3f, "Alpha", 0.0f));
-        pActionParallel2.Add(new FEntityActionTweenPropertyToVector2(0.3f, "Position", position - new Vector2(0, 20), GoEaseType.SineEaseIn));
+        pActionParallel2.Add(new FEntityActionTweenPropertyToVector2(0.3f, "Position", position - new Vector2(0, 20), GoEaseType.SineIn));
         pActionSeq.Add(pActionParallel2);
 
         pActionSeq.Add(new FEntityActionCallMethod(() => n.Unparent()));
@@ -820,7 +820,7 @@ public class FUIPage : FNode
 			float onScreenY = ((height * 0.5f) + (75.0f) + bleedExtra);
 			mLetterboxTopBar.y = (onScreenY);
 			mLetterboxTopBar.StopAllActions();
-			mLetterboxTopBar.AddAction(new FEntityActionTweenPropertyToFloat(animTimeActual, "y", onScreenY, onScreenY - 150, GoEaseType.SineEaseOut));
+			mLetterboxTopBar.AddAction(new FEntityActionTweenPropertyToFloat(animTimeActual, "y", onScreenY, onScreenY - 150, GoEaseType.SineOut));
 			
 			float onScreenY2 = ((height * -0.5f) + (-75.0f));
 			mLetterboxBottomBar.y = (onScreenY2);
@@ -829,7 +829,7 @@ public class FUIPage : FNode
 			// Only the bottom bar's sequence fires LetterboxBarsTransitionedIn, so the callback
 			// runs once.
 			FEntityActionSequence pActionSeq = new FEntityActionSequence(
-				new FEntityActionTweenPropertyToFloat(animTimeActual, "y", onScreenY2, onScreenY2 + 150, GoEaseType.SineEaseOut),
+				new FEntityActionTweenPropertyToFloat(animTimeActual, "y", onScreenY2, onScreenY2 + 150, GoEaseType.SineOut),
 				new FEntityActionCallMethod(() => LetterboxBarsTransitionedIn())
 			);
 			
@@ -850,13 +850,13 @@ public class FUIPage : FNode
 			{
 				mLetterboxTopBar.y = (offScreenY);
 				FEntityActionSequence pActionSeq = new FEntityActionSequence(
-					new FEntityActionTweenPropertyToFloat(animTimeActual, "y", offScreenY, offScreenY + 150, GoEaseType.SineEaseIn),
+					new FEntityActionTweenPropertyToFloat(animTimeActual, "y", offScreenY, offScreenY + 150, GoEaseType.SineIn),
 					new FEntityActionCallMethod(() => RemoveLetterboxBars())
 				);
 				mLetterboxTopBar.AddAction(pActionSeq);
 
 				mLetterboxBottomBar.y = (offScreenY2);
-				mLetterboxBottomBar.AddAction(new FEntityActionTweenPropertyToFloat(animTimeActual, "y", offScreenY2, offScreenY2 - 150, GoEaseType.SineEaseIn));
+				mLetterboxBottomBar.AddAction(new FEntityActionTweenPropertyToFloat(animTimeActual, "y", offScreenY2, offScreenY2 - 150, GoEaseType.SineIn));
 			}
 			else
 			{
@@ -1004,17 +1004,17 @@ public class FUIPage : FNode
 		startPos = startPos ?? mPagePopupCard.Position;
 
 		FEntityActionSpawn pActionParallel = new FEntityActionSpawn(
-			new FEntityActionTweenPropertyToFloat(animTime, "Scale", desiredScale * 0.5f, desiredScale, GoEaseType.SineEaseOut),
-			new FEntityActionTweenPropertyToFloat(animTime, "x", startPos.Value.x, mPagePopupCard.Position.x, GoEaseType.SineEaseOut),
-			new FEntityActionTweenPropertyToFloat(animTime, "y", startPos.Value.y, mPagePopupCard.Position.y, GoEaseType.SineEaseOut));
+			new FEntityActionTweenPropertyToFloat(animTime, "Scale", desiredScale * 0.5f, desiredScale, GoEaseType.SineOut),
+			new FEntityActionTweenPropertyToFloat(animTime, "x", startPos.Value.x, mPagePopupCard.Position.x, GoEaseType.SineOut),
+			new FEntityActionTweenPropertyToFloat(animTime, "y", startPos.Value.y, mPagePopupCard.Position.y, GoEaseType.SineOut));
 
 		FEntityActionSequence pActionSeq = new FEntityActionSequence
 			(
 				new FEntityActionDelay(animTime / 3.0f),
 				new FEntityActionSpawn
 				(
-					new FEntityActionTweenPropertyToFloat(animTime / 3.0f * 2.0f, "x", pos2.x, GoEaseType.SineEaseOut),
-					new FEntityActionTweenPropertyToFloat(animTime / 3.0f, "ScaleX", 1.0f, GoEaseType.SineEaseIn)
+					new FEntityActionTweenPropertyToFloat(animTime / 3.0f * 2.0f, "x", pos2.x, GoEaseType.SineOut),
+					new FEntityActionTweenPropertyToFloat(animTime / 3.0f, "ScaleX", 1.0f, GoEaseType.SineIn)
 				)
 			);
 

@@ -193,7 +193,7 @@ public abstract class FUIScrollList : FScrollNode {
 		return hoveringItem;
 	}
 
-	public abstract void LayoutListContents (bool layoutItems, bool layoutInColums = false);
+	public abstract void LayoutListContents (bool layoutItems = true, bool layoutInColums = false);
 	public abstract void ScrollToIndex (int index, bool animate);
 	public abstract void ScrollUpButton (bool animate);
 	public abstract void ScrollDownButton (bool animate);

@@ -56,7 +56,7 @@ public class FUIScrollListGrid : FUIScrollList
     mScrollToChangePage = mPaginated && scrollToChangePage;
   }
 
-  public FUIScrollListGrid(string name, Orientations orientation, bool allocateScrollbar) : base(name, Vector2.zero, Vector2.zero) {
+  public FUIScrollListGrid(string name, Orientations orientation, bool allocateScrollbar = false) : base(name, Vector2.zero, Vector2.zero) {
     Orientation = orientation;
     mPaginated = false;
     NumberPages = 0;
@@ -160,7 +160,7 @@ public class FUIScrollListGrid : FUIScrollList
   /// offset for later index and page scrolling, then sizes the scroll node to the content. Offsets
   /// run downward as negative y.
   /// </summary>
-  public override void LayoutListContents(bool layoutItems, bool layoutInColums = false) {
+  public override void LayoutListContents(bool layoutItems = true, bool layoutInColums = false) {
     mCollider.ExpandToFill(this);
     base.InitScrollPosition();
     
@@ -508,7 +508,7 @@ public class FUIScrollListGrid : FUIScrollList
   /// A missing item falls back to the first page, which does nothing unless the list is paginated.
   /// A paginated list scrolls to the whole page of the item, not just the item.
   /// </summary>
-  public override void ScrollToIndex(int index, bool animate) {
+  public override void ScrollToIndex(int index, bool animate = false) {
     if(mNodeToScroll == null) {
       return;
     }
@@ -538,7 +538,7 @@ public class FUIScrollListGrid : FUIScrollList
   /// <summary>
   /// Does nothing unless paginated, and ignores page numbers outside the laid-out range.
   /// </summary>
-  public void ScrollToPage(int pageNumber, bool animate) {
+  public void ScrollToPage(int pageNumber, bool animate = true) {
     if(!Paginated) {
       return;
     }
@@ -629,13 +629,13 @@ public class FUIScrollListGrid : FUIScrollList
     base.DoDeallocation(count);
   }
 
-  public void ScrollToPreviousPage(bool animate) {
+  public void ScrollToPreviousPage(bool animate = true) {
     if(CurrentPage > 0) {
       ScrollToPage(CurrentPage - 1, animate);
     }
   }
 
-  public void ScrollToNextPage(bool animate) {
+  public void ScrollToNextPage(bool animate = true) {
     if(CurrentPage < NumberPages - 1) {
       ScrollToPage(CurrentPage + 1, animate);
     }

@@ -202,14 +202,14 @@ public class FUIScrollMapItem : FNode
     /// the new one; an unchanged name does nothing further.
     /// </summary>
     public void SyncRewardState(string rewardIconName) {
-        if (mRewardType == LevelSetRewardTypes.Tank || mRewardType == LevelSetRewardTypes.Package) {
+        if (mRewardType == LevelSetRewardTypes.CardPack || mRewardType == LevelSetRewardTypes.CardPack) {
             mRewardIconSize = new Vector2(192, 192);
             // Tank and package rewards get no frame, so a frame left from an earlier type is
             // detached.
             if (mRewardFrame != null && mRewardFrame.HasParent) {
                 mRewardFrame.Unparent();
             }
-        } else if (mRewardType == LevelSetRewardTypes.Icon || mRewardType == LevelSetRewardTypes.Title) {
+        } else if (mRewardType == LevelSetRewardTypes.Avatar || mRewardType == LevelSetRewardTypes.VanityCrystal) {
             mRewardIconSize = new Vector2(206, 176);
             if (mRewardFrame == null) {
                 mRewardFrame = new FSlicedSprite("FrameAvatar.png", -1);
@@ -374,7 +374,7 @@ public class FUIScrollMapItem : FNode
 
         // For title rewards the check mark shows only if an unlocked crystal with this icon also
         // meets its requirements; this overrides the beaten-state check mark.
-        if (FApp.PlayerMeta != null && FApp.MetaManager != null && mRewardType == LevelSetRewardTypes.Title) {
+        if (FApp.PlayerMeta != null && FApp.MetaManager != null && mRewardType == LevelSetRewardTypes.VanityCrystal) {
             foreach (int title in FApp.PlayerMeta.UnlockedVanityCrystals) {
                 FMetaProtoVanityCrystal proto = FMeta.VanityManager.GetProtoVanityCrystal(title);
                 FMetaRequirementData requirement = new FMetaRequirementData {

@@ -150,7 +150,7 @@ public class FUITitleBar : FNode
 
 	}
 
-	public void SetCloseButton(Action closeAction, bool closeButtonOn)
+	public void SetCloseButton(Action closeAction, bool closeButtonOn = true)
 	{
 		// this function acts as a hookup so we can define which action we want
 		// to happen on close in different ways.
@@ -176,7 +176,7 @@ public class FUITitleBar : FNode
 		mCloseButtonAsBack = true;
 	}
 
-	public void ShowCloseButton(bool v)
+	public void ShowCloseButton(bool v = true)
 	{
 		// Title bar close button
 		if (v) 
@@ -185,7 +185,7 @@ public class FUITitleBar : FNode
 			mCloseButton.Unparent();
 	}
 
-	public void SetQuestionButton(Action questionAction, bool questionButtonOn)
+	public void SetQuestionButton(Action questionAction, bool questionButtonOn = true)
 	{
 		if (questionAction != null)
 		{

@@ -99,29 +99,29 @@ public class FUnitActionPointsIndicatorOld : MonoBehaviour
 
         switch(controlPlayerRelation)
         {
-            case FSimPlayer.Alliances.NONE:
+            case FSimPlayer.Alliances.None:
             {
                 DisableSelection (SelectionSelf);
                 DisableSelection (SelectionAlly);
                 DisableSelection (SelectionEnemy);
                 break;
             }
-            case FSimPlayer.Alliances.OWNER:
+            case FSimPlayer.Alliances.Self:
             {
                 EnableSelection (SelectionSelf);
                 DisableSelection (SelectionAlly);
                 DisableSelection (SelectionEnemy);
                 break;
             }
-            case FSimPlayer.Alliances.ALLIED:
+            case FSimPlayer.Alliances.Ally:
             {
                 DisableSelection (SelectionSelf);
                 EnableSelection (SelectionAlly);
                 DisableSelection (SelectionEnemy);
                 break;
             }
-            case FSimPlayer.Alliances.ENEMY:
-            case FSimPlayer.Alliances.OBSERVER:
+            case FSimPlayer.Alliances.Enemy:
+            case FSimPlayer.Alliances.Neutral:
             {
                 DisableSelection (SelectionSelf);
                 DisableSelection (SelectionAlly);

@@ -146,13 +146,25 @@ public class FVisCard : FNode
 
 	public bool InHUD{ get; set; }
 
+	/// <summary>
+	/// Set while the card is built only to be turned into a 3D card (FVisCard3D).
+	/// </summary>
+	public bool mMaking3D = false;
+
+	/// <summary>
+	/// The rotation the hand's fan gives the card; the deal animation turns it to this.
+	/// </summary>
+	public float HackFinalRotation;
+
+	public int ManualRecycleID;
+
 	public FNode UnitStateNode { get { return mUnitStateNode; } }
 
     /*************
      * CONSTRUCTOR
      */
 
-	public FVisCard(string name, FVisHand hand, Modes mode, DetailModes detailMode, bool inHUD)
+	public FVisCard(string name, FVisHand hand = null, Modes mode = Modes.Self, DetailModes detailMode = DetailModes.Full, bool inHUD = false)
 		: base(name)
 	{
 		InHUD = inHUD;
@@ -195,7 +207,7 @@ public class FVisCard : FNode
         mUnitStateBackground = new FSlicedSprite("HitPointBack.png", -1f);
         mUnitStateBackground.SetParent(mUnitStateNode);
 
-        mUnitStateStack = new FLineStackNode(name + ".UnitStateStack", FNodeStack.Modes.VerticalDown, 0.0f);
+        mUnitStateStack = new FLineStackNode(name + ".UnitStateStack", FNodeStack.Modes.Vertical, 0.0f);
         mUnitStateStack.SetParent(mUnitStateNode);
 
         mBackgroundTop = new FSprite("BackgroundTop", "Faction000CardTopHero.png");
@@ -351,64 +363,64 @@ public class FVisCard : FNode
 		mCollider.DockInside(this, InnerDock.Center, mSize);
 		if (mUnitStateBelow)
 		{
-			mUnitStateNode.DockOutside(mCollider, OuterDock.SouthEast, mUnitStateSize, 0f, -10f);
+			mUnitStateNode.DockOutside(mCollider, OuterDock.BottomRight, mUnitStateSize, 0f, -10f);
 		}
 		else 
 		{
-			mUnitStateNode.DockOutside(mCollider, OuterDock.West, mUnitStateSize, cUnitStateOffset.x, cUnitStateOffset.y);
+			mUnitStateNode.DockOutside(mCollider, OuterDock.Left, mUnitStateSize, cUnitStateOffset.x, cUnitStateOffset.y);
 		}
 		mUnitStateBackground.DockInside(mUnitStateNode, InnerDock.Center, mUnitStateSize);
 		mUnitStateStack.DockInside(mUnitStateNode, InnerDock.Center, new Vector2(mUnitStateSize.x - 24f, mUnitStateSize.y - 24f));
 
 		Vector2 backgroundTopSize = new Vector2(300f, 240f);
-		mBackgroundTop.DockInside(this, InnerDock.North, backgroundTopSize);
+		mBackgroundTop.DockInside(this, InnerDock.Top, backgroundTopSize);
         Vector2 backgroundBottomSize;
         if (mDetailMode == DetailModes.Full) 
         {
             backgroundBottomSize = new Vector2(300f, 180f);
-			mBackgroundBottom.DockInside(this, InnerDock.South, backgroundBottomSize);
+			mBackgroundBottom.DockInside(this, InnerDock.Bottom, backgroundBottomSize);
         }
         else
         {
             backgroundBottomSize = new Vector2(300f, 116f);
-			mBackgroundBottom.DockInside(this, InnerDock.South, backgroundBottomSize);
+			mBackgroundBottom.DockInside(this, InnerDock.Bottom, backgroundBottomSize);
         }
 
 		if (mCardBack != null) {
 			// In the Enemy, Ally and None modes, the card back covers the whole card.
 			mCardBack.DockInside(this, InnerDock.Center, mSize);
 		}
-		mIcon.DockInside(this, InnerDock.North, mIconSize, mIconOffset);
+		mIcon.DockInside(this, InnerDock.Top, mIconSize, mIconOffset);
 
 		Vector2 bannerSize = new Vector2(300.00f, 132f);
-		mBanner.DockInside(this, InnerDock.North, bannerSize, 0, -188f);
+		mBanner.DockInside(this, InnerDock.Top, bannerSize, 0, -188f);
 
 		mTitleSize = new Vector2(240f, 52f);
-		mTitle.DockInside(this, InnerDock.North, mTitleSize, mTitleOffset);
+		mTitle.DockInside(this, InnerDock.Top, mTitleSize, mTitleOffset);
 
 		Vector2 costIconSize = new Vector2(72f, 72f);
-		mCostIcon.DockInside(this, InnerDock.North, costIconSize, 0f, -16f);
+		mCostIcon.DockInside(this, InnerDock.Top, costIconSize, 0f, -16f);
 		mCostText.DockInside(mCostIcon, InnerDock.Center, costIconSize, -1f, -3f);
 
 		Vector2 statSize = new Vector2(56f, 56f);
-		mDamageIcon.DockInside(this, InnerDock.NorthWest, statSize, 8f, -60.00f);
+		mDamageIcon.DockInside(this, InnerDock.TopLeft, statSize, 8f, -60.00f);
 		mDamageText.DockInside(mDamageIcon, InnerDock.Center, statSize, -1f, -3f);
 
-		mHealthIcon.DockInside(this, InnerDock.NorthWest, statSize, 8f, -108.00f);
+		mHealthIcon.DockInside(this, InnerDock.TopLeft, statSize, 8f, -108.00f);
 		mHealthText.DockInside(mHealthIcon, InnerDock.Center, statSize, -1f, -3f);
 
-		mArmorIcon.DockInside(this, InnerDock.NorthWest, statSize, 8f, -156.00f);
+		mArmorIcon.DockInside(this, InnerDock.TopLeft, statSize, 8f, -156.00f);
 		mArmorText.DockInside(mArmorIcon, InnerDock.Center, statSize, -1f, -3f);
 
 		Vector2 detailsSize = new Vector2(220f, 84f);
 		Vector2 detailsOffset = new Vector2(0f, 46f);
 
         mDetailText.ClipWidth = detailsSize.x;
-		mDetailText.DockInside(this, InnerDock.South, detailsSize, detailsOffset);
+		mDetailText.DockInside(this, InnerDock.Bottom, detailsSize, detailsOffset);
 
 		Vector2 classBackgroundSize = new Vector2(180f, 32f);
 		Vector2 classTextSize = new Vector2(140f, 36f);
-		mClassBackground.DockInside(this, InnerDock.South, classBackgroundSize, 0f, 10f);
+		mClassBackground.DockInside(this, InnerDock.Bottom, classBackgroundSize, 0f, 10f);
 		mClassText.DockInside(mClassBackground, InnerDock.Center, classTextSize, 0f, 0f);
 	}
 
@@ -439,11 +451,11 @@ public class FVisCard : FNode
 		this.CardReleasedEvent -= action;
 	}
 
-	public void EnableCollider(bool v)
+	public void EnableCollider(bool enable)
 	{
 		if (mCollider != null)
 		{
-			mCollider.Enabled = v;
+			mCollider.Enabled = enable;
 		}
 	}
 
@@ -1078,12 +1090,12 @@ public class FVisCard : FNode
 			}
 
 			string str = FLoc.Format("UnitState.RarityType." + rarityProto.ID, cardType);
-			stateStack.AddLine(str, "DefaultStyle", mUnitStateTextLarge, FNode.Sides.West, new Vector2(mUnitStateSize.x - 24f, mUnitStateLargeY));
+			stateStack.AddLine(str, "DefaultStyle", mUnitStateTextLarge, FNode.Sides.Left, new Vector2(mUnitStateSize.x - 24f, mUnitStateLargeY));
 		}
 		if (!string.IsNullOrEmpty(factionStr) && !mUnitStateBelow)
 		{
 			string str = FLoc.Format("UnitState.Faction", factionStr);
-			stateStack.AddLine(str, "DefaultStyle", mUnitStateTextLarge, FNode.Sides.West, new Vector2(mUnitStateSize.x - 24f, mUnitStateLargeY));
+			stateStack.AddLine(str, "DefaultStyle", mUnitStateTextLarge, FNode.Sides.Left, new Vector2(mUnitStateSize.x - 24f, mUnitStateLargeY));
 		}
 
 		// Explanation tags already shown for live stats, statuses or gear are recorded here, so
@@ -1149,7 +1161,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Smash", FColorNames.CreateCompareString(visUnit.Smash, visUnit.ProtoUnit.Smash)));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Smash.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Smash.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Smash");
 			}
 
@@ -1165,7 +1177,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Armor.Buff"));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Armor.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Armor.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Armor");
 			}
 
@@ -1177,7 +1189,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Dodge", FColorNames.CreateCompareString(visUnit.Dodge, visUnit.ProtoUnit.Dodge)));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Dodge.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Dodge.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Dodge");
 			}
 
@@ -1189,7 +1201,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Knockback", FColorNames.CreateCompareString(visUnit.Knockback, visUnit.ProtoUnit.Knockback)));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Knockback.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Knockback.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Knockback");
 			}
 
@@ -1201,7 +1213,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Pierce", FColorNames.CreateCompareString(visUnit.Pierce, visUnit.ProtoUnit.Pierce)));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Pierce.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Pierce.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Pierce");
 			}
 
@@ -1217,7 +1229,7 @@ public class FVisCard : FNode
 				} else {
                     stateStack.AddLine(FLoc.Format("UnitState.Veil.Debuff"));
 				}
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Veil.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Veil.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Veil");
 			}
 
@@ -1251,7 +1263,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Chain", FColorNames.CreateCompareString(visUnit.Chain, visUnit.ProtoUnit.Chain)));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Chain.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Chain.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Chain");
 			}
 
@@ -1263,7 +1275,7 @@ public class FVisCard : FNode
 					spaceout = false;
 				}
 				stateStack.AddLine(FLoc.Format("UnitState.Shielded", visUnit.Shield));
-				stateStack.AddLine("   " + FLoc.GetString("UnitState.Shield.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+				stateStack.AddLine("   " + FLoc.GetString("UnitState.Shield.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				explanationTagsRendered.Add("Shield");
 			}
 
@@ -1319,7 +1331,7 @@ public class FVisCard : FNode
 					if (!string.IsNullOrEmpty(gearDetails) && gearCard != null)
 					{
 						gearDetails = FCardTokenParser.ProcessDetailTextMarkup(gearCard, gearDetails);
-						stateStack.AddLine("   " + gearDetails, "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+						stateStack.AddLine("   " + gearDetails, "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 
 						List<string> gearExplanationTags = new List<string>();
 						gearCard.GetExplanationTags(gearExplanationTags);
@@ -1328,7 +1340,7 @@ public class FVisCard : FNode
 						{
 							if (!explanationTagsRendered.Contains(gearExplanationTags[j]))
 							{
-								stateStack.AddLine("   " + FLoc.GetString("UnitState." + gearExplanationTags[j] + ".Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+								stateStack.AddLine("   " + FLoc.GetString("UnitState." + gearExplanationTags[j] + ".Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 								explanationTagsRendered.Add(gearExplanationTags[j]);
 							}
 						}
@@ -1347,7 +1359,7 @@ public class FVisCard : FNode
 
 				if (!explanationTagsRendered.Contains("Stun"))
 				{
-					stateStack.AddLine("   " + FLoc.GetString("UnitState.Stun.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+					stateStack.AddLine("   " + FLoc.GetString("UnitState.Stun.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 					explanationTagsRendered.Add("Stun");
 				}
 			}
@@ -1363,7 +1375,7 @@ public class FVisCard : FNode
 
 				if (!explanationTagsRendered.Contains("Root"))
 				{
-					stateStack.AddLine("   " + FLoc.GetString("UnitState.Root.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+					stateStack.AddLine("   " + FLoc.GetString("UnitState.Root.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 					explanationTagsRendered.Add("Root");
 				}
 			}
@@ -1379,7 +1391,7 @@ public class FVisCard : FNode
 
 				if (!explanationTagsRendered.Contains("Poison"))
 				{
-					stateStack.AddLine("   " + FLoc.GetString("UnitState.Poison.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+					stateStack.AddLine("   " + FLoc.GetString("UnitState.Poison.Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 					explanationTagsRendered.Add("Poison");
 				}
 			}
@@ -1418,7 +1430,7 @@ public class FVisCard : FNode
 					for (int i=0; i<effectInstances.Count; i++)
 					{
 						String propertyName = String.Empty;
-						String propertyString = effectInstances[i].GetDisplayString(ref propertyName);
+						String propertyString = effectInstances[i].GetDisplayString(out propertyName);
 						
 						if (!string.IsNullOrEmpty(propertyString) && !string.IsNullOrEmpty(propertyName))
 						{
@@ -1480,8 +1492,8 @@ public class FVisCard : FNode
 						stateStack.AddLine(string.Empty);
 						spaceout = false;
 					}
-					stateStack.AddLine(name, "DefaultStyle", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
-					stateStack.AddLine("   " + FLoc.GetString("UnitState." + explanationTags[i] + ".Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+					stateStack.AddLine(name, "DefaultStyle", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
+					stateStack.AddLine("   " + FLoc.GetString("UnitState." + explanationTags[i] + ".Explanation", false), "Plain", mUnitStateTextSmall, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, mUnitStateSmallY));
 				}
 			}
 		}
@@ -1501,7 +1513,7 @@ public class FVisCard : FNode
 		}
 
 		mUnitStateNode.Scale = 1.0f;
-		mUnitStateNode.DockOutside(mCollider, OuterDock.West, mUnitStateSize, cUnitStateOffset.x, cUnitStateOffset.y);
+		mUnitStateNode.DockOutside(mCollider, OuterDock.Left, mUnitStateSize, cUnitStateOffset.x, cUnitStateOffset.y);
 		mUnitStateBackground.SetParent(mUnitStateNode);
 		mUnitStateBackground.MoveToBottom();
 		mUnitStateBackground.DockInside(mUnitStateNode, InnerDock.Center, mUnitStateSize);
@@ -1533,7 +1545,7 @@ public class FVisCard : FNode
     {
 		// The horizontal offset is -24 toward the east and west docks and +24 otherwise, so the
 		// panel tucks 24 units under the card's edge.
-		int x = (type == OuterDock.East || type == OuterDock.NorthEast || type == OuterDock.West) ? -24 : 24;
+		int x = (type == OuterDock.Right || type == OuterDock.TopRight || type == OuterDock.Left) ? -24 : 24;
 
 		mUnitStateSize.y = mUnitStateStack.Size.y + 24f;
 		if (mUnitStateSize.y < 192f) {
@@ -1593,8 +1605,8 @@ public class FVisCard : FNode
         {
             string name = FLoc.GetString("UnitState." + explanationTags[i] + ".Title", false);
 
-            mUnitStateStack.AddLine(name, "DefaultStyle", 24f, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, 30f));
-            mUnitStateStack.AddLine("   " + FLoc.GetString("UnitState." + explanationTags[i] + ".Explanation", false), "Plain", 24f, FNode.Sides.North, new Vector2(mUnitStateSize.x - 24f, 30f));
+            mUnitStateStack.AddLine(name, "DefaultStyle", 24f, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, 30f));
+            mUnitStateStack.AddLine("   " + FLoc.GetString("UnitState." + explanationTags[i] + ".Explanation", false), "Plain", 24f, FNode.Sides.Top, new Vector2(mUnitStateSize.x - 24f, 30f));
         }
         mUnitStateSize.y = mUnitStateStack.Size.y + 24f;
         if (mUnitStateSize.y < 192f)
@@ -1620,21 +1632,21 @@ public class FVisCard : FNode
 			// overlap on each side.
 			if (selectedCardExtents.min.x - (mUnitStateSize.x - 48) * uiScale < -Futile.Screen.HalfWidth)
 			{
-				mUnitStateNode.DockOutside(this, OuterDock.NorthEast, mUnitStateSize, -24, yOffset);
+				mUnitStateNode.DockOutside(this, OuterDock.TopRight, mUnitStateSize, -24, yOffset);
                 tooltipOnLeft = false;
 			}
 			else 
 			{
-				mUnitStateNode.DockOutside(this, OuterDock.NorthWest, mUnitStateSize, 24, yOffset);
+				mUnitStateNode.DockOutside(this, OuterDock.TopLeft, mUnitStateSize, 24, yOffset);
 			}
 		}
 		else if (selectedCardExtents.max.x + (mUnitStateSize.x - 48) * uiScale > Futile.Screen.HalfWidth) {
-			mUnitStateNode.DockOutside(this, OuterDock.NorthWest, mUnitStateSize, 24, yOffset);
+			mUnitStateNode.DockOutside(this, OuterDock.TopLeft, mUnitStateSize, 24, yOffset);
             tooltipOnLeft = true;
         }
         else
         {
-			mUnitStateNode.DockOutside(this, OuterDock.NorthEast, mUnitStateSize, -24, yOffset);
+			mUnitStateNode.DockOutside(this, OuterDock.TopRight, mUnitStateSize, -24, yOffset);
         }
 
         FApp.PageVisWorld.SelfPlayerHand.UpdateSelectedCardButtonsPosition(tooltipOnLeft);

@@ -397,7 +397,7 @@ public class FVisCard3D : MonoBehaviour, FSingleTouchableInterface, IEntity, FIn
 		}
 		else
 		{
-			mode = FVisCard.Modes.Opponent;
+			mode = FVisCard.Modes.Enemy;
 		}
 		FVisCard card;
 		GameObject tempGO = CreateCard3D ( cardID, mode, parent, false, false, false, null, out card);
@@ -1893,6 +1893,28 @@ public class FVisCard3D : MonoBehaviour, FSingleTouchableInterface, IEntity, FIn
 	public void RemoveAction ( FEntityAction action )
 	{
 		mEntityActionList.RemoveAction ( action );
+	}
+
+	public void PlaySummonSound ()
+	{
+		FApp.SoundManager.PlaySoundSet ( "UI.SummonCard" );
+	}
+
+	public float PlayAnim ( string name, bool recursive )
+	{
+		return gameObject.PlayAnim ( name, 1f, false, 0f );
+	}
+
+	public float GetAnimLength ( string name, bool recursive )
+	{
+		Animation animation = GetComponentInChildren<Animation> ();
+		AnimationState state = ( animation != null ) ? animation[name] : null;
+		return ( state != null ) ? state.length : 0f;
+	}
+
+	public FAnimState PlayAnimType ( int animType, float animSpeed, bool recursive, IAnimTagResponder responder )
+	{
+		return null;
 	}
 
 	public bool HasActions()

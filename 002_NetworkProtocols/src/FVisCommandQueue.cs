@@ -771,7 +771,7 @@ public class FVisCommandQueue
     {
         // For a unit target that does not exist yet but is parked as a pre-summon, the command is
         // stored on that unit and replayed after the summon; otherwise it is dropped with false.
-        if (command.Target.IDType == FSimID.IDTypes.UNIT)
+        if (command.Target.IDType == FSimID.IDTypes.Unit)
         {
             FVisUnit visUnit = FApp.VisWorld.GetVisUnit(command.Target.ID);
             if (visUnit == null)
@@ -827,7 +827,7 @@ public class FVisCommandQueue
                 }
             }
         }
-        else if (command.Target.IDType == FSimID.IDTypes.PLAYER)
+        else if (command.Target.IDType == FSimID.IDTypes.Player)
         {
             FVisPlayer visPlayer = FApp.VisWorld.GetVisPlayer(command.Target.ID);
             if (visPlayer == null)
@@ -1365,7 +1365,7 @@ public class FVisCommandQueue
         // A concede message is shown only in ranked games.
         if (command.OnConcede)
         {
-            if (FApp.LastStatsGameType == TangoMeta.eStatsGameType.RANKED)
+            if (FApp.LastStatsGameType == TangoMeta.eStatsGameType.cMultiDuel)
                 FApp.VisWorld.AddChatFromPlayer(command.PlayerID, msg, false);
         }
         else if (command.Notify)

@@ -2,6 +2,7 @@ using System.Xml;
 using UnityEngine;
 using TangoSim;
 using BXPCoreUtil;
+using TangoMeta;
 
 
 /// <summary>
@@ -81,7 +82,7 @@ public class FVisEffectClientFTUEStep : FVisEffect
 		var action = TangoMeta.FMeta.ClientAnalyticsManager.GetClientActionFromName(ClientActionName);
 		if (action == null)
 			return false;
-		if (action.Category != FClientActionCategory.FTUE)
+		if (action.Category != FClientActionCategory.FTUEStep)
 			return false;
 		if (action.FTUEStepType == FFTUEStepType.None)
 			return false;

@@ -214,7 +214,7 @@ public class FVisHand : FNode
     /// Reason the play button was last disabled. It is filled by CanPlayCardAnywhere in
     /// ShowCardExtras and read when the disabled button is pressed.
     /// </summary>
-    protected TangoSim.CanPlayCardResults mPlayButtonDisabledReason = TangoSim.CanPlayCardResults.Valid;
+    protected TangoSim.CanPlayCardResults mPlayButtonDisabledReason = TangoSim.CanPlayCardResults.Success;
     protected bool mCardExtrasVisible = false;
     protected Coroutine mDelayShowExtrasRoutine;
     protected Coroutine mDelayShowToolTipRoutine;
@@ -918,7 +918,7 @@ public class FVisHand : FNode
     /// Returns false when the card is the card in play or is not in the hand. Otherwise it returns
     /// true, even if no visual node matched.
     /// </summary>
-    public bool RemoveCard(int cardID, bool leaveInPlay)
+    public bool RemoveCard(int cardID, bool leaveInPlay = false)
     {
         if (!Use3DHand)
         {
@@ -1667,11 +1667,11 @@ public class FVisHand : FNode
             int cardPopCount = visCard3D.SimCard.PopCount;
             if (!canAffordMana)
             {
-                mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(visCard3D.SimCard, TangoSim.CanPlayCardResults.NoMana);
+                mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(visCard3D.SimCard, TangoSim.CanPlayCardResults.FailCost);
             }
             else if (cardPopCount > 0 && !SimPlayer.CanAddPopCount(cardPopCount))
             {
-                mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(visCard3D.SimCard, TangoSim.CanPlayCardResults.NoPopAvailable);
+                mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(visCard3D.SimCard, TangoSim.CanPlayCardResults.FailPop);
             }
         }
     }
@@ -1957,7 +1957,7 @@ public class FVisHand : FNode
         }
         else
         {
-            mPlayCardButton.DockOutside(mDiscardButton, OuterDock.TopCenter, buttonSize);
+            mPlayCardButton.DockOutside(mDiscardButton, OuterDock.Top, buttonSize);
         }
 
 
@@ -2015,7 +2015,7 @@ public class FVisHand : FNode
 
         if (mDiscardButton.HasParent)
         {
-            mPlayCardButton.DockOutside(mDiscardButton, OuterDock.TopCenter, buttonSize);
+            mPlayCardButton.DockOutside(mDiscardButton, OuterDock.Top, buttonSize);
         }
         else
         {
@@ -2060,7 +2060,7 @@ public class FVisHand : FNode
             targetData.SpellKey = card.ProtoCardName;
 
             TangoSim.CanPlayCardResults canPlayCardResult = card.Player.CanPlayCard(FRandom.Generic, card, targetData, -1);
-            if (canPlayCardResult == TangoSim.CanPlayCardResults.Valid)
+            if (canPlayCardResult == TangoSim.CanPlayCardResults.Success)
             {
                 int cardEffect3dPositionID = FVisPositionDB.GetVisPositionID("CardEffect");
                 Vector3 pos = Futile.FNodePositionToWorldPosition(FApp.VisWorld.Camera, button, Vector3.zero, 15.0f);
@@ -2130,7 +2130,7 @@ public class FVisHand : FNode
             // The command is sent only when the sim reports Valid. Otherwise nothing is sent and
             // the hand is only laid out again.
             TangoSim.CanPlayCardResults canPlayCardResult = homeCard.Player.CanPlayCard(FRandom.Generic, homeCard, targetData, -1);
-            if (canPlayCardResult == TangoSim.CanPlayCardResults.Valid)
+            if (canPlayCardResult == TangoSim.CanPlayCardResults.Success)
             {
                 int cardEffect3dPositionID = FVisPositionDB.GetVisPositionID("CardEffect");
                 Vector3 pos = Futile.FNodePositionToWorldPosition(FApp.VisWorld.Camera, button, Vector3.zero, 15.0f);
@@ -2179,7 +2179,7 @@ public class FVisHand : FNode
         {
             return;
         }
-        if(mPlayButtonDisabledReason==TangoSim.CanPlayCardResults.Valid)
+        if(mPlayButtonDisabledReason==TangoSim.CanPlayCardResults.Success)
         {
             return;
         }
@@ -2295,7 +2295,7 @@ public class FVisHand : FNode
                 {
                     Vector3 pos;
                     Quaternion rotation;
-                    bool success = TagExecuteHelper.GetPositionRotationFromTarget(simId, PlacementHelperMode.Normal, -1, out pos, out rotation);
+                    bool success = TagExecuteHelper.GetPositionRotationFromTarget(simId, PlacementHelperMode.None, -1, out pos, out rotation);
                     if ( success )
                     { 
                         visCard.TileGoal = pos;
@@ -2389,7 +2389,7 @@ public class FVisHand : FNode
     /// <summary>
     /// Affects only the selected card. Other ids are ignored.
     /// </summary>
-    public void HideCard( int cardID, bool hidden)
+    public void HideCard( int cardID, bool hidden = true)
     {
         if( mSelectedCardID != cardID)
         {

@@ -196,7 +196,7 @@ public class FVisObject : FGOTreeItemInterface, IDelayedDispose, IAnimTagRespond
 		AnimSpeed = 1f;
 	}
 
-	public FFadeLifespan BeginFadeLifespan(float delaySeconds, float fadeSeconds, float lingerSeconds)
+	public FFadeLifespan BeginFadeLifespan(float delaySeconds, float fadeSeconds, float lingerSeconds = 0f)
 	{
 		if (GO == null) return null;
 		FFadeLifespan lifespan = GO.AddComponent<FFadeLifespan>();

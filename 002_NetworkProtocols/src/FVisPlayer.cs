@@ -325,6 +325,14 @@ public class FVisPlayer
 		}
 	}
 
+	/// <summary>
+	/// The rank the player's ranked score gives.
+	/// </summary>
+	public int Rank
+	{
+		get { return TangoMeta.FMeta.GetRank(RankedScore); }
+	}
+
 	public int RankedScore
 	{
 		get 

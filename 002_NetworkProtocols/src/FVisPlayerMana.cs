@@ -74,7 +74,7 @@ public class FVisPlayerMana : FNode
         }
         else
         {
-            F.Error("Can't load mana FX prefab");
+            FConsole.Error("Can't load mana FX prefab");
         }
     }
 
@@ -173,13 +173,13 @@ public class FVisPlayerMana : FNode
 
                     mCollider.ClearTooltip();
                     mCollider.AddCustomTooltipTextLine(new FUITooltipLine(FLoc.Format("PageGame.PlayerStatus.PlayerName", mVisPlayer.FriendlyNameWithGuildTag),
-                                                                      isLinked: false, isCanvasLink: false, fontStyle: "DefaultStyleLight", fontSize: 36, color: FApp.VisWorld.GetPlayerUIColor1(mVisPlayer.ID),
-                                                                      alignment: HorizSide.Center));
+                                                                      false, false, "DefaultStyleLight", 36, FApp.VisWorld.GetPlayerUIColor1(mVisPlayer.ID),
+                                                                      HorizSide.CenterX));
                     mCollider.AddCustomTooltipTextLine(new FUITooltipLine(FLoc.Format("PageGame.PlayerStatus.Mana",
                                                                               mVisPlayer.Mana,
                                                                               mVisPlayer.ManaCap,
                                                                               mVisPlayer.ManaPerTurn),
-                                                                      isLinked: true, isCanvasLink: false, fontStyle: "DefaultStyleLight", fontSize: 36, color: Color.white, alignment: HorizSide.Center));
+                                                                      true, false, "DefaultStyleLight", 36, Color.white, HorizSide.CenterX));
                 // The controlled player's tooltip opens above; the opponent's opens away from the
                 // direction given by goingRight.
                 if(PlayerID == FApp.VisWorld.ControlPlayerID)
@@ -188,11 +188,11 @@ public class FVisPlayerMana : FNode
                 }
                 else if(goingRight)
                 {
-                    mCollider.TooltipDock = OuterDock.LeftBottom;
+                    mCollider.TooltipDock = OuterDock.LeftAlignBottom;
                 }
                 else
                 {
-                    mCollider.TooltipDock = OuterDock.RightBottom;
+                    mCollider.TooltipDock = OuterDock.RightAlignBottom;
                 }
             }
         }

@@ -417,12 +417,12 @@ public class FVisPlayerStatus : FNode
 		Vector2 nameLabelSize = new Vector2(390, 64);
 		if (mDirection == Directions.Left)
 		{
-			mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.Center);
+			mNameLabel.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 			mNameLabel.DockOutside(mAvatarNode, OuterDock.Left, nameLabelSize, 0, -2);   
 		}
 		else
 		{
-			mNameLabel.Justify(FNode.Sides.Right, FNode.Sides.Center);
+			mNameLabel.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
 			mNameLabel.DockOutside(mAvatarNode, OuterDock.Right, nameLabelSize, 0, -2);
 		}
 		mNameLabel.Text = visPlayer.FriendlyNameWithGuildTag;
@@ -472,12 +472,12 @@ public class FVisPlayerStatus : FNode
 		if (Direction == Directions.Left)
 		{
 			mDeckButton.DockOutside(mPowerButtonStack, OuterDock.BottomLeft, deckButtonSize, -1, 12);	
-			mDeckButton.Collider.TooltipDock = OuterDock.BelowRight;
+			mDeckButton.Collider.TooltipDock = OuterDock.BottomRight;
 		}
 		else
 		{
 			mDeckButton.DockOutside(mPowerButtonStack, OuterDock.BottomRight, deckButtonSize, 1, 12);
-			mDeckButton.Collider.TooltipDock = OuterDock.BelowLeft;
+			mDeckButton.Collider.TooltipDock = OuterDock.BottomLeft;
 		}
 		
 		if (mMode == Modes.Enemy)
@@ -560,13 +560,13 @@ public class FVisPlayerStatus : FNode
 		Vector2 factionTeamSize = new Vector2(370, 512);
 		if (mDirection == Directions.Left)
 		{
-			mFactionTeam.DockOutside(mIngameNode, OuterDock.BelowLeft, factionTeamSize, FApp.GetIPhoneXCornerOffset(), 0);
+			mFactionTeam.DockOutside(mIngameNode, OuterDock.BottomLeft, factionTeamSize, FApp.GetIPhoneXCornerOffset(), 0);
 			mFactionTeam.ScaleX = -1;
 			mFactionNameLabel.ScaleX = -1;
 		}
 		else
 		{
-			mFactionTeam.DockOutside(mIngameNode, OuterDock.BelowRight, factionTeamSize, -FApp.GetIPhoneXCornerOffset(), 0);
+			mFactionTeam.DockOutside(mIngameNode, OuterDock.BottomRight, factionTeamSize, -FApp.GetIPhoneXCornerOffset(), 0);
 			mFactionTeam.ScaleX = 1;
 		}
 		
@@ -605,12 +605,12 @@ public class FVisPlayerStatus : FNode
 		if(mDirection == Directions.Left)
 		{
 			mReadyText.DockOutside(mBackground, OuterDock.TopLeft, new Vector2(256.0f, 48.0f), 0.0f, 0.0f);
-			mReadyText.Justify(FNode.Sides.Left, FNode.Sides.Center);
+			mReadyText.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
 		}
 		else
 		{
 			mReadyText.DockOutside(mBackground, OuterDock.TopRight, new Vector2(256.0f, 48.0f), 0.0f, 0.0f);
-			mReadyText.Justify(FNode.Sides.Right, FNode.Sides.Center);
+			mReadyText.Justify(FNode.Sides.Right, FNode.Sides.CenterY);
 		}
 	}
 	//
@@ -621,8 +621,8 @@ public class FVisPlayerStatus : FNode
 		base.HandleAddedToStage();
 
 		// Removing first keeps re-adding to the stage from registering HandleUpdate twice.
-		Futile.instance.RemoveSignalUpdate(HandleUpdate);
-		Futile.instance.AddSignalUpdate(HandleUpdate);
+		Futile.Instance.RemoveSignalUpdate(HandleUpdate);
+		Futile.Instance.AddSignalUpdate(HandleUpdate);
 		
 		// The panel slides in: the laid-out x is saved, the node is moved one screen width off
 		// toward its own side, and it tweens back over 0.8 s.
@@ -638,7 +638,7 @@ public class FVisPlayerStatus : FNode
 	public override void HandleRemovedFromStage() {
 		base.HandleRemovedFromStage();
 
-		Futile.instance.RemoveSignalUpdate(HandleUpdate);
+		Futile.Instance.RemoveSignalUpdate(HandleUpdate);
 	}
 	
 	protected override void HandleUpdate() {
@@ -845,9 +845,9 @@ public class FVisPlayerStatus : FNode
 		if (playerChanged || numCardsInDrawPileChanged || numCardsPlayedChanged) {
 			FApp.PageVisWorld.BuildPlayerPopup(visPlayer.ID, mAvatarCollider, mMode == Modes.Self);
 			if (mDirection == Directions.Left)
-				mAvatarCollider.TooltipDock = OuterDock.AboveLeft;
+				mAvatarCollider.TooltipDock = OuterDock.TopLeft;
 			else
-				mAvatarCollider.TooltipDock = OuterDock.AboveRight;
+				mAvatarCollider.TooltipDock = OuterDock.TopRight;
 			
 			mLastTurnPlayerID = FApp.VisWorld.TurnPlayerID;
 			mLastCardsInDrawPile = visPlayer.NumberCardsInDrawPile;
@@ -959,7 +959,7 @@ public class FVisPlayerStatus : FNode
 					"PowerIconDefault.png", 
 					GetPowerVisibleName(powerProtoCards[i]),
 					powerProtoCards[i].IsTag("Passive"),
-					powerProtoCards[i].Cost);
+					powerProtoCards[i].Cost, true);
 			}
 			else
 			{
@@ -967,7 +967,7 @@ public class FVisPlayerStatus : FNode
 					powerProtoCards[i].PowerIcon, 
 					string.Empty,
 					powerProtoCards[i].IsTag("Passive"),
-					powerProtoCards[i].Cost);
+					powerProtoCards[i].Cost, true);
 			}
 
 			 mPowerButtons[i].Layout(mPowerButtonSize);
@@ -984,13 +984,13 @@ public class FVisPlayerStatus : FNode
 				powerButton.AddCustomTooltipTextLine(
 					new FUITooltipLine(
 						FLoc.Format("PageGame.PlayerStatus.PowerName", GetHouseName(protoCard), GetPowerVisibleName(protoCard)),
-						true, false, "DefaultStyleLight", cPopupFontSize, FColorNames.Get("UITitle"), HorizSide.Center));
+						true, false, "DefaultStyleLight", cPopupFontSize, FColorNames.Get("UITitle"), HorizSide.CenterX));
 				
 				powerButton.AddCustomTooltipTextLine(
 					new FUITooltipLine(
 						FCardTokenParser.ProcessDetailTextMarkup(protoCard, 
 							FLoc.Format("PageGame.PlayerStatus.PowerDetails", GetPowerDetails(protoCard))),
-						true, true, "DefaultStyleLight", cPopupFontSize, Color.white, HorizSide.Center));
+						true, true, "DefaultStyleLight", cPopupFontSize, Color.white, HorizSide.CenterX));
 				
 				powerButton.TooltipDock = OuterDock.Top;
 				powerButton.AddHandleTap(HandlePowerButtonPress);

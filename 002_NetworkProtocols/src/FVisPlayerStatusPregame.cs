@@ -156,7 +156,7 @@ public class FVisPlayerStatusPregame : FNode
 			mAvatar.DockInside(this, InnerDock.Left, avatarSize);
 		}
 		
-		mAvatarFrame.DockInside(mAvatar, InnerDock.Centered, avatarSize);
+		mAvatarFrame.DockInside(mAvatar, InnerDock.Center, avatarSize);
 		mAvatarFrame.SetSprite("FrameAvatar.png");
 		
 		// Tracks the last icon placed, so the ready text sits under the last shown power, or under
@@ -172,11 +172,11 @@ public class FVisPlayerStatusPregame : FNode
 				// icon the text is empty.
 				if (String.IsNullOrEmpty(powerCards[0].PowerIcon))
 				{
-					mPower1Icon.SetData(powerCards[0].FactionID, string.Empty, FLocUtil.VisibleName(powerCards[0]), powerCards[0].IsTag("Passive"), powerCards[0].Cost);
+					mPower1Icon.SetData(powerCards[0].FactionID, false, string.Empty, FLocUtil.VisibleName(powerCards[0]), powerCards[0].IsTag("Passive"), powerCards[0].Cost, true);
 				}
 				else
 				{
-					mPower1Icon.SetData(powerCards[0].FactionID, powerCards[0].PowerIcon, string.Empty, powerCards[0].IsTag("Passive"), powerCards[0].Cost);
+					mPower1Icon.SetData(powerCards[0].FactionID, false, powerCards[0].PowerIcon, string.Empty, powerCards[0].IsTag("Passive"), powerCards[0].Cost, true);
 				}
 				
 				mPower1Icon.Visible = true;
@@ -184,11 +184,11 @@ public class FVisPlayerStatusPregame : FNode
 				
 				if (mDirection == FVisPlayerStatus.Directions.Left)
 				{
-					mPower1Icon.DockOutside(mAvatarFrame, FNode.OuterDock.BottomLeft, powerIconSize, -32, -16);
+					mPower1Icon.DockOutside(mAvatarFrame, OuterDock.BottomLeft, powerIconSize, -32, -16);
 				}
 				else 
 				{
-					mPower1Icon.DockOutside(mAvatarFrame, FNode.OuterDock.BottomRight, powerIconSize, 32, -16);
+					mPower1Icon.DockOutside(mAvatarFrame, OuterDock.BottomRight, powerIconSize, 32, -16);
 				}
 				
 				
@@ -199,11 +199,11 @@ public class FVisPlayerStatusPregame : FNode
 			{
 				if (String.IsNullOrEmpty(powerCards[1].PowerIcon))
 				{
-					mPower2Icon.SetData(powerCards[1].FactionID, string.Empty, FLocUtil.VisibleName(powerCards[1]), powerCards[1].IsTag("Passive"), powerCards[1].Cost);
+					mPower2Icon.SetData(powerCards[1].FactionID, false, string.Empty, FLocUtil.VisibleName(powerCards[1]), powerCards[1].IsTag("Passive"), powerCards[1].Cost, true);
 				}
 				else
 				{
-					mPower2Icon.SetData(powerCards[1].FactionID, powerCards[1].PowerIcon, string.Empty, powerCards[1].IsTag("Passive"), powerCards[1].Cost);
+					mPower2Icon.SetData(powerCards[1].FactionID, false, powerCards[1].PowerIcon, string.Empty, powerCards[1].IsTag("Passive"), powerCards[1].Cost, true);
 				}
 				
 				mPower2Icon.Visible = true;
@@ -211,11 +211,11 @@ public class FVisPlayerStatusPregame : FNode
 				if (mDirection == FVisPlayerStatus.Directions.Left)
 				{
 					// The second power sits 32 px further outward from the first, on the same row.
-					mPower2Icon.DockOutside(mPower1Icon, FNode.OuterDock.Left, powerIconSize, -32, 0);
+					mPower2Icon.DockOutside(mPower1Icon, OuterDock.Left, powerIconSize, -32, 0);
 				}
 				else
 				{
-					mPower2Icon.DockOutside(mPower1Icon, FNode.OuterDock.Right, powerIconSize, 32, 0);
+					mPower2Icon.DockOutside(mPower1Icon, OuterDock.Right, powerIconSize, 32, 0);
 				}
 				
 				lastNode = mPower2Icon;
@@ -226,12 +226,12 @@ public class FVisPlayerStatusPregame : FNode
 		
 		if (mDirection == FVisPlayerStatus.Directions.Left)
 		{
-			mReadyText.DockOutside(lastNode, FNode.OuterDock.BottomLeft, new Vector2(256,48), -32, 0);
+			mReadyText.DockOutside(lastNode, OuterDock.BottomLeft, new Vector2(256,48), -32, 0);
 			mReadyText.Justify(Sides.Right, Sides.Bottom);
 		}
 		else 
 		{
-			mReadyText.DockOutside(lastNode, FNode.OuterDock.BottomRight, new Vector2(256,48), 32, 0);
+			mReadyText.DockOutside(lastNode, OuterDock.BottomRight, new Vector2(256,48), 32, 0);
 			mReadyText.Justify(Sides.Left, Sides.Bottom);
 		}
 		
@@ -240,17 +240,17 @@ public class FVisPlayerStatusPregame : FNode
 		
 		if (mDirection == FVisPlayerStatus.Directions.Left)
 		{
-			mFactionTeam.DockOutside(mAvatarFrame, FNode.OuterDock.RightCentered, new Vector2(370,512), 0, 0);
+			mFactionTeam.DockOutside(mAvatarFrame, OuterDock.Right, new Vector2(370,512), 0, 0);
 			mFactionTeam.ScaleX = -1;
 		}
 		else
 		{
-			mFactionTeam.DockOutside(mAvatarFrame, FNode.OuterDock.LeftCentered, new Vector2(370,512), 0, 0);
+			mFactionTeam.DockOutside(mAvatarFrame, OuterDock.Left, new Vector2(370,512), 0, 0);
 			mFactionTeam.ScaleX = 1;
 		}
 		
 		
-		mRankBG.DockOutside(mAvatarFrame,FNode.OuterDock.BottomRightCorner, 96, 96, 0, 48);
+		mRankBG.DockOutside(mAvatarFrame,OuterDock.BottomRight, 96, 96, 0, 48);
 		
 		int rank = 0;
 		
@@ -264,7 +264,7 @@ public class FVisPlayerStatusPregame : FNode
 			rank = 20;
 		}
 			
-		mPlayerRankLabel.DockInside(mRankBG, InnerDock.Centered, new Vector2(100, 72), 0, 0);
+		mPlayerRankLabel.DockInside(mRankBG, InnerDock.Center, new Vector2(100, 72), 0, 0);
 		mPlayerRankLabel.Text = rank.ToString();
 		
 		// Done after all docking so the star draws above the frame and faction art.

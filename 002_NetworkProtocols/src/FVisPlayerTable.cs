@@ -157,7 +157,7 @@ public class FVisPlayerTable : FNode
         // Room for two buttons side by side plus 16 for the gap: 104 * 2 + 16 = 224 wide by 104
         // tall.
         mPowerButtonStackSize = new Vector2(mPowerButtonSize.x * 2.0f + 16.0f, mPowerButtonSize.y);
-        mPowerButtonStack = new FNodeStack(Name + ".PowerButtonStack", FNodeStack.Modes.HorizMiddleToRight, 10.0f);
+        mPowerButtonStack = new FNodeStack(Name + ".PowerButtonStack", FNodeStack.Modes.Right, 10.0f);
         
         mPowerButtons = new List<FHousePowerButton>();
         for (int i = 0; i < cMaximumPowerButtons; ++i)
@@ -361,12 +361,12 @@ public class FVisPlayerTable : FNode
         //Power Buttons
         if (mDirection == Directions.Left)
         {
-            mPowerButtonStack.SetMode(FNodeStack.Modes.HorizMiddleToLeft);
+            mPowerButtonStack.SetMode(FNodeStack.Modes.Left);
             mPowerButtonStack.DockOutside(mPlayerMana, OuterDock.BottomLeft, mPowerButtonStackSize, -6.0f, 2.0f);
         }
         else
         {
-            mPowerButtonStack.SetMode(FNodeStack.Modes.HorizMiddleToRight);
+            mPowerButtonStack.SetMode(FNodeStack.Modes.Right);
             mPowerButtonStack.DockOutside(mPlayerMana, OuterDock.BottomRight, mPowerButtonStackSize, 6.0f, 2.0f);
         }
         // Clearing the flag forces the power buttons to be rebuilt in the new stack mode.
@@ -395,12 +395,12 @@ public class FVisPlayerTable : FNode
             // Make the ready text visible
             if (Direction == Directions.Left)
             {
-                mReadyText.DockOutside(mBackground, OuterDock.LeftTop, new Vector2(256.0f, 48.0f));
+                mReadyText.DockOutside(mBackground, OuterDock.LeftAlignTop, new Vector2(256.0f, 48.0f));
                 mReadyText.Justify(Sides.Left, Sides.Bottom);
             }
             else
             {
-                mReadyText.DockOutside(mBackground, OuterDock.RightTop, new Vector2(256.0f, 48.0f));
+                mReadyText.DockOutside(mBackground, OuterDock.RightAlignTop, new Vector2(256.0f, 48.0f));
                 mReadyText.Justify(Sides.Right, Sides.Bottom);
             }
             
@@ -809,11 +809,11 @@ public class FVisPlayerTable : FNode
             if(string.IsNullOrEmpty(protoCards[i].PowerIcon))
             {
                 powerButton.SetData(-1, true, "PowerIconDefault.png", GetPowerVisibleName(protoCards[i]), 
-                    protoCards[i].IsTag("Passive"), protoCards[i].Cost);
+                    protoCards[i].IsTag("Passive"), protoCards[i].Cost, true);
             }
             else
             {
-                powerButton.SetData(-1, true, protoCards[i].PowerIcon, string.Empty, protoCards[i].IsTag("Passive"), protoCards[i].Cost);
+                powerButton.SetData(-1, true, protoCards[i].PowerIcon, string.Empty, protoCards[i].IsTag("Passive"), protoCards[i].Cost, true);
             }
 
             powerButton.SetProtoCard(protoCards[i]);
@@ -907,7 +907,7 @@ public class FVisPlayerTable : FNode
                     bool canPlayAnywhere = simPlayer.CanPlayCardAnywhere(FRandom.Generic, card, simPlayer.SimWorld, true, true, true);
                     if(canPlayAnywhere)
                     {
-                        mPowerButtons[i].SetGlow(true);
+                        mPowerButtons[i].SetGlow(true, false);
                     }
                     else if(simPlayer.Piles != null && simPlayer.Piles.HasPlayedPower(card.ID))
                     {
@@ -915,12 +915,12 @@ public class FVisPlayerTable : FNode
                     }
                     else
                     {
-                        mPowerButtons[i].SetGlow(false);
+                        mPowerButtons[i].SetGlow(false, false);
                     }
                 }
                 else
                 {
-                    mPowerButtons[i].SetGlow(false);
+                    mPowerButtons[i].SetGlow(false, false);
                 }
             }
         }
@@ -1048,7 +1048,7 @@ public class FVisPlayerTable : FNode
         button.CancelPressForTooltip();
 
         // Don't drag power if we cannot use it
-        CanPlayCardResults cpcr = CanPlayCardResults.FailUnknown;
+        CanPlayCardResults cpcr = CanPlayCardResults.Fail;
         FSimTargetData targetData = null; 
         // A power that needs no targets is checked against a target built from the player itself
         // and the card name, so the check matches how it would actually be cast; targeted powers
@@ -1068,7 +1068,7 @@ public class FVisPlayerTable : FNode
         // Only FailCommandNotAllowed stops the press here; other failures, such as not enough
         // mana, still mark the card as possible so it can be dragged and the reason shown during
         // the drag.
-        if(cpcr == CanPlayCardResults.FailCommandNotAllowed)
+        if(cpcr == CanPlayCardResults.FailPassivePower)
         {
             mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(card, cpcr, targetData);
             return;
@@ -1209,11 +1209,11 @@ public class FVisPlayerTable : FNode
                     int popCount = mPowerCard3D.SimCard.PopCount;
                     if(!hasMana)
                     {
-                        mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(mPowerCard3D.SimCard, CanPlayCardResults.FailMana);
+                        mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(mPowerCard3D.SimCard, CanPlayCardResults.FailCost);
                     }
                     else if(popCount > 0 && !SimPlayer.CanAddPopCount(popCount))
                     {
-                        mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(mPowerCard3D.SimCard, CanPlayCardResults.FailPopCount);
+                        mErrorNotifyID = FApp.PageVisWorld.ShowSummonCardError(mPowerCard3D.SimCard, CanPlayCardResults.FailPop);
                     }
                 }
             }

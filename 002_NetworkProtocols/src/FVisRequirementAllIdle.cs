@@ -13,7 +13,7 @@ public class FVisRequirementAllIdle : FVisRequirement
 	{
 		if (visWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 
 		bool allIdle = visWorld.AllIdle;
@@ -27,11 +27,11 @@ public class FVisRequirementAllIdle : FVisRequirement
 		
 		if (allIdle)
 		{
-			return EvaluateReturnCode.ConditionMatches;
+			return EvaluateReturnCode.EVALUATE_MET;
 		}
 		else
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 	}
 	

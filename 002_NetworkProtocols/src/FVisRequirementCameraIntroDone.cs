@@ -12,23 +12,23 @@ public class FVisRequirementCameraIntroDone : FVisRequirement
 		// Get out if passed a null vis world.
 		if (visWorld == null || visWorld.PageVisWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 		
 		bool cameraIntroDone = visWorld.CameraIntroDone;
 		if (cameraIntroDone == false)
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 
 		// Additionally, wait for the "player turn" overlay to be done as well.
 		bool isPlayerOverlayShown = visWorld.PageVisWorld.PlayerTurnShown;
 		if (!isPlayerOverlayShown)
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 
-		return EvaluateReturnCode.ConditionMatches;
+		return EvaluateReturnCode.EVALUATE_MET;
 	}
 	
 	public override string DebugInfo(FVisWorld visWorld)

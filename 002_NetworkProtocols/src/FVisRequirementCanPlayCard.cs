@@ -39,40 +39,40 @@ public class FVisRequirementCanPlayCard : FVisRequirement
 		// Get out if passed a null vis world.
 		if (visWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 
         // A missing card name is an error, not a mismatch. Error is also returned when the sim
         // world, the player or the card cannot be found.
         if (string.IsNullOrEmpty(CardName))
         {
-            return EvaluateReturnCode.Error;
+            return EvaluateReturnCode.EVALUATE_ERROR;
         }
 
         FSimWorld simWorld = visWorld.SimWorld;
         if (simWorld == null)
         {
-            return EvaluateReturnCode.Error;
+            return EvaluateReturnCode.EVALUATE_ERROR;
         }
 
         FVisPlayer visPlayer = visWorld.GetVisPlayer(PlayerName);
         if (visPlayer == null)
         {
-            return EvaluateReturnCode.Error;
+            return EvaluateReturnCode.EVALUATE_ERROR;
         }
 
         // The card is looked up by name in the whole sim world, not in the player's hand.
         FSimCard simCard = simWorld.GetCardByName(CardName);
         if (simCard == null)
         {
-            return EvaluateReturnCode.Error;
+            return EvaluateReturnCode.EVALUATE_ERROR;
         }
 
         // Only the CanPlayCard result counts as playable. Every other result counts as not
         // playable.
         CanPlayCardResults canPlay = visPlayer.SimPlayer.CanPlayCard(FRandom.Generic, simCard, null, -1);
 
-        bool value = (canPlay == CanPlayCardResults.CanPlayCard);
+        bool value = (canPlay == CanPlayCardResults.Success);
         // Negate flips only match and mismatch. Errors above are returned before it is applied.
         if (Negate)
         {
@@ -81,9 +81,9 @@ public class FVisRequirementCanPlayCard : FVisRequirement
 
         if (value)
         {
-            return EvaluateReturnCode.ConditionMatches;
+            return EvaluateReturnCode.EVALUATE_MET;
         }
-        return EvaluateReturnCode.ConditionDoesNotMatch;
+        return EvaluateReturnCode.EVALUATE_NOT_MET;
 	}
 	
 	public override void SaveInternal(FSavegameWriter writer)
@@ -134,7 +134,7 @@ public class FVisRequirementCanPlayCard : FVisRequirement
         // The DebugInfo steps repeat the evaluation steps so the message gives the same verdict as
         // the check.
         CanPlayCardResults canPlay = visPlayer.SimPlayer.CanPlayCard(FRandom.Generic, simCard, null, -1);
-        bool value = (canPlay == CanPlayCardResults.CanPlayCard);
+        bool value = (canPlay == CanPlayCardResults.Success);
         string returnValue;
         if (value)
         {

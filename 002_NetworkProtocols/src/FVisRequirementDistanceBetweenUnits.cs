@@ -36,26 +36,26 @@ public class FVisRequirementDistanceBetweenUnits : FVisRequirementTwoValueIntOpe
 	{
 		if (visWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 		// A missing name or unit gives a mismatch, not an error, so the trigger just waits.
 		if (string.IsNullOrEmpty(TriggerUnit1Name))
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 		FVisUnit unit1 = visWorld.GetUnitByTriggerName(TriggerUnit1Name);
 		if (unit1 == null)
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 		if (string.IsNullOrEmpty(TriggerUnit2Name))
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 		FVisUnit unit2 = visWorld.GetUnitByTriggerName(TriggerUnit2Name);
 		if (unit2 == null)
 		{
-			return EvaluateReturnCode.ConditionDoesNotMatch;
+			return EvaluateReturnCode.EVALUATE_NOT_MET;
 		}
 		
 		FPoint2 unit1Position = unit1.GetTilePosition();

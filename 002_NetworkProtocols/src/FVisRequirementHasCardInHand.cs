@@ -33,7 +33,7 @@ public class FVisRequirementHasCardInHand : FVisRequirement
 		// Get out if passed a null vis world.
 		if (visWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 
         // An empty name never matches, but it is not an error either.
@@ -44,12 +44,12 @@ public class FVisRequirementHasCardInHand : FVisRequirement
             FVisCard3D cardToUse = FApp.PageVisWorld.SelfPlayerHand.GetRightMost3dCardOfType(CardName);
             if (cardToUse == null)
             {
-                return EvaluateReturnCode.ConditionDoesNotMatch;
+                return EvaluateReturnCode.EVALUATE_NOT_MET;
             }
-            return EvaluateReturnCode.ConditionMatches;
+            return EvaluateReturnCode.EVALUATE_MET;
         }
 
-		return EvaluateReturnCode.ConditionDoesNotMatch;
+		return EvaluateReturnCode.EVALUATE_NOT_MET;
 	}
 	
 	public override void SaveInternal(FSavegameWriter writer)

@@ -26,7 +26,7 @@ public class FVisRequirementMusicIntensity : FVisRequirementTwoValueIntOperator
 		// A missing sound manager is an error, not a mismatch.
 		if (visWorld == null || FApp.SoundManager == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 
 		int musicIntensity = FApp.SoundManager.MusicIntensity;

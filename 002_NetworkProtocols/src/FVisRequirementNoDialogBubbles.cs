@@ -12,22 +12,22 @@ public class FVisRequirementNoDialogBubbles : FVisRequirement
 		// Get out if passed a null vis world or trigger list.
 		if ((visWorld == null) || (visWorld.Triggers == null))
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 
 		// Bubbles are read from the global page, not from the vis world passed in.
 		FPageVisWorld page = FApp.PageVisWorld;
 		if (page == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 
 		if (page.HasDialogBubbles)
         {
-            return EvaluateReturnCode.ConditionDoesNotMatch;
+            return EvaluateReturnCode.EVALUATE_NOT_MET;
         }
 
-        return EvaluateReturnCode.ConditionMatches;
+        return EvaluateReturnCode.EVALUATE_MET;
 	}
 	
 	public override string DebugInfo(FVisWorld visWorld)

@@ -11,7 +11,7 @@ public class FVisRequirementPlayerTurn : FVisRequirementTwoValueIntOperator
 	{
 		if (visWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 		
 		// The player ID is compared as a number, so a range check also works.

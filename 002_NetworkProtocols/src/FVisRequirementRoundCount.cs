@@ -11,7 +11,7 @@ public class FVisRequirementRoundCount : FVisRequirementTwoValueIntOperator
 	{
 		if (visWorld == null)
 		{
-			return EvaluateReturnCode.Error;
+			return EvaluateReturnCode.EVALUATE_ERROR;
 		}
 		
 		// The round count is read from the vis world at the time of the check.

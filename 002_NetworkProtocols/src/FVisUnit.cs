@@ -259,7 +259,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
         {
             if (mProtoUnit == null)
                 return null;
-            return mProtoUnit.GetClientInfo();
+            return FClientInfoHelpers.GetClientInfo(mProtoUnit);
         }
     }
 
@@ -1254,7 +1254,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
         return projectile;
     }
 
-    public FVisUnitActionMeteor DoMeteor(FVisUnit target, int damage, bool showDamage, int pierce)
+    public FVisUnitActionMeteor DoMeteor(FVisUnit target, int damage, bool showDamage, int pierce = 0)
     {
         RemoveActions();
 
@@ -1656,7 +1656,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
         }
     }
 
-    public string GetLeftAnimationIfPossible(string baseAnim, bool checkFacing)
+    public string GetLeftAnimationIfPossible(string baseAnim, bool checkFacing = true)
     {
         if (checkFacing)
         {
@@ -3124,7 +3124,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
             mArmorNode = new FNode("ArmorNode");
 
         mArmorNode.SetParent(mStatsNode);
-        mArmorNode.DockOutside(mStatsNode, OuterDock.CenterLeft, cStatsNodeIconSize, 0f, deltaY);
+        mArmorNode.DockOutside(mStatsNode, OuterDock.Left, cStatsNodeIconSize, 0f, deltaY);
 
         if (mArmorBackground == null)
         {
@@ -3143,7 +3143,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
             mDamageNode = new FNode("DamageNode");
 
         mDamageNode.SetParent(mStatsNode);
-        mDamageNode.DockOutside(mStatsNode, OuterDock.CenterRight, cStatsNodeIconSize, 0f, deltaY);
+        mDamageNode.DockOutside(mStatsNode, OuterDock.Right, cStatsNodeIconSize, 0f, deltaY);
 
         if (mDamageBackground == null)
         {
@@ -3253,15 +3253,15 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
                 mDamageNode.Visible = false;
 
             mDamageText.Text = damage.ToString();
-            mDamageText.Color = (buffStatus == FSimBuffStatus.Worse) ? FUI.Colors.UIWorseStat :
-                ((buffStatus == FSimBuffStatus.Better) ? FUI.Colors.UIBetterStat : Color.white);
+            mDamageText.Color = (buffStatus == FSimBuffStatus.Debuffed) ? FUI.Colors.UIWorseStat :
+                ((buffStatus == FSimBuffStatus.Buffed) ? FUI.Colors.UIBetterStat : Color.white);
 
-            if (buffStatus == FSimBuffStatus.Better)
+            if (buffStatus == FSimBuffStatus.Buffed)
                 CreateDamageBuffFX();
             else
                 DestroyDamageBuffFX();
 
-            if (buffStatus == FSimBuffStatus.Worse)
+            if (buffStatus == FSimBuffStatus.Debuffed)
                 CreateDamageDebuffFX();
             else
                 DestroyDamageDebuffFX();
@@ -3299,7 +3299,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
 
             mHealthText.Text = Hitpoints.ToString();
 
-            FSimBuffStatus bs = FSimBuffStatus.Same;
+            FSimBuffStatus bs = FSimBuffStatus.Normal;
             // Crystal units never get health buff colours or FX; their health badge always counts
             // as unchanged.
             if (mPerfHackIsCrystal == false)
@@ -3308,9 +3308,9 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
                 // above the prototype's maximum is shown in the better-stat colour even when the
                 // maximum itself is unchanged.
                 if (MaximumHitpoints < mProtoUnit.MaximumHitpoints)
-                    bs = FSimBuffStatus.Worse;
+                    bs = FSimBuffStatus.Debuffed;
                 else if (MaximumHitpoints > mProtoUnit.MaximumHitpoints)
-                    bs = FSimBuffStatus.Better;
+                    bs = FSimBuffStatus.Buffed;
 
                 if (Hitpoints > mProtoUnit.MaximumHitpoints)
                 {
@@ -3320,12 +3320,12 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
                     mHealthText.Color = Color.white;
             }
 
-            if (bs == FSimBuffStatus.Better)
+            if (bs == FSimBuffStatus.Buffed)
             {
                 DestroyHealthDebuffFX();
                 CreateHealthBuffFX();
             }
-            else if (bs == FSimBuffStatus.Worse)
+            else if (bs == FSimBuffStatus.Debuffed)
             {
                 DestroyHealthBuffFX();
                 CreateHealthDebuffFX();
@@ -3354,25 +3354,25 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
 
             mArmorText.Text = Armor.ToString();
 
-            FSimBuffStatus bs = FSimBuffStatus.Same;
+            FSimBuffStatus bs = FSimBuffStatus.Normal;
             // An armor debuff is reported only for units whose prototype has armor. A unit without
             // armor that gains some shows a buff.
             if (mProtoUnit.HasArmor && MaximumArmor < mProtoUnit.Armor)
             {
-                bs = FSimBuffStatus.Worse;
+                bs = FSimBuffStatus.Debuffed;
             }
             else if (MaximumArmor > mProtoUnit.Armor)
             {
-                bs = FSimBuffStatus.Better;
+                bs = FSimBuffStatus.Buffed;
             }
 
-            if (bs == FSimBuffStatus.Better)
+            if (bs == FSimBuffStatus.Buffed)
             {
                 mArmorText.Color = FUI.Colors.UIBetterStat;
                 DestroyArmorDebuffFX();
                 CreateArmorBuffFX();
             }
-            else if (bs == FSimBuffStatus.Worse)
+            else if (bs == FSimBuffStatus.Debuffed)
             {
                 mArmorText.Color = FUI.Colors.UIWorseStat;
                 DestroyArmorBuffFX();
@@ -3529,36 +3529,36 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
     public int GetDamageWithBuff(out FSimBuffStatus buffStatus)
     {
         int attackValue = GetDamage();
-        buffStatus = FSimBuffStatus.Same;
+        buffStatus = FSimBuffStatus.Normal;
 
         // Without a prototype, the damage status stays "Same".
         if (mProtoUnit != null)
         {
             if (attackValue > mProtoUnit.BaseDamage)
-                buffStatus = FSimBuffStatus.Better;
+                buffStatus = FSimBuffStatus.Buffed;
             else if (attackValue < mProtoUnit.BaseDamage)
-                buffStatus = FSimBuffStatus.Worse;
+                buffStatus = FSimBuffStatus.Debuffed;
         }
         return attackValue;
     }
 
     public FSimBuffStatus GetDamageBuffStatus()
     {
-        FSimBuffStatus buffStatus = FSimBuffStatus.Same;
+        FSimBuffStatus buffStatus = FSimBuffStatus.Normal;
         if (mProtoUnit != null)
         {
             int attackValue = GetDamage();
             int defaultValue = mProtoUnit.BaseDamage;
 
             if (attackValue > defaultValue)
-                buffStatus = FSimBuffStatus.Better;
+                buffStatus = FSimBuffStatus.Buffed;
             else if (attackValue < defaultValue)
-                buffStatus = FSimBuffStatus.Worse;
+                buffStatus = FSimBuffStatus.Debuffed;
         }
         return buffStatus;
     }
 
-    public void FlyoffDamage(int damage, bool crit, Fix64 critMultiplier)
+    public void FlyoffDamage(int damage, bool crit = false, Fix64 critMultiplier = default(Fix64))
     {
         // A zero hit shows no number.
         if (damage == 0)
@@ -3585,7 +3585,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
         screenPos.x += -textSize + FRandom.Generic.RangeInt(0, 64);
         screenPos.y += 32;
         Vector3 dest = new Vector3(screenPos.x, screenPos.y + 128 + FRandom.Generic.RangeInt(0, 72), screenPos.z);
-        FApp.PageVisWorld.FlyoffString("DefaultStyleStroke", textSize, amount.ToString(), cHealTextColor, screenPos, dest, 1.75f);
+        FApp.PageVisWorld.FlyoffString("DefaultStyleStroke", textSize, amount.ToString(), cHealTextColor, screenPos, dest, 1.75f, 0f);
     }
 
     public void FlyoffText(string text, Color textColor)
@@ -3918,15 +3918,15 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
             case FVisCommandFlyoff.FlyoffTypes.Dodge:
                 FlyoffText(FLoc.GetString("UnitState.Flyoff." + flyoffType.ToString()), Color.white);
                 break;
-            case FVisCommandFlyoff.FlyoffTypes.Momentum:
+            case FVisCommandFlyoff.FlyoffTypes.Points:
                 // Momentum uses a singular string only for exactly 1 point.
                 if (points == 1)
                     FlyoffText(FLoc.Format("UnitState.Flyoff." + flyoffType.ToString() + ".Singular", points), Color.white);
                 else
                     FlyoffText(FLoc.Format("UnitState.Flyoff." + flyoffType.ToString() + ".Plural", points), Color.white);
                 break;
-            case FVisCommandFlyoff.FlyoffTypes.Heat:
-            case FVisCommandFlyoff.FlyoffTypes.Fear:
+            case FVisCommandFlyoff.FlyoffTypes.Critical:
+            case FVisCommandFlyoff.FlyoffTypes.Smash:
                 FlyoffText(FLoc.Format("UnitState.Flyoff." + flyoffType.ToString(), points), cDamageTextColor);
                 break;
         }
@@ -4282,8 +4282,8 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
 
     public bool PlaySoundSet(string soundSetName, float volume = 1.0f, float pitch = 1.0f, bool looping = false, bool selfDestruct = true)
     {
-        GameObject go = FApp.SoundManager.PlaySoundSetAtPoint(soundSetName, Position, volume, pitch, looping, selfDestruct);
-        return go != null;
+        FAudioHelper audio = FApp.SoundManager.PlaySoundSetAtPoint(soundSetName, Position, volume, pitch, looping, selfDestruct);
+        return audio != null;
     }
 
     public void PlaySelectSound()
@@ -4512,12 +4512,12 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
 
             if (visPlayer.IsAlly(simWorld.Players[i].ID))
             {
-                simWorld.Pather.AddIgnoreUnits(simWorld.Players[i].NonBuildingUnits);
+                simWorld.Pather.AddIgnoreUnits(simWorld.Players[i].NonBuildingUnits, false);
             }
         }
 
         List<FPoint2> path = new List<FPoint2>();
-        var result = simWorld.Pather.FindPath(fromTile, tile, simUnit, null, path);
+        var result = simWorld.Pather.FindPath(fromTile, tile, simUnit, null, path, false);
         if (result == FSimPather.PathResult.Complete)
         {
             success = true;

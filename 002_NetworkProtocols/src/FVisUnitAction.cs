@@ -114,7 +114,7 @@ public class FVisUnitAction
                 FPageRewards.States rewardState = FApp.HUD.PageRewards.GetState();
                 // Once the rewards page shows gear, victory voice lines take over, so unit sounds
                 // are dropped.
-                if (FApp.HUD.PageRewards.OnStage && rewardState >= FPageRewards.States.ShowGearAll)
+                if (FApp.HUD.PageRewards.OnStage && rewardState >= FPageRewards.States.Loot)
                 {
                     break;
                 }

@@ -403,7 +403,7 @@ public class FVisUnitActionAnimation : FVisUnitAction
                         int heal = GetHealForTarget(targetVisUnit.SimID);
                         if (heal > 0)
                         {
-                            targetVisUnit.TakeHeal(heal, showPopup: false);
+                            targetVisUnit.TakeHeal(heal, false);
                         }
                     }
                     if (!mForceRunningTags && tag.OneWaitPerEvent)

@@ -464,7 +464,7 @@ public class FVisUnitActionIdle : FVisUnitAction
         return PlaySpecialAnimation(fallbackAnimationName, unitID, hold, delay);
     }
 
-    public bool PlaySpecialAnimation(string animationName, int unitID, bool hold, float delay)
+    public bool PlaySpecialAnimation(string animationName, int unitID, bool hold, float delay = 0f)
     {
         if (mState == States.KO)
         {

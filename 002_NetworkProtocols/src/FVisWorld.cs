@@ -820,7 +820,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
         // Waits here until the server or local sim reaches Playing or Playback. If the end screen
         // was already shown in the meantime, the rest of the intro is abandoned.
-        while (SimWorld.State != FSimWorld.States.Playing && SimWorld.State != FSimWorld.States.Playback)
+        while (SimWorld.State != FSimWorld.States.Active && SimWorld.State != FSimWorld.States.Active)
         {
             yield return null;
         }
@@ -1092,7 +1092,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
     public bool IsControlPlayersTurn()
     {
-        if (SimWorld.State != FSimWorld.States.Playing)
+        if (SimWorld.State != FSimWorld.States.Active)
         {
             return false;
         }
@@ -1431,7 +1431,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 // visUnit is read here after the null check above only guarded ReleaseStuff. The
                 // tile is taken from the vis unit's position, not the sim, because the sim unit
                 // may already be gone.
-                FSimID unitsLastTile = new FSimID(FSimID.IDTypes.TILE, FApp.VisWorld.SimWorld.ConvertFPoint2ToID(visUnit.GetTilePosition()));
+                FSimID unitsLastTile = new FSimID(FSimID.IDTypes.Tile, FApp.VisWorld.SimWorld.ConvertFPoint2ToID(visUnit.GetTilePosition()));
                 mRemovedUnitsAllTimeLastTile.Add(unitsLastTile);
             }
         }
@@ -1474,7 +1474,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
         if (sourceID != FSimID.Invalid)
         {
-            if (sourceID.IDType == FSimID.IDTypes.UNIT)
+            if (sourceID.IDType == FSimID.IDTypes.Unit)
             {
                 FVisUnit visUnit = GetVisUnit(sourceID.ID);
                 if (visUnit != null)
@@ -1852,7 +1852,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
     /// Prefers a selectable unit on the tile. If none is selectable, the first unit found there is
     /// returned.
     /// </summary>
-    public FVisUnit GetUnitByTile(FPoint2 tile, bool onlySelectable)
+    public FVisUnit GetUnitByTile(FPoint2 tile, bool onlySelectable = false)
     {
         FVisUnit firstUnit = null;
         foreach (FVisUnit visUnit in mVisUnits.Values)
@@ -1984,6 +1984,31 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
     {
         UpdateSelectedPlayers();
         PageVisWorld.SelectionChanged();
+    }
+
+    /// <summary>
+    /// Where the camera ray through the screen point meets the ground (y = 0); hitGround is false
+    /// when the ray runs at or above the horizon, and the point is then the ray's point at the far
+    /// clip distance.
+    /// </summary>
+    public bool ConvertScreenPosToTerrainPos(Vector3 screenPoint, out Vector3 terrainPoint, out bool hitGround)
+    {
+        terrainPoint = Vector3.zero;
+        hitGround = false;
+        if (mCamera == null)
+        {
+            return false;
+        }
+        Ray ray = mCamera.ScreenPointToRay(screenPoint);
+        Vector3 direction = ray.direction.normalized;
+        if (direction.y > -FMath.Epsilon)
+        {
+            terrainPoint = ray.GetPoint(mCamera.farClipPlane);
+            return false;
+        }
+        terrainPoint = ray.origin + direction * (-ray.origin.y / direction.y);
+        hitGround = true;
+        return true;
     }
 
     public bool ConvertScreenPosToTerrainPos(Vector3 screenPoint, out Vector3 terrainPoint)
@@ -2654,7 +2679,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 {
                     // OwnUnit requires a unit on the tile that has not already been picked as a
                     // target. Tiles failing either test get no marker.
-                    if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.OwnUnit)
+                    if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.Unit)
                     {
                         FSimUnit unitOnTile = SimWorld.GetUnitOnTile(tile, true);
                         if (unitOnTile != null)
@@ -2675,7 +2700,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
                     }
                     else if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.SummonEnemy ||
-                        preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.SummonOwn)
+                        preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.SummonPosition)
                     {
                         FSimUnit unitOnTile = SimWorld.GetUnitOnTile(tile, false);
                         if (unitOnTile != null)
@@ -2686,7 +2711,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                             }
                         }
 
-                        FSimID tileSimID = new FSimID(FSimID.IDTypes.TILE, SimWorld.ConvertFPoint2ToID(tile));
+                        FSimID tileSimID = new FSimID(FSimID.IDTypes.Tile, SimWorld.ConvertFPoint2ToID(tile));
                         if (preTargetData.Targets.Contains(tileSimID))
                         {
                             continue;
@@ -2696,9 +2721,9 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                             preTargetData.AddTarget(tileSimID, SimWorld);
                         }
                     }
-                    else if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.Row)
+                    else if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.AnyRow)
                     {
-                        FSimID tileSimID = new FSimID(FSimID.IDTypes.TILE, SimWorld.ConvertFPoint2ToID(tile));
+                        FSimID tileSimID = new FSimID(FSimID.IDTypes.Tile, SimWorld.ConvertFPoint2ToID(tile));
                         if (preTargetData.Targets.Contains(tileSimID))
                         {
                             continue;
@@ -2710,7 +2735,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                     }
                     else if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.Column)
                     {
-                        FSimID tileSimID = new FSimID(FSimID.IDTypes.TILE, SimWorld.ConvertFPoint2ToID(tile));
+                        FSimID tileSimID = new FSimID(FSimID.IDTypes.Tile, SimWorld.ConvertFPoint2ToID(tile));
                         if (preTargetData.Targets.Contains(tileSimID))
                         {
                             continue;
@@ -2720,13 +2745,13 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                             preTargetData.AddTarget(tileSimID, SimWorld);
                         }
                     }
-                    else if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.RowHasHeroes)
+                    else if (preTargetReq.CastMode == TangoSim.FSimSpell.CastModes.AnyRowWithHero)
                     {
                         // RowHasHeroes adds the tile only when heroes are on that row. Otherwise
                         // the copy is validated unchanged and may still fail CanPlayCard.
                         if (SimWorld.AnyHeroesOnRow(tile))
                         {
-                            FSimID tileSimID = new FSimID(FSimID.IDTypes.TILE, SimWorld.ConvertFPoint2ToID(tile));
+                            FSimID tileSimID = new FSimID(FSimID.IDTypes.Tile, SimWorld.ConvertFPoint2ToID(tile));
                             if (preTargetData.Targets.Contains(tileSimID))
                             {
                                 continue;
@@ -2739,7 +2764,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                     }
 
                     TangoSim.CanPlayCardResults result = simPlayer.CanPlayCard(FRandom.Generic, card, preTargetData, origNumberTargets + 1);
-                    if (result != TangoSim.CanPlayCardResults.Valid)
+                    if (result != TangoSim.CanPlayCardResults.Success)
                     {
                         continue;
                     }
@@ -2749,7 +2774,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                     // With no further target requirement, the card is checked against the targets
                     // already chosen. A marker is only placed if it is playable as is.
                     TangoSim.CanPlayCardResults result = simPlayer.CanPlayCard(FRandom.Generic, card, preTargetData, origNumberTargets);
-                    if (result != TangoSim.CanPlayCardResults.Valid)
+                    if (result != TangoSim.CanPlayCardResults.Success)
                     {
                         continue;
                     }
@@ -2764,13 +2789,13 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 // else gets the spell marker.
                 FSimSpell.CastModes castMode = card.ProtoCard.GetCastMode(origNumberTargets, out targetReqIndex);
 
-                if (castMode == FSimSpell.CastModes.SummonOwn)
+                if (castMode == FSimSpell.CastModes.SummonPosition)
                 {
                     potentialAction.SetIndicator(FApp.PrefabPool.GetObject("FXSummonIndicator"), cActionIndicatorColorSelf);
                     potentialAction.FadeOutPrefab = "FXSummonIndicatorOutro";
                     potentialAction.Type = FPotentialAction.Types.Summon;
                 }
-                else if (castMode == FSimSpell.CastModes.RowHasHeroes || castMode == FSimSpell.CastModes.Row ||
+                else if (castMode == FSimSpell.CastModes.AnyRowWithHero || castMode == FSimSpell.CastModes.AnyRow ||
                     castMode == FSimSpell.CastModes.Column || castMode == FSimSpell.CastModes.SummonEnemy || preTargetReq == null)
                 {
                     potentialAction.SetIndicator(FApp.PrefabPool.GetObject("FXActionEmptyIndicator"), cActionIndicatorColorSelf);
@@ -2817,7 +2842,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         int moveRange = unit.GetMoveRange();
 
         int distanceToCheck;
-        TangoSim.FSimPather.PathResult result = FSimPather.PathResult.Abort;
+        TangoSim.FSimPather.PathResult result = FSimPather.PathResult.None;
         List<FPoint2> path = new List<FPoint2>();
 
         FPoint2 curTilePos = visUnit.GetTilePosition();
@@ -2884,12 +2909,12 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 {
                     if (unit.Player.IsAlly(SimWorld.Players[i]))
                     {
-                        SimWorld.Pather.AddIgnoreUnits(SimWorld.Players[i].NonBuildingUnits);
+                        SimWorld.Pather.AddIgnoreUnits(SimWorld.Players[i].NonBuildingUnits, false);
                     }
                 }
-                result = SimWorld.Pather.FindPath(unit.Position, p, unit, null, path);
+                result = SimWorld.Pather.FindPath(unit.Position, p, unit, null, path, false);
 
-                if (result != FSimPather.PathResult.NoError)
+                if (result != FSimPather.PathResult.Complete)
                 {
                     continue;
                 }
@@ -3224,7 +3249,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         {
             // Circle and Square both scan the full (2r+1)-wide square around the center. With
             // radius 1, that is 9 tiles.
-            case FSimWorld.AreaDamagePattern.Circle:
+            case FSimWorld.AreaDamagePattern.SquareWithCenterHole:
             case FSimWorld.AreaDamagePattern.Square:
                 start.x -= radius;
                 start.z -= radius;
@@ -3236,7 +3261,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             // Blast spreads at right angles to the attack direction. A mostly horizontal attack
             // (|dx| >= |dz|) widens along z, and a vertical one widens along x. Example: attacking
             // from (1,2) to (4,2) with radius 1 covers (4,1)..(4,3).
-            case FSimWorld.AreaDamagePattern.Blast:
+            case FSimWorld.AreaDamagePattern.Lateral:
 
                 int diffX = centerTile.x - startTile.x;
                 if (diffX < 0)
@@ -3275,12 +3300,12 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         {
             for (; p.z <= end.z; p.z++)
             {
-                if (pattern == FSimWorld.AreaDamagePattern.Blast && p == centerTile)
+                if (pattern == FSimWorld.AreaDamagePattern.Lateral && p == centerTile)
                 {
                     continue;
                 }
 
-                if (pattern == FSimWorld.AreaDamagePattern.Circle && p == centerTile)
+                if (pattern == FSimWorld.AreaDamagePattern.SquareWithCenterHole && p == centerTile)
                 {
                     continue;
                 }
@@ -3584,7 +3609,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         PageVisWorld.AddTaunt(fromPlayerID, tauntName);
     }
 
-    public void AddChatFromPlayer(int fromPlayerID, string msg, bool showHistory)
+    public void AddChatFromPlayer(int fromPlayerID, string msg, bool showHistory = true)
     {
         PageVisWorld.ShowChat(fromPlayerID, msg, showHistory);
     }
@@ -4060,7 +4085,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
     /// </summary>
     public void HandleOutOfSync(FGameServerMessageOutOfSync message)
     {
-        if (SimWorld.State == FSimWorld.States.OutOfSync)
+        if (SimWorld.State == FSimWorld.States.OOS)
         {
             return;
         }
@@ -4070,7 +4095,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
     public void HandleBeginPregame(FGameServerMessageBeginPregame message)
     {
-        if (SimWorld.State == FSimWorld.States.Pregame)
+        if (SimWorld.State == FSimWorld.States.PreGame)
         {
             SimWorld.EnterPregame(message.PregameTimer);
         }
@@ -4191,7 +4216,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             return;
         }
 
-        mWaitDialog = FApp.HUD.OpenWaitDialog(title, body, cancelPress, null, cancelPress, style: FUIPage.TransitionStyles.Fade, withCancel: cancelPress != null);
+        mWaitDialog = FApp.HUD.OpenWaitDialog(title, body, cancelPress, null, cancelPress, FUIPage.TransitionStyles.Fade, cancelPress != null);
     }
 
     protected void SimWorldStateChanged(FSimWorld.States oldState, FSimWorld.States newState)
@@ -4250,7 +4275,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         }
         RunAllPendingStopActions();
 
-        if (SimWorld.State != FSimWorld.States.OutOfSync)
+        if (SimWorld.State != FSimWorld.States.OOS)
         {
             foreach (var p in mVisUnits)
             {
@@ -4279,20 +4304,20 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
             FGameEndData gameEndData = null;
 
-            OverStates playerOverState = OverStates.Undecided;
+            OverStates playerOverState = OverStates.None;
             FSimPlayer player = ControlPlayer;
 
             if (player != null)
             {
-                if (player.GameResult == FSimPlayer.GameResults.Win)
+                if (player.GameResult == FSimPlayer.GameResults.Won)
                 {
                     FApp.LastGameWon = true;
                     playerOverState = OverStates.Win;
                 }
                 else
-                if (player.GameResult == FSimPlayer.GameResults.Lose)
+                if (player.GameResult == FSimPlayer.GameResults.Lost)
                 {
-                    playerOverState = OverStates.Lose;
+                    playerOverState = OverStates.LoseDefeat;
                 }
             }
 
@@ -4387,7 +4412,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             
             if (FApp.HUD.PageSolo != null)
             {
-                if (FApp.LastStatsGameType == TangoMeta.eStatsGameType.Solo)
+                if (FApp.LastStatsGameType == TangoMeta.eStatsGameType.cSoloBattle)
                 {
                     gameEndData.PracticeGame = FApp.HUD.PageSolo.IsInPracticeGame;
                 }
@@ -4575,7 +4600,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         record.GameStateID = SimWorld.GameGuid;
         record.Level = SimWorld.MapName;
 
-        if (ControlPlayer.GameResult == FSimPlayer.GameResults.Win)
+        if (ControlPlayer.GameResult == FSimPlayer.GameResults.Won)
         {
             record.Result = FGameRecord.Results.Win;
         }
@@ -4794,7 +4819,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             return false;
         }
 
-        if (player.GameResult == FSimPlayer.GameResults.Win)
+        if (player.GameResult == FSimPlayer.GameResults.Won)
         {
             return true;
         }
@@ -4948,7 +4973,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
     /// Idle bystanders react only if they are within one tile (including diagonals) of the acting
     /// unit or of the target. Passing checkDistance false makes every idle unit react.
     /// </summary>
-    public void ReactToActionEvent(FVisUnit actionVisUnit, FVisUnit targetVisUnit, FPoint2 targetPosition, FVisPlayer targetVisPlayer, ActionEvents actionEvent, bool checkDistance)
+    public void ReactToActionEvent(FVisUnit actionVisUnit, FVisUnit targetVisUnit, FPoint2 targetPosition, FVisPlayer targetVisPlayer, ActionEvents actionEvent, bool checkDistance = true)
     {
         if (actionVisUnit == null)
         {
@@ -5176,7 +5201,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                         if (playCard.TargetData.Targets.Count > 0)
                             targetId = playCard.TargetData.Targets[0];
 
-                        if (targetId != FSimID.Invalid && targetId.IDType == FSimID.IDTypes.TILE)
+                        if (targetId != FSimID.Invalid && targetId.IDType == FSimID.IDTypes.Tile)
                         {
                             GameObject go = FUtil.ClonePrefab("Prefabs/UI/FXFTUESummonPending");
                             if (go != null)

@@ -868,6 +868,29 @@ public partial class FVisWorldTouchableInterface : FSingleTouchableInterface, FI
 		}
 	}
 	
+	/// <summary>
+	/// Where the camera's view line meets the ground (y = 0), and how far that is from the camera;
+	/// false when the camera looks at or above the horizon.
+	/// </summary>
+	public bool GetLookAtTerrainPoint(out Vector3 terrainPoint, out float distanceCameraToTerrain)
+	{
+		terrainPoint = Vector3.zero;
+		distanceCameraToTerrain = 0.0f;
+		Camera cam = mVisWorld.Camera;
+		if(cam == null)
+		{
+			return false;
+		}
+		Vector3 forward = cam.transform.forward.normalized;
+		if(forward.y > -FMath.Epsilon)
+		{
+			return false;
+		}
+		distanceCameraToTerrain = -cam.transform.position.y / forward.y;
+		terrainPoint = cam.transform.position + forward * distanceCameraToTerrain;
+		return true;
+	}
+
 	protected bool GetLookAtTerrainPoint(out Vector3 terrainPoint)
 	{
 		float distanceCameraToTerrain;

@@ -439,7 +439,7 @@ public class FPageStringPicker : FUIPage
 	/// <summary>
 	/// Uses a square 128x128 default icon size, so the icon is drawn square.
 	/// </summary>
-	public void AddChoice(string name, string visibleName, string details, string icon, bool selectable, bool isNew)
+	public void AddChoice(string name, string visibleName, string details, string icon, bool selectable = true, bool isNew = false)
 	{
 		mChoices.Add( new FPageStringPickerString(name, visibleName, details, icon, new Vector2(128,128), selectable, isNew));
 	}

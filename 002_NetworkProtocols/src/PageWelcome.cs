@@ -246,7 +246,7 @@ case States.GetNickname:
         
 		// A device-authenticated session that already has a personal account skips nickname entry.
 		// This check runs every frame while in GetNickname.
-		if (currentUserAuth != null && session != null && currentUserAuth.AuthSystemIsAny(TangoMeta.AuthSystem.DeviceID) && session.FlagsIsAny(eTangoSessionFlags.PersonalAccountCreated))
+		if (currentUserAuth != null && session != null && currentUserAuth.AuthSystemIsAny(TangoMeta.AuthSystem.DeviceID) && session.FlagsIsAny(eTangoSessionFlags.Analytics_AccountCreated))
 		{
 			AdvanceToNextFlowStateOrCloseDialog();
 		}
@@ -289,7 +289,7 @@ case States.GetNickname:
 	string reason;
 	// A player who already holds a valid name skips this stage. The early return also skips the
 	// button text and mState update below, which the recursive advance has already set.
-	if(FApp.PlayerMeta != null && !string.IsNullOrEmpty(FApp.PlayerMeta.UserFriendlyName) && FPlayerMeta.IsValidUsername(FApp.PlayerMeta.UserFriendlyName, out reason)) {
+	if(FApp.PlayerMeta != null && !string.IsNullOrEmpty(FApp.PlayerMeta.UserFriendlyName) && TangoMeta.FPlayerMeta.IsValidUsername(FApp.PlayerMeta.UserFriendlyName, out reason)) {
 	// Has a valid nickname, just move on
 	AdvanceToNextFlowStateOrCloseDialog();
 	return; // Stop
@@ -368,7 +368,7 @@ else
 // clears the welcome flag, otherwise the game is marked as starting.
 if(!FApp.MetaConnection.IsEmbedded)
 {
-FApp.HUD.ShowLoadScreen(string.Empty, string.Empty, null);
+FApp.HUD.ShowLoadScreen(string.Empty, string.Empty, (System.Action)null);
 }
 if(FApp.PlayerMeta != null)
 {
@@ -427,7 +427,7 @@ string name = mNicknameTextEntry.Text;
 string reason = string.Empty;
 // Client-side validation only applies outside Steam, so Steam account names always go to the
 // server unchecked.
-if(!FConfig.UseSteam && !FPlayerMeta.IsValidUsername(name, out reason)) {
+if(!FConfig.UseSteam && !TangoMeta.FPlayerMeta.IsValidUsername(name, out reason)) {
 	FApp.HUD.PageGenericError.TurnOnError(FLoc.GetString(reason, false));
 	return false;
 }
@@ -492,7 +492,7 @@ HandleNicknameResult(resultData);
 protected void OnConnectionFailed()
 {
 TangoMeta.FNicknameResultData resultData = new TangoMeta.FNicknameResultData();
-resultData.Status = TangoMeta.NicknameResultStatus.NotConnected;
+resultData.Status = TangoMeta.NicknameResultStatus.Fail_NotConnected;
 HandleNicknameResult(resultData);
 }
 
@@ -502,7 +502,7 @@ protected void HandleNicknameResult(TangoMeta.FNicknameResultData resultData)
 // spinner is removed on all paths.
 ClearWaitingForNicknameResponse();
 if (resultData == null) {
-AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Error.ToString());
+AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Fail_Error.ToString());
 FApp.HUD.PageGenericError.TurnOnMessage(FLoc.GetString("NicknameError.Unknown", false));
 return;
 }
@@ -518,29 +518,29 @@ FApp.MetaConnection.ConnectionFailedEvent -= OnConnectionFailed;
 }
 AdvanceToNextFlowStateOrCloseDialog();
 }
-else if(resultData.Status == TangoMeta.NicknameResultStatus.Taken) {
+else if(resultData.Status == TangoMeta.NicknameResultStatus.Fail_NameTaken) {
 // Name of the account is taken
-AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Taken.ToString());
+AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Fail_NameTaken.ToString());
 FApp.HUD.PageGenericError.TurnOnMessage(FLoc.GetString("NicknameError.NameTaken", false));
 if(mNicknameTextEntry != null)
 mNicknameTextEntry.SetText(string.Empty, false);
 }
-else if(resultData.Status == TangoMeta.NicknameResultStatus.Restricted) {
+else if(resultData.Status == TangoMeta.NicknameResultStatus.Fail_NameRestricted) {
 // Nickname is contains words that aren't allowed
-AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Restricted.ToString());
+AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Fail_NameRestricted.ToString());
 FApp.HUD.PageGenericError.TurnOnMessage(FLoc.GetString("NicknameError.NameRestricted", false));
 if(mNicknameTextEntry != null)
 mNicknameTextEntry.SetText(string.Empty, false);
 }
-else if(resultData.Status == TangoMeta.NicknameResultStatus.NotConnected) {
-AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.NotConnected.ToString());
+else if(resultData.Status == TangoMeta.NicknameResultStatus.Fail_NotConnected) {
+AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Fail_NotConnected.ToString());
 FApp.HUD.PageGenericError.TurnOnMessage(FLoc.GetString("NicknameError.NotConnected", false));
 if(mNicknameTextEntry != null)
 mNicknameTextEntry.SetText(string.Empty, false);
 }
-else if(resultData.Status == TangoMeta.NicknameResultStatus.Forbidden) {
+else if(resultData.Status == TangoMeta.NicknameResultStatus.Fail_Forbidden) {
 // Either the device has already been used to create an account or it's an invalid device retrying an already connected account
-AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Forbidden.ToString());
+AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Fail_Forbidden.ToString());
 // Hiding the login button here also means later waiting states will not toggle it, because those
 // checks require it to be on stage.
 mLoginButton.Unparent(); // They already have an account, get rid of the button to retreat back to a different account
@@ -551,7 +551,7 @@ AdvanceToNextFlowStateOrCloseDialog();
 }
 else {
 // Unknown error
-AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Error.ToString());
+AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Fail_Error.ToString());
 FApp.HUD.PageGenericError.TurnOnMessage(FLoc.GetString("NicknameError.Unknown", false));
 }
 }
@@ -622,7 +622,7 @@ if(ContinueFlow()) // We're still active, continue the flow
 else // We're done here, just close the dialog
 {
 	TransitionOut(mDialog);
-	FApp.PlayerMeta.CompleteForcedFlowProgress(TangoMeta.FlowProgress.WelcomeFTUE);
+	FApp.PlayerMeta.CompleteForcedFlowProgress(TangoMeta.FlowProgress.WelcomeFlow);
 }
 }
 protected bool ContinueFlow()
@@ -641,7 +641,7 @@ protected bool CheckChooseNameFlow()
 if(FApp.PlayerMeta == null)
 	return false;
 string reason;
-bool hasCustomName = !string.IsNullOrEmpty(FApp.PlayerMeta.UserFriendlyName) && FPlayerMeta.IsValidUsername(FApp.PlayerMeta.UserFriendlyName, out reason);
+bool hasCustomName = !string.IsNullOrEmpty(FApp.PlayerMeta.UserFriendlyName) && TangoMeta.FPlayerMeta.IsValidUsername(FApp.PlayerMeta.UserFriendlyName, out reason);
 if(!hasCustomName)
 	return true;
 return false;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using BXPCoreUtil;
-using TangoBXP;
 using TangoMeta;
 using TangoMetaShared;
 using TangoSim;
@@ -101,10 +100,10 @@ public class FPageCreateDeckVisCardEntry : FUIScrollListItem
 		// takes effect for construction only on the first call.
 		if (mVisCard == null)
 		{
-			mVisCard = new FVisCard("CreateDeckVisCardEntry." + mIndex + ".card", null, cardMode, detailMode, notebookCard: false);
+			mVisCard = new FVisCard("CreateDeckVisCardEntry." + mIndex + ".card", null, cardMode, detailMode, inHUD: false);
 		}
 		mVisCard.SetParent(this);
-		mVisCard.SetUnit(mSimProtoCard, null, detailed: false, cardMode);
+		mVisCard.SetUnit(mSimProtoCard, null, addState: false, cardMode);
 		mVisCard.EnableCollider(enable: false);
 		// Cards the player owns none of are tinted to mark them as unowned; the check is skipped
 		// when no player data is loaded.
@@ -308,7 +307,7 @@ public class FPageCredits : FUIPage
 		mTitleBar.SetTitle(FLoc.GetString("Credits.Title"));
 		mTitleBar.SetCloseButton(CloseDialog);
 		mTitleBar.SetParent(mDialog);
-		mScrollList = new FUIScrollListGrid("CreditsScrollList", FUIScrollListGrid.Orientations.Vertical, showScrollbar: true);
+		mScrollList = new FUIScrollListGrid("CreditsScrollList", FUIScrollListGrid.Orientations.Vertical, allocateScrollbar: true);
 		mScrollList.UpdateSizes(cScrollListSize, cScrollListItemSize, new Vector2(32f, cScrollListSize.y));
 		mScrollList.SetParent(mDialog);
 		TransitionStyle = TransitionStyles.Fade;
@@ -530,10 +529,10 @@ public class FPageCrystalPicker : FUIPage
 			FMetaProtoVanityCrystal crystal = FMeta.VanityManager.VanityCrystalList[i];
 			// New-inventory state is checked for every crystal, locked or not, but only unlocked
 			// entries are given the new flag.
-			bool isNew = FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.Persona_Vanity, crystal.DBID);
+			bool isNew = FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.VanityCrystal, crystal.DBID);
 			if (isNew)
 			{
-				newThings.Add(new FNewThing(MetaChangeEntity.Persona_Vanity, crystal.DBID));
+				newThings.Add(new FNewThing(MetaChangeEntity.VanityCrystal, crystal.DBID));
 			}
 			if (FApp.PlayerMeta.UnlockedVanityCrystals.Contains(crystal.DBID))
 			{

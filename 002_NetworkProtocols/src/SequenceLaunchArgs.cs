@@ -240,7 +240,7 @@ public class SequenceLaunchArgs
             while ( commandParam.Next() == true)
             {
                 int value = commandParam.CurrentValue;
-                if (commandParam.CurrentType == (int)CommandParameterType.Flag)
+                if (commandParam.CurrentType == CommandParam.cToken)
                 {
                     // Flag tokens 1..31 name one bit; e.g. 3 keeps only entries whose flags
                     // contain bit 8.
@@ -258,7 +258,7 @@ public class SequenceLaunchArgs
                         }
                 }
 
-                if (commandParam.PeekNextType() == (int)CommandParameterType.RawtargetSet)
+                if (commandParam.PeekNextType() == CommandParam.cIndex)
                 {
                     commandParam.Next();
                     value = commandParam.CurrentValue;
@@ -275,7 +275,7 @@ public class SequenceLaunchArgs
                         return false;
                     }
                 }
-                if (commandParam.PeekNextType() == (int)CommandParameterType.ResolvedTargetSet)
+                if (commandParam.PeekNextType() == CommandParam.cBracketIndex)
                 {
                     commandParam.Next();
                     value = commandParam.CurrentValue;
@@ -434,7 +434,7 @@ public class SequenceLaunchArgs
    /// </summary>
    void ExectuteFunction(SequenceTokens function)
     {
-        if (function == SequenceTokens.TO_TILE)
+        if (function == SequenceTokens.Position)
         {
             if (mRunningList.Count > 0)
             {
@@ -466,7 +466,7 @@ public class SequenceLaunchArgs
         }
 
 
-        if (function == SequenceTokens.TO_OWNING_PLAYER)
+        if (function == SequenceTokens.Player)
         {
             if (mRunningList.Count > 0)
             {
@@ -483,7 +483,7 @@ public class SequenceLaunchArgs
             }
         }
 
-        if (function == SequenceTokens.TO_UI_MANA_POSITION)
+        if (function == SequenceTokens.UI_ManaPos)
         {
             if (mRunningList.Count > 0)
             {
@@ -530,7 +530,7 @@ public class SequenceLaunchArgs
                     if (pos != null)
                     {
                         mRunningList.Clear();
-                        FSimID newId = new FSimID(FSimID.IDTypes.DBPos, pos.ID);
+                        FSimID newId = new FSimID(FSimID.IDTypes.DBPosition, pos.ID);
                         mRunningList.Add(newId);
                     }
                 }

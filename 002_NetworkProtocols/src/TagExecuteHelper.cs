@@ -15,15 +15,15 @@ public static class TagExecuteHelper
 	/// </summary>
 	public static void ExecuteTag(FSeqTag tag, FSequenceRunner runner, SequenceLaunchArgs args)
 	{
-		if (tag.TagType == SequenceTagTypes.Anim)
+		if (tag.TagType == SequenceTagTypes.UnitAnim)
 		{
 			Execute(tag as FSeqTagUnitAnim, runner, args);
 		}
-		else if (tag.TagType == SequenceTagTypes.Projectile)
+		else if (tag.TagType == SequenceTagTypes.SpawnProjectile)
 		{
 			Execute(tag as FSeqTagSpawnProjectile, runner, args);
 		}
-		else if (tag.TagType == SequenceTagTypes.SpawnEffect)
+		else if (tag.TagType == SequenceTagTypes.Spawn)
 		{
 			Execute(tag as FSeqTagSpawn, runner, args);
 		}
@@ -47,7 +47,7 @@ public static class TagExecuteHelper
 		{
 			Execute(tag as FSeqTagUnitReaction, runner, args);
 		}
-		else if (tag.TagType == SequenceTagTypes.VisBehaviour)
+		else if (tag.TagType == SequenceTagTypes.VisBehaviourOnTarget)
 		{
 			Execute(tag as FSeqTagVisBehaviourOnTarget, runner, args);
 		}
@@ -55,7 +55,7 @@ public static class TagExecuteHelper
         {
         Execute(tag as FSeqTagBlock, runner, args);
         }
-        else if (tag.TagType == SequenceTagTypes.PathWaypoint)
+        else if (tag.TagType == SequenceTagTypes.PathWaypoints)
         {
             Execute(tag as FSeqTagPathWaypoints, runner, args);
         }
@@ -183,15 +183,15 @@ public static class TagExecuteHelper
 			{
 				// Row-based modes use the unit's tile, so the result stays on the grid even when
 				// the unit is mid-move.
-				if (placementMode == PlacementHelperMode.CenterBehindUnit)
+				if (placementMode == PlacementHelperMode.RowCenter)
 				{
 					position = FApp.VisWorld.GetRowCenterPoint(unit.GetTilePosition());
 				}
-				else if (placementMode == PlacementHelperMode.ColumnFrontOnRow)
+				else if (placementMode == PlacementHelperMode.RowFirstOnSourcePlayerSide)
 				{
 					position = FApp.VisWorld.GetRowFirstTileOnPlayerSide(unit.GetTilePosition(), sourcePlayerID);
 				}
-				else if (placementMode == PlacementHelperMode.ColumnBackOnRow)
+				else if (placementMode == PlacementHelperMode.RowLastOnSourcePlayerSide)
 				{
 					position = FApp.VisWorld.GetRowLastTileOnPlayerSide(unit.GetTilePosition(), sourcePlayerID);
 				}
@@ -206,15 +206,15 @@ public static class TagExecuteHelper
 		else if (id.IDType == TangoSim.FSimID.IDTypes.Tile)
 		{
 			FPoint2 tilePos = FApp.VisWorld.SimWorld.ConvertIDToFPoint2(id.ID);
-			if (placementMode == PlacementHelperMode.CenterBehindUnit)
+			if (placementMode == PlacementHelperMode.RowCenter)
 			{
 				position = FApp.VisWorld.GetRowCenterPoint(tilePos);
 			}
-			else if (placementMode == PlacementHelperMode.ColumnFrontOnRow)
+			else if (placementMode == PlacementHelperMode.RowFirstOnSourcePlayerSide)
 			{
 				position = FApp.VisWorld.GetRowFirstTileOnPlayerSide(tilePos, sourcePlayerID);
 			}
-			else if (placementMode == PlacementHelperMode.ColumnBackOnRow)
+			else if (placementMode == PlacementHelperMode.RowLastOnSourcePlayerSide)
 			{
 				position = FApp.VisWorld.GetRowLastTileOnPlayerSide(tilePos, sourcePlayerID);
 			}
@@ -245,7 +245,7 @@ public static class TagExecuteHelper
 		}
 
 		Vector3 pos = new Vector3();
-		if (FParseUnityTypes.TryParseVector3(value, ref pos))
+		if (FParseUnityTypes.TryParseVector3(value, out pos, pos))
 		{
 			worldPos = pos;
 			return true;
@@ -387,19 +387,19 @@ public static class TagExecuteHelper
             // Row rotation is 20 degrees per row away from row 3, e.g. AgainstRow at z = 1 gives
             // (3-1)*20 = 40 degrees. Right-facing WithRow/ToCenter add 180 to turn around.
             // ToCenter also flips when x > 6 (right-facing) or x < 2 (left-facing).
-            if (tag.RotateMode == RotateHelperMode.AgainstRow || tag.RotateMode == RotateHelperMode.WithRow || tag.RotateMode == RotateHelperMode.ToCenter)
+            if (tag.RotateMode == RotateHelperMode.KeepOnScreenByTileY || tag.RotateMode == RotateHelperMode.FromPlayerSide || tag.RotateMode == RotateHelperMode.FromPlayerSideKeepOnScreen)
             {
                 FPoint2 tilePos = FApp.VisWorld.GetTileFromWorldPosition(position);
                 float yRot = 0f;
-                if (tag.RotateMode == RotateHelperMode.ToCenter || tag.RotateMode == RotateHelperMode.AgainstRow)
+                if (tag.RotateMode == RotateHelperMode.FromPlayerSideKeepOnScreen || tag.RotateMode == RotateHelperMode.KeepOnScreenByTileY)
                 {
                     yRot = (3 - tilePos.z) * 20;
                 }
-                if (tag.RotateMode == RotateHelperMode.WithRow || tag.RotateMode == RotateHelperMode.ToCenter)
+                if (tag.RotateMode == RotateHelperMode.FromPlayerSide || tag.RotateMode == RotateHelperMode.FromPlayerSideKeepOnScreen)
                 {
                     if (!isLeftFacing)
                     {
-                        if (tag.RotateMode == RotateHelperMode.ToCenter)
+                        if (tag.RotateMode == RotateHelperMode.FromPlayerSideKeepOnScreen)
                         {
                             yRot = (tilePos.z - 3) * 20;
                             if (tilePos.x > 6)
@@ -411,7 +411,7 @@ public static class TagExecuteHelper
                     }
                     else 
                     {
-                        if (tag.RotateMode == RotateHelperMode.ToCenter)
+                        if (tag.RotateMode == RotateHelperMode.FromPlayerSideKeepOnScreen)
                         {
                             if (tilePos.x < 2)
                             {
@@ -420,7 +420,7 @@ public static class TagExecuteHelper
                         }
                     }
                 }
-                else if (tag.RotateMode == RotateHelperMode.AgainstRow)
+                else if (tag.RotateMode == RotateHelperMode.KeepOnScreenByTileY)
                 {
                     if (tilePos.x < 2)
                     {
@@ -572,7 +572,7 @@ public static class TagExecuteHelper
             {
                 visUnit = FApp.VisWorld.GetUnitByTile(FApp.VisWorld.SimWorld.ConvertIDToFPoint2(target.ID));
             }
-            else if (target.IDType == TangoSim.FSimID.IDTypes.Invalid)
+            else if (target.IDType == TangoSim.FSimID.IDTypes.None)
             {
                 FApp.VisWorld.NotifyEvent(target, tag.TagString, false, tag.ForceEventStart);
                 continue;

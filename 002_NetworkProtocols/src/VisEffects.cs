@@ -62,7 +62,7 @@ public class FVisEffect : ISaveRef
     /// <param name="type">the class type to associate with the unique string</param>
     public static void AddConstructorInfo(string name, Type type)
     {
-        ConstructorInfo constructorInfo = type.GetConstructor(ReflectionUtil.EmptyTypes);
+        ConstructorInfo constructorInfo = type.GetConstructor(Type.EmptyTypes);
         if (constructorInfo == null)
             return;
 

@@ -44,7 +44,7 @@ public class VisPath : VisBehaviour
             bool.TryParse(value, out InitialPosOnly);
 			found = true;
         } else if (propName == "Offset") {
-            if(FParseUnityTypes.TryParseVector3(value, ref mOffset, mOffset))
+            if(FParseUnityTypes.TryParseVector3(value, out mOffset, mOffset))
 			{
 				if(mFPath != null)
 				{

@@ -51,7 +51,7 @@ public class VisPosition : VisBehaviour {
             bool.TryParse(value, out InitialPosOnly);
 			found = true;
         } else if (propName == "Offset") {
-            if(FParseUnityTypes.TryParseVector3(value, ref mOffset, mOffset))
+            if(FParseUnityTypes.TryParseVector3(value, out mOffset, mOffset))
 			{
 				if(mFPos != null)
 				{

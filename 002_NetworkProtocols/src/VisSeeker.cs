@@ -397,12 +397,12 @@ public class VisSeeker : VisBehaviour
         }
         else if (propName == "ConstantOffset")
         {
-            FParseUnityTypes.TryParseVector3(value, ref ConstantOffset, Vector3.zero);
+            FParseUnityTypes.TryParseVector3(value, out ConstantOffset, Vector3.zero);
             handled = true;
         }
         else if (propName == "Rotation")
         {
-            FParseUnityTypes.TryParseVector3(value, ref Rotation, Vector3.zero);
+            FParseUnityTypes.TryParseVector3(value, out Rotation, Vector3.zero);
             mRotationSet = false;
             handled = true;
         }

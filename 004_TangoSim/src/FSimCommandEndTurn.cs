@@ -13,7 +13,7 @@ namespace TangoSim
         public bool PlayerWasInactive;
 
         public FSimCommandEndTurn() { }
-        public FSimCommandEndTurn(int playerID, Fix64 waitTime, bool playerWasInactive)
+        public FSimCommandEndTurn(int playerID, Fix64 waitTime, bool playerWasInactive = false)
         {
             PlayerID = playerID;
             WaitTime = waitTime;

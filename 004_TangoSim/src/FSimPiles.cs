@@ -382,6 +382,12 @@ namespace TangoSim
 			return mPlayedPowers.Contains(cardID);
 		}
 
+		/// <summary>The map allows discarding and no card was discarded this turn yet.</summary>
+		public bool CanDiscard()
+		{
+			return Player != null && Player.SimWorld.DiscardAllowed && NumberDiscardsThisTurn == 0;
+		}
+
 		public bool DiscardCard(int cardID)
 		{
 			FSimCard card = mHand.Find(c => c.ID == cardID);
@@ -426,14 +432,14 @@ namespace TangoSim
 		public bool GetIsCardInDrawPile(int cardID) { return mDrawPile.Exists(c => c.ID == cardID); }
 		public bool GetIsCardInPowers(int cardID) { return mPowers.Exists(c => c.ID == cardID); }
 
-		/// <summary>The card with that ID in the piles asked for, or null.</summary>
-		public FSimCard GetCardByID(int cardID, bool hand, bool powers, bool discards, bool drawPile)
+		/// <summary>The card with that ID in the piles asked for (all of them by default), or null.</summary>
+		public FSimCard GetCardByID(int cardID, bool powers = true, bool hand = true, bool discards = true, bool drawPile = true)
 		{
 			FSimCard card = null;
-			if (hand)
-				card = mHand.Find(c => c.ID == cardID);
-			if (card == null && powers)
+			if (powers)
 				card = mPowers.Find(c => c.ID == cardID);
+			if (card == null && hand)
+				card = mHand.Find(c => c.ID == cardID);
 			if (card == null && discards)
 				card = mDiscards.Find(c => c.ID == cardID);
 			if (card == null && drawPile)

@@ -53,7 +53,8 @@ namespace TangoSim
 			FailCost,
 			FailPop,
 			FailObstructed,
-			Success
+			Success,
+			QueueFull
 		}
 
 		public List<FSimUnit> SearchableUnits {
@@ -1662,7 +1663,7 @@ namespace TangoSim
 		/// The checks run in a fixed order: owner, turn, location (powers versus hand), pop, mana,
 		/// then targets. The first failure is the result. A null parms skips the target checks.
 		/// </summary>
-		public CanPlayCardResults CanPlayCard(FRandom random, FSimCard card, FSimTargetData parms, int targetCheckLimit)
+		public CanPlayCardResults CanPlayCard(FRandom random, FSimCard card, FSimTargetData parms = null, int targetCheckLimit = -1)
 		{
 			if (mPiles == null || card == null) {
 				return CanPlayCardResults.Fail;

@@ -388,7 +388,7 @@ namespace TangoSim {
 			return Spell.GetTargetReq(targetIndex);
 		}
 
-		public int GetNumberTargetReqs(bool countFindTargets) {
+		public int GetNumberTargetReqs(bool countFindTargets = true) {
 			if (Spell == null)
 				return 0;
 			return Spell.GetNumberTargetReqs(countFindTargets);

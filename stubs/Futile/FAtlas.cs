@@ -5,6 +5,14 @@ using UnityEngine;
 
 public class FAtlas
 {
+	// when an atlas may be let go: never, once nothing uses it, or only when memory runs low
+	public enum eUnloadStrategy
+	{
+		NeverUnload,
+		OneShot,
+		HighMemoryOnly
+	}
+
 	public FAtlas(string name)
 	{
 		Name = name;
@@ -12,6 +20,18 @@ public class FAtlas
 
 	public string Name { get; private set; }
 	public int UseCount { get; set; }
+	public eUnloadStrategy UnloadStrategy { get; set; }
+	public Texture2D Texture { get; set; }
+
+	// seconds an unused atlas is kept before it may be unloaded
+	public float mKeepAliveTime;
+
+	// no image ships with the stand-in: the texture is only there when one was given
+	public Texture2D GetOrLoadTexture(ref bool dontSetTexture)
+	{
+		dontSetTexture = Texture == null;
+		return Texture;
+	}
 }
 
 public class FAtlasElement
@@ -51,7 +71,30 @@ public class FAtlasElement
 
 public class FFont
 {
+	public const string DefaultStyle = "DefaultStyle";
+	public const string DefaultStyleLight = "DefaultStyleLight";
+	public const string Plain = "Plain";
+
 	public static int DF_GlobalCounter = 0;
+	public static bool SpriteFontsDisabled;
+
+	// dynamic (system) fonts: there are none to load or track
+	public static void LoadAllDynamicFonts()
+	{
+	}
+
+	public static void ClearDFLabelTracking()
+	{
+	}
+
+	// a line is as high as the label's point size (see FLabel)
+	public float LineHeight { get { return 1f; } }
+
+	// with no glyph tables every character counts as present
+	public bool HasMissingChars(string text)
+	{
+		return false;
+	}
 
 	public FFont(string name, FAtlasElement element)
 	{
@@ -77,9 +120,78 @@ public class FShader
 
 public class FAtlasManager
 {
+	public static bool AtlasUnloadingEnabled;
+	public static bool CompressedAtlasesEnabled;
+
 	readonly Dictionary<string, FAtlasElement> mElements = new Dictionary<string, FAtlasElement>();
 	readonly Dictionary<string, FFont> mFonts = new Dictionary<string, FFont>();
+	readonly Dictionary<string, FAtlas> mAtlases = new Dictionary<string, FAtlas>();
 	readonly FAtlas mAtlas = new FAtlas("Elements");
+
+	// atlases hold no images here: loading one records its name and strategy
+	public FAtlas LoadAtlas(string atlasPath, FAtlas.eUnloadStrategy unloadStrategy)
+	{
+		FAtlas atlas;
+		if (!mAtlases.TryGetValue(atlasPath, out atlas))
+		{
+			atlas = new FAtlas(atlasPath);
+			mAtlases[atlasPath] = atlas;
+		}
+		atlas.UnloadStrategy = unloadStrategy;
+		return atlas;
+	}
+
+	public FAtlas LoadAtlasMulti(string atlasPath, int count, FAtlas.eUnloadStrategy unloadStrategy)
+	{
+		return LoadAtlas(atlasPath, unloadStrategy);
+	}
+
+	public FAtlas LoadDynamicAtlas(string atlasPath, int width, int height, FAtlas.eUnloadStrategy unloadStrategy)
+	{
+		return LoadAtlas(atlasPath, unloadStrategy);
+	}
+
+	// an image is an atlas of one element of the same name
+	public FAtlas LoadImage(string imagePath)
+	{
+		FAtlas atlas = LoadAtlas(imagePath, FAtlas.eUnloadStrategy.NeverUnload);
+		mElements[imagePath] = new FAtlasElement(imagePath, atlas);
+		return atlas;
+	}
+
+	public FAtlas LoadAtlasFromTexture(string name, Texture2D texture)
+	{
+		FAtlas atlas = LoadAtlas(name, FAtlas.eUnloadStrategy.NeverUnload);
+		atlas.Texture = texture;
+		FAtlasElement element = new FAtlasElement(name, atlas);
+		element.SourceSize = new Vector2(texture.width, texture.height);
+		mElements[name] = element;
+		return atlas;
+	}
+
+	public bool DoesContainAtlas(string name)
+	{
+		return mAtlases.ContainsKey(name);
+	}
+
+	// the fonts are made on demand by name (see GetFontWithName)
+	public void LoadFonts()
+	{
+	}
+
+	public FFont GetFontWithStyleAndSize(string style, float size)
+	{
+		return GetFontWithName(style);
+	}
+
+	// counts of atlases used by 3D items start again from none
+	public void ResetUseCount3d()
+	{
+		foreach (FAtlas atlas in mAtlases.Values)
+		{
+			atlas.UseCount = 0;
+		}
+	}
 
 	public FAtlasElement GetElementWithName(string elementName)
 	{
@@ -193,6 +305,11 @@ public class FSpriteAnim
 public class FSpriteAnimManager
 {
 	readonly Dictionary<string, FSpriteAnim> mAnims = new Dictionary<string, FSpriteAnim>();
+
+	// the animation file lists frames of atlas images: none ship, so animations are made by name
+	public void LoadAnimFile(string path)
+	{
+	}
 
 	public FSpriteAnim GetAnim(string animName)
 	{

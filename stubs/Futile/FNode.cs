@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class FNode
+public class FNode : FInputHandlerInterface, IDelayedDispose
 {
 	public enum Sides
 	{
@@ -35,7 +35,7 @@ public class FNode
 	protected bool mDeferRedraw;
 	protected bool mUseConcatenatedColor = true;
 	protected bool mIsDirty = true;
-	protected Rect mExtents = new Rect(0f, 0f, 0f, 0f);
+	protected Rect _mExtentsDoNotCallDirectly = new Rect(0f, 0f, 0f, 0f);
 	protected List<FConstraint> mConstraints = new List<FConstraint>();
 	protected float mConstraintWidth = -1f;
 	protected float mConstraintHeight = -1f;
@@ -57,6 +57,7 @@ public class FNode
 	public bool IsOnStage { get { return mOnStage; } }
 	public int ChildCount { get { return mChildren.Count; } }
 	public FNode GetChildAt(int index) { return mChildren[index]; }
+	public int GetChildCount() { return mChildren.Count; }
 
 	public float x { get { return mX; } set { mX = value; } }
 	public float y { get { return mY; } set { mY = value; } }
@@ -72,6 +73,51 @@ public class FNode
 	public bool ClipToExtents { get; set; }
 	public bool NestedClipping { get; set; }
 	public bool IsDirty { get { return mIsDirty; } }
+	public bool Dirty { get { return mIsDirty; } }
+	public bool OnStage { get { return mOnStage; } }
+	public bool WantsFocus { get { return mWantsFocus; } set { mWantsFocus = value; } }
+	public float sortZ { get; set; }
+	public float SkewX { get; set; }
+	public bool NoRenderLayerSharing { get; set; }
+	public FNode RootMotion { get; protected set; }
+
+	// what the code that made the node keeps on it
+	public object mData;
+
+	// the global transform of this node: where its x and y axes and its origin lie on the stage
+	public FMatrix ConcatenatedMatrix
+	{
+		get
+		{
+			Vector2 origin = LocalToGlobal(Vector2.zero);
+			Vector2 xAxis = LocalToGlobal(new Vector2(1f, 0f)) - origin;
+			Vector2 yAxis = LocalToGlobal(new Vector2(0f, 1f)) - origin;
+			return new FMatrix { a = xAxis.x, b = xAxis.y, c = yAxis.x, d = yAxis.y, tx = origin.x, ty = origin.y };
+		}
+	}
+
+	// the sepia effect darkens what lies under this node while it is on stage
+	public bool SepiaUnder
+	{
+		get { return mSepiaUnder; }
+		set
+		{
+			mSepiaUnder = value;
+			if (mStage != null)
+			{
+				if (value)
+				{
+					mStage.SepiaUnderNode = this;
+				}
+				else if (mStage.SepiaUnderNode == this)
+				{
+					mStage.SepiaUnderNode = null;
+				}
+			}
+		}
+	}
+
+	bool mSepiaUnder;
 
 	public float ConcatenatedAlpha
 	{
@@ -201,6 +247,10 @@ public class FNode
 	{
 		mOnStage = true;
 		mIsDirty = true;
+		if (mSepiaUnder && mStage != null)
+		{
+			mStage.SepiaUnderNode = this;
+		}
 		foreach (FNode child in mChildren.ToArray())
 		{
 			child.mStage = mStage;
@@ -218,6 +268,10 @@ public class FNode
 		if (Futile.Instance != null)
 		{
 			Futile.Instance.RemoveFocusNode(this);
+		}
+		if (mStage != null && mStage.SepiaUnderNode == this)
+		{
+			mStage.SepiaUnderNode = null;
 		}
 		mStage = null;
 	}
@@ -267,6 +321,37 @@ public class FNode
 		return point;
 	}
 
+	// screen pixels (origin bottom left) from this node's space, and back
+	public Vector2 LocalToScreen(Vector2 local)
+	{
+		return Futile.GlobalPosToScreen(LocalToGlobal(local));
+	}
+
+	public Vector2 ScreenToLocal(Vector2 screen)
+	{
+		Vector2 global = new Vector2((screen.x - Futile.Screen.OriginX * Futile.Screen.PixelWidth) * Futile.DisplayScaleInverse, (screen.y - Futile.Screen.OriginY * Futile.Screen.PixelHeight) * Futile.DisplayScaleInverse);
+		return GlobalToLocal(global);
+	}
+
+	// grows min and max (screen pixels) to hold this node's extents, and its children's when asked
+	public virtual void CalculateExtentsInScreenSpace(ref Vector2 min, ref Vector2 max, bool recursive)
+	{
+		Rect r = _mExtentsDoNotCallDirectly;
+		foreach (Vector2 corner in new Vector2[] { new Vector2(r.xMin, r.yMin), new Vector2(r.xMax, r.yMin), new Vector2(r.xMin, r.yMax), new Vector2(r.xMax, r.yMax) })
+		{
+			Vector2 p = LocalToScreen(corner);
+			min = Vector2.Min(min, p);
+			max = Vector2.Max(max, p);
+		}
+		if (recursive)
+		{
+			foreach (FNode child in mChildren)
+			{
+				child.CalculateExtentsInScreenSpace(ref min, ref max, true);
+			}
+		}
+	}
+
 	public Vector2 OtherToLocal(FNode other, Vector2 otherPoint)
 	{
 		return GlobalToLocal(other.LocalToGlobal(otherPoint));
@@ -274,13 +359,13 @@ public class FNode
 
 	// extents and docking -------------------------------------------------------------
 
-	public Rect Extents { get { return mExtents; } set { mExtents = value; } }
-	public float Width { get { return mExtents.width; } }
-	public float Height { get { return mExtents.height; } }
+	public Rect Extents { get { return _mExtentsDoNotCallDirectly; } set { _mExtentsDoNotCallDirectly = value; } }
+	public float Width { get { return _mExtentsDoNotCallDirectly.width; } }
+	public float Height { get { return _mExtentsDoNotCallDirectly.height; } }
 
 	public void SetSize(float width, float height)
 	{
-		mExtents = new Rect(-width / 2f, -height / 2f, width, height);
+		_mExtentsDoNotCallDirectly = new Rect(-width / 2f, -height / 2f, width, height);
 		mIsDirty = true;
 	}
 
@@ -340,15 +425,15 @@ public class FNode
 
 	protected Rect RectInParent()
 	{
-		Vector2 a = LocalToParent(new Vector2(mExtents.xMin, mExtents.yMin));
-		Vector2 b = LocalToParent(new Vector2(mExtents.xMax, mExtents.yMax));
+		Vector2 a = LocalToParent(new Vector2(_mExtentsDoNotCallDirectly.xMin, _mExtentsDoNotCallDirectly.yMin));
+		Vector2 b = LocalToParent(new Vector2(_mExtentsDoNotCallDirectly.xMax, _mExtentsDoNotCallDirectly.yMax));
 		return Rect.MinMaxRect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
 	}
 
 	// the side of another node, in this node's parent space
 	float SideOf(FNode other, Sides side)
 	{
-		Rect r = other.mExtents;
+		Rect r = other._mExtentsDoNotCallDirectly;
 		Vector2 local;
 		switch (side)
 		{
@@ -363,7 +448,7 @@ public class FNode
 		return side == Sides.Left || side == Sides.Right || side == Sides.CenterX ? mine.x : mine.y;
 	}
 
-	public void DockInside(FNode target, InnerDock dock, float width, float height, float offsetX = 0f, float offsetY = 0f)
+	public void DockInside(FNode target, InnerDock dock, float width, float height, float xShift = 0f, float yShift = 0f)
 	{
 		ClearConstraints();
 		mConstraintWidth = width;
@@ -380,14 +465,14 @@ public class FNode
 			case InnerDock.Bottom: vertical = Sides.Bottom; break;
 			case InnerDock.BottomRight: horizontal = Sides.Right; vertical = Sides.Bottom; break;
 		}
-		mConstraints.Add(new FConstraint(horizontal, target, horizontal, offsetX));
-		mConstraints.Add(new FConstraint(vertical, target, vertical, offsetY));
+		mConstraints.Add(new FConstraint(horizontal, target, horizontal, xShift));
+		mConstraints.Add(new FConstraint(vertical, target, vertical, yShift));
 		SelfResizeExtents();
 	}
 
-	public void DockInside(FNode target, InnerDock dock, Vector2 size, float offsetX = 0f, float offsetY = 0f)
+	public void DockInside(FNode target, InnerDock dock, Vector2 size, float xShift = 0f, float yShift = 0f)
 	{
-		DockInside(target, dock, size.x, size.y, offsetX, offsetY);
+		DockInside(target, dock, size.x, size.y, xShift, yShift);
 	}
 
 	public void DockInside(FNode target, InnerDock dock, Vector2 size, Vector2 offset)
@@ -400,7 +485,7 @@ public class FNode
 		DockInside(target, dock, width, height, offset.x, offset.y);
 	}
 
-	public void DockOutside(FNode target, OuterDock dock, float width, float height, float offsetX, float offsetY)
+	public void DockOutside(FNode target, OuterDock dock, float width, float height, float xShift = 0f, float yShift = 0f)
 	{
 		ClearConstraints();
 		mConstraintWidth = width;
@@ -417,14 +502,82 @@ public class FNode
 		if (name.EndsWith("AlignRight")) { mySideX = Sides.Right; targetSideX = Sides.Right; }
 		if (name.EndsWith("AlignTop")) { mySideY = Sides.Top; targetSideY = Sides.Top; }
 		if (name.EndsWith("AlignBottom")) { mySideY = Sides.Bottom; targetSideY = Sides.Bottom; }
-		mConstraints.Add(new FConstraint(mySideX, target, targetSideX, offsetX));
-		mConstraints.Add(new FConstraint(mySideY, target, targetSideY, offsetY));
+		mConstraints.Add(new FConstraint(mySideX, target, targetSideX, xShift));
+		mConstraints.Add(new FConstraint(mySideY, target, targetSideY, yShift));
 		SelfResizeExtents();
 	}
 
 	public void DockOutside(FNode target, OuterDock dock, Vector2 size, Vector2 offset)
 	{
 		DockOutside(target, dock, size.x, size.y, offset.x, offset.y);
+	}
+
+	public void DockOutside(FNode target, OuterDock dock, Vector2 size, float xShift = 0f, float yShift = 0f)
+	{
+		DockOutside(target, dock, size.x, size.y, xShift, yShift);
+	}
+
+	// each edge follows a side of another node (left, right, top, bottom), plus its offset
+	public void DockCustom(FNode leftNode, HorizSide leftSide, float leftOffset, FNode rightNode, HorizSide rightSide, float rightOffset, FNode topNode, VertSide topSide, float topOffset, FNode bottomNode, VertSide bottomSide, float bottomOffset = 0f)
+	{
+		ClearConstraints();
+		mConstraints.Add(new FConstraint(Sides.Left, leftNode, GetSideFromHorizSide(leftSide), leftOffset));
+		mConstraints.Add(new FConstraint(Sides.Right, rightNode, GetSideFromHorizSide(rightSide), rightOffset));
+		mConstraints.Add(new FConstraint(Sides.Top, topNode, GetSideFromVertSide(topSide), topOffset));
+		mConstraints.Add(new FConstraint(Sides.Bottom, bottomNode, GetSideFromVertSide(bottomSide), bottomOffset));
+		SelfResizeExtents();
+	}
+
+	public static FNode.Sides GetSideFromVertSide(VertSide side)
+	{
+		switch (side)
+		{
+			case VertSide.Top: return Sides.Top;
+			case VertSide.Bottom: return Sides.Bottom;
+			default: return Sides.CenterY;
+		}
+	}
+
+	public void RemoveConstraints()
+	{
+		ClearConstraints();
+	}
+
+	// lays this node and everything under it out again from their constraints
+	public void ResizeConstraintsInGraph()
+	{
+		SelfResizeExtents();
+		foreach (FNode child in mChildren.ToArray())
+		{
+			child.ResizeConstraintsInGraph();
+		}
+	}
+
+	// a constraint that leaves an axis open
+	protected virtual bool HasConstraintError()
+	{
+		return HasConstraints() && !CalculateExtents();
+	}
+
+	public void SetExtents(float x, float y, float width, float height)
+	{
+		_mExtentsDoNotCallDirectly = new Rect(x, y, width, height);
+		mIsDirty = true;
+	}
+
+	public void ClearPosition()
+	{
+		mX = 0f;
+		mY = 0f;
+	}
+
+	public void ClearPositionRecursive()
+	{
+		ClearPosition();
+		foreach (FNode child in mChildren)
+		{
+			child.ClearPositionRecursive();
+		}
 	}
 
 	public void ExpandToFill(FNode target)
@@ -470,8 +623,8 @@ public class FNode
 			}
 		}
 		float xMin, xMax, yMin, yMax;
-		if (!Resolve(left, right, centerX, mConstraintWidth >= 0f ? mConstraintWidth : mExtents.width, out xMin, out xMax) ||
-			!Resolve(bottom, top, centerY, mConstraintHeight >= 0f ? mConstraintHeight : mExtents.height, out yMin, out yMax))
+		if (!Resolve(left, right, centerX, mConstraintWidth >= 0f ? mConstraintWidth : _mExtentsDoNotCallDirectly.width, out xMin, out xMax) ||
+			!Resolve(bottom, top, centerY, mConstraintHeight >= 0f ? mConstraintHeight : _mExtentsDoNotCallDirectly.height, out yMin, out yMax))
 		{
 			return false;
 		}
@@ -504,7 +657,7 @@ public class FNode
 			Vector2 center = mCalculatedExtents.center;
 			mX = center.x;
 			mY = center.y;
-			mExtents = GetExtentsForSelfResizeOverload();
+			_mExtentsDoNotCallDirectly = GetExtentsForSelfResizeOverload();
 		}
 	}
 
@@ -515,6 +668,11 @@ public class FNode
 		{
 			child.MarkDirtyRecursive();
 		}
+	}
+
+	public virtual void Redraw(bool shouldForceDirty, bool shouldUpdateDepth, bool depthChangeNeeded)
+	{
+		Redraw(shouldForceDirty, shouldUpdateDepth || depthChangeNeeded);
 	}
 
 	// Lays out dirty nodes top-down and numbers the nodes in drawing order.
@@ -540,8 +698,8 @@ public class FNode
 		bool clipped = ClipToExtents && Futile.Screen != null;
 		if (clipped)
 		{
-			Vector2 min = LocalToGlobal(new Vector2(mExtents.xMin, mExtents.yMin));
-			Vector2 max = LocalToGlobal(new Vector2(mExtents.xMax, mExtents.yMax));
+			Vector2 min = LocalToGlobal(new Vector2(_mExtentsDoNotCallDirectly.xMin, _mExtentsDoNotCallDirectly.yMin));
+			Vector2 max = LocalToGlobal(new Vector2(_mExtentsDoNotCallDirectly.xMax, _mExtentsDoNotCallDirectly.yMax));
 			Futile.StartRedraw(this, min.x, min.y, max.x, max.y);
 		}
 		else
@@ -556,6 +714,199 @@ public class FNode
 			}
 		}
 		Futile.StopRedraw(clipped);
+	}
+
+	public void SetRotation(float rotation)
+	{
+		mRotation = rotation;
+	}
+
+	public void SetMatrixDirty()
+	{
+		mIsDirty = true;
+	}
+
+	public void MarkDirty()
+	{
+		mIsDirty = true;
+	}
+
+	public void SetVisibleRecursive(bool visible)
+	{
+		mVisible = visible;
+		foreach (FNode child in mChildren)
+		{
+			child.SetVisibleRecursive(visible);
+		}
+	}
+
+	public void SetNestedClippingRecursive(bool enable)
+	{
+		NestedClipping = enable;
+		foreach (FNode child in mChildren)
+		{
+			child.SetNestedClippingRecursive(enable);
+		}
+	}
+
+	public bool DebugMe { get; set; }
+
+	public void SetDebugMeRecursive(bool debugMe)
+	{
+		DebugMe = debugMe;
+		foreach (FNode child in mChildren)
+		{
+			child.SetDebugMeRecursive(debugMe);
+		}
+	}
+
+	public void PrimeAtlasRecursive()
+	{
+		PrimeAtlas();
+		foreach (FNode child in mChildren)
+		{
+			child.PrimeAtlasRecursive();
+		}
+	}
+
+	// runs the routine on Futile's engine object, as nodes are no engine objects themselves
+	public Coroutine StartCoroutine(System.Collections.IEnumerator routine)
+	{
+		return Futile.Instance.StartCoroutine(routine);
+	}
+
+	// render layers are not shared with other nodes (nothing is drawn, so only the flag is kept)
+	public void DisableRenderLayerSharingRecursive(bool disable = true)
+	{
+		NoRenderLayerSharing = disable;
+		foreach (FNode child in mChildren)
+		{
+			child.DisableRenderLayerSharingRecursive(disable);
+		}
+	}
+
+	// the node that moves this subtree's 3D objects along with it
+	public virtual void SetRootMotionRecursive(FNode refMotion)
+	{
+		RootMotion = refMotion;
+		foreach (FNode child in mChildren)
+		{
+			child.SetRootMotionRecursive(refMotion);
+		}
+	}
+
+	public virtual void SetRootMotionRecursive()
+	{
+		SetRootMotionRecursive(RootMotion);
+	}
+
+	public virtual void SetRootMotionRecursiveThisAsRoot()
+	{
+		SetRootMotionRecursive(this);
+	}
+
+	public void DisableRootMotionRecursive()
+	{
+		SetRootMotionRecursive(null);
+	}
+
+	public virtual void Refresh()
+	{
+	}
+
+	/// <summary>
+	/// Builds an engine object for this node (each child node too when recursive), with an
+	/// F3DTracker on each tying it to its node; a given object and tracker are refilled, their
+	/// parts the build does not reuse are dropped. Nothing is drawn, so the objects hold no meshes.
+	/// </summary>
+	public GameObject Make3D(bool recursive, bool updateDepths, F3DTracker reuseTracker, GameObject reuseGO, bool ghost)
+	{
+		GameObject go = reuseGO != null ? reuseGO : new GameObject(mName);
+		F3DTracker tracker = reuseTracker != null ? reuseTracker : go.GetComponent<F3DTracker>();
+		if (tracker == null)
+		{
+			tracker = go.AddComponent<F3DTracker>();
+		}
+		tracker.PrepForRecycle();
+		tracker.Node = this;
+		tracker.Recycled = true;
+		if (recursive)
+		{
+			for (int i = 0; i < mChildren.Count; i++)
+			{
+				F3DTracker old = i < tracker.ChildTrackers.Count ? tracker.ChildTrackers[i] : null;
+				GameObject childGO = mChildren[i].Make3D(true, false, old, old != null ? old.gameObject : null, ghost);
+				childGO.transform.SetParent(go.transform, false);
+				childGO.transform.localPosition = new Vector3(mChildren[i].x, mChildren[i].y, 0f);
+				if (old == null)
+				{
+					tracker.ChildTrackers.Add(childGO.GetComponent<F3DTracker>());
+				}
+			}
+			tracker.CleanUnRecycled();
+		}
+		if (updateDepths)
+		{
+			tracker.UpdateDepths();
+		}
+		return go;
+	}
+
+	// input handling: a node that uses this frame's input returns true
+	public virtual bool HandleInput()
+	{
+		return false;
+	}
+
+	// takes the node out of its parent and drops its actions, and its children's
+	public virtual void Dispose()
+	{
+		RemoveAllActions();
+		Unparent();
+		foreach (FNode child in mChildren.ToArray())
+		{
+			child.Dispose();
+		}
+	}
+
+	public virtual void DelayedDispose()
+	{
+		Dispose();
+	}
+
+	public static void Cleanup(FNode node)
+	{
+		if (node != null)
+		{
+			node.Dispose();
+		}
+	}
+
+	// the node cleans itself up once the time is over
+	public void BeginLifespan(float seconds)
+	{
+		AddAction(new FEntityActionLifespan(seconds));
+	}
+
+	class FEntityActionLifespan : FEntityAction
+	{
+		float mLeft;
+
+		public FEntityActionLifespan(float seconds)
+		{
+			mLeft = seconds;
+		}
+
+		public override bool Update(float dt)
+		{
+			mLeft -= dt;
+			if (mLeft > 0f)
+			{
+				return false;
+			}
+			Cleanup((FNode)mTarget);
+			return true;
+		}
 	}
 
 	protected virtual void PrimeAtlas()
@@ -619,7 +970,58 @@ public class FNode
 		mActions.Clear();
 	}
 
+	// finish: the actions jump to their ends first; else they stop where they are
+	public void StopAllActions(bool finish = true)
+	{
+		FEntityAction[] actions = mActions.ToArray();
+		mActions.Clear();
+		if (finish)
+		{
+			foreach (FEntityAction action in actions)
+			{
+				action.Finish();
+			}
+		}
+	}
+
+	public void FinishAllActions()
+	{
+		StopAllActions(true);
+	}
+
+	public void StopTweenActionsOfProperty(string property)
+	{
+		mActions.RemoveAll(a => a.TweensProperty(property));
+	}
+
+	// drops the tweens running on this node (its tween actions and GoKit tweens), and on its children when recursive
+	public void KillTweens(bool recursive)
+	{
+		mActions.RemoveAll(a => a.TweensProperty(null));
+		Go.killAllTweensWithTarget(this);
+		if (recursive)
+		{
+			foreach (FNode child in mChildren)
+			{
+				child.KillTweens(true);
+			}
+		}
+	}
+
+	// finish: the actions jump to their ends first (see StopAllActions)
+	public void RemoveAllActionsRecursive(bool finish = false)
+	{
+		StopAllActions(finish);
+		foreach (FNode child in mChildren)
+		{
+			child.RemoveAllActionsRecursive(finish);
+		}
+	}
+
 	public bool HasActions { get { return mActions.Count > 0; } }
+
+	// the actions running on the node
+	public List<FEntityAction> EntityActionList { get { return mActions; } }
 
 	void UpdateActions()
 	{

@@ -7,6 +7,8 @@ public class FStage : FContainer
 {
 	public static bool DoFullDepthUpdate = false;
 	public static bool HackMouseHoverDisable = false;
+	public static bool HackBuffStatusOptDisable = false;
+	public static bool HackVisUnitOptDisable = false;
 
 	int mNextDepth;
 
@@ -46,12 +48,26 @@ public class FStage : FContainer
 	{
 	}
 
+	public bool ShouldSortByZ { get; private set; }
+
+	public void SetShouldSortByZ(bool shouldSortByZ)
+	{
+		ShouldSortByZ = shouldSortByZ;
+	}
+
+	// adds the node just below another child (or on top when that one is not a child)
+	public void AddChildBefore(FNode node, FNode before)
+	{
+		int index = mChildren.IndexOf(before);
+		AddChildAtIndex(node, index < 0 ? mChildren.Count : index);
+	}
+
 	public FNode GetSepiaUnderNode()
 	{
 		return SepiaUnderNode != null && SepiaUnderNode.IsOnStage ? SepiaUnderNode : null;
 	}
 
-	public void Redraw(bool shouldForceDirty, bool shouldUpdateDepth, bool depthChangeNeeded)
+	public override void Redraw(bool shouldForceDirty, bool shouldUpdateDepth, bool depthChangeNeeded)
 	{
 		mNextDepth = 0;
 		Redraw(shouldForceDirty, shouldUpdateDepth || depthChangeNeeded);
@@ -65,6 +81,11 @@ public class FStage : FContainer
 public class FRenderer
 {
 	public static int VirtualBatchIndex;
+
+	// draw statistics: nothing is drawn, so there are none to clear
+	public static void ClearStats()
+	{
+	}
 
 	readonly List<FRenderLayer> mLayers = new List<FRenderLayer>();
 
@@ -143,7 +164,7 @@ public class FRenderLayerGameObjects : FRenderLayer
 public class FScreen
 {
 	readonly FutileParams mParams;
-	readonly List<Action<bool>> mResizeHandlers = new List<Action<bool>>();
+	readonly List<Action> mResizeHandlers = new List<Action>();
 	int mPixelWidth;
 	int mPixelHeight;
 
@@ -165,6 +186,27 @@ public class FScreen
 	public float OriginX { get { return mParams.Origin.x; } }
 	public float OriginY { get { return mParams.Origin.y; } }
 
+	public bool IsLandscape { get { return mPixelWidth >= mPixelHeight; } }
+	public bool IsPortrait { get { return !IsLandscape; } }
+
+	// the long side over the short one; wider than 16:10 counts as wide screen
+	public float WidescreenRatio { get { return (float)Math.Max(mPixelWidth, mPixelHeight) / Math.Max(1, Math.Min(mPixelWidth, mPixelHeight)); } }
+	public bool IsWidescreen { get { return WidescreenRatio > 1.6f; } }
+
+	public ScreenOrientation CurrentOrientation { get { return GetScreenOrientationFromDevice(false); } }
+
+	// a desktop screen has no sensor: its orientation follows its shape
+	public ScreenOrientation GetScreenOrientationFromDevice(bool allowUnknown)
+	{
+		return IsLandscape ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
+	}
+
+	// a point in stage space that lies on the screen
+	public bool WithinScreen(float x, float y, float margin = 0f)
+	{
+		return x >= -OriginX * Width - margin && x <= (1f - OriginX) * Width + margin && y >= -OriginY * Height - margin && y <= (1f - OriginY) * Height + margin;
+	}
+
 	// picks the resolution level for the longer screen side and sets the display scales from it
 	void ApplyResolution()
 	{
@@ -184,20 +226,20 @@ public class FScreen
 			mPixelWidth = UnityEngine.Screen.width;
 			mPixelHeight = UnityEngine.Screen.height;
 			ApplyResolution();
-			foreach (Action<bool> handler in mResizeHandlers.ToArray())
+			foreach (Action handler in mResizeHandlers.ToArray())
 			{
-				handler(false);
+				handler();
 			}
 		}
 	}
 
-	public void AddSignalResize(Action<bool> handler)
+	public void AddSignalResize(Action handler)
 	{
 		mResizeHandlers.Remove(handler);
 		mResizeHandlers.Add(handler);
 	}
 
-	public void RemoveSignalResize(Action<bool> handler)
+	public void RemoveSignalResize(Action handler)
 	{
 		mResizeHandlers.Remove(handler);
 	}

@@ -33,7 +33,8 @@ public enum GoEaseType
 	BackInOut,
 	BounceIn,
 	BounceOut,
-	BounceInOut
+	BounceInOut,
+	Punch
 }
 
 public abstract class AbstractGoTween
@@ -54,10 +55,17 @@ public abstract class AbstractGoTween
 		return state != GoTweenState.Destroyed;
 	}
 
+	// a tween that no collection runs is run by Go once played
 	public void play()
 	{
 		state = GoTweenState.Running;
+		if (!mInCollection)
+		{
+			Go.addTween(this);
+		}
 	}
+
+	internal bool mInCollection;
 
 	public void pause()
 	{
@@ -254,6 +262,16 @@ public class GoTweenConfig
 		return AddProperty(propertyName, endValue, isRelative);
 	}
 
+	public GoTweenConfig vector2Prop(string propertyName, Vector2 endValue, bool isRelative = false)
+	{
+		return AddProperty(propertyName, endValue, isRelative);
+	}
+
+	public GoTweenConfig vector3Prop(string propertyName, Vector3 endValue, bool isRelative = false)
+	{
+		return AddProperty(propertyName, endValue, isRelative);
+	}
+
 	public GoTweenConfig setEaseType(GoEaseType easeType)
 	{
 		mEaseType = easeType;
@@ -370,6 +388,18 @@ public class Go : MonoBehaviour
 		}
 	}
 
+	// also the tweens whose target is in a flow or chain
+	public static void killAllAbstractTweensWithTarget(object target)
+	{
+		foreach (AbstractGoTween tween in sTweens.ToArray())
+		{
+			if (tween.target == target || (tween is AbstractGoTweenCollection && ((AbstractGoTweenCollection)tween).HasTarget(target)))
+			{
+				tween.destroy();
+			}
+		}
+	}
+
 	public static float Ease(GoEaseType ease, float t)
 	{
 		const float s = 1.70158f;
@@ -407,7 +437,141 @@ public class Go : MonoBehaviour
 				t -= 2.625f / 2.75f;
 				return 7.5625f * t * t + 0.984375f;
 			case GoEaseType.BounceInOut: return t < 0.5f ? 0.5f * Ease(GoEaseType.BounceIn, 2f * t) : 0.5f + 0.5f * Ease(GoEaseType.BounceOut, 2f * t - 1f);
+			// out to the end value and back, dying away: the property ends where it started
+			case GoEaseType.Punch: return (1f - t) * Mathf.Sin(t * Mathf.PI * 3f);
 			default: return t;
 		}
+	}
+}
+
+// Tweens run together by one tween: each starts at its own time (a flow), or after the one before (a chain).
+public abstract class AbstractGoTweenCollection : AbstractGoTween
+{
+	protected class Item
+	{
+		public float StartTime;
+		public AbstractGoTween Tween;
+		public float Local;
+		public bool Done;
+	}
+
+	protected readonly List<Item> mItems = new List<Item>();
+
+	public bool autoRemoveOnComplete = true;
+
+	protected AbstractGoTweenCollection()
+	{
+		iterations = 1;
+		state = GoTweenState.Paused;
+	}
+
+	protected void Add(float startTime, AbstractGoTween tween)
+	{
+		tween.mInCollection = true;
+		Go.removeTween(tween);
+		mItems.Add(new Item { StartTime = startTime, Tween = tween });
+		duration = Math.Max(duration, startTime + tween.duration * Math.Max(tween.iterations, 1));
+	}
+
+	internal bool HasTarget(object target)
+	{
+		return mItems.Exists(i => i.Tween.target == target);
+	}
+
+	// each tween runs on its own clock from its start time; at the end those still running are completed
+	protected override void Apply(float t)
+	{
+		float now = t * duration;
+		foreach (Item item in mItems)
+		{
+			float local = now - item.StartTime;
+			if (item.Done || local < 0f)
+			{
+				continue;
+			}
+			float step = local - item.Local;
+			item.Local = local;
+			item.Done = item.Tween.Step(step);
+			if (!item.Done && t >= 1f)
+			{
+				item.Done = true;
+				item.Tween.complete();
+			}
+		}
+	}
+
+	public void completeAndDestroy()
+	{
+		foreach (Item item in mItems)
+		{
+			if (!item.Done && item.Tween.state != GoTweenState.Destroyed)
+			{
+				item.Done = true;
+				item.Tween.complete();
+			}
+		}
+		destroy();
+	}
+}
+
+public class GoTweenFlow : AbstractGoTweenCollection
+{
+	public GoTweenFlow insert(float startTime, AbstractGoTween tween)
+	{
+		Add(startTime, tween);
+		return this;
+	}
+}
+
+public class GoTweenChain : AbstractGoTweenCollection
+{
+	public GoTweenChain append(AbstractGoTween tween)
+	{
+		Add(duration, tween);
+		return this;
+	}
+
+	public GoTweenChain appendDelay(float delay)
+	{
+		duration += delay;
+		return this;
+	}
+}
+
+// GoKit's ease functions in the (time, start, change, duration) form
+public static class GoTweenUtils
+{
+	public static Func<float, float, float, float, float> easeFunctionForType(GoEaseType easeType)
+	{
+		return (t, b, c, d) => b + c * Go.Ease(easeType, d > 0f ? Mathf.Clamp01(t / d) : 1f);
+	}
+}
+
+public static class GoEaseLinear
+{
+	public static float EaseNone(float t, float b, float c, float d)
+	{
+		return GoTweenUtils.easeFunctionForType(GoEaseType.Linear)(t, b, c, d);
+	}
+}
+
+public static class GoEaseQuartic
+{
+	public static float EaseOut(float t, float b, float c, float d)
+	{
+		return GoTweenUtils.easeFunctionForType(GoEaseType.QuartOut)(t, b, c, d);
+	}
+}
+
+public static class GoKitTweenExtensions
+{
+	public static GoTween scaleTo(this Transform self, float duration, Vector3 endValue, bool isRelative)
+	{
+		return Go.to(self, duration, new GoTweenConfig().vector3Prop("localScale", endValue, isRelative));
+	}
+
+	public static GoTween scaleTo(this Transform self, float duration, float endValue, bool isRelative)
+	{
+		return self.scaleTo(duration, new Vector3(endValue, endValue, endValue), isRelative);
 	}
 }

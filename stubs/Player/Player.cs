@@ -1,6 +1,9 @@
-// Stand-in for the Unity player's part: puts the first scene's start object in place and runs frames, with typed lines as keyboard input.
+// Stand-in for the Unity player's part: puts the first scene's start object in place and runs frames, with typed lines as keyboard and mouse input.
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -12,8 +15,16 @@ public static class Player
 	/// </summary>
 	public const float cFrameTime = 1.0f / 30.0f;
 
-	static volatile bool sQuitTyped;
+	/// <summary>
+	/// The frames a drag takes from its first point to its last.
+	/// </summary>
+	const int cDragFrames = 6;
+
+	static readonly ConcurrentQueue<string> sLines = new ConcurrentQueue<string>();
+	static readonly Queue<KeyValuePair<Vector2, bool>> sMouseFrames = new Queue<KeyValuePair<Vector2, bool>>();
 	static FUIPage sShownPage;
+	static GameObject sStartObject;
+	static int sBootStep;
 
 	/// <summary>
 	/// dotnet run --project stubs/Player -- [frames]: runs until the program quits, a typed "quit",
@@ -34,23 +45,31 @@ public static class Player
 		reader.Start();
 
 		int ran = Run(frames, frames < 0);
-		Console.WriteLine("[Player] Stopped after " + ran + " frames" + (Engine.QuitRequested ? " (quit)." : "."));
+		if (!Engine.QuitRequested) {
+			// the frame count ran out: the program quits as on a quit from the game
+			Application.Quit();
+			Engine.Step(cFrameTime);
+		}
+		Console.WriteLine("[Player] Stopped after " + ran + " frames.");
+		// as the Unity player, quitting ends the process with the threads the program started
+		Environment.Exit(0);
 		return 0;
 	}
 
-	/// <summary>
-	/// Each typed line reaches the game as keyboard text; "quit" asks the program to quit.
-	/// </summary>
 	static void ReadTypedLines()
 	{
 		string line;
 		while ((line = Console.In.ReadLine()) != null) {
-			if (line.Trim() == "quit") {
-				sQuitTyped = true;
-			} else {
-				Engine.TypeText(line + "\n");
-			}
+			Enter(line);
 		}
+	}
+
+	/// <summary>
+	/// A line as if typed on standard input; it is handled at the start of a later frame.
+	/// </summary>
+	public static void Enter(string line)
+	{
+		sLines.Enqueue(line);
 	}
 
 	/// <summary>
@@ -72,16 +91,22 @@ public static class Player
 	/// </summary>
 	public static int Run(int frames, bool realTime)
 	{
-		CreateStartObject();
+		sStartObject = CreateStartObject();
+		return RunFrames(frames, realTime);
+	}
+
+	/// <summary>
+	/// Runs more frames of a program already started.
+	/// </summary>
+	public static int RunFrames(int frames, bool realTime)
+	{
 		Stopwatch clock = Stopwatch.StartNew();
 		int frame = 0;
 		while (frames < 0 || frame < frames) {
-			if (sQuitTyped) {
-				sQuitTyped = false;
-				Application.Quit();
-			}
+			HandleInput();
 			frame++;
 			bool running = Engine.Step(cFrameTime);
+			ShowBootProgress();
 			ShowTopPage();
 			if (!running) {
 				break;
@@ -97,7 +122,130 @@ public static class Player
 	}
 
 	/// <summary>
-	/// Prints the page on top of the HUD, with the text it shows, each time another page comes on top.
+	/// One mouse state a frame while a press or drag runs; otherwise the next typed line: "quit",
+	/// "press &lt;node name&gt;", "touch x y", "drag x1 y1 x2 y2" (screen pixels), or keyboard text.
+	/// </summary>
+	static void HandleInput()
+	{
+		if (sMouseFrames.Count > 0) {
+			KeyValuePair<Vector2, bool> mouse = sMouseFrames.Dequeue();
+			Engine.SetMouse(mouse.Key, mouse.Value);
+			return;
+		}
+
+		string line;
+		if (!sLines.TryDequeue(out line)) {
+			return;
+		}
+		string[] words = line.Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		string command = words.Length > 0 ? words[0] : string.Empty;
+		float[] numbers = ParseNumbers(words);
+
+		if (command == "quit" && words.Length == 1) {
+			Application.Quit();
+		} else if (command == "press" && words.Length == 2) {
+			FNode node = FindNode(words[1]);
+			if (node == null) {
+				Console.WriteLine("[Player] No node named " + words[1]);
+				return;
+			}
+			Click(node.LocalToScreen(Vector2.zero));
+		} else if (command == "touch" && numbers != null && numbers.Length == 2) {
+			Click(new Vector2(numbers[0], numbers[1]));
+		} else if (command == "drag" && numbers != null && numbers.Length == 4) {
+			Vector2 from = new Vector2(numbers[0], numbers[1]);
+			Vector2 to = new Vector2(numbers[2], numbers[3]);
+			for (int i = 0; i <= cDragFrames; i++) {
+				sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(Vector2.Lerp(from, to, (float)i / cDragFrames), true));
+			}
+			sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(to, false));
+			HandleInput();
+		} else {
+			Engine.TypeText(line + "\n");
+		}
+	}
+
+	static void Click(Vector2 position)
+	{
+		sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(position, true));
+		sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(position, false));
+		HandleInput();
+	}
+
+	static float[] ParseNumbers(string[] words)
+	{
+		float[] numbers = new float[Math.Max(words.Length - 1, 0)];
+		for (int i = 1; i < words.Length; i++) {
+			if (!float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i - 1])) {
+				return null;
+			}
+		}
+		return numbers;
+	}
+
+	/// <summary>
+	/// The first node with that name: in the HUD's pages from the top one down, then on every stage.
+	/// </summary>
+	public static FNode FindNode(string name)
+	{
+		if (FApp.HUD != null) {
+			List<FUIPage> pages = FApp.HUD.PageStack;
+			for (int i = pages.Count - 1; i >= 0; i--) {
+				FNode found = FindNode(pages[i], name);
+				if (found != null) {
+					return found;
+				}
+			}
+		}
+		foreach (FStage stage in Futile.Stages) {
+			FNode found = FindNode(stage, name);
+			if (found != null) {
+				return found;
+			}
+		}
+		return null;
+	}
+
+	static FNode FindNode(FNode node, string name)
+	{
+		if (node.Name == name) {
+			return node;
+		}
+		for (int i = 0; i < node.ChildCount; i++) {
+			FNode found = FindNode(node.GetChildAt(i), name);
+			if (found != null) {
+				return found;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Prints each step of the start once it is seen: FApp.Init done, the HUD initialised, the
+	/// blade page pushed, and the start object gone once FBootstrap is complete.
+	/// </summary>
+	static void ShowBootProgress()
+	{
+		string[] steps = { "FApp.Init done", "HUD initialised", "blade page pushed", "bootstrap complete" };
+		while (sBootStep < steps.Length) {
+			bool done;
+			switch (sBootStep) {
+				case 0: done = FAssetPreloader.AppInitFinished; break;
+				case 1: done = FApp.HUD != null && FApp.HUD.Initialized; break;
+				case 2: done = FApp.HUD != null && FApp.HUD.PageStack.Contains(FApp.HUD.PageBlade); break;
+				default: done = sStartObject == null; break;
+			}
+			if (!done) {
+				return;
+			}
+			Console.WriteLine("[Player] Start: " + steps[sBootStep]);
+			sBootStep++;
+		}
+	}
+
+	/// <summary>
+	/// Prints the page on top of the HUD, with the text it shows and the buttons it has, each time
+	/// another page comes on top.
 	/// </summary>
 	static void ShowTopPage()
 	{
@@ -110,18 +258,25 @@ public static class Player
 			return;
 		}
 		StringBuilder text = new StringBuilder();
-		AppendLabels(top, text);
+		List<string> buttons = new List<string>();
+		AppendContents(top, text, buttons);
 		Console.WriteLine("[Player] Top page: " + top.Name + text.ToString());
+		if (buttons.Count > 0) {
+			Console.WriteLine("  buttons: " + string.Join(", ", buttons));
+		}
 	}
 
-	static void AppendLabels(FNode node, StringBuilder text)
+	static void AppendContents(FNode node, StringBuilder text, List<string> buttons)
 	{
 		FLabel label = node as FLabel;
 		if (label != null && !string.IsNullOrEmpty(label.Text)) {
 			text.Append("\n  " + label.Text.Replace("\n", " "));
 		}
+		if (node is FUIButton) {
+			buttons.Add(node.Name);
+		}
 		for (int i = 0; i < node.ChildCount; i++) {
-			AppendLabels(node.GetChildAt(i), text);
+			AppendContents(node.GetChildAt(i), text, buttons);
 		}
 	}
 }

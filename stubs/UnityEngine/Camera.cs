@@ -25,6 +25,7 @@ namespace UnityEngine
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public float fieldOfView = 60f;
+		public DepthTextureMode depthTextureMode;
 
 		public static Camera main
 		{
@@ -88,6 +89,13 @@ namespace UnityEngine
 			return ViewportToWorldPoint(ScreenToViewportPoint(position));
 		}
 
+		public Ray ScreenPointToRay(Vector3 position)
+		{
+			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+			Vector3 far = ScreenToWorldPoint(new Vector3(position.x, position.y, farClipPlane));
+			return new Ray(orthographic ? near : transform.position, far - (orthographic ? near : transform.position));
+		}
+
 		public Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect r = pixelRect;
@@ -144,6 +152,11 @@ namespace UnityEngine
 		public static Resolution[] resolutions
 		{
 			get { return new Resolution[] { currentResolution }; }
+		}
+
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+		{
+			SetResolution(width, height, fullscreen);
 		}
 
 		public static void SetResolution(int width, int height, bool fullscreen)

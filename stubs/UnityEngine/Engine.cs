@@ -20,6 +20,8 @@ namespace UnityEngine
 		static readonly Stopwatch sClock = Stopwatch.StartNew();
 		static readonly object sTypedLock = new object();
 		static string sTypedText = string.Empty;
+		static Vector2 sMousePosition;
+		static bool sMouseButton;
 
 		internal static bool sQuitRequested;
 
@@ -50,16 +52,34 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// Where the mouse is (screen pixels, origin bottom left) and whether its left button is held, from
+		/// the next frame on: the frame the button goes down GetMouseButtonDown(0) is true, the frame it goes
+		/// up GetMouseButtonUp(0). A press and a release need a frame each.
+		/// </summary>
+		public static void SetMouse(Vector2 position, bool buttonDown)
+		{
+			lock (sTypedLock)
+			{
+				sMousePosition = position;
+				sMouseButton = buttonDown;
+			}
+		}
+
 		public static bool Step(float deltaTime)
 		{
 			string typed;
+			Vector2 mousePosition;
+			bool mouseButton;
 			lock (sTypedLock)
 			{
 				typed = sTypedText;
 				sTypedText = string.Empty;
+				mousePosition = sMousePosition;
+				mouseButton = sMouseButton;
 			}
 			Time.BeginFrame(deltaTime);
-			Input.BeginFrame(typed);
+			Input.BeginFrame(typed, mousePosition, mouseButton);
 
 			Behaviour[] behaviours = sBehaviours.ToArray();
 			foreach (Behaviour b in behaviours)

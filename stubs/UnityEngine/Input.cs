@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's keyboard and mouse input: typed text from the player stand-in, no mouse or touch.
+// Stand-in for the Unity engine's keyboard and mouse input: typed text and the mouse (left button) from the player stand-in, no touch.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -56,18 +56,26 @@ namespace UnityEngine
 	{
 		static string sInputString = string.Empty;
 		static readonly HashSet<KeyCode> sKeysDown = new HashSet<KeyCode>();
+		static Vector2 sMousePosition;
+		static bool sMouseHeld;
+		static bool sMouseWentDown;
+		static bool sMouseWentUp;
 
 		public static bool multiTouchEnabled = false;
 
 		/// <summary>The text typed since the last frame, '\n' standing for Return; Tab and Escape come only as key presses.</summary>
 		public static string inputString { get { return sInputString; } }
-		public static bool mousePresent { get { return false; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static bool mousePresent { get { return true; } }
+		public static Vector3 mousePosition { get { return sMousePosition; } }
 		public static int touchCount { get { return 0; } }
 		public static bool anyKeyDown { get { return sKeysDown.Count > 0; } }
 
-		internal static void BeginFrame(string typed)
+		internal static void BeginFrame(string typed, Vector2 mousePosition, bool mouseButton)
 		{
+			sMousePosition = mousePosition;
+			sMouseWentDown = mouseButton && !sMouseHeld;
+			sMouseWentUp = !mouseButton && sMouseHeld;
+			sMouseHeld = mouseButton;
 			sKeysDown.Clear();
 			StringBuilder text = new StringBuilder();
 			foreach (char c in typed.Replace("\r\n", "\n"))
@@ -107,19 +115,20 @@ namespace UnityEngine
 			return false;
 		}
 
+		// the player stand-in has the left button only
 		public static bool GetMouseButton(int button)
 		{
-			return false;
+			return button == 0 && sMouseHeld;
 		}
 
 		public static bool GetMouseButtonDown(int button)
 		{
-			return false;
+			return button == 0 && sMouseWentDown;
 		}
 
 		public static bool GetMouseButtonUp(int button)
 		{
-			return false;
+			return button == 0 && sMouseWentUp;
 		}
 
 		public static float GetAxis(string axisName)

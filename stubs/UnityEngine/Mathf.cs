@@ -25,9 +25,11 @@ namespace UnityEngine
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Min(params float[] values) { float m = values[0]; foreach (float v in values) { if (v < m) m = v; } return m; }
+		public static int Min(params int[] values) { int m = values[0]; foreach (int v in values) { if (v < m) m = v; } return m; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Max(params float[] values) { float m = values[0]; foreach (float v in values) { if (v > m) m = v; } return m; }
+		public static int Max(params int[] values) { int m = values[0]; foreach (int v in values) { if (v > m) m = v; } return m; }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static float Exp(float power) { return (float)Math.Exp(power); }
 		public static float Log(float f) { return (float)Math.Log(f); }

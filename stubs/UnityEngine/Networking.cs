@@ -9,7 +9,10 @@ namespace UnityEngine
 {
 	public class WWWForm
 	{
+		const string cBoundary = "----TangoFormBoundary7c3e9a";
+
 		readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
+		readonly List<KeyValuePair<string, byte[]>> mFiles = new List<KeyValuePair<string, byte[]>>();
 
 		public void AddField(string fieldName, string value)
 		{
@@ -21,15 +24,25 @@ namespace UnityEngine
 			AddField(fieldName, i.ToString());
 		}
 
+		// binary data makes the form a multipart one, the data sent as a file
+		public void AddBinaryData(string fieldName, byte[] contents)
+		{
+			mFiles.Add(new KeyValuePair<string, byte[]>(fieldName, contents));
+		}
+
 		public Dictionary<string, string> headers
 		{
-			get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
+			get { return new Dictionary<string, string> { { "Content-Type", mFiles.Count > 0 ? "multipart/form-data; boundary=" + cBoundary : "application/x-www-form-urlencoded" } }; }
 		}
 
 		public byte[] data
 		{
 			get
 			{
+				if (mFiles.Count > 0)
+				{
+					return MultipartData();
+				}
 				StringBuilder body = new StringBuilder();
 				foreach (KeyValuePair<string, string> entry in mFields)
 				{
@@ -41,6 +54,29 @@ namespace UnityEngine
 				}
 				return Encoding.UTF8.GetBytes(body.ToString());
 			}
+		}
+
+		byte[] MultipartData()
+		{
+			System.IO.MemoryStream body = new System.IO.MemoryStream();
+			foreach (KeyValuePair<string, string> entry in mFields)
+			{
+				Write(body, "--" + cBoundary + "\r\nContent-Disposition: form-data; name=\"" + entry.Key + "\"\r\n\r\n" + entry.Value + "\r\n");
+			}
+			foreach (KeyValuePair<string, byte[]> entry in mFiles)
+			{
+				Write(body, "--" + cBoundary + "\r\nContent-Disposition: form-data; name=\"" + entry.Key + "\"; filename=\"" + entry.Key + ".dat\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+				body.Write(entry.Value, 0, entry.Value.Length);
+				Write(body, "\r\n");
+			}
+			Write(body, "--" + cBoundary + "--\r\n");
+			return body.ToArray();
+		}
+
+		static void Write(System.IO.Stream stream, string text)
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			stream.Write(bytes, 0, bytes.Length);
 		}
 	}
 
@@ -131,6 +167,16 @@ namespace UnityEngine
 		public string error { get { return isDone ? mExchange.Error : null; } }
 		public byte[] bytes { get { return isDone && mExchange.Response != null ? mExchange.Response : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
+
+		public Texture2D textureNonReadable
+		{
+			get
+			{
+				Texture2D texture = new Texture2D(4, 4, TextureFormat.ARGB32, false);
+				texture.LoadImage(bytes);
+				return texture;
+			}
+		}
 		public Dictionary<string, string> responseHeaders { get { return mExchange.ResponseHeaders; } }
 
 		public static string EscapeURL(string s)

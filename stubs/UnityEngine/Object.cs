@@ -57,6 +57,11 @@ namespace UnityEngine
 			DestroyImmediate(obj);
 		}
 
+		public static void DestroyObject(Object obj)
+		{
+			Destroy(obj);
+		}
+
 		public static void DontDestroyOnLoad(Object target)
 		{
 			// one scene only: nothing is unloaded
@@ -372,6 +377,54 @@ namespace UnityEngine
 				}
 			}
 			return default(T);
+		}
+
+		/// <summary>Calls the named method on every behaviour of this object and its active children, with the argument when the method takes one.</summary>
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>())
+			{
+				for (Type t = b.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				{
+					MethodInfo m = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly), x => x.Name == methodName && x.GetParameters().Length <= 1);
+					if (m != null)
+					{
+						received = true;
+						m.Invoke(b, m.GetParameters().Length == 0 ? null : new object[] { parameter });
+						break;
+					}
+				}
+			}
+			if (!received && options == SendMessageOptions.RequireReceiver)
+			{
+				Debug.LogError("BroadcastMessage " + methodName + " has no receiver");
+			}
+		}
+
+		// a shape with its mesh, renderer and collider (nothing is drawn)
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			go.AddComponent<MeshRenderer>();
+			if (type == PrimitiveType.Sphere)
+			{
+				go.AddComponent<SphereCollider>();
+			}
+			else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder)
+			{
+				go.AddComponent<CapsuleCollider>();
+			}
+			else if (type == PrimitiveType.Cube)
+			{
+				go.AddComponent<BoxCollider>();
+			}
+			else
+			{
+				go.AddComponent<MeshCollider>();
+			}
+			return go;
 		}
 
 		public static GameObject Find(string name)

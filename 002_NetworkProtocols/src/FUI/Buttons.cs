@@ -61,11 +61,11 @@ namespace FUI
         /// The node is named "Button_" + stringId. Any colour outside Green and Red falls to blue,
         /// including default(StandardButtonBackgroundColor), which is 0.
         /// </summary>
-        public static FUIButton AllocateStandardButton(string stringId, Action<FUIButton, FTouch> onRelease, Boolean wantsFocus, StandardButtonBackgroundColor color = StandardButtonBackgroundColor.cBlue)
+        public static FUIButton AllocateStandardButton(string stringId, Action<FUIButton, FTouch> onRelease, Boolean wantsFocus = false, StandardButtonBackgroundColor backgroundColor = StandardButtonBackgroundColor.cBlue)
         {
             FUIButton button = new FUIButton("Button_"+stringId);
 
-            switch (color)
+            switch (backgroundColor)
             {
                 case StandardButtonBackgroundColor.cGreen:
                     button.SetBackground(cButtonBackgroundTextureGreen);

@@ -45,7 +45,31 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 185325717;
 
-		public RequestSendChat() : base(cPacketType) { }
+		public RequestSendChat() : base(cPacketType)
+		{
+			Text = string.Empty;
+		}
+
+		public UInt64 ChatRoomID { get; set; }
+		public string Text { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, ChatRoomID);
+			ArrayManager.WriteString(ref data, ref index, Text);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			ChatRoomID = ArrayManager.ReadUInt64(data, ref index);
+			Text = ArrayManager.ReadString(data, ref index);
+		}
 	}
 
 	public class ResponseChatFilterOptionChange : BotNetMessage

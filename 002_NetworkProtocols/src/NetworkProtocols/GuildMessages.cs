@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace NetworkProtocols
 {
@@ -18,8 +19,10 @@ namespace NetworkProtocols
 		}
 
 		public UInt64 ApplicationID { get; set; }
+		public UInt64 PlayerAccountID { get; set; }
 		public string PlayerName { get; set; }
 		public Int32 AvatarDBID { get; set; }
+		public Int32 RankedScore { get; set; }
 		public string GuildName { get; set; }
 
 		public byte[] SerializeMessage()
@@ -27,8 +30,10 @@ namespace NetworkProtocols
 			byte[] data = ArrayManager.GetNewArray();
 			int index = 0;
 			ArrayManager.WriteUInt64(ref data, ref index, ApplicationID);
+			ArrayManager.WriteUInt64(ref data, ref index, PlayerAccountID);
 			ArrayManager.WriteString(ref data, ref index, PlayerName);
 			ArrayManager.WriteInt32(ref data, ref index, AvatarDBID);
+			ArrayManager.WriteInt32(ref data, ref index, RankedScore);
 			ArrayManager.WriteString(ref data, ref index, GuildName);
 			Array.Resize(ref data, index);
 			return data;
@@ -38,8 +43,10 @@ namespace NetworkProtocols
 		{
 			int index = 0;
 			ApplicationID = ArrayManager.ReadUInt64(data, ref index);
+			PlayerAccountID = ArrayManager.ReadUInt64(data, ref index);
 			PlayerName = ArrayManager.ReadString(data, ref index);
 			AvatarDBID = ArrayManager.ReadInt32(data, ref index);
+			RankedScore = ArrayManager.ReadInt32(data, ref index);
 			GuildName = ArrayManager.ReadString(data, ref index);
 		}
 	}
@@ -303,6 +310,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 856260801;
 
 		public RequestAcceptGuildApplication() : base(cPacketType) { }
+
+		public UInt64 ApplicationID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, ApplicationID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			ApplicationID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestAcceptGuildInvite : BotNetMessage
@@ -316,7 +341,32 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 3731792054;
 
-		public RequestApplyToGuild() : base(cPacketType) { }
+		public RequestApplyToGuild() : base(cPacketType)
+		{
+			GuildName = string.Empty;
+			Message = string.Empty;
+		}
+
+		public string GuildName { get; set; }
+		public string Message { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteString(ref data, ref index, GuildName);
+			ArrayManager.WriteString(ref data, ref index, Message);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			GuildName = ArrayManager.ReadString(data, ref index);
+			Message = ArrayManager.ReadString(data, ref index);
+		}
 	}
 
 	public class RequestAssignGuildLeader : BotNetMessage
@@ -324,6 +374,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 4104066817;
 
 		public RequestAssignGuildLeader() : base(cPacketType) { }
+
+		public UInt64 AccountSUID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, AccountSUID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			AccountSUID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestCancelGuildApplication : BotNetMessage
@@ -331,6 +399,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 3909660318;
 
 		public RequestCancelGuildApplication() : base(cPacketType) { }
+
+		public UInt64 ApplicationID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, ApplicationID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			ApplicationID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestCancelGuildInvite : BotNetMessage
@@ -351,14 +437,63 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 3563342773;
 
-		public RequestCheckGuildName() : base(cPacketType) { }
+		public RequestCheckGuildName() : base(cPacketType)
+		{
+			Name = string.Empty;
+		}
+
+		public string Name { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteString(ref data, ref index, Name);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			Name = ArrayManager.ReadString(data, ref index);
+		}
 	}
 
 	public class RequestCreateGuild : BotNetMessage
 	{
 		public const UInt32 cPacketType = 2557329400;
 
-		public RequestCreateGuild() : base(cPacketType) { }
+		public RequestCreateGuild() : base(cPacketType)
+		{
+			Name = string.Empty;
+			Tag = string.Empty;
+		}
+
+		public string Name { get; set; }
+		public string Tag { get; set; }
+		public eGuildOpenStatus OpenStatus { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteString(ref data, ref index, Name);
+			ArrayManager.WriteString(ref data, ref index, Tag);
+			ArrayManager.WriteeGuildOpenStatus(ref data, ref index, OpenStatus);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			Name = ArrayManager.ReadString(data, ref index);
+			Tag = ArrayManager.ReadString(data, ref index);
+			OpenStatus = ArrayManager.ReadeGuildOpenStatus(data, ref index);
+		}
 	}
 
 	public class RequestDemoteGuildMember : BotNetMessage
@@ -366,6 +501,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 420224718;
 
 		public RequestDemoteGuildMember() : base(cPacketType) { }
+
+		public UInt64 AccountSUID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, AccountSUID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			AccountSUID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestGetGuildDetail : BotNetMessage
@@ -373,6 +526,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 248680754;
 
 		public RequestGetGuildDetail() : base(cPacketType) { }
+
+		public UInt64 GuildID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, GuildID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			GuildID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestGetGuildDetailByTag : BotNetMessage
@@ -387,6 +558,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 2496668806;
 
 		public RequestPromoteGuildMember() : base(cPacketType) { }
+
+		public UInt64 AccountSUID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, AccountSUID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			AccountSUID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestRejectGuildApplication : BotNetMessage
@@ -394,6 +583,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 1763839624;
 
 		public RequestRejectGuildApplication() : base(cPacketType) { }
+
+		public UInt64 ApplicationID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, ApplicationID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			ApplicationID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestRejectGuildInvite : BotNetMessage
@@ -408,6 +615,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 3375728112;
 
 		public RequestRemoveGuildMember() : base(cPacketType) { }
+
+		public UInt64 AccountSUID { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteUInt64(ref data, ref index, AccountSUID);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			AccountSUID = ArrayManager.ReadUInt64(data, ref index);
+		}
 	}
 
 	public class RequestSendGuildInvite : BotNetMessage
@@ -428,7 +653,28 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 1407420368;
 
-		public RequestSetGuildMOTD() : base(cPacketType) { }
+		public RequestSetGuildMOTD() : base(cPacketType)
+		{
+			MOTD = string.Empty;
+		}
+
+		public string MOTD { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteString(ref data, ref index, MOTD);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			MOTD = ArrayManager.ReadString(data, ref index);
+		}
 	}
 
 	public class ResponseAcceptGuildInvite : BotNetMessage
@@ -471,6 +717,24 @@ namespace NetworkProtocols
 		public const UInt32 cPacketType = 2024685958;
 
 		public ResponseCreateGuild() : base(cPacketType) { }
+
+		public eGuildOperationStatus Status { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteeGuildOperationStatus(ref data, ref index, Status);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			Status = ArrayManager.ReadeGuildOperationStatus(data, ref index);
+		}
 	}
 
 	public class ResponseDemoteGuildMember : BotNetMessage
@@ -498,7 +762,35 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 3639577521;
 
-		public ResponseGetGuildDetail() : base(cPacketType) { }
+		public ResponseGetGuildDetail() : base(cPacketType)
+		{
+			GuildDetail = new GuildDetail();
+			Roster = new List<GuildMemberEntry>();
+		}
+
+		public eGuildOperationStatus Status { get; set; }
+		public GuildDetail GuildDetail { get; set; }
+		public List<GuildMemberEntry> Roster { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteeGuildOperationStatus(ref data, ref index, Status);
+			ArrayManager.WriteGuildDetail(ref data, ref index, GuildDetail);
+			ArrayManager.WriteListGuildMemberEntry(ref data, ref index, Roster);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			Status = ArrayManager.ReadeGuildOperationStatus(data, ref index);
+			GuildDetail = ArrayManager.ReadGuildDetail(data, ref index);
+			Roster = ArrayManager.ReadListGuildMemberEntry(data, ref index);
+		}
 	}
 
 	public class ResponseGetGuildInvitesForGuild : BotNetMessage
@@ -519,7 +811,31 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 20082191;
 
-		public ResponseGetOutgoingGuildApplications() : base(cPacketType) { }
+		public ResponseGetOutgoingGuildApplications() : base(cPacketType)
+		{
+			Applications = new List<GuildApplication>();
+		}
+
+		public eGuildOperationStatus Status { get; set; }
+		public List<GuildApplication> Applications { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteeGuildOperationStatus(ref data, ref index, Status);
+			ArrayManager.WriteListGuildApplication(ref data, ref index, Applications);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			Status = ArrayManager.ReadeGuildOperationStatus(data, ref index);
+			Applications = ArrayManager.ReadListGuildApplication(data, ref index);
+		}
 	}
 
 	public class ResponseRejectGuildApplication : BotNetMessage

@@ -57,13 +57,20 @@ public class FRequirement<T> : ISaveRef
 		return requirement;
 	}
 
+	/// <summary>Set by the element's Negate attribute; the subclasses that read it flip met and not met.</summary>
+	public bool Negate { get; protected set; }
+
 	public virtual void Init()
 	{
+		Negate = false;
 	}
 
 	public virtual bool LoadXml(XmlElement root)
 	{
-		return root != null;
+		if (root == null)
+			return false;
+		Negate = root.GetAttrib("Negate", Negate);
+		return true;
 	}
 
 	/// <summary>
@@ -81,7 +88,10 @@ public class FRequirement<T> : ISaveRef
 
 	public virtual bool DeepCopy(FRequirement<T> other)
 	{
-		return other != null;
+		if (other == null)
+			return false;
+		Negate = other.Negate;
+		return true;
 	}
 
 	public virtual FRequirement<T> CreateDeepCopy()
@@ -93,10 +103,12 @@ public class FRequirement<T> : ISaveRef
 
 	public virtual void SaveInternal(FSavegameWriter writer)
 	{
+		writer.Write(Negate);
 	}
 
 	public virtual void LoadInternal(FSavegameReader reader)
 	{
+		Negate = reader.ReadBool();
 	}
 
 	/// <summary>

@@ -5,7 +5,6 @@ using SimpleJSON;
 using TangoMeta;
 using TangoSim;
 
-using MCSimpleLib;
 using TangoMetaShared;
 
 namespace Assets.Scripts
@@ -192,7 +191,7 @@ namespace Assets.Scripts
 
 
                 if (craftingResult.CraftResults.Count == 1 &&
-                    craftingResult.CraftResults[0].Entity == MetaChangeEntity.ProtoEgg)
+                    craftingResult.CraftResults[0].Entity == MetaChangeEntity.Egg)
                 {
                     // The DBID cast to FMetaChangeEgg relies on the Entity check above.
                     FGameUtil.ExecuteAtEndOfFrame(() =>
@@ -225,7 +224,7 @@ namespace Assets.Scripts
                     if (quickRewards)
                     {
                         FApp.HUD.PageQuickRewards.AddRewards(craftingResult.CraftResults, true);
-                        FApp.HUD.PushPage(FApp.HUD.PageQuickRewards, pClearPageStack: false);
+                        FApp.HUD.PushPage(FApp.HUD.PageQuickRewards, alreadyInStackOk: false);
                     }
                     else
                     {
@@ -242,12 +241,12 @@ namespace Assets.Scripts
                         FApp.HUD.PageRewards.ShowStats = false;
                         // On continue, local notifications are requested only if the crafting
                         // station notification feature is unlocked.
-                        FApp.HUD.PageRewards.ContinuePressAction += new System.Action(() => { if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.CraftingStationNotification)) FApp.HUD.PageBlade.RequestLocalNotifs = true; });
+                        FApp.HUD.PageRewards.ContinuePressAction += new System.Action(() => { if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Notifications)) FApp.HUD.PageBlade.RequestLocalNotifs = true; });
                         if (FApp.HUD.PageCrafting.IsTopPage)
                         {
                             FApp.HUD.PageCrafting.RefreshControls();
                         }
-                        FApp.HUD.PushPage(FApp.HUD.PageRewards, pClearPageStack: false);
+                        FApp.HUD.PushPage(FApp.HUD.PageRewards, alreadyInStackOk: false);
                     }
                 }
             }
@@ -289,10 +288,10 @@ namespace Assets.Scripts
             }
 
             // Complete the forced flow step that lets you use the recipe egg
-            if (!FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.ApplyRecipesFlow))
+            if (!FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.CraftingAnnounce))
             {
                 // Sent with a null callback, so the craft start below does not wait for it.
-                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.ApplyRecipesFlow, null);
+                FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.CraftingAnnounce, null);
             }
 
             FApp.MetaManager.CallCraftingStart(station.StationGUID,
@@ -419,7 +418,7 @@ namespace Assets.Scripts
             // The chooser is keyed by the command's station GUID, so the pick can be applied to
             // that station.
             FApp.HUD.PageCardChooser.AddRewards(choicesCommand.StationGUID, choicesResult.CardChoices);
-            FApp.HUD.PushPage(FApp.HUD.PageCardChooser, pClearPageStack: false);
+            FApp.HUD.PushPage(FApp.HUD.PageCardChooser, alreadyInStackOk: false);
         }
     }
 }

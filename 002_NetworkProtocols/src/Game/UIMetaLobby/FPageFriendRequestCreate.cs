@@ -1,8 +1,6 @@
 namespace Game.UIMetaLobby
 {
     using BXPCoreUtil;
-    using CoreBase;
-    using Futile;
     using NetworkProtocols;
     using System;
     using System.Collections.Generic;
@@ -52,7 +50,7 @@ namespace Game.UIMetaLobby
             // The sample name is only a placeholder; LayoutPage replaces it with the player's own
             // full name each layout.
             this.mInstructionsLabel = new FLabel("DefaultStyleLight", FLoc.Format("Friends.FriendRequestCreate.Instructions", new object[] { "Wanderer #1234" }), 48f, true, true, false);
-            this.mInstructionsLabel.JustificationX = FNode.Sides.Center;
+            this.mInstructionsLabel.JustificationX = FNode.Sides.CenterX;
             this.mInstructionsLabel.SetParent(this.mDialog);
             this.mSearchNode = new FNode();
             this.mSearchNode.SetParent(this.mDialog);
@@ -81,32 +79,32 @@ namespace Game.UIMetaLobby
             Vector2 elemSize = new Vector2(this.mSize.x - 32f, 300f);
             // Entry box width is the dialog width divided by 1.75, e.g. 1100 / 1.75 = about 628.6.
             Vector2 vector3 = new Vector2(this.mSize.x / 1.75f, FUITitleBar.cDefaultHeight);
-            this.mDialog.DockInside(this, FNode.InnerDock.Center, this.mSize, 0f, 0f);
-            this.mBackground.DockInside(this.mDialog, FNode.InnerDock.Top, this.mSize, 0f, 0f);
-            this.mBackgroundCollider.DockInside(this.mDialog, FNode.InnerDock.Center, Futile.Screen.Size, 0f, 0f);
-            this.mCollider.DockInside(this.mDialog, FNode.InnerDock.Top, this.mSize, 0f, 0f);
+            this.mDialog.DockInside(this, InnerDock.Center, this.mSize, 0f, 0f);
+            this.mBackground.DockInside(this.mDialog, InnerDock.Top, this.mSize, 0f, 0f);
+            this.mBackgroundCollider.DockInside(this.mDialog, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+            this.mCollider.DockInside(this.mDialog, InnerDock.Top, this.mSize, 0f, 0f);
             this.mTitleBar.Layout(vector);
-            this.mTitleBar.DockInside(this.mDialog, FNode.InnerDock.Top, vector, 0f, -this.mTitleBar.ExteriorMargin);
+            this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, vector, 0f, -this.mTitleBar.ExteriorMargin);
             this.mInstructionsLabel.Text = FLoc.Format("Friends.FriendRequestCreate.Instructions", new object[] { FApp.PlayerMeta.UserFullName });
-            this.mInstructionsLabel.DockOutside(this.mTitleBar, FNode.OuterDock.Under, elemSize, 0f, 48f);
-            this.mSearchNode.DockInside(this.mDialog, FNode.InnerDock.Bottom, this.mSize.x, FUITitleBar.cDefaultHeight, 0f, 40f);
+            this.mInstructionsLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, elemSize, 0f, 48f);
+            this.mSearchNode.DockInside(this.mDialog, InnerDock.Bottom, this.mSize.x, FUITitleBar.cDefaultHeight, 0f, 40f);
             Vector2 buttonSize = new Vector2(256f, 96f);
             // Centers the entry plus button as a group: (1100 - (628.6 + 256)) / 2 = about 107.7
             // on each side; the 24-unit button offset is not counted.
             float horzGap = (this.mSize.x - (vector3.x + buttonSize.x)) / 2f;
-            this.mSearchTextBackground.DockInside(this.mSearchNode, FNode.InnerDock.Left, vector3, horzGap, 0f);
-            this.mSearchLabel.DockInside(this.mSearchTextBackground, FNode.InnerDock.Center, vector3, 0f, 0f);
+            this.mSearchTextBackground.DockInside(this.mSearchNode, InnerDock.Left, vector3, horzGap, 0f);
+            this.mSearchLabel.DockInside(this.mSearchTextBackground, InnerDock.Center, vector3, 0f, 0f);
             if (FApp.IsOnPC())
             {
                 // On PC the entry is narrowed by one box height plus 8, keeping text clear of the
                 // box's right end.
-                this.mSearchEntry.DockInside(this.mSearchTextBackground, FNode.InnerDock.Left, ((vector3.x - vector3.y) - 8f), vector3.y, 0f, 0f);
+                this.mSearchEntry.DockInside(this.mSearchTextBackground, InnerDock.Left, ((vector3.x - vector3.y) - 8f), vector3.y, 0f, 0f);
             }
             else
             {
-                this.mSearchEntry.DockInside(this.mSearchTextBackground, FNode.InnerDock.Left, vector3.x, vector3.y, 0f, 0f);
+                this.mSearchEntry.DockInside(this.mSearchTextBackground, InnerDock.Left, vector3.x, vector3.y, 0f, 0f);
             }
-            this.mSearchButton.DockOutside(this.mSearchTextBackground, FNode.OuterDock.Right, buttonSize, 24f, 0f);
+            this.mSearchButton.DockOutside(this.mSearchTextBackground, OuterDock.Right, buttonSize, 24f, 0f);
         }
 
         /// <summary>

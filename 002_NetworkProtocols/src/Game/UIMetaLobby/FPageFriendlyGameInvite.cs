@@ -1,7 +1,5 @@
 namespace Game.UIMetaLobby
 {
-    using CoreBase;
-    using Futile;
     using UnityEngine;
 
     /// <summary>
@@ -71,7 +69,7 @@ namespace Game.UIMetaLobby
                 // same space.
                 this.mPlayerCount.LayoutText(new Vector2(72f, 0f));
                 this.mPlayerCount.SetText(FLoc.Format("Social.FriendlyGameRequest.GuestDirect", new object[] { base.mFriendlyGameInfo.HostSocialName }));
-                this.mAcceptButton.DockInside(this.mPlayerCount, FNode.InnerDock.Left, 72f, 72f, 0f, 0f);
+                this.mAcceptButton.DockInside(this.mPlayerCount, InnerDock.Left, 72f, 72f, 0f, 0f);
             }
         }
     }

@@ -1,6 +1,5 @@
 namespace Game.UIMetaLobby
 {
-    using Futile;
     using System;
     using System.Collections.Generic;
     using TangoMeta;

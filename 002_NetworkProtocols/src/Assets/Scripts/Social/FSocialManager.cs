@@ -1064,7 +1064,7 @@ namespace Assets.Scripts.Social
             }
 
             //This may not be needed anymore, but just to be safe
-            var pfDirectPlay = TangoMeta.FMeta.PlayerFeatureManager.GetProtoPlayerFeature(TangoMeta.PlayerFeatures.FriendlyGameDirect);
+            var pfDirectPlay = TangoMeta.FMeta.PlayerFeatureManager.GetProtoPlayerFeature(TangoMeta.PlayerFeatures.DirectFriendlyGames);
             // The level requirement stays 0 when the feature isn't defined, so every level passes.
             int levelReq = 0;
             if (pfDirectPlay != null)
