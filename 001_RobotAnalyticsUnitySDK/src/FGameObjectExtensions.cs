@@ -15,8 +15,9 @@ public static class FGameObjectExtensions
 	}
 
 	/// <summary>
-	/// Plays the named clip on the object's Animation, from the given normalised time when it is
-	/// 0 or more; returns the clip's length, 0 when there is no such clip.
+	/// Plays the named clip on the object's Animation (stopping its others, as Animation.Play does),
+	/// from the given normalised time when it is 0 or more, else from the start; returns the clip's
+	/// length, 0 when there is no such clip.
 	/// </summary>
 	public static float PlayAnim(this GameObject go, string name, float speed = 1f, bool crossFade = false, float startTimeNormalized = -1f)
 	{
@@ -26,9 +27,15 @@ public static class FGameObjectExtensions
 		{
 			return 0f;
 		}
-		state.enabled = true;
+		if (crossFade)
+		{
+			animation.CrossFade(name);
+		}
+		else
+		{
+			animation.Play(name);
+		}
 		state.speed = speed;
-		state.weight = 1f;
 		state.normalizedTime = startTimeNormalized >= 0f ? startTimeNormalized : 0f;
 		return state.length;
 	}

@@ -1243,7 +1243,7 @@ public class FApp
 		FDownloadManager.Init();
 
 		if(isNewPlayer) {
-			HUD.PageSolo.SetMode("Campaign");
+			HUD.PageSolo.SetMode("Campaign", false);
 			PlayerData.ResetUIFlow();
 			PlayerData.Save();
 

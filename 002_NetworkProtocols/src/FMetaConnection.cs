@@ -305,6 +305,7 @@ public abstract class FMetaConnection : MonoBehaviour {
 
 		if (mode == MetaManagerMode.Offline) {
 			FMetaConnectionEmbedded embedded = serverGameObject.AddComponent<FMetaConnectionEmbedded>();
+			embedded.EnableBuffering();
 			sSingleton = embedded;
 		} else {
 			sSingleton = serverGameObject.AddComponent<FMetaConnectionWebSocket>();

@@ -11,7 +11,6 @@ using UnityEditor;
 #endif
 using System.Linq;
 using System.Runtime.Serialization.Formatters;
-using Facepunch.Steamworks;
 
 public partial class FPageBlade : FPageShell
 {

@@ -2513,7 +2513,7 @@ public partial class FPageVisWorld : FUIPage
 
     /// <summary>
     /// The versus intro is skipped for skipped-intro worlds, recorded games, loaded saves and any
-    /// state other than Battle; with no world at all it defaults to showing.
+    /// state other than pregame; with no world at all it defaults to showing.
     /// </summary>
     public bool GetShowVSScreen()
     {
@@ -2535,7 +2535,7 @@ public partial class FPageVisWorld : FUIPage
                 return false;
             }
 
-            if (FApp.VisWorld.SimWorld.State != FSimWorld.States.Active)
+            if (FApp.VisWorld.SimWorld.State != FSimWorld.States.PreGame)
             {
                 return false;
             }
@@ -6450,6 +6450,47 @@ public bool GetHasDialogBubbles()
             mHintButton.Unparent();
         }
     }
+	/// <summary>
+	/// Lays the battle UI out on the screen: the world collider under everything, the menu node
+	/// (pause and card history buttons) top left, the end-turn button top right with the hint
+	/// button beside it, the turn timer down the right edge, the enemy hand and the victory points
+	/// at the top. The table, the self hand and the history are docked against these in
+	/// ShowPlayerStatus.
+	/// </summary>
+	public override void LayoutPage()
+	{
+		base.LayoutPage();
+
+		mUIContainer.ExpandToFill(this);
+		mWorldCollider.ExpandToFill(mUIContainer);
+		mWorldCollider.MoveToBottom();
+
+		Vector2 menuSize = new Vector2(208.0f, 168.0f);
+		Vector2 menuButtonSize = new Vector2(80.0f, 80.0f);
+		// The control player's row runs along the bottom: menu, table and hand from the left, the
+		// end-turn button at the right (a hand card is dragged up onto the board); the enemy's hand
+		// is along the top.
+		mMenuNode.DockInside(mUIContainer, InnerDock.BottomLeft, menuSize, FApp.GetIPhoneXCornerOffset(), 0.0f);
+		mMenuNodeBackground.ExpandToFill(mMenuNode);
+		mMenuNodeFrame.ExpandToFill(mMenuNode);
+		mPauseButton.DockInside(mMenuNode, InnerDock.Left, menuButtonSize, 16.0f, 0.0f);
+		mCardHistoryButton.DockInside(mMenuNode, InnerDock.Right, menuButtonSize, -16.0f, 0.0f);
+
+		mTurnButton.Layout();
+		mTurnButton.DockInside(mUIContainer, InnerDock.BottomRight, mTurnButton.Size, -FApp.GetIPhoneXCornerOffset(), 0.0f);
+		mHintButton.DockOutside(mTurnButton, OuterDock.Left, new Vector2(128.0f, 128.0f), 0.0f, 0.0f);
+		mHintLabel.DockOutside(mHintButton, OuterDock.Top, new Vector2(192.0f, 48.0f), 0.0f, 0.0f);
+		mTurnTimer.Layout();
+		mTurnTimer.DockInside(mUIContainer, InnerDock.Right, mTurnTimer.Size, 0.0f, 0.0f);
+
+		mEnemyPlayerHand.DockInside(mUIContainer, InnerDock.Top, mEnemyPlayerHand.Size, 0.0f, 0.0f);
+
+		Vector2 victoryPointSize = new Vector2(320.0f, 96.0f);
+		mVictoryPointNode.DockOutside(mEnemyPlayerHand, OuterDock.Bottom, victoryPointSize, 0.0f, 0.0f);
+		mVictoryPointTextLine1.DockInside(mVictoryPointNode, InnerDock.Top, victoryPointSize.x, victoryPointSize.y * 0.5f, 0.0f, 0.0f);
+		mVictoryPointTextLine2.DockInside(mVictoryPointNode, InnerDock.Bottom, victoryPointSize.x, victoryPointSize.y * 0.5f, 0.0f, 0.0f);
+	}
+
 	// -----------------------------------------
 	// turn flow, hands and end game
 

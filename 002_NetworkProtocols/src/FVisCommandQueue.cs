@@ -1270,7 +1270,7 @@ public class FVisCommandQueue
         {
             if (isSummon)
             {
-                command.SubStep.ForceFinish(command, (FSubStep.FinalForceTypes.playCard | FSubStep.FinalForceTypes.summon));
+                command.SubStep.ForceFinish(command, FSubStep.cStandardUnblockChildrenDepth);
             }
         }
         return true;

@@ -83,6 +83,7 @@ public class FVisPlayerTable : FNode
     public FVisPlayerTable(FVisWorld visWorld) : base("VisPlayerTable")
     {
         this.VisWorld = visWorld;
+        PlayerID = -1;
 
         // Background
         mBackground = new FSprite(Name + ".Background", "BlackSquare.png");

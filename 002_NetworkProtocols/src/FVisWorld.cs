@@ -818,9 +818,9 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
             FApp.HUD.PageLoad.Body = string.Empty;
         }
 
-        // Waits here until the server or local sim reaches Playing or Playback. If the end screen
+        // Waits here until the server or local sim reaches pregame or play. If the end screen
         // was already shown in the meantime, the rest of the intro is abandoned.
-        while (SimWorld.State != FSimWorld.States.Active && SimWorld.State != FSimWorld.States.Active)
+        while (SimWorld.State != FSimWorld.States.Active && SimWorld.State != FSimWorld.States.PreGame)
         {
             yield return null;
         }

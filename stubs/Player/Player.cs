@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's part: puts the first scene's start object in place and runs frames, with typed lines as keyboard and mouse input.
+// Stand-in for the Unity player's part: puts the first scene's start object in place and runs frames, with typed lines as keyboard and touch input.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -21,7 +21,7 @@ public static class Player
 	const int cDragFrames = 6;
 
 	static readonly ConcurrentQueue<string> sLines = new ConcurrentQueue<string>();
-	static readonly Queue<KeyValuePair<Vector2, bool>> sMouseFrames = new Queue<KeyValuePair<Vector2, bool>>();
+	static readonly Queue<KeyValuePair<Vector2, TouchPhase>> sTouchFrames = new Queue<KeyValuePair<Vector2, TouchPhase>>();
 	static FUIPage sShownPage;
 	static GameObject sStartObject;
 	static int sBootStep;
@@ -122,14 +122,14 @@ public static class Player
 	}
 
 	/// <summary>
-	/// One mouse state a frame while a press or drag runs; otherwise the next typed line: "quit",
+	/// One touch a frame while a press or drag runs; otherwise the next typed line: "quit",
 	/// "press &lt;node name&gt;", "touch x y", "drag x1 y1 x2 y2" (screen pixels), or keyboard text.
 	/// </summary>
 	static void HandleInput()
 	{
-		if (sMouseFrames.Count > 0) {
-			KeyValuePair<Vector2, bool> mouse = sMouseFrames.Dequeue();
-			Engine.SetMouse(mouse.Key, mouse.Value);
+		if (sTouchFrames.Count > 0) {
+			KeyValuePair<Vector2, TouchPhase> touch = sTouchFrames.Dequeue();
+			Engine.SetTouch(touch.Key, touch.Value);
 			return;
 		}
 
@@ -155,10 +155,11 @@ public static class Player
 		} else if (command == "drag" && numbers != null && numbers.Length == 4) {
 			Vector2 from = new Vector2(numbers[0], numbers[1]);
 			Vector2 to = new Vector2(numbers[2], numbers[3]);
-			for (int i = 0; i <= cDragFrames; i++) {
-				sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(Vector2.Lerp(from, to, (float)i / cDragFrames), true));
+			sTouchFrames.Enqueue(new KeyValuePair<Vector2, TouchPhase>(from, TouchPhase.Began));
+			for (int i = 1; i <= cDragFrames; i++) {
+				sTouchFrames.Enqueue(new KeyValuePair<Vector2, TouchPhase>(Vector2.Lerp(from, to, (float)i / cDragFrames), TouchPhase.Moved));
 			}
-			sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(to, false));
+			sTouchFrames.Enqueue(new KeyValuePair<Vector2, TouchPhase>(to, TouchPhase.Ended));
 			HandleInput();
 		} else {
 			Engine.TypeText(line + "\n");
@@ -167,8 +168,8 @@ public static class Player
 
 	static void Click(Vector2 position)
 	{
-		sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(position, true));
-		sMouseFrames.Enqueue(new KeyValuePair<Vector2, bool>(position, false));
+		sTouchFrames.Enqueue(new KeyValuePair<Vector2, TouchPhase>(position, TouchPhase.Began));
+		sTouchFrames.Enqueue(new KeyValuePair<Vector2, TouchPhase>(position, TouchPhase.Ended));
 		HandleInput();
 	}
 
@@ -262,7 +263,7 @@ public static class Player
 		AppendContents(top, text, buttons);
 		Console.WriteLine("[Player] Top page: " + top.Name + text.ToString());
 		if (buttons.Count > 0) {
-			Console.WriteLine("  buttons: " + string.Join(", ", buttons));
+			Console.WriteLine("  to press: " + string.Join(", ", buttons));
 		}
 	}
 
@@ -272,8 +273,9 @@ public static class Player
 		if (label != null && !string.IsNullOrEmpty(label.Text)) {
 			text.Append("\n  " + label.Text.Replace("\n", " "));
 		}
-		if (node is FUIButton) {
-			buttons.Add(node.Name);
+		// what can be pressed: the nodes holding a touch collider
+		if (node is FUICollider && node.Parent != null && !buttons.Contains(node.Parent.Name)) {
+			buttons.Add(node.Parent.Name);
 		}
 		for (int i = 0; i < node.ChildCount; i++) {
 			AppendContents(node.GetChildAt(i), text, buttons);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Java bridge (AndroidJavaObject, AndroidJNI): this player is not Android: a Java object has no Java peer, calls through it throw, raw JNI calls do nothing.
+// Stand-in for the Unity engine's Java bridge (AndroidJavaObject, AndroidJNI): this player is not Android: a Java object has no Java peer, calls and value fields through it throw, raw JNI calls do nothing.
 using System;
 
 namespace UnityEngine
@@ -23,8 +23,13 @@ namespace UnityEngine
 			throw new NotSupportedException("No Java VM");
 		}
 
+		// a Java object field gives another object with no peer; a value would need the Java VM
 		public T GetStatic<T>(string fieldName)
 		{
+			if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)))
+			{
+				return (T)(object)new AndroidJavaObject();
+			}
 			throw new NotSupportedException("No Java VM");
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's animation components: clips are not shipped, so states only keep their values.
+// Stand-in for the Unity engine's animation components: clips hold no curves (none is shipped), only a name, length and wrap mode; states run their time each frame.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -33,15 +33,18 @@ namespace UnityEngine
 
 	public sealed class Animation : Behaviour, IEnumerable
 	{
-		readonly Dictionary<string, AnimationState> mStates = new Dictionary<string, AnimationState>();
+		Dictionary<string, AnimationState> mStates = new Dictionary<string, AnimationState>();
+		Dictionary<string, AnimationClip> mClips = new Dictionary<string, AnimationClip>();
 
-		// no clips are loaded, so no state is found
+		// the default clip: the first one added
+		public AnimationClip clip;
+
 		public AnimationState this[string name]
 		{
 			get
 			{
 				AnimationState state;
-				return mStates.TryGetValue(name, out state) ? state : null;
+				return name != null && mStates.TryGetValue(name, out state) ? state : null;
 			}
 		}
 
@@ -50,9 +53,132 @@ namespace UnityEngine
 			return mStates.Values.GetEnumerator();
 		}
 
-		// applies the states' poses: there are no clips
+		public bool isPlaying
+		{
+			get
+			{
+				foreach (AnimationState state in mStates.Values)
+				{
+					if (state.enabled)
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+		}
+
+		public void AddClip(AnimationClip clip, string newName)
+		{
+			mClips[newName] = clip;
+			mStates[newName] = new AnimationState { name = newName, length = clip.length, wrapMode = clip.wrapMode };
+			if (this.clip == null)
+			{
+				this.clip = clip;
+			}
+		}
+
+		public AnimationClip GetClip(string name)
+		{
+			AnimationClip found;
+			return mClips.TryGetValue(name, out found) ? found : null;
+		}
+
+		public int GetClipCount()
+		{
+			return mClips.Count;
+		}
+
+		// plays the state and stops the others; a state already playing goes on from where it is
+		public bool Play(string animation)
+		{
+			AnimationState played = this[animation];
+			if (played == null)
+			{
+				return false;
+			}
+			foreach (AnimationState state in mStates.Values)
+			{
+				if (state != played)
+				{
+					state.enabled = false;
+					state.time = 0f;
+					state.weight = 0f;
+				}
+			}
+			if (!played.enabled)
+			{
+				played.time = 0f;
+			}
+			played.enabled = true;
+			played.weight = 1f;
+			return true;
+		}
+
+		public bool Play()
+		{
+			return clip != null && Play(clip.name);
+		}
+
+		// there are no poses to blend, so a cross fade is a play
+		public void CrossFade(string animation)
+		{
+			Play(animation);
+		}
+
+		public void Stop()
+		{
+			foreach (AnimationState state in mStates.Values)
+			{
+				state.enabled = false;
+				state.time = 0f;
+			}
+		}
+
+		public bool IsPlaying(string name)
+		{
+			AnimationState state = this[name];
+			return state != null && state.enabled;
+		}
+
+		// applies the states' poses: clips hold none
 		public void Sample()
 		{
+		}
+
+		// runs the playing states' time: a Once clip stops and rewinds at its end, ClampForever holds there, Loop and PingPong go on
+		internal void Advance(float deltaTime)
+		{
+			foreach (AnimationState state in mStates.Values)
+			{
+				if (!state.enabled)
+				{
+					continue;
+				}
+				state.time += deltaTime * state.speed;
+				if (state.wrapMode == WrapMode.ClampForever)
+				{
+					state.time = Mathf.Min(state.time, state.length);
+				}
+				else if (state.wrapMode != WrapMode.Loop && state.wrapMode != WrapMode.PingPong && state.time >= state.length)
+				{
+					state.enabled = false;
+					state.time = 0f;
+				}
+			}
+		}
+
+		// a copy gets states of its own
+		internal override void ResetForClone()
+		{
+			Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+			foreach (KeyValuePair<string, AnimationState> pair in mStates)
+			{
+				AnimationState s = pair.Value;
+				states[pair.Key] = new AnimationState { name = s.name, enabled = s.enabled, time = s.time, speed = s.speed, length = s.length, weight = s.weight, wrapMode = s.wrapMode };
+			}
+			mStates = states;
+			mClips = new Dictionary<string, AnimationClip>(mClips);
 		}
 	}
 
@@ -168,19 +294,56 @@ namespace UnityEngine
 		EmailAddress = 7
 	}
 
-	// no on-screen keyboard on this machine: an opened one shows nothing and is never finished
+	// no on-screen keyboard on this machine: an open one takes the player's typed text (Backspace deletes,
+	// Return finishes it, Escape cancels it)
 	public class TouchScreenKeyboard
 	{
+		static readonly List<TouchScreenKeyboard> sOpen = new List<TouchScreenKeyboard>();
+
 		public static bool visible { get { return false; } }
 
 		public string text;
-		public bool active;
-		public bool done { get { return false; } }
-		public bool wasCanceled { get { return false; } }
+		public bool done { get; private set; }
+		public bool wasCanceled { get; private set; }
+
+		public bool active
+		{
+			get { return sOpen.Contains(this); }
+			set
+			{
+				sOpen.Remove(this);
+				if (value)
+				{
+					sOpen.Add(this);
+				}
+			}
+		}
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
-			return new TouchScreenKeyboard { text = text, active = true };
+			return new TouchScreenKeyboard { text = text ?? string.Empty, active = true };
+		}
+
+		internal static void Type(string typed, bool escape)
+		{
+			foreach (TouchScreenKeyboard keyboard in sOpen.ToArray())
+			{
+				foreach (char c in typed)
+				{
+					if (c == '\n')
+					{
+						keyboard.done = true;
+						keyboard.active = false;
+						break;
+					}
+					keyboard.text = c == '\b' ? (keyboard.text.Length > 0 ? keyboard.text.Substring(0, keyboard.text.Length - 1) : keyboard.text) : keyboard.text + c;
+				}
+				if (escape && keyboard.active)
+				{
+					keyboard.wasCanceled = true;
+					keyboard.active = false;
+				}
+			}
 		}
 	}
 }

@@ -268,7 +268,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A prefab is the data file path + ".prefab": one component type name a line (types are looked up
-		/// in all loaded assemblies). The loaded object stays out of the scene until it is instantiated.
+		/// in all loaded assemblies). An Animation line may go on with its clips as name=seconds[:WrapMode]
+		/// (Once when no mode is given). The loaded object stays out of the scene until it is instantiated.
 		/// </summary>
 		static GameObject LoadPrefab(string path)
 		{
@@ -286,18 +287,24 @@ namespace UnityEngine
 			prefab.MakePrefabAsset();
 			foreach (string line in File.ReadAllLines(file))
 			{
-				string typeName = line.Trim();
-				if (typeName.Length == 0)
+				string[] tokens = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+				if (tokens.Length == 0)
 				{
 					continue;
 				}
-				Type type = FindComponentType(typeName);
+				Type type = FindComponentType(tokens[0]);
 				if (type == null)
 				{
-					Debug.LogError("Prefab " + path + ": no component type " + typeName);
+					Debug.LogError("Prefab " + path + ": no component type " + tokens[0]);
 					continue;
 				}
-				prefab.AddComponent(type);
+				Component component = prefab.AddComponent(type);
+				for (int i = 1; i < tokens.Length && component is Animation; i++)
+				{
+					string[] clipSpec = tokens[i].Split('=', ':');
+					AnimationClip clip = new AnimationClip { name = clipSpec[0], length = float.Parse(clipSpec[1], System.Globalization.CultureInfo.InvariantCulture), wrapMode = clipSpec.Length > 2 ? (WrapMode)Enum.Parse(typeof(WrapMode), clipSpec[2]) : WrapMode.Once };
+					((Animation)component).AddClip(clip, clip.name);
+				}
 			}
 			sPrefabs[path] = prefab;
 			return prefab;

@@ -226,8 +226,11 @@ namespace UnityEngine
 		}
 	}
 
+	// a clip's curves are not shipped: its name, length (seconds) and wrap mode
 	public class AnimationClip : Object
 	{
+		public float length;
+		public WrapMode wrapMode;
 	}
 
 	public class Font : Object

@@ -20,8 +20,9 @@ namespace UnityEngine
 		static readonly Stopwatch sClock = Stopwatch.StartNew();
 		static readonly object sTypedLock = new object();
 		static string sTypedText = string.Empty;
-		static Vector2 sMousePosition;
+		static Vector2? sMousePosition;
 		static bool sMouseButton;
+		static Touch? sTouch;
 
 		internal static bool sQuitRequested;
 
@@ -66,20 +67,37 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// One finger touching at the position (screen pixels, origin bottom left) in the phase, for the next
+		/// frame only: Input.touchCount is 1 then and 0 afterwards until the next call. As in the engine, the
+		/// mouse follows the touch (its position, and button 0 down from Began until Ended or Canceled).
+		/// </summary>
+		public static void SetTouch(Vector2 position, TouchPhase phase)
+		{
+			lock (sTypedLock)
+			{
+				sTouch = new Touch { fingerId = 0, position = position, phase = phase, tapCount = 1 };
+			}
+		}
+
 		public static bool Step(float deltaTime)
 		{
 			string typed;
-			Vector2 mousePosition;
+			Vector2? mousePosition;
 			bool mouseButton;
+			Touch? touch;
 			lock (sTypedLock)
 			{
 				typed = sTypedText;
 				sTypedText = string.Empty;
 				mousePosition = sMousePosition;
 				mouseButton = sMouseButton;
+				sMousePosition = null;
+				touch = sTouch;
+				sTouch = null;
 			}
 			Time.BeginFrame(deltaTime);
-			Input.BeginFrame(typed, mousePosition, mouseButton);
+			Input.BeginFrame(typed, mousePosition, mouseButton, touch);
 
 			Behaviour[] behaviours = sBehaviours.ToArray();
 			foreach (Behaviour b in behaviours)
@@ -104,6 +122,14 @@ namespace UnityEngine
 				{
 					RunInvokes(mb);
 					RunCoroutines(mb, false);
+				}
+			}
+			foreach (Behaviour b in behaviours)
+			{
+				Animation animation = b as Animation;
+				if (animation != null && animation.mLive)
+				{
+					animation.Advance(Time.deltaTime);
 				}
 			}
 			foreach (Behaviour b in behaviours)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's keyboard and mouse input: typed text and the mouse (left button) from the player stand-in, no touch.
+// Stand-in for the Unity engine's keyboard, mouse and touch input: typed text, the mouse (left button) and one finger from the player stand-in.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -60,6 +60,8 @@ namespace UnityEngine
 		static bool sMouseHeld;
 		static bool sMouseWentDown;
 		static bool sMouseWentUp;
+		static Touch? sTouch;
+		static Vector2 sLastTouchPosition;
 
 		public static bool multiTouchEnabled = false;
 
@@ -67,15 +69,31 @@ namespace UnityEngine
 		public static string inputString { get { return sInputString; } }
 		public static bool mousePresent { get { return true; } }
 		public static Vector3 mousePosition { get { return sMousePosition; } }
-		public static int touchCount { get { return 0; } }
+		public static int touchCount { get { return sTouch.HasValue ? 1 : 0; } }
 		public static bool anyKeyDown { get { return sKeysDown.Count > 0; } }
 
-		internal static void BeginFrame(string typed, Vector2 mousePosition, bool mouseButton)
+		// mousePosition: given when the mouse was set since the last frame (else it stays where it is)
+		internal static void BeginFrame(string typed, Vector2? mousePosition, bool mouseButton, Touch? touch)
 		{
-			sMousePosition = mousePosition;
-			sMouseWentDown = mouseButton && !sMouseHeld;
-			sMouseWentUp = !mouseButton && sMouseHeld;
-			sMouseHeld = mouseButton;
+			sTouch = null;
+			bool held = sMouseHeld;
+			if (mousePosition.HasValue)
+			{
+				sMousePosition = mousePosition.Value;
+				held = mouseButton;
+			}
+			if (touch.HasValue)
+			{
+				Touch t = touch.Value;
+				t.deltaPosition = t.phase == TouchPhase.Began ? Vector2.zero : t.position - sLastTouchPosition;
+				sLastTouchPosition = t.position;
+				sTouch = t;
+				sMousePosition = t.position;
+				held = t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled;
+			}
+			sMouseWentDown = held && !sMouseHeld;
+			sMouseWentUp = !held && sMouseHeld;
+			sMouseHeld = held;
 			sKeysDown.Clear();
 			StringBuilder text = new StringBuilder();
 			foreach (char c in typed.Replace("\r\n", "\n"))
@@ -97,6 +115,7 @@ namespace UnityEngine
 				}
 			}
 			sInputString = text.ToString();
+			TouchScreenKeyboard.Type(sInputString, sKeysDown.Contains(KeyCode.Escape));
 		}
 
 		public static bool GetKeyDown(KeyCode key)
@@ -138,7 +157,11 @@ namespace UnityEngine
 
 		public static Touch GetTouch(int index)
 		{
-			throw new ArgumentException("Index out of bounds.");
+			if (index != 0 || !sTouch.HasValue)
+			{
+				throw new ArgumentException("Index out of bounds.");
+			}
+			return sTouch.Value;
 		}
 	}
 

@@ -131,8 +131,8 @@ namespace UnityEngine
 
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
-		// nothing is hit: physics does not run
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		// only a box has a shape to hit here
+		public virtual bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = new RaycastHit();
 			return false;
@@ -147,6 +147,52 @@ namespace UnityEngine
 		public override Bounds bounds
 		{
 			get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); }
+		}
+
+		// the ray against the box's bounds (axis aligned): where it enters, within maxDistance
+		public override bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = new RaycastHit();
+			Bounds b = bounds;
+			Vector3 min = b.min, max = b.max;
+			float enter = 0f, exit = maxDistance;
+			int enterAxis = -1;
+			for (int axis = 0; axis < 3; axis++)
+			{
+				float origin = ray.origin[axis], direction = ray.direction[axis];
+				if (Mathf.Abs(direction) < 1e-8f)
+				{
+					if (origin < min[axis] || origin > max[axis])
+					{
+						return false;
+					}
+					continue;
+				}
+				float t1 = (min[axis] - origin) / direction, t2 = (max[axis] - origin) / direction;
+				if (t1 > t2)
+				{
+					float swap = t1;
+					t1 = t2;
+					t2 = swap;
+				}
+				if (t1 > enter)
+				{
+					enter = t1;
+					enterAxis = axis;
+				}
+				exit = Mathf.Min(exit, t2);
+				if (enter > exit)
+				{
+					return false;
+				}
+			}
+			Vector3 normal = Vector3.zero;
+			if (enterAxis >= 0)
+			{
+				normal[enterAxis] = -Mathf.Sign(ray.direction[enterAxis]);
+			}
+			hitInfo = new RaycastHit { collider = this, point = ray.GetPoint(enter), distance = enter, normal = normal };
+			return true;
 		}
 	}
 

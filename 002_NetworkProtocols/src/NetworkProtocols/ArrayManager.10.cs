@@ -1157,6 +1157,58 @@ public static List<GuildLeaderboardEntryForNetwork> ReadListGuildLeaderboardEntr
 
 }
 
+/* WriteSingle for statement */
+public static void WriteLeaderboardEntryForNetwork(ref byte[] data, ref int offset, LeaderboardEntryForNetwork value)
+{
+				byte [] serializedArray = value.SerializeMessage();
+				ArrayManager.WriteByteArray(ref data, ref offset, serializedArray);
+
+}
+/// <summary>
+/// The count comes first, then each entry as a length-prefixed block.
+/// </summary>
+public static void WriteListLeaderboardEntryForNetwork(ref byte[] data, ref int offset, List<LeaderboardEntryForNetwork> values)
+{
+				EnsureArrayIsLargeEnough(ref data, offset, 4);
+				Array.Copy(System.BitConverter.GetBytes(values.Count), 0, data, offset, 4);
+				offset += 4;
+				foreach (var value in values)
+				{
+					WriteLeaderboardEntryForNetwork(ref data, ref offset, value);
+				}
+
+}
+public static LeaderboardEntryForNetwork ReadLeaderboardEntryForNetwork(byte[] data, ref int offset)
+{
+int serializedArrayLegnth = System.BitConverter.ToInt32(data, offset);
+offset += 4;
+LeaderboardEntryForNetwork val = new LeaderboardEntryForNetwork();
+CheckSerializedArrayLength(data, offset, serializedArrayLegnth);
+byte[] serializedArray = new byte[serializedArrayLegnth];
+Array.Copy(data, offset, serializedArray, 0, serializedArrayLegnth);
+offset += serializedArrayLegnth;
+val.DeserializeMessage(serializedArray);
+				return val;
+
+}
+/// <summary>
+/// Entries come back in written order, and offset ends after the last entry.
+/// </summary>
+public static List<LeaderboardEntryForNetwork> ReadListLeaderboardEntryForNetwork(byte[] data, ref int offset)
+{
+
+				List<LeaderboardEntryForNetwork> vals = new List<LeaderboardEntryForNetwork>();
+				int length = System.BitConverter.ToInt32(data, offset);
+				offset += 4;
+				for (int i = 0; i < length; i++)
+				{
+					LeaderboardEntryForNetwork val = ReadLeaderboardEntryForNetwork(data, ref offset);
+					vals.Add(val);
+				}
+				return vals;
+
+}
+
 
 /// <summary>
 /// Shared bounds check for every single-message reader in this class. It runs after the 4-byte

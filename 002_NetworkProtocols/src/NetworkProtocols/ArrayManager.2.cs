@@ -840,6 +840,24 @@ namespace NetworkProtocols
 			}
 			return output;
 		}
+
+		public static void WriteeLeaderboardType(ref byte[] data, ref int offset, eLeaderboardType value)
+		{
+			int dataLength = 4;
+			EnsureArrayIsLargeEnough(ref data, offset, dataLength);
+			Array.Copy(BitConverter.GetBytes((int)value), 0, data, offset, dataLength);
+			offset += dataLength;
+		}
+
+		/// <summary>
+		/// Reads 4 bytes and advances offset by 4.
+		/// </summary>
+		public static eLeaderboardType ReadeLeaderboardType(byte[] data, ref int offset)
+		{
+			int readField = BitConverter.ToInt32(data, offset);
+			offset += 4;
+			return (eLeaderboardType)readField;
+		}
 		/// <summary>
 		/// eLobbyState is written as a 4-byte int.
 		/// </summary>
