@@ -2363,7 +2363,7 @@ public class FApp
 	public static void StartLocalSimGame(string mapName, string difficultyString, GameServerClient gameServerClient, bool randomizePlayerOrder, bool forcePlayer1AI, bool forcePlayer2AI, bool removeTurnTimer = true, int aiFactionDBID = 0) {
 		mIsStartingGame = true;
 
-		FSimWorld simWorld = new FSimWorld(SimModes.Server);
+		FSimWorld simWorld = new FSimWorld(SimModes.Local);
 		simWorld.LoadClientInfoCallback = FSaveGameClientInfo.LoadClientInfo;
 		simWorld.SaveClientInfoCallback = FSaveGameClientInfo.SaveClientInfo;
 

@@ -197,6 +197,9 @@ public class FNodeStack : FNode
 					break;
 			}
 			FNode node = mChildNodes[i];
+			// Each child takes the size it was stacked with, so what fills it (ExpandToFill) gets
+			// that size too.
+			node.SetSize(size);
 			node.Position = position + mStackEntries[i].Offset;
 			node.Rotation = rotation;
 			FVisCard card = node as FVisCard;

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+namespace Tango.Tests
+{
+	/// <summary>
+	/// The program as the README starts it: the player stand-in in a process of its own (FApp and
+	/// the engine are process-wide, and the sim data loads once a process), with the repository's
+	/// data folder and a fresh persistent-data folder. Lines go to its standard input; its output
+	/// is read as it comes.
+	/// </summary>
+	public class PlayerProcess : IDisposable
+	{
+		readonly Process mProcess;
+		readonly List<string> mLines = new List<string>();
+
+		public PlayerProcess(int frames, [CallerFilePath] string sourceFile = "")
+		{
+			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Player).Assembly.Location + "\" " + frames);
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			start.UseShellExecute = false;
+			start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
+			start.Environment["TANGO_PERSISTENT_DATA"] = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
+			mProcess = Process.Start(start);
+			mProcess.OutputDataReceived += (sender, e) => {
+				lock (mLines) {
+					if (e.Data != null) {
+						mLines.Add(e.Data);
+					}
+				}
+			};
+			mProcess.BeginOutputReadLine();
+		}
+
+		public List<string> Output
+		{
+			get { lock (mLines) { return new List<string>(mLines); } }
+		}
+
+		public void Enter(string line)
+		{
+			mProcess.StandardInput.WriteLine(line);
+			mProcess.StandardInput.Flush();
+		}
+
+		/// <summary>
+		/// Waits until a line of output starting with text appears; false if the program ends or
+		/// the time runs out first.
+		/// </summary>
+		public bool WaitFor(string text, int seconds = 60)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (clock.Elapsed.TotalSeconds < seconds) {
+				if (Output.Exists(line => line.StartsWith(text))) {
+					return true;
+				}
+				if (mProcess.HasExited) {
+					mProcess.WaitForExit();
+					return Output.Exists(line => line.StartsWith(text));
+				}
+				System.Threading.Thread.Sleep(20);
+			}
+			return false;
+		}
+
+		public void Dispose()
+		{
+			if (!mProcess.HasExited) {
+				mProcess.Kill();
+			}
+			mProcess.Dispose();
+		}
+	}
+
+	public class StartTests
+	{
+		/// <summary>
+		/// The start command's program for a bounded number of frames: FApp.Init, the HUD and the
+		/// blade page come up under the first-start email page, the embedded meta server signs the
+		/// typed email in, the blade page comes on top, and the program quits at its frame count.
+		/// </summary>
+		[Fact]
+		public void StartBootsToTheBladePage()
+		{
+			using (PlayerProcess player = new PlayerProcess(3000)) {
+				Assert.True(player.WaitFor("[Player] Top page: PageEmail"));
+				player.Enter("start.test@example.com");
+				player.Enter("press ButtonPauseMainMenuButton");
+				Assert.True(player.WaitFor("[Player] Top page: OkDialog"));
+				player.Enter("press ButtonOkDialog.Button0");
+				Assert.True(player.WaitFor("[Player] Top page: PageBlade"));
+				Assert.True(player.WaitFor("[Player] Stopped after 3000 frames."));
+				List<string> output = player.Output;
+				foreach (string step in new string[] { "FApp.Init done", "HUD initialised", "blade page pushed", "bootstrap complete" }) {
+					Assert.Contains("[Player] Start: " + step, output);
+				}
+			}
+		}
+	}
+}
