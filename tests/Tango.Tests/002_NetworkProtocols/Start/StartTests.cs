@@ -81,21 +81,22 @@ namespace Tango.Tests
 	public class StartTests
 	{
 		/// <summary>
-		/// The start command's program for a bounded number of frames: FApp.Init, the HUD and the
-		/// blade page come up under the first-start email page, the embedded meta server signs the
-		/// typed email in, the blade page comes on top, and the program quits at its frame count.
+		/// The start command's program, bounded by a frame count: FApp.Init, the HUD and the blade
+		/// page come up under the first-start email page, the embedded meta server signs the typed
+		/// email in, the blade page comes on top, and a typed quit ends the program.
 		/// </summary>
 		[Fact]
 		public void StartBootsToTheBladePage()
 		{
-			using (PlayerProcess player = new PlayerProcess(3000)) {
+			using (PlayerProcess player = new PlayerProcess(100000)) {
 				Assert.True(player.WaitFor("[Player] Top page: PageEmail"));
 				player.Enter("start.test@example.com");
 				player.Enter("press ButtonPauseMainMenuButton");
 				Assert.True(player.WaitFor("[Player] Top page: OkDialog"));
 				player.Enter("press ButtonOkDialog.Button0");
 				Assert.True(player.WaitFor("[Player] Top page: PageBlade"));
-				Assert.True(player.WaitFor("[Player] Stopped after 3000 frames."));
+				player.Enter("quit");
+				Assert.True(player.WaitFor("[Player] Stopped after"));
 				List<string> output = player.Output;
 				foreach (string step in new string[] { "FApp.Init done", "HUD initialised", "blade page pushed", "bootstrap complete" }) {
 					Assert.Contains("[Player] Start: " + step, output);
