@@ -23,6 +23,7 @@ public static class Player
 	static readonly ConcurrentQueue<string> sLines = new ConcurrentQueue<string>();
 	static readonly Queue<KeyValuePair<Vector2, TouchPhase>> sTouchFrames = new Queue<KeyValuePair<Vector2, TouchPhase>>();
 	static FUIPage sShownPage;
+	static TangoSim.FSimWorld sShownWorld;
 	static GameObject sStartObject;
 	static int sBootStep;
 
@@ -108,6 +109,7 @@ public static class Player
 			bool running = Engine.Step(cFrameTime);
 			ShowBootProgress();
 			ShowTopPage();
+			ShowBattle();
 			if (!running) {
 				break;
 			}
@@ -280,5 +282,48 @@ public static class Player
 		for (int i = 0; i < node.ChildCount; i++) {
 			AppendContents(node.GetChildAt(i), text, buttons);
 		}
+	}
+
+	/// <summary>
+	/// Prints the battle as the sim runs it: the start of each turn, what each player does (cards
+	/// played, moves, attacks, the end of the turn) and the winner once the game is over.
+	/// </summary>
+	static void ShowBattle()
+	{
+		TangoSim.FSimWorld world = FApp.VisWorld != null ? FApp.VisWorld.SimWorld : null;
+		if (world == sShownWorld) {
+			return;
+		}
+		sShownWorld = world;
+		if (world == null) {
+			return;
+		}
+		world.TurnStartHandler += (int playerID) => {
+			Console.WriteLine("[Player] Turn " + world.TurnCount + ": " + PlayerName(world.GetPlayer(playerID)));
+		};
+		world.SimCommandExecutedHandler += (TangoSim.FSimCommand command) => {
+			TangoSim.FSimCommandPlayCard play = command as TangoSim.FSimCommandPlayCard;
+			if (play != null) {
+				TangoSim.FSimCard card = world.GetCardByID(play.CardID);
+				Console.WriteLine("[Player] " + PlayerName(card != null ? card.Player : world.TurnPlayer) + " played " + (card != null ? card.ProtoCardName : "card " + play.CardID));
+			} else if (command.CommandType != TangoSim.FSimCommand.CommandTypes.EndTurn) {
+				Console.WriteLine("[Player] " + PlayerName(world.TurnPlayer) + ": " + command.CommandType);
+			}
+		};
+		world.StateChangeHandler += (TangoSim.FSimWorld.States oldState, TangoSim.FSimWorld.States newState) => {
+			if (newState != TangoSim.FSimWorld.States.GameOver) {
+				return;
+			}
+			TangoSim.FSimPlayer winner = world.Players.Find(p => !p.IsWorld && p.GameResult == TangoSim.FSimPlayer.GameResults.Won);
+			Console.WriteLine("[Player] Game over: " + (winner != null ? PlayerName(winner) + " won" : "no winner"));
+		};
+	}
+
+	static string PlayerName(TangoSim.FSimPlayer player)
+	{
+		if (player == null) {
+			return "nobody";
+		}
+		return player.Name + (player.IsAI ? " (AI)" : " (human)");
 	}
 }
