@@ -2352,7 +2352,7 @@ public class FApp
 			}
 			SimWorld.EnterPregame(pregameTimer);
 
-			if (SimWorld.SimMode != SimModes.Server) {
+			if (SimWorld.SimMode != SimModes.Server && SimWorld.SimMode != SimModes.Local) {
 				SimWorld.StartNextPlayerTurn();
 			}
 		}

@@ -79,7 +79,7 @@ public partial class FPageBlade : FPageShell
         // We are uncreated until we are turned on.
         mPrevMode = Modes.Uninitialized;
         mMode = Modes.Uninitialized;
-        LockMode = Modes.Uninitialized;
+        LockMode = Modes.None;
 
         mSpindle = new FNode(base.Name + ".Spindle");
         mSpindle.SetParent(mDialog);

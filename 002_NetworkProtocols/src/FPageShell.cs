@@ -32,7 +32,7 @@ public class FPageShell : FUIPage {
     protected bool mIsTeaching;
     private ScreenOrientation mLastOrientation;
 
-    public FPageShell(string name, string backgroundImage = null, bool useCollider = true) : base(name) {
+    public FPageShell(string name, string backgroundImage = null, bool useCollider = false) : base(name) {
         Modal = true;
         mBackgroundImage = backgroundImage;
 
