@@ -136,6 +136,15 @@ public class FNodeStack : FNode
 	}
 
 	/// <summary>
+	/// The layout pass places the stacked children again (a page's layout clears positions first).
+	/// </summary>
+	public override void SelfResizeExtents()
+	{
+		base.SelfResizeExtents();
+		LayoutStack();
+	}
+
+	/// <summary>
 	/// Places every stacked child by the mode.
 	/// </summary>
 	public virtual void LayoutStack()

@@ -20,6 +20,8 @@ public class FScrollNode : FNode
 	protected Vector2 mDragStartScrollPos = Vector2.zero;
 	protected Vector2 mLastTouchPos = Vector2.zero;
 	protected Vector2 mVelocity = Vector2.zero;
+	// The item under a touch on the list: its colliders take touches only through this container.
+	protected FSingleTouchableInterface mTouchedItem;
 
 	protected Vector2 mScrollPosition = Vector2.zero;
 	protected bool mInitScrollPending = true;
@@ -215,6 +217,7 @@ public class FScrollNode : FNode
 		mTouchStartPos = touch.Position;
 		mLastTouchPos = touch.Position;
 		mDragStartScrollPos = ScrollPosition;
+		mTouchedItem = Futile.TouchManager.ProcessSingleTouch(touch, mCollider, mNodeToScroll, false);
 	}
 
 	protected virtual void HandleTapMove(FUICollider collider, FTouch touch)
@@ -229,6 +232,11 @@ public class FScrollNode : FNode
 			return;
 		}
 		mDragging = true;
+		if (mTouchedItem != null)
+		{
+			mTouchedItem.HandleSingleTouchCanceled(touch);
+			mTouchedItem = null;
+		}
 		mVelocity = (touch.Position - mLastTouchPos) / Mathf.Max(Time.deltaTime, 0.001f) / 1000f;
 		mLastTouchPos = touch.Position;
 		mInitScrollPending = false;
@@ -244,6 +252,20 @@ public class FScrollNode : FNode
 		if (dragged)
 		{
 			HandleScrollComplete();
+		}
+		else if (mTouchedItem != null)
+		{
+			// a tap: the item is released (or cancelled with the touch)
+			FSingleTouchableInterface item = mTouchedItem;
+			mTouchedItem = null;
+			if (touch.Phase == TouchPhase.Canceled)
+			{
+				item.HandleSingleTouchCanceled(touch);
+			}
+			else
+			{
+				item.HandleSingleTouchEnded(touch);
+			}
 		}
 	}
 

@@ -1751,6 +1751,8 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
         VisCommandQueue.Cleanup();
         mVisCommandQueue = null;
 
+        // Destroy is carried out at the frame's end; the world takes no more Update until then.
+        enabled = false;
         GameObject.Destroy(gameObject);
     }
 

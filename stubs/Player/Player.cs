@@ -23,6 +23,7 @@ public static class Player
 	static readonly ConcurrentQueue<string> sLines = new ConcurrentQueue<string>();
 	static readonly Queue<KeyValuePair<Vector2, TouchPhase>> sTouchFrames = new Queue<KeyValuePair<Vector2, TouchPhase>>();
 	static FUIPage sShownPage;
+	static FUIPage sShownModePage;
 	static TangoSim.FSimWorld sShownWorld;
 	static GameObject sStartObject;
 	static int sBootStep;
@@ -124,7 +125,7 @@ public static class Player
 	}
 
 	/// <summary>
-	/// One touch a frame while a press or drag runs; otherwise the next typed line: "quit",
+	/// One touch a frame while a press or drag runs; otherwise the next typed line: "quit", "show",
 	/// "press &lt;node name&gt;", "touch x y", "drag x1 y1 x2 y2" (screen pixels), or keyboard text.
 	/// </summary>
 	static void HandleInput()
@@ -145,6 +146,9 @@ public static class Player
 
 		if (command == "quit" && words.Length == 1) {
 			Application.Quit();
+		} else if (command == "show" && words.Length == 1) {
+			sShownPage = null;
+			sShownModePage = null;
 		} else if (command == "press" && words.Length == 2) {
 			FNode node = FindNode(words[1]);
 			if (node == null) {
@@ -248,22 +252,32 @@ public static class Player
 
 	/// <summary>
 	/// Prints the page on top of the HUD, with the text it shows and the buttons it has, each time
-	/// another page comes on top.
+	/// another page comes on top; and below the blade page, the page of the blade's mode (store,
+	/// collection, quests ...) each time the mode's page changes. A typed "show" prints both again.
 	/// </summary>
 	static void ShowTopPage()
 	{
 		FUIPage top = FApp.HUD != null ? FApp.HUD.TopPage : null;
-		if (top == sShownPage) {
-			return;
+		if (top != sShownPage) {
+			sShownPage = top;
+			ShowPage("Top page", top);
 		}
-		sShownPage = top;
-		if (top == null) {
+		FUIPage modePage = FApp.HUD != null && FApp.HUD.PageBlade != null && FApp.HUD.PageStack.Contains(FApp.HUD.PageBlade) ? FApp.HUD.PageBlade.GetCurrentModePage() : null;
+		if (modePage != sShownModePage) {
+			sShownModePage = modePage;
+			ShowPage("Blade page", modePage);
+		}
+	}
+
+	static void ShowPage(string title, FUIPage page)
+	{
+		if (page == null) {
 			return;
 		}
 		StringBuilder text = new StringBuilder();
 		List<string> buttons = new List<string>();
-		AppendContents(top, text, buttons);
-		Console.WriteLine("[Player] Top page: " + top.Name + text.ToString());
+		AppendContents(page, text, buttons);
+		Console.WriteLine("[Player] " + title + ": " + page.Name + text.ToString());
 		if (buttons.Count > 0) {
 			Console.WriteLine("  to press: " + string.Join(", ", buttons));
 		}

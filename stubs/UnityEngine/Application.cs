@@ -177,14 +177,8 @@ namespace UnityEngine
 		static void Write(object message, LogType type)
 		{
 			string text = message == null ? "Null" : message.ToString();
-			if (type == LogType.Log)
-			{
-				Console.WriteLine(text);
-			}
-			else
-			{
-				Console.Error.WriteLine(type + ": " + text);
-			}
+			// one log, as the player's: warnings and errors carry their type in front
+			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
 			Application.RaiseLog(text, Environment.StackTrace, type);
 		}
 	}

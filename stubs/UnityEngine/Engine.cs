@@ -9,7 +9,9 @@ namespace UnityEngine
 	/// <summary>
 	/// The one entry of the player loop: Engine.Step(deltaTime) runs one frame (Start, Update, Invoke,
 	/// coroutines, LateUpdate, camera post-render, OnGUI, end-of-frame coroutines, deferred Destroy) and
-	/// returns false once Application.Quit has been called. Engine.TypeText hands typed text to Input.
+	/// returns false once Application.Quit has been called; a behaviour given to Destroy with no delay
+	/// (itself or an object above it) gets no more Update, LateUpdate, OnPostRender or OnGUI before it
+	/// is destroyed at the frame's end. Engine.TypeText hands typed text to Input.
 	/// </summary>
 	public static class Engine
 	{
@@ -110,7 +112,7 @@ namespace UnityEngine
 			}
 			foreach (Behaviour b in behaviours)
 			{
-				if (b.mLive && b.mStarted)
+				if (b.mLive && b.mStarted && !DestroyPending(b))
 				{
 					Send(b, "Update");
 				}
@@ -134,7 +136,7 @@ namespace UnityEngine
 			}
 			foreach (Behaviour b in behaviours)
 			{
-				if (b.mLive && b.mStarted)
+				if (b.mLive && b.mStarted && !DestroyPending(b))
 				{
 					Send(b, "LateUpdate");
 				}
@@ -146,7 +148,7 @@ namespace UnityEngine
 				{
 					foreach (Component c in camera.gameObject.mComponents.ToArray())
 					{
-						if (c is MonoBehaviour && ((MonoBehaviour)c).mLive)
+						if (c is MonoBehaviour && ((MonoBehaviour)c).mLive && !DestroyPending((MonoBehaviour)c))
 						{
 							Send((MonoBehaviour)c, "OnPostRender");
 						}
@@ -156,7 +158,7 @@ namespace UnityEngine
 			Event.current = new Event(EventType.Repaint);
 			foreach (Behaviour b in behaviours)
 			{
-				if (b.mLive && b is MonoBehaviour)
+				if (b.mLive && b is MonoBehaviour && !DestroyPending(b))
 				{
 					Send(b, "OnGUI");
 				}
@@ -180,6 +182,22 @@ namespace UnityEngine
 				return false;
 			}
 			return true;
+		}
+
+		static bool DestroyPending(Behaviour b)
+		{
+			if (b.mDestroyPending)
+			{
+				return true;
+			}
+			for (Transform t = b.transform; t != null; t = t.parent)
+			{
+				if (t.gameObject.mDestroyPending)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		static void RunInvokes(MonoBehaviour mb)

@@ -13,6 +13,7 @@ namespace UnityEngine
 		string mName = string.Empty;
 		readonly int mInstanceID;
 		internal bool mDestroyed;
+		internal bool mDestroyPending;
 
 		public Object()
 		{
@@ -40,6 +41,7 @@ namespace UnityEngine
 		{
 			if (obj != null)
 			{
+				obj.mDestroyPending |= t <= 0f;
 				Engine.QueueDestroy(obj, t);
 			}
 		}
