@@ -264,8 +264,10 @@ public class FHUD : MonoBehaviour
     {
         this.ShowFPS(false);
         this.mUIStage = Futile.GetStage("UI");
+        this.mDebugStage = Futile.GetStage("Debug");
 
         this.CreateUIPages();
+        this.CreateDebugPages();
 
         // From here on the touch manager asks this HUD for its priority order, so CreateUIPages
         // must have run first.
@@ -388,9 +390,7 @@ public class FHUD : MonoBehaviour
     {
         if (this.mDebugStage != null)
         {
-            // The debug page is built only when a debug stage exists. In the shown code nothing
-            // assigns mDebugStage, so PageDebug stays null and ShowFPS and the console setters do
-            // nothing.
+            // The debug page is built only when a debug stage exists.
             this.PageDebug = new FPageDebug("Debug");
             this.PageDebug.SetParent(this.mDebugStage);
             this.PageDebug.LayoutPage();
@@ -1341,6 +1341,13 @@ public class FHUD : MonoBehaviour
                     }
                 }
             }
+        }
+
+        // The debug page (the console) is on the debug stage, above every UI page.
+        if (this.PageDebug != null)
+        {
+            GetPriorityOrderListForPage(this.PageDebug, this.mScratchpadStack, this.mScratchpadListTouchableInterface);
+            orderedList.AddRange(this.mScratchpadListTouchableInterface);
         }
 
         // Unlike the input-handler list, this list never stops at a modal page. Every page in the

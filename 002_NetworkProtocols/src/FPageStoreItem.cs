@@ -207,16 +207,6 @@ public class FPageStoreItem : FUIScrollListItem
 		}
 
 		FMetaProtoPackManager.ItemPurchaseInfo info = FMetaProtoPackManager.GetItemPurchaseInfo(FApp.MetaManager, pack, 1);
-		if (!info.PlayerCanAfford)
-		{
-			FApp.SoundManager.PlaySoundSet("UIFail");
-			string currency = info.CurrencyType == ResourceType.Gems ? "Gems" : "Gold";
-			FApp.HUD.OpenOkDialog(FLoc.GetString("Store.NotEnough" + currency + ".Title"),
-				FLoc.Format("Store.NotEnough" + currency + ".Details", info.TotalCostFinal, info.PlayerResourceAmount),
-				null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
-			return;
-		}
-
 		FApp.MetaManager.CallBuyPack(mPackName, 1, info.TotalCostFinal, HandleBuyPackResult);
 	}
 

@@ -81,6 +81,7 @@ public static class GoogleIAB
 
 	public static void purchaseProduct(string sku, string developerPayload)
 	{
+		UnityEngine.Debug.Log("GoogleIAB: purchase of " + sku + " failed: " + cUnavailable);
 		GoogleIABManager.RaisePurchaseFailed(cUnavailable, cBillingUnavailable);
 	}
 

@@ -4,8 +4,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using TangoMeta.Messages;
 using UnityEngine;
 
 public static class Player
@@ -25,6 +27,7 @@ public static class Player
 	static FUIPage sShownPage;
 	static FUIPage sShownModePage;
 	static TangoSim.FSimWorld sShownWorld;
+	static Dictionary<Type, FMetaConnection.MetaConnectionMessageHandler> sShownHandlers;
 	static GameObject sStartObject;
 	static int sBootStep;
 
@@ -111,6 +114,7 @@ public static class Player
 			ShowBootProgress();
 			ShowTopPage();
 			ShowBattle();
+			ShowMetaAnswers();
 			if (!running) {
 				break;
 			}
@@ -149,10 +153,11 @@ public static class Player
 		} else if (command == "show" && words.Length == 1) {
 			sShownPage = null;
 			sShownModePage = null;
-		} else if (command == "press" && words.Length == 2) {
-			FNode node = FindNode(words[1]);
+		} else if (command == "press" && words.Length >= 2) {
+			string name = line.Trim().Substring(command.Length).Trim();
+			FNode node = FindNode(name);
 			if (node == null) {
-				Console.WriteLine("[Player] No node named " + words[1]);
+				Console.WriteLine("[Player] No node named " + name);
 				return;
 			}
 			Click(node.LocalToScreen(Vector2.zero));
@@ -331,6 +336,66 @@ public static class Player
 			TangoSim.FSimPlayer winner = world.Players.Find(p => !p.IsWorld && p.GameResult == TangoSim.FSimPlayer.GameResults.Won);
 			Console.WriteLine("[Player] Game over: " + (winner != null ? PlayerName(winner) + " won" : "no winner"));
 		};
+	}
+
+	/// <summary>
+	/// Prints each answer the meta server sends back to a batch of meta commands: one line a
+	/// command, with its validity, its detail and the changes it made, as the program receives it
+	/// (the connection's own handler for batch results runs right after); and its answer to a
+	/// nickname.
+	/// </summary>
+	static void ShowMetaAnswers()
+	{
+		if (FApp.MetaConnection == null) {
+			return;
+		}
+		Dictionary<Type, FMetaConnection.MetaConnectionMessageHandler> handlers = (Dictionary<Type, FMetaConnection.MetaConnectionMessageHandler>)
+			typeof(FMetaConnection).GetField("mMessageHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FApp.MetaConnection);
+		FMetaConnection.MetaConnectionMessageHandler handler;
+		if (handlers == sShownHandlers || !handlers.TryGetValue(typeof(MetaBatchResultMessage), out handler)) {
+			return;
+		}
+		sShownHandlers = handlers;
+		handlers[typeof(MetaBatchResultMessage)] = (BaseMessage message) => {
+			ShowBatchResult(message as MetaBatchResultMessage);
+			handler(message);
+		};
+		FApp.MetaConnection.AddNicknameResultEvent((TangoMeta.FNicknameResultData result) => {
+			Console.WriteLine("[Player] Meta: SetNickname -> " + result.Status + (string.IsNullOrEmpty(result.SuggestedName) ? string.Empty : " (" + result.SuggestedName + ")"));
+		});
+	}
+
+	static void ShowBatchResult(MetaBatchResultMessage message)
+	{
+		FMetaCommandBatchResult result = message != null ? message.BatchResult : null;
+		if (result == null || result.CommandResults == null) {
+			Console.WriteLine("[Player] Meta: batch failed" + (result != null ? ": " + result.Error : string.Empty));
+			return;
+		}
+		FMetaCommandBatch sent = FApp.MetaManager == null ? null : (FMetaCommandBatch)
+			typeof(FMetaManagerClient).GetField("mSendingBatch", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FApp.MetaManager);
+		for (int i = 0; i < result.CommandResults.Count; i++) {
+			FMetaCommandResult answer = result.CommandResults[i];
+			StringBuilder text = new StringBuilder("[Player] Meta: ");
+			text.Append(sent != null && sent.Id == result.BatchId && i < sent.Commands.Count ? sent.Commands[i].GetType().Name : "command " + i);
+			text.Append(" -> " + (answer.Validity != null ? answer.Validity.Reason : "no validity"));
+			if (!string.IsNullOrEmpty(answer.Detail)) {
+				text.Append(" (" + answer.Detail + ")");
+			}
+			FMetaCommandDelta delta = answer.PlayerDelta;
+			if (delta != null) {
+				if (delta.Gold != 0) {
+					text.Append(" Gold " + delta.Gold);
+				}
+				if (delta.Gems != 0) {
+					text.Append(" Gems " + delta.Gems);
+				}
+				foreach (FMetaChange change in delta.MetaChanges ?? new List<FMetaChange>()) {
+					text.Append(" " + change.GetLootString());
+				}
+			}
+			Console.WriteLine(text.ToString());
+		}
 	}
 
 	static string PlayerName(TangoSim.FSimPlayer player)

@@ -26,7 +26,8 @@ namespace Tango.Tests
 			start.RedirectStandardOutput = true;
 			start.UseShellExecute = false;
 			start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
-			start.Environment["TANGO_PERSISTENT_DATA"] = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
+			PersistentDataPath = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
+			start.Environment["TANGO_PERSISTENT_DATA"] = PersistentDataPath;
 			mProcess = Process.Start(start);
 			mProcess.OutputDataReceived += (sender, e) => {
 				lock (mLines) {
@@ -37,6 +38,11 @@ namespace Tango.Tests
 			};
 			mProcess.BeginOutputReadLine();
 		}
+
+		/// <summary>
+		/// The program's persistent-data folder (Application.persistentDataPath), fresh for each process.
+		/// </summary>
+		public string PersistentDataPath { get; private set; }
 
 		public List<string> Output
 		{
