@@ -1205,13 +1205,17 @@ namespace TangoSim
         }
 
         /// <summary>
-        /// Stops the think loop at its next poll. The thread object is dropped, so a later
-        /// RealtimeUpdate builds a fresh thread, but that thread exits at once while StopThinking
-        /// stays true; only the constructor resets it.
+        /// Stops the think loop and waits for it to end, so that the next game's AI does not share
+        /// it. The thread object is dropped, so a later RealtimeUpdate builds a fresh thread, but
+        /// that thread exits at once while StopThinking stays true; only the constructor resets it.
         /// </summary>
         public void CloseThreads()
         {
             StopThinking = true;
+            if (ThinkThread != null && ThinkThread.IsAlive)
+            {
+                ThinkThread.Join();
+            }
             ThinkThread = null;
         }
 

@@ -643,10 +643,11 @@ public class FNode : FInputHandlerInterface, IDelayedDispose
 		return true;
 	}
 
-	// the calculated rect in this node's own space, centred on its position
+	// the calculated rect in this node's own space (from where it stands now), which becomes its extents
 	protected Rect GetExtentsForSelfResizeOverload()
 	{
-		return new Rect(-mCalculatedExtents.width / 2f, -mCalculatedExtents.height / 2f, mCalculatedExtents.width, mCalculatedExtents.height);
+		_mExtentsDoNotCallDirectly = new Rect(mCalculatedExtents.xMin - mX, mCalculatedExtents.yMin - mY, mCalculatedExtents.width, mCalculatedExtents.height);
+		return _mExtentsDoNotCallDirectly;
 	}
 
 	// Moves and sizes this node to what its constraints ask for.
@@ -657,7 +658,7 @@ public class FNode : FInputHandlerInterface, IDelayedDispose
 			Vector2 center = mCalculatedExtents.center;
 			mX = center.x;
 			mY = center.y;
-			_mExtentsDoNotCallDirectly = GetExtentsForSelfResizeOverload();
+			GetExtentsForSelfResizeOverload();
 		}
 	}
 

@@ -9,9 +9,7 @@ namespace UnityEngine
 	/// <summary>
 	/// The one entry of the player loop: Engine.Step(deltaTime) runs one frame (Start, Update, Invoke,
 	/// coroutines, LateUpdate, camera post-render, OnGUI, end-of-frame coroutines, deferred Destroy) and
-	/// returns false once Application.Quit has been called; a behaviour given to Destroy with no delay
-	/// (itself or an object above it) gets no more Update, LateUpdate, OnPostRender or OnGUI before it
-	/// is destroyed at the frame's end. Engine.TypeText hands typed text to Input.
+	/// returns false once Application.Quit has been called. Engine.TypeText hands typed text to Input.
 	/// </summary>
 	public static class Engine
 	{
@@ -112,7 +110,7 @@ namespace UnityEngine
 			}
 			foreach (Behaviour b in behaviours)
 			{
-				if (b.mLive && b.mStarted && !DestroyPending(b))
+				if (b.mLive && b.mStarted)
 				{
 					Send(b, "Update");
 				}
@@ -136,7 +134,7 @@ namespace UnityEngine
 			}
 			foreach (Behaviour b in behaviours)
 			{
-				if (b.mLive && b.mStarted && !DestroyPending(b))
+				if (b.mLive && b.mStarted)
 				{
 					Send(b, "LateUpdate");
 				}
@@ -148,7 +146,7 @@ namespace UnityEngine
 				{
 					foreach (Component c in camera.gameObject.mComponents.ToArray())
 					{
-						if (c is MonoBehaviour && ((MonoBehaviour)c).mLive && !DestroyPending((MonoBehaviour)c))
+						if (c is MonoBehaviour && ((MonoBehaviour)c).mLive)
 						{
 							Send((MonoBehaviour)c, "OnPostRender");
 						}
@@ -158,7 +156,7 @@ namespace UnityEngine
 			Event.current = new Event(EventType.Repaint);
 			foreach (Behaviour b in behaviours)
 			{
-				if (b.mLive && b is MonoBehaviour && !DestroyPending(b))
+				if (b.mLive && b is MonoBehaviour)
 				{
 					Send(b, "OnGUI");
 				}
@@ -182,22 +180,6 @@ namespace UnityEngine
 				return false;
 			}
 			return true;
-		}
-
-		static bool DestroyPending(Behaviour b)
-		{
-			if (b.mDestroyPending)
-			{
-				return true;
-			}
-			for (Transform t = b.transform; t != null; t = t.parent)
-			{
-				if (t.gameObject.mDestroyPending)
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		static void RunInvokes(MonoBehaviour mb)

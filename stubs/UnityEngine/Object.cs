@@ -13,7 +13,6 @@ namespace UnityEngine
 		string mName = string.Empty;
 		readonly int mInstanceID;
 		internal bool mDestroyed;
-		internal bool mDestroyPending;
 
 		public Object()
 		{
@@ -41,7 +40,6 @@ namespace UnityEngine
 		{
 			if (obj != null)
 			{
-				obj.mDestroyPending |= t <= 0f;
 				Engine.QueueDestroy(obj, t);
 			}
 		}

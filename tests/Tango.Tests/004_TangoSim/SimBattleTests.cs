@@ -43,7 +43,7 @@ namespace Tango.Tests
         {
             FSimWorld world = StartBattle(1234);
             Step(world, () => false);
-            SimTestData.EndBattle(world);
+            world.Destroy();
 
             Assert.Equal(FSimWorld.States.GameOver, world.State);
             FSimPlayer p1 = world.GetPlayer("P1");
@@ -61,7 +61,7 @@ namespace Tango.Tests
         {
             FSimWorld world = StartBattle(99);
             Step(world, () => world.TurnCount >= 6);
-            SimTestData.EndBattle(world);
+            world.Destroy();
             Assert.False(world.IsDone);
 
             var writer = new FBinWriter();

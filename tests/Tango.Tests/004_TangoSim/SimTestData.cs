@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using TangoSim;
 
 namespace Tango.Tests
@@ -38,18 +37,6 @@ namespace Tango.Tests
                 FSim.LoadData();
                 sLoaded = true;
             }
-        }
-
-        /// <summary>
-        /// Destroy stops the think thread only at its next poll, and the next battle's AIs clear
-        /// StopThinking again, so wait for the thread to end before another battle starts.
-        /// </summary>
-        public static void EndBattle(FSimWorld world)
-        {
-            Thread thinker = FSimPlayerAI2.ThinkThread;
-            world.Destroy();
-            if (thinker != null && thinker.IsAlive)
-                thinker.Join();
         }
     }
 }

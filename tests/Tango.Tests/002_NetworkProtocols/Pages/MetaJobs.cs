@@ -22,12 +22,24 @@ namespace Tango.Tests
 			if (!player.WaitFor("[Player] Top page: PageEmail")) {
 				return false;
 			}
-			player.Enter("meta.jobs@example.com");
-			player.Enter("press ButtonPauseMainMenuButton");
-			if (!player.WaitFor("[Player] Top page: OkDialog")) {
+
+			// The email and its Submit are typed again until the sign-in's dialog comes: while the
+			// email page is still coming in, a typed line or a press can miss it (then an empty
+			// email is refused with a dialog of its own).
+			bool signedIn = false;
+			for (int i = 0; i < 10 && !signedIn; i++) {
+				int from = player.Output.Count - 1;
+				player.Enter("meta.jobs@example.com");
+				player.Enter("press ButtonPauseMainMenuButton");
+				int dialog = WaitAfter(player, from, "[Player] Top page: OkDialog", 3);
+				signedIn = dialog >= 0 && WaitAfter(player, dialog, "  Signed in", 1) == dialog + 1;
+				if (dialog >= 0) {
+					player.Enter("press ButtonOkDialog.Button0");
+				}
+			}
+			if (!signedIn) {
 				return false;
 			}
-			player.Enter("press ButtonOkDialog.Button0");
 			if (!player.WaitFor("[Player] Top page: PageBlade") || !SoloBattle.PlayToRewards(player, 600)) {
 				return false;
 			}
@@ -47,8 +59,8 @@ namespace Tango.Tests
 
 			// Back on the blade page its welcome flow shows a teaching dialog, which closes by
 			// itself; the blade's buttons take presses once it is gone.
-			int dialog = WaitAfter(player, blade, "[Player] Top page: ConversationDialog", 5);
-			return dialog < 0 || WaitAfter(player, dialog, "[Player] Top page: PageBlade", 60) >= 0;
+			int teaching = WaitAfter(player, blade, "[Player] Top page: ConversationDialog", 5);
+			return teaching < 0 || WaitAfter(player, teaching, "[Player] Top page: PageBlade", 60) >= 0;
 		}
 
 		/// <summary>

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Tango.Tests
+{
+	/// <summary>
+	/// Issue 8's decks job through the start: from the blade page the collection's deck editor, a
+	/// new deck (its name refused while empty, then its faction and powers), a card dragged from
+	/// the inventory into it, the deck copied and the copy deleted, each answered by the meta server.
+	/// </summary>
+	public class DecksTests
+	{
+		/// <summary>
+		/// Screen points (pixels, 1920x1080) of the deck builder: the inventory's first card and the
+		/// current deck's list.
+		/// </summary>
+		const string cDragCardIntoDeck = "drag 425 299 1730 506";
+
+		[Fact]
+		public void DeckCreatedEditedCopiedAndDeleted()
+		{
+			using (PlayerProcess player = new PlayerProcess(1000000)) {
+				Assert.True(MetaJobs.SignInPastFirstLevel(player));
+				int start = player.Output.Count - 1;
+				player.Enter("press PageBlade.ButtonCardCollection");
+				Assert.True(MetaJobs.WaitAfter(player, start, "[Player] Blade page: PageCollectionSelector", 30) >= 0);
+				player.Enter("press Deck Editor.Poster");
+				Assert.True(MetaJobs.WaitAfter(player, start, "[Player] Blade page: PageDeckEditorPicker", 30) >= 0);
+				player.Enter("press AddDeck");
+				Assert.True(MetaJobs.WaitAfter(player, start, "[Player] Top page: PageCreateDeck", 30) >= 0);
+
+				// Escape empties the suggested name, Return asks for the next step: refused.
+				player.Enter("press FactionEntry.Poster");
+				player.Enter("\u001b");
+				player.Enter("");
+				int error = MetaJobs.WaitAfter(player, start, "[Player] Top page: GenericError", 30);
+				Assert.True(error >= 0);
+				Assert.Equal("  DeckBuilder.CreateDeckFailedEmptyName.Details", player.Output[error + 1]);
+
+				// A typed name and Return go on to the powers, whose Create makes the deck.
+				player.Enter("Test Deck");
+				Assert.True(MetaJobs.WaitAfter(player, error, "[Player] Top page: PageHousePowerPicker", 30) >= 0);
+				player.Enter("press ButtonPageHousePowerPicker.CreateButton");
+				Assert.True(MetaJobs.WaitAfter(player, error, "[Player] Meta: FMetaCommandCreateDeck -> Success", 30) >= 0);
+				Assert.True(MetaJobs.WaitAfter(player, error, "[Player] Blade page: DeckBuilder", 30) >= 0);
+
+				// The two powers are added to the new deck, then the dragged card.
+				int powers = MetaJobs.WaitAfter(player, error, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				powers = MetaJobs.WaitAfter(player, powers, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				Assert.True(powers >= 0);
+				player.Enter(cDragCardIntoDeck);
+				int added = MetaJobs.WaitAfter(player, powers, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				Assert.True(added >= 0);
+
+				// The current deck's menu copies the deck under the name typed on the keyboard page,
+				// then deletes the copy (the deck builder's current deck) after its Yes.
+				player.Enter("press ButtonButton.DeckBuilder.CurrentDeck.ButtonSuggestCards");
+				Assert.True(MetaJobs.WaitAfter(player, added, "[Player] Top page: PageDeckBuilderCurrentDeckMenu", 30) >= 0);
+				player.Enter("press PageDeckBuilderCurrentDeckMenu.NameEntry");
+				int keyboard = MetaJobs.WaitAfter(player, added, "[Player] Top page: PageKeyboard", 30);
+				Assert.True(keyboard >= 0);
+				player.Enter(" Copy");
+				int named = MetaJobs.WaitAfter(player, keyboard, "[Player] Top page: PageDeckBuilderCurrentDeckMenu", 30);
+				Assert.True(named >= 0);
+				player.Enter("press ButtonPageDeckBuilderCurrentDeckMenu.DeckBuilder.CurrentDeckMenu.Copy");
+				int copied = MetaJobs.WaitAfter(player, named, "[Player] Meta: FMetaCommandCopyDeck -> Success", 30);
+				Assert.True(copied >= 0);
+				player.Enter("press ButtonButton.DeckBuilder.CurrentDeck.ButtonSuggestCards");
+				Assert.True(MetaJobs.WaitAfter(player, copied, "[Player] Top page: PageDeckBuilderCurrentDeckMenu", 30) >= 0);
+				player.Enter("press ButtonPageDeckBuilderCurrentDeckMenu.DeckBuilder.CurrentDeckMenu.Delete");
+				Assert.True(MetaJobs.WaitAfter(player, copied, "[Player] Top page: OkDialog", 30) >= 0);
+				player.Enter("press ButtonOkDialog.Button0");
+				Assert.True(MetaJobs.WaitAfter(player, copied, "[Player] Meta: FMetaCommandDeleteDeck -> Success", 30) >= 0);
+			}
+		}
+	}
+}
