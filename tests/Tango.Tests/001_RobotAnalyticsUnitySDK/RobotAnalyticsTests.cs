@@ -71,30 +71,36 @@ namespace Tango.Tests
 		}
 
 		[Fact]
-		public void QueuedEventsArePostedAsOneGzippedBatch()
+		public void QueuedEventsArePostedAsGzippedBatches()
 		{
 			string url = "http://127.0.0.1:" + FreePort();
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add(url + "/");
 			listener.Start();
-			Task<HttpListenerContext> request = listener.GetContextAsync();
 			RobotAnalyticsManager manager = NewManager(url);
 			try
 			{
 				Assert.True(manager.EnqueueEvent(new TestEvent { What = "first" }));
 				Assert.True(manager.EnqueueEvent(new TestEvent { What = "second" }));
 
-				Assert.True(RunFramesUntil(() => request.IsCompleted));
-				HttpListenerContext context = request.Result;
-				string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-				context.Response.StatusCode = 200;
-				context.Response.Close();
+				// the worker batches what is pending when it looks, so the two events may come in
+				// one post or two
+				List<string> whats = new List<string>();
+				while (whats.Count < 2)
+				{
+					Task<HttpListenerContext> request = listener.GetContextAsync();
+					Assert.True(RunFramesUntil(() => request.IsCompleted));
+					HttpListenerContext context = request.Result;
+					string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+					context.Response.StatusCode = 200;
+					context.Response.Close();
 
-				Assert.Equal("/Client/SubmitAnalytics", context.Request.Url.AbsolutePath);
-				Assert.Equal("TangoTest", context.Request.Headers["robot-analytics-product-id"]);
-				Assert.StartsWith("eventsWrapper=", body);
-				string payload = WebUtility.UrlDecode(body.Substring("eventsWrapper=".Length));
-				Assert.Equal(new[] { "first", "second" }, DecodeWhats(payload));
+					Assert.Equal("/Client/SubmitAnalytics", context.Request.Url.AbsolutePath);
+					Assert.Equal("TangoTest", context.Request.Headers["robot-analytics-product-id"]);
+					Assert.StartsWith("eventsWrapper=", body);
+					whats.AddRange(DecodeWhats(WebUtility.UrlDecode(body.Substring("eventsWrapper=".Length))));
+				}
+				Assert.Equal(new[] { "first", "second" }, whats);
 
 				// a confirmed batch leaves nothing in the cache folder
 				string cache = Path.Combine(mFolder, "Analytics");
@@ -107,6 +113,13 @@ namespace Tango.Tests
 			}
 		}
 
+		static List<string> CachedWhats(string cache)
+		{
+			// a file still being written has no '|' yet
+			return Directory.GetFiles(cache, "*.events").Select(f => File.ReadAllText(f).Split('|')).Where(p => p.Length == 2)
+				.SelectMany(p => DecodeWhats(p[1])).OrderBy(what => what).ToList();
+		}
+
 		[Fact]
 		public void UnsentBatchStaysCachedForALaterSend()
 		{
@@ -117,8 +130,9 @@ namespace Tango.Tests
 				manager.EnqueueEvent(new TestEvent { What = "first" });
 				manager.EnqueueEvent(new TestEvent { What = "second" });
 
-				Assert.True(RunFramesUntil(() => Directory.GetFiles(cache, "*.events").Length == 1));
-				// the refused send (and the retry a second later) leave the batch on disk
+				// the refused send (and the retry a second later) leave the events on disk, in one
+				// batch file or two ("count|base64" each)
+				Assert.True(RunFramesUntil(() => CachedWhats(cache).Count == 2));
 				DateTime later = DateTime.UtcNow.AddSeconds(2);
 				RunFramesUntil(() => DateTime.UtcNow > later);
 			}
@@ -126,9 +140,7 @@ namespace Tango.Tests
 			{
 				manager.Shutdown();
 			}
-			string[] parts = File.ReadAllText(Directory.GetFiles(cache, "*.events").Single()).Split('|');
-			Assert.Equal("2", parts[0]);
-			Assert.Equal(new[] { "first", "second" }, DecodeWhats(parts[1]));
+			Assert.Equal(new[] { "first", "second" }, CachedWhats(cache));
 		}
 	}
 }
