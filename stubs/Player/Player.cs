@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's part: puts the first scene's start object in place and runs frames, with typed lines as keyboard and touch input.
+// Stand-in for the Unity player's part: puts the first scene's start object in place and runs frames, with typed lines as keyboard and touch input (held while a page comes in).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,6 +25,7 @@ public static class Player
 	static readonly ConcurrentQueue<string> sLines = new ConcurrentQueue<string>();
 	static readonly Queue<KeyValuePair<Vector2, TouchPhase>> sTouchFrames = new Queue<KeyValuePair<Vector2, TouchPhase>>();
 	static FUIPage sShownPage;
+	static bool sTopPageIsNew;
 	static FUIPage sShownModePage;
 	static TangoSim.FSimWorld sShownWorld;
 	static Dictionary<Type, FMetaConnection.MetaConnectionMessageHandler> sShownHandlers;
@@ -131,6 +132,10 @@ public static class Player
 	/// <summary>
 	/// One touch a frame while a press or drag runs; otherwise the next typed line: "quit", "show",
 	/// "press &lt;node name&gt;", "touch x y", "drag x1 y1 x2 y2" (screen pixels), or keyboard text.
+	/// As a user waits for a page to come in before typing or tapping, a line other than "quit" and
+	/// "show" is held until the start is complete (the pages it pushes take the focus back), while a
+	/// page of the HUD's stack is transitioning, and on the frame after another page came on top
+	/// (which gives it its first update, e.g. the focus of its text entry).
 	/// </summary>
 	static void HandleInput()
 	{
@@ -140,12 +145,18 @@ public static class Player
 			return;
 		}
 
+		bool settling = sStartObject != null || sTopPageIsNew || (FApp.HUD != null && FApp.HUD.PageStack.Exists(page => page.IsTransitioning));
+		sTopPageIsNew = false;
 		string line;
-		if (!sLines.TryDequeue(out line)) {
+		if (!sLines.TryPeek(out line)) {
 			return;
 		}
 		string[] words = line.Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		string command = words.Length > 0 ? words[0] : string.Empty;
+		if (settling && !((command == "quit" || command == "show") && words.Length == 1)) {
+			return;
+		}
+		sLines.TryDequeue(out line);
 		float[] numbers = ParseNumbers(words);
 
 		if (command == "quit" && words.Length == 1) {
@@ -265,6 +276,7 @@ public static class Player
 		FUIPage top = FApp.HUD != null ? FApp.HUD.TopPage : null;
 		if (top != sShownPage) {
 			sShownPage = top;
+			sTopPageIsNew = true;
 			ShowPage("Top page", top);
 		}
 		FUIPage modePage = FApp.HUD != null && FApp.HUD.PageBlade != null && FApp.HUD.PageStack.Contains(FApp.HUD.PageBlade) ? FApp.HUD.PageBlade.GetCurrentModePage() : null;

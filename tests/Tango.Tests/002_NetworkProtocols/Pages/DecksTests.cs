@@ -36,7 +36,7 @@ namespace Tango.Tests
 				player.Enter("");
 				int error = MetaJobs.WaitAfter(player, start, "[Player] Top page: GenericError", 30);
 				Assert.True(error >= 0);
-				Assert.Equal("  DeckBuilder.CreateDeckFailedEmptyName.Details", player.Output[error + 1]);
+				Assert.Equal(error + 1, MetaJobs.WaitAfter(player, error, "  Please give your deck a name.", 5));
 
 				// A typed name and Return go on to the powers, whose Create makes the deck.
 				player.Enter("Test Deck");
