@@ -25,8 +25,8 @@ namespace Tango.Tests
 				int start = player.Output.Count - 1;
 				player.Enter("press PageBlade.ButtonCardCollection");
 				Assert.True(MetaJobs.WaitAfter(player, start, "[Player] Blade page: PageCollectionSelector", 30) >= 0);
-				player.Enter("press Deck Editor.Poster");
-				Assert.True(MetaJobs.WaitAfter(player, start, "[Player] Blade page: PageDeckEditorPicker", 30) >= 0);
+				// A tap on the list's poster is lost while the list still moves in: tap again.
+				Assert.True(CraftingTests.PressUntil(player, start, "[Player] Blade page: PageDeckEditorPicker", "Deck Editor.Poster") >= 0);
 				player.Enter("press AddDeck");
 				Assert.True(MetaJobs.WaitAfter(player, start, "[Player] Top page: PageCreateDeck", 30) >= 0);
 
