@@ -7,7 +7,8 @@ namespace Tango.Tests
 	/// <summary>
 	/// Issue 8's decks job through the start: from the blade page the collection's deck editor, a
 	/// new deck (its name refused while empty, then its faction and powers), a card dragged from
-	/// the inventory into it, the deck copied and the copy deleted, each answered by the meta server.
+	/// the inventory into it, its powers taken out and put in again, the deck copied and the copy
+	/// deleted, each answered by the meta server.
 	/// </summary>
 	public class DecksTests
 	{
@@ -53,12 +54,22 @@ namespace Tango.Tests
 				int added = MetaJobs.WaitAfter(player, powers, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
 				Assert.True(added >= 0);
 
+				// The deck's power entry opens the power picker; its Change takes the deck's powers out
+				// and puts the picked ones in.
+				player.Enter("press ButtonDeckBuilderPowerEntry.0.Background");
+				Assert.True(MetaJobs.WaitAfter(player, added, "[Player] Top page: PageHousePowerPicker", 30) >= 0);
+				player.Enter("press ButtonPageHousePowerPicker.CreateButton");
+				int removed = MetaJobs.WaitAfter(player, added, "[Player] Meta: FMetaCommandRemoveCardFromDeck -> Success", 30);
+				Assert.True(removed >= 0);
+				int changed = MetaJobs.WaitAfter(player, removed, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				Assert.True(changed >= 0);
+
 				// The current deck's menu copies the deck under the name typed on the keyboard page,
 				// then deletes the copy (the deck builder's current deck) after its Yes.
 				player.Enter("press ButtonButton.DeckBuilder.CurrentDeck.ButtonSuggestCards");
-				Assert.True(MetaJobs.WaitAfter(player, added, "[Player] Top page: PageDeckBuilderCurrentDeckMenu", 30) >= 0);
+				Assert.True(MetaJobs.WaitAfter(player, changed, "[Player] Top page: PageDeckBuilderCurrentDeckMenu", 30) >= 0);
 				player.Enter("press PageDeckBuilderCurrentDeckMenu.NameEntry");
-				int keyboard = MetaJobs.WaitAfter(player, added, "[Player] Top page: PageKeyboard", 30);
+				int keyboard = MetaJobs.WaitAfter(player, changed, "[Player] Top page: PageKeyboard", 30);
 				Assert.True(keyboard >= 0);
 				player.Enter(" Copy");
 				int named = MetaJobs.WaitAfter(player, keyboard, "[Player] Top page: PageDeckBuilderCurrentDeckMenu", 30);
