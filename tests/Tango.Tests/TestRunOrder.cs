@@ -1,5 +1,6 @@
 using Xunit;
 
-// The job tests run the program in processes of their own and type into it as a user would; run
-// one test at a time so that no program waits for the CPU while its typed lines go by.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// The job tests run the program in processes of their own and type into it as a user would; two
+// at a time at most, so that no program waits long for the CPU while its typed lines go by. (The
+// collection that runs the program in the test process itself still runs alone, after the others.)
+[assembly: CollectionBehavior(MaxParallelThreads = 2)]
