@@ -20,6 +20,8 @@ public class FGuildManager
 		Roster = new List<GuildMemberEntry>();
 		DonationRequests = new List<DonationRequest>();
 		MyGuildApplications = new List<GuildApplication>();
+		GuildApplications = new List<GuildApplication>();
+		FoundGuilds = new List<GuildLeaderboardInfoForNetwork>();
 		Init();
 	}
 
@@ -29,6 +31,14 @@ public class FGuildManager
 	public GuildMemberEntry MyMemberInfo { get; protected set; }
 	public List<DonationRequest> DonationRequests { get; protected set; }
 	public List<GuildApplication> MyGuildApplications { get; protected set; }
+	/// <summary>
+	/// The applications to the player's guild, which its leader and officers answer.
+	/// </summary>
+	public List<GuildApplication> GuildApplications { get; protected set; }
+	/// <summary>
+	/// The guilds the player's last search found.
+	/// </summary>
+	public List<GuildLeaderboardInfoForNetwork> FoundGuilds { get; protected set; }
 
 	public void Init()
 	{
@@ -37,6 +47,7 @@ public class FGuildManager
 		mMessageHandlers.Add(typeof(ResponseGetMyGuild), Handle_ResponseGetMyGuild);
 		mMessageHandlers.Add(typeof(ResponseGetMyGuildDonations), Handle_ResponseGetMyGuildDonations);
 		mMessageHandlers.Add(typeof(ResponseGetOutgoingGuildApplications), Handle_ResponseGetOutgoingGuildApplications);
+		mMessageHandlers.Add(typeof(ResponseGetApplicationsForGuild), Handle_ResponseGetApplicationsForGuild);
 		mMessageHandlers.Add(typeof(ResponseCreateGuild), Handle_ResponseCreateGuild);
 		mMessageHandlers.Add(typeof(ResponseCheckGuildName), Handle_ResponseCheckGuildName);
 		mMessageHandlers.Add(typeof(ResponseCheckGuildTag), Handle_ResponseCheckGuildTag);
@@ -284,6 +295,7 @@ public class FGuildManager
 			Roster = res.Roster ?? new List<GuildMemberEntry>();
 			MyMemberInfo = GetGuildMember(FApp.MetaConnection.GetAccountId());
 			Send(new RequestGetMyGuildDonations());
+			Send(new RequestGetApplicationsForGuild());
 		}
 		else
 		{
@@ -312,6 +324,16 @@ public class FGuildManager
 		if(res.Status == eGuildOperationStatus.Success)
 		{
 			MyGuildApplications = res.Applications ?? new List<GuildApplication>();
+		}
+	}
+
+	protected void Handle_ResponseGetApplicationsForGuild(BotNetMessage msg)
+	{
+		ResponseGetApplicationsForGuild res = (ResponseGetApplicationsForGuild)msg;
+		GuildApplications = res.Status == eGuildOperationStatus.Success && res.Applications != null ? res.Applications : new List<GuildApplication>();
+		if(OnGuildDetailsChanged != null)
+		{
+			OnGuildDetailsChanged();
 		}
 	}
 
@@ -349,6 +371,10 @@ public class FGuildManager
 	protected void Handle_ResponseFindGuilds(BotNetMessage msg)
 	{
 		ResponseFindGuilds res = (ResponseFindGuilds)msg;
+		if(res.Status == eGuildOperationStatus.Success)
+		{
+			FoundGuilds = res.GuildList ?? new List<GuildLeaderboardInfoForNetwork>();
+		}
 		if(OnFoundGuilds != null)
 		{
 			OnFoundGuilds(res);
@@ -407,6 +433,7 @@ public class FGuildManager
 		MyMemberInfo = null;
 		Roster = new List<GuildMemberEntry>();
 		DonationRequests = new List<DonationRequest>();
+		GuildApplications = new List<GuildApplication>();
 	}
 	#endregion
 

@@ -35,6 +35,7 @@ public class FPageAddFriends : FUIPage {
 	protected FLabel mFacebookInviteDetailsLabel;
 	protected FUIButton mFacebookInviteButton;
 	protected FSprite mFacebookInviteButtonFacebookIcon;
+	protected FUIButton mAddFriendButton;
 
 	protected Vector2 mSize = Vector2.zero;
 
@@ -73,6 +74,9 @@ public class FPageAddFriends : FUIPage {
 		
 		mFacebookInviteButtonFacebookIcon = new FSprite(Name + ".FacebookButtonIcon", "FacebookButtonIcon.png");
 		mFacebookInviteButtonFacebookIcon.SetParent(mFacebookInviteButton);
+
+		mAddFriendButton = FUI.Buttons.AllocateStandardButton2("Friends.FriendRequestCreate.Title", HandleAddFriendButton);
+		mAddFriendButton.SetParent(mDialog);
 	}
 
 
@@ -97,6 +101,7 @@ public class FPageAddFriends : FUIPage {
 		mFacebookInviteDetailsLabel.DockInside(mBackground, InnerDock.Left, new Vector2(450f, 50f), 96f, -cMargin.y);
 		mFacebookInviteButton.DockInside(mBackground, InnerDock.Right, cDefaultButtonSize, -64f, -cMargin.y);
 		mFacebookInviteButtonFacebookIcon.DockInside(mFacebookInviteButton, InnerDock.Left, cFacebookIconSize, 25f, 0f);
+		mAddFriendButton.DockInside(mBackground, InnerDock.Bottom, cDefaultButtonSize, 0f, cMargin.y);
 	}
 
 
@@ -123,9 +128,6 @@ public class FPageAddFriends : FUIPage {
 		CloseDialog();
 	}
 
-	/// <summary>
-	/// Nothing shown registers this handler.
-	/// </summary>
 	private void HandleAddFriendButton(FUIButton button, FTouch touch) {
 		FApp.SoundManager.PlaySoundSet("UIButton");
 		FApp.HUD.PushPage(FApp.HUD.PageFriendRequestCreate, true);

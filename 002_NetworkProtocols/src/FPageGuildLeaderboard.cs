@@ -223,6 +223,7 @@ public class FPageGuildLeaderboard : FUIPage
         LayoutPage();
 
         mSeasonEndLabel.Text = FApp.SeasonManager.GetSeasonEndNotificationString();
+        FApp.LeaderboardManager.SendRequestGuildLeaderboardInfo(1, 20);
 
         // If this player is in a guild update guild details.
         if (FApp.GuildManager.CurrentState == GuildManagerState.HasGuild)

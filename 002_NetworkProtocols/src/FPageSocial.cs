@@ -6,7 +6,8 @@ using Assets.Scripts.Social;
 
 /// <summary>
 /// The social page of the blade. The Friends tab lists friend requests and friends, the Guild tab
-/// the player's guild roster (or the ways to find or found one); the chat panel sits beside both.
+/// the player's guild roster and the applications to it (or the guilds a search found and the ways to
+/// find or found one); the chat panel sits beside both.
 /// </summary>
 public class FPageSocial : FPageTabbed
 {
@@ -80,6 +81,7 @@ public class FPageSocial : FPageTabbed
 
 		FApp.SocialManager.AddOnFriendsDataChanged(MarkListDirty);
 		FApp.GuildManager.AddGuildDetailsChangedEvent(MarkListDirty);
+		FApp.GuildManager.AddFoundGuildsEvent(HandleFoundGuilds);
 		MarkListDirty();
 	}
 
@@ -88,6 +90,7 @@ public class FPageSocial : FPageTabbed
 		base.HandleRemovedFromStage();
 
 		FApp.SocialManager.RemoveOnFriendsDataChanged(MarkListDirty);
+		FApp.GuildManager.RemoveFoundGuildsEvent(HandleFoundGuilds);
 	}
 
 	/// <summary>
@@ -161,9 +164,14 @@ public class FPageSocial : FPageTabbed
 		mListDirty = true;
 	}
 
+	protected void HandleFoundGuilds(NetworkProtocols.ResponseFindGuilds response)
+	{
+		MarkListDirty();
+	}
+
 	/// <summary>
 	/// Friends: the requests, then the friends, each under a title. Guild: the roster of the
-	/// player's guild.
+	/// player's guild, then the applications to it; without a guild, the guilds a search found.
 	/// </summary>
 	protected void FillList()
 	{
@@ -202,10 +210,26 @@ public class FPageSocial : FPageTabbed
 				item.SetData(FApp.SocialManager.GetGuildSocialDataForEntry(entry));
 				mList.AddItem(item);
 			}
+			if (FApp.GuildManager.GuildApplications.Count > 0)
+			{
+				mList.AddItem(new FSocialPlayerListItemTitle(Name + ".ApplicationsTitle", FLoc.GetString("Guild.Application.Details.Title")));
+			}
+			foreach (NetworkProtocols.GuildApplication application in FApp.GuildManager.GuildApplications)
+			{
+				FGuildMemberRequestItem item = new FGuildMemberRequestItem(Name + ".Application");
+				item.SetData(application);
+				mList.AddItem(item);
+			}
 		}
 		else
 		{
 			mList.AddItem(new FSocialPlayerListItemTitle(Name + ".NoGuildTitle", FLoc.GetString("Guild.NoGuild")));
+			foreach (NetworkProtocols.GuildLeaderboardInfoForNetwork guild in FApp.GuildManager.FoundGuilds)
+			{
+				FGuildGuildItem item = new FGuildGuildItem();
+				item.SetData(guild);
+				mList.AddItem(item);
+			}
 		}
 
 		mList.LayoutListContents(true, false);

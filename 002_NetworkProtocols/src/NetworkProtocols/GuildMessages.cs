@@ -755,7 +755,31 @@ namespace NetworkProtocols
 	{
 		public const UInt32 cPacketType = 1456395410;
 
-		public ResponseGetApplicationsForGuild() : base(cPacketType) { }
+		public ResponseGetApplicationsForGuild() : base(cPacketType)
+		{
+			Applications = new List<GuildApplication>();
+		}
+
+		public eGuildOperationStatus Status { get; set; }
+		public List<GuildApplication> Applications { get; set; }
+
+		public override byte[] SerializeMessage()
+		{
+			byte[] data = ArrayManager.GetNewArray();
+			int index = 0;
+			WriteHeader(ref data, ref index);
+			ArrayManager.WriteeGuildOperationStatus(ref data, ref index, Status);
+			ArrayManager.WriteListGuildApplication(ref data, ref index, Applications);
+			Array.Resize(ref data, index);
+			return data;
+		}
+
+		public override void DeserializeMessage(byte[] data)
+		{
+			int index = ReadHeader(data);
+			Status = ArrayManager.ReadeGuildOperationStatus(data, ref index);
+			Applications = ArrayManager.ReadListGuildApplication(data, ref index);
+		}
 	}
 
 	public class ResponseGetGuildDetail : BotNetMessage
