@@ -149,7 +149,9 @@ internal class FMetaConnectionWebSocket : FMetaConnection
                 // opens.
                 SetLastPingReceiveOn();
             }
-            mWebSocket.ConnectAsync();
+            // ConnectAsync runs Connect through a delegate's BeginInvoke, which .NET does not support; the
+            // thread pool runs it instead.
+            System.Threading.ThreadPool.QueueUserWorkItem(socket => ((WebSocket)socket).Connect(), mWebSocket);
         }
     }
 

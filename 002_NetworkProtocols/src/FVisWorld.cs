@@ -4097,7 +4097,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
 
     public void HandleBeginPregame(FGameServerMessageBeginPregame message)
     {
-        if (SimWorld.State == FSimWorld.States.PreGame)
+        if (SimWorld.State == FSimWorld.States.Loaded || SimWorld.State == FSimWorld.States.PreGame)
         {
             SimWorld.EnterPregame(message.PregameTimer);
         }

@@ -145,6 +145,8 @@ namespace TangoSim
     protected bool mConnected;
     protected IPHostEntry mPendingConnectHostEntry;
     protected bool mPendingConnectWaitingForResponse;
+    protected IPEndPoint mPendingConnectEndPoint;
+    protected DateTime mPendingConnectStartUtc;
 
     protected int mClientIndex = -1;
     /// <summary>
@@ -236,6 +238,19 @@ namespace TangoSim
     {
       // Dispatch
       mDispatcher.ExecutePendingActions(true);
+
+      // The socket library's connect can finish without ever raising Connected or Error (on .NET, when
+      // the connect completes at once); such an attempt is dropped and made again.
+      AsyncTcpSession session = mSession;
+      if (session != null && mPendingConnectWaitingForResponse && !session.IsConnected && (DateTime.UtcNow - mPendingConnectStartUtc).TotalSeconds > 3)
+      {
+        session.Connected -= SessionConnected;
+        session.Closed -= SessionClosed;
+        session.Error -= SessionError;
+        session.DataReceived -= SessionDataReceived;
+        session.Close();
+        ConnectInternal(mPendingConnectEndPoint);
+      }
 
       // Connect if necessary
       lock (this)
@@ -344,6 +359,8 @@ namespace TangoSim
       mSession.Error += SessionError;
       mSession.DataReceived += SessionDataReceived;
       mPendingConnectWaitingForResponse = true;
+      mPendingConnectEndPoint = endpoint;
+      mPendingConnectStartUtc = DateTime.UtcNow;
       mSession.Connect(endpoint);
     }
 

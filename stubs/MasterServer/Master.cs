@@ -263,10 +263,10 @@ namespace MasterServer
 			if (mLobbies.TryGetValue(lobbyId, out lobby))
 				lobby.Seats.RemoveAll(s => s.AccountId == from.AccountId);
 			from.Send(new DataLobbyEvent { LobbyID = lobbyId, EventCode = eLobbyEventCodes.LobbyLeft });
-			if (lobby != null && lobby.Seats.All(s => s.Client == null) && (lobby.Game == null || lobby.Game.Over)) {
+			if (lobby != null && lobby.Seats.Count == 0) {
 				mLobbies.Remove(lobbyId);
-				if (lobby.Game != null && !lobby.Game.Over)
-					lobby.Game.Abandon();
+				if (lobby.Game != null)
+					lobby.Game.End(false);
 			}
 		}
 

@@ -51,7 +51,9 @@ namespace MasterServer
 			Master master = new Master(database, gameServer);
 
 			WebSocketServer socketServer = new WebSocketServer(IPAddress.Loopback, metaPort);
+			// The client asks for MetaServerString + "/Meta": "//Meta" when the setting ends in a slash.
 			socketServer.AddWebSocketService<MasterClient>("/Meta", () => new MasterClient(master));
+			socketServer.AddWebSocketService<MasterClient>("//Meta", () => new MasterClient(master));
 			socketServer.Start();
 			gameServer.Start();
 			Log("Meta and master server on ws://127.0.0.1:{0}/ (path /Meta), game server on 127.0.0.1:{1}", metaPort, gamePort);

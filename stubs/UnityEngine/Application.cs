@@ -88,7 +88,15 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static string streamingAssetsPath { get { return dataPath; } }
+		/// <summary>The streaming assets folder (ServerConfig.txt): the TANGO_STREAMING_ASSETS setting (environment) when given, else the data folder.</summary>
+		public static string streamingAssetsPath
+		{
+			get
+			{
+				string setting = Environment.GetEnvironmentVariable("TANGO_STREAMING_ASSETS");
+				return !string.IsNullOrEmpty(setting) ? Path.GetFullPath(setting) : dataPath;
+			}
+		}
 
 		/// <summary>A writable folder: the TANGO_PERSISTENT_DATA setting (environment) when given, else Tango under the user's local data folder.</summary>
 		public static string persistentDataPath
