@@ -2,5 +2,6 @@ using Xunit;
 
 // The job tests run the program in processes of their own and type into it as a user would; two
 // at a time at most, so that no program waits long for the CPU while its typed lines go by. (The
-// collection that runs the program in the test process itself still runs alone, after the others.)
+// social test's collection, whose players inherit a setting of the test process, runs alone, after
+// the others.)
 [assembly: CollectionBehavior(MaxParallelThreads = 2)]

@@ -1,73 +1,276 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using NetworkProtocols;
-using TangoMeta;
-using TangoMeta.Messages;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tango.Tests
 {
 	/// <summary>
-	/// FApp, the engine and the sim data are process-wide: the test that runs the program in the
-	/// test process runs alone, after the others.
+	/// The players of this collection reach the master server stand-in through a setting of the test
+	/// process (the streaming assets folder with its ServerConfig.txt), which the player processes it
+	/// starts inherit: it runs alone, after the others.
 	/// </summary>
-	[CollectionDefinition("ProgramInProcess", DisableParallelization = true)]
-	public class ProgramInProcessCollection
+	[CollectionDefinition("MasterServerSetting", DisableParallelization = true)]
+	public class MasterServerSettingCollection
 	{
 	}
 
-	[Collection("ProgramInProcess")]
+	/// <summary>
+	/// Issue 13's social job from the start, through the master server stand-in (stubs/MasterServer,
+	/// started on free ports): two players sign in with new emails and play their first level, each
+	/// takes a nickname; A asks B to be friends by B's nickname and B accepts; A is refused an empty
+	/// guild name and founds a guild, B is refused the same name, finds the guild and applies, A
+	/// accepts, both see the two members and the guild leaderboard shows the guild; a chat line A
+	/// types shows in B's chat panel; A hosts a friendly game for B, B accepts and both play the same
+	/// game on the game server.
+	/// </summary>
+	[Collection("MasterServerSetting")]
 	public class SocialTests
 	{
-		/// <summary>
-		/// The guild creation page's name check: the guild manager's request travels the program's
-		/// meta connection (a BotNet message in its carrier) to the server, here the test standing
-		/// for the master server on the embedded connection, and the server's answer comes back
-		/// through FApp's BotNet dispatch to the guild manager and its listener. The program runs in
-		/// this test's process, signed in through the first-start email page as the start test does.
-		/// </summary>
+		const int cFrames = 4000000;
+
 		[Fact]
-		public void GuildNameCheckReachesTheServerAndItsAnswerTheListener()
+		public void FriendsGuildChatAndFriendlyGameThroughTheMasterServer()
 		{
-			Environment.SetEnvironmentVariable("TANGO_DATA", DataFolder());
-			Environment.SetEnvironmentVariable("TANGO_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "TangoSocialTest-" + Guid.NewGuid().ToString("N")));
-			Player.Run(300, false);
-			Player.Enter("social.test@example.com");
-			Player.Enter("press ButtonPauseMainMenuButton");
-			for (int i = 0; i < 300 && !FApp.MetaConnection.CanSendMessage(false); i++) {
-				Player.RunFrames(1, false);
+			using (StandIn server = new StandIn())
+			using (PlayerProcess a = server.Player())
+			using (PlayerProcess b = server.Player()) {
+				Task<string> aName = Task.Run(() => MetaJobs.SignInPastFirstLevel(a, "alpha@example.com") ? TakeNickname(a, "Alpha") : null);
+				Task<string> bName = Task.Run(() => MetaJobs.SignInPastFirstLevel(b, "bravo@example.com") ? TakeNickname(b, "Bravo") : null);
+				string alpha = aName.Result;
+				string bravo = bName.Result;
+				Assert.NotNull(alpha);
+				Assert.NotNull(bravo);
+
+				// 1. A friend request by nickname, accepted: each one's friends list shows the other.
+				int aFrom = OpenSocial(a);
+				a.Enter("press ButtonButton.Friends.AddFriendButton");
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: PageAddFriends", 30) >= 0);
+				a.Enter("press ButtonButton.Friends.FriendRequestCreate.Title");
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "  Friends.FriendRequestCreate.Instructions", 30) >= 0);
+				a.Enter(bravo);
+				int sent = MetaJobs.WaitAfter(a, aFrom, "  Friends.CreateFriend.RequestSent", 30);
+				Assert.True(sent >= 0);
+				a.Enter("press ButtonOkDialog.Button0");
+				int bFrom = OpenSocial(b);
+				Assert.True(ShowUntil(b, bFrom, "Friends.FriendRequests", alpha));
+				b.Enter("press ButtonPageSocial.RequestAcceptButton");
+				Assert.True(ShowUntil(b, bFrom, "Friends.Friends", alpha));
+				Assert.True(ShowUntil(a, sent, "Friends.Friends", bravo));
+
+				// 2. Guilds: an empty name refused by the page, a taken one by the server; founded,
+				// found, applied to, the application accepted; both members seen; the leaderboard.
+				a.Enter("press ButtonPageSocial.PageSocial.ButtonGuild.Button.PageSocial.ButtonGuild");
+				a.Enter("press ButtonButton.Guild.ButtonCreate");
+				aFrom = MetaJobs.WaitAfter(a, sent, "[Player] Top page: GuildCreate", 30);
+				Assert.True(aFrom >= 0);
+				a.Enter("press ButtonButton.GuildCreate.ButtonCreate");
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "  Guild.Create.EmptyName", 30) >= 0);
+				a.Enter("Knights");
+				int tag = server.Output.Count - 1;
+				a.Enter("KNT");
+				// The create button takes the name and tag once the server has checked both.
+				Assert.True(server.WaitAfter(tag, "[MasterServer] -> " + alpha + " ResponseCheckGuildTag") >= 0);
+				System.Threading.Thread.Sleep(1000);
+				a.Enter("press ButtonOpenStatusRequest");
+				a.Enter("press ButtonButton.GuildCreate.ButtonCreate");
+				Assert.True(ShowUntil(a, aFrom, "[KNT] Knights", alpha));
+
+				b.Enter("press ButtonPageSocial.PageSocial.ButtonGuild.Button.PageSocial.ButtonGuild");
+				b.Enter("press ButtonButton.Guild.ButtonCreate");
+				bFrom = MetaJobs.WaitAfter(b, bFrom, "[Player] Top page: GuildCreate", 30);
+				Assert.True(bFrom >= 0);
+				b.Enter("knights");
+				Assert.True(MetaJobs.WaitAfter(b, bFrom, "  knights cannot be used: it is empty or another guild holds it.", 30) >= 0);
+				b.Enter("press ButtonGuildCreate.TitleBar.CloseButton");
+				b.Enter("press ButtonButton.Guild.ButtonSearch");
+				Assert.True(MetaJobs.WaitAfter(b, bFrom, "  GuildSearch.Instructions", 30) >= 0);
+				b.Enter("Kni");
+				Assert.True(ShowUntil(b, bFrom, "Guild.NoGuild", "[KNT] Knights"));
+				b.Enter("press ButtonButton.");
+				Assert.True(ShowUntil(a, aFrom, "Guild.Application.Details.Title", bravo));
+				a.Enter("press ButtonPageSocial.ApplicationAcceptButton");
+				Assert.True(ShowUntil(a, aFrom, "[KNT] Knights", alpha, bravo));
+				Assert.True(ShowUntil(b, bFrom, "[KNT] Knights", alpha, bravo));
+				a.Enter("press ButtonButton.Guild.ButtonLeaderboard");
+				aFrom = MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: PageGuildLeaderboard", 30);
+				Assert.True(aFrom >= 0);
+				Assert.True(ShowUntil(a, aFrom, "Social.GuildLeaderboard.Top20", "[KNT] Knights"));
+
+				// 3. A chat line typed by A shows in B's chat panel.
+				a.Enter("press ButtonPageGuildLeaderboard.TitleBar.CloseButton");
+				a.Enter("press PageSocial.Chat.CommandLineEntry");
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: PageKeyboard", 30) >= 0);
+				a.Enter("Hello from " + alpha);
+				Assert.True(ShowUntil(b, bFrom, "Social.WelcomeToGlobalChat", "Hello from " + alpha));
+
+				// 4. A hosts a friendly game for B from B's details (the friend's row in the list),
+				// B accepts the invite, and both play the same game on the game server.
+				aFrom = a.Output.Count - 1;
+				a.Enter("press ButtonPageSocial.PageSocial.ButtonFriends.Button.PageSocial.ButtonFriends");
+				Assert.True(ShowUntil(a, aFrom, "Friends.Friends", bravo));
+				a.Enter("touch 565 310");
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: FriendDetails", 30) >= 0);
+				int games = server.Output.Count - 1;
+				a.Enter("press ButtonButton.FriendDetails.FriendlyGameButton");
+				bFrom = MetaJobs.WaitAfter(b, bFrom, "[Player] Top page: PageFriendlyGameInvite", 60);
+				Assert.True(bFrom >= 0);
+				b.Enter("press PageFriendlyGameInviteAcceptButton");
+				int game = server.WaitAfter(games, "[MasterServer] Game ");
+				Assert.True(game >= 0);
+				string gameId = server.Output[game].Split(' ')[2];
+				Assert.True(server.WaitAfter(game, "[MasterServer] Game " + gameId + ": " + alpha + " connected as player ") >= 0);
+				Assert.True(server.WaitAfter(game, "[MasterServer] Game " + gameId + ": " + bravo + " connected as player ") >= 0);
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Turn 1: ", 120) >= 0);
+				Assert.True(MetaJobs.WaitAfter(b, bFrom, "[Player] Turn 1: ", 120) >= 0);
 			}
-			Assert.True(FApp.MetaConnection.CanSendMessage(false));
-
-			FTangoProtocolHandler server = (FTangoProtocolHandler)FApp.MetaConnection.GetType()
-				.GetField("mProtocolHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FApp.MetaConnection);
-			RequestCheckGuildName asked = null;
-			server.RegisterAuthenticatedClientMessageHandler(typeof(BotNetMessageCarrier), (sessionToken, message) => {
-				// The other social managers' requests reach this stand-in too; only the check is answered.
-				if (MessageUtil.Deserialize(((BotNetMessageCarrier)message).Payload) is RequestCheckGuildName request) {
-					asked = request;
-					ResponseCheckGuildName answer = new ResponseCheckGuildName();
-					answer.Status = eGuildOperationStatus.Success;
-					server.SendMessageToClient(new BotNetMessageCarrier(answer.SerializeMessage()));
-				}
-			});
-
-			eGuildOperationStatus? answered = null;
-			FApp.GuildManager.AddOnResponseCheckGuildName(status => answered = status);
-			FApp.GuildManager.SendGuildCheckName("Tango Knights");
-			for (int i = 0; i < 300 && answered == null; i++) {
-				Player.RunFrames(1, false);
-			}
-
-			Assert.Equal("Tango Knights", asked?.Name);
-			Assert.Equal(eGuildOperationStatus.Success, answered);
 		}
 
-		static string DataFolder([CallerFilePath] string sourceFile = "")
+		/// <summary>
+		/// The options page's nickname, as the options test types it (after the name the new account
+		/// got); gives the nickname the server applied, null if none.
+		/// </summary>
+		static string TakeNickname(PlayerProcess player, string nickname)
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", "..", "Data"));
+			int from = player.Output.Count - 1;
+			player.Enter("press ButtonPageBlade.ButtonOptions");
+			player.Enter("press ButtonPregameOptions.PregameOptions.ButtonAccount.Button.PregameOptions.ButtonAccount");
+			player.Enter("press ButtonButton_Persona.ChangeNick");
+			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: PageNick", 30) < 0) {
+				return null;
+			}
+			player.Enter("press PageNick.NicknameEntry");
+			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: PageKeyboard", 30) < 0) {
+				return null;
+			}
+			player.Enter(nickname);
+			int set = MetaJobs.WaitAfter(player, from, "[Player] Meta: SetNickname -> Success (", 30);
+			if (set < 0 || MetaJobs.WaitAfter(player, from, "[Player] Top page: PageBlade", 30) < 0) {
+				return null;
+			}
+			string line = player.Output[set];
+			return line.Substring(line.IndexOf('(') + 1).TrimEnd(')');
+		}
+
+		/// <summary>
+		/// The blade's social page; gives the output line it came in at.
+		/// </summary>
+		static int OpenSocial(PlayerProcess player)
+		{
+			int from = player.Output.Count - 1;
+			player.Enter("press PageBlade.ButtonSocial");
+			int social = MetaJobs.WaitAfter(player, from, "[Player] Blade page: PageSocial", 30);
+			Assert.True(social >= 0);
+			return social;
+		}
+
+		/// <summary>
+		/// Prints the pages again (a typed "show") until one page's print after the output line at
+		/// index from holds the title line and each of the lines, as the pages' lists fill from the
+		/// server's answers; false if none does in time.
+		/// </summary>
+		static bool ShowUntil(PlayerProcess player, int from, string title, params string[] lines)
+		{
+			for (int i = 0; i < 30; i++) {
+				player.Enter("show");
+				System.Threading.Thread.Sleep(1000);
+				List<string> output = player.Output;
+				for (int start = output.FindIndex(from + 1, line => line.StartsWith("[Player] ")); start >= 0; start = output.FindIndex(start + 1, line => line.StartsWith("[Player] "))) {
+					int end = output.FindIndex(start + 1, line => line.StartsWith("[Player] "));
+					List<string> shown = output.GetRange(start, (end < 0 ? output.Count : end) - start);
+					if (shown.Contains("  " + title) && lines.All(line => shown.Contains("  " + line))) {
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The master server stand-in as the README starts it, on free ports with a fresh folder of its
+		/// own, and a streaming assets folder whose ServerConfig.txt points the players at it.
+		/// </summary>
+		sealed class StandIn : IDisposable
+		{
+			readonly Process mProcess;
+			readonly string mFolder = Path.Combine(Path.GetTempPath(), "TangoSocial-" + Guid.NewGuid().ToString("N"));
+			readonly List<string> mLines = new List<string>();
+
+			public StandIn([System.Runtime.CompilerServices.CallerFilePath] string sourceFile = "")
+			{
+				string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
+				int metaPort = FreePort();
+				ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(MasterServer.Program).Assembly.Location + "\" --meta-port " + metaPort + " --game-port " + FreePort());
+				start.RedirectStandardInput = true;
+				start.RedirectStandardOutput = true;
+				start.UseShellExecute = false;
+				start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
+				start.Environment["TANGO_PERSISTENT_DATA"] = mFolder;
+				Directory.CreateDirectory(Path.Combine(mFolder, "StreamingAssets"));
+				File.WriteAllText(Path.Combine(mFolder, "StreamingAssets", "ServerConfig.txt"), "MetaServerMode = Online\nMetaServerString = ws://127.0.0.1:" + metaPort + "/\n");
+				mProcess = Process.Start(start);
+				mProcess.OutputDataReceived += (sender, e) => { lock (mLines) { if (e.Data != null) mLines.Add(e.Data); } };
+				mProcess.BeginOutputReadLine();
+				for (int i = 0; i < 600 && !Output.Exists(line => line.StartsWith("[MasterServer] Meta and master server on ")); i++) {
+					System.Threading.Thread.Sleep(100);
+				}
+			}
+
+			public List<string> Output
+			{
+				get { lock (mLines) { return new List<string>(mLines); } }
+			}
+
+			/// <summary>
+			/// Waits until a line of its output starting with text comes after the line at index from,
+			/// and gives its index; -1 if none comes in time.
+			/// </summary>
+			public int WaitAfter(int from, string text, int seconds = 60)
+			{
+				for (int i = 0; i < seconds * 10; i++) {
+					int found = Output.FindIndex(from + 1, line => line.StartsWith(text));
+					if (found >= 0) {
+						return found;
+					}
+					System.Threading.Thread.Sleep(100);
+				}
+				return -1;
+			}
+
+			/// <summary>
+			/// A player process pointed at the stand-in (the streaming assets setting it inherits).
+			/// </summary>
+			public PlayerProcess Player()
+			{
+				Environment.SetEnvironmentVariable("TANGO_STREAMING_ASSETS", Path.Combine(mFolder, "StreamingAssets"));
+				try {
+					return new PlayerProcess(cFrames);
+				} finally {
+					Environment.SetEnvironmentVariable("TANGO_STREAMING_ASSETS", null);
+				}
+			}
+
+			static int FreePort()
+			{
+				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+				listener.Stop();
+				return port;
+			}
+
+			public void Dispose()
+			{
+				if (!mProcess.HasExited) {
+					mProcess.Kill();
+				}
+				mProcess.Dispose();
+			}
 		}
 	}
 }
