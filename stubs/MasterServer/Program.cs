@@ -58,9 +58,11 @@ namespace MasterServer
 			gameServer.Start();
 			Log("Meta and master server on ws://127.0.0.1:{0}/ (path /Meta), game server on 127.0.0.1:{1}", metaPort, gamePort);
 
-			// Runs until standard input closes or a line "quit" comes.
+			// Runs until a line "quit" comes (or for good, once standard input is closed).
 			string line;
-			while ((line = Console.ReadLine()) != null && line.Trim() != "quit") {
+			while ((line = Console.ReadLine()) != "quit") {
+				if (line == null)
+					Thread.Sleep(Timeout.Infinite);
 			}
 			socketServer.Stop();
 			gameServer.Stop();

@@ -346,6 +346,7 @@ namespace MasterServer
 				HackGameResultProcessor processor = new HackGameResultProcessor(mServer.Master.Database, mServer.Master.PlatformManager);
 				processor.SetSendResultHandler((sessionToken, push) => {
 					MasterClient client = mServer.Master.FindClient(seat.Seat.AccountId);
+					Program.Log("Game {0}: result pushed to {1}: {2}", GameGuid, player.VisibleName, playerData.OverState);
 					if (client != null)
 						client.Send(push);
 				});

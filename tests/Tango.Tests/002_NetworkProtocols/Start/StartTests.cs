@@ -18,7 +18,9 @@ namespace Tango.Tests
 		readonly Process mProcess;
 		readonly List<string> mLines = new List<string>();
 
-		public PlayerProcess(int frames, [CallerFilePath] string sourceFile = "")
+		/// <param name="environment">Settings (environment) added to the program's own, e.g. the
+		/// streaming assets folder that points it at a server.</param>
+		public PlayerProcess(int frames, IDictionary<string, string> environment = null, [CallerFilePath] string sourceFile = "")
 		{
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
 			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Player).Assembly.Location + "\" " + frames);
@@ -28,6 +30,9 @@ namespace Tango.Tests
 			start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
 			PersistentDataPath = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
 			start.Environment["TANGO_PERSISTENT_DATA"] = PersistentDataPath;
+			foreach (KeyValuePair<string, string> setting in environment ?? new Dictionary<string, string>()) {
+				start.Environment[setting.Key] = setting.Value;
+			}
 			mProcess = Process.Start(start);
 			mProcess.OutputDataReceived += (sender, e) => {
 				lock (mLines) {

@@ -106,12 +106,9 @@ namespace Tango.Tests
 
 		public static bool PlayToRewards(PlayerProcess player, int seconds)
 		{
-			if (!player.WaitFor("[Player] Top page: PageVisWorld")) {
-				return false;
-			}
-
 			// The versus intro waits for the player's Ready, which starts the first turn (the
-			// button takes presses once the page has come in).
+			// button takes presses once the page has come in). (A game on the game server puts
+			// the intro on top before the battle's page.)
 			if (!player.WaitFor("[Player] Top page: VSIntro")) {
 				return false;
 			}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Xunit;
+
+namespace Tango.Tests
+{
+	/// <summary>
+	/// The servers' stand-in (stubs/MasterServer) as the README starts it, on free ports of
+	/// 127.0.0.1, with a meta database of its own; and the streaming assets folder whose
+	/// ServerConfig.txt points a player at it (Settings, for PlayerProcess).
+	/// </summary>
+	public class MasterServerProcess : IDisposable
+	{
+		readonly Process mProcess;
+		readonly List<string> mLines = new List<string>();
+		readonly string mFolder = Path.Combine(Path.GetTempPath(), "TangoMasterServer-" + Guid.NewGuid().ToString("N"));
+
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public MasterServerProcess([CallerFilePath] string sourceFile = "")
+		{
+			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
+			int metaPort = FreePort();
+			int gamePort = FreePort();
+			string streamingAssets = Path.Combine(mFolder, "StreamingAssets");
+			Directory.CreateDirectory(streamingAssets);
+			File.WriteAllText(Path.Combine(streamingAssets, "ServerConfig.txt"),
+				"MetaServerMode = Online\nMetaServerString = ws://127.0.0.1:" + metaPort + "/\n");
+			Settings = new Dictionary<string, string> { { "TANGO_STREAMING_ASSETS", streamingAssets } };
+
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(MasterServer.Master).Assembly.Location + "\" --meta-port " + metaPort + " --game-port " + gamePort);
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			start.UseShellExecute = false;
+			start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
+			start.Environment["TANGO_PERSISTENT_DATA"] = Path.Combine(mFolder, "Server");
+			mProcess = Process.Start(start);
+			mProcess.OutputDataReceived += (sender, e) => {
+				lock (mLines) {
+					if (e.Data != null) {
+						mLines.Add(e.Data);
+					}
+				}
+			};
+			mProcess.BeginOutputReadLine();
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!Output.Exists(line => line.StartsWith("[MasterServer] Meta and master server on")) && !mProcess.HasExited && clock.Elapsed.TotalSeconds < 60) {
+				Thread.Sleep(20);
+			}
+		}
+
+		/// <summary>
+		/// The settings (environment) of a player pointed at this server.
+		/// </summary>
+		public Dictionary<string, string> Settings { get; private set; }
+
+		public List<string> Output
+		{
+			get { lock (mLines) { return new List<string>(mLines); } }
+		}
+
+		public void Dispose()
+		{
+			if (!mProcess.HasExited) {
+				mProcess.Kill();
+			}
+			mProcess.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// Issue 12's job: the client online (MetaServerMode Online) against the servers' stand-in,
+	/// meta over the WebSocket, lobbies on the master, games on the game server.
+	/// </summary>
+	public class MultiplayerTests
+	{
+		/// <summary>
+		/// A fresh player signs in over the WebSocket; the blade page's welcome flow presses the
+		/// Solo page's Play for the first level (RequestSoloLobbyCreate); the level is played on the
+		/// game server against the server's AI to its end, the meta's end of game is pushed to
+		/// the player and the rewards page comes; back on the blade page.
+		/// </summary>
+		[Fact]
+		public void SoloLevelPlayedOnTheGameServerAgainstItsAI()
+		{
+			using (MasterServerProcess server = new MasterServerProcess())
+			using (PlayerProcess player = new PlayerProcess(-1, server.Settings)) {
+				Assert.True(MetaJobs.SignInPastFirstLevel(player));
+				List<string> log = player.Output;
+				Assert.Contains("[Player] Meta: FMetaCommandInit -> Success", log);
+				Assert.Contains(log, line => line.StartsWith("[Player] Game over: ") && line.EndsWith("(human) won"));
+				Assert.Contains(log, line => line.StartsWith("[Player] Turn ") && line.EndsWith("(AI)"));
+
+				List<string> serverLog = server.Output;
+				Assert.Contains(serverLog, line => line.StartsWith("[MasterServer] <- ") && line.EndsWith(" RequestSoloLobbyCreate"));
+				Assert.Contains(serverLog, line => line.Contains(" on MapStoryFTUE001: ") && line.EndsWith(", Player2 (AI)"));
+				Assert.Contains(serverLog, line => line.StartsWith("[MasterServer] Game ") && line.Contains(" over: ") && line.EndsWith(" Won, Player2 Lost"));
+				Assert.Contains(serverLog, line => line.StartsWith("[MasterServer] Game ") && line.EndsWith(": Win"));
+				Assert.DoesNotContain(serverLog, line => line.Contains(" out of sync "));
+			}
+		}
+	}
+}
