@@ -1,7 +1,5 @@
 using Xunit;
 
 // The job tests run the program in processes of their own and type into it as a user would; two
-// at a time at most, so that no program waits long for the CPU while its typed lines go by. (The
-// social test's collection, whose players inherit a setting of the test process, runs alone, after
-// the others.)
+// at a time at most, so that no program waits long for the CPU while its typed lines go by.
 [assembly: CollectionBehavior(MaxParallelThreads = 2)]

@@ -1,25 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace Tango.Tests
 {
-	/// <summary>
-	/// The players of this collection reach the master server stand-in through a setting of the test
-	/// process (the streaming assets folder with its ServerConfig.txt), which the player processes it
-	/// starts inherit: it runs alone, after the others.
-	/// </summary>
-	[CollectionDefinition("MasterServerSetting", DisableParallelization = true)]
-	public class MasterServerSettingCollection
-	{
-	}
-
 	/// <summary>
 	/// Issue 13's social job from the start, through the master server stand-in (stubs/MasterServer,
 	/// started on free ports): two players sign in with new emails and play their first level, each
@@ -29,17 +15,14 @@ namespace Tango.Tests
 	/// types shows in B's chat panel; A hosts a friendly game for B, B accepts and both play the same
 	/// game on the game server.
 	/// </summary>
-	[Collection("MasterServerSetting")]
 	public class SocialTests
 	{
-		const int cFrames = 4000000;
-
 		[Fact]
 		public void FriendsGuildChatAndFriendlyGameThroughTheMasterServer()
 		{
-			using (StandIn server = new StandIn())
-			using (PlayerProcess a = server.Player())
-			using (PlayerProcess b = server.Player()) {
+			using (MasterServerProcess server = new MasterServerProcess())
+			using (PlayerProcess a = new PlayerProcess(-1, server.Settings))
+			using (PlayerProcess b = new PlayerProcess(-1, server.Settings)) {
 				Task<string> aName = Task.Run(() => MetaJobs.SignInPastFirstLevel(a, "alpha@example.com") ? TakeNickname(a, "Alpha") : null);
 				Task<string> bName = Task.Run(() => MetaJobs.SignInPastFirstLevel(b, "bravo@example.com") ? TakeNickname(b, "Bravo") : null);
 				string alpha = aName.Result;
@@ -75,7 +58,7 @@ namespace Tango.Tests
 				int tag = server.Output.Count - 1;
 				a.Enter("KNT");
 				// The create button takes the name and tag once the server has checked both.
-				Assert.True(server.WaitAfter(tag, "[MasterServer] -> " + alpha + " ResponseCheckGuildTag") >= 0);
+				Assert.True(WaitAfter(server, tag, "[MasterServer] -> " + alpha + " ResponseCheckGuildTag") >= 0);
 				System.Threading.Thread.Sleep(1000);
 				a.Enter("press ButtonOpenStatusRequest");
 				a.Enter("press ButtonButton.GuildCreate.ButtonCreate");
@@ -121,11 +104,11 @@ namespace Tango.Tests
 				bFrom = MetaJobs.WaitAfter(b, bFrom, "[Player] Top page: PageFriendlyGameInvite", 60);
 				Assert.True(bFrom >= 0);
 				b.Enter("press PageFriendlyGameInviteAcceptButton");
-				int game = server.WaitAfter(games, "[MasterServer] Game ");
+				int game = WaitAfter(server, games, "[MasterServer] Game ");
 				Assert.True(game >= 0);
 				string gameId = server.Output[game].Split(' ')[2];
-				Assert.True(server.WaitAfter(game, "[MasterServer] Game " + gameId + ": " + alpha + " connected as player ") >= 0);
-				Assert.True(server.WaitAfter(game, "[MasterServer] Game " + gameId + ": " + bravo + " connected as player ") >= 0);
+				Assert.True(WaitAfter(server, game, "[MasterServer] Game " + gameId + ": " + alpha + " connected as player ") >= 0);
+				Assert.True(WaitAfter(server, game, "[MasterServer] Game " + gameId + ": " + bravo + " connected as player ") >= 0);
 				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Turn 1: ", 120) >= 0);
 				Assert.True(MetaJobs.WaitAfter(b, bFrom, "[Player] Turn 1: ", 120) >= 0);
 			}
@@ -192,85 +175,19 @@ namespace Tango.Tests
 		}
 
 		/// <summary>
-		/// The master server stand-in as the README starts it, on free ports with a fresh folder of its
-		/// own, and a streaming assets folder whose ServerConfig.txt points the players at it.
+		/// Waits until a line of the server's output starting with text comes after the line at index
+		/// from, and gives its index; -1 if none comes in time.
 		/// </summary>
-		sealed class StandIn : IDisposable
+		static int WaitAfter(MasterServerProcess server, int from, string text)
 		{
-			readonly Process mProcess;
-			readonly string mFolder = Path.Combine(Path.GetTempPath(), "TangoSocial-" + Guid.NewGuid().ToString("N"));
-			readonly List<string> mLines = new List<string>();
-
-			public StandIn([System.Runtime.CompilerServices.CallerFilePath] string sourceFile = "")
-			{
-				string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
-				int metaPort = FreePort();
-				ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(MasterServer.Program).Assembly.Location + "\" --meta-port " + metaPort + " --game-port " + FreePort());
-				start.RedirectStandardInput = true;
-				start.RedirectStandardOutput = true;
-				start.UseShellExecute = false;
-				start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
-				start.Environment["TANGO_PERSISTENT_DATA"] = mFolder;
-				Directory.CreateDirectory(Path.Combine(mFolder, "StreamingAssets"));
-				File.WriteAllText(Path.Combine(mFolder, "StreamingAssets", "ServerConfig.txt"), "MetaServerMode = Online\nMetaServerString = ws://127.0.0.1:" + metaPort + "/\n");
-				mProcess = Process.Start(start);
-				mProcess.OutputDataReceived += (sender, e) => { lock (mLines) { if (e.Data != null) mLines.Add(e.Data); } };
-				mProcess.BeginOutputReadLine();
-				for (int i = 0; i < 600 && !Output.Exists(line => line.StartsWith("[MasterServer] Meta and master server on ")); i++) {
-					System.Threading.Thread.Sleep(100);
+			for (int i = 0; i < 600; i++) {
+				int found = server.Output.FindIndex(from + 1, line => line.StartsWith(text));
+				if (found >= 0) {
+					return found;
 				}
+				System.Threading.Thread.Sleep(100);
 			}
-
-			public List<string> Output
-			{
-				get { lock (mLines) { return new List<string>(mLines); } }
-			}
-
-			/// <summary>
-			/// Waits until a line of its output starting with text comes after the line at index from,
-			/// and gives its index; -1 if none comes in time.
-			/// </summary>
-			public int WaitAfter(int from, string text, int seconds = 60)
-			{
-				for (int i = 0; i < seconds * 10; i++) {
-					int found = Output.FindIndex(from + 1, line => line.StartsWith(text));
-					if (found >= 0) {
-						return found;
-					}
-					System.Threading.Thread.Sleep(100);
-				}
-				return -1;
-			}
-
-			/// <summary>
-			/// A player process pointed at the stand-in (the streaming assets setting it inherits).
-			/// </summary>
-			public PlayerProcess Player()
-			{
-				Environment.SetEnvironmentVariable("TANGO_STREAMING_ASSETS", Path.Combine(mFolder, "StreamingAssets"));
-				try {
-					return new PlayerProcess(cFrames);
-				} finally {
-					Environment.SetEnvironmentVariable("TANGO_STREAMING_ASSETS", null);
-				}
-			}
-
-			static int FreePort()
-			{
-				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-				listener.Start();
-				int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-				listener.Stop();
-				return port;
-			}
-
-			public void Dispose()
-			{
-				if (!mProcess.HasExited) {
-					mProcess.Kill();
-				}
-				mProcess.Dispose();
-			}
+			return -1;
 		}
 	}
 }
