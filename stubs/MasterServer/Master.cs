@@ -29,6 +29,10 @@ namespace MasterServer
 		public string Difficulty;
 		public int AIFactionDBID;
 		public bool Multiplayer;
+		/// <summary>
+		/// A friendly game (no loot, no stats), as the client's cMultiFriendly.
+		/// </summary>
+		public bool Friendly;
 		public eLobbyState State = eLobbyState.LobbyState_Setup;
 		public List<Seat> Seats = new List<Seat>();
 		public ServerGame Game;
@@ -236,11 +240,12 @@ namespace MasterServer
 
 		/// <summary>
 		/// A game for two given clients with the named decks, on a lobby of their own: used by matchmaking, and by
-		/// friendly games.
+		/// friendly games (friendly: the game's result counts as a friendly one).
 		/// </summary>
-		public Lobby StartGame(MasterClient first, string firstDeck, MasterClient second, string secondDeck, eGameType gameType)
+		public Lobby StartGame(MasterClient first, string firstDeck, MasterClient second, string secondDeck, eGameType gameType, bool friendly = false)
 		{
 			Lobby lobby = NewLobby(gameType, GameServer.DefaultMap, "", true);
+			lobby.Friendly = friendly;
 			lobby.Seats.Add(new Seat { Client = first, AccountId = first.AccountId, DeckName = firstDeck });
 			lobby.Seats.Add(new Seat { Client = second, AccountId = second.AccountId, DeckName = secondDeck });
 			SendToSeats(lobby, seat => Detail(lobby));

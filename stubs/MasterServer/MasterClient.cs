@@ -48,7 +48,7 @@ namespace MasterServer
 		/// </summary>
 		public void Send(BotNetMessage message)
 		{
-			Program.Log("-> {0} {1}", Nickname, message.GetType().Name);
+			Program.Log("-> account {0} {1}", AccountId, message.GetType().Name);
 			Send(new BotNetMessageCarrier(message.SerializeMessage()));
 		}
 
@@ -123,7 +123,7 @@ namespace MasterServer
 				Program.Log("A BotNet payload from {0} did not deserialize", Nickname);
 				return;
 			}
-			Program.Log("<- {0} {1}", Nickname, botNetMessage.GetType().Name);
+			Program.Log("<- account {0} {1}", AccountId, botNetMessage.GetType().Name);
 			mMaster.Dispatch(this, botNetMessage);
 		}
 

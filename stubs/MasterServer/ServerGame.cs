@@ -360,6 +360,8 @@ namespace MasterServer
 
 		eStatsGameType StatsGameType(string campaign, string challenge)
 		{
+			if (Lobby.Friendly)
+				return eStatsGameType.cMultiFriendly;
 			if (Lobby.Multiplayer)
 				return Lobby.GameType == eGameType.TangoCoOp ? eStatsGameType.cMultiCoop : eStatsGameType.cMultiDuel;
 			if (!string.IsNullOrEmpty(campaign))
