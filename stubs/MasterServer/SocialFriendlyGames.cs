@@ -57,7 +57,7 @@ namespace MasterServer
 				game.GuestDeckName = request.GuestDeckName;
 				PushFriendlyGameUpdate(game, from.AccountId);
 				Program.Log("Friendly game: {0} against {1}", game.HostSocialName, Social(from.AccountId).Name);
-				StartGame(host, game.HostDeckName, from, request.GuestDeckName, eGameType.TangoVersus);
+				StartGame(host, game.HostDeckName, from, request.GuestDeckName, eGameType.TangoVersus, true);
 			});
 		}
 

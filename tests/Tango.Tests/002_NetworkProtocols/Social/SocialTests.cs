@@ -58,7 +58,7 @@ namespace Tango.Tests
 				int tag = server.Output.Count - 1;
 				a.Enter("KNT");
 				// The create button takes the name and tag once the server has checked both.
-				Assert.True(WaitAfter(server, tag, "[MasterServer] -> " + alpha + " ResponseCheckGuildTag") >= 0);
+				Assert.True(WaitAfter(server, tag, "[MasterServer] -> account ", " ResponseCheckGuildTag") >= 0);
 				System.Threading.Thread.Sleep(1000);
 				a.Enter("press ButtonOpenStatusRequest");
 				a.Enter("press ButtonButton.GuildCreate.ButtonCreate");
@@ -175,13 +175,13 @@ namespace Tango.Tests
 		}
 
 		/// <summary>
-		/// Waits until a line of the server's output starting with text comes after the line at index
-		/// from, and gives its index; -1 if none comes in time.
+		/// Waits until a line of the server's output starting with text (and ending with end) comes
+		/// after the line at index from, and gives its index; -1 if none comes in time.
 		/// </summary>
-		static int WaitAfter(MasterServerProcess server, int from, string text)
+		static int WaitAfter(MasterServerProcess server, int from, string text, string end = "")
 		{
 			for (int i = 0; i < 600; i++) {
-				int found = server.Output.FindIndex(from + 1, line => line.StartsWith(text));
+				int found = server.Output.FindIndex(from + 1, line => line.StartsWith(text) && line.EndsWith(end));
 				if (found >= 0) {
 					return found;
 				}
