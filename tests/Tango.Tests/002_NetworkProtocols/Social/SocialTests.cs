@@ -101,9 +101,16 @@ namespace Tango.Tests
 				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: FriendDetails", 30) >= 0);
 				int games = server.Output.Count - 1;
 				a.Enter("press ButtonButton.FriendDetails.FriendlyGameButton");
-				bFrom = MetaJobs.WaitAfter(b, bFrom, "[Player] Top page: PageFriendlyGameInvite", 60);
-				Assert.True(bFrom >= 0);
-				b.Enter("press PageFriendlyGameInviteAcceptButton");
+				Assert.True(WaitAfter(server, games, "[MasterServer] Friendly game offered by " + alpha + " to " + bravo) >= 0);
+				// The invite is a corner panel over B's blade page (not blocking, so never the top
+				// page): its accept button is pressed once it is up.
+				int accepted = -1;
+				for (int i = 0; i < 30 && accepted < 0; i++) {
+					b.Enter("press ButtonPageFriendlyGameInviteAcceptButton");
+					System.Threading.Thread.Sleep(1000);
+					accepted = server.Output.FindIndex(games + 1, line => line.EndsWith(" RequestAcceptFriendlyGame"));
+				}
+				Assert.True(accepted >= 0);
 				int game = WaitAfter(server, games, "[MasterServer] Game ");
 				Assert.True(game >= 0);
 				string gameId = server.Output[game].Split(' ')[2];
