@@ -85,7 +85,13 @@ namespace MasterServer
 					Sessions.CloseSession(ID, (ushort)CloseStatusCode.PolicyViolation, closeDetail == null ? closeStatus.ToString() : closeStatus + ":" + closeDetail);
 					return;
 				}
-				mProtocolHandler.SendMessageToClient(helloAck);
+				// The client's socket library (websocket-sharp on .NET) fails when a message comes in while it is still
+				// opening the connection (it hands a queued message to a delegate's BeginInvoke), so the ack waits a moment.
+				System.Threading.Tasks.Task.Delay(250).ContinueWith(task => {
+					lock (mMaster.Sync) {
+						mProtocolHandler.SendMessageToClient(helloAck);
+					}
+				});
 			}
 		}
 
