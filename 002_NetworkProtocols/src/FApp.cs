@@ -622,7 +622,7 @@ public class FApp
 		Guid playerGuid = PlayerData.GetPlayerGuid();
 		
 		bool logAnalytics = false;
-		AnalyticsClient = new RobotAnalyticsClient(opMode, "YOUR_ANALYTICS_KEY", playerGuid, rbi, logAnalytics);
+		AnalyticsClient = new RobotAnalyticsClient(opMode, "YOUR_ANALYTICS_KEY", playerGuid, rbi, logAnalytics, FConfig.AnalyticsServerURL);
 
 		AnalyticsHelper.Setup ();
 		

@@ -44,6 +44,7 @@ public class FConfig : FConfigCore
 
 	// Analytics
 	public static string AnalyticsServerMode = "Sandbox";
+	public static string AnalyticsServerURL = string.Empty; // when given, the analytics server used in place of the mode's, like http://127.0.0.1:8090
 
 	// Music
 	private static bool mMusic = true;

@@ -88,7 +88,8 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static string streamingAssetsPath { get { return dataPath; } }
+		/// <summary>The TANGO_STREAMING_ASSETS setting (environment) when given, else the data folder.</summary>
+		public static string streamingAssetsPath { get { string path = Environment.GetEnvironmentVariable("TANGO_STREAMING_ASSETS"); return string.IsNullOrEmpty(path) ? dataPath : Path.GetFullPath(path); } }
 
 		/// <summary>A writable folder: the TANGO_PERSISTENT_DATA setting (environment) when given, else Tango under the user's local data folder.</summary>
 		public static string persistentDataPath

@@ -13,13 +13,14 @@ namespace RobotAnalyticsUnitySDK
         /// productID is a per connection ID that identified db collections and acts as a loose key in the event submission payload - set per project to distinguish different client applications or environments
         /// deviceID is the unique identifier for the device the client event occurred on - we recommend hashing the MAC address of the network connection to provide a unique ID used for tracking the client's representation in analytics data, but not exposing anything that would require further investigation to be a personal tracking issue
         /// this is an outward facting object - more accessors to the URL values and what not can be added as needed
+        /// serverURL, when given, is the server used in place of the mode's
         /// </summary>
-        public RobotAnalyticsClient(OperationMode mode, string productID, Guid deviceID, RobotAnalyticsBuildInfo buildInfo, bool logEvents)
+        public RobotAnalyticsClient(OperationMode mode, string productID, Guid deviceID, RobotAnalyticsBuildInfo buildInfo, bool logEvents, string serverURL = null)
         {
             // The mode only picks which server URL is used.
             string server_url = (mode == OperationMode.Production) ? "https://events.example" : "https://events-staging.example";
             mLogEvents = logEvents;
-            mManager = new RobotAnalyticsManager(server_url, productID, deviceID, buildInfo);
+            mManager = new RobotAnalyticsManager(string.IsNullOrEmpty(serverURL) ? server_url : serverURL, productID, deviceID, buildInfo);
             ClientStart = DateTime.UtcNow;
         }
 

@@ -18,7 +18,7 @@ namespace Tango.Tests
 		readonly Process mProcess;
 		readonly List<string> mLines = new List<string>();
 
-		public PlayerProcess(int frames, [CallerFilePath] string sourceFile = "")
+		public PlayerProcess(int frames, Dictionary<string, string> environment = null, [CallerFilePath] string sourceFile = "")
 		{
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
 			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Player).Assembly.Location + "\" " + frames);
@@ -26,8 +26,12 @@ namespace Tango.Tests
 			start.RedirectStandardOutput = true;
 			start.UseShellExecute = false;
 			start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
-			PersistentDataPath = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
-			start.Environment["TANGO_PERSISTENT_DATA"] = PersistentDataPath;
+			start.Environment["TANGO_PERSISTENT_DATA"] = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
+			// settings of the test's own (TANGO_STREAMING_ASSETS, an earlier run's TANGO_PERSISTENT_DATA ...)
+			foreach (KeyValuePair<string, string> setting in environment ?? new Dictionary<string, string>()) {
+				start.Environment[setting.Key] = setting.Value;
+			}
+			PersistentDataPath = start.Environment["TANGO_PERSISTENT_DATA"];
 			mProcess = Process.Start(start);
 			mProcess.OutputDataReceived += (sender, e) => {
 				lock (mLines) {
@@ -40,7 +44,8 @@ namespace Tango.Tests
 		}
 
 		/// <summary>
-		/// The program's persistent-data folder (Application.persistentDataPath), fresh for each process.
+		/// The program's persistent-data folder (Application.persistentDataPath), fresh for each process
+		/// unless the test's settings give one.
 		/// </summary>
 		public string PersistentDataPath { get; private set; }
 
