@@ -67,7 +67,7 @@ namespace Tango.Tests
 		/// A first start with nothing listening keeps its events (installation, session, the
 		/// sign-in's button, the first level's played card) in the SDK's cache; a later start with
 		/// the stand-in up sends them, and its own session and played card as they come, and the
-		/// stand-in prints them all.
+		/// stand-in prints them all; the sent batches leave the cache.
 		/// </summary>
 		[Fact]
 		public void EventsWaitInTheCacheWhileNothingListensAndReachTheStandInLater()
@@ -78,11 +78,13 @@ namespace Tango.Tests
 			File.WriteAllText(Path.Combine(streamingAssets, "ServerConfig.txt"), "AnalyticsServerURL = http://127.0.0.1:" + port + "\n");
 			Dictionary<string, string> settings = new Dictionary<string, string> { { "TANGO_STREAMING_ASSETS", streamingAssets } };
 
+			string[] cached;
 			using (PlayerProcess player = new PlayerProcess(10000000, settings)) {
 				PlayIntoTheFirstLevel(player, true);
 				// the SDK batches what waits every two seconds and writes each batch to its cache
 				Thread.Sleep(3000);
-				Assert.NotEmpty(Directory.GetFiles(Path.Combine(player.PersistentDataPath, "Analytics"), "*.events"));
+				cached = Directory.GetFiles(Path.Combine(player.PersistentDataPath, "Analytics"), "*.events");
+				Assert.NotEmpty(cached);
 				player.Enter("quit");
 				Assert.True(player.WaitFor("[Player] Stopped after"));
 				settings["TANGO_PERSISTENT_DATA"] = player.PersistentDataPath;
@@ -116,6 +118,8 @@ namespace Tango.Tests
 			Assert.Contains(events("UIEvent"), line => line.Contains("UIElement=ButtonPauseMainMenuButton"));
 			Assert.Equal(2, events("AppLaunch").Count);
 			Assert.Equal(2, games());
+			// a batch the stand-in took leaves the cache
+			Assert.DoesNotContain(cached, File.Exists);
 		}
 	}
 }
