@@ -387,6 +387,7 @@ public class FNode : FInputHandlerInterface, IDelayedDispose
 	public void ClearConstraints()
 	{
 		mConstraints.Clear();
+		mDockOrder = 0;
 		mConstraintWidth = -1f;
 		mConstraintHeight = -1f;
 	}
@@ -450,6 +451,7 @@ public class FNode : FInputHandlerInterface, IDelayedDispose
 
 	public void DockInside(FNode target, InnerDock dock, float width, float height, float xShift = 0f, float yShift = 0f)
 	{
+		KeepDockedFromTopLeft();
 		ClearConstraints();
 		mConstraintWidth = width;
 		mConstraintHeight = height;
@@ -467,7 +469,37 @@ public class FNode : FInputHandlerInterface, IDelayedDispose
 		}
 		mConstraints.Add(new FConstraint(horizontal, target, horizontal, xShift));
 		mConstraints.Add(new FConstraint(vertical, target, vertical, yShift));
+		mDockOrder = ++sDockOrder;
 		SelfResizeExtents();
+	}
+
+	static int sDockOrder;
+	// when this node was last docked inside another (0: never)
+	protected int mDockOrder;
+
+	// A node docked at this node's bottom-left since this node's last dock, i.e. before this node is
+	// sized anew (as a scroll list's rows are docked in its content node before the content is sized
+	// to them), keeps its offsets from this node's top-left, not from the bottom of its final size.
+	void KeepDockedFromTopLeft()
+	{
+		if (mDockOrder == 0)
+		{
+			return;
+		}
+		foreach (FNode child in mChildren)
+		{
+			if (child.mDockOrder > mDockOrder && child.mConstraints.Exists(c => c.Constraint == this && c.Side == Sides.Left && c.ConstraintSide == Sides.Left))
+			{
+				foreach (FConstraint c in child.mConstraints)
+				{
+					if (c.Constraint == this && c.Side == Sides.Bottom && c.ConstraintSide == Sides.Bottom)
+					{
+						c.Side = Sides.Top;
+						c.ConstraintSide = Sides.Top;
+					}
+				}
+			}
+		}
 	}
 
 	public void DockInside(FNode target, InnerDock dock, Vector2 size, float xShift = 0f, float yShift = 0f)

@@ -7,16 +7,39 @@ namespace Tango.Tests
 	/// <summary>
 	/// Issue 8's decks job through the start: from the blade page the collection's deck editor, a
 	/// new deck (its name refused while empty, then its faction and powers), a card dragged from
-	/// the inventory into it, its powers taken out and put in again, the deck copied and the copy
-	/// deleted, each answered by the meta server.
+	/// the inventory into it and out of the deck's list back to the inventory (issue 17), the deck
+	/// copied and the copy deleted, each answered by the meta server.
 	/// </summary>
 	public class DecksTests
 	{
 		/// <summary>
-		/// Screen points (pixels, 1920x1080) of the deck builder: the inventory's first card and the
-		/// current deck's list.
+		/// Screen points (pixels, 1920x1080, y up) of the deck builder: the inventory's first card
+		/// dragged onto the current deck's list, and the list's first card (its first row, under the
+		/// summon cards' separator) dragged left onto the inventory.
 		/// </summary>
-		const string cDragCardIntoDeck = "drag 425 299 1730 506";
+		const string cDragCardIntoDeck = "drag 425 721 1730 506";
+		const string cDragCardOutOfDeck = "drag 1611 748 800 500";
+
+		/// <summary>
+		/// The current deck's card count that the deck builder shows ("N/30") once a typed "show"
+		/// prints the page again after the output line at index from; -1 if it doesn't come.
+		/// </summary>
+		static int ShownCardCount(PlayerProcess player, int from)
+		{
+			player.Enter("show");
+			int page = MetaJobs.WaitAfter(player, from, "[Player] Blade page: DeckBuilder", 30);
+			// the page's texts are read once its last line, what can be pressed, has come
+			MetaJobs.WaitAfter(player, page, "  to press: ", 5);
+			List<string> output = player.Output;
+			for (int i = page + 1; page >= 0 && i < output.Count && output[i].StartsWith("  "); i++) {
+				string[] parts = output[i].Trim().Split('/');
+				int count;
+				if (parts.Length == 2 && int.TryParse(parts[0], out count) && int.TryParse(parts[1], out _)) {
+					return count;
+				}
+			}
+			return -1;
+		}
 
 		[Fact]
 		public void DeckCreatedEditedCopiedAndDeleted()
@@ -54,15 +77,13 @@ namespace Tango.Tests
 				int added = MetaJobs.WaitAfter(player, powers, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
 				Assert.True(added >= 0);
 
-				// The deck's power entry opens the power picker; its Change takes the deck's powers out
-				// and puts the picked ones in.
-				player.Enter("press ButtonDeckBuilderPowerEntry.0.Background");
-				Assert.True(MetaJobs.WaitAfter(player, added, "[Player] Top page: PageHousePowerPicker", 30) >= 0);
-				player.Enter("press ButtonPageHousePowerPicker.CreateButton");
-				int removed = MetaJobs.WaitAfter(player, added, "[Player] Meta: FMetaCommandRemoveCardFromDeck -> Success", 30);
-				Assert.True(removed >= 0);
-				int changed = MetaJobs.WaitAfter(player, removed, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				// The card dragged out of the deck's list is taken out of the deck: one card fewer.
+				int count = ShownCardCount(player, added);
+				Assert.True(count > 0);
+				player.Enter(cDragCardOutOfDeck);
+				int changed = MetaJobs.WaitAfter(player, added, "[Player] Meta: FMetaCommandRemoveCardFromDeck -> Success", 30);
 				Assert.True(changed >= 0);
+				Assert.Equal(count - 1, ShownCardCount(player, changed));
 
 				// The current deck's menu copies the deck under the name typed on the keyboard page,
 				// then deletes the copy (the deck builder's current deck) after its Yes.
