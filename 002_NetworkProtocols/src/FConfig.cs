@@ -125,6 +125,9 @@ public class FConfig : FConfigCore
 	// Killcam settings.
 	public static bool KillCam = false;
 
+	// Local automation: the class name of the FLocalAutomationMode to run (e.g. FLocalAutomationModeLocalAIBattles); empty runs none.
+	public static string LocalAutomationMode = string.Empty;
+
 	// Console
 	protected static float mConsoleAlpha = 1f;
 	protected static float mConsoleHeight = 0.4f;

@@ -18,6 +18,24 @@ public class FLocalAutomation : MonoBehaviour
    {
       // Dedicated Server Hates this.
       if( false == Application.isPlaying ) { return; }
+      if( null != Instance ) { return; }
+
+      GameObject go = new GameObject( "FLocalAutomation" );
+      DontDestroyOnLoad( go );
+      Instance = go.AddComponent<FLocalAutomation>();
+
+      // The mode's class is named by a setting; none named, none runs.
+      if( false == string.IsNullOrEmpty( FConfig.LocalAutomationMode ) )
+      {
+         Instance.mAutomationMode = CreateAutomationMode( FConfig.LocalAutomationMode );
+         Debug.Log( "FLocalAutomation: mode " + FConfig.LocalAutomationMode + ( null == Instance.mAutomationMode ? " not found" : " started" ) );
+      }
+   }
+
+   /// <summary> True while a mode runs that offers the debug page's Stop Automation button. </summary>
+   public static bool IsRunning
+   {
+      get { return null != Instance && null != Instance.mAutomationMode && Instance.mAutomationMode.mShowCancelButton; }
    }
 
    /// <summary>
@@ -108,6 +126,7 @@ public class FLocalAutomation : MonoBehaviour
       {
          Instance.mAutomationMode.Stop();
          Instance.mAutomationMode = null;
+         Debug.Log( "FLocalAutomation: stopped" );
       }
    }
 

@@ -160,6 +160,9 @@ public class FLocalAutomationMode
         int fastFrames = NumFrames - cumModerateFrames;
         double fastPercent = 100.0d * fastFrames / NumFrames;
 
+        Debug.Log(message + string.Format("games {0}, P1 wins {1}, P2 wins {2}, no winner {3}; frames {4}, avg FPS {5:F1}, avg frame {6:F2} ms, best {7:F1} ms, worst {8:F1} ms; memory {9:F2} MB, max {10:F2} MB",
+            GamesStarted, Player1Wins, Player2Wins, NoWinner, NumFrames, avgFps, avgFrameTime, BestFrameMS, WorstFrameMS, mEndingMemory, mMaxMemory));
+
         for (int i = 0; i < mHistogramLoggers.Count; i++)
         {
             string dummy = string.Empty;
@@ -198,6 +201,8 @@ public class FLocalAutomationMode
                 FHistogramLogger histo = mHistogramLoggers[i];
                 histo.AppendLogs(ref csvLabel, ref csvData);
             }
+            Debug.Log(csvLabel);
+            Debug.Log(csvData);
         }
     }
 

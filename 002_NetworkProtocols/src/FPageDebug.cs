@@ -9,6 +9,7 @@ public class FPageDebug : FUIPage
 {
 	protected static readonly Vector2 cFpsDisplaySize = new Vector2( 200, 64 );
 	protected static readonly Vector2 cFpsDisplayOffset = new Vector2( 0, 32 );
+	protected static readonly Vector2 cStopAutomationSize = new Vector2( 320, 64 );
 	
 	protected const float cUpdateInterval = 0.5f;
 	
@@ -26,6 +27,7 @@ public class FPageDebug : FUIPage
 	protected FSlicedSprite mFPSBackground;
 
 	protected FPanelConsole mConsole;
+	protected FUIButton mStopAutomationButton;
 
 
 	public FPageDebug( string name ) : base( name )
@@ -42,6 +44,11 @@ public class FPageDebug : FUIPage
 		mConsole = new FPanelConsole();
 		mConsole.SetParent( this );;
 		mConsole.DockInside( this, InnerDock.BottomLeft, mConsole.Size );
+
+		mStopAutomationButton = new FUIButton( "StopAutomation" );
+		mStopAutomationButton.SetBackground( "BlackSquare.png" );
+		mStopAutomationButton.SetText( "Stop Automation", "FixedWidthStroke", 32 );
+		mStopAutomationButton.AddHandleRelease( HandleStopAutomationButton );
 	}
 	
 	public FPanelConsole Console
@@ -87,6 +94,21 @@ public class FPageDebug : FUIPage
 		base.HandleUpdate();
 
 		UpdateFPS();
+
+		// The Stop Automation button shows while an automation mode that offers it runs.
+		bool showStop = FLocalAutomation.IsRunning && FLocalAutomation.ShouldShowStopButton();
+		if( showStop != mStopAutomationButton.HasParent )
+		{
+			if( showStop )
+			{
+				mStopAutomationButton.SetParent( this );
+				mStopAutomationButton.DockInside( this, InnerDock.TopLeft, cStopAutomationSize, cFpsDisplayOffset );
+			}
+			else
+			{
+				mStopAutomationButton.Unparent();
+			}
+		}
 	}
 	
 	protected void UpdateFPS()

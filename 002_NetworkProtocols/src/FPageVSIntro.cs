@@ -120,7 +120,7 @@ public class FPageVSIntro : FUIPage
         mDetailsLabel.DockOutside(mDetailsTitle, OuterDock.Bottom, new Vector2(windowBottomWidth, windowBottomHeight - 104.0f), 0.0f, 0.0f);
     }
 
-    protected void HandleReadyButton(FUIButton button, FTouch touch)
+    public void HandleReadyButton(FUIButton button, FTouch touch)
     {
         FApp.SoundManager.PlaySoundSet("UIButton");
         // Disabled at once so a second press cannot resend the begin-gameplay command. It is

@@ -826,6 +826,9 @@ namespace TangoSim
                     }
                     if(ThinkThread == null)
                     {
+                        // A world destroyed after this one was made (a game loaded over another)
+                        // stopped the loop after the constructor had cleared the flag.
+                        StopThinking = false;
                         ThinkThread = new System.Threading.Thread(DoThink);
                     }
                     // A Thread can be started only once; after the first start the loop in DoThink
@@ -1206,8 +1209,8 @@ namespace TangoSim
 
         /// <summary>
         /// Stops the think loop and waits for it to end, so that the next game's AI does not share
-        /// it. The thread object is dropped, so a later RealtimeUpdate builds a fresh thread, but
-        /// that thread exits at once while StopThinking stays true; only the constructor resets it.
+        /// it. The thread object is dropped, so a later RealtimeUpdate builds a fresh thread and
+        /// clears StopThinking for it.
         /// </summary>
         public void CloseThreads()
         {

@@ -18,7 +18,7 @@ namespace Tango.Tests
 		readonly Process mProcess;
 		readonly List<string> mLines = new List<string>();
 
-		public PlayerProcess(int frames, [CallerFilePath] string sourceFile = "")
+		public PlayerProcess(int frames, string persistentDataPath = null, [CallerFilePath] string sourceFile = "")
 		{
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
 			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Player).Assembly.Location + "\" " + frames);
@@ -26,7 +26,7 @@ namespace Tango.Tests
 			start.RedirectStandardOutput = true;
 			start.UseShellExecute = false;
 			start.Environment["TANGO_DATA"] = Path.Combine(root, "Data");
-			PersistentDataPath = Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
+			PersistentDataPath = persistentDataPath ?? Path.Combine(Path.GetTempPath(), "TangoTests-" + Guid.NewGuid().ToString("N"));
 			start.Environment["TANGO_PERSISTENT_DATA"] = PersistentDataPath;
 			mProcess = Process.Start(start);
 			mProcess.OutputDataReceived += (sender, e) => {
@@ -40,7 +40,8 @@ namespace Tango.Tests
 		}
 
 		/// <summary>
-		/// The program's persistent-data folder (Application.persistentDataPath), fresh for each process.
+		/// The program's persistent-data folder (Application.persistentDataPath), fresh for each process
+		/// unless an earlier one's is given.
 		/// </summary>
 		public string PersistentDataPath { get; private set; }
 
