@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using TangoMeta;
 using TangoSim;
 
 namespace Tango.Tests
@@ -8,7 +9,9 @@ namespace Tango.Tests
     /// <summary>
     /// Loads the sim data (Data/TangoSimData) once per test run, as the client does: FSim reads its
     /// files through FSim.AssetLoadHandler. FSim.LoadData may run only once a process, so every test
-    /// that needs the sim data calls Load.
+    /// that needs the sim data calls Load. The meta's analytics actions load first, as in FApp.Init:
+    /// FMetaChange maps loot strings only to the change classes of the assemblies loaded when the
+    /// first change is made (FSim.LoadData's default decks make one), so TangoMeta must be loaded.
     /// </summary>
     public static class SimTestData
     {
@@ -34,6 +37,7 @@ namespace Tango.Tests
                 FSim.AssetLoadHandler = name => File.Exists(Path.Combine(Folder, name)) ? File.OpenRead(Path.Combine(Folder, name)) : null;
                 FSim.Init();
                 FSim.LoadVersion();
+                FMeta.PreLoadData();
                 FSim.LoadData();
                 sLoaded = true;
             }
