@@ -826,6 +826,7 @@ namespace TangoSim
                     }
                     if(ThinkThread == null)
                     {
+                        StopThinking = false;
                         ThinkThread = new System.Threading.Thread(DoThink);
                     }
                     // A Thread can be started only once; after the first start the loop in DoThink
@@ -1206,8 +1207,8 @@ namespace TangoSim
 
         /// <summary>
         /// Stops the think loop and waits for it to end, so that the next game's AI does not share
-        /// it. The thread object is dropped, so a later RealtimeUpdate builds a fresh thread, but
-        /// that thread exits at once while StopThinking stays true; only the constructor resets it.
+        /// it. The thread object is dropped, so a later RealtimeUpdate builds a fresh thread and
+        /// lets it think again (a game loaded before this one was destroyed).
         /// </summary>
         public void CloseThreads()
         {

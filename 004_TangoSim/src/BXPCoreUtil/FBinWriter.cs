@@ -28,7 +28,14 @@ public class FBinWriter : IDisposable
 	/// <summary>A writer that creates (or replaces) the file and owns it.</summary>
 	public static FBinWriter CreateForFile(string filename)
 	{
-		return new FBinWriter(new FileStream(filename, FileMode.Create, FileAccess.ReadWrite), true);
+		return new FBinWriter(CreateFile(filename), true);
+	}
+
+	/// <summary>Creates (or replaces) the file, and its folder when missing.</summary>
+	protected static FileStream CreateFile(string filename)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
+		return new FileStream(filename, FileMode.Create, FileAccess.ReadWrite);
 	}
 
 	public Stream Stream { get { return mStream; } }

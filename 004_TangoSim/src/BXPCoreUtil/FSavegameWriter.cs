@@ -24,7 +24,7 @@ public class FSavegameWriter : FBinWriter
 	public FSavegameCompressionMode CompressionMode { get; protected set; }
 
 	public FSavegameWriter(string filename, string rootTag, FSavegameCompressionMode compressionMode)
-		: base(new FileStream(filename, FileMode.Create, FileAccess.ReadWrite), true)
+		: base(CreateFile(filename), true)
 	{
 		CompressionMode = compressionMode;
 		WriteHeader(rootTag);
