@@ -49,9 +49,9 @@ namespace Tango.Tests
 		/// <summary>
 		/// Presses the console's command line (first showing the console through the pause menu's
 		/// button), types the command on the keyboard page that opens, and gives the output lines
-		/// up to the pause menu's return on top.
+		/// up to the pause menu's return on top (or the line starting with back).
 		/// </summary>
-		static List<string> Type(PlayerProcess player, string command)
+		internal static List<string> Type(PlayerProcess player, string command, string back = "[Player] Top page: PauseMini")
 		{
 			int keyboard = -1;
 			for (int i = 0; i < 20 && keyboard < 0; i++) {
@@ -64,9 +64,9 @@ namespace Tango.Tests
 			}
 			Assert.True(keyboard >= 0);
 			player.Enter(command);
-			int back = MetaJobs.WaitAfter(player, keyboard, "[Player] Top page: PauseMini", 60);
-			Assert.True(back >= 0);
-			return player.Output.GetRange(keyboard, back - keyboard);
+			int end = MetaJobs.WaitAfter(player, keyboard, back, 60);
+			Assert.True(end >= 0);
+			return player.Output.GetRange(keyboard, end - keyboard);
 		}
 	}
 }
