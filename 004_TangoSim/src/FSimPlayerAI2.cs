@@ -1207,8 +1207,8 @@ namespace TangoSim
 
         /// <summary>
         /// Stops the think loop and waits for it to end, so that the next game's AI does not share
-        /// it. The thread object is dropped, so a later RealtimeUpdate builds a fresh thread and
-        /// lets it think again (a game loaded before this one was destroyed).
+        /// it. The thread object is dropped; a later RealtimeUpdate builds a fresh thread and lets it
+        /// think again (the AI of a game loaded before the running one was destroyed needs it).
         /// </summary>
         public void CloseThreads()
         {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -52,7 +53,7 @@ namespace Tango.Tests
 				while (BattleLines(player.Output, playing, player.Output.Count).Count < record.Count && clock.Elapsed.TotalSeconds < 240) {
 					Thread.Sleep(20);
 				}
-				Assert.Equal(record, BattleLines(player.Output, playing, player.Output.Count).GetRange(0, record.Count));
+				Assert.Equal(record, BattleLines(player.Output, playing, player.Output.Count).Take(record.Count));
 				savegame = Path.Combine(player.PersistentDataPath, "Savegames", "game.TangoSave");
 			}
 
