@@ -18,7 +18,7 @@ namespace Tango.Tests
 		readonly Process mProcess;
 		readonly List<string> mLines = new List<string>();
 
-		public PlayerProcess(int frames, Dictionary<string, string> environment = null, [CallerFilePath] string sourceFile = "")
+		public PlayerProcess(int frames, IDictionary<string, string> environment = null, [CallerFilePath] string sourceFile = "")
 		{
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
 			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Player).Assembly.Location + "\" " + frames);
