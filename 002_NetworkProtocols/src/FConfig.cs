@@ -44,6 +44,7 @@ public class FConfig : FConfigCore
 
 	// Analytics
 	public static string AnalyticsServerMode = "Sandbox";
+	public static string AnalyticsServerURL = string.Empty; // when given, the analytics server used in place of the mode's, like http://127.0.0.1:8090
 
 	// Music
 	private static bool mMusic = true;
@@ -124,6 +125,9 @@ public class FConfig : FConfigCore
 
 	// Killcam settings.
 	public static bool KillCam = false;
+
+	// Local automation: the class name of the FLocalAutomationMode to run (e.g. FLocalAutomationModeLocalAIBattles); empty runs none.
+	public static string LocalAutomationMode = string.Empty;
 
 	// Console
 	protected static float mConsoleAlpha = 1f;
