@@ -89,6 +89,11 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 
 			if( GameEndData.MapName.StartsWith( "MapFakePVP" ) ) {
 				isMapFakePVP = true;
+				// MapFakePVP001..003 complete FakePVP1..3, the steps the client's CheckForFakePVP picks them by.
+				int fakePVPStep;
+				if( int.TryParse( GameEndData.MapName.Substring( "MapFakePVP".Length ), out fakePVPStep ) && fakePVPStep >= 1 && fakePVPStep <= 3 ) {
+					playerMeta.CompleteForcedFlowProgress( (FlowProgress)( (ulong)FlowProgress.FakePVP1 << ( fakePVPStep - 1 ) ) );
+				}
 			}
 		}
 

@@ -7138,6 +7138,9 @@ public partial class FPlayerMeta : IBinReadWrite
 		
 		ApplyStartingLootTables();
 		
+		// A new player plays with a copy of the default "Starting Deck" (UsingDefaultCouncilDeck compares against it).
+		CopyDeck("Starting Deck", 0, "Starting Deck", true);
+		
 		EnsureMinimumPlayerLevel();
 		
 		EnsureDuelChest();

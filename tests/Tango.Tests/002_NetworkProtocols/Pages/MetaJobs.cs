@@ -17,7 +17,7 @@ namespace Tango.Tests
 		/// Signs a fresh player in and plays the first level through to the blade page (the
 		/// PlayerProcess of a test, just started). False if a step does not come in time.
 		/// </summary>
-		public static bool SignInPastFirstLevel(PlayerProcess player)
+		public static bool SignInPastFirstLevel(PlayerProcess player, string email = "meta.jobs@example.com")
 		{
 			if (!player.WaitFor("[Player] Top page: PageEmail")) {
 				return false;
@@ -29,7 +29,7 @@ namespace Tango.Tests
 			bool signedIn = false;
 			for (int i = 0; i < 10 && !signedIn; i++) {
 				int from = player.Output.Count - 1;
-				player.Enter("meta.jobs@example.com");
+				player.Enter(email);
 				player.Enter("press ButtonPauseMainMenuButton");
 				int dialog = WaitAfter(player, from, "[Player] Top page: OkDialog", 3);
 				signedIn = dialog >= 0 && WaitAfter(player, dialog, "  Signed in", 1) == dialog + 1;
