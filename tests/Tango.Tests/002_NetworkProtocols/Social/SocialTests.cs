@@ -12,13 +12,13 @@ namespace Tango.Tests
 	/// takes a nickname; A asks B to be friends by B's nickname and B accepts; A is refused an empty
 	/// guild name and founds a guild, B is refused the same name, finds the guild and applies, A
 	/// accepts, both see the two members and the guild leaderboard shows the guild; a chat line A
-	/// types shows in B's chat panel. (A friendly game asks both players for a full current deck,
-	/// which a new player does not have in the data, as the Multiplayer page's Play does.)
+	/// types shows in B's chat panel; A hosts a friendly game for B, B accepts and both play the same
+	/// game on the game server.
 	/// </summary>
 	public class SocialTests
 	{
 		[Fact]
-		public void FriendsGuildAndChatThroughTheMasterServer()
+		public void FriendsGuildChatAndFriendlyGameThroughTheMasterServer()
 		{
 			using (MasterServerProcess server = new MasterServerProcess())
 			using (PlayerProcess a = new PlayerProcess(-1, server.Settings))
@@ -91,6 +91,33 @@ namespace Tango.Tests
 				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: PageKeyboard", 30) >= 0);
 				a.Enter("Hello from " + alpha);
 				Assert.True(ShowUntil(b, bFrom, "Social.WelcomeToGlobalChat", "Hello from " + alpha));
+
+				// 4. A hosts a friendly game for B from B's details (the friend's row in the list),
+				// B accepts the invite, and both play the same game on the game server.
+				aFrom = a.Output.Count - 1;
+				a.Enter("press ButtonPageSocial.PageSocial.ButtonFriends.Button.PageSocial.ButtonFriends");
+				Assert.True(ShowUntil(a, aFrom, "Friends.Friends", bravo));
+				a.Enter("touch 565 776");
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Top page: FriendDetails", 30) >= 0);
+				int games = server.Output.Count - 1;
+				a.Enter("press ButtonButton.FriendDetails.FriendlyGameButton");
+				Assert.True(WaitAfter(server, games, "[MasterServer] Friendly game offered by " + alpha + " to " + bravo) >= 0);
+				// The invite is a corner panel over B's blade page (not blocking, so never the top
+				// page): its accept button is pressed once it is up.
+				int accepted = -1;
+				for (int i = 0; i < 30 && accepted < 0; i++) {
+					b.Enter("press ButtonPageFriendlyGameInviteAcceptButton");
+					System.Threading.Thread.Sleep(1000);
+					accepted = server.Output.FindIndex(games + 1, line => line.EndsWith(" RequestAcceptFriendlyGame"));
+				}
+				Assert.True(accepted >= 0);
+				int game = WaitAfter(server, games, "[MasterServer] Game ");
+				Assert.True(game >= 0);
+				string gameId = server.Output[game].Split(' ')[2];
+				Assert.True(WaitAfter(server, game, "[MasterServer] Game " + gameId + ": " + alpha + " connected as player ") >= 0);
+				Assert.True(WaitAfter(server, game, "[MasterServer] Game " + gameId + ": " + bravo + " connected as player ") >= 0);
+				Assert.True(MetaJobs.WaitAfter(a, aFrom, "[Player] Turn 1: ", 120) >= 0);
+				Assert.True(MetaJobs.WaitAfter(b, bFrom, "[Player] Turn 1: ", 120) >= 0);
 			}
 		}
 
