@@ -49,18 +49,7 @@ namespace Tango.Tests
 				int stopped = MetaJobs.WaitAfter(player, from, "FLocalAutomation: stopped", 30);
 				Assert.True(stopped >= 0);
 				Assert.True(ConsoleTests.PressUntil(player, "ButtonButtonPause", "[Player] Top page: PauseMini"));
-				int keyboard = -1;
-				for (int i = 0; i < 20 && keyboard < 0; i++) {
-					int at = player.Output.Count - 1;
-					player.Enter("press PanelConsoleCommandLineEntry");
-					keyboard = MetaJobs.WaitAfter(player, at, "[Player] Top page: PageKeyboard", 2);
-					if (keyboard < 0 && MetaJobs.WaitAfter(player, at, "[Player] No node named", 1) >= 0) {
-						player.Enter("press ButtonPauseMiniConsoleButton");
-					}
-				}
-				Assert.True(keyboard >= 0);
-				player.Enter("LoadDifficulty Skirmish Hard");
-				Assert.True(MetaJobs.WaitAfter(player, keyboard, "[Player] Top page: VSIntro", 60) >= 0);
+				ConsoleTests.Type(player, "LoadDifficulty Skirmish Hard", "[Player] Top page: VSIntro");
 				Assert.True(ConsoleTests.PressUntil(player, "ButtonVSIntro.ReadyButton", "[Player] Turn 1: P1 (AI)"));
 				int loaded = player.Output.FindLastIndex(line => line.StartsWith("[Player] Turn 1: P1 (AI)"));
 				Assert.True(MetaJobs.WaitAfter(player, loaded, "[Player] Turn 2: P2 (AI)", 120) >= 0);
