@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -64,6 +65,12 @@ namespace Tango.Tests
 		/// </summary>
 		static readonly float[] cHandX = { 922f, 999f, 1076f, 1153f, 1229f, 1306f, 1383f, 1459f, 1536f };
 		const float cHandY = 80f;
+		/// <summary>
+		/// The second seat's hand (its table laid out for a player going left) lies 290 to the
+		/// right and 11 higher.
+		/// </summary>
+		const float cLeftHandX = 290f;
+		const float cLeftHandY = 11f;
 		static readonly float[] cRowY = { 292f, 461f, 615f, 754f, 880f };
 		static readonly float[][] cColumnX = {
 			new float[] { 141f, 375f, 609f, 843f, 1077f, 1311f, 1545f, 1779f },
@@ -74,48 +81,53 @@ namespace Tango.Tests
 		};
 		static readonly int[] cSummonRows = { 0, 1, 3, 4 };
 
-		static string Tile(int column, int row)
+		static string Tile(int column, int row, bool goingLeft = false)
 		{
-			return ((int)cColumnX[row][column]) + " " + ((int)cRowY[row]);
+			return ((int)cColumnX[row][goingLeft ? 7 - column : column]) + " " + ((int)cRowY[row]);
 		}
 
 		/// <summary>
 		/// One turn's typed lines: each hand card onto a free summon tile, each unit of the summon
 		/// columns two tiles on, units further on one tile on (a move, or an attack when an enemy
-		/// stands there), then the end-turn button and the dialog's Yes if the turn was unfinished.
+		/// stands there), the units beside the enemy's crystal onto it, then the end-turn button and
+		/// the dialog's Yes if the turn was unfinished. The second seat summons on the right and goes
+		/// left: its board is mirrored.
 		/// </summary>
-		public static List<string> TurnLines(int round)
+		public static List<string> TurnLines(int round, bool goingLeft = false)
 		{
 			List<string> lines = new List<string>();
 			for (int i = 0; i < cHandX.Length; i++) {
 				int row = cSummonRows[(round + i) % cSummonRows.Length];
-				lines.Add("drag " + (int)cHandX[i] + " " + (int)cHandY + " " + Tile(1 - (i / cSummonRows.Length) % 2, row));
+				lines.Add("drag " + (int)(cHandX[i] + (goingLeft ? cLeftHandX : 0f)) + " " + (int)(cHandY + (goingLeft ? cLeftHandY : 0f)) + " " + Tile(1 - (i / cSummonRows.Length) % 2, row, goingLeft));
 			}
 			for (int column = 6; column >= 0; column--) {
 				foreach (int row in new int[] { 0, 1, 2, 3, 4 }) {
 					if (column == 0 && row == 2) {
 						continue;
 					}
-					lines.Add("drag " + Tile(column, row) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row));
+					lines.Add("drag " + Tile(column, row, goingLeft) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row, goingLeft));
 				}
+			}
+			foreach (int row in new int[] { 1, 3 }) {
+				lines.Add("drag " + Tile(7, row, goingLeft) + " " + Tile(7, 2, goingLeft));
 			}
 			lines.Add("press ButtonEndTurnButton.TurnButton");
 			lines.Add("press ButtonUnfinishedTurnDialog.Button0");
 			return lines;
 		}
 
-		public static bool PlayToRewards(PlayerProcess player, int seconds)
+		public static bool PlayToRewards(PlayerProcess player, int seconds, int from = -1)
 		{
 			// The versus intro waits for the player's Ready, which starts the first turn (the
 			// button takes presses once the page has come in). (A game on the game server puts
 			// the intro on top before the battle's page.)
-			if (!player.WaitFor("[Player] Top page: VSIntro")) {
+			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: VSIntro", 60) < 0) {
 				return false;
 			}
 			bool firstTurn = false;
 			for (int i = 0; i < 50 && !firstTurn; i++) {
 				player.Enter("press ButtonVSIntro.ReadyButton");
-				firstTurn = player.WaitFor("[Player] Turn ", 1);
+				firstTurn = MetaJobs.WaitAfter(player, from, "[Player] Turn ", 1) >= 0;
 			}
 			if (!firstTurn) {
 				return false;
@@ -128,13 +140,13 @@ namespace Tango.Tests
 			int turnsPlayed = 0;
 			Stopwatch clock = Stopwatch.StartNew();
 			while (!over && !stopped && clock.Elapsed.TotalSeconds < seconds) {
-				List<string> output = player.Output;
+				List<string> output = player.Output.Skip(from + 1).ToList();
 				over = output.Contains("[Player] Top page: Rewards");
 				stopped = output.Exists(line => line.StartsWith("[Player] Stopped after "));
-				int humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)")).Count;
-				if (!over && !stopped && humanTurns > turnsPlayed) {
-					turnsPlayed = humanTurns;
-					foreach (string line in TurnLines(turnsPlayed)) {
+				List<string> humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)"));
+				if (!over && !stopped && humanTurns.Count > turnsPlayed) {
+					turnsPlayed = humanTurns.Count;
+					foreach (string line in TurnLines(turnsPlayed, humanTurns[0].EndsWith("2 (human)"))) {
 						player.Enter(line);
 					}
 				}
