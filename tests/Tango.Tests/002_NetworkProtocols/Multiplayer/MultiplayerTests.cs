@@ -119,7 +119,7 @@ namespace Tango.Tests
 		/// Two fresh players sign in over the WebSocket and play their first level; each presses the
 		/// Multiplayer page's Play: the first three presses are the fake-PvP games against the
 		/// server's AI, the fourth queues both for matchmaking; matched and ready, the two play one
-		/// game on the game server (the second seat ending its turns) to its end: a winner on
+		/// game on the game server (the second seat from the board's right) to its end: a winner on
 		/// both sides, each one's result pushed and each one's rewards page.
 		/// </summary>
 		[Fact]
@@ -147,7 +147,7 @@ namespace Tango.Tests
 				string bOver = b.Output.FindLast(line => line.StartsWith("[Player] Game over: "));
 				Assert.Equal(aOver.Replace("(opponent)", "(human)"), bOver.Replace("(opponent)", "(human)"));
 				Assert.NotEqual(aOver, bOver);
-				Assert.Contains(a.Output.Concat(b.Output), line => line.StartsWith("[Player] P1 (opponent) played "));
+				Assert.Contains(a.Output.Concat(b.Output), line => line.StartsWith("[Player] P2 (human) played "));
 			}
 		}
 

@@ -65,6 +65,12 @@ namespace Tango.Tests
 		/// </summary>
 		static readonly float[] cHandX = { 922f, 999f, 1076f, 1153f, 1229f, 1306f, 1383f, 1459f, 1536f };
 		const float cHandY = 80f;
+		/// <summary>
+		/// The second seat's hand (its table laid out for a player going left) lies 290 to the
+		/// right and 11 higher.
+		/// </summary>
+		const float cLeftHandX = 290f;
+		const float cLeftHandY = 11f;
 		static readonly float[] cRowY = { 292f, 461f, 615f, 754f, 880f };
 		static readonly float[][] cColumnX = {
 			new float[] { 141f, 375f, 609f, 843f, 1077f, 1311f, 1545f, 1779f },
@@ -75,35 +81,35 @@ namespace Tango.Tests
 		};
 		static readonly int[] cSummonRows = { 0, 1, 3, 4 };
 
-		static string Tile(int column, int row)
+		static string Tile(int column, int row, bool goingLeft = false)
 		{
-			return ((int)cColumnX[row][column]) + " " + ((int)cRowY[row]);
+			return ((int)cColumnX[row][goingLeft ? 7 - column : column]) + " " + ((int)cRowY[row]);
 		}
 
 		/// <summary>
 		/// One turn's typed lines: each hand card onto a free summon tile, each unit of the summon
 		/// columns two tiles on, units further on one tile on (a move, or an attack when an enemy
 		/// stands there), the units beside the enemy's crystal onto it, then the end-turn button and
-		/// the dialog's Yes if the turn was unfinished. A player in the second seat (a game between
-		/// two players) only ends its turns, so that the game comes to its end.
+		/// the dialog's Yes if the turn was unfinished. The second seat summons on the right and goes
+		/// left: its board is mirrored.
 		/// </summary>
-		public static List<string> TurnLines(int round, bool secondSeat = false)
+		public static List<string> TurnLines(int round, bool goingLeft = false)
 		{
 			List<string> lines = new List<string>();
-			for (int i = 0; i < cHandX.Length && !secondSeat; i++) {
+			for (int i = 0; i < cHandX.Length; i++) {
 				int row = cSummonRows[(round + i) % cSummonRows.Length];
-				lines.Add("drag " + (int)cHandX[i] + " " + (int)cHandY + " " + Tile(1 - (i / cSummonRows.Length) % 2, row));
+				lines.Add("drag " + (int)(cHandX[i] + (goingLeft ? cLeftHandX : 0f)) + " " + (int)(cHandY + (goingLeft ? cLeftHandY : 0f)) + " " + Tile(1 - (i / cSummonRows.Length) % 2, row, goingLeft));
 			}
-			for (int column = 6; column >= 0 && !secondSeat; column--) {
+			for (int column = 6; column >= 0; column--) {
 				foreach (int row in new int[] { 0, 1, 2, 3, 4 }) {
 					if (column == 0 && row == 2) {
 						continue;
 					}
-					lines.Add("drag " + Tile(column, row) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row));
+					lines.Add("drag " + Tile(column, row, goingLeft) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row, goingLeft));
 				}
 			}
-			foreach (int row in secondSeat ? new int[0] : new int[] { 1, 3 }) {
-				lines.Add("drag " + Tile(7, row) + " " + Tile(7, 2));
+			foreach (int row in new int[] { 1, 3 }) {
+				lines.Add("drag " + Tile(7, row, goingLeft) + " " + Tile(7, 2, goingLeft));
 			}
 			lines.Add("press ButtonEndTurnButton.TurnButton");
 			lines.Add("press ButtonUnfinishedTurnDialog.Button0");
