@@ -130,8 +130,8 @@ namespace Tango.Tests
 			using (PlayerProcess b = new PlayerProcess(-1, server.Settings)) {
 				Task<bool> aPlayed = Task.Run(() => PlayMatchedGame(a, "alpha@example.com"));
 				Task<bool> bPlayed = Task.Run(() => PlayMatchedGame(b, "bravo@example.com"));
-				Assert.True(aPlayed.Result, string.Join("\n", a.Output.TakeLast(30)));
-				Assert.True(bPlayed.Result, string.Join("\n", b.Output.TakeLast(30)));
+				Assert.True(aPlayed.Result);
+				Assert.True(bPlayed.Result);
 
 				List<string> serverLog = server.Output;
 				Assert.Equal(2, serverLog.FindAll(line => line.EndsWith(" PushMatchmakingGameFoundComplete")).Count);
@@ -172,15 +172,10 @@ namespace Tango.Tests
 					return false;
 				}
 			}
-			// The fourth press queues; a press while queued would cancel it, so it is pressed again
-			// only when the button was not there.
+			// The fourth press queues; the press while queued would cancel it, so there is one.
 			int queued = player.Output.Count - 1;
-			int missed = queued;
-			for (int i = 0; i < 30 && missed >= 0; i++) {
-				player.Enter("press ButtonMultiplayer.PlayDeck.Play");
-				missed = MetaJobs.WaitAfter(player, missed, "[Player] No node named ButtonMultiplayer.PlayDeck.Play", 2);
-			}
-			return MetaJobs.WaitAfter(player, queued, "[Player] Top page: PageLoad", 600) >= 0 && SoloBattle.PlayToRewards(player, 1500, queued);
+			player.Enter("press ButtonMultiplayer.PlayDeck.Play");
+			return MetaJobs.WaitAfter(player, queued, "[Player] Top page: PageLoad", 600) >= 0 && SoloBattle.PlayToRewards(player, 900, queued);
 		}
 	}
 }

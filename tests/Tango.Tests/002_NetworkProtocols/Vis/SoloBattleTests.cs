@@ -121,13 +121,11 @@ namespace Tango.Tests
 			// The versus intro waits for the player's Ready, which starts the first turn (the
 			// button takes presses once the page has come in). (A game on the game server puts
 			// the intro on top before the battle's page.)
-			// Both players of a game on the game server must be ready before the first turn.
-			Stopwatch clock = Stopwatch.StartNew();
-			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: VSIntro", seconds) < 0) {
+			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: VSIntro", 60) < 0) {
 				return false;
 			}
 			bool firstTurn = false;
-			while (!firstTurn && clock.Elapsed.TotalSeconds < seconds) {
+			for (int i = 0; i < 50 && !firstTurn; i++) {
 				player.Enter("press ButtonVSIntro.ReadyButton");
 				firstTurn = MetaJobs.WaitAfter(player, from, "[Player] Turn ", 1) >= 0;
 			}
@@ -140,6 +138,7 @@ namespace Tango.Tests
 			bool over = false;
 			bool stopped = false;
 			int turnsPlayed = 0;
+			Stopwatch clock = Stopwatch.StartNew();
 			while (!over && !stopped && clock.Elapsed.TotalSeconds < seconds) {
 				List<string> output = player.Output.Skip(from + 1).ToList();
 				over = output.Contains("[Player] Top page: Rewards");
