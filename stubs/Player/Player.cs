@@ -415,8 +415,6 @@ public static class Player
 		if (player == null) {
 			return "nobody";
 		}
-		// a human on another client (a game on the game server) is the opponent
-		bool other = !player.IsAI && FApp.VisWorld != null && FApp.VisWorld.ControlPlayerID >= 0 && FApp.VisWorld.ControlPlayerID != player.ID;
-		return player.Name + (player.IsAI ? " (AI)" : other ? " (opponent)" : " (human)");
+		return player.Name + (player.IsAI ? " (AI)" : " (human)");
 	}
 }

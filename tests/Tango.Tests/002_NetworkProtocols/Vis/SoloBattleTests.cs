@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -65,12 +64,6 @@ namespace Tango.Tests
 		/// </summary>
 		static readonly float[] cHandX = { 922f, 999f, 1076f, 1153f, 1229f, 1306f, 1383f, 1459f, 1536f };
 		const float cHandY = 80f;
-		/// <summary>
-		/// The second seat's hand (its table laid out for a player going left) lies 290 to the
-		/// right and 11 higher.
-		/// </summary>
-		const float cLeftHandX = 290f;
-		const float cLeftHandY = 11f;
 		static readonly float[] cRowY = { 292f, 461f, 615f, 754f, 880f };
 		static readonly float[][] cColumnX = {
 			new float[] { 141f, 375f, 609f, 843f, 1077f, 1311f, 1545f, 1779f },
@@ -81,53 +74,48 @@ namespace Tango.Tests
 		};
 		static readonly int[] cSummonRows = { 0, 1, 3, 4 };
 
-		static string Tile(int column, int row, bool goingLeft = false)
+		static string Tile(int column, int row)
 		{
-			return ((int)cColumnX[row][goingLeft ? 7 - column : column]) + " " + ((int)cRowY[row]);
+			return ((int)cColumnX[row][column]) + " " + ((int)cRowY[row]);
 		}
 
 		/// <summary>
 		/// One turn's typed lines: each hand card onto a free summon tile, each unit of the summon
 		/// columns two tiles on, units further on one tile on (a move, or an attack when an enemy
-		/// stands there), the units beside the enemy's crystal onto it, then the end-turn button and
-		/// the dialog's Yes if the turn was unfinished. The second seat summons on the right and goes
-		/// left: its board is mirrored.
+		/// stands there), then the end-turn button and the dialog's Yes if the turn was unfinished.
 		/// </summary>
-		public static List<string> TurnLines(int round, bool goingLeft = false)
+		public static List<string> TurnLines(int round)
 		{
 			List<string> lines = new List<string>();
 			for (int i = 0; i < cHandX.Length; i++) {
 				int row = cSummonRows[(round + i) % cSummonRows.Length];
-				lines.Add("drag " + (int)(cHandX[i] + (goingLeft ? cLeftHandX : 0f)) + " " + (int)(cHandY + (goingLeft ? cLeftHandY : 0f)) + " " + Tile(1 - (i / cSummonRows.Length) % 2, row, goingLeft));
+				lines.Add("drag " + (int)cHandX[i] + " " + (int)cHandY + " " + Tile(1 - (i / cSummonRows.Length) % 2, row));
 			}
 			for (int column = 6; column >= 0; column--) {
 				foreach (int row in new int[] { 0, 1, 2, 3, 4 }) {
 					if (column == 0 && row == 2) {
 						continue;
 					}
-					lines.Add("drag " + Tile(column, row, goingLeft) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row, goingLeft));
+					lines.Add("drag " + Tile(column, row) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row));
 				}
-			}
-			foreach (int row in new int[] { 1, 3 }) {
-				lines.Add("drag " + Tile(7, row, goingLeft) + " " + Tile(7, 2, goingLeft));
 			}
 			lines.Add("press ButtonEndTurnButton.TurnButton");
 			lines.Add("press ButtonUnfinishedTurnDialog.Button0");
 			return lines;
 		}
 
-		public static bool PlayToRewards(PlayerProcess player, int seconds, int from = -1)
+		public static bool PlayToRewards(PlayerProcess player, int seconds)
 		{
 			// The versus intro waits for the player's Ready, which starts the first turn (the
 			// button takes presses once the page has come in). (A game on the game server puts
 			// the intro on top before the battle's page.)
-			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: VSIntro", 60) < 0) {
+			if (!player.WaitFor("[Player] Top page: VSIntro")) {
 				return false;
 			}
 			bool firstTurn = false;
 			for (int i = 0; i < 50 && !firstTurn; i++) {
 				player.Enter("press ButtonVSIntro.ReadyButton");
-				firstTurn = MetaJobs.WaitAfter(player, from, "[Player] Turn ", 1) >= 0;
+				firstTurn = player.WaitFor("[Player] Turn ", 1);
 			}
 			if (!firstTurn) {
 				return false;
@@ -140,13 +128,13 @@ namespace Tango.Tests
 			int turnsPlayed = 0;
 			Stopwatch clock = Stopwatch.StartNew();
 			while (!over && !stopped && clock.Elapsed.TotalSeconds < seconds) {
-				List<string> output = player.Output.Skip(from + 1).ToList();
+				List<string> output = player.Output;
 				over = output.Contains("[Player] Top page: Rewards");
 				stopped = output.Exists(line => line.StartsWith("[Player] Stopped after "));
-				List<string> humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)"));
-				if (!over && !stopped && humanTurns.Count > turnsPlayed) {
-					turnsPlayed = humanTurns.Count;
-					foreach (string line in TurnLines(turnsPlayed, humanTurns[0].EndsWith("2 (human)"))) {
+				int humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)")).Count;
+				if (!over && !stopped && humanTurns > turnsPlayed) {
+					turnsPlayed = humanTurns;
+					foreach (string line in TurnLines(turnsPlayed)) {
 						player.Enter(line);
 					}
 				}
