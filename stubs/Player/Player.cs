@@ -415,6 +415,8 @@ public static class Player
 		if (player == null) {
 			return "nobody";
 		}
-		return player.Name + (player.IsAI ? " (AI)" : " (human)");
+		// a human on another client (a game on the game server) is the opponent
+		bool other = !player.IsAI && FApp.VisWorld != null && FApp.VisWorld.ControlPlayerID >= 0 && FApp.VisWorld.ControlPlayerID != player.ID;
+		return player.Name + (player.IsAI ? " (AI)" : other ? " (opponent)" : " (human)");
 	}
 }

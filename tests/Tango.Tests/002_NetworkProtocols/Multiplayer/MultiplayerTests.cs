@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tango.Tests
@@ -111,6 +113,74 @@ namespace Tango.Tests
 				Assert.Contains(serverLog, line => line.StartsWith("[MasterServer] Game ") && line.EndsWith(": Win"));
 				Assert.DoesNotContain(serverLog, line => line.Contains(" out of sync "));
 			}
+		}
+
+		/// <summary>
+		/// Two fresh players sign in over the WebSocket and play their first level; each presses the
+		/// Multiplayer page's Play: the first three presses are the fake-PvP games against the
+		/// server's AI, the fourth queues both for matchmaking; matched and ready, the two play one
+		/// game on the game server (the second seat ending its turns) to its end: a winner on
+		/// both sides, each one's result pushed and each one's rewards page.
+		/// </summary>
+		[Fact]
+		public void TwoPlayersMatchedFromTheMultiplayerPagePlayToAWinner()
+		{
+			using (MasterServerProcess server = new MasterServerProcess())
+			using (PlayerProcess a = new PlayerProcess(-1, server.Settings))
+			using (PlayerProcess b = new PlayerProcess(-1, server.Settings)) {
+				Task<bool> aPlayed = Task.Run(() => PlayMatchedGame(a, "alpha@example.com"));
+				Task<bool> bPlayed = Task.Run(() => PlayMatchedGame(b, "bravo@example.com"));
+				Assert.True(aPlayed.Result, string.Join("\n", a.Output.TakeLast(30)));
+				Assert.True(bPlayed.Result, string.Join("\n", b.Output.TakeLast(30)));
+
+				List<string> serverLog = server.Output;
+				Assert.Equal(2, serverLog.FindAll(line => line.EndsWith(" PushMatchmakingGameFoundComplete")).Count);
+				string game = serverLog.Find(line => line.Contains(" on Skirmish: "));
+				Assert.DoesNotContain("(AI)", game);
+				string gameId = game.Split(' ')[2];
+				Assert.Contains(serverLog, line => line.StartsWith("[MasterServer] Game " + gameId + " over: ") && line.Contains(" Won") && line.Contains(" Lost"));
+				Assert.Equal(2, serverLog.FindAll(line => line.StartsWith("[MasterServer] Game " + gameId + ": result pushed to ")).Count);
+				Assert.DoesNotContain(serverLog, line => line.Contains(" out of sync "));
+
+				// One winner, seen by both: the one's own side, the other's opponent.
+				string aOver = a.Output.FindLast(line => line.StartsWith("[Player] Game over: "));
+				string bOver = b.Output.FindLast(line => line.StartsWith("[Player] Game over: "));
+				Assert.Equal(aOver.Replace("(opponent)", "(human)"), bOver.Replace("(opponent)", "(human)"));
+				Assert.NotEqual(aOver, bOver);
+				Assert.Contains(a.Output.Concat(b.Output), line => line.StartsWith("[Player] P1 (opponent) played "));
+			}
+		}
+
+		/// <summary>
+		/// Signs a fresh player in past the first level, plays the three fake-PvP games from the
+		/// Multiplayer page's Play, presses it a fourth time (matchmaking) and plays the matched game
+		/// to its rewards page.
+		/// </summary>
+		static bool PlayMatchedGame(PlayerProcess player, string email)
+		{
+			if (!MetaJobs.SignInPastFirstLevel(player, email)) {
+				return false;
+			}
+			for (int game = 0; game < 3; game++) {
+				int from = player.Output.Count - 1;
+				int intro = -1;
+				for (int i = 0; i < 30 && intro < 0; i++) {
+					player.Enter("press ButtonMultiplayer.PlayDeck.Play");
+					intro = MetaJobs.WaitAfter(player, from, "[Player] Top page: VSIntro", 2);
+				}
+				if (intro < 0 || !SoloBattle.PlayToRewards(player, 600, from) || !MetaJobs.LeaveRewards(player)) {
+					return false;
+				}
+			}
+			// The fourth press queues; a press while queued would cancel it, so it is pressed again
+			// only when the button was not there.
+			int queued = player.Output.Count - 1;
+			int missed = queued;
+			for (int i = 0; i < 30 && missed >= 0; i++) {
+				player.Enter("press ButtonMultiplayer.PlayDeck.Play");
+				missed = MetaJobs.WaitAfter(player, missed, "[Player] No node named ButtonMultiplayer.PlayDeck.Play", 2);
+			}
+			return MetaJobs.WaitAfter(player, queued, "[Player] Top page: PageLoad", 600) >= 0 && SoloBattle.PlayToRewards(player, 1500, queued);
 		}
 	}
 }

@@ -40,10 +40,14 @@ namespace Tango.Tests
 			if (!signedIn) {
 				return false;
 			}
-			if (!player.WaitFor("[Player] Top page: PageBlade") || !SoloBattle.PlayToRewards(player, 600)) {
-				return false;
-			}
+			return player.WaitFor("[Player] Top page: PageBlade") && SoloBattle.PlayToRewards(player, 600) && LeaveRewards(player);
+		}
 
+		/// <summary>
+		/// From the rewards page after a game back to the blade page; false if it does not come in time.
+		/// </summary>
+		public static bool LeaveRewards(PlayerProcess player)
+		{
 			// The rewards page's Continue takes presses once its rewards are shown; the game is
 			// then left through the load page to the blade page.
 			int rewards = player.Output.LastIndexOf("[Player] Top page: Rewards");

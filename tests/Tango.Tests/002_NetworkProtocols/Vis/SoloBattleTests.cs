@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -82,16 +83,18 @@ namespace Tango.Tests
 		/// <summary>
 		/// One turn's typed lines: each hand card onto a free summon tile, each unit of the summon
 		/// columns two tiles on, units further on one tile on (a move, or an attack when an enemy
-		/// stands there), then the end-turn button and the dialog's Yes if the turn was unfinished.
+		/// stands there), the units beside the enemy's crystal onto it, then the end-turn button and
+		/// the dialog's Yes if the turn was unfinished. A player in the second seat (a game between
+		/// two players) only ends its turns, so that the game comes to its end.
 		/// </summary>
-		public static List<string> TurnLines(int round)
+		public static List<string> TurnLines(int round, bool secondSeat = false)
 		{
 			List<string> lines = new List<string>();
-			for (int i = 0; i < cHandX.Length; i++) {
+			for (int i = 0; i < cHandX.Length && !secondSeat; i++) {
 				int row = cSummonRows[(round + i) % cSummonRows.Length];
 				lines.Add("drag " + (int)cHandX[i] + " " + (int)cHandY + " " + Tile(1 - (i / cSummonRows.Length) % 2, row));
 			}
-			for (int column = 6; column >= 0; column--) {
+			for (int column = 6; column >= 0 && !secondSeat; column--) {
 				foreach (int row in new int[] { 0, 1, 2, 3, 4 }) {
 					if (column == 0 && row == 2) {
 						continue;
@@ -99,23 +102,28 @@ namespace Tango.Tests
 					lines.Add("drag " + Tile(column, row) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row));
 				}
 			}
+			foreach (int row in secondSeat ? new int[0] : new int[] { 1, 3 }) {
+				lines.Add("drag " + Tile(7, row) + " " + Tile(7, 2));
+			}
 			lines.Add("press ButtonEndTurnButton.TurnButton");
 			lines.Add("press ButtonUnfinishedTurnDialog.Button0");
 			return lines;
 		}
 
-		public static bool PlayToRewards(PlayerProcess player, int seconds)
+		public static bool PlayToRewards(PlayerProcess player, int seconds, int from = -1)
 		{
 			// The versus intro waits for the player's Ready, which starts the first turn (the
 			// button takes presses once the page has come in). (A game on the game server puts
 			// the intro on top before the battle's page.)
-			if (!player.WaitFor("[Player] Top page: VSIntro")) {
+			// Both players of a game on the game server must be ready before the first turn.
+			Stopwatch clock = Stopwatch.StartNew();
+			if (MetaJobs.WaitAfter(player, from, "[Player] Top page: VSIntro", seconds) < 0) {
 				return false;
 			}
 			bool firstTurn = false;
-			for (int i = 0; i < 50 && !firstTurn; i++) {
+			while (!firstTurn && clock.Elapsed.TotalSeconds < seconds) {
 				player.Enter("press ButtonVSIntro.ReadyButton");
-				firstTurn = player.WaitFor("[Player] Turn ", 1);
+				firstTurn = MetaJobs.WaitAfter(player, from, "[Player] Turn ", 1) >= 0;
 			}
 			if (!firstTurn) {
 				return false;
@@ -126,15 +134,14 @@ namespace Tango.Tests
 			bool over = false;
 			bool stopped = false;
 			int turnsPlayed = 0;
-			Stopwatch clock = Stopwatch.StartNew();
 			while (!over && !stopped && clock.Elapsed.TotalSeconds < seconds) {
-				List<string> output = player.Output;
+				List<string> output = player.Output.Skip(from + 1).ToList();
 				over = output.Contains("[Player] Top page: Rewards");
 				stopped = output.Exists(line => line.StartsWith("[Player] Stopped after "));
-				int humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)")).Count;
-				if (!over && !stopped && humanTurns > turnsPlayed) {
-					turnsPlayed = humanTurns;
-					foreach (string line in TurnLines(turnsPlayed)) {
+				List<string> humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)"));
+				if (!over && !stopped && humanTurns.Count > turnsPlayed) {
+					turnsPlayed = humanTurns.Count;
+					foreach (string line in TurnLines(turnsPlayed, humanTurns[0].EndsWith("2 (human)"))) {
 						player.Enter(line);
 					}
 				}
