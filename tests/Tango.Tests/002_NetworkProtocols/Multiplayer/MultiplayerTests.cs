@@ -119,8 +119,8 @@ namespace Tango.Tests
 		/// Two fresh players sign in over the WebSocket and play their first level; each presses the
 		/// Multiplayer page's Play: the first three presses are the fake-PvP games against the
 		/// server's AI, the fourth queues both for matchmaking; matched and ready, the two play one
-		/// game on the game server (the second seat ending its turns) to its end: a winner on
-		/// both sides, each one's result pushed and each one's rewards page.
+		/// game on the game server (the second seat ending its turns, then conceding) to its end: a
+		/// winner on both sides, each one's result pushed and each one's rewards page.
 		/// </summary>
 		[Fact]
 		public void TwoPlayersMatchedFromTheMultiplayerPagePlayToAWinner()
@@ -180,7 +180,7 @@ namespace Tango.Tests
 				player.Enter("press ButtonMultiplayer.PlayDeck.Play");
 				missed = MetaJobs.WaitAfter(player, missed, "[Player] No node named ButtonMultiplayer.PlayDeck.Play", 2);
 			}
-			return MetaJobs.WaitAfter(player, queued, "[Player] Top page: PageLoad", 600) >= 0 && SoloBattle.PlayToRewards(player, 1500, queued);
+			return MetaJobs.WaitAfter(player, queued, "[Player] Top page: PageLoad", 600) >= 0 && SoloBattle.PlayToRewards(player, 600, queued);
 		}
 	}
 }

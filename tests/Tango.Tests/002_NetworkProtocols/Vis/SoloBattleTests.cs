@@ -75,6 +75,11 @@ namespace Tango.Tests
 		};
 		static readonly int[] cSummonRows = { 0, 1, 3, 4 };
 
+		/// <summary>
+		/// The turn in which a player in the second seat concedes.
+		/// </summary>
+		const int cConcedeRound = 5;
+
 		static string Tile(int column, int row)
 		{
 			return ((int)cColumnX[row][column]) + " " + ((int)cRowY[row]);
@@ -85,11 +90,18 @@ namespace Tango.Tests
 		/// columns two tiles on, units further on one tile on (a move, or an attack when an enemy
 		/// stands there), the units beside the enemy's crystal onto it, then the end-turn button and
 		/// the dialog's Yes if the turn was unfinished. A player in the second seat (a game between
-		/// two players) only ends its turns, so that the game comes to its end.
+		/// two players) only ends its turns, and concedes in its cConcedeRound'th turn through the
+		/// pause page (these lines do not always bring the first seat's units to the crystal).
 		/// </summary>
 		public static List<string> TurnLines(int round, bool secondSeat = false)
 		{
 			List<string> lines = new List<string>();
+			if (secondSeat && round >= cConcedeRound) {
+				lines.Add("press ButtonButtonPause");
+				lines.Add("press ButtonPauseMiniMainMenuButton");
+				lines.Add("press ButtonOkDialog.Button0");
+				return lines;
+			}
 			for (int i = 0; i < cHandX.Length && !secondSeat; i++) {
 				int row = cSummonRows[(round + i) % cSummonRows.Length];
 				lines.Add("drag " + (int)cHandX[i] + " " + (int)cHandY + " " + Tile(1 - (i / cSummonRows.Length) % 2, row));
@@ -134,14 +146,22 @@ namespace Tango.Tests
 			bool over = false;
 			bool stopped = false;
 			int turnsPlayed = 0;
+			Stopwatch typed = Stopwatch.StartNew();
 			while (!over && !stopped && clock.Elapsed.TotalSeconds < seconds) {
 				List<string> output = player.Output.Skip(from + 1).ToList();
 				over = output.Contains("[Player] Top page: Rewards");
 				stopped = output.Exists(line => line.StartsWith("[Player] Stopped after "));
-				List<string> humanTurns = output.FindAll(line => line.StartsWith("[Player] Turn ") && line.EndsWith("(human)"));
-				if (!over && !stopped && humanTurns.Count > turnsPlayed) {
+				List<string> turns = output.FindAll(line => line.StartsWith("[Player] Turn "));
+				List<string> humanTurns = turns.FindAll(line => line.EndsWith("(human)"));
+				bool secondSeat = humanTurns.Count > 0 && humanTurns[0].EndsWith("2 (human)");
+				// A press of the second seat can come while its turn's start is still shown, and is
+				// then lost: its lines are typed again while the turn stays its own.
+				bool typeAgain = secondSeat && turns[turns.Count - 1].EndsWith("(human)") && typed.Elapsed.TotalSeconds > 10
+					&& !output.Exists(line => line.StartsWith("[Player] Game over: "));
+				if (!over && !stopped && (humanTurns.Count > turnsPlayed || typeAgain)) {
 					turnsPlayed = humanTurns.Count;
-					foreach (string line in TurnLines(turnsPlayed, humanTurns[0].EndsWith("2 (human)"))) {
+					typed.Restart();
+					foreach (string line in TurnLines(turnsPlayed, secondSeat)) {
 						player.Enter(line);
 					}
 				}
