@@ -76,9 +76,12 @@ namespace Tango.Tests
 		static readonly int[] cSummonRows = { 0, 1, 3, 4 };
 
 		/// <summary>
-		/// The turn in which a player in the second seat concedes.
+		/// The turn in which a player in the second seat concedes, and the lines that end a turn or
+		/// concede through the pause page.
 		/// </summary>
 		const int cConcedeRound = 5;
+		static readonly string[] cEndTurnLines = { "press ButtonEndTurnButton.TurnButton", "press ButtonUnfinishedTurnDialog.Button0" };
+		static readonly string[] cConcedeLines = { "press ButtonButtonPause", "press ButtonPauseMiniMainMenuButton", "press ButtonOkDialog.Button0" };
 
 		static string Tile(int column, int row)
 		{
@@ -95,18 +98,15 @@ namespace Tango.Tests
 		/// </summary>
 		public static List<string> TurnLines(int round, bool secondSeat = false)
 		{
-			List<string> lines = new List<string>();
-			if (secondSeat && round >= cConcedeRound) {
-				lines.Add("press ButtonButtonPause");
-				lines.Add("press ButtonPauseMiniMainMenuButton");
-				lines.Add("press ButtonOkDialog.Button0");
-				return lines;
+			if (secondSeat) {
+				return new List<string>(round >= cConcedeRound ? cConcedeLines : cEndTurnLines);
 			}
-			for (int i = 0; i < cHandX.Length && !secondSeat; i++) {
+			List<string> lines = new List<string>();
+			for (int i = 0; i < cHandX.Length; i++) {
 				int row = cSummonRows[(round + i) % cSummonRows.Length];
 				lines.Add("drag " + (int)cHandX[i] + " " + (int)cHandY + " " + Tile(1 - (i / cSummonRows.Length) % 2, row));
 			}
-			for (int column = 6; column >= 0 && !secondSeat; column--) {
+			for (int column = 6; column >= 0; column--) {
 				foreach (int row in new int[] { 0, 1, 2, 3, 4 }) {
 					if (column == 0 && row == 2) {
 						continue;
@@ -114,11 +114,10 @@ namespace Tango.Tests
 					lines.Add("drag " + Tile(column, row) + " " + Tile(Math.Min(column + (column < 2 ? 2 : 1), 7), row));
 				}
 			}
-			foreach (int row in secondSeat ? new int[0] : new int[] { 1, 3 }) {
+			foreach (int row in new int[] { 1, 3 }) {
 				lines.Add("drag " + Tile(7, row) + " " + Tile(7, 2));
 			}
-			lines.Add("press ButtonEndTurnButton.TurnButton");
-			lines.Add("press ButtonUnfinishedTurnDialog.Button0");
+			lines.AddRange(cEndTurnLines);
 			return lines;
 		}
 
