@@ -320,7 +320,7 @@ public class FDeckBuilderCurrentDeck : FNode
         // Existing card tiles are collected so they can be reused with SetCard instead of being
         // built again on every fill.
         List<FDeckBuilderDeckEntry> itemsAvailableForReusage = mList.ListItems.Where( i => i is FDeckBuilderDeckEntry ).Select( i => i as FDeckBuilderDeckEntry ).ToList(); //perf hack to try not to recreate these all the time
-        mList.RemoveItems();
+        mList.RemoveItems( false );
 
         foreach ( var kvp in mTempCardCounts )
         {

@@ -7,8 +7,8 @@ namespace Tango.Tests
 	/// <summary>
 	/// Issue 8's decks job through the start: from the blade page the collection's deck editor, a
 	/// new deck (its name refused while empty, then its faction and powers), a card dragged from
-	/// the inventory into it and out of the deck's list back to the inventory (issue 17), the deck
-	/// copied and the copy deleted, each answered by the meta server.
+	/// the inventory into it twice and each copy out of the deck's list back to the inventory
+	/// (issues 17, 24), the deck copied and the copy deleted, each answered by the meta server.
 	/// </summary>
 	public class DecksTests
 	{
@@ -69,21 +69,25 @@ namespace Tango.Tests
 				Assert.True(MetaJobs.WaitAfter(player, error, "[Player] Meta: FMetaCommandCreateDeck -> Success", 30) >= 0);
 				Assert.True(MetaJobs.WaitAfter(player, error, "[Player] Blade page: DeckBuilder", 30) >= 0);
 
-				// The two powers are added to the new deck, then the dragged card.
+				// The two powers are added to the new deck, then the card dragged in twice.
 				int powers = MetaJobs.WaitAfter(player, error, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
-				powers = MetaJobs.WaitAfter(player, powers, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
-				Assert.True(powers >= 0);
-				player.Enter(cDragCardIntoDeck);
 				int added = MetaJobs.WaitAfter(player, powers, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				for (int i = 0; i < 2; i++) {
+					Assert.True(added >= 0);
+					player.Enter(cDragCardIntoDeck);
+					added = MetaJobs.WaitAfter(player, added, "[Player] Meta: FMetaCommandAddCardToDeck -> Success", 30);
+				}
 				Assert.True(added >= 0);
+				Assert.Equal(2, ShownCardCount(player, added));
 
-				// The card dragged out of the deck's list is taken out of the deck: one card fewer.
-				int count = ShownCardCount(player, added);
-				Assert.True(count > 0);
-				player.Enter(cDragCardOutOfDeck);
-				int changed = MetaJobs.WaitAfter(player, added, "[Player] Meta: FMetaCommandRemoveCardFromDeck -> Success", 30);
-				Assert.True(changed >= 0);
-				Assert.Equal(count - 1, ShownCardCount(player, changed));
+				// Each drag out of the deck's list takes one copy out of the deck (issue 24).
+				int changed = added;
+				for (int count = 1; count >= 0; count--) {
+					player.Enter(cDragCardOutOfDeck);
+					changed = MetaJobs.WaitAfter(player, changed, "[Player] Meta: FMetaCommandRemoveCardFromDeck -> Success", 30);
+					Assert.True(changed >= 0);
+					Assert.Equal(count, ShownCardCount(player, changed));
+				}
 
 				// The current deck's menu copies the deck under the name typed on the keyboard page,
 				// then deletes the copy (the deck builder's current deck) after its Yes.
