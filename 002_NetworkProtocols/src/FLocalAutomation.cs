@@ -92,6 +92,18 @@ public class FLocalAutomation : MonoBehaviour
       return true;
    }
 
+   /// <summary>
+   /// Nobody sits at an AI-against-AI game: its versus intro is readied as its Ready button does.
+   /// </summary>
+   public static void ReadyVersusIntro()
+   {
+      FPageVSIntro vsIntro = FApp.HUD.PageVSIntro;
+      if( vsIntro.OnStage && !vsIntro.IsTransitioning && FApp.VisWorld.SimWorld.IsPregame )
+      {
+         vsIntro.HandleReadyButton( null, default( FTouch ) );
+      }
+   }
+
    // Determines whether we're sitting at the main menu with no visible windows open.
    public static bool IsIdleAtMainMenu()
    {

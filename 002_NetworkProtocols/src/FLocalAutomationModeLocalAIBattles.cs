@@ -31,12 +31,7 @@ public class FLocalAutomationModeLocalAIBattles : FLocalAutomationModePerfStats
 
     public void UpdateInGame()
     {
-        // Nobody sits at an AI-against-AI game: its versus intro is readied as its Ready button does.
-        FPageVSIntro vsIntro = FApp.HUD.PageVSIntro;
-        if (vsIntro.OnStage && !vsIntro.IsTransitioning && FApp.VisWorld.SimWorld.IsPregame)
-        {
-            vsIntro.HandleReadyButton(null, default(FTouch));
-        }
+        FLocalAutomation.ReadyVersusIntro();
 
         if (!FLocalAutomation.IsGameDone())
         {

@@ -31,6 +31,8 @@ public class FLocalAutomationModeServerAIBattles : FLocalAutomationModePerfStats
 
     public void UpdateInGame()
     {
+        FLocalAutomation.ReadyVersusIntro();
+
         if (!FLocalAutomation.IsGameDone())
         {
             return;

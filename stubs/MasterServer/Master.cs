@@ -19,6 +19,10 @@ namespace MasterServer
 		public ulong AccountId;
 		public string DeckName;
 		public Guid JoinKey = Guid.NewGuid();
+		/// <summary>
+		/// A client that follows the game and plays no seat (a game of the game-hosting service).
+		/// </summary>
+		public bool Watching;
 	}
 
 	public class Lobby

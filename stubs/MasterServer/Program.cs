@@ -1,7 +1,9 @@
 // Stands in for the game's online servers, which are outside the client: the meta + master server (WebSocket,
-// ws://127.0.0.1:<meta port>/Meta) and the game server (TCP, 127.0.0.1:<game port>) in one console program.
-// Settings: --meta-port / TANGO_META_PORT (default 7700), --game-port / TANGO_GAME_PORT (default 7701); the data
-// folder as the engine stand-in finds it (TANGO_DATA); the meta database under TANGO_PERSISTENT_DATA/MasterServer.
+// ws://127.0.0.1:<meta port>/Meta), the game server (TCP, 127.0.0.1:<game port>) and the game-hosting web service
+// (HTTP, http://127.0.0.1:<hacky port>/) in one console program.
+// Settings: --meta-port / TANGO_META_PORT (default 7700), --game-port / TANGO_GAME_PORT (default 7701),
+// --hacky-port / TANGO_HACKY_PORT (default 7702); the data folder as the engine stand-in finds it (TANGO_DATA); the
+// meta database under TANGO_PERSISTENT_DATA/MasterServer.
 using System;
 using System.IO;
 using System.Net;
@@ -35,6 +37,7 @@ namespace MasterServer
 		{
 			int metaPort = Setting(args, "--meta-port", "TANGO_META_PORT", 7700);
 			int gamePort = Setting(args, "--game-port", "TANGO_GAME_PORT", 7701);
+			int hackyPort = Setting(args, "--hacky-port", "TANGO_HACKY_PORT", 7702);
 
 			string simData = Path.Combine(Application.dataPath, "TangoSimData");
 			FSim.AssetLoadHandler = name => File.Exists(Path.Combine(simData, name)) ? File.OpenRead(Path.Combine(simData, name)) : null;
@@ -49,6 +52,7 @@ namespace MasterServer
 			TangoFileMetaDatabase database = new TangoFileMetaDatabase(Path.Combine(Application.persistentDataPath, "MasterServer"));
 			GameServer gameServer = new GameServer(IPAddress.Loopback, gamePort);
 			Master master = new Master(database, gameServer);
+			GameHosting gameHosting = new GameHosting(gameServer, hackyPort);
 
 			WebSocketServer socketServer = new WebSocketServer(IPAddress.Loopback, metaPort);
 			// The client asks for MetaServerString + "/Meta": "//Meta" when the setting ends in a slash.
@@ -56,7 +60,8 @@ namespace MasterServer
 			socketServer.AddWebSocketService<MasterClient>("//Meta", () => new MasterClient(master));
 			socketServer.Start();
 			gameServer.Start();
-			Log("Meta and master server on ws://127.0.0.1:{0}/ (path /Meta), game server on 127.0.0.1:{1}", metaPort, gamePort);
+			gameHosting.Start();
+			Log("Meta and master server on ws://127.0.0.1:{0}/ (path /Meta), game server on 127.0.0.1:{1}, game-hosting service on http://127.0.0.1:{2}/", metaPort, gamePort, hackyPort);
 
 			// Runs until a line "quit" comes (or for good, once standard input is closed).
 			string line;
@@ -66,6 +71,7 @@ namespace MasterServer
 			}
 			socketServer.Stop();
 			gameServer.Stop();
+			gameHosting.Stop();
 			Log("Stopped");
 			return 0;
 		}

@@ -50,7 +50,7 @@ namespace MasterServer
 
 		/// <summary>
 		/// The world from the lobby's map: the seats' players take their clients' decks (from the meta database),
-		/// the other players are played by the AI; then the pregame.
+		/// the other players are played by the AI; a watching seat's client follows the game; then the pregame.
 		/// </summary>
 		public bool Init()
 		{
@@ -66,8 +66,9 @@ namespace MasterServer
 			mWorld.TurnTimerUpdateServerEvent += (player, remaining) => Broadcast(new FGameServerMessageTurnTimerUpdate { TurnTimePlayer = player, TurnTimeRemaining = remaining });
 
 			int seatIndex = 0;
+			List<Seat> playing = Lobby.Seats.Where(s => !s.Watching).ToList();
 			foreach (FSimPlayer player in mWorld.Players.Where(p => !p.IsWorld)) {
-				Seat seat = seatIndex < Lobby.Seats.Count ? Lobby.Seats[seatIndex++] : null;
+				Seat seat = seatIndex < playing.Count ? playing[seatIndex++] : null;
 				if (seat == null) {
 					player.ConvertToAI(false);
 					continue;
@@ -78,6 +79,7 @@ namespace MasterServer
 				player.SetPlayerData(client);
 				mSeats.Add(new SeatState { Seat = seat, PlayerID = player.ID });
 			}
+			mSeats.AddRange(Lobby.Seats.Where(s => s.Watching).Select(s => new SeatState { Seat = s, PlayerID = -1 }));
 			// A game against the AI has no turn timer, as a local one (FApp.StartLocalSimGame).
 			if (!Lobby.Multiplayer && !mWorld.IgnoreTimerOverride) {
 				mWorld.RegularTurnTimer = Fix64.Zero;
@@ -140,7 +142,8 @@ namespace MasterServer
 			seat.Connection?.Close();
 			seat.Connection = connection;
 			response.GameGuid = GameGuid;
-			response.ControlPlayerID = seat.PlayerID;
+			// A client that plays no seat sees the game from the first player's side, as a local AI-against-AI game.
+			response.ControlPlayerID = seat.Seat.Watching ? mWorld.Players.First(p => !p.IsWorld).ID : seat.PlayerID;
 			response.MapName = mWorld.MapName;
 			response.Difficulty = mWorld.Difficulty;
 			response.RandomSeed = mWorld.InitialRandomSeed;
@@ -148,7 +151,7 @@ namespace MasterServer
 			response.TurnTimer = mWorld.RegularTurnTimer;
 			response.AIPlayerIDs = mWorld.Players.Where(p => p.IsAI).Select(p => p.ID).ToList();
 			Send(seat, response);
-			Program.Log("Game {0}: {1} connected as player {2}", GameGuid, seat.Seat.Client != null ? seat.Seat.Client.Nickname : "?", seat.PlayerID);
+			Program.Log("Game {0}: {1} connected as player {2}", GameGuid, seat.Seat.Client != null ? seat.Seat.Client.Nickname : "?", seat.Seat.Watching ? "none (following the game)" : seat.PlayerID.ToString());
 		}
 
 		public void Tick(Fix64 elapsed)
@@ -316,7 +319,8 @@ namespace MasterServer
 				WinLootTableName = mWorld.WinLootTableName, FirstWinLootTableName = mWorld.FirstWinLootTableName,
 				LossLootTableName = mWorld.LossLootTableName, CauseOfGameEnd = mWorld.CauseOfGameEnd
 			};
-			foreach (SeatState seat in mSeats) {
+			List<SeatState> players = mSeats.Where(s => !s.Seat.Watching).ToList();
+			foreach (SeatState seat in players) {
 				FSimPlayer player = mWorld.GetPlayer(seat.PlayerID);
 				result.AddPlayer(new GameServerResultPlayer {
 					ID = player.ID, Guid = seat.Seat.JoinKey, Name = player.VisibleName, DamageDone = player.DamageDone,
@@ -327,7 +331,7 @@ namespace MasterServer
 
 			string campaign, challenge, level, difficulty;
 			FMeta.LevelDefManager.GetProtoLevelFromMapName(mWorld.MapName, out campaign, out challenge, out level, out difficulty);
-			foreach (SeatState seat in mSeats) {
+			foreach (SeatState seat in players) {
 				FGameEndData endData = new FGameEndData(mParameters, result);
 				endData.GameTimeInSeconds = (uint)(long)mWorld.GameTime;
 				endData.CampaignName = campaign;

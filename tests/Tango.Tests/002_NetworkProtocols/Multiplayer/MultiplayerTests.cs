@@ -37,13 +37,14 @@ namespace Tango.Tests
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".."));
 			int metaPort = FreePort();
 			int gamePort = FreePort();
+			int hackyPort = FreePort();
 			string streamingAssets = Path.Combine(mFolder, "StreamingAssets");
 			Directory.CreateDirectory(streamingAssets);
 			File.WriteAllText(Path.Combine(streamingAssets, "ServerConfig.txt"),
-				"MetaServerMode = Online\nMetaServerString = ws://127.0.0.1:" + metaPort + "/\n");
+				"MetaServerMode = Online\nMetaServerString = ws://127.0.0.1:" + metaPort + "/\nHackyMetaAddress = http://127.0.0.1:" + hackyPort + "/\n");
 			Settings = new Dictionary<string, string> { { "TANGO_STREAMING_ASSETS", streamingAssets } };
 
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(MasterServer.Master).Assembly.Location + "\" --meta-port " + metaPort + " --game-port " + gamePort);
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(MasterServer.Master).Assembly.Location + "\" --meta-port " + metaPort + " --game-port " + gamePort + " --hacky-port " + hackyPort);
 			start.RedirectStandardInput = true;
 			start.RedirectStandardOutput = true;
 			start.UseShellExecute = false;
