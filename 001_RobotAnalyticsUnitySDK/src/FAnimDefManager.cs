@@ -34,14 +34,18 @@ public class FAnimDefManager
 	}
 	
 	/// <summary>
-	/// The type IDs are cleared too, so after a reload they are reassigned in the order names are
-	/// met while loading. The filename list is kept.
+	/// The type IDs are cleared too, then the enum names are registered again first so their IDs
+	/// stay the same; other names are reassigned in the order met while loading. The filename list is kept.
 	/// </summary>
 	protected static void Clear()
 	{
 		mAnimTypeIDs.Clear();
 		mAnimReverseTypeIDs.Clear();
 		mAnimDefs.Clear();
+		foreach (string name in System.Enum.GetNames(typeof(AnimTypes)))
+		{
+			GetOrCreateAnimTypeID(name);
+		}
 	}
 
 	public static void AddAnimDefs(string name)
