@@ -133,6 +133,7 @@ public class FSeqTagPathWaypoints : FSeqTag
 		FEnum.TryParse<PlacementHelperMode>(placementModeString, ref mPlacementMode);
 
 		mTarget = root.GetAttribStr("Target", seqDef, mTarget);
+		mExcludeTargets = root.GetAttribStr("ExcludeTargets", seqDef, mExcludeTargets);
 		return true;
 	}
 
