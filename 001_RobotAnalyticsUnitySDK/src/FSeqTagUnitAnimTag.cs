@@ -36,8 +36,9 @@ public class FSeqTagUnitAnimTag : FSeqTag
 	public override FSeqTag DeepCopy()
 	{
 		FSeqTagUnitAnimTag gen = new FSeqTagUnitAnimTag();
-		// Only base state is copied; the clone's mWrappedTag stays null.
+		// Base state is copied; the wrapped tag is shared with the clone.
 		DeepCopyTo(gen);
+		gen.mWrappedTag = mWrappedTag;
 		return gen;
 	}
 }
