@@ -169,6 +169,7 @@ public class FVisSequenceDefManager : GenericData
 
         // The parent definition serves as the define resolver for this element's attributes. With
         // no parent, attribute placeholders stay unresolved at load time.
+        newSeqDef.mParentDef = parentDef;
         bool result = newSeqDef.LoadXml2(childElement, parentDef);
         if (result == false)
         {
@@ -326,8 +327,8 @@ public class FVisSequenceDef : GenericData, IResolveDefines
 
             var subSeqDef = new FVisSequenceDef();
             FVisSequenceDef parentSubSeqDef = null;
-            // mParentDef is set by the outer definition when this one is itself nested. Top-level
-            // definitions rely on it being set elsewhere, and with no value it stays null and no
+            // mParentDef is set by the outer definition when this one is itself nested, and by the
+            // manager to the Parent of a top-level definition. With no parent it stays null and no
             // sub-definition is inherited.
             if (mParentDef != null && mParentDef.SubSequences.ContainsKey(childName))
             {
@@ -336,7 +337,7 @@ public class FVisSequenceDef : GenericData, IResolveDefines
             }
 
             subSeqDef.OuterDef = this;
-            subSeqDef.mParentDef = this;
+            subSeqDef.mParentDef = parentSubSeqDef;
             subSeqDef.LoadXml2(childElement, this);
             SubSequences[subSeqDef.Name] = subSeqDef;
         }
@@ -402,7 +403,12 @@ public class FVisSequenceDef : GenericData, IResolveDefines
 		// "p{A}q{B}" with A=1 the recursive call resolves "p1q{B}".
 		hasDefine= value.IndexOf( '{', unHasDefine);
 		if (hasDefine >= 0)
-			retVal = ResolveDefines(retVal);
+		{
+			if (val == key)
+				retVal = value.Substring(0, unHasDefine + 1) + ResolveDefines(value.Substring(unHasDefine + 1));
+			else
+				retVal = ResolveDefines(retVal);
+		}
 
 		return retVal;
 	}
@@ -438,6 +444,9 @@ public class FVisSequenceDef : GenericData, IResolveDefines
 		// OuterDef is shared with the source, not copied, so define lookups from the copy still
 		// reach the original enclosing definition.
 		retObject.OuterDef = OuterDef;		
+
+		retObject.mTime = mTime;
+		retObject.TotalWeight = TotalWeight;
 
 		retObject.Sequences= new List<FVisSequence>();
 		for (int i = 0; i < Sequences.Count; i++)
@@ -1048,6 +1057,7 @@ public class FSeqTag : GenericData
     protected void DeepCopyTo(FSeqTag to)
     {
         to.mOnTag = mOnTag;
+        to.mOnTagID = mOnTagID;
         to.mPercentage = mPercentage;
         to.TagType = TagType;
         to.VisBehaviours = new List<FSeqVisBehaviour>();
