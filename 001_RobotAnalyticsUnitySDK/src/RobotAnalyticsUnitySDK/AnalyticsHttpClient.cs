@@ -71,7 +71,7 @@ namespace RobotAnalyticsUnitySDK
                 uwr.SetRequestHeader("robot-analytics-build-info", BuildInfo.ToString());
 
                 FUnityServices.WaitForUnityWebRequest(uwr, (uwrResult) => {
-                    callback(!uwrResult.isNetworkError);
+                    callback(!uwrResult.isNetworkError && !uwrResult.isHttpError);
                 });
             });
         }
