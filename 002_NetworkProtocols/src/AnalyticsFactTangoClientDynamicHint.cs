@@ -96,8 +96,9 @@ public class AnalyticsFactTangoClientDynamicHint : AnalyticsBaseTangoClientEvent
             }
 
             // Are we in the middle of a first playthrough?
-            if (!playerStats.GamesPlayed.ContainsKey(MapName) ||
-                (playerStats.GamesPlayed[MapName] < 1))
+            if ((playerStats != null) &&
+                (!playerStats.GamesPlayed.ContainsKey(MapName) ||
+                (playerStats.GamesPlayed[MapName] < 1)))
             {
                 IsFirstPlaythrough = true;
             }
