@@ -654,7 +654,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.SummonCardError)
+            if (clientAction.Category != FClientActionCategory.ShowError)
             {
                 return;
             }
@@ -1756,7 +1756,7 @@ public class AnalyticsHelper
         double friendInfoMS, 
         Int32 numberOfFriends)
     {
-        // The name is fixed and must match a registered client action in the TechnicalEvents
+        // The name is fixed and must match a registered client action in the FacebookTiming
         // category. If it is not registered, every call returns without sending.
         const String clientActionName = "FacebookTimings";
 
@@ -1780,7 +1780,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.TechEvent)
+            if (clientAction.Category != FClientActionCategory.FacebookTiming)
             {
                 return;
             }
@@ -1824,7 +1824,7 @@ public class AnalyticsHelper
         UInt64 requestID, 
         Int32 numberOfRecipients)
     {
-        // Fixed action name. It must be registered under MetaGameEvent, or nothing is sent.
+        // Fixed action name. It must be registered under FacebookAppInvite, or nothing is sent.
         const String clientActionName = "FacebookAppInviteRequest";
 
         AnalyticsFactTangoClientFacebookAppInviteRequest     eventData = null;
@@ -1847,7 +1847,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.MetaGameEvent)
+            if (clientAction.Category != FClientActionCategory.FacebookAppInvite)
             {
                 return;
             }
@@ -1887,7 +1887,7 @@ public class AnalyticsHelper
         UInt64 appInviteRequestID,
         UInt64 invitedFacebookID)
     {
-        // Fixed action name. It must be registered under MetaGameEvent, or nothing is sent.
+        // Fixed action name. It must be registered under FacebookAppInvite, or nothing is sent.
         const String clientActionName = "FacebookAppInviteRecipient";
 
         AnalyticsFactTangoClientFacebookAppInviteRecipient     eventData = null;
@@ -1910,7 +1910,7 @@ public class AnalyticsHelper
                 return;
             }
 
-            if (clientAction.Category != FClientActionCategory.MetaGameEvent)
+            if (clientAction.Category != FClientActionCategory.FacebookAppInvite)
             {
                 return;
             }
