@@ -470,9 +470,10 @@ namespace Assets.Scripts.Social
         /// <returns></returns>
         internal bool IsGuestingDirectFriendlyGameWith(ulong accountID)
         {
-            // FindFriendlyGameAsGuest returns null when there is no session or PlayerMeta, and Any
-            // on null throws here.
-            return FindFriendlyGameAsGuest().Any(x => x.HostSUID == accountID);
+            // FindFriendlyGameAsGuest returns null when there is no session or PlayerMeta, which
+            // counts as not guesting.
+            var guestGames = FindFriendlyGameAsGuest();
+            return guestGames != null && guestGames.Any(x => x.HostSUID == accountID);
         }
 
         /// <summary>
