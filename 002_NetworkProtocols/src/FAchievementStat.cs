@@ -19,7 +19,7 @@ public class FAchievementStat : FAchievement
     /// Built once from IPlayerStats public instance properties, keyed by exact property name; stays
     /// null until the first lookup.
     /// </summary>
-    protected static Dictionary<string, PropertyInfo> sPropertyMap = null;
+    protected static volatile Dictionary<string, PropertyInfo> sPropertyMap = null;
 
     public string StatName;
     public string DictKey;
@@ -101,7 +101,7 @@ public class FAchievementStat : FAchievement
             {
                 if (null == sPropertyMap)
                 {
-                    sPropertyMap = new Dictionary<string, PropertyInfo>();
+                    Dictionary<string, PropertyInfo> map = new Dictionary<string, PropertyInfo>();
 
                     // Map IPlayerStats properties
                     BindingFlags flags = BindingFlags.Public | BindingFlags.FlattenHierarchy | BindingFlags.Instance;
@@ -109,8 +109,9 @@ public class FAchievementStat : FAchievement
                     {
                         // Add throws on a duplicate name, so two properties sharing a name across
                         // inherited interfaces would abort the build.
-                        sPropertyMap.Add(property.Name, property);
+                        map.Add(property.Name, property);
                     }
+                    sPropertyMap = map;
                 }
             }
         }
