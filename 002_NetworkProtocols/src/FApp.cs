@@ -2380,9 +2380,9 @@ public class FApp
 		int localPlayerID = 1;
 		if (randomizePlayerOrder) {
 			localPlayerID = humanPlayerIndices[FRandom.Generic.RangeIntExclusive(0, humanPlayerIndices.Count)];
-		} else if (SimWorld != null) {
-			for (int i = 0; i < SimWorld.Players.Count; i++) {
-				if (SimWorld.Players[i].IsHuman) {
+		} else if (simWorld != null) {
+			for (int i = 0; i < simWorld.Players.Count; i++) {
+				if (simWorld.Players[i].IsHuman) {
 					localPlayerID = i;
 				}
 			}
