@@ -13,6 +13,7 @@ public class FAudioHelper : MonoBehaviour
 	protected bool mInWorld = true;
 	protected float mStartFadePct = 1.0f;
 	protected float mEndFadePct = 1.5f;
+	protected Coroutine mFadeRoutine;
 
 	public GameObject TrackGameObject { get; set; }
 
@@ -27,6 +28,7 @@ public class FAudioHelper : MonoBehaviour
 	protected IEnumerator DoFadeOut(float baseVolume, float fadeTime, bool releaseWhenDone, bool stopWhenDone)
 	{
 		float fadeTimeRemaining = fadeTime;
+		float startBaseVolume = mBaseVolume;
 		// A zero or negative fadeTime skips the loop, so the source stops or releases at once
 		// without dividing by zero.
 		while (fadeTimeRemaining > 0)
@@ -34,6 +36,7 @@ public class FAudioHelper : MonoBehaviour
 			float ratio = fadeTimeRemaining / fadeTime;
 			ratio = FMath.smoothstep(ratio);
 			GetComponent<AudioSource>().volume = ratio * baseVolume;
+			mBaseVolume = ratio * startBaseVolume;
 
 			fadeTimeRemaining -= Time.deltaTime;
 
@@ -216,7 +219,10 @@ public class FAudioHelper : MonoBehaviour
 	public void SetVolume(float volume)
 	{
 		// Stops any fade in progress so it does not overwrite the volume set here.
-		StopAllCoroutines();
+		if (mFadeRoutine != null)
+		{
+			StopCoroutine(mFadeRoutine);
+		}
 		if (!this.GetComponent<AudioSource>().isPlaying)
 		{
 			this.GetComponent<AudioSource>().Play();
@@ -239,7 +245,7 @@ public class FAudioHelper : MonoBehaviour
 		StopAllCoroutines();
 		// The fade starts from the current volume, not mBaseVolume, so a sound that is already
 		// faded does not jump back up.
-		StartCoroutine(DoFadeOut(this.GetComponent<AudioSource>().volume, fadeTime, releaseWhenDone, stopWhenDone));
+		mFadeRoutine = StartCoroutine(DoFadeOut(this.GetComponent<AudioSource>().volume, fadeTime, releaseWhenDone, stopWhenDone));
 	}
 
 	/// <summary>
@@ -260,7 +266,7 @@ public class FAudioHelper : MonoBehaviour
 			this.GetComponent<AudioSource>().Stop();
 		}
 
-		StartCoroutine(DoFadeIn(targetVolume, fadeTime, startDelayTime, restartTrackIfPlaying));
+		mFadeRoutine = StartCoroutine(DoFadeIn(targetVolume, fadeTime, startDelayTime, restartTrackIfPlaying));
 	}
 
 
