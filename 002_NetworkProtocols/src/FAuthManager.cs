@@ -365,8 +365,8 @@ public class FAuthManager
 
 	public void AttemptAuth()
 	{
-		// Nothing is sent while the auth system is None; mAuth must not be null here.
-		if (mAuth.AuthSystem != AuthSystem.None)
+		// Nothing is sent while there is no auth or the auth system is None.
+		if (mAuth != null && mAuth.AuthSystem != AuthSystem.None)
 		{
 			FApp.MetaConnection.SendAuthToServer(mAuth);
 		}
