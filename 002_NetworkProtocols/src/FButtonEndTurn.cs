@@ -256,9 +256,9 @@ public class FButtonEndTurn : FNode
                             new FEntityActionTweenPropertyToFloat(0.09f, "Scale", 1.0f,
                                 GoEaseType.Linear),
                             new FEntityActionDelay(0.5f, false)));
-                    // No mTurnIsOver flag is set here, so each new step with nothing left to do
-                    // adds another repeating action on top.
+                    // mTurnIsOver is set so the pulse is added once per idle stretch.
                     mTurnButton.AddAction(repeatIdle);
+                    mTurnIsOver = true;
 
                     if (mButtonHighlight != null)
                     {
