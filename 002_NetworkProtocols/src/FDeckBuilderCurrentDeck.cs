@@ -257,6 +257,7 @@ public class FDeckBuilderCurrentDeck : FNode
         {
             mDeckEntry.SetParent( this );
             mDeckEntry.SetData( mDeck, false, PowerButtonAction );
+            mButtonDetails.SetParent( this );
 
             // Sorts by cost, then by name, so equal-cost cards have a stable order. A card with no
             // proto gets -1 and sorts first, but the grouping loop then drops it.
@@ -353,7 +354,7 @@ public class FDeckBuilderCurrentDeck : FNode
                     {
                         cardEntry = itemsAvailableForReusage[0];
                         itemsAvailableForReusage.RemoveAt(0);
-                        cardEntry.SetCard(protoCard, kvp.Value[i].Count);
+                        cardEntry.SetCard(protoCard, 1);
                     }
                     else {
                         cardEntry = new FDeckBuilderDeckEntry( this, mEntryRecipient, mUniqueKey, i, protoCard, 1 );
