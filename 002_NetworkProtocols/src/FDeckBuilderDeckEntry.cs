@@ -34,9 +34,9 @@ public class FDeckBuilderDeckEntry : FUIScrollListItem
         mCollider = new FUICollider( "DeckBuilderCardEntry." + index, false );
         mCollider.SetParent( this );
         mCollider.AddSignalPress( HandlePress );
-        // Cancel is routed to HandleRelease, so a cancelled touch ends the popup the same way a
-        // release does.
-        mCollider.AddSignalCancel( HandleRelease );
+        // Cancel is routed to HandleCancel, so a cancelled touch cancels the popup rather than
+        // ending it as a release does.
+        mCollider.AddSignalCancel( HandleCancel );
         mCollider.AddSignalRelease( HandleRelease );
         mCollider.ExpandToFill( this );
 
