@@ -78,7 +78,7 @@ public class FDropZoneRenderer : MonoBehaviour
         mMaterial.SetTexture("_MaskTex", mFinalMaskRT);
         mMaterial.SetColor("_Color1", new Color(0.0f, 0.0f, 1.0f, 1.0f));
         mMaterial.SetColor("_Color2", new Color(1.0f, 0.0f, 0.0f, 1.0f));
-        mMaterial.SetVector("_Params", new Vector4(gridOrigin.x, gridOrigin.y, 1.0f / gridSize, 0.0f));
+        mMaterial.SetVector("_Params", new Vector4(gridOrigin.x, gridOrigin.z, 1.0f / gridSize, 0.0f));
         // Converts world distance to mask UV using the padded texture size, so a cell maps to one
         // texel, not to the grid fraction.
         mMaterial.SetVector("_Params2", new Vector4(1.0f / (gridSize * maskTextureWidth), 1.0f / (gridSize * maskTextureHeight), 0.0f, 0.0f));
