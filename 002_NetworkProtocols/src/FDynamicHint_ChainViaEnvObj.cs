@@ -117,18 +117,6 @@ public class FDynamicHint_ChainViaEnvObj : FDynamicHint
                     }
                 }
 
-                // A staff that had a chance before but has none from this first target is counted
-                // as missing it. That can happen even if a later first target would still reach a
-                // hero.
-                if (mStaffCouldAttackViaEnvObjDict.ContainsKey(staff))
-                {
-                    if (mStaffCouldAttackViaEnvObjDict[staff] && !couldAttackHeroViaEnvObject)
-                    {
-                        mCouldButNeverChainAttackViaEnvObj = true;
-                        mStaffCouldAttackViaEnvObjDict.Remove(staff);
-                    }
-                }
-
                 // Re-adds a staff only when a hero is reachable, so the map never stores false
                 // values.
                 if (!mStaffCouldAttackViaEnvObjDict.ContainsKey(staff))
