@@ -30,6 +30,8 @@ public class FFontMesh : MonoBehaviour
 	
 	protected List<FTextSpan> mSpans = new List<FTextSpan>();
 	
+	private Material mMaterial;
+	
 	public string Text
 	{
 		get
@@ -103,6 +105,13 @@ public class FFontMesh : MonoBehaviour
 		UpdateMesh();
 	}
 	
+	private void OnDestroy()
+	{
+		if (mMaterial != null)
+			Destroy(mMaterial);
+		mMaterial = null;
+	}
+	
 	/// <summary>
 	/// Rebuilds the mesh from the current spans; it stays empty until Futile is running and a font
 	/// has been resolved.
@@ -147,9 +156,9 @@ public class FFontMesh : MonoBehaviour
 		for (int i = 0; i < lineCount; ++i)
 		{
 			FLetterQuadLine line = lines[i];
-			xMinLocal = Math.Min(line.Bounds.yMin, xMinLocal);
-			xMaxLocal = Math.Max(line.Bounds.yMax, xMaxLocal);
-			yMinLocal = Math.Min(line.Bounds.xMax, yMinLocal);
+			xMinLocal = Math.Min(line.Bounds.xMin, xMinLocal);
+			xMaxLocal = Math.Max(line.Bounds.xMax, xMaxLocal);
+			yMinLocal = Math.Min(line.Bounds.yMin, yMinLocal);
 			yMaxLocal = Math.Max(line.Bounds.yMax, yMaxLocal);
 		}
 	
@@ -162,7 +171,7 @@ public class FFontMesh : MonoBehaviour
 
 		// Translation is applied in scaled units so the text's bounding box ends up centered on
 		// the object origin.
-		_matrix.Translate(-scale * 0.5f * (yMaxLocal + yMinLocal), -scale * 0.5f * (xMinLocal + xMaxLocal));
+		_matrix.Translate(-scale * 0.5f * (xMinLocal + xMaxLocal), -scale * 0.5f * (yMinLocal + yMaxLocal));
 
 		for (int i = 0; i < lineCount; ++i)
 		{
@@ -185,7 +194,10 @@ public class FFontMesh : MonoBehaviour
 				
 				// A new material is made for each quad group; only the last assigned one stays on
 				// the renderer.
+				if (mMaterial != null)
+					Destroy(mMaterial);
 				Material mat = new Material(Shader.Find("DordeLin/IXTENORUnlitAlphaVertexColor"));
+				mMaterial = mat;
 				bool dontSetTexture2 = false;
 				mat.mainTexture = atlas.GetOrLoadTexture(ref dontSetTexture2);
 				mMeshRenderer.material = mat;
@@ -242,13 +254,24 @@ public class FFontMesh : MonoBehaviour
 					triangles.Add(k * 4 + 3);
 				}
 				
-				// Mesh arrays are replaced for each group, so only the last non-empty group stays
+				// Each group's arrays are appended to the mesh, so all non-empty groups stay
 				// in the mesh.
-				mMesh.vertices = vertices;
-				mMesh.colors = colors;
-				mMesh.uv = uv;
+				int baseVertex = mMesh.vertexCount;
+				List<Vector3> meshVertices = new List<Vector3>(mMesh.vertices);
+				meshVertices.AddRange(vertices);
+				List<Color> meshColors = new List<Color>(mMesh.colors);
+				meshColors.AddRange(colors);
+				List<Vector2> meshUv = new List<Vector2>(mMesh.uv);
+				meshUv.AddRange(uv);
+				List<int> meshTriangles = new List<int>(mMesh.GetTriangles(0));
+				for (int k = 0; k < triangles.Count; ++k)
+					meshTriangles.Add(baseVertex + triangles[k]);
 				
-				mMesh.SetTriangles(triangles.ToArray(), 0);
+				mMesh.vertices = meshVertices.ToArray();
+				mMesh.colors = meshColors.ToArray();
+				mMesh.uv = meshUv.ToArray();
+				
+				mMesh.SetTriangles(meshTriangles.ToArray(), 0);
 			}
 		}
 	}
