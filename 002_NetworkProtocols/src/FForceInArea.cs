@@ -66,7 +66,7 @@ public class FForceInArea : MonoBehaviour
 
     public void Apply()
     {
-        var mode = ForceMode.Force;
+        var mode = ApplicationType == ApplicationTypes.OneTimeImpulse ? ForceMode.Impulse : ForceMode.Force;
         var rigidBodies = GetAffectedRigidBodies();
         foreach (var rb in rigidBodies)
         {
