@@ -48,9 +48,9 @@ public class FFrozenStateListEntry : FUIScrollListItem
         }
         mCollider.SetParent(this);
         mCollider.AddSignalPress(HandlePress);
-        // Cancel is routed to HandleRelease as well, so a cancelled touch also opens the
+        // Cancel is routed to HandleCancel, so a cancelled touch does not open the
         // confirmation.
-        mCollider.AddSignalCancel(HandleRelease);
+        mCollider.AddSignalCancel(HandleCancel);
         mCollider.AddSignalRelease(HandleRelease);
         mCollider.ExpandToFill(this);
 
