@@ -14,12 +14,14 @@ public class FGibLootTableManager : ILootTableManager<FVisPlayer, GameObject>, I
   public bool AddLootTables(string filename) {
     var node = FUtil.LoadXmlAsset(filename);
     if (node == null) return false;
-    else LoadXml(node);
+    var previous = new Dictionary<string, FGibLootTable>(mLootTables);
+    LoadXml(node);
+    foreach (var pair in previous) mLootTables[pair.Key] = pair.Value;
     return (true);
   }
   public bool LoadXml(XmlElement root) {
     var success = true;
-    // Every load replaces all tables, so loading a second file drops the tables from the first.
+    // Every load replaces all tables; AddLootTables puts the earlier files' tables back.
     mLootTables.Clear();
     foreach (XmlNode childNode in root.ChildNodes) {
       if (childNode.NodeType != XmlNodeType.Element) continue;
