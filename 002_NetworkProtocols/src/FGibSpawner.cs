@@ -33,7 +33,7 @@ public class FGibSpawner : MonoBehaviour {
     if (SpawnDelay < 0.01f) SpawnDelay = 0.01f;
 
     var cur = Time.realtimeSinceStartup;
-    var dif = cur - mLastTime;
+    var dif = Mathf.Min(cur - mLastTime, Time.maximumDeltaTime);
     mLastTime = cur;
 
     mTimeTilNextEmit -= dif;
@@ -46,8 +46,8 @@ public class FGibSpawner : MonoBehaviour {
     } else {
       dir = transform.forward;
     }
-    // Catches up on every interval that passed since the last frame, so a long frame emits several
-    // times.
+    // Catches up on the intervals that passed since the last frame (up to Time.maximumDeltaTime), so
+    // a long frame emits several times.
     while (mTimeTilNextEmit <= 0f) {
       GibInfo.SpawnGibs(gameObject, null, dir, XformColor1, XformColor2);
       mTimeTilNextEmit += SpawnDelay;

@@ -313,6 +313,7 @@ namespace UnityEngine
 
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
+		public static float maximumDeltaTime = 0.3333333f;
 
 		public static float time { get { return sTime; } }
 		public static float deltaTime { get { return sDeltaTime; } }
