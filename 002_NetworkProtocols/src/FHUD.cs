@@ -1868,24 +1868,24 @@ public class FHUD : MonoBehaviour
     }
     public void CloseOkDialogs()
     {
-        // This pops OK dialogs only while one is the topmost blocking page. PopPage returns false,
-        // and the loop would not stop, if a non-blocking page sits above it.
+        // This removes OK dialogs while one is the topmost blocking page, even if a non-blocking
+        // page sits above it.
         while ( this.TopPage != null )
         {
             FPageOkDialog ok = this.TopPage as FPageOkDialog;
             if ( ok == null ) break;
-            this.PopPage(this.TopPage,false);
+            this.RemovePage(this.TopPage);
         }
     }
     public void CloseBubbles()
     {
         while (true) {
-            // Each pass searches the stack again and pops with popDown off, so a conversation
-            // dialog that is not the last page is not removed and the loop does not stop.
+            // Each pass searches the stack again and removes the conversation dialog found,
+            // wherever it sits in the stack.
             FPageConversationDialog convDialog = FApp.HUD.PageStack.Find((FUIPage p) => { return p is FPageConversationDialog; }) as FPageConversationDialog;
             if (convDialog == null) break;
 
-            this.PopPage(convDialog, false);
+            this.RemovePage(convDialog);
         }
     }
 
