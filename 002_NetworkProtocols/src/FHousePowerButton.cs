@@ -100,9 +100,9 @@ public class FHousePowerButton : FUIButton
 	{
 		mSize = size;
 		float scale = mSize.x / cDefaultSize.x;
-		// At scale 1 this is ceil(1.1), which is 2 by 2. At scale 0.5 it is ceil(0.55), which is 1
-		// by 1.
-		Vector2 glowSize = new Vector2(Mathf.CeilToInt(1.1f * scale), Mathf.CeilToInt(1.1f * scale));
+		// The glow is a tenth larger than the button. At 128 by 128 this is ceil(140.8), which is 141
+		// by 141.
+		Vector2 glowSize = new Vector2(Mathf.CeilToInt(1.1f * mSize.x), Mathf.CeilToInt(1.1f * mSize.y));
 		// The cost badge is 48 by 48 at scale 1 and 24 by 24 at scale 0.5.
 		Vector2 costSize = new Vector2(Mathf.CeilToInt(48.0f * scale), Mathf.CeilToInt(48.0f * scale));
 
