@@ -36,6 +36,7 @@ public class FLeaderboardPaginateHelper
 	
 	protected Dictionary<int, List<GuildLeaderboardInfoForNetwork>> mPageToGuildInfoListDict = new Dictionary<int, List<GuildLeaderboardInfoForNetwork>>();
 	protected int mPageNumForScrollListGrid = -1;
+	protected int mPendingRequestCount = 0;
 	
 	protected event Action OnLeaderboardInfoReceived;
 	public void AddOnLeaderboardInfoReceived(Action action)
@@ -129,6 +130,8 @@ public class FLeaderboardPaginateHelper
 		// position within that joined list.
 		for (int page = mMinPageAcquired; page <= mMaxPageAcquired; ++page)
 		{
+			if (!mPageToGuildInfoListDict.ContainsKey(page))
+				continue;
 			if (page == CurrentPage)
 			{
                 mPageNumForScrollListGrid = in_page;
@@ -150,13 +153,18 @@ public class FLeaderboardPaginateHelper
 		}
 		// Page 2 asks from rank 2 * 12 + 1 = 25 for 60 entries.
 		FApp.LeaderboardManager.SendRequestGuildLeaderboardInfo((uint) page * (uint)entriesPerPage + 1 , entriesPerPage * pagePerRequest);
-		// Subscribes for a single reply; the handler removes itself when the response arrives.
-		FApp.LeaderboardManager.AddOnLeaderboardInfoReceived(ReceiveLeaderboardInfo);
+		// Subscribes while replies are pending; the handler removes itself when the last response arrives.
+		if (mPendingRequestCount++ == 0)
+			FApp.LeaderboardManager.AddOnLeaderboardInfoReceived(ReceiveLeaderboardInfo);
 	}
 	
 	protected void ReceiveLeaderboardInfo(ResponseGuildLeaderboardInfo info)
 	{
-		FApp.LeaderboardManager.RemoveOnLeaderboardInfoReceived(ReceiveLeaderboardInfo);
+		if (--mPendingRequestCount <= 0)
+		{
+			mPendingRequestCount = 0;
+			FApp.LeaderboardManager.RemoveOnLeaderboardInfoReceived(ReceiveLeaderboardInfo);
+		}
 		
 		NumAllGuilds = info.NumAllGuilds;
 		
