@@ -95,7 +95,7 @@ public class FMatchmakingDuelHolder : FMatchmakingAvatarEventNode {
 
     public void DoPunchScale() {
         FEntityActionSequence seq = new FEntityActionSequence(
-            new FEntityActionSpawn(
+            new FEntityActionSequence(
                 new FEntityActionTweenPropertyToFloat( 0.15f, "Scale", mStartScale, mStartScale * 0.8f, GoEaseType.QuadOut ),
                 new FEntityActionTweenPropertyToFloat( 0.2f, "Scale", mStartScale * 0.8f, mStartScale, GoEaseType.BackOut )
             )
