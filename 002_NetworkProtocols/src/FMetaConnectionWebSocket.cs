@@ -120,9 +120,15 @@ internal class FMetaConnectionWebSocket : FMetaConnection
             try
             {
                 if (mWebSocket != null)
+                {
                     FCoreUtil.Warning("Creating a new WebSocket object with one already present!!!!!");
-                // Replacing an existing socket leaves its handlers attached; OnSocketClose for the
-                // old one would then null out the new reference.
+                    mWebSocket.OnMessage -= OnSocketMessage;
+                    mWebSocket.OnError -= OnSocketError;
+                    mWebSocket.OnClose -= OnSocketClose;
+                    System.Threading.ThreadPool.QueueUserWorkItem(socket => ((WebSocket)socket).Close(), mWebSocket);
+                }
+                // An existing socket is detached and closed first (on the thread pool, as Connect
+                // below), so its callbacks cannot touch the new reference.
                 mWebSocket = new WebSocket(conn);
             }
             catch (Exception ex)
