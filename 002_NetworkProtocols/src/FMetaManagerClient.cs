@@ -1319,6 +1319,10 @@ public class FMetaManagerClient : FMetaManager
         {
             // A batch that was in flight is resent as is with its original id, so its result still
             // matches through OnBatchResult.
+            if ((mSendingBatch == null) && (mWasSendingBatch != null))
+            {
+                mSendingBatch = mWasSendingBatch;
+            }
             if (mSendingBatch != null)
             {
                 FCoreUtil.Log("Resending batch {0} following resume", mSendingBatch.Id);
