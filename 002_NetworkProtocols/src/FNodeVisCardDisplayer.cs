@@ -54,7 +54,7 @@ public class FNodeVisCardDisplayer : FNode {
 		// Keeps the card and its unit-state panel on screen; the panel sits on the left or right,
 		// so only that edge is clamped.
 		if( (mShowExtraOnLeft && position.x < -Futile.Screen.Size.x * 0.5f + FVisCard.cSizeWithState.x) ) {
-			position.x = FVisCard.cSizeWithState.x;
+			position.x = -Futile.Screen.Size.x * 0.5f + FVisCard.cSizeWithState.x;
 		} else if ( (!mShowExtraOnLeft && position.x > Futile.Screen.Size.x * 0.5f - FVisCard.cSizeWithState.x)) {
 		    position.x = Futile.Screen.Size.x * 0.5f - FVisCard.cSizeWithState.x;
 		}
