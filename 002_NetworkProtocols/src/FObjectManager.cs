@@ -180,7 +180,7 @@ public class FObjectManager : MonoBehaviour {
 			Rigidbody body = instance.transform.GetComponent<Rigidbody>();
 			
 			if (body != null) {
-				body.isKinematic = false;
+				body.isKinematic = list.IsKinematic;
 			}
 		}
 		
@@ -273,7 +273,7 @@ public class FObjectManager : MonoBehaviour {
 	public static GameObject Spawn(string name, Vector3 position, bool playParticles = true, string soundSet = null)
 	{
 		// Does not grow the pool, so this returns null once the named pool is empty.
-		var instance = GetObject(name);
+		var instance = GetObject(name, false, position);
 		
 		if (instance == null) {
 			return null;
