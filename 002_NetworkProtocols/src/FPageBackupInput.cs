@@ -145,6 +145,7 @@ public class FPageBackupInput : FUIPage
     public override void HandleRemovedFromStage()
     {
         base.HandleRemovedFromStage();
+        SetFocus(null);
     }
 
     protected override void HandleUpdate()
@@ -243,6 +244,11 @@ public class FPageBackupInput : FUIPage
                 else if (nextIndex < 0)
                 {
                     nextIndex = mTabNodes.Count - 1;
+                }
+
+                if (nextIndex == index)
+                {
+                    break;
                 }
 
                 if (mTabNodes[nextIndex].CanGainFocus())
