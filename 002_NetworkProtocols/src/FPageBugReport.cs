@@ -160,6 +160,7 @@ public class FPageBugReport : FUIPage
 
 	public override void HandleRemovedFromStage()
 	{
+		SetFocus(null);
 		base.HandleRemovedFromStage();
 	}
 
@@ -257,7 +258,7 @@ public class FPageBugReport : FUIPage
 			int step = 1;
 			// Wraps around the list and stops after one full lap when no node can take focus,
 			// leaving focus unchanged.
-			for (int index = tabIndex + step; index != tabIndex; index += step)
+			for (int index = tabIndex + step; index != tabIndex; index = (index + step + mTabNodes.Count) % mTabNodes.Count)
 			{
 				if (index >= mTabNodes.Count)
 				{
