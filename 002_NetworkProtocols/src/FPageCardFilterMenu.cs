@@ -647,19 +647,21 @@ public class FPageCardFilterMenu : FUIPage
     }
 
     /// <summary>
-    /// Setting the previous value too means a cancel keeps Craftable rather than bringing back the
-    /// older filter. Only CheckForcedFilter can undo it, and only while the forced flag is set.
+    /// When not forced, setting the previous value too means a cancel keeps Craftable rather than
+    /// bringing back the older filter. When forced, the previous value is kept so CheckForcedFilter
+    /// can undo it while the forced flag is set.
     /// </summary>
     public void SetCraftableFilter( bool forcedFromCraftingButton )
     {
         mForcedCraftingFilter = forcedFromCraftingButton;
         mFilterChoice = FilterChoices.Craftable;
-        mPreviousFilterChoice = mFilterChoice;
+        if ( forcedFromCraftingButton == false )
+            mPreviousFilterChoice = mFilterChoice;
     }
 
     /// <summary>
-    /// Goes back to mPreviousFilterChoice, which SetCraftableFilter set to Craftable. So this
-    /// clears the flag, and the filter stays Craftable unless an Apply has happened in between.
+    /// Goes back to mPreviousFilterChoice, the filter held before SetCraftableFilter forced
+    /// Craftable, and clears the flag. An Apply in between clears the flag first.
     /// </summary>
     public void CheckForcedFilter()
     {
