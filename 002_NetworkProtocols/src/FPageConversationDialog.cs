@@ -971,10 +971,10 @@ public class FPageConversationDialog : FUIPage
 		{
 			return false;
 		}
-		bool retVal = !Futile.Screen.WithinScreen( r.xMin, r.yMin ) || 
-					  !Futile.Screen.WithinScreen( r.xMin, r.yMax ) ||
-					  !Futile.Screen.WithinScreen( r.xMax, r.yMin ) || 
-					  !Futile.Screen.WithinScreen( r.xMax, r.yMax ); 
+		bool retVal = Futile.Screen.WithinScreen( r.xMin, r.yMin ) && 
+					  Futile.Screen.WithinScreen( r.xMin, r.yMax ) &&
+					  Futile.Screen.WithinScreen( r.xMax, r.yMin ) && 
+					  Futile.Screen.WithinScreen( r.xMax, r.yMax ); 
 		return retVal;
 	}
 
