@@ -452,6 +452,8 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         }
         else
         {
+            mCurrentDeck.Unparent();
+
             if(mCardSuggesterizer.OnStage)
             {
                 HideCardSuggesterizer();
@@ -2593,6 +2595,11 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
 
         SetDefaultFilters();
         SetCurrentDeck(deck, true);
+
+        if (deck == null)
+        {
+            return false;
+        }
 
         var cardDBID = FPageShell.ConsumeTeachResource<int>("CardReplaceFlow.CardDBID");
 
