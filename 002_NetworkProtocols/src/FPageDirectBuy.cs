@@ -176,7 +176,7 @@ public class FPageDirectBuy : FUIPage {
     /// and the cost is not empty, which avoids a leading separator.
     /// </summary>
     private string GetCraftingCost() {
-        string costString = mCraftingItem.ProtoRecipe.GetCraftingItemCostString();
+        string costString = mCraftingItem.ProtoRecipe != null ? mCraftingItem.ProtoRecipe.GetCraftingItemCostString() : string.Empty;
 
         FProtoEgg protoEgg = mCraftingItem.ProtoEgg;
         if (protoEgg != null) {
