@@ -100,7 +100,7 @@ public class FPageFriendlyGameHosting : FUIPage
 
 				FApp.ServerGameManager.CurrentStateChangedEvent -= OnServerCurrentStateChanged;
 
-				FApp.SocialManager.AddOnFriendlyGamesUpdated(DoUpdate); 
+				FApp.SocialManager.RemoveOnFriendlyGamesUpdated(DoUpdate); 
 		}
 
 
