@@ -178,6 +178,8 @@ public class FPageGemPass : FUIPage
             // them.
             mActiveDayText.Unparent();
             mClaimCooldown.Unparent();
+            mClaimButton.Unparent();
+            mOKButton.Unparent();
 
             // A wait time of -1 means the pass has no days left.
             if (WaitTimeSeconds == -1)
@@ -202,6 +204,7 @@ public class FPageGemPass : FUIPage
                 mActiveDayText.SetParent(mDialog);
                 mClaimCooldown.SetParent(mDialog);
                 mClaimStatusText.SetParent(mDialog);
+                mClaimButton.SetParent(mDialog);
 
                 if (bInCooldown)
                 {
