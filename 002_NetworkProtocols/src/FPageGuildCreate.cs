@@ -239,6 +239,7 @@ public class FPageGuildCreate : FUIPage
     public override void HandleRemovedFromStage()
     {
         base.HandleRemovedFromStage();
+        Futile.Instance.RemoveFocusNode(mFocusNode);
 
         // Remove events we added.
         FApp.GuildManager.RemoveOnResponseCreateGuild(GuildCreateEvent);
@@ -371,7 +372,7 @@ public class FPageGuildCreate : FUIPage
                     SetFocus(mTabNodes[tabCursor]);
                     return true;
                 }
-                tabCursor += dir;
+                tabCursor = (tabCursor + dir + mTabNodes.Count) % mTabNodes.Count;
             }
         }
         // While mCanCancel is false, Escape is still consumed so nothing else closes the page.
