@@ -211,8 +211,9 @@ public class FPageGuildDetails : FUIPage
 				}
 				else
 				{
-					// Join is attached only while Leave has no parent, so the two never overlap.
-					if (!mButtonLeave.HasParent) { mButtonJoin.SetParent(this); }
+					// Leave is detached before Join is attached, so the two never overlap.
+					mButtonLeave.Unparent();
+					mButtonJoin.SetParent(this);
 
 					if (mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.AcceptingApplications)
 					{
