@@ -60,8 +60,8 @@ public class FPageGuildMemberDetails : FPageSocialPlayerDetails
 			mPanelPlayerInfo.RemoveButton(mLeaveButton);
 		}
 
-		// Viewing yourself below Member rank in the enum order gets only the leave button.
-		if (mSocialEntry.IsMe && mSocialEntry.MemberRank < NetworkProtocols.eGuildMemberRank.Member)
+		// Viewing yourself below Leader rank in the enum order gets only the leave button.
+		if (mSocialEntry.IsMe && mSocialEntry.MemberRank < NetworkProtocols.eGuildMemberRank.Leader)
 		{
 			mPanelPlayerInfo.RemoveButton(mButtonPromote);
 			mPanelPlayerInfo.RemoveButton(mButtonDemote);
