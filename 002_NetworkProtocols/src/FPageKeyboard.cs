@@ -119,7 +119,7 @@ public class FPageKeyboard : FUIPage
 			// closes.
 			AndroidJavaClass unityPlayer = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject> ("currentActivity");
-			System.IntPtr methodId = AndroidJNIHelper.GetMethodID (activity.GetRawClass (), "enableImmersiveSticky", "()");
+			System.IntPtr methodId = AndroidJNIHelper.GetMethodID (activity.GetRawClass (), "enableImmersiveSticky", "()V");
 			AndroidJNI.CallVoidMethod(activity.GetRawObject(), methodId, new jvalue[0]);
 		}
 	}
