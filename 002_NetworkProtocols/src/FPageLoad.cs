@@ -144,9 +144,9 @@ public class FPageLoad : FUIPage
             mCancelButton.Unparent();
         else
         {
-            // With a cancel action set, the button is attached to the key art and marked dirty so
+            // With a cancel action set, the button is attached to the dialog and marked dirty so
             // it redraws there.
-            mCancelButton.SetParent(mBackground2);
+            mCancelButton.SetParent(mDialog);
             mCancelButton.MarkDirtyRecursive();
         }
 
@@ -165,7 +165,10 @@ public class FPageLoad : FUIPage
         // Tips and the cancel button are exclusive: the tip label shows only when there is no
         // cancel action and tips are allowed.
         if (mCancelButtonAction == null && AllowTips)
+        {
+            mTipLabel.SetParent(mDialog);
             SetupWaitForNextTip();
+        }
         else
             mTipLabel.Unparent();
     }
