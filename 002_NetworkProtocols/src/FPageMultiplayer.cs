@@ -1809,7 +1809,7 @@ public class FPageMultiplayer : FPageGameMode
             FApp.SoundManager.PlaySoundSet("UIButton");
 
             // The button stays disabled until the claim resolves. On success it is re-enabled only
-            // when the rewards page's Continue is pressed; the two listed failure codes re-enable
+            // when the rewards page's Continue is pressed; any failure re-enables
             // it immediately.
             this.mSnackBoxButton.Enable(false, false);
 
@@ -1847,6 +1847,10 @@ public class FPageMultiplayer : FPageGameMode
                     string msg = FLoc.Format("Store.InvalidClaimTime.Description", FLoc.GetString(chest.StoreName));
                     FApp.HUD.OpenOkDialog(title, msg, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
                     FApp.HUD.PageStore.ItemInUse = false;
+                }
+                else
+                {
+                    this.mSnackBoxButton.Enable(true, false);
                 }
             } );
         }
