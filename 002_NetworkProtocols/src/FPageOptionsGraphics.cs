@@ -280,8 +280,8 @@ public class FPageOptionsGraphics : FUIPage
     }
 
     /// <summary>
-    /// Small and large screen are mutually exclusive. Setting the shared paradigm and then
-    /// resyncing unchecks the other toggle. Unchecking either one resets the paradigm to None.
+    /// Small and large screen are mutually exclusive. Setting the shared paradigm also
+    /// unchecks the other toggle. Unchecking either one resets the paradigm to None.
     /// </summary>
     protected void HandleForceSmallScreenButton(FUIButton button, FTouch touch)
     {
@@ -300,7 +300,7 @@ public class FPageOptionsGraphics : FUIPage
             FApp.PlayerData.MobileUIParadigm = FPlayerData.MobileUIParadigms.None;
         }
 
-        SyncSettings();
+        mForceLargeScreenButton.Checked = false;
     }
 
     protected void HandleForceLargeScreenButton(FUIButton button, FTouch touch)
@@ -320,7 +320,7 @@ public class FPageOptionsGraphics : FUIPage
             FApp.PlayerData.MobileUIParadigm = FPlayerData.MobileUIParadigms.None;
         }
 
-        SyncSettings();
+        mForceSmallScreenButton.Checked = false;
     }
 
     public void HandleShadowQualityChanged(FUISliderBar sliderBar, float sliderValue)
