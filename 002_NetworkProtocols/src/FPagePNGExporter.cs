@@ -76,9 +76,8 @@ public class FPagePNGExporter : FUIPage
 
             if(mTarget == PNGExportTarget.AllVisCards)
             {
-                // Only a mVisCardSize area from the screen's bottom-left corner is read, even
-                // though the texture has the export size.
-                screenTexture.ReadPixels(new Rect(0f, 0f, mVisCardSize.x, mVisCardSize.y), 0, 0, false);
+                // An area of the export size is read from the screen's bottom-left corner.
+                screenTexture.ReadPixels(new Rect(0f, 0f, mExportSize.x, mExportSize.y), 0, 0, false);
             }
             
             screenTexture.Apply();
