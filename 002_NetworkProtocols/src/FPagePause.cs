@@ -184,8 +184,8 @@ public class FPagePause : FUIPage
 		mButtonStack.ClearStack();
 		mButtonStack.StackChild(mMainMenuButton, cTextButtonSize);
 		mButtonStack.StackChild(mOptionsButton, cIconButtonSize);
-		// Reads SimWorld without the null check used above, so this layout assumes a world exists.
-		if (FApp.VisWorld.SimWorld.IsPlayingRecordGame)
+		// Playback controls are only offered while a recorded game is playing in a loaded world.
+		if (FApp.VisWorld != null && FApp.VisWorld.SimWorld != null && FApp.VisWorld.SimWorld.IsPlayingRecordGame)
 		{
 			mButtonStack.StackChild(mPlaybackControlsButton, cIconButtonSize);
 		}
