@@ -385,6 +385,7 @@ public class FPagePunchCardChest : FUIPage {
                 // Timers are hidden and the button removed so nothing flickers during the fade
                 // out.
                 mHideTimers = true;
+                mTeachingMode = false;
                 mPunchButton.Unparent();
                 DoCloseDialog();
             } else if (result.Validity == FMetaCommandValidity.InvalidPunchCardChest) {
