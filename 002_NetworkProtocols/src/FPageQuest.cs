@@ -441,7 +441,7 @@ public class FPageQuest : FPageTabbed
                 FConsoleCore.Output("\t\tPageQuest.QuestItem[" + idx + "]: " + "null");
         }
 
-        for (int jdx = 0; jdx < FApp.PlayerMeta.Quests.Count; ++jdx)
+        for (int jdx = 0; FApp.PlayerMeta != null && FApp.PlayerMeta.Quests != null && jdx < FApp.PlayerMeta.Quests.Count; ++jdx)
         {
             var quest = FApp.PlayerMeta.Quests[jdx];
             if (quest != null)
