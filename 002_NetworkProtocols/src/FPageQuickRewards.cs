@@ -162,10 +162,10 @@ public class FPageQuickRewards : FUIPage
 
 		// Restores the alpha hidden in HandleAddedToStage so the shared resource display shows
 		// again after close.
-		if (FApp.HUD.PageQuest.OnStage) {
+		if (FApp.HUD.PageQuest != null && FApp.HUD.PageQuest.OnStage) {
 			mResourceNode.Alpha = 1.0f;
 		}
-        else if (FApp.HUD.PageBlade.ResourceNode.OnStage) {
+        else if (FApp.HUD.PageBlade != null && FApp.HUD.PageBlade.ResourceNode != null && FApp.HUD.PageBlade.ResourceNode.OnStage) {
 	        FApp.HUD.PageBlade.ResourceNode.Alpha = 1.0f;
         }
 
