@@ -157,11 +157,10 @@ public class FPageRating : FUIPage
             this.mStarStack.StackChild(fUIToggleButton, new Vector2(96f, 96f), default(Vector2));
         }
         
-        if (this.mMode == FPageRating.Modes.RATING)
+        if (this.mMode == FPageRating.Modes.RATING && this.mRating == 0)
         {
-            // While rating, every layout pass re-selects the last star, so the rating resets to 5
-            // (index 4 + 1) whenever the page is laid out in RATING mode, including on entry
-            // through SetMode.
+            // While rating with no star chosen, a layout pass selects the last star, so the rating
+            // starts at 5 (index 4 + 1) on entry through SetMode.
             this.mRating = this.ToggleAndReturnIndex(this.mStarButtons[this.mStarButtons.Length - 1], this.mStarButtons) + 1;
         }
        
@@ -238,7 +237,7 @@ public class FPageRating : FUIPage
                     this.SetFocus(this.mTabNodes[num2]);
                     return true;
                 }
-                num2 += num;
+                num2 = (num2 + num + this.mTabNodes.Count) % this.mTabNodes.Count;
             }
         }
         if (Input.GetKeyDown(KeyCode.Return))
@@ -326,6 +325,7 @@ public class FPageRating : FUIPage
         {
             case FPageRating.Modes.RATING:
                 this.mDialogSize.y = 512f;
+                this.mRating = 0;
                 this.mStarStack.SetParent(this.mDialog);
                 foreach (FUIToggleButton fUIToggleButton in this.mStarButtons)
                 {
