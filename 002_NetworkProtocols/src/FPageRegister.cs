@@ -286,6 +286,7 @@ public class FPageRegister : FUIPage
     public override void HandleRemovedFromStage()
     {
         base.HandleRemovedFromStage();
+        SetFocus( null );
         // Success, failure and account-created handlers are detached when the page leaves the
         // stage, so a login that finishes later does not call back into a closed dialog.
         FApp.MetaManager.PlayerMetaStateReceivedEvent -= OnEmailSuccess;
@@ -326,6 +327,10 @@ public class FPageRegister : FUIPage
     protected void HandleCloseButton()
     {
         FApp.SoundManager.PlaySoundSet( "UIButtonClose" );
+        if( mWaitingForAuth )
+        {
+            return;
+        }
         // The success callbacks are dropped on a manual close, so a login finishing later runs
         // none of them.
         mLoginSuccess = null;
@@ -422,7 +427,7 @@ public class FPageRegister : FUIPage
                     SetFocus( mTabNodes[ next ] );
                     return true;
                 }
-                next += step;
+                next = ( next + step + mTabNodes.Count ) % mTabNodes.Count;
             }
         }
 
