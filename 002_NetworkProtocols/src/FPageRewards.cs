@@ -1361,7 +1361,10 @@ public class FPageRewards : FUIPage
 				}
 
 				// Remove the old title
-				mTitleNode.AddAction( new FEntityActionTweenPropertyToFloat( 0.25f, "Alpha", 0f, GoEaseType.Linear ) );
+				if( mTitleNode != null )
+				{
+					mTitleNode.AddAction( new FEntityActionTweenPropertyToFloat( 0.25f, "Alpha", 0f, GoEaseType.Linear ) );
+				}
 
 				// Move up the rewards
 				mRewardStack.AddAction(new FEntityActionSequence(
@@ -2446,12 +2449,15 @@ public class FPageRewards : FUIPage
 		}
 
 		// Only the four tagged card types get an effect. Any other card leaves mRewardCardFX null
-		// and throws here.
-		mRewardCardFX.GameObj.transform.Rotate( Vector3.up, 180f);
-		mRewardCardFX.SetParent( mRewardCard );
-		mRewardCardFX.DockInside( mRewardCard, InnerDock.Center, new Vector2(1.2f, 1.2f)/(mRewardCard.Size.x / FVisCard.cSizeFullDetails.x), 0f, 58f );
-		mRewardCardFX.Rotation = 20f;
-		mRewardCardFX.MoveToTop();
+		// and shows no effect.
+		if( mRewardCardFX != null )
+		{
+			mRewardCardFX.GameObj.transform.Rotate( Vector3.up, 180f);
+			mRewardCardFX.SetParent( mRewardCard );
+			mRewardCardFX.DockInside( mRewardCard, InnerDock.Center, new Vector2(1.2f, 1.2f)/(mRewardCard.Size.x / FVisCard.cSizeFullDetails.x), 0f, 58f );
+			mRewardCardFX.Rotation = 20f;
+			mRewardCardFX.MoveToTop();
+		}
 
 		if( mRewardCardTitle == null )
 		{
