@@ -251,24 +251,28 @@ public class FPageShell : FUIPage {
 
             string highlightFXName = cDefaultHighlightFXName;
             // Reading this property reselects the glow prefab from the current click target, and
-            // for these target types it replaces mFocusHighlightFX with a new node on every read.
+            // for these target types it creates mFocusHighlightFX when none exists yet.
             if (mClickTarget is FDeckBuilderInventoryEntry) {
                 FDeckBuilderInventoryEntry inventoryCard = mClickTarget as FDeckBuilderInventoryEntry;
                 highlightFXName = FVisCard.GetGlowPrefabPath(inventoryCard.SimProtoCard);
-                if (inventoryCard.SimProtoCard.IsTag("SpellCard")==true) {
+                if (mFocusHighlightFX == null && inventoryCard.SimProtoCard.IsTag("SpellCard")==true) {
                     mFocusHighlightFX = new FGameObjectNode ("Prefabs/UI/FXFTUECardHighlightSpell");
                 }
-                else {
+                else if (mFocusHighlightFX == null) {
                     mFocusHighlightFX = new FGameObjectNode ("Prefabs/UI/FXFTUECardHighlight");
                 }
             } else if (mClickTarget is FDeckBuilderDeckEntry) {
                 highlightFXName = "Prefabs/UI/FXSmallCardHighlight_Unit";
-                mFocusHighlightFX = new FGameObjectNode ("Prefabs/UI/FXFTUESmallCardHighlight_Unit");
+                if (mFocusHighlightFX == null) {
+                    mFocusHighlightFX = new FGameObjectNode ("Prefabs/UI/FXFTUESmallCardHighlight_Unit");
+                }
 
             } else if (mClickTarget is FPageSoloCampaignPoster || 
                        mClickTarget is FCollectionSelectorEntry) {
                 highlightFXName = "Prefabs/UI/FXBannerHighlight";
-                mFocusHighlightFX = new FGameObjectNode ("Prefabs/UI/FXBannerHighlight");
+                if (mFocusHighlightFX == null) {
+                    mFocusHighlightFX = new FGameObjectNode ("Prefabs/UI/FXBannerHighlight");
+                }
             }
 
             // The highlight is rebuilt when it was never made or its GameObject has been
@@ -339,10 +343,10 @@ public class FPageShell : FUIPage {
         while(mContinueToNextAction) {
             mContinueToNextAction = false;
 
-            // The previous step's completion hook and per-frame update are cleared only when
-            // leaving a step with index 1 or higher. The first pass, where mCurrentStep moves from
-            // -1 to 0, has nothing to clean up.
-            if (mCurrentStep > 0) {
+            // The previous step's completion hook and per-frame update are cleared when leaving
+            // any step, including step 0. The first pass, where mCurrentStep moves from -1 to 0,
+            // has nothing to clean up.
+            if (mCurrentStep >= 0) {
                 if (mStepComplete != null) {
                     mStepComplete();
                     mStepComplete = null;
