@@ -95,10 +95,14 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 				this.mPanelPlayerInfo.AddButton(this.mRemoveFriendButton, 0);
 			}
 			// Remove stays disabled while this page's player is hosting a direct friendly game
-			// with them. Nothing in this branch re-enables it.
+			// with them, and is enabled again once no such game remains.
 			if (FApp.SocialManager.IsHostingDirectFriendlyGameWith(this.mSocialEntry.AccountSUID))
 			{
 				this.mRemoveFriendButton.Enable(false, false);
+			}
+			else
+			{
+				this.mRemoveFriendButton.Enable(true, false);
 			}
 			// Slot indices fix the order: 0 is add or remove, 2 is friendly game or cancel, 3 is
 			// block.
