@@ -74,9 +74,10 @@ public class FPageSocialReward : FUIPage
 	public override void LayoutPage()
 	{
 		base.LayoutPage();
-		// The dialog is fixed at 900x650. mSize starts at zero and nothing here sets it, so the
-		// label widths built from it come out negative unless a subclass assigns it.
+		// The dialog is fixed at 900x650. mSize is set to that size so the label widths built
+		// from it fit the dialog.
 		Vector2 vector = new Vector2(900f, 650f);
+		this.mSize = vector;
 		Vector2 vector2 = new Vector2(vector.x, FUITitleBar.cDefaultHeight);
 		this.mBackground.SetSize(Futile.Screen.Size);
 		this.mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
