@@ -702,9 +702,9 @@ public class FPageStore : FPageTabbed
 		}
 
 		// Writes mMode directly instead of calling SetMode, so OnSetMode does not run again from
-		// inside itself. Any focus item that has a category switches to the chests mode here,
-		// whatever that category is.
-		this.mMode = mModeChests;
+		// inside itself. Any focus item that has a category switches to the mode for that category
+		// here, with chests for any other category.
+		this.mMode = cat == "Gems" ? mModeGems : cat == "Gold" ? mModeGold : cat == "Campaign" ? mModeCampaigns : mModeChests;
 	}
 
 	protected void ForceFocusItem2()
