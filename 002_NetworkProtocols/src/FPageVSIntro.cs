@@ -32,6 +32,8 @@ public class FPageVSIntro : FUIPage
 
     protected bool mUseTimer = true;
 
+    private bool mReadied = false;
+
     public FPageVSIntro(string name) : base(name)
     {
         if (!FApp.OnMobile())
@@ -126,6 +128,7 @@ public class FPageVSIntro : FUIPage
         // Disabled at once so a second press cannot resend the begin-gameplay command. It is
         // re-enabled only when the page is added to the stage again.
         mReadyButton.Enable(false);
+        mReadied = true;
 
         if (FApp.VisWorld.GameConnection != null)
             FApp.VisWorld.GameConnection.SendBeginGameplayCommand();
@@ -152,6 +155,7 @@ public class FPageVSIntro : FUIPage
 
         // Re-enabled here because both the button handler and the timeout leave it disabled.
         mReadyButton.Enable(true);
+        mReadied = false;
 
         TransitionIn();
     }
@@ -188,12 +192,12 @@ public class FPageVSIntro : FUIPage
                 mReadyButton.SetText(FLoc.Format("VSIntro.SkipIntro", displayTime));
             }
 
-            // Timeout takes the same path as pressing the button. Nothing in this method stops it
-            // from running again on later frames while the sim is still in pregame with no time
-            // left.
-            if (totalTimeRemain <= Fix64.Zero)
+            // Timeout takes the same path as pressing the button. It runs only once until the page
+            // is added to the stage again.
+            if (totalTimeRemain <= Fix64.Zero && !mReadied)
             {
                 mReadyButton.Enable(false);
+                mReadied = true;
 
                 if (FApp.VisWorld.SimWorld.State == FSimWorld.States.PreGame)
                 {            
