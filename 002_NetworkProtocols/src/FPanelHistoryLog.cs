@@ -258,7 +258,7 @@ public class FPanelHistoryLog : FNode
 		mHistoryList.RemoveItems (true);
 		foreach (FPanelHistoryItemData data in mHistoryItems)
 		{
-			FPanelHistoryItem item = new FPanelHistoryItem(mHistorySize, data);
+			FPanelHistoryItem item = new FPanelHistoryItem(mHistoryItemSize, data);
 			mHistoryList.AddItem(item);
 		}
 
