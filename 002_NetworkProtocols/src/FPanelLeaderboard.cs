@@ -38,7 +38,7 @@ public class FPanelLeaderboard : FNode
 
 	public void LayoutAndStackNode(FNode node, FNodeStack stack)
 	{
-		stack.StackChild (node, new Vector2 (mSize.x, 48.0f));
+		stack.StackChild (node, new Vector2 (mSize.x - 32.0f, 48.0f));
 	}
 
 	public override void HandleAddedToStage ()
