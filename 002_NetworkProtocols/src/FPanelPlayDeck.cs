@@ -374,9 +374,9 @@ public class FPanelPlayDeck : FNode
 		}
 		else
 		{
-			// This overrides the enabled flag set through SetPlayButtonState: any non-null deck
-			// re-enables the button unless it is locked.
-			mButtonPlay.Enable(!mLocked, false);
+			// This keeps the enabled flag set through SetPlayButtonState: a non-null deck enables
+			// the button only when that flag is set and it is not locked.
+			mButtonPlay.Enable(mButtonPlayEnabled && !mLocked, false);
 			
 			mDeckEntry.SetParent(this);
 			mDeckEntry.SetData(mDeck, !deckSelectAllowed);
