@@ -70,6 +70,7 @@ public class FPanelPlayerInfo : FNode
     protected bool mExpanded = false;
 
     protected ulong mPlayerSUID;
+    private string mRequestedPlayerName;
     protected NetworkProtocols.AccountPlayerProfile mProfile;
 
     protected List<FPanelInfoButtonSlot> mButtons = new List<FPanelInfoButtonSlot>();
@@ -160,13 +161,14 @@ public class FPanelPlayerInfo : FNode
     }
 
     /// <summary>
-    /// This overload requests by name and leaves mPlayerSUID at its previous value, which replies
-    /// are still compared against.
+    /// This overload requests by name, so replies are matched against the requested name as well
+    /// as mPlayerSUID.
     /// </summary>
     public void SetSocialData(string avatarIcon, string playerName, string guildName)
     {
         if (mHasSocialData != false) { return; }
 
+        mRequestedPlayerName = playerName;
         if (FApp.SocialManager != null)
         {
             FApp.SocialManager.AddOnPlayerProfileReceived(OnPlayerProfileReceived);
@@ -201,6 +203,7 @@ public class FPanelPlayerInfo : FNode
         mPresenceStatus = new FLabel("DefaultStyleLight", FLoc.GetString("Loading"), mFontSize, false, false, true);
         mPresenceStatus.JustificationX = FNode.Sides.Left;
         mPresenceStatus.Color = Color.grey;
+        mPresenceStatus.SetParent(mSocialInfoNode);
 
         //Label labels
         mLabelGuildName = new FLabel("DefaultStyleLight", FLoc.GetString("PlayerInfoDialog.GuildName"), mFontSize);
@@ -326,7 +329,8 @@ public class FPanelPlayerInfo : FNode
     {
         mProfile = obj as NetworkProtocols.AccountPlayerProfile;
 
-        if (mProfile == null || mProfile.AccountSUID != mPlayerSUID) { return; }
+        if (mProfile == null) { return; }
+        if (mProfile.AccountSUID != mPlayerSUID && !(mRequestedPlayerName != null && string.Equals(mProfile.Name, mRequestedPlayerName, StringComparison.OrdinalIgnoreCase))) { return; }
         
         // Unsubscribed at once so a later reply cannot rebuild the duel and rank nodes a second
         // time.
@@ -349,8 +353,9 @@ public class FPanelPlayerInfo : FNode
         mHasDuelData = true;
 
         // The duel node replaces the loading node; if the panel is already expanded the duel node
-        // stays parented from SetupDuelNode while the loading node is removed.
+        // is parented here while the loading node is removed.
         mLoadingNode.Unparent();
+        if (mExpanded) { mDuelNode.SetParent(mDialog); }
 
         if (!string.IsNullOrEmpty(mGuildMemberRank))
         {
