@@ -418,7 +418,7 @@ public class FPanelVisCardPlayHistory : FNode
             string backgroundSprite = sideString + "Square.png";
             string borderSprite = sideString + "_Hero_Frame.png";
 
-            FSimProtoCard card = FSimProtoCardManager.GetProtoCard("Summon" + targetUnit.ProtoUnit.Name);
+            FSimProtoCard card = targetUnit.ProtoUnit != null ? FSimProtoCardManager.GetProtoCard("Summon" + targetUnit.ProtoUnit.Name) : null;
 
             if (isNeutral)
             {
