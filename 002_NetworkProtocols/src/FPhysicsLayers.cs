@@ -69,7 +69,8 @@ public class FPhysicsLayers
 		{
 			// Entries follow the Layers enum declaration order, so the casts in the getters rely
 			// on the enum values being 0..n-1. A name with no project layer stores -1.
-			mLayerIndices[i] = LayerMask.NameToLayer(layerNames[i]);
+			string layerName = layerNames[i] == Layers.IgnoreRaycast.ToString() ? "Ignore Raycast" : layerNames[i];
+			mLayerIndices[i] = LayerMask.NameToLayer(layerName);
 		}
 
 		mLayerCollisionMasks = new int[cLayerMax];
