@@ -245,6 +245,10 @@ public class FPlayerBanListItem : FUIScrollListItem
             
         height += mTitleLabel.TextHeight;
         height += Mathf.Max(mReasonHeaderLabel.TextHeight, mReasonTextLabel.TextHeight);
+        if (mExpirationNode != null)
+            height += Mathf.Max(mExpirationHeaderLabel.TextHeight, mExpirationTextLabel.TextHeight);
+        if (mMessageLabel != null)
+            height += mMessageLabel.TextHeight;
         
         ItemSize = new Vector2(cItemWidth, height);
     }
