@@ -604,9 +604,11 @@ public class FPlayerData
                     version = PreLoadXml(root);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                FCoreUtil.Log(string.Format("FPlayerData.PreLoad() - Failed to read save file: {0}", e.Message));
+                mLoadedXmlDoc = null;
+                HandleInstall();
             }
         }
         else
@@ -676,9 +678,16 @@ public class FPlayerData
         string guidString = root.GetChildValue("PlayerGuid", (string)null);
         if (guidString != null)
         {
-            // The Guid constructor throws on a malformed string. PreLoad catches this, but LoadXml
-            // does not.
-            PlayerGuid = new Guid(guidString);
+            // The Guid constructor throws on a malformed string. A malformed value leaves the guid
+            // empty, so HandleInstall generates one.
+            try
+            {
+                PlayerGuid = new Guid(guidString);
+            }
+            catch (FormatException)
+            {
+                PlayerGuid = Guid.Empty;
+            }
 
             FCoreUtil.Log(string.Format("FPlayerData.PreLoadXml() - Loaded PlayerGuid: {0}", PlayerGuid));
         }
@@ -717,7 +726,15 @@ public class FPlayerData
         string guidString = root.GetChildValue("PlayerGuid", (string)null);
         if (guidString != null)
         {
-            PlayerGuid = new Guid(guidString);
+            try
+            {
+                PlayerGuid = new Guid(guidString);
+            }
+            catch (FormatException)
+            {
+                // Keep the guid set during PreLoad and store it in place of the malformed one.
+                Save();
+            }
 
             FCoreUtil.Log(string.Format("FPlayerData.LoadXml() - Loaded PlayerGuid: {0}", PlayerGuid));
         }
