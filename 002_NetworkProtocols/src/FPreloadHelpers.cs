@@ -135,8 +135,8 @@ public static class FPreloadHelpers
 		// Walk and resolve cards
 		foreach(string cardName in cardNames)
 		{
-			// The result of GetProtoCard is passed straight in, and WalkSimCard dereferences it
-			// without a null check, so a map card name with no proto card will throw here.
+			// The result of GetProtoCard is passed straight in, and WalkSimCard skips a null
+			// card, so a map card name with no proto card is ignored here.
 			FPreloadHelpers.WalkSimCard(FSimProtoCardManager.GetProtoCard(cardName), results);
 		}
 
@@ -207,6 +207,10 @@ public static class FPreloadHelpers
 	// Walk sim cards for contained GOTree names and animation sounds
 	public static void WalkSimCard(FSimProtoCard protoCard, FContentWalkResults results)
 	{
+		if (protoCard == null)
+		{
+			return;
+		}
 		// Walk spell (summon/spell card)
 		if(protoCard.Spell != null)
 		{
@@ -500,6 +504,10 @@ public static class FPreloadHelpers
 
 	public static void WalkGear(FSimProtoGear protoGear, FContentWalkResults results)
 	{
+		if (protoGear == null)
+		{
+			return;
+		}
 		if(protoGear.EquipSpell != null)
 		{
 			FPreloadHelpers.WalkSpell(protoGear.EquipSpell, results);
@@ -566,8 +574,8 @@ public static class FPreloadHelpers
 				var equipEffect = effect as FSimEffectEquipGear;
 				string equipGear = equipEffect.GetEquipProtoGear();
 				FSimProtoGear gear = FSimProtoGearManager.GetProtoGear(equipGear);
-				// The gear name is recorded before the gear is walked. WalkGear gets the lookup
-				// result without a null check.
+				// The gear name is recorded before the gear is walked. WalkGear skips a null
+				// lookup result.
 				FPreloadHelpers.HandleGearName(equipGear, results);
 				FPreloadHelpers.WalkGear(gear, results);
 			}
