@@ -35,15 +35,15 @@ public static class FPresenceParser
                     TimeSpan duration = DateTime.UtcNow - lastLogout;
 
                     // Days above one are shown as days, so exactly one day and some hours falls
-                    // through to the hour checks using only the Hours component, e.g. 1 day 5
-                    // hours reads as 5 hours.
+                    // through to the hour checks, which count total hours, e.g. 1 day 5
+                    // hours reads as 29 hours.
                     if (duration.Days > 1)
                     {
                         offlineDuration = FLoc.Format("Generic.Days", duration.Days);
                     }
-                    else if (duration.Hours > 1)
+                    else if ((int)duration.TotalHours > 1)
                     {
-                        offlineDuration = FLoc.Format("Generic.Hours", duration.Hours);
+                        offlineDuration = FLoc.Format("Generic.Hours", (int)duration.TotalHours);
                     }
                     else if (duration.Hours == 1)
                     {
