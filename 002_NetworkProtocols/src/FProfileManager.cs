@@ -143,7 +143,7 @@ public class FProfileManager
 			XmlElement profileXml = doc.CreateElement( "Profile" );
 			profileXml.AddAttribute( "Name", mName );
 			if ( Online )
-				profileXml.AddChild( "Online", string.Empty, "Emulate", false );
+				profileXml.AddChild( "Online", string.Empty, "Emulate", mEmulatedOnline );
 			else
 				profileXml.AddChild( "Offline", string.Empty );
 			// The written SaveTime is the time of this save, not mSaveTime.
@@ -285,6 +285,10 @@ public class FProfileManager
 			}
 			catch ( System.Exception )
 			{
+				if ( !sProfiles.ContainsKey( sDefaultProfileName ) )
+					PopulateDefault();
+				else
+					sActiveProfileName = sDefaultProfileName;
 			}
 		}
 	}
