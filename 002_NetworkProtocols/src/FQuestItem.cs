@@ -651,10 +651,12 @@ public class FQuestItem : FNode
 							if (proto.ShowGoToButton == true)
 							{
 								mGoToButton.SetParent(mQuestNode);
+								mPlayButton.Unparent();
 							}
 							else if (proto.ShowPlayButton == true)
 							{
 								mPlayButton.SetParent(mQuestNode);
+								mGoToButton.Unparent();
 							}
 							mCancelButton.Unparent();
 						}
@@ -863,7 +865,7 @@ public class FQuestItem : FNode
 		GetQuestRewardInfo(Quest.Quest, out rewardText, out iconPath);
 		float textSize = mRewardText.TextWidth;
 		
-		if (iconPath != null)
+		if (!string.IsNullOrEmpty(iconPath))
 		{
 			mRewardIcon.SetSprite(iconPath);
 		}
@@ -959,7 +961,7 @@ public class FQuestItem : FNode
 		}
 		
 		mBackground.SetSprite("PosterQuestComplete.png");
-		mBackground.RemoveAllActions();
+		mQuestNode.RemoveAllActions();
 		// The pulse grows from 1.0 to 1.05 and back, 0.7 s each way. A repeat count of -1 loops it
 		// until the actions are removed.
 		FEntityActionSequence sequence = new FEntityActionSequence(new FEntityAction[]{
@@ -1451,6 +1453,9 @@ public class FQuestItem : FNode
 		if (!result.WasSuccessful()) 
 		{
 			IsSkipping = false;
+			StopAllActions();
+			RemoveAllActions();
+			IsSwapping = false;
 			SetQuest(Quest, false);
 		}
 		else
