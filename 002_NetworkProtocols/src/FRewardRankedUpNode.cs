@@ -49,6 +49,7 @@ public class FRewardRankedUpNode : FNode {
 
         mRankScoreLabel = new FLabel(this.Name + ".RankUpLabel", "DefaultStyleStroke", string.Empty, 64, true, true, false);
         mRankScoreLabel.Color = FColorNames.Get("UITitle");
+        mRankScoreLabel.SetParent(this);
 
         mRankUpFX = new FGameObjectNode("Prefabs/UI/FXPostGameLevelUp");
     }
@@ -117,6 +118,7 @@ public class FRewardRankedUpNode : FNode {
         mRankLabel.Text = FLoc.Format("RankedScore.Rank", mBeforeRank);
 
         // Ranking score
+        mRankScoreLabel.DockOutside(mRankProgress, OuterDock.Right, progressSize);
         mRankScoreLabel.Text = FLoc.Format("RankedScore.RankDelta", mScoreDelta);
 
         float newValue = FMeta.GetRankProgress(mBeforePoints);
