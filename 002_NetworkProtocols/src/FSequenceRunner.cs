@@ -397,9 +397,10 @@ public class FSequenceRunner : IVisEventWatcher, IResolveRuntimeValue
 
         if (value.StartsWith("{$Args.")  || value.StartsWith("{$ParentArgs."))
         {
-            // Only the "{$Args." prefix is stripped here, so a "{$ParentArgs." key keeps its
-            // prefix when passed to Resolve.
+            // Both the "{$Args." and "{$ParentArgs." prefixes are stripped before the key is
+            // passed to Resolve.
             string argString  = value.Replace("{$Args.", string.Empty);
+            argString  = argString.Replace("{$ParentArgs.", string.Empty);
             argString  = argString.Replace("}", string.Empty);
 
             SequenceLaunchArgs argList  =null;
