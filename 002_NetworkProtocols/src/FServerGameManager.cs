@@ -177,8 +177,8 @@ public class FServerGameManager
 
 	public void ClearHostingFriendlyGame()
 	{
-		this.CurrentState = GameServerState.None;
 		this.mDeckName = null;
+		this.CurrentState = GameServerState.None;
 	}
 
 	public GameServerActionResult SendStartMatchmakingMessage(NetworkProtocols.eGameType gameType, string deckName)
@@ -563,7 +563,7 @@ public class FServerGameManager
 		// resending.
 		if (!this.IsIdle)
 		{
-			FCoreUtil.Warning("FServerGameManager({0}) - shouldn't be calling this as we are not idle (current state is {1}, CancelRequested={2})", message.GetType().Name, this.CurrentState);
+			FCoreUtil.Warning("FServerGameManager({0}) - shouldn't be calling this as we are not idle (current state is {1})", message.GetType().Name, this.CurrentState);
 			return GameServerActionResult.InvalidState;
 		}
 
@@ -645,8 +645,8 @@ public class FServerGameManager
 					}
 				}
 
-				this.CurrentState = GameServerState.None;
 				this.mGameIsMultiplayer = null;
+				this.CurrentState = GameServerState.None;
 
 				if (CancelCompleteEvent != null)
 					CancelCompleteEvent();
@@ -705,9 +705,9 @@ public class FServerGameManager
 		switch (message.EventCode)
 		{
 			case NetworkProtocols.eLobbyEventCodes.LobbyLeft:
-				this.CurrentState = GameServerState.None;
 				this.mLobbyId = null;
 				this.mGameIsMultiplayer = null;
+				this.CurrentState = GameServerState.None;
 
 				// When an idle action is queued it is the one that carries on, so
 				// CancelCompleteEvent is held back.
@@ -825,10 +825,10 @@ public class FServerGameManager
 			case NetworkProtocols.eLobbyRequestResult.LobbyRequest_Succeeded_LobbyClosed:
 				// A closed lobby resets the state as LobbyLeft does, and then tries a pending
 				// restart.
-				this.CurrentState = GameServerState.None;
 				this.mLobbyId = null;
 				this.mGameIsMultiplayer = null;
 				this.mMatchmakingGameType = null;
+				this.CurrentState = GameServerState.None;
 
 				RestartIfRequested();
 
@@ -850,11 +850,11 @@ public class FServerGameManager
 		switch (message.ResponseCode)
 		{
 			case NetworkProtocols.eSpecialLobbyEventCodes.Failure:
-				this.CurrentState = GameServerState.None;
 				this.mMatchmakingGameId = null;
 				this.mLobbyId = null;
 				this.mGameIsMultiplayer = null;
 				this.mMatchmakingGameType = null;
+				this.CurrentState = GameServerState.None;
 
 				if (LobbyCreateFailedEvent != null)
 				{
