@@ -129,7 +129,7 @@ public class FSimGameConnectionHelper : MonoBehaviour
 
     // With a live game the failure is treated as a disconnect; otherwise the wait dialog turns
     // into an OK message and the helper is destroyed.
-    if ( FApp.VisWorld != null && ! FApp.VisWorld.SimWorld.IsDone ) {
+    if ( FApp.VisWorld != null && FApp.VisWorld.SimWorld != null && ! FApp.VisWorld.SimWorld.IsDone ) {
       OnDisconnected();
     }
     else {
