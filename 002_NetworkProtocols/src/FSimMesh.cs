@@ -94,6 +94,11 @@ using System.Linq;
         /// Runs on every Unity save; it writes the whole tree into the byte array.
         /// </summary>
         public void OnBeforeSerialize() {
+            if ( mAABBMesh == null ) {
+                SerializedMeshData = null;
+                return;
+            }
+
             using ( FBinWriter writer = new FBinWriter() ) {
                 BinWrite( writer );
                 SerializedMeshData = ( (MemoryStream)writer.Stream ).ToArray();
@@ -102,7 +107,7 @@ using System.Linq;
 
         public void OnAfterDeserialize() {
             // With no stored bytes the mesh is left empty and ray calls on it would have no tree.
-            if ( SerializedMeshData == null ) {
+            if ( SerializedMeshData == null || SerializedMeshData.Length == 0 ) {
                 Clear();
                 return;
             }
