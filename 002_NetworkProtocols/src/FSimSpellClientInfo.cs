@@ -29,8 +29,8 @@ using TangoSim;
 
             // This reads the XML attribute SpellInvokeSound into SpellInvokeSoundSet, and
             // SpellInvokeSoundVO into SpellInvokeSoundSetVO.
-            SpellInvokeSoundSet = root.GetAttribute( "SpellInvokeSound", SpellInvokeSoundSet );
-            SpellInvokeSoundSetVO = root.GetAttribute( "SpellInvokeSoundVO", SpellInvokeSoundSetVO );
+            SpellInvokeSoundSet = root.GetAttrib( "SpellInvokeSound", SpellInvokeSoundSet );
+            SpellInvokeSoundSetVO = root.GetAttrib( "SpellInvokeSoundVO", SpellInvokeSoundSetVO );
             BuffEffect = root.GetAttrib( "BuffEffect", BuffEffect );
             BuffEffectTag = root.GetAttrib( "BuffEffectTag", BuffEffectTag );
             CustomProjectile = root.GetAttrib( "CustomProjectile", CustomProjectile );
