@@ -41,7 +41,7 @@ public class FSoundSetEntry
 	/// </summary>
 	void LoadIfNeeded()
 	{
-		if(!FConfigCore.LoadOnDemandSound) return;
+		if(mClip == null && mLoadOnDemand == string.Empty) return;
 		if(mError) return;
 		if (mClip == null && mLoadOnDemand != string.Empty)
 		{
