@@ -141,6 +141,8 @@ public class FStatItemCounterInt : FStatItemCounter<int>
 		mCurrent += amount;
 		if (mCurrent > mLifetimeLevelMax)
 			mLifetimeLevelMax = mCurrent;
+		if (mCurrent > mSessionLevelMax)
+			mSessionLevelMax = mCurrent;
 
 		mSessionTotal += amount;
 		if (mSessionTotal > mLifetimeSessionMax)
