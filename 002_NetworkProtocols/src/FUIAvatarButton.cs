@@ -68,9 +68,9 @@ public class FUIAvatarButton : FUIButton {
  
 		Vector2 lScale; 
 		if(lImageAspect >= lBackgroundAspect) { 
-			lScale = new Vector2(mSize.y * cAvatarProportions.x / cAvatarProportions.y * mSize.x / mSize.y, mSize.y); 
+			lScale = new Vector2(mSize.y * cAvatarProportions.x / cAvatarProportions.y, mSize.y); 
 		} else { 
-			lScale = new Vector2(mSize.x, mSize.x * cAvatarProportions.y / cAvatarProportions.x * mSize.y / mSize.x); 
+			lScale = new Vector2(mSize.x, mSize.x * cAvatarProportions.y / cAvatarProportions.x); 
 		} 
 		 
 		mBackground.DockInside(this, InnerDock.Center, lScale); 
