@@ -93,6 +93,7 @@ public class FUITextLineStack : FNode
 	{
 		float totalHeight = 0.0f;
 		
+		mStack.ClearStack();
 		// Each call creates a new label for every line and adds it to the stack.
 		for(int i = 0; i < mLines.Count; i++)
 		{
