@@ -49,7 +49,7 @@ public class FUIPage : FNode
 	protected FUICollider 		mLetterboxBottomBarCollider;
 	protected FSprite 			mLetterboxBottomBarBackground;
 
-	protected bool 				mDoTransition;
+	protected bool 				mDoTransition = true;
 
 	protected FVisCard 			mPagePopupCard;	
 	protected FUICollider 		mPopupCardCollider;
