@@ -259,7 +259,9 @@ public class FUIPinballText : FLabel
 	
 	public void Finish()
 	{
+		int oldNumber = mNumber;
 		Stop();
+		SyncNumber(oldNumber);
 	}
 
 }
