@@ -217,7 +217,7 @@ public class FUIScrollListGrid : FUIScrollList
                 // If there is enough width to fit the next item on this line, do so
                 if(curOffset.x + curItemSize.x + ItemMargin.x + nextXOffset <= mDefaultListSize.x) {
                   curOffset.x += curYWidthOffset;
-                  curOffset.y = 0f;
+                  curOffset.y = pageStartY;
                   curYWidthOffset = 0f;
                 }
                 // Otherwise, start a new page
