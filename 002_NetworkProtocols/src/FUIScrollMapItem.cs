@@ -222,6 +222,7 @@ public class FUIScrollMapItem : FNode
             mRewardIconName = rewardIconName;
             // A reward icon removed earlier is reused and re-attached instead of being rebuilt.
             if (mRewardIcon != null && mRewardCollider != null) {
+                mRewardIcon.SetSprite(mRewardIconName);
                 mRewardIcon.SetParent(mParentNode);
                 mRewardIcon.DockInside(this, InnerDock.Center, mRewardIconSize, mRewardNodeOffset);
 
@@ -430,9 +431,9 @@ public class FUIScrollMapItem : FNode
                     // The card id is the third dot-separated part of the loot string.
                     string[] cardRewardSplit = lootString.Split('.');
                     if (cardRewardSplit.Length >= 3) {
-                        // Dictionary.Add throws if the same card id comes up twice in one
+                        // Quantities add up if the same card id comes up twice in one
                         // evaluation.
-                        CardRewardIDs.Add(cardRewardSplit[2], change.Quantity);
+                        CardRewardIDs[cardRewardSplit[2]] = (CardRewardIDs.ContainsKey(cardRewardSplit[2]) ? CardRewardIDs[cardRewardSplit[2]] : 0) + change.Quantity;
                     }
                 }
             }
