@@ -1062,13 +1062,13 @@ public class FVisCard : FNode
 		bool spaceout = true;
 
 		string factionStr = string.Empty;
-		FSimFaction faction = FSimFactionManager.GetFactionByDBID(SimProtoCard.FactionID);
+		FSimFaction faction = SimProtoCard != null ? FSimFactionManager.GetFactionByDBID(SimProtoCard.FactionID) : null;
 		if (faction != null)
 		{
 			factionStr = FLocUtil.VisibleName(faction);
 		}
 
-		FSimProtoCardRarity rarityProto = FSimProtoCardManager.GetCardRarity(SimProtoCard.Rarity);
+		FSimProtoCardRarity rarityProto = SimProtoCard != null ? FSimProtoCardManager.GetCardRarity(SimProtoCard.Rarity) : null;
 		if (rarityProto != null)
 		{
 			string cardType = string.Empty;
@@ -1910,7 +1910,7 @@ public class FVisCard : FNode
 			return;
 		}
 
-		if (!mDragging && FApp.VisWorld.TurnPlayerID == FApp.VisWorld.ControlPlayerID)
+		if (!mDragging && mPressed && FApp.VisWorld.TurnPlayerID == FApp.VisWorld.ControlPlayerID)
 		{
 			float distance = Vector2.Distance(touch.Position, mPressStartedMousePosition);
 
