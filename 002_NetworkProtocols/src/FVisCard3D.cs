@@ -1813,6 +1813,7 @@ public class FVisCard3D : MonoBehaviour, FSingleTouchableInterface, IEntity, FIn
 		if ( returnTrue )
 		{
 			TryShowHighlight ();
+			forGlowColor = true;
 		}
 
 		// A highlight that was just created forces one rebuild so it gets placed under the new
