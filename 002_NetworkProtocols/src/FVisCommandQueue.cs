@@ -16,6 +16,8 @@ public class FVisCommandQueue
 
     protected bool mIsDeferringEvents;
     protected List<FVisCommandEventEntry> mDeferredEvents = new List<FVisCommandEventEntry>();
+    private List<bool> mDeferredIgnoreSimID = new List<bool>();
+    private List<bool> mDeferredForceEventStart = new List<bool>();
 
     private List<FVisCommand> mToRemove = new List<FVisCommand>();
     private List<FVisCommand> mToRemove2 = new List<FVisCommand>();
@@ -141,9 +143,11 @@ public class FVisCommandQueue
         for (int i = 0; i < mDeferredEvents.Count; i++)
         {
             FVisCommandEventEntry entry = mDeferredEvents[i];
-            NotifyEvent(entry.SourceID, entry.EventString);
+            NotifyEvent(entry.SourceID, entry.EventString, mDeferredIgnoreSimID[i], mDeferredForceEventStart[i]);
         }
         mDeferredEvents.Clear();
+        mDeferredIgnoreSimID.Clear();
+        mDeferredForceEventStart.Clear();
         // Removal happens after the event replay, so commands released by those events are never
         // mixed up with the ones that just ran. Remove drops the first matching entry, so each
         // executed command is removed once.
@@ -162,6 +166,8 @@ public class FVisCommandQueue
         if (mIsDeferringEvents)
         {
             mDeferredEvents.Add(new FVisCommandEventEntry(sourceID, eventString));
+            mDeferredIgnoreSimID.Add(ignoreSimID);
+            mDeferredForceEventStart.Add(forceEventStart);
             return;
         }
 
@@ -260,6 +266,8 @@ public class FVisCommandQueue
         mToRemove.Clear();
         mToRemove2.Clear();
         mDeferredEvents.Clear();
+        mDeferredIgnoreSimID.Clear();
+        mDeferredForceEventStart.Clear();
         mPreSummonUnitsByID.Clear();
 
         VisWorld = null;
