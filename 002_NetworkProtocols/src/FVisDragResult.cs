@@ -92,7 +92,7 @@ public class FVisDragResult
       if (mHitpoints < 0) mHitpoints = 0;
       // Healing never previews past the unit's maximum hitpoints, and damage never drives it below
       // zero.
-      if (mHitpoints > mSimUnit.MaximumHitpoints.Value)
+      if (mSimUnit != null && mHitpoints > mSimUnit.MaximumHitpoints.Value)
          mHitpoints = mSimUnit.MaximumHitpoints.Value;
    }
 
