@@ -471,6 +471,7 @@ public class FVisEffectDialogBubble : FVisEffect
             if (e.Name == "Bubble")
             {
                 FDialogBubbleData bubbleData = new FDialogBubbleData();
+                bubbleData.Init();
 
                 bubbleData.LoadXml(e);
 
