@@ -136,9 +136,9 @@ public class FVisPlayer
 					avatarIcon = FApp.PlayerMeta.GetCurrentAvatarIcon();
 			}
 
-			// SimPlayer is dereferenced here without a null check, so a missing sim player reaches
-			// this line.
-			if(string.IsNullOrEmpty(avatarIcon) && SimPlayer.Piles != null && SimPlayer.Piles.Deck != null)
+			// The faction default is used only when there is a sim player
+			// with a deck.
+			if(string.IsNullOrEmpty(avatarIcon) && SimPlayer != null && SimPlayer.Piles != null && SimPlayer.Piles.Deck != null)
 			{
 				FSimFaction faction = FSimFactionManager.GetFactionByDBID(SimPlayer.Piles.Deck.FactionID);
 				if (faction != null && !string.IsNullOrEmpty(faction.DefaultAvatar)) 
