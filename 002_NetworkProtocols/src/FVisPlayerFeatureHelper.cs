@@ -59,7 +59,7 @@ public static class FVisPlayerFeatureHelper
         string featureString = feature.ToString();
         if (string.IsNullOrEmpty(featureString)) return string.Empty;
 
-        string[] featureSplit = featureString.Split(new char[] { ',' });
+        string[] featureSplit = featureString.Replace(" ", string.Empty).Split(new char[] { ',' });
         string val = string.Empty;
         for (int i = 0; i < featureSplit.Length; i++)
         {
@@ -78,7 +78,7 @@ public static class FVisPlayerFeatureHelper
         string featureString = feature.ToString();
         if (string.IsNullOrEmpty(featureString)) return string.Empty;
 
-        string[] featureSplit = featureString.Split(new char[] { ',' });
+        string[] featureSplit = featureString.Replace(" ", string.Empty).Split(new char[] { ',' });
         string val = string.Empty;
         for (int i = 0; i < featureSplit.Length; i++)
         {
@@ -100,7 +100,7 @@ public static class FVisPlayerFeatureHelper
         string featureString = feature.ToString();
         if (string.IsNullOrEmpty(featureString)) return -1;
 
-        string[] featureSplit = featureString.Split(new char[] { ',' });
+        string[] featureSplit = featureString.Replace(" ", string.Empty).Split(new char[] { ',' });
         // Returns -1 when no named feature has a level requirement; otherwise the highest level
         // among them, since all must be met.
         int val = -1;
@@ -126,7 +126,7 @@ public static class FVisPlayerFeatureHelper
         string featureString = feature.ToString();
         if (string.IsNullOrEmpty(featureString)) return val;
 
-        string[] featureSplit = featureString.Split(new char[] { ',' });
+        string[] featureSplit = featureString.Replace(" ", string.Empty).Split(new char[] { ',' });
         for (int i = 0; i < featureSplit.Length; i++)
         {
             if (string.IsNullOrEmpty(featureSplit[i])) continue;
