@@ -625,8 +625,8 @@ public class FVisPlayerTable : FNode
     public void Show(bool show)
     {
         Visible = show;
-        // The mana display is always hidden here, whatever show is.
-        mPlayerMana.Show(false);
+        // The mana display follows the requested visibility.
+        mPlayerMana.Show(show);
 
         if (mPowerCollider != null)
         {
