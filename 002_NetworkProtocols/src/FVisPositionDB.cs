@@ -18,11 +18,11 @@ public class FVisPositionDB {
 	protected Dictionary<int, FPos> mPosList = new Dictionary<int, FPos>();
 	
 	/// <summary>
-	/// For an unknown tag, this creates a position at zero.
+	/// For an unknown tag, this returns null.
 	/// </summary>
 	public FPos TryGetPosition(string tag) {
 		int id = GetVisPositionID(tag);
-        return GetOrCreatePosition(id);
+        return TryGetPosition(id);
     }
 
     public FPos GetOrCreatePosition(string tag) {
