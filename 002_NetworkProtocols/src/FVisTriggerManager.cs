@@ -325,13 +325,13 @@ public class FVisTriggerManager : ISaveRef
         {
             // A trigger already in the requested state returns true without being queued. The
             // change itself happens only at the next Update.
-            if (mActiveTriggers.Contains(trigger))
+            if (mActiveTriggers.Contains(trigger) || mTriggersToActivate.Contains(trigger))
                 return true;
             mTriggersToActivate.Add(trigger);
         }
         else
         {
-            if (mInactiveTriggers.Contains(trigger))
+            if (mInactiveTriggers.Contains(trigger) || mTriggersToDeactivate.Contains(trigger))
                 return true;
             mTriggersToDeactivate.Add(trigger);
         }
