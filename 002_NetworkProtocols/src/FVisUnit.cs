@@ -1723,7 +1723,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
 
     public bool PlaySpecialAnimationIfIdle(string animationName, bool hold)
     {
-        if (GetIsIdle() == false)
+        if (GetIsIdle() == false || mActionList.Count == 0)
             return false;
 
         // GetIsIdle also accepts an empty list, so this also returns false when no action exists
@@ -4221,7 +4221,7 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
         if (VisPlayer == null)
             return false;
 
-        if (GetIsIdle() == false)
+        if (GetIsIdle() == false || mActionList.Count == 0)
             return false;
 
         // GetIsIdle also accepts an empty list, so the cast result is checked before use.
