@@ -290,6 +290,14 @@ public class FVisUnitActionAnimation : FVisUnitAction
                         if (damage == cDodgeValue)
                         {
                             targetVisUnit.DoDodge();
+                            if (!mForceRunningTags && tag.OneWaitPerEvent)
+                            {
+                                if (i < mTargetIDs.Count - 1)
+                                {
+                                    SendTagBackForMoreWaiting(tag);
+                                    break;
+                                }
+                            }
                         }
                         else if (damage <= 0)
                         {
@@ -297,6 +305,14 @@ public class FVisUnitActionAnimation : FVisUnitAction
                             if (!mDisableAttackEarlyExit)
                             {
                                 EarlyExitSubStep();
+                            }
+                            if (!mForceRunningTags && tag.OneWaitPerEvent)
+                            {
+                                if (i < mTargetIDs.Count - 1)
+                                {
+                                    SendTagBackForMoreWaiting(tag);
+                                    break;
+                                }
                             }
                         }
                         else
