@@ -170,7 +170,10 @@ public class FVisUnitActionDeath : FVisUnitAction
                     // Scale shrinks linearly from 1 to 0 over 0.1 s. For example, 0.05 s left
                     // gives a scale of 0.5.
                     float scaleFactor = UnityEngine.Mathf.Clamp(mTimer / 0.100f, 0f, 1f);
-                    VisUnit.GO.transform.localScale = new UnityEngine.Vector3(scaleFactor, scaleFactor, scaleFactor);
+                    if (VisUnit.GO != null)
+                    {
+                        VisUnit.GO.transform.localScale = new UnityEngine.Vector3(scaleFactor, scaleFactor, scaleFactor);
+                    }
 
                     if (mTimer > 0)
                     {
