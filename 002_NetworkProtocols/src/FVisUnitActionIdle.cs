@@ -285,7 +285,7 @@ public class FVisUnitActionIdle : FVisUnitAction
             {
                 // Units flagged for random rotation keep their facing. All others turn to the
                 // default direction over 0.2.
-                if (!VisUnit.ClientInfo.RandomRotation)
+                if ((VisUnit.ClientInfo == null) || !VisUnit.ClientInfo.RandomRotation)
                 {
                     VisUnit.FaceDefaultDirection(0.2f);
                 }
