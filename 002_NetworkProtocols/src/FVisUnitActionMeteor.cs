@@ -34,6 +34,7 @@ public class FVisUnitActionMeteor : FVisUnitAction
     {
         mTarget = targetUnit;
         mDamage = damage;
+        mShowDamage = showDamage;
         mPierce = pierce;
     }
 
