@@ -302,12 +302,15 @@ public class FVisUnitActionProjectile : FVisUnitAction
 					
                     Vector3 direction = position - VisUnit.Position;
                     float magnitude = direction.magnitude;
-                    // A stationary frame means the arc has ended; it finishes without reassigning
-                    // Forward from a zero-length vector.
+                    // A stationary frame never reassigns Forward from a zero-length vector; it
+                    // finishes only once the flight time has been reached.
                     if (magnitude <= FMath.Epsilon)
                     {
                         //there is no movement, just end update, any frame after this should remove us
-                        SetState(States.PreFinish);
+                        if (mTime >= mFlightTime)
+                        {
+                            SetState(States.PreFinish);
+                        }
                         return true;
                     }
 
