@@ -7,11 +7,11 @@ using UnityEngine;
 public class FVisUnitActionSummon : FVisUnitAction
 {
     /// <summary>
-    /// Static and shared by every summon; both updates overwrite mSummonTime, so each new summon
-    /// changes it for all instances.
+    /// Static and shared by every summon; each instance keeps its own end time in mActionSummonTime.
     /// </summary>
     protected static float mDelaySummonTime = 0.3f;
     protected static float mSummonTime = 0.5f;
+    private float mActionSummonTime = mSummonTime;
     public static float mSummonAnimSpeedMult = 1.0f;
     private float mElapsedTime = 0f;
     private int mOldLayer;
@@ -157,7 +157,7 @@ public class FVisUnitActionSummon : FVisUnitAction
 
                 // Total duration includes the initial delay and is stretched by the animation
                 // speed multiplier, e.g. 0.3 + 2 / 0.5 = 4.3 seconds.
-                mSummonTime = mDelaySummonTime + (summonLength * (1.0f / mSummonAnimSpeedMult));
+                mActionSummonTime = mDelaySummonTime + (summonLength * (1.0f / mSummonAnimSpeedMult));
 
                 if (VisUnit.GO != null)
                 {
@@ -192,7 +192,7 @@ public class FVisUnitActionSummon : FVisUnitAction
             if (mUnitSummonStarted)
             {
                 // An end tag from the animation finishes the summon before the timer runs out.
-                if (mElapsedTime > mSummonTime || mEndTagRecieved == true)
+                if (mElapsedTime > mActionSummonTime || mEndTagRecieved == true)
                 {
                     VisUnit.HideUIElements = false;
 
@@ -252,7 +252,7 @@ public class FVisUnitActionSummon : FVisUnitAction
                 float newSummonTime = 0.6f;
                 float newFallingTime = newSummonTime * 0.6f;
 
-                mSummonTime = mDelaySummonTime + newSummonTime;
+                mActionSummonTime = mDelaySummonTime + newSummonTime;
                 mFallingTime = newFallingTime;
 
                 
@@ -274,7 +274,7 @@ public class FVisUnitActionSummon : FVisUnitAction
 
                 // Grows from 0.1 to the final scale over a quarter of the total time, measured
                 // including the delay; mTopScale is computed but never applied.
-                VisUnit.GO.transform.scaleTo(mSummonTime*0.25f, mFinalScale, false);
+                VisUnit.GO.transform.scaleTo(mActionSummonTime*0.25f, mFinalScale, false);
                 
                 Vector3 bottomPos = new Vector3(VisUnit.GO.transform.localPosition.x, VisUnit.GO.transform.localPosition.y, VisUnit.GO.transform.localPosition.z);
                 
@@ -320,7 +320,7 @@ public class FVisUnitActionSummon : FVisUnitAction
                     VisUnit.GO.transform.localPosition = mFinalPos;
                 }
 
-                if (mElapsedTime > mSummonTime)
+                if (mElapsedTime > mActionSummonTime)
                 {
                     VisUnit.HideUIElements = false;
 
