@@ -108,7 +108,10 @@ public class FVisUnitActionUnsummon : FVisUnitAction
                 // time left the scale is 0.5.
                 float t = UnityEngine.Mathf.Clamp(mTimer / mUnsummonFadeOutTime, 0.0f, 1.0f);
 
-                VisUnit.GO.transform.localScale = new UnityEngine.Vector3(t, t, t);
+                if (VisUnit.GO != null)
+                {
+                    VisUnit.GO.transform.localScale = new UnityEngine.Vector3(t, t, t);
+                }
 
                 if (mTimer > 0)
                 {
