@@ -165,7 +165,7 @@ public static class FCardTokenParser {
             case "PopCount":
                 return text.Replace(token, string.Format(FLoc.GetString("TokenFormat.Unit.PopCount"), protoUnit.PopCount));
             case "BaseDamageArea":
-                return text.Replace(token, string.Format(FLoc.GetString("TokenFormat.Unit.PopCount"), protoUnit.BaseDamageArea));
+                return text.Replace(token, string.Format(FLoc.GetString("TokenFormat.Unit.BaseDamageArea"), protoUnit.BaseDamageArea));
             case "AuraSpell":
                 return ReplaceSpellToken(simProtoCard, text, token, subTokens, protoUnit.AuraSpell.Effects);
             case "EnrageSpell":
