@@ -132,6 +132,10 @@ namespace Game.UIMetaLobby
                     {
                         i = this.mTabNodes.Count - 1;
                     }
+                    if (i == tabIndex)
+                    {
+                        break;
+                    }
                     if (this.mTabNodes[i].CanGainFocus())
                     {
                         this.SetFocus(this.mTabNodes[i]);
