@@ -128,6 +128,12 @@ namespace Game.UIMetaLobby
             }
         }
 
+        public override void HandleRemovedFromStage()
+        {
+            base.HandleRemovedFromStage();
+            this.SetFocus(null);
+        }
+
         protected override void HandleUpdate()
         {
             base.HandleUpdate();
@@ -215,7 +221,7 @@ namespace Game.UIMetaLobby
                 }
                 // Forward tab cycle with wrap-around; stops after one full loop if no other node
                 // can take focus.
-                for (int i = 1 + tabIndex; i != tabIndex; i += 1)
+                for (int i = 1 + tabIndex; i != tabIndex; i = (i + 1) % this.mTabNodes.Count)
                 {
                     if (i >= this.mTabNodes.Count)
                     {
@@ -398,6 +404,7 @@ namespace Game.UIMetaLobby
                 }
             }
             this.mSpinnerTimeout = 15f;
+            this.mWaitingForAuthentication = true;
             if (this.mSubmitButton != null)
             {
                 // The submit button is unparented rather than disabled, so it can't be pressed
@@ -419,6 +426,7 @@ namespace Game.UIMetaLobby
                 this.mSpinner = null;
             }
             this.mSpinnerTimeout = -1f;
+            this.mWaitingForAuthentication = false;
             this.MarkDirtyRecursive();
         }
 
