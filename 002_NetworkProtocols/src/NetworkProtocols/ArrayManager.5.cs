@@ -353,6 +353,8 @@ namespace NetworkProtocols
             offset += 4;
             ChatEntryForNetwork result = null;
             if (messageId == 0) {
+                // Any body after a tag of 0 is skipped so the next read starts at the right place.
+                offset += Math.Max(len - 4, 0);
                 return result;
             } else if (messageId == 3093951556) {
                 result = new ChatEntryTextForNetwork();
