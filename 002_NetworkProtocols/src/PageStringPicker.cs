@@ -349,7 +349,6 @@ public class FPageStringPicker : FUIPage
 											 new Vector2(128,128), "Random"== mCurrentChoice, true, false );
 			mEntryList.AddItem(entry);
 			entry.DockInside(mEntryList, InnerDock.Center, mEntrySize);
-			mEntryList.AddItem(entry);
 			mEntries.Add(entry);
 		}
 
