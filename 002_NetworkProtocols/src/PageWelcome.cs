@@ -407,7 +407,7 @@ FApp.HUD.PushPage(FApp.HUD.PageEmail);
 
 public override bool HandleInput()
 {
-if(Input.GetKeyDown(KeyCode.Return) == true)
+if(mState == States.GetNickname && Input.GetKeyDown(KeyCode.Return) == true)
 	{ SetNickname(); FApp.SoundManager.PlaySoundSet("UIButton"); return true; }
 return false;
 }
@@ -485,8 +485,10 @@ if(session != null)
 resultData = session.NicknameResultData;
 // If null, assume default success and create a result data
 if(resultData == null)
+{
 resultData = new TangoMeta.FNicknameResultData();
 resultData.Status = TangoMeta.NicknameResultStatus.Success;
+}
 HandleNicknameResult(resultData);
 }
 protected void OnConnectionFailed()
