@@ -111,6 +111,10 @@ public class FPageCreateDeckVisCardEntry : FUIScrollListItem
 		{
 			mVisCard.Color = FUtil.ColorFromHex("b38948");
 		}
+		else
+		{
+			mVisCard.Color = Color.white;
+		}
 		if (mInfoButton != null)
 		{
 			mInfoButton.MoveToTop();
