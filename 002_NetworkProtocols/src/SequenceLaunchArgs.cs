@@ -219,7 +219,7 @@ public class SequenceLaunchArgs
                     FSimID newId = Inputs[i][k];
 
                     // An id found in several groups collects the OR of all their flags.
-                    int flag = this.mGroupFlags.mFlags[i];
+                    int flag = i < this.mGroupFlags.mFlags.Count ? this.mGroupFlags.mFlags[i] : 0;
                     if (mFlagsByID.ContainsKey(newId) == true)
                     {
                         flag |= mFlagsByID[newId];
@@ -314,14 +314,20 @@ public class SequenceLaunchArgs
          for (int i = mRunningList.Count - 1; i >= 0; i--)
         {
             //filter out anything that doesn't have the same flags
-            int runnerFlag = mRunningListFlags[i];
-            // Keeps entries that have all the requested bits; mRunningList and mRunningListFlags
-            // must stay the same length.
+            int runnerFlag = 0;
+            if (mFlagsByID != null)
+            {
+                mFlagsByID.TryGetValue(mRunningList[i], out runnerFlag);
+            }
+            // Keeps entries that have all the requested bits; flags are looked up by id.
             if ((runnerFlag & flags) != flags)
             {
             
                 mRunningList.RemoveAt(i);
-                mRunningListFlags.RemoveAt(i);
+                if (i < mRunningListFlags.Count)
+                {
+                    mRunningListFlags.RemoveAt(i);
+                }
             }
         }
     }
