@@ -341,12 +341,12 @@ public static class TagExecuteHelper
 	}
 
 	/// <summary>
-	/// Only the first resolved target gets a projectile; an empty target list throws on index 0.
+	/// Only the first resolved target gets a projectile; an empty target list spawns nothing.
 	/// </summary>
 	public static void Execute(FSeqTagSpawnProjectile tag, FSequenceRunner runner, SequenceLaunchArgs args)
 	{
 		List<TangoSim.FSimID> targets = args.Resolve(tag.Target);
-		for (int n = 0; n < 1; n++)
+		for (int n = 0; n < 1 && n < targets.Count; n++)
 		{
 			TangoSim.FSimID target = targets[n];
 			if (target.IDType == TangoSim.FSimID.IDTypes.Unit)
@@ -690,7 +690,7 @@ public static class TagExecuteHelper
         Vector3 targetPos = Vector3.zero;
         FPoint2 tilePos = FPoint2.zero;
 
-        // A tile target leaves targetUnit null, so the VisPlayer access below needs a unit target.
+        // A tile target leaves targetUnit null, so no target player is passed below in that case.
         GetUnitOrPosition(target, ref targetUnit, ref targetPos, ref tilePos, true);
 
 		if (sourceUnit != null)
@@ -699,7 +699,7 @@ public static class TagExecuteHelper
 			// Action names that do not parse as ActionEvents are ignored.
 			if (FEnum.TryParse<FVisWorld.ActionEvents>(tag.Action, ref actionEvent))
 			{
-				sourceUnit.VisWorld.ReactToActionEvent(sourceUnit, targetUnit, tilePos, targetUnit.VisPlayer, actionEvent, true);
+				sourceUnit.VisWorld.ReactToActionEvent(sourceUnit, targetUnit, tilePos, targetUnit != null ? targetUnit.VisPlayer : null, actionEvent, true);
 			}
 		}
 
