@@ -39,8 +39,8 @@ namespace Xsolla
 
         public void CreatePaymentForm()
         {
-            // The blocker stays on screen until the OK or error handler pops it, so each handler
-            // must pop exactly once.
+            // The blocker stays on screen until the OK or error handler, or a missing token, pops it,
+            // so each path must pop exactly once.
             FApp.HUD.PushPage(FApp.HUD.PageBlocker, true, false);
 
             XsollaPaystationController formController = GetPaystationController();
@@ -67,6 +67,10 @@ namespace Xsolla
             if (token != null)
             {
                 controller.OpenPaystation(token, true);
+            }
+            else
+            {
+                FApp.HUD.PopPage(FApp.HUD.PageBlocker);
             }
         }
 		
@@ -229,7 +233,7 @@ namespace Xsolla
 
         public override string ToString()
         {
-            return Val.ToString();
+            return Val.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
@@ -244,7 +248,39 @@ namespace Xsolla
 
         public override string ToString()
         {
-            return string.Format("\"{0}\"", Val);
+            return string.Format("\"{0}\"", Escape(Val));
+        }
+
+        private static string Escape(string s)
+        {
+            if (s == null)
+            {
+                return string.Empty;
+            }
+
+            StringBuilder sb = new StringBuilder(s.Length);
+            foreach (char c in s)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            sb.Append("\\u" + ((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            return sb.ToString();
         }
     }
 }
