@@ -378,6 +378,8 @@ public class FCraftingStation : IBinReadWrite
 		CraftingSlot = craftingSlot;
 
 		EggStartedTransactionID			= transactionID;
+		EggAcceleratedTransactionID		= null;
+		EggCollectedTransactionID		= null;
 
 		FireStateChangeEvent( FMetaChangeCraftingStation.CreateUpdate( this ) );
 		return true;
