@@ -284,8 +284,8 @@ public class FGameRecord : IBinReadWrite
             mPlayers[i].SaveXml(node);
         }
 
-        // Level must be set before saving; a null Level throws here.
-        node.AddAttribute("Level", Level.ToString());
+        // A null Level is saved as an empty string.
+        node.AddAttribute("Level", Level ?? "");
         node.AddAttribute("Result", Result.ToString());
         node.AddAttribute("Rounds", Rounds);
         node.AddAttribute("TotalGameTime", TotalGameTime);
