@@ -19,12 +19,12 @@ public class FMetaCardManager
   }
 
 	/// <summary>
-	/// Only reward cards are cleared here, so reloading can hit duplicate vanity keys and throw
-	/// from Dictionary.Add.
+	/// Reward and vanity cards are both cleared here before the sections are loaded.
 	/// </summary>
 	public bool LoadXml(XmlElement root)
 	{
     mRewardCards.Clear();
+    mVanityCards.Clear();
     bool success = true;
 
     foreach (XmlNode node in root.ChildNodes)
