@@ -258,7 +258,7 @@ using TangoMeta;
                 result.Validity = FMetaCommandValidity.InternalError;
             }
 
-            if (!mMetaManager.IsServer)
+            if (mMetaManager != null && !mMetaManager.IsServer)
             {
                 result.SetSource(MetaResultSource.Local);
             }
