@@ -127,18 +127,18 @@ using TangoMeta;
                 lootTable = FMeta.LootTableManager.GetLootTable("SeasonRewardsGeneric_Rank" + rank);
             }
 
-            if (lootTable != null)
+            if (lootTable != null && EligibleForRewards)
             {
                 retrievedLoot.AddRange(playerMeta.RollAndApplyLootTable(lootTable, manager));
             }
-            else
+            else if (lootTable == null)
             {
                 FCoreUtil.Warning(string.Format("Couldn't find season rollover loot table for player {0}, rank {1}, old peak score {2}", playerMeta.UserFullName, rank, OldPeakScore));
             }
 
             // Award the season avatar as a player-attached and not season-attached item
             FMetaLootTable seasonAvatarTable1 = FMeta.LootTableManager.GetLootTable("SeasonAvatar" + OldSeasonID);
-            if (seasonAvatarTable1 != null)
+            if (seasonAvatarTable1 != null && EligibleForRewards)
             {
                 retrievedLoot.AddRange(playerMeta.RollAndApplyLootTable(seasonAvatarTable1, manager));
             }
