@@ -92,6 +92,12 @@ public class FMetaCommandClaimVideoReward : FMetaCommand
 			cooldownEnd = placementData.CooldownExpiration;
 		}
 
+		//Never trust a claim time that lies ahead of the server clock.
+		if (ClaimTime > DateTime.UtcNow)
+		{
+			ClaimTime = DateTime.UtcNow;
+		}
+
 		if (ClaimTime < cooldownEnd)
 		{
 			return Result(FMetaCommandValidity.TemporalError, "Client tried to claim video reward before cooldown was over.");
