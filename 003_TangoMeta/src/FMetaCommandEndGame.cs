@@ -246,7 +246,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 		}
 
 		// Check if it has never won map - increment GamesPlayedUntilWin_MapName
-		if( !statsReadable.GamesWon.ContainsKey( GameEndData.MapName ) || statsReadable.GamesWon[ GameEndData.MapName ] == 0 ) {
+		if( GameEndData.MapName != null && ( !statsReadable.GamesWon.ContainsKey( GameEndData.MapName ) || statsReadable.GamesWon[ GameEndData.MapName ] == 0 ) ) {
 			IncrementRegularAndQuestStat(statsManager, "GamesPlayedUntilWin", "QuestGamesPlayedUntilWin", GameEndData.MapName, 1, logStats);
 		}
 
