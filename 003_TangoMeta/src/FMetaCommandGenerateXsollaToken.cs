@@ -302,7 +302,7 @@ public class FMetaCommandGenerateXsollaToken : FMetaCommand
             
             if (requestJsonBody != null)
             {
-                Log("FMetaCommandGenerateXsollaToken - requestJsonBody = " + requestJsonBody);
+                Log("FMetaCommandGenerateXsollaToken - requestJsonBody length = " + requestJsonBody.Length);
             }
 
             byte[] bytes = null;
