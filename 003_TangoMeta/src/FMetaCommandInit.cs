@@ -175,7 +175,7 @@ public class FMetaCommandInit : FMetaCommand, IMetaCommandLimitQueued
 			// the step is raised right after.
 			if( playerMeta.MigrationStep < 2 )
 			{
-				var hadGemPass = masterPlatform.ObtainedPackBetween( 
+				var hadGemPass = masterPlatform != null && masterPlatform.ObtainedPackBetween( 
 					accountId, 
 					(uint)FMetaProtoPack.IDS.GemPass, 
 					new DateTime( 2018, 3, 3 ), 
