@@ -71,10 +71,13 @@ public class FMetaCommandRedeemQuest : FMetaCommand
             return Result(FMetaCommandValidity.InvalidQuestRedemption, "Cannot find matched quest for redemption");
         }
 
-        // increment redemption count
-        statsManager.Increment("QuestsCompleted", QuestName);
-        // and increment any redemption count in general
-        statsManager.Increment("QuestsCompleted", "Any");
+        if (statsManager != null)
+        {
+            // increment redemption count
+            statsManager.Increment("QuestsCompleted", QuestName);
+            // and increment any redemption count in general
+            statsManager.Increment("QuestsCompleted", "Any");
+        }
 
         FAwardContext awardContext = GetAwardContext();
         awardContext.PushSource(FAwardSource.CreateGeneric(AwardSource.Quest));
