@@ -17,7 +17,7 @@ public class FMetaCommandStartGame : FMetaCommand
 	public override ExecutionStrategy GetExecutionStrategy()
 	{
 		var executionStrategy = ExecutionStrategy.MasterOnly;
-		var gameMode = GameStartData.GameMode;
+		var gameMode = GameStartData?.GameMode;
 		return executionStrategy;
 	}
 
