@@ -105,7 +105,7 @@ public class FQuestManager
                 if (child.Name == "Quest")
                 {
                     FProtoQuest quest = LoadQuestXml(child);
-                    if (quest == null)
+                    if (quest == null || !mQuests.Contains(quest))
                     {
                         ok = false;
                         break;
@@ -163,8 +163,8 @@ public class FQuestManager
         {
             FCoreUtil.Error("Error loading Daily Quest name '" + newQuest.Name + "'.");
         }
-        // A quest that failed to load is still returned, though LoadXml tests for null. It just is
-        // not indexed.
+        // A quest that failed to load is still returned, but not indexed, so LoadXml finds it
+        // missing from mQuests.
         return newQuest;
     }
 
