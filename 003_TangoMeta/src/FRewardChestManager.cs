@@ -183,9 +183,9 @@ public class FRewardChestManager
 
 			int weight = chest.Weight;
 
-			// A chest is taken while its weight is at least the remaining index; with weights 3
+			// A chest is taken while its weight is greater than the remaining index; with weights 3
 			// and 2 the index range is 0..4.
-			if( weight >= chosenIndex )
+			if( weight > chosenIndex )
 			{
 				return chest;
 			}
