@@ -212,9 +212,12 @@ public class FTangoAuth : IBinReadWrite
 
     public override string ToString()
     {
-        // Verbose settings include nulls and defaults, so the result carries every property,
-        // including the stored password and ticket.
-        return TangoMeta.JsonHelper.Serialize(this, TangoMeta.JsonHelper.VerboseSettings);
+        // Verbose settings include nulls and defaults, so the result carries every property;
+        // the password is masked and the ticket is left out.
+        FTangoAuth copy = (FTangoAuth)this.MemberwiseClone();
+        copy.SerenityPassword = String.IsNullOrEmpty(this.SerenityPassword) ? this.SerenityPassword : "***";
+        copy.SteamTicket = null;
+        return TangoMeta.JsonHelper.Serialize(copy, TangoMeta.JsonHelper.VerboseSettings);
     }
     #endregion
 }
