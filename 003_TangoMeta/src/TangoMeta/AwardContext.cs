@@ -239,9 +239,9 @@ namespace TangoMeta
         {
             if (Provider == AwardProvider.Unknown)
             {
-                // Command is null for the shorter constructors, so this warning path throws
-                // NullReferenceException in that case.
-                FCoreUtil.Warning("FAwardContext command '{0}' is setting an FAwardSource object when context Provider is 'Unknown'", Command.GetType().Name);
+                // Command is null for the shorter constructors, so the warning names it 'null' in
+                // that case.
+                FCoreUtil.Warning("FAwardContext command '{0}' is setting an FAwardSource object when context Provider is 'Unknown'", Command != null ? Command.GetType().Name : "null");
             }
 
             mSourceStack.Push(source);
