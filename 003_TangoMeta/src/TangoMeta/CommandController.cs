@@ -98,7 +98,7 @@ namespace TangoMeta
         batch = batchMessage.Batch;
       }
 
-      if (mExitOnBatchReceipt >= 0 &&
+      if (mExitOnBatchReceipt >= 0 && batch != null &&
           batch.Id == mExitOnBatchReceipt)
       {
         FCoreUtil.Warning("Exiting because we are configured to exit on receipt of batchId={0}", mExitOnBatchReceipt);
@@ -120,7 +120,7 @@ namespace TangoMeta
         string accountIdStr = (session == null) ? "UNKNOWN" : session.SessionToken.ToString();
         string sessionTokenStr = (session == null) ? "UNKNOWN" : session.AccountId.ToString();
 
-        FCoreUtil.Error("Exception running batch (ID: {0}, SessionToken: {1}, AccountID: {2}): {3}", batch.Id, accountIdStr, sessionTokenStr, exceptionString);
+        FCoreUtil.Error("Exception running batch (ID: {0}, SessionToken: {1}, AccountID: {2}): {3}", batch?.Id, accountIdStr, sessionTokenStr, exceptionString);
 
         batchResult = new FMetaCommandBatchResult(batch);
         if (RestrictCommands)
@@ -133,13 +133,13 @@ namespace TangoMeta
         }
 
         wasSuccess = false;
-        batchId = batch.Id - 1;
+        batchId = (batch?.Id ?? 0) - 1;
       }
 
       // Wrap results in a message
       resultMessage = new MetaBatchResultMessage();
       resultMessage.BatchResult = batchResult;
-      requireAckedResponse = batch.RequiresAckedResponse();
+      requireAckedResponse = batch != null && batch.RequiresAckedResponse();
 
       return wasSuccess;
     }
