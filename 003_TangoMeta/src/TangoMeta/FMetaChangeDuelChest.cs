@@ -56,9 +56,9 @@ namespace TangoMeta
 
         public override string GetLootString()
 		{
-			// Only the first three fields appear here, while ParseDetail needs all seven, so this
-			// string cannot be parsed back.
-			string lootString = string.Format("{0}.{1}.{2}.{3}", base.GetLootString(), DuelChestDBID.ToString(), DuelChestPoints.ToString(), DuelChestCooldown.ToString());
+			// All seven fields appear here, in the order ParseDetail reads them.
+			string lootString = string.Format("{0}.{1}.{2}.{3}.{4}.{5}.{6}.{7}", base.GetLootString(), DuelChestDBID.ToString(), DuelChestPoints.ToString(), DuelChestCooldown.ToString(),
+				CrystalPoints.ToString(), ClampedCrystalPoints.ToString(), BonusPoints.ToString(), ClampedBonusPoints.ToString());
 			return lootString;
 		}
 
