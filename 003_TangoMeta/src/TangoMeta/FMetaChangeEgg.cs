@@ -45,9 +45,9 @@ namespace TangoMeta
         public ulong? GetGDBID()
         {
             ulong gdbid = 0;
-            // The helper's return value is ignored, so a DBID it cannot map still yields 0 rather
-            // than null.
-            FItemGDBIDHelper.GetGDBID(this.Entity, this.DBID, out gdbid);
+            // A DBID the helper cannot map yields null.
+            if (!FItemGDBIDHelper.GetGDBID(this.Entity, this.DBID, out gdbid))
+                return null;
 
             return gdbid;
         }
