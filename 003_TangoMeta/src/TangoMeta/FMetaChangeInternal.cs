@@ -12,6 +12,7 @@ namespace TangoMeta
     {
         private const uint cCurrentVersion = 0;
 
+        [JsonProperty]
         public MetaChangeInternalField Field { get; protected set; }
 
         #region Loot
