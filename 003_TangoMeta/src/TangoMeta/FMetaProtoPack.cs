@@ -227,7 +227,7 @@ public class FMetaProtoPack
 		ShowHintButton = xmlRoot.GetAttrib<bool>("ShowHintButton", true);
 
 		Requirements = new List<FRequirement<FMetaRequirementData>>();
-		RewardStyle = xmlRoot.GetAttrib<string>("RewardStyle");
+		RewardStyle = xmlRoot.GetAttrib<string>("RewardStyle", RewardStyle);
 		AdornmentText = xmlRoot.GetAttrib<string>("AdornmentText");
 
 		// Passing the current value as the default keeps whatever the property held before when
