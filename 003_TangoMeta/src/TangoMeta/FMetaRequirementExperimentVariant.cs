@@ -84,6 +84,10 @@ namespace TangoMeta {
 						return EvaluateReturnCode.EVALUATE_MET;
 					}
 
+					if (data.PlayerStats == null) {
+						return EvaluateReturnCode.EVALUATE_ERROR;
+					}
+
 					ulong completedCount = 0;
 					// A missing quest entry leaves the count at 0, which fails.
 					data.PlayerStats.QuestsCompleted.TryGetValue(OtherExperimentQuest, out completedCount);
@@ -97,6 +101,10 @@ namespace TangoMeta {
 			// FirstQuestSafety does not.
 			if (active.VariantName != VariantName) {
 				if (!string.IsNullOrEmpty(OtherExperimentQuest)) {
+					if (data.PlayerStats == null) {
+						return EvaluateReturnCode.EVALUATE_ERROR;
+					}
+
 					ulong completedCount = 0;
 					data.PlayerStats.QuestsCompleted.TryGetValue(OtherExperimentQuest, out completedCount);
 					if (completedCount > 0) {
