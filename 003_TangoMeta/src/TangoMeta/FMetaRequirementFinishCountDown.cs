@@ -82,7 +82,8 @@ namespace TangoMeta {
 				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
-			var timeSpan = GetTimeRemaining();
+			var diff = new TimeSpan (0, 0, Seconds) - (DateTime.UtcNow - quest.QuestCreatedOnUTC);
+			var timeSpan = diff.TotalSeconds > 0 ? diff : TimeSpan.MinValue;
 			
 			// MinValue is the marker for time having run out.
 			if ( timeSpan == TimeSpan.MinValue ) {
