@@ -523,11 +523,12 @@ namespace TangoMeta
             // level-set count, so a stat-free campaign quest with 5 level sets has goal 5.
             if (includeCampaign)
             {
-                // Quest and the campaign group are dereferenced without null checks here.
+                // Quest is dereferenced without a null check here.
                 if (goal == 0 && FCoreUtil.Valid(this.Quest.QuestCampaign) && TangoMeta.FMeta.LevelDefManager != null)
                 {
                     var muLevelGroup = TangoMeta.FMeta.LevelDefManager.GetCampaignGroup(this.Quest.QuestCampaign);
-                    goal = muLevelGroup.LevelSets.Count;
+                    if (muLevelGroup != null)
+                        goal = muLevelGroup.LevelSets.Count;
                 }
             }
             return goal;
