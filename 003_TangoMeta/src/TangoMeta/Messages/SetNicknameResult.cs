@@ -36,8 +36,7 @@ namespace TangoMeta.Messages {
 				ResultData = new FNicknameResultData();
 				ResultData.Status = status;
 				ResultData.SuggestedName = reader.ReadString();
-				// StatusMessage is read here and again after the branch, so a version 0 body must
-				// hold the string twice or the read runs into the next bytes.
+				// A version 0 body holds StatusMessage once, after the suggested name.
 				StatusMessage = reader.ReadString();
 			}
 			else {
@@ -45,7 +44,8 @@ namespace TangoMeta.Messages {
 				ResultData = reader.ReadBinaryObject<FNicknameResultData>(false);
 			}
 			
-			StatusMessage = reader.ReadString();
+			if (version != 0)
+				StatusMessage = reader.ReadString();
 
 			return true;
 		}
