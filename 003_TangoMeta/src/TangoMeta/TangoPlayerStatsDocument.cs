@@ -227,8 +227,8 @@ namespace TangoMeta
 
             this.QuestDamageDone = other.QuestDamageDone;
             this.QuestDamageDonePVP = other.QuestDamageDonePVP;
-            // This takes the source's crystal figure, not its QuestDamageDoneAll.
-            this.QuestDamageDoneAll = other.QuestCrystalDamageDoneAll;
+            // This takes the source's QuestDamageDoneAll.
+            this.QuestDamageDoneAll = other.QuestDamageDoneAll;
 
             this.QuestCrystalDamageDone = other.QuestCrystalDamageDone;
             this.QuestCrystalDamageDonePVP = other.QuestCrystalDamageDonePVP;
