@@ -1061,6 +1061,7 @@ public class FMetaCommandDuelChestFastForward : FMetaCommand
             statsManager.SetTimestamp("FirstHardCurrencySpendOnLocalTime", timeNow);
         statsManager.SetTimestamp("LastHardCurrencySpendOnLocalTime", timeNow);
 
+        playerMeta.Save(true);
         return Success();
     }
     protected override bool ChildBinRead(FBinReader reader)
