@@ -235,7 +235,8 @@ public class FProtoQuest
       if (goal == 0 && FCoreUtil.Valid(QuestCampaign) && TangoMeta.FMeta.LevelDefManager != null)
       {
         FMetaProtoLevelGroup group = TangoMeta.FMeta.LevelDefManager.GetCampaignGroup(QuestCampaign);
-        goal = group.LevelSets.Count;
+        if (group != null)
+          goal = group.LevelSets.Count;
       }
     }
 
