@@ -115,7 +115,7 @@ public class AnalyticsFactTangoClientFTUEStep : AnalyticsBaseTangoClientEvent
             // Check to see if this is the first time playing the Blitz 1 for this particular
             // player, this is needed because sometimes the FTUE step may be repeated in
             // older maps (e.g. Blitz 1) if a player fails to select a card the first time.
-            if (!playerStats.GamesPlayed.ContainsKey(mapName) || playerStats.GamesPlayed[mapName] < 1)
+            if (playerStats != null && (!playerStats.GamesPlayed.ContainsKey(mapName) || playerStats.GamesPlayed[mapName] < 1))
             {
                 // The map counts as a first playthrough when it has no entry or its count is below
                 // 1, so a player on their first game of the map gets true.
