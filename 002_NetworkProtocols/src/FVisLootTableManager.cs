@@ -29,7 +29,9 @@ public class FVisLootTableManager : ILootTableManager<FVisWorld, string>, IRequi
 			return false;
 		}
 
+		Dictionary<string, FVisLootTable> previous = new Dictionary<string, FVisLootTable>(mLootTables);
 		LoadXml(xmlRoot);
+		foreach (KeyValuePair<string, FVisLootTable> pair in previous) mLootTables[pair.Key] = pair.Value;
 		return true;
 	}
 
