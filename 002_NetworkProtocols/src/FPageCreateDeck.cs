@@ -266,6 +266,7 @@ public class FPageCreateDeck:FUIPage
     public override void HandleRemovedFromStage()
     {
         base.HandleRemovedFromStage();
+        SetFocus(null);
         // The push to the power picker happens here rather than in DoTransitToNextPage, so the
         // next page only opens once this page has left the stage; the flag is cleared so a plain
         // close later does not push it again.
@@ -532,7 +533,7 @@ public class FPageCreateDeck:FUIPage
                     return true;
                 }
                 
-                loopEndIndex += offset;
+                loopEndIndex = (loopEndIndex + offset + mTabNodes.Count) % mTabNodes.Count;
             }
         }
 
