@@ -303,6 +303,7 @@ public partial class FPageEmail : FUIPage
     public override void HandleRemovedFromStage()
     {
         base.HandleRemovedFromStage();
+        SetFocus(null);
 
         // Handlers are removed when the page leaves the stage, so late auth or connection results
         // no longer reach it.
@@ -428,7 +429,7 @@ public partial class FPageEmail : FUIPage
                     return true;
                 }
 
-                nextIndex += delta;
+                nextIndex = (nextIndex + delta + mTabNodes.Count) % mTabNodes.Count;
             }
         }
 
