@@ -161,6 +161,7 @@ public class FPageGuildSearch : FUIPage
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();
+		Futile.Instance.RemoveFocusNode(mFocusNode);
 		
 		FApp.GuildManager.RemoveFoundGuildsEvent(FoundGuildEvent);
 	}
@@ -304,7 +305,7 @@ public class FPageGuildSearch : FUIPage
 					return true;
 				}
 				
-				i += indexIncrement;
+				i = (i + indexIncrement + mTabNodes.Count) % mTabNodes.Count;
 			}
 		}
 		
