@@ -190,6 +190,7 @@ public class FPageGuildSettings : FUIPage
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();
+		SetFocus(null);
 	}
 
 	public bool IsTextEntryOn()
@@ -324,7 +325,7 @@ public class FPageGuildSettings : FUIPage
 					SetFocus(mTabNodes[tabIndex]);
 					return true;
 				}
-				tabIndex += dir;
+				tabIndex = (tabIndex + dir + mTabNodes.Count) % mTabNodes.Count;
 			}
 		}
 		
