@@ -170,6 +170,7 @@ public class FPageReportUser : FUIPage {
 
     public override void HandleRemovedFromStage() {
         base.HandleRemovedFromStage();
+        SetFocus(null);
         FApp.ChatManager.RemoveChatReportResponseEvent(HandleReportResponse);
     }
 
@@ -227,7 +228,7 @@ public class FPageReportUser : FUIPage {
                     return true;
                 }
 
-                nextNodeIndex += dir;
+                nextNodeIndex = (nextNodeIndex + dir + mTabNodes.Count) % mTabNodes.Count;
             }
         }
 
