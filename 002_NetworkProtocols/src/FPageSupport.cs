@@ -228,6 +228,7 @@ public class FPageSupport : FUIPage
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();
+		SetFocus(null);
 	}
 
 	protected override void HandleUpdate()
@@ -362,7 +363,7 @@ public class FPageSupport : FUIPage
 
 			int nextTabIndex = index + direction;
 
-			for (; nextTabIndex != index; nextTabIndex += direction)
+			for (; nextTabIndex != index; nextTabIndex = (nextTabIndex + direction + mTabNodes.Count) % mTabNodes.Count)
 			{
 				if (nextTabIndex >= mTabNodes.Count)
 				{
