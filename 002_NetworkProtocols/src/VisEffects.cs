@@ -355,7 +355,7 @@ public class FVisEffectAnimationOverride : FVisEffect
         }
 
         // Overrides are applied only to idle units; a busy unit makes the effect return false.
-        if (!unit.GetIsIdle())
+        if (!unit.GetIsIdle() || unit.GetIdleAction() == null)
         {
             return false;
         }
