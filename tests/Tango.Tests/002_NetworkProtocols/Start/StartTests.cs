@@ -94,12 +94,15 @@ namespace Tango.Tests
 		/// <summary>
 		/// The start command's program, bounded by a frame count: FApp.Init, the HUD and the blade
 		/// page come up under the first-start email page, the embedded meta server signs the typed
-		/// email in, the blade page comes on top, and a typed quit ends the program.
+		/// email in, the blade page comes on top, and a typed quit ends the program. A later start
+		/// over a stored player guid cut short, and one over a profiles file cut short, still complete.
 		/// </summary>
 		[Fact]
 		public void StartBootsToTheBladePage()
 		{
+			string persistentData;
 			using (PlayerProcess player = new PlayerProcess(100000)) {
+				persistentData = player.PersistentDataPath;
 				Assert.True(player.WaitFor("[Player] Top page: PageEmail"));
 				player.Enter("start.test@example.com");
 				player.Enter("press ButtonPauseMainMenuButton");
@@ -112,6 +115,17 @@ namespace Tango.Tests
 				foreach (string step in new string[] { "FApp.Init done", "HUD initialised", "blade page pushed", "bootstrap complete" }) {
 					Assert.Contains("[Player] Start: " + step, output);
 				}
+			}
+			// (the guid first: a profiles file that can't be read leaves the stored player data unread)
+			string playerData = Path.Combine(persistentData, "PlayerData_Online.xml");
+			File.WriteAllText(playerData, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(playerData), "<PlayerGuid>(.{13})[^<]*", "<PlayerGuid>$1"));
+			using (PlayerProcess player = new PlayerProcess(100000, new Dictionary<string, string> { { "TANGO_PERSISTENT_DATA", persistentData } })) {
+				Assert.True(player.WaitFor("[Player] Start: bootstrap complete"));
+			}
+			string profiles = Path.Combine(persistentData, "PlayerProfiles.xml");
+			File.WriteAllText(profiles, File.ReadAllText(profiles).Substring(0, 120));
+			using (PlayerProcess player = new PlayerProcess(100000, new Dictionary<string, string> { { "TANGO_PERSISTENT_DATA", persistentData } })) {
+				Assert.True(player.WaitFor("[Player] Start: bootstrap complete"));
 			}
 		}
 	}
