@@ -67,7 +67,7 @@ namespace Tango.Tests
 		/// A first start with nothing listening keeps its events (installation, session, the
 		/// sign-in's button, the first level's played card) in the SDK's cache; a later start with
 		/// the stand-in up sends them, and its own session and played card as they come, and the
-		/// stand-in prints them all; the sent batches leave the cache.
+		/// stand-in prints them all; the sent batches leave the cache, and not before.
 		/// </summary>
 		[Fact]
 		public void EventsWaitInTheCacheWhileNothingListensAndReachTheStandInLater()
@@ -101,10 +101,19 @@ namespace Tango.Tests
 				try {
 					server.OutputDataReceived += (sender, e) => { lock (printed) { if (e.Data != null) printed.Add(e.Data); } };
 					server.BeginOutputReadLine();
+					// a start whose server answers with an HTTP error (404 for a wrong path) keeps
+					// the batches it could not hand in
+					File.WriteAllText(Path.Combine(streamingAssets, "ServerConfig.txt"), "AnalyticsServerURL = http://127.0.0.1:" + port + "/Wrong\n");
+					using (PlayerProcess player = new PlayerProcess(10000000, settings)) {
+						Assert.True(player.WaitFor("[Player] Top page: VSIntro"));
+						Thread.Sleep(10000);
+					}
+					Assert.All(cached, file => Assert.True(File.Exists(file)));
+					File.WriteAllText(Path.Combine(streamingAssets, "ServerConfig.txt"), "AnalyticsServerURL = http://127.0.0.1:" + port + "\n");
 					using (PlayerProcess player = new PlayerProcess(10000000, settings)) {
 						PlayIntoTheFirstLevel(player, false);
 						Stopwatch clock = Stopwatch.StartNew();
-						while ((events("AppLaunch").Count < 2 || games() < 2) && clock.Elapsed.TotalSeconds < 60) {
+						while ((events("AppLaunch").Count < 3 || games() < 2) && clock.Elapsed.TotalSeconds < 60) {
 							Thread.Sleep(100);
 						}
 					}
@@ -112,11 +121,11 @@ namespace Tango.Tests
 					server.Kill();
 				}
 			}
-			// the first start's installation and sign-in come from the cache (the later start signs
-			// in by itself); each start's session and game
+			// the first start's installation and sign-in come from the cache (the later starts sign
+			// in by themselves); each start's session, and the game of the first and the last
 			Assert.Single(events("Installation"));
 			Assert.Contains(events("UIEvent"), line => line.Contains("UIElement=ButtonPauseMainMenuButton"));
-			Assert.Equal(2, events("AppLaunch").Count);
+			Assert.Equal(3, events("AppLaunch").Count);
 			Assert.Equal(2, games());
 			// a batch the stand-in took leaves the cache
 			Assert.DoesNotContain(cached, File.Exists);
