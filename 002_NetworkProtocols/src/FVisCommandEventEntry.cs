@@ -7,6 +7,8 @@ public class FVisCommandEventEntry
 {
 	public FSimID SourceID;
 	public string EventString;
+	public bool IgnoreSimID;
+	public bool ForceEventStart;
 
 	public FVisCommandEventEntry(FSimID sourceID, string eventString)
 	{

@@ -16,8 +16,6 @@ public class FVisCommandQueue
 
     protected bool mIsDeferringEvents;
     protected List<FVisCommandEventEntry> mDeferredEvents = new List<FVisCommandEventEntry>();
-    private List<bool> mDeferredIgnoreSimID = new List<bool>();
-    private List<bool> mDeferredForceEventStart = new List<bool>();
 
     private List<FVisCommand> mToRemove = new List<FVisCommand>();
     private List<FVisCommand> mToRemove2 = new List<FVisCommand>();
@@ -143,11 +141,9 @@ public class FVisCommandQueue
         for (int i = 0; i < mDeferredEvents.Count; i++)
         {
             FVisCommandEventEntry entry = mDeferredEvents[i];
-            NotifyEvent(entry.SourceID, entry.EventString, mDeferredIgnoreSimID[i], mDeferredForceEventStart[i]);
+            NotifyEvent(entry.SourceID, entry.EventString, entry.IgnoreSimID, entry.ForceEventStart);
         }
         mDeferredEvents.Clear();
-        mDeferredIgnoreSimID.Clear();
-        mDeferredForceEventStart.Clear();
         // Removal happens after the event replay, so commands released by those events are never
         // mixed up with the ones that just ran. Remove drops the first matching entry, so each
         // executed command is removed once.
@@ -165,9 +161,7 @@ public class FVisCommandQueue
     {
         if (mIsDeferringEvents)
         {
-            mDeferredEvents.Add(new FVisCommandEventEntry(sourceID, eventString));
-            mDeferredIgnoreSimID.Add(ignoreSimID);
-            mDeferredForceEventStart.Add(forceEventStart);
+            mDeferredEvents.Add(new FVisCommandEventEntry(sourceID, eventString) { IgnoreSimID = ignoreSimID, ForceEventStart = forceEventStart });
             return;
         }
 
@@ -266,8 +260,6 @@ public class FVisCommandQueue
         mToRemove.Clear();
         mToRemove2.Clear();
         mDeferredEvents.Clear();
-        mDeferredIgnoreSimID.Clear();
-        mDeferredForceEventStart.Clear();
         mPreSummonUnitsByID.Clear();
 
         VisWorld = null;

@@ -206,11 +206,7 @@ public abstract class FMetaManager
 
         // Init runs on both loaded and newly created stats before quests read them below.
         this.mPlayerStats.Init();
-
-        if (this.mStatsManager != null)
-        {
-            this.mStatsManager.SetPlayerStats(this.mPlayerStats);
-        }
+        this.SetPlayerStats(this.mPlayerStats);
         
         // handle any quests that might need to reset their stored progress now that stats have been loaded. This is required if a quest has 'sinceYouGotThisQuest'
         // as a requirement. This was previously compared against 'score' on cards that were made progressable on the same cards, which errantly resulted in

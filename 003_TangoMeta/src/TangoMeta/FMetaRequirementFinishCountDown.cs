@@ -82,8 +82,7 @@ namespace TangoMeta {
 				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
-			var diff = new TimeSpan (0, 0, Seconds) - (DateTime.UtcNow - quest.QuestCreatedOnUTC);
-			var timeSpan = diff.TotalSeconds > 0 ? diff : TimeSpan.MinValue;
+			var timeSpan = GetTimeRemaining(quest.QuestCreatedOnUTC);
 			
 			// MinValue is the marker for time having run out.
 			if ( timeSpan == TimeSpan.MinValue ) {
@@ -111,7 +110,10 @@ namespace TangoMeta {
 		/// MinValue.
 		/// </summary>
 		public TimeSpan GetTimeRemaining () {
-			var createdTime = Quest.QuestCreatedOnUTC;
+			return GetTimeRemaining(Quest.QuestCreatedOnUTC);
+		}
+
+		TimeSpan GetTimeRemaining (DateTime createdTime) {
 			var nowUTC = DateTime.UtcNow;
 			var diff = new TimeSpan (0, 0, Seconds) - (nowUTC - createdTime);
 
