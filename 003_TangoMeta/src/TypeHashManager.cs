@@ -22,12 +22,12 @@ public class TypeHashManager
     /// <summary>
     /// Map from base type to a map of hashes to known final derived types
     /// </summary>
-	private static Dictionary<Type, Dictionary<ulong, Type>> sHashTypeMap;
+	private static volatile Dictionary<Type, Dictionary<ulong, Type>> sHashTypeMap;
     /// <summary>
     /// Map from base type to a map of final derived types to their
     /// final type hashes
     /// </summary>
-    private static Dictionary<Type, Dictionary<Type, ulong>> sTypeHashMap;
+    private static volatile Dictionary<Type, Dictionary<Type, ulong>> sTypeHashMap;
 
     /// <summary>
     /// Searches the assembly of baseType for non-abstract classes that are baseType
@@ -83,8 +83,14 @@ public class TypeHashManager
 
                     // Both maps are added only after they are fully filled, so a reader never sees
                     // a half-built map for a base type.
-                    sTypeHashMap.Add(baseType, typeHashMap);
-                    sHashTypeMap.Add(baseType, hashTypeMap);
+                    // New outer maps are built and then swapped in, so readers outside the lock
+                    // never see a dictionary while it is being changed.
+                    var newTypeHashMap = new Dictionary<Type, Dictionary<Type, ulong>>(sTypeHashMap);
+                    var newHashTypeMap = new Dictionary<Type, Dictionary<ulong, Type>>(sHashTypeMap);
+                    newTypeHashMap.Add(baseType, typeHashMap);
+                    newHashTypeMap.Add(baseType, hashTypeMap);
+                    sTypeHashMap = newTypeHashMap;
+                    sHashTypeMap = newHashTypeMap;
                 }
             }
         }
