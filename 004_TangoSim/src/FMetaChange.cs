@@ -27,7 +27,7 @@ public abstract class FMetaChange
     public virtual uint GetAbsoluteQuantity() { return (uint)System.Math.Abs(Quantity); }
 
     protected static volatile object sTypeMapCreateLock = new object();
-    protected static Dictionary<MetaChangeEntity, Type> sTypeMap = null;
+    protected static volatile Dictionary<MetaChangeEntity, Type> sTypeMap = null;
     protected static Dictionary<Type, MetaChangeEntity> sTypeToEntityMap = null;
 
     public virtual string GetLootString()
@@ -165,7 +165,7 @@ public abstract class FMetaChange
 
     /// <summary>
     /// Double-checked creation of the entity/type maps. Note that the readers' fast path tests
-    /// sTypeMap while sTypeToEntityMap is assigned afterwards.
+    /// sTypeMap, which is assigned after sTypeToEntityMap.
     /// </summary>
     protected static void EnsureTypeMap()
     {
@@ -178,10 +178,10 @@ public abstract class FMetaChange
                 // Re-test, because it could have been created while we were starting the lock
                 if (sTypeMap == null)
                 {
-                    // Both maps are assigned before they are filled, so another thread taking the
-                    // fast path can see them while they are incomplete.
-                    sTypeMap = new Dictionary<MetaChangeEntity, Type>();
-                    sTypeToEntityMap = new Dictionary<Type, MetaChangeEntity>();
+                    // Both maps are filled locally and published only once complete, sTypeMap
+                    // last, since the fast path tests it.
+                    Dictionary<MetaChangeEntity, Type> typeMap = new Dictionary<MetaChangeEntity, Type>();
+                    Dictionary<Type, MetaChangeEntity> typeToEntityMap = new Dictionary<Type, MetaChangeEntity>();
 
                     Assembly[] allAssemblies = AppDomain.CurrentDomain.GetAssemblies();
 
@@ -215,18 +215,21 @@ public abstract class FMetaChange
                                 MetaChangeAttribute attrib = attribs[0] as MetaChangeAttribute;
                                 // When two classes claim the same entity, the first one scanned
                                 // wins. Assembly and type order decide which one that is.
-                                if (sTypeMap.ContainsKey(attrib.Entity))
+                                if (typeMap.ContainsKey(attrib.Entity))
                                 {
-                                    FCoreUtil.Warning("Class {0} has MetaChangeAttribute for entity {1}, but that entity is already registered for class {2}.", thisType.Name, attrib.Entity, sTypeMap[attrib.Entity].Name);
+                                    FCoreUtil.Warning("Class {0} has MetaChangeAttribute for entity {1}, but that entity is already registered for class {2}.", thisType.Name, attrib.Entity, typeMap[attrib.Entity].Name);
                                 }
                                 else
                                 {
-                                    sTypeMap.Add(attrib.Entity, thisType);
-                                    sTypeToEntityMap.Add(thisType, attrib.Entity);
+                                    typeMap.Add(attrib.Entity, thisType);
+                                    typeToEntityMap.Add(thisType, attrib.Entity);
                                 }
                             }
                         }
                     }
+
+                    sTypeToEntityMap = typeToEntityMap;
+                    sTypeMap = typeMap;
                 }
             }
         }
@@ -380,10 +383,12 @@ public abstract class FMetaChange
         }
 
         subStringStartIndex = periodIndex + 1;
-        // With no third period, periodIndex is -1, so the Substring length comes out negative and
-        // throws. That exception is caught, which leaves the verb as None. The detail string then
-        // becomes the whole string.
+        // With no further period, the verb runs to the end of the string and the detail is empty.
         periodIndex = lootString.IndexOf('.', subStringStartIndex);
+        if (periodIndex < 0)
+        {
+            periodIndex = lootString.Length;
+        }
 
         try
         {
@@ -395,7 +400,7 @@ public abstract class FMetaChange
             verb = MetaChangeVerb.None;
         }
 
-        detail = ParseDetailString(lootString.Substring(periodIndex + 1, lootString.Length - periodIndex - 1));
+        detail = ParseDetailString(periodIndex < lootString.Length ? lootString.Substring(periodIndex + 1, lootString.Length - periodIndex - 1) : string.Empty);
 
         return true;
     }
