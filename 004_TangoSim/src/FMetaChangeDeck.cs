@@ -140,16 +140,20 @@ public class FMetaChangeDeck : FMetaChange, INotAwardable
         DeckName = detail[0];
         if (detail.Count > 1)
         {
-            // A Copy string that has exactly two detail entries reaches detail[2] and throws
-            // ArgumentOutOfRangeException.
+            // A Copy string has only two detail entries when there is no original deck name.
             if (Verb == MetaChangeVerb.Copy)
             {
-                OriginalDeckName = detail[1];
+                if (detail.Count > 2)
+                    OriginalDeckName = detail[1];
                 bool copiedFromDefault = false;
-                if (!bool.TryParse(detail[2], out copiedFromDefault))
+                if (!bool.TryParse(detail[detail.Count > 2 ? 2 : 1], out copiedFromDefault))
                     copiedFromDefault = false;
 
                 CopiedFromDefaultDeck = copiedFromDefault;
+            }
+            else if (Verb == MetaChangeVerb.Rename)
+            {
+                OriginalDeckName = detail[1];
             }
             else
             {
