@@ -50,10 +50,11 @@ public class FMetaChangeVanityOptionOwned : FMetaChange, IAwardable
     }
 
     /// <summary>
-    /// This constructor skips base(verb, quantity), so Quantity stays 0 unless it is set later.
-    /// That makes GetHardAwardType report a debit.
+    /// This constructor passes a quantity of 1 to base(verb, quantity) for Create, and 0 otherwise.
+    /// A quantity of 0 makes GetHardAwardType report a debit.
     /// </summary>
     public FMetaChangeVanityOptionOwned(MetaChangeVerb verb, int vanityDBID)
+        : base(verb, verb == MetaChangeVerb.Create ? 1 : 0)
     {
         Verb = verb;
         VanityDBID = vanityDBID;
