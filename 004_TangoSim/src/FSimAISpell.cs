@@ -716,8 +716,8 @@ namespace TangoSim
                 }
             }
 
-            // The KO passive stack is pushed before effects run and popped after; an early return
-            // on a failed effect leaves the push without its matching pop.
+            // The KO passive stack is pushed before effects run and popped after, including on an
+            // early return on a failed effect.
             world.KOPassiveStackPushAI();
             for (int i = 0; i < BaseSpell.Effects.Count; i++)
             {
@@ -735,7 +735,10 @@ namespace TangoSim
                     // Effects marked ApplyAlwaysPasses let prediction go on even when they fail to
                     // apply; any other failure ends the prediction with false.
                     if (!succeed && !BaseSpell.Effects[i].ApplyAlwaysPasses)
+                    {
+                        world.KOPassiveStackPopAI();
                         return false;
+                    }
                 }
             }
             world.KOPassiveStackPopAI();
