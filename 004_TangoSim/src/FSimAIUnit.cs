@@ -991,8 +991,9 @@ namespace TangoSim
                 did_damage -= this.Armor;
             }
             did_damage += this.Health;
-            // Health can go below zero here. DoKO then sets it to 0, so the final subtraction
-            // still counts only the health that was actually lost.
+            // Health can go below zero here. DoKO, or for a unit already KO'd the clamp below,
+            // then sets it to 0, so the final subtraction still counts only the health that was
+            // actually lost.
             this.Health -= damage;
             if (was_damaged == false && this.Health < this.MaxHealth)
             {
@@ -1003,9 +1004,13 @@ namespace TangoSim
                 this.DoSpell(this.SimID, this.SimID, this.ProtoUnit.DamageTakenSpell, world);
             }
 
-            if (this.Health <= 0)
+            if (this.Health <= 0 && this.KO == false)
             {
                 this.DoKO(sourceID, world);
+            }
+            else if (this.Health < 0)
+            {
+                this.Health = 0;
             }
 
             did_damage -= this.Health;
