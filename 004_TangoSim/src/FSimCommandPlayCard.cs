@@ -133,7 +133,7 @@ namespace TangoSim
     {
       base.Sync(sync);
       sync.Log("CardID", CardID);
-      TargetData.Sync(sync);
+      if (TargetData != null) { TargetData.Sync(sync); }
     }
   }
 }
