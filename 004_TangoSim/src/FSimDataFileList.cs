@@ -153,7 +153,11 @@ namespace TangoSim
 				{
 					byte[] hash;
 					contents = FSim.LoadTextAsset(entry.Filename, out hash);
-					FCoreUtil.CompareByteArrays(hash, entry.Hash);
+					if (!FCoreUtil.CompareByteArrays(hash, entry.Hash))
+					{
+						FSim.Error(mLoggingName + ": Error, canonical file '" + entry.Filename + "' has changed since it was loaded.");
+						throw new InvalidOperationException(mLoggingName + ": canonical file '" + entry.Filename + "' has changed since it was loaded.");
+					}
 				}
 				writer.Write(contents);
 				
