@@ -372,9 +372,12 @@ namespace TangoSim
                 }
             }
 
-            foreach (var vanityOption in VanityOptions)
+            if (VanityOptions != null)
             {
-                deckRoot.AddChild("VanityOption", null, "CardDBID", vanityOption.Key, "OptionDBID", vanityOption.Value);
+                foreach (var vanityOption in VanityOptions)
+                {
+                    deckRoot.AddChild("VanityOption", null, "CardDBID", vanityOption.Key, "OptionDBID", vanityOption.Value);
+                }
             }
 
             return deckRoot;
@@ -394,13 +397,13 @@ namespace TangoSim
             retVal.IgnoreLimits = IgnoreLimits;
             retVal.AIDeck = AIDeck;
             retVal.Stacked = Stacked;
+            retVal.FactionID = FactionID;
 
             for (int i = 0; i < mCards.Count; i++)
             {
                 retVal.AddCard(mCards[i]);
             }
 
-            retVal.FactionID = FactionID;
             retVal.Difficulty = Difficulty;
             retVal.LowRank = LowRank;
             retVal.HighRank = HighRank;
@@ -839,7 +842,7 @@ namespace TangoSim
                     else
                     {
                         FSimFaction cardToRemoveFaction = FSimFactionManager.GetFactionByDBID(cardToRemove.FactionID);
-                        if (cardToRemoveFaction != cardFaction && !cardToRemoveFaction.Neutral)
+                        if (cardToRemoveFaction != null && cardToRemoveFaction != cardFaction && !cardToRemoveFaction.Neutral)
                         {
                             FireStateChangeEvent(FMetaChangeDeckCard.CreateDelta(Name, cardToRemove.DBID, -1));
                             mCards.RemoveAt(i);
