@@ -392,13 +392,15 @@ namespace TangoSim
 			return CopyDeckFromDeck(deck, newGuid, newName, makeCurrent);
 		}
 		/// <summary>
-		/// There is no duplicate check on newName, so renaming to an existing name throws in
-		/// Dictionary.Add. Renaming the current deck leaves mCurrentDeckName on the old name.
+		/// Renaming to a name another deck already uses returns false and changes nothing.
+		/// Renaming the current deck moves mCurrentDeckName to the new name.
 		/// </summary>
 		public bool RenameDeck(string originalName, string newName)
 		{
 			var originalDeck = GetDeck(originalName);
 			if (originalDeck == null)
+				return false;
+			if (newName != originalName && mDeckNames.Contains(newName))
 				return false;
 
 			originalDeck.SetName(newName);
@@ -408,6 +410,9 @@ namespace TangoSim
 
 			mDeckDictionary.Add(originalDeck.Name, originalDeck);
 			mDeckNames.Add(originalDeck.Name);
+
+			if (mCurrentDeckName == originalName)
+				mCurrentDeckName = originalDeck.Name;
 			return true;
 		}
 
