@@ -181,8 +181,7 @@ namespace TangoSim {
 
             List<FSimUnit> targets = new List<FSimUnit>();
             List<FPoint2> targetPosition = new List<FPoint2>();
-            // A tile target adds a position but no unit, so the targets list stays empty and later
-            // code that assumes a unit at index 0 must be reached with a unit target.
+            // A tile target adds a position but no unit, so the targets list stays empty.
             if (simId.IDType == FSimID.IDTypes.Unit) {
                 FSimUnit target = unit.SimWorld.GetUnitByID(simId.ID);
                 if (target == null) return false;
@@ -464,8 +463,8 @@ namespace TangoSim {
                 }
             }
 
-            // targets[0] is read without a count check.
-            if (unit.Knockback.Value > 0 && !parms.Revenge && targets[0].IsTag("Hero")) {
+            // Knockback applies only when a unit target exists.
+            if (unit.Knockback.Value > 0 && !parms.Revenge && targets.Count > 0 && targets[0].IsTag("Hero")) {
                 FSimWorld.SlideUnitDirections knockbackDirection = GetKnockbackDirection(unit.Position, targets[0].Position);
                 if (knockbackDirection != FSimWorld.SlideUnitDirections.None) {
                     unit.SimWorld.SlideUnit(targets[0], knockbackDirection, unit.Knockback.Value, true);
