@@ -266,8 +266,8 @@ namespace TangoSim
         /// <summary>
         /// Adds one modifier entry for Op to the target's FSimInt and returns the recomputed value
         /// in finalValue. The entry is tagged with the instance ID, or -1 without an instance.
-        /// Returns false for Ops.None or any op not handled here, leaving finalValue at the
-        /// unchanged value.
+        /// Returns false when the value does not parse, and for Ops.None or any op not handled
+        /// here, leaving finalValue at the unchanged value.
         /// </summary>
         protected bool Apply(T target, FSimWorld simWorld, FSimID ownerSimID, FSimEffectInstance sei, FSimTargetData parms, out int finalValue, string waitEvent = null)
         {
@@ -278,6 +278,10 @@ namespace TangoSim
             
             var initialAmount = simInt.Value;
             finalValue = initialAmount;
+            if (!didParse)
+            {
+                return false;
+            }
 
             var uniqueID = -1;
             if (sei != null) uniqueID = sei.ID;
