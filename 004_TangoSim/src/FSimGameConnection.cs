@@ -227,9 +227,9 @@ namespace TangoSim
       mPendingConnectPort = port;
 
       // Begin get of host entry
-      IAsyncResult ar = Dns.BeginGetHostEntry(address, GetHostEntryCallback, null);
-      // If DNS finishes synchronously, the callback is not run by the async machinery, so it is
-      // called here directly.
+      IAsyncResult ar = Dns.BeginGetHostEntry(address, r => { if (!r.CompletedSynchronously) GetHostEntryCallback(r); }, null);
+      // If DNS finishes synchronously, the callback passed above skips it, so it is handled here
+      // directly.
       if (ar.CompletedSynchronously)
         GetHostEntryCallback(ar);
     }
@@ -309,8 +309,8 @@ namespace TangoSim
         {
           FCoreUtil.Log("Gave up on reconnecting!");
           Disconnect(false);
-          mGaveUpReconnecting = true;
           ConnectionFailed();
+          mDispatcher.Invoke(() => mGaveUpReconnecting = true);
         }
         else
         {
