@@ -192,6 +192,7 @@ namespace TangoSim
 			var root = doc.DocumentElement;
 
 			BuildNumber = root.GetAttrib("BuildNumber", this.BuildNumber);
+			this.GameGuid = root.GetAttrib("GameGuid", this.GameGuid);
 			this.MapName = root.GetChildValue("MapName", this.MapName);
 			this.Difficulty = root.GetChildValue("Difficulty", this.Difficulty);
 			this.Rounds = root.GetChildValue("Rounds", this.Rounds);
