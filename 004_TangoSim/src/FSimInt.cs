@@ -102,7 +102,7 @@ namespace TangoSim
 
         public FSimInt(string name, int defaultValue, int? lowerbound = null, int? upperbound = null)
         {
-            Init(name, DefaultValue);
+            Init(name, defaultValue);
             mValue = defaultValue;
             mLowerBound = lowerbound;
             mUpperBound = upperbound;
@@ -116,8 +116,8 @@ namespace TangoSim
         public void Init(string name, int defaultValue)
         {
             Name = name;
-            mDefaultValue = 0;
-            mValue = 0;
+            mDefaultValue = defaultValue;
+            mValue = defaultValue;
             mEntries.Clear();
         }
 
