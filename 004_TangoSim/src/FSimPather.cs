@@ -356,7 +356,12 @@ namespace TangoSim
 
                     int currDistance = DistanceToGoal(p.Point, goal);
 
-                    if ((currDistance <= 0) || (p.Point == mGoal))
+                    if (mustMove && (p.Point == mStart) && (currDistance <= 0))
+                    {
+                        // Still on the source tile, so let the first step off it become the best point
+                        mBestEstimate = int.MaxValue;
+                    }
+                    else if ((currDistance <= 0) || (p.Point == mGoal))
                     {
                         // If the point reports as distance 0 from our goal OR our node is literally the same point, we are done!
                         complete = true;
