@@ -977,8 +977,9 @@ namespace TangoSim
         }
 
         /// <summary>
-        /// Only starts the countdown; RealtimeUpdate sends the real end-turn command once
-        /// EndTurnDelay has run out. Returns false if the countdown already started.
+        /// Starts the countdown; RealtimeUpdate sends the real end-turn command once
+        /// EndTurnDelay has run out, or it is sent here at once if EndTurnDelay is not above zero.
+        /// Returns false if the countdown already started.
         /// </summary>
         protected bool DoEndTurn()
         {
@@ -992,6 +993,10 @@ namespace TangoSim
 
             mSentEndTurn = true;
             mTurnTimer = EndTurnDelay;
+            if(mTurnTimer <= Fix64.Zero)
+            {
+                ReallyDoEndTurn();
+            }
             return true;
         }
 
@@ -1788,7 +1793,7 @@ namespace TangoSim
 
                         // Neutral breakables are attacked only when no enemy target was in range,
                         // or when none of the enemy attacks worked out.
-                        bool considerBreakables = (targets.Count > 0);
+                        bool considerBreakables = true;
 
                         //no need to attack breakables that don't yield reward, checking for enemies first
                         if(targets.Count > 0)
