@@ -114,6 +114,8 @@ namespace TangoSim {
 			}
 
 			// generate lists
+			mProtoCardsByRarity.Clear();
+			mProtoCardsByBaseCard.Clear();
 			for (int x = 0; x < mCardRarities.Count; ++x) {
 				int rarityID = mCardRarities[x].ID;
 				HashSet<FSimProtoCard> cards = GetProtoCardsByRarity(rarityID);
@@ -277,7 +279,7 @@ namespace TangoSim {
 
 		/// <summary>
 		/// Lazily builds and caches the set; it holds only cards usable in player decks. Entries
-		/// persist until Clear.
+		/// persist until Clear or the next data file load.
 		/// </summary>
 		public static HashSet<FSimProtoCard> GetProtoCardsByRarity(int rarityId) {
 			HashSet<FSimProtoCard> result;
@@ -367,10 +369,11 @@ namespace TangoSim {
 		}
 
 		/// <summary>
-		/// Rarities by DBID and the data file list are not cleared here.
+		/// The data file list is not cleared here.
 		/// </summary>
 		public static void Clear() {
 			mCardRarities.Clear();
+			mCardRaritiesByDBID.Clear();
 			mProtoCardsByName.Clear();
 			mProtoCardsByID.Clear();
 			mProtoCardsByDBID.Clear();
