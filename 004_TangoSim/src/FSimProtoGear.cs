@@ -433,7 +433,7 @@ namespace TangoSim
 							return false;
 						}
 					}
-					else if (childElement.Name == "ClearturnStartSpell")
+					else if (childElement.Name == "ClearTurnStartSpell")
 					{
 						TurnStartSpell = null;
 					}
