@@ -75,8 +75,6 @@ namespace TangoSim
 					else
 					{
 						mProtoUnitsByID.Add(protoUnit);
-						// A second unit with an existing name throws here, after it was already
-						// added to the ID list.
 						mProtoUnitsByName.Add(protoUnit.Name, protoUnit);
 					}
 				}
