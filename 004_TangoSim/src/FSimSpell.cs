@@ -630,9 +630,9 @@ namespace TangoSim
             // A damaging spell needs an action unit that does some damage.
             if (GetDoesDamage())
             {
-                // This dereferences actionUnit before the null checks further down, so a damaging
-                // or healing spell needs a non-null action unit.
-                if (actionUnit.GetDamage() <= 0)
+                // A damaging spell fails without an action unit; a healing spell below still
+                // dereferences actionUnit, so it needs a non-null action unit.
+                if (actionUnit == null || actionUnit.GetDamage() <= 0)
                     return false;
             }
 
@@ -827,7 +827,7 @@ namespace TangoSim
 
                 // targetReq is null when idx is past the req list, which can happen when there are
                 // more targets than reqs and the limit is non-negative.
-                if (targetReq.OptionalIfNoTargets && parms.Targets[idx] == FSimID.OptionalTargetPlaceholder)
+                if (targetReq != null && targetReq.OptionalIfNoTargets && parms.Targets[idx] == FSimID.OptionalTargetPlaceholder)
                     continue;
 
                 if (parms.Targets[idx].IDType == FSimID.IDTypes.Unit)
@@ -841,7 +841,7 @@ namespace TangoSim
                     {
                         // The veiled status is reported only when the unit is veiled and the req
                         // asks for NotVeil; other failures report plain Fail.
-                        if (targetUnit.Veil && targetReq.TargetTags.Contains("NotVeil"))
+                        if (targetUnit.Veil && targetReq != null && targetReq.TargetTags.Contains("NotVeil"))
                             return CanApplyStatus.FailTargetVeiled;
                         return CanApplyStatus.Fail;
                     }
