@@ -289,9 +289,9 @@ namespace TangoSim {
 				return false;
 
 			if (state == FSimTrigger.States.Active) {
-				// Guards against queueing an already active trigger, but does not stop the same
-				// trigger being queued twice in one step.
-				if (!mActiveTriggers.Contains(trigger))
+				// Guards against queueing an already active trigger, or queueing the same
+				// trigger twice in one step.
+				if (!mActiveTriggers.Contains(trigger) && !mTriggersToActivate.Contains(trigger))
 					mTriggersToActivate.Add(trigger);
 			} else {
 				if (!mInactiveTriggers.Contains(trigger))
