@@ -3190,6 +3190,7 @@ namespace TangoSim
                     {
                         FSim.Error("Error reading record game: " + ex.ToString());
                         StopRecordGamePlayback();
+                        return null;
                     }
 
                     if (mRecordGamePlaybackVersion <= 2)
