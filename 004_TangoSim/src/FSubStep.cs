@@ -174,9 +174,9 @@ public class FSubStep
     // Max of the current finish time or whatever is sent in,  
     public void SetFinishTime(float finishTime)
     {
-        // Both values are taken relative to ElapsedTime. Example: finishTime 2.0, FinishTime 1.5,
-        // ElapsedTime 0.5 gives 1.5.
-        FinishTime = Math.Max(finishTime - ElapsedTime, FinishTime - ElapsedTime);
+        // Both values are on the same clock as ElapsedTime. Example: finishTime 2.0, FinishTime 1.5
+        // gives 2.0.
+        FinishTime = Math.Max(finishTime, FinishTime);
     }
 
     public void SetFixedDelay(FVisCommand command, float fixedDelay)
