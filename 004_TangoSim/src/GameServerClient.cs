@@ -43,7 +43,7 @@ namespace TangoSim
 
         public void WriteXml(XmlNode parent, string elementName)
         {
-            XmlElement clientElem = parent.OwnerDocument.CreateElement(elementName);
+            XmlElement clientElem = (parent as XmlDocument ?? parent.OwnerDocument).CreateElement(elementName);
             parent.AppendChild(clientElem);
             clientElem.AddAttribute(cGuidAttrib, Guid.ToString());
             clientElem.AddAttribute(cNameAttrib, Name);
