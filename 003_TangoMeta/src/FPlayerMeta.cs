@@ -8255,7 +8255,7 @@ public partial class FPlayerMeta : IBinReadWrite
     FSimDeck deck = SimDecks.GetDeck(change.OriginalDeckName);
     if (deck != null)
     {
-      deck.SetName(change.DeckName);
+      SimDecks.RenameDeck(change.OriginalDeckName, change.DeckName);
     }
   }
 
