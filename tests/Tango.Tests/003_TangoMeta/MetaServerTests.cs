@@ -176,6 +176,13 @@ namespace Tango.Tests
 
             Assert.Equal(gold, Stored().Gold);
             Assert.Empty(Stored().Packs);
+
+            // A rename to a taken name is refused; a renamed current deck stays the current deck.
+            Send(new FMetaCommandCreateDeck() { DeckName = "Mine", FactionID = 1, MakeCurrent = true }, new FMetaCommandCreateDeck() { DeckName = "Other", FactionID = 1 });
+            FMetaCommandResult taken = Send(new FMetaCommandRenameDeck() { OriginalDeckName = "Mine", NewDeckName = "Other" }).CommandResults.Single();
+            Assert.Equal(FMetaCommandValidity.InvalidDeckName, taken.Validity);
+            Assert.True(Send(new FMetaCommandRenameDeck() { OriginalDeckName = "Mine", NewDeckName = "Yours" }).Success());
+            Assert.Equal("Yours", Stored().SimDecks.GetCurrentDeck().Name);
         }
     }
 }
