@@ -42,6 +42,8 @@ namespace Tango.Tests
         public void TwoAIPlayersPlayTheSkirmishToTheEnd()
         {
             FSimWorld world = StartBattle(1234);
+            // P2's AI ends its turns at once (EndTurnDelay 0), P1's after the default delay.
+            world.PlayerAI2s[world.GetPlayer("P2").ID].EndTurnDelay = Fix64.Zero;
             Step(world, () => false);
             world.Destroy();
 
