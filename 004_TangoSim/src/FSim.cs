@@ -135,7 +135,7 @@ namespace TangoSim
 			LootTableManager.AddLootTables("Loot.xml");
 			if (FSimConfig.LoadPhase02)
 				LootTableManager.AddLootTables("LootPhase02.xml");
-			AddDataFileManager((object)LootTableManager);
+			AddDataFileManager(LootTableManager);
 
 			DefaultSimDecks = FSimDeckCollection.CreateFromXml(LoadXmlAsset("DefaultDecks.xml"), null);
 
@@ -330,8 +330,7 @@ namespace TangoSim
 					return null;
 
 				var streamReader = new StreamReader(assetStream);
-				string text = streamReader.ReadToEnd();
-				return text;
+				return streamReader.ReadToEnd();
 			}
 		}
 
