@@ -55,7 +55,7 @@ namespace TangoSim
 			List<FSimAIUnit> enemyCrystals = world.GetUnits(TagNames.Types.Crystal, mAI.SimPlayer, FSimPlayer.Alliances.Enemy);
 			// No enemy crystals left: this board is a win.
 			if(enemyCrystals.Count < 1)
-				return 9999999f;
+				return FSimPlayerAI2.GameOverWinScore;
 			score -= enemyCrystals.Count * CrystalUnitValue;
 			
 			List<FSimAIUnit> enemyUnits = world.GetUnits("", mAI.SimPlayer, FSimPlayer.Alliances.Enemy);
@@ -275,7 +275,7 @@ namespace TangoSim
 			for(int i = 0; i < world.Units.Count; ++i)
 			{
 				FSimAIUnit unit2 = world.Units[i];
-				if((object)unit != (object)unit2)
+				if(unit != unit2)
 				{
 					if(unit.Player.IsValidAlliance(unit2.Player, FSimPlayer.Alliances.Enemy))
 					{

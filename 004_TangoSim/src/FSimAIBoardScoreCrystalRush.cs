@@ -24,7 +24,7 @@ namespace TangoSim {
             if (crystals.Count < 1) {
                 // With no enemy crystal left, this fixed value is returned in place of any
                 // computed score.
-                return 9999999f; // crystal kill = best possible outcome
+                return FSimPlayerAI2.GameOverWinScore; // crystal kill = best possible outcome
             }
 
             float totalCrystalHP = 0;
