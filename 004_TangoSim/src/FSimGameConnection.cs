@@ -134,7 +134,7 @@ namespace TangoSim
     protected int mPendingConnectHostEntryIndex = -1;
 
     protected bool mWaitingForMessageHeader = true;
-    protected int mReceiveWaitForLength = 4;
+    protected int mReceiveWaitForLength = cHeaderLength;
     protected FBinWriter mReceiveBuffer = new FBinWriter();
 
     protected bool mGracefulDisconnectReceived = false;
@@ -774,7 +774,7 @@ namespace TangoSim
       writer.Write(0);
       command.NetWrite(writer);
 
-      int sendSize = (int)writer.Position - 4;
+      int sendSize = (int)writer.Position - cHeaderLength;
       writer.Position = 0;
       writer.Write(sendSize);
       long streamLength;
