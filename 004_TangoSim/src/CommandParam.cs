@@ -46,8 +46,7 @@ public class CommandParam
         {
             return (0);
         }
-        int peek = mRaw[mIndex];
-        return peek;
+        return mRaw[mIndex];
     }
     public int PeekNextValue()
     {
@@ -57,8 +56,7 @@ public class CommandParam
         {
             return 0;
         }
-        int peek = mRaw[mIndex + 1];
-        return peek;
+        return mRaw[mIndex + 1];
     }
 
     public bool Parse(string s, TokenMap map)
@@ -112,12 +110,12 @@ public class CommandParam
             }
             else
             {
-		        int num;
+		        int index;
 		        // A part that is all digits becomes an explicit index instead of a token.
-		        if (int.TryParse(f, out num))
+		        if (int.TryParse(f, out index))
 		        {
 		            mRaw.Add(cIndex);
-		            mRaw.Add(num);
+		            mRaw.Add(index);
 		        }
 		        else
 		        {
