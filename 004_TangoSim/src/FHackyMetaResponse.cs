@@ -12,8 +12,7 @@ namespace TangoSim
 
         public string ToJson()
         {
-            var text = JsonConvert.SerializeObject(this, Formatting.Indented);
-            return text;
+            return JsonConvert.SerializeObject(this, Formatting.Indented);
         }
 
         public static T CreateFromJson<T>(string json) where T : FHackyMetaResponse

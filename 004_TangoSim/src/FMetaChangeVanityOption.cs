@@ -44,21 +44,18 @@ public class FMetaChangeVanityOption : FMetaChange, INotAwardable
 
     public static FMetaChangeVanityOption CreateCreate(int cardDBID, int optionDBID)
     {
-        FMetaChangeVanityOption change = new FMetaChangeVanityOption(MetaChangeVerb.Create, cardDBID, optionDBID);
-        return change;
+        return new FMetaChangeVanityOption(MetaChangeVerb.Create, cardDBID, optionDBID);
     }
 
     public static FMetaChangeVanityOption CreateUpdate(int cardDBID, int optionDBID)
     {
-        FMetaChangeVanityOption change = new FMetaChangeVanityOption(MetaChangeVerb.Set, cardDBID, optionDBID);
-        return change;
+        return new FMetaChangeVanityOption(MetaChangeVerb.Set, cardDBID, optionDBID);
     }
 
     public static FMetaChangeVanityOption CreateDelete(int cardDBID)
     {
         // -1 marks the option as cleared.
-        FMetaChangeVanityOption change = new FMetaChangeVanityOption(MetaChangeVerb.Remove, cardDBID, -1);
-        return change;
+        return new FMetaChangeVanityOption(MetaChangeVerb.Remove, cardDBID, -1);
     }
 
     public override bool ParseDetail(MetaChangeVerb verb, List<string> detail, int quantity)

@@ -62,14 +62,12 @@ public class FMetaChangeVanityOptionOwned : FMetaChange, IAwardable
 
     public static FMetaChangeVanityOptionOwned CreateCreate(int vanityDBID)
     {
-        FMetaChangeVanityOptionOwned change = new FMetaChangeVanityOptionOwned(MetaChangeVerb.Create, vanityDBID);
-        return change;
+        return new FMetaChangeVanityOptionOwned(MetaChangeVerb.Create, vanityDBID);
     }
    
     public static FMetaChangeVanityOptionOwned CreateDelete(int vanityDBID)
     {
-        FMetaChangeVanityOptionOwned change = new FMetaChangeVanityOptionOwned(MetaChangeVerb.Remove, vanityDBID);
-        return change;
+        return new FMetaChangeVanityOptionOwned(MetaChangeVerb.Remove, vanityDBID);
     }
 
     public static FMetaChangeVanityOptionOwned CreateUnlock(int vanityDBID)

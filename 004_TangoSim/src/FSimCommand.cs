@@ -137,8 +137,7 @@ namespace TangoSim
             writer.Stream.Position = 0;
 
             FBinReader reader = new FBinReader(writer.Stream);
-            T cmd = (T)CreateFromNet(reader);
-            return cmd;
+            return (T)CreateFromNet(reader);
         }
 
         public void SaveInternal(FSavegameWriter writer)

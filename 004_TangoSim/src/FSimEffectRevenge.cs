@@ -17,8 +17,7 @@ namespace TangoSim
 
         public override string ToString()
         {
-            string str = "Revenge: CanRevenge=" + CanRevenge + ", " + base.ToString();
-            return str;
+            return "Revenge: CanRevenge=" + CanRevenge + ", " + base.ToString();
         }
 
         public override void Init()

@@ -14,8 +14,7 @@ namespace TangoSim
 
         public override string ToString()
         {
-            string s = "Veil: Veil=" + Veil + ", " + base.ToString();
-            return s;
+            return "Veil: Veil=" + Veil + ", " + base.ToString();
         }
 
         public override void Init()

@@ -4206,8 +4206,7 @@ namespace TangoSim
                         FSimTargetData target = new FSimTargetData();
                         target.SourceID = player.Player.SimID;
                         target.SpellKey = card.ProtoCard.Name;
-                        FSimAIPotentialCommandPlayCard command = new FSimAIPotentialCommandPlayCard(card, target);
-                        return command;
+                        return new FSimAIPotentialCommandPlayCard(card, target);
                     }
                 }
             }
@@ -4220,8 +4219,7 @@ namespace TangoSim
                     FSimTargetData target = new FSimTargetData();
                     target.SourceID = player.Player.SimID;
                     target.SpellKey = card.ProtoCard.Name;
-                    FSimAIPotentialCommandPlayCard command = new FSimAIPotentialCommandPlayCard(card, target);
-                    return command;
+                    return new FSimAIPotentialCommandPlayCard(card, target);
                 }
             }
 
@@ -4234,8 +4232,7 @@ namespace TangoSim
                     FSimTargetData target = new FSimTargetData();
                     target.SourceID = player.Player.SimID;
                     target.SpellKey = card.ProtoCard.Name;
-                    FSimAIPotentialCommandPlayCard command = new FSimAIPotentialCommandPlayCard(card, target);
-                    return command;
+                    return new FSimAIPotentialCommandPlayCard(card, target);
                 }
             }
 
@@ -4262,8 +4259,7 @@ namespace TangoSim
                     FSimTargetData target = new FSimTargetData();
                     target.SourceID = player.Player.SimID;
                     target.SpellKey = card.ProtoCard.Name;
-                    FSimAIPotentialCommandPlayCard command = new FSimAIPotentialCommandPlayCard(card, target);
-                    return command;
+                    return new FSimAIPotentialCommandPlayCard(card, target);
                 }
             }
 
@@ -4278,8 +4274,7 @@ namespace TangoSim
                     FSimTargetData target = new FSimTargetData();
                     target.SourceID = player.Player.SimID;
                     target.SpellKey = card.ProtoCard.Name;
-                    FSimAIPotentialCommandPlayCard command = new FSimAIPotentialCommandPlayCard(card, target);
-                    return command;
+                    return new FSimAIPotentialCommandPlayCard(card, target);
                 }
             }
 

@@ -59,8 +59,7 @@ namespace TangoSim
 
 		public override string ToString()
 		{
-			string retVal = Name + "(TriggerID:" + ID + ":State:" + State.ToString() + ")";
-			return retVal;
+			return Name + "(TriggerID:" + ID + ":State:" + State.ToString() + ")";
 		}
 
 		/// <summary>

@@ -3829,8 +3829,7 @@ namespace TangoSim
         public int FindNextTurnPlayerID()
         {
             bool looped = false;
-            int newTurnPlayerID = FindNextTurnPlayerID(TurnPlayerID, out looped);
-            return newTurnPlayerID;
+            return FindNextTurnPlayerID(TurnPlayerID, out looped);
         }
 
         protected int FindNextTurnPlayerID(int currentPlayerID, out bool looped)
