@@ -64,7 +64,7 @@ namespace TangoSim
 
             // A missing Guid attribute leaves the current Guid unchanged, while missing numeric
             // attributes reset their fields to 0.
-            string guidStr = clientElement.GetAttrib(cGuidAttrib, (string)null);
+            string guidStr = clientElement.GetAttrib(cGuidAttrib, null);
             if (guidStr != null)
                 Guid = new Guid(guidStr);
             Name = clientElement.GetAttrib(cNameAttrib, Name);

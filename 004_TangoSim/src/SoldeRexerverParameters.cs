@@ -326,7 +326,7 @@ namespace TangoSim
 				return;
 			}
 
-			var attrib = root.GetAttrib(cGuidAttrib, (string)null);
+			var attrib = root.GetAttrib(cGuidAttrib, null);
 			if (attrib != null)
 			{
 				// The Guid constructor throws on text that is not a valid guid.
