@@ -869,7 +869,7 @@ namespace TangoSim
         {
             if(mProtoUnit.ConsumeGearSpells != null && mProtoUnit.ConsumeGearSpells.Count > 0 && !mProtoUnit.IsStartingGear(gearTypeName))
             {
-                int spellIndex = ((FRandom)SimWorld.Random).RangeIntExclusive(0, mProtoUnit.ConsumeGearSpells.Count);
+                int spellIndex = SimWorld.Random.RangeIntExclusive(0, mProtoUnit.ConsumeGearSpells.Count);
                 FSimSpell spell = mProtoUnit.ConsumeGearSpells[spellIndex];
                 DoSpell(SimID, FSimID.Invalid, SimID, spell, false, false, true, null);
                 return 0;
@@ -1053,7 +1053,7 @@ namespace TangoSim
                         // The roll is drawn from 0 to 98 inclusive and the dodge succeeds when
                         // Dodge is at least the roll. So Dodge 0 never dodges, Dodge 50 succeeds
                         // on rolls 0..50 (51 of 99), and any Dodge of 98 or more always dodges.
-                        int score = ((FRandom)mSimWorld.Random).RangeIntExclusive(0, 99);
+                        int score = mSimWorld.Random.RangeIntExclusive(0, 99);
                         if (mDodge.Value >= score)
                         {
                             //dodge!
@@ -1088,7 +1088,7 @@ namespace TangoSim
                 // A critical uses the same 0..98 roll as dodge, so Critical 25 doubles on 26 of 99
                 // rolls. It is applied after the poison multiplier, so a 3-damage hit with
                 // multiplier 2 that crits deals 12.
-                int score = ((FRandom)mSimWorld.Random).RangeIntExclusive(0, 99);
+                int score = mSimWorld.Random.RangeIntExclusive(0, 99);
                 if (critical >= score)
                 {
                     if (sendChangeCommands)
