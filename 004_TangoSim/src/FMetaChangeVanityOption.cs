@@ -103,7 +103,7 @@ public class FMetaChangeVanityOption : FMetaChange, INotAwardable
             FMetaChangeVanityOption metaChange;
             if (FMetaChangeVanityOption.Create(verb, item.Key, item.Value, out metaChange))
             {
-                metaChanges.Add(metaChange as FMetaChange);
+                metaChanges.Add(metaChange);
             }
         }
 

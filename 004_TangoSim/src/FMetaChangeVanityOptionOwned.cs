@@ -122,7 +122,7 @@ public class FMetaChangeVanityOptionOwned : FMetaChange, IAwardable
             FMetaChangeVanityOptionOwned metaChange;
             if (FMetaChangeVanityOptionOwned.Create(verb, list[i], out metaChange))
             {
-                metaChanges.Add(metaChange as FMetaChange);
+                metaChanges.Add(metaChange);
             }
         }
 

@@ -93,7 +93,7 @@ namespace TangoSim
 
         public static FSimCommand CreateFromType(CommandTypes commandType)
         {
-            CreatesAttribute attrib = (CreatesAttribute)FEnum.GetEnumAttrib<CreatesAttribute>((Enum)commandType);
+            CreatesAttribute attrib = FEnum.GetEnumAttrib<CreatesAttribute>(commandType);
             if (attrib == null || !typeof(FSimCommand).IsAssignableFrom(attrib.CreatesType))
             {
                 return null;

@@ -978,7 +978,7 @@ namespace TangoSim
             }
             else
             {
-                DeckGUID = (ulong)0;
+                DeckGUID = 0;
             }
 
             Default = reader.ReadBool();

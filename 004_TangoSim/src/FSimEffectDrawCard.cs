@@ -206,7 +206,7 @@ namespace TangoSim
 
             // Works on a copy so that adding the player as a target does not change the caller's
             // target data.
-            FSimTargetData newTarget = (FSimTargetData)parms.DeepCopy();
+            FSimTargetData newTarget = parms.DeepCopy();
             if(player != null)
             {
                 newTarget.AddTarget(player.SimID, player.SimWorld);

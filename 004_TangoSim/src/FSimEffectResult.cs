@@ -96,7 +96,7 @@ namespace TangoSim
         {
             writer.Write(Name);
             writer.Write(Result);
-            writer.Write((IBinReadWrite)SimID, false);
+            writer.Write(SimID, false);
         }
 
         #endregion IBinReadWrite

@@ -327,7 +327,7 @@ namespace TangoSim
         /// Invokes the cached getter on target; Apply casts the result to FSimInt.
         /// </summary>
         public object GetProperty(object target) {
-            return FCoreUtil.SafeInvoke(GetMethodInfo, target, (object[])null);
+            return FCoreUtil.SafeInvoke(GetMethodInfo, target, null);
         }
 
         /// <summary>

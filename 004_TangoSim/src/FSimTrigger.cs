@@ -217,7 +217,7 @@ namespace TangoSim
 			{
 				return;
 			}
-			mRequirements.Add((FRequirement<FSimWorld>)req);
+			mRequirements.Add(req);
 		}
 
 		/// <summary>

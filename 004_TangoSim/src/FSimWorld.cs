@@ -681,7 +681,7 @@ namespace TangoSim
             CurrentTurnTimer = RegularTurnTimer;
 
             // Load the map
-            XmlElement root = FSim.LoadXmlAsset(FSim.GetMapFileName(mapName), false) as XmlElement;
+            XmlElement root = FSim.LoadXmlAsset(FSim.GetMapFileName(mapName), false);
             if (root == null)
             {
                 FSim.Error("FSimWorld::Init: Error, could not load '" + mapName + "' as XML asset.");
