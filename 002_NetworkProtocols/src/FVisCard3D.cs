@@ -699,15 +699,15 @@ public class FVisCard3D : MonoBehaviour, FSingleTouchableInterface, IEntity, FIn
 		// mUIScale later divides this back out while dragging.
 		if ( cardMode == FVisCard.Modes.Self )
 		{
-			tempNode.Scale = 0.65f;
+			tempNode.Scale = FVisCard.cSelfScale;
 		}
 		else if ( cardMode == FVisCard.Modes.Ally )
 		{
-			tempNode.Scale = 0.5f;
+			tempNode.Scale = FVisCard.cAllyScale;
 		}
 		else
 		{
-			tempNode.Scale = 0.4f;
+			tempNode.Scale = FVisCard.cEnemyScale;
 		}
 		if ( showExplanations )
 		{

@@ -856,15 +856,15 @@ public class FVisHand : FNode
 
             if (mMode == Modes.Self)
             {
-                visCard.Scale = 0.65f;
+                visCard.Scale = FVisCard.cSelfScale;
             }
             else if (mMode == Modes.Ally)
             {
-                visCard.Scale = 0.5f;
+                visCard.Scale = FVisCard.cAllyScale;
             }
             else
             {
-                visCard.Scale = 0.4f;
+                visCard.Scale = FVisCard.cEnemyScale;
             }
 
             visCard.SetHidden(true);
@@ -1183,8 +1183,7 @@ public class FVisHand : FNode
             float y = card.y;
             card.Scale = 0.0f;
             float rotation = card.Rotation;
-            // This is the target scale, not a rotation: 0.65 for Self and 0.4 for the others.
-            float rotateTo = 0.65f;
+            float scaleTo = FVisCard.cSelfScale;
             float HackFinalRotation = card.HackFinalRotation;
 
             if (mMode == Modes.Self)
@@ -1202,14 +1201,14 @@ public class FVisHand : FNode
                 card.SetRotation(card.Rotation - 90.0f);
 
                 card.y += -600.0f;
-                rotateTo = 0.4f;
+                scaleTo = FVisCard.cEnemyScale;
                 y = +600.0f;
                 rotation = card.HackFinalRotation - 90.0f;
                 HackFinalRotation = -HackFinalRotation;
             }
 
             FEntityActionSpawn spawn = new FEntityActionSpawn(
-                new FEntityActionTweenPropertyToFloat(0.4f, "Scale", rotateTo, GoEaseType.ExpoInOut),
+                new FEntityActionTweenPropertyToFloat(0.4f, "Scale", scaleTo, GoEaseType.ExpoInOut),
                 new FEntityActionTweenPropertyToFloat(0.4f, "y", y, 0.0f, GoEaseType.ExpoInOut),
                 new FEntityActionTweenPropertyToFloat(0.4f, "Rotation", rotation, HackFinalRotation, GoEaseType.ExpoInOut),
                 new FEntityActionCallMethod(() => { FApp.SoundManager.PlaySoundSet("UI.DealCard"); }));
