@@ -400,9 +400,9 @@ public class FVisHand : FNode
                 deck_rotation = fanEndRotation * 2.0f / (inHandCardCount - 1);
             }
 
-            // 0.017453292 converts degrees to radians. With radius 100 and 10 degrees the base is
+            // With radius 100 and 10 degrees the base is
             // 100 * cos(10) ≈ 98.48, the height of the outermost card.
-            float baseOffset = (fanRadius * Mathf.Sin((90.0f - fanEndRotation) * 0.017453292f));
+            float baseOffset = (fanRadius * Mathf.Sin((90.0f - fanEndRotation) * Mathf.Deg2Rad));
 
             float fanEndRotation2 = -fanEndRotation;
             // The first card starts half the total width to the left, shifted by a quarter of its
@@ -422,7 +422,7 @@ public class FVisHand : FNode
             {
                 // This is the lift of the current card above the edge cards, times 3. The center
                 // card gets (100 - 98.48) * 3 ≈ 4.56, and 1.4 times that in TargetOffset.
-                offsetPerCard_y = fanRadius * Mathf.Sin((90.0f - fanEndRotation2) * 0.017453292f);
+                offsetPerCard_y = fanRadius * Mathf.Sin((90.0f - fanEndRotation2) * Mathf.Deg2Rad);
                 offsetPerCard_y = offsetPerCard_y - baseOffset;
                 offsetPerCard_y *= 3.0f;
 
