@@ -404,7 +404,7 @@ public class FVisHand : FNode
             // 100 * cos(10) ≈ 98.48, the height of the outermost card.
             float baseOffset = (fanRadius * Mathf.Sin((90.0f - fanEndRotation) * Mathf.Deg2Rad));
 
-            float fanEndRotation2 = -fanEndRotation;
+            float cardRotation = -fanEndRotation;
             // The first card starts half the total width to the left, shifted by a quarter of its
             // own width.
             float offsetX = - totalSize / 2.0f + m3DCards[0].Extents.width / 4.0f;
@@ -422,7 +422,7 @@ public class FVisHand : FNode
             {
                 // This is the lift of the current card above the edge cards, times 3. The center
                 // card gets (100 - 98.48) * 3 ≈ 4.56, and 1.4 times that in TargetOffset.
-                offsetPerCard_y = fanRadius * Mathf.Sin((90.0f - fanEndRotation2) * Mathf.Deg2Rad);
+                offsetPerCard_y = fanRadius * Mathf.Sin((90.0f - cardRotation) * Mathf.Deg2Rad);
                 offsetPerCard_y = offsetPerCard_y - baseOffset;
                 offsetPerCard_y *= 3.0f;
 
@@ -462,8 +462,8 @@ public class FVisHand : FNode
                     card.TargetOffset = new Vector2(offsetX_final, offsetY_final * 1.4f );
                     if ( doTightLayout )
                     {
-                        card.SetRotation( invertF *fanEndRotation2);
-                        card.TargetRotation = invertF * fanEndRotation2;
+                        card.SetRotation( invertF *cardRotation);
+                        card.TargetRotation = invertF * cardRotation;
                     }
 
                     else
@@ -474,7 +474,7 @@ public class FVisHand : FNode
 
                     // Only cards in the fan advance the angle and the x step. Held cards do not
                     // take up a slot.
-                    fanEndRotation2 += deck_rotation;
+                    cardRotation += deck_rotation;
                     offsetX += (card.Extents.width + currStackMargin) * totalSizeScale;
                 }
 
