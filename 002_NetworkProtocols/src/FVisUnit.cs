@@ -2048,9 +2048,9 @@ public class FVisUnit : FVisObject, FGOTreeItemInterface, IAnimTagResponder
         {
             // The two sample points sit half a tile to each side of the head point. Their screen
             // distance is the on-screen width of one tile at this depth.
-            Vector3 head1 = new Vector3(head.x - FVisWorld.cTileSize / 2, head.y, head.z);
+            Vector3 head1 = new Vector3(head.x - FVisWorld.cHalfTileSize, head.y, head.z);
             Vector3 screenPos1 = FApp.VisWorld.GetScreenPosition(head1);
-            Vector3 head2 = new Vector3(head.x + FVisWorld.cTileSize / 2, head.y, head.z);
+            Vector3 head2 = new Vector3(head.x + FVisWorld.cHalfTileSize, head.y, head.z);
             Vector3 screenPos2 = FApp.VisWorld.GetScreenPosition(head2);
 
             float diff = screenPos2.x - screenPos1.x;
