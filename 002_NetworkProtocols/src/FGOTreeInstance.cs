@@ -38,8 +38,7 @@ public class FReplaceTextureEntry {
   public FReplaceTextureEntry DeepCopy() {
     // The strings are immutable, so only the entry itself is new; the GameObject reference is
     // shared.
-    var ret = new FReplaceTextureEntry(Root, OldTexture, NewTexture, Skin);
-    return (ret);
+    return new FReplaceTextureEntry(Root, OldTexture, NewTexture, Skin);
   }
 }
 public class FReplaceMaterialEntry {
@@ -56,8 +55,7 @@ public class FReplaceMaterialEntry {
   public bool IsSkinDefault { get { return string.IsNullOrEmpty(Skin); } }
   public FReplaceMaterialEntry DeepCopy() {
     // The GameObject reference is shared with the original entry, not cloned.
-    var ret = new FReplaceMaterialEntry(Root, OldMaterial, NewMaterial, Skin);
-    return (ret);
+    return new FReplaceMaterialEntry(Root, OldMaterial, NewMaterial, Skin);
   }
 }
 

@@ -84,8 +84,7 @@ public partial class FGOTreeManager
 	}
 
 	public static FGOTreeBuilder GetBuilder(string name) {
-		FGOTreeBuilder temp_builder = mBuilders.Get(name);
-		return temp_builder;
+		return mBuilders.Get(name);
 	}
 
 	public static bool IsLeftFacing() {

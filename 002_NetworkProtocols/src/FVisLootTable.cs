@@ -32,7 +32,6 @@ public class FVisLootTable
 	public bool LoadXml(XmlElement xmlRoot)
 	{
 		Name = xmlRoot.GetAttribute("Name");
-		bool ret = Root.LoadXml(xmlRoot);
-		return ret;
+		return Root.LoadXml(xmlRoot);
 	}
 }

@@ -68,8 +68,7 @@ public class FVisTrigger : ISaveRef
     //==== Methods ====
     public override string ToString()
     {
-        string s = Name + "(TriggerID:" + ID + ":State:" + State.ToString() + ")";
-        return s;
+        return Name + "(TriggerID:" + ID + ":State:" + State.ToString() + ")";
     }
 
     public void Init( FVisTriggerManager tm)

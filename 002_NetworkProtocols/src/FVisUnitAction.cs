@@ -302,8 +302,7 @@ public class FVisUnitAction
 
     public override string ToString()
     {
-        string output = "Action ";
-        return output;
+        return "Action ";
     }
 }
 

@@ -94,8 +94,7 @@ public class FVisEffect : ISaveRef
             return null;
         }
 
-        FVisEffect givenType = constructorInfo.Invoke(null) as FVisEffect;
-        return givenType;
+        return constructorInfo.Invoke(null) as FVisEffect;
     }
 
     public static FVisEffect CreateFromXmlNode(XmlElement root)
