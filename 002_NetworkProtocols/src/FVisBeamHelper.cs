@@ -96,33 +96,33 @@ public class FVisBeamHelper {
         if (this.mBeams.Count > 1) {
             return;
         }
-        FVisUnit fVisUnit = this.mOwnerUnit;
-        if (fVisUnit == null || fVisUnit.GO == null) {
+        FVisUnit fromUnit = this.mOwnerUnit;
+        if (fromUnit == null || fromUnit.GO == null) {
             return;
         }
-        Transform transform;
+        Transform fromBone;
         if (!string.IsNullOrEmpty(this.BeamStartBone)) {
-            transform = this.mOwnerUnit.FindBoneRecursive(this.BeamStartBone);
+            fromBone = this.mOwnerUnit.FindBoneRecursive(this.BeamStartBone);
         } else {
-            transform = this.mOwnerUnit.FindBoneRecursive("Bone_Chest");
+            fromBone = this.mOwnerUnit.FindBoneRecursive("Bone_Chest");
         }
         // Each beam starts where the previous one ended, so the lightning hops from source to
         // target 0, then to target 1, and so on, while missing targets are skipped without
         // breaking the chain.
         for (int i = 0; i < this.mTargets.Count; i++) {
-            FVisUnit fVisUnit2 = this.mTargets[i];
-            if (fVisUnit2 == null || fVisUnit2.GO == null) {
+            FVisUnit toUnit = this.mTargets[i];
+            if (toUnit == null || toUnit.GO == null) {
                 continue;
             }
             // Beams aim for the chest bone, falling back to "VisualCenter", and the start and end
             // of each beam are taken again every frame in RenderPrep.
-            Transform transform2 = fVisUnit2.GO.FindBoneRecursive("Bone_Chest");
-            if (transform2 == null) {
-                transform2 = fVisUnit2.GO.FindBoneRecursive("VisualCenter");
+            Transform toBone = toUnit.GO.FindBoneRecursive("Bone_Chest");
+            if (toBone == null) {
+                toBone = toUnit.GO.FindBoneRecursive("VisualCenter");
             }
-            this.CreateBeam(fVisUnit, transform, fVisUnit2, transform2);
-            transform = transform2;
-            fVisUnit = fVisUnit2;
+            this.CreateBeam(fromUnit, fromBone, toUnit, toBone);
+            fromBone = toBone;
+            fromUnit = toUnit;
         }
     }
 
@@ -154,19 +154,19 @@ public class FVisBeamHelper {
             if (fUnitActionWorkBeam.Beam == null) {
                 continue;
             }
-            FBeamRenderer component = fUnitActionWorkBeam.Beam.GetComponent<FBeamRenderer>();
+            FBeamRenderer beamRenderer = fUnitActionWorkBeam.Beam.GetComponent<FBeamRenderer>();
             // When a bone is missing, the beam end falls back to the unit's position as long as
             // its GameObject still exists, and otherwise the last point set is kept.
             if (fUnitActionWorkBeam.BeamTransform0 != null) {
-                component.SetPointPosition(0, fUnitActionWorkBeam.BeamTransform0.position);
+                beamRenderer.SetPointPosition(0, fUnitActionWorkBeam.BeamTransform0.position);
             } else if (fUnitActionWorkBeam.Unit0.GO != null) {
-                component.SetPointPosition(0, fUnitActionWorkBeam.Unit0.Position);
+                beamRenderer.SetPointPosition(0, fUnitActionWorkBeam.Unit0.Position);
             }
-            int lastPoint = component.PointCount - 1;
+            int lastPoint = beamRenderer.PointCount - 1;
             if (fUnitActionWorkBeam.BeamTransform1 != null) {
-                component.SetPointPosition(lastPoint, fUnitActionWorkBeam.BeamTransform1.position);
+                beamRenderer.SetPointPosition(lastPoint, fUnitActionWorkBeam.BeamTransform1.position);
             } else if (fUnitActionWorkBeam.Unit1.GO != null) {
-                component.SetPointPosition(lastPoint, fUnitActionWorkBeam.Unit1.Position);
+                beamRenderer.SetPointPosition(lastPoint, fUnitActionWorkBeam.Unit1.Position);
             }
         }
     }
