@@ -18,7 +18,7 @@ public class FVisCommandQueue
     protected List<FVisCommandEventEntry> mDeferredEvents = new List<FVisCommandEventEntry>();
 
     private List<FVisCommand> mToRemove = new List<FVisCommand>();
-    private List<FVisCommand> mToRemove2 = new List<FVisCommand>();
+    private List<FVisCommand> mReleasedWaitingCommands = new List<FVisCommand>();
     private List<FSubStep> mSubSteps = new List<FSubStep>();
 
     private int mLastTurnChangeSimStep = -1;
@@ -165,7 +165,7 @@ public class FVisCommandQueue
             return;
         }
 
-        mToRemove2.Clear();
+        mReleasedWaitingCommands.Clear();
         FVisCommand command = null;
 
         for (int i = 0; i < mWaitingVisCommands.Count; i++)
@@ -177,7 +177,7 @@ public class FVisCommandQueue
             if (command.WaitEvent != eventString)
                 continue;
 
-            mToRemove2.Add(command);
+            mReleasedWaitingCommands.Add(command);
             mPendingVisCommands.Add(command);
         }
 
@@ -185,9 +185,9 @@ public class FVisCommandQueue
         // would skip elements. Their substeps are started so the released commands can pass the
         // SubStep.Started gate in Update. forceEventStart selects the forcing variant of that
         // start.
-        for (int i = 0; i < mToRemove2.Count; i++)
+        for (int i = 0; i < mReleasedWaitingCommands.Count; i++)
         {
-            command = mToRemove2[i];
+            command = mReleasedWaitingCommands[i];
             mWaitingVisCommands.Remove(command);
             if (command.SubStep != null)
             {
@@ -197,7 +197,7 @@ public class FVisCommandQueue
                     FApp.VisWorld.VisSubStepManager.StartEventRelatedSubstep(command.SubStep);
             }
         }
-        mToRemove2.Clear();
+        mReleasedWaitingCommands.Clear();
     }
 
     /// <summary>
@@ -258,7 +258,7 @@ public class FVisCommandQueue
         mPendingVisCommands.Clear();
         mWaitingVisCommands.Clear();
         mToRemove.Clear();
-        mToRemove2.Clear();
+        mReleasedWaitingCommands.Clear();
         mDeferredEvents.Clear();
         mPreSummonUnitsByID.Clear();
 
