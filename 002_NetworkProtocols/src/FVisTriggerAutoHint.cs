@@ -279,9 +279,9 @@ public class FVisTriggerAutoHint : ISaveRef
         // Player that has a visual. The position is fixed here, at setup.
         if (TargetTile.IsInvalid && HintType == AutoHintType.PlayCard && Tags.Count > 0 && !string.IsNullOrEmpty(Player))
         {
-            FSimPlayer player2 = FApp.VisWorld.SimWorld.GetPlayer(Player);
+            FSimPlayer simPlayer = FApp.VisWorld.SimWorld.GetPlayer(Player);
             List<FSimID> unitIDs = new List<FSimID>();
-            FApp.VisWorld.SimWorld.GetUnitsByTags(player2, -1, -1, Tags, 0, unitIDs);
+            FApp.VisWorld.SimWorld.GetUnitsByTags(simPlayer, -1, -1, Tags, 0, unitIDs);
             for (int i = 0; i < unitIDs.Count; ++i)
             {
                 FVisUnit visUnit = FApp.VisWorld.GetVisUnit(unitIDs[i].ID);
