@@ -138,9 +138,9 @@ public class FVisUnitActionMeteor : FVisUnitAction
             }
         }
 
-        var deltaPosition2 = mGoal - mStart;
-        deltaPosition2.y = 0;
-        var dist = deltaPosition2.magnitude;
+        var goalDelta = mGoal - mStart;
+        goalDelta.y = 0;
+        var dist = goalDelta.magnitude;
         // Flight time uses horizontal distance only. The vertical drop is covered by the y
         // velocity over the same time.
         mFlightTime = dist / ProjectileSpeed;

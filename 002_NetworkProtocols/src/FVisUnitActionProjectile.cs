@@ -206,10 +206,10 @@ public class FVisUnitActionProjectile : FVisUnitAction
             mMaxHeight = mStart.y;
         }
 
-        Vector3 dir2 = mGoal - mStart;
-        dir2.y = 0;
+        Vector3 goalDelta = mGoal - mStart;
+        goalDelta.y = 0;
 
-        float dist = dir2.magnitude;
+        float dist = goalDelta.magnitude;
 		// Only horizontal distance sets flight time, e.g. 6 units at speed 3 gives 2 seconds
 		// whatever the height difference.
 		mFlightTime = dist / mSpeed;
