@@ -66,10 +66,10 @@ public class FVisEffectEndTurnButton : FVisEffect
 	/// </summary>
 	public override bool Invoke(FVisWorld visWorld)
 	{
-		FPageVisWorld e = FApp.PageVisWorld;
-		if(e != null)
+		FPageVisWorld pageVisWorld = FApp.PageVisWorld;
+		if(pageVisWorld != null)
 		{
-			e.ShowEndTurnButton = Enabled;
+			pageVisWorld.ShowEndTurnButton = Enabled;
 			return true;
 		}
 		return false;
