@@ -58,10 +58,7 @@ public class FVisBeamHelper {
         }
         // A chain-attack hint is sent only when there are two or more targets.
         if (this.mTargets.Count > 1 && FApp.VisWorld != null && FApp.VisWorld.DynamicHints != null) {
-            FApp.VisWorld.DynamicHints.SignalHintsMessage("ChainAttacks", new object[] {
-                source,
-                this.mTargets
-            });
+            FApp.VisWorld.DynamicHints.SignalHintsMessage("ChainAttacks", source, this.mTargets);
         }
         this.mBeams = new List<FUnitActionWorkBeam>();
     }
