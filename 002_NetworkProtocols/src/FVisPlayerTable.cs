@@ -157,7 +157,7 @@ public class FVisPlayerTable : FNode
         mPowerButtonSize = new Vector2(104.0f, 104.0f);
         // Room for two buttons side by side plus 16 for the gap: 104 * 2 + 16 = 224 wide by 104
         // tall.
-        mPowerButtonStackSize = new Vector2(mPowerButtonSize.x * 2.0f + 16.0f, mPowerButtonSize.y);
+        mPowerButtonStackSize = new Vector2(mPowerButtonSize.x * cMaximumPowerButtons + 16.0f, mPowerButtonSize.y);
         mPowerButtonStack = new FNodeStack(Name + ".PowerButtonStack", FNodeStack.Modes.Right, 10.0f);
         
         mPowerButtons = new List<FHousePowerButton>();
