@@ -75,34 +75,34 @@ namespace Game.UIMetaLobby
         public override void LayoutPage()
         {
             base.LayoutPage();
-            Vector2 vector = new Vector2(this.mSize.x, FUITitleBar.cDefaultHeight);
+            Vector2 titleBarSize = new Vector2(this.mSize.x, FUITitleBar.cDefaultHeight);
             Vector2 elemSize = new Vector2(this.mSize.x - 32f, 300f);
             // Entry box width is the dialog width divided by 1.75, e.g. 1100 / 1.75 = about 628.6.
-            Vector2 vector3 = new Vector2(this.mSize.x / 1.75f, FUITitleBar.cDefaultHeight);
+            Vector2 entryBoxSize = new Vector2(this.mSize.x / 1.75f, FUITitleBar.cDefaultHeight);
             this.mDialog.DockInside(this, InnerDock.Center, this.mSize, 0f, 0f);
             this.mBackground.DockInside(this.mDialog, InnerDock.Top, this.mSize, 0f, 0f);
             this.mBackgroundCollider.DockInside(this.mDialog, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
             this.mCollider.DockInside(this.mDialog, InnerDock.Top, this.mSize, 0f, 0f);
-            this.mTitleBar.Layout(vector);
-            this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, vector, 0f, -this.mTitleBar.ExteriorMargin);
+            this.mTitleBar.Layout(titleBarSize);
+            this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, titleBarSize, 0f, -this.mTitleBar.ExteriorMargin);
             this.mInstructionsLabel.Text = FLoc.Format("Friends.FriendRequestCreate.Instructions", new object[] { FApp.PlayerMeta.UserFullName });
             this.mInstructionsLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, elemSize, 0f, 48f);
             this.mSearchNode.DockInside(this.mDialog, InnerDock.Bottom, this.mSize.x, FUITitleBar.cDefaultHeight, 0f, 40f);
             Vector2 buttonSize = new Vector2(256f, 96f);
             // Centers the entry plus button as a group: (1100 - (628.6 + 256)) / 2 = about 107.7
             // on each side; the 24-unit button offset is not counted.
-            float horzGap = (this.mSize.x - (vector3.x + buttonSize.x)) / 2f;
-            this.mSearchTextBackground.DockInside(this.mSearchNode, InnerDock.Left, vector3, horzGap, 0f);
-            this.mSearchLabel.DockInside(this.mSearchTextBackground, InnerDock.Center, vector3, 0f, 0f);
+            float horzGap = (this.mSize.x - (entryBoxSize.x + buttonSize.x)) / 2f;
+            this.mSearchTextBackground.DockInside(this.mSearchNode, InnerDock.Left, entryBoxSize, horzGap, 0f);
+            this.mSearchLabel.DockInside(this.mSearchTextBackground, InnerDock.Center, entryBoxSize, 0f, 0f);
             if (FApp.IsOnPC())
             {
                 // On PC the entry is narrowed by one box height plus 8, keeping text clear of the
                 // box's right end.
-                this.mSearchEntry.DockInside(this.mSearchTextBackground, InnerDock.Left, ((vector3.x - vector3.y) - 8f), vector3.y, 0f, 0f);
+                this.mSearchEntry.DockInside(this.mSearchTextBackground, InnerDock.Left, ((entryBoxSize.x - entryBoxSize.y) - 8f), entryBoxSize.y, 0f, 0f);
             }
             else
             {
-                this.mSearchEntry.DockInside(this.mSearchTextBackground, InnerDock.Left, vector3.x, vector3.y, 0f, 0f);
+                this.mSearchEntry.DockInside(this.mSearchTextBackground, InnerDock.Left, entryBoxSize.x, entryBoxSize.y, 0f, 0f);
             }
             this.mSearchButton.DockOutside(this.mSearchTextBackground, OuterDock.Right, buttonSize, 24f, 0f);
         }
@@ -257,8 +257,8 @@ namespace Game.UIMetaLobby
         {
             if (this.mSearchEntry.Text.Length < 1)
             {
-                string str = FLoc.GetString("Friends.FriendRequestCreate.InvalidName", false);
-                FApp.HUD.PageGenericError.TurnOnError(str, true, 2f);
+                string errorText = FLoc.GetString("Friends.FriendRequestCreate.InvalidName", false);
+                FApp.HUD.PageGenericError.TurnOnError(errorText, true, 2f);
             }
             else
             {

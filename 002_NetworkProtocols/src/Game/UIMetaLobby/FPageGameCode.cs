@@ -76,29 +76,28 @@ namespace Game.UIMetaLobby
         public override void LayoutPage()
         {
             base.LayoutPage();
-            Vector2 asp = new Vector2(1200f, 600f);
-            Vector2 vector2 = new Vector2(asp.x, FUITitleBar.cDefaultHeight);
-            Vector2 vector3 = new Vector2(72f, 72f);
+            Vector2 dialogSize = new Vector2(1200f, 600f);
+            Vector2 titleBarSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
             // Content area with the 1200x600 dialog: width 1200 - 4*32 = 1072; height 600 - 32 -
             // title height - 64.
-            Vector2 size = new Vector2((asp.x - (cMargin * 4f)), ((asp.y - cMargin) - vector2.y) - (cMargin + cMargin));
-            Vector2 vector5 = new Vector2(asp.x - (cMargin * 4f), cNameNodeHeight);
+            Vector2 size = new Vector2((dialogSize.x - (cMargin * 4f)), ((dialogSize.y - cMargin) - titleBarSize.y) - (cMargin + cMargin));
+            Vector2 rowSize = new Vector2(dialogSize.x - (cMargin * 4f), cNameNodeHeight);
             // The label takes 20% of the row (214.4 of 1072) and the entry the other 80% (857.6).
-            Vector2 vector6 = new Vector2(vector5.x * 0.2f, vector5.y);
-            Vector2 vector7 = new Vector2(vector5.x - vector6.x, vector5.y);
-            Vector2 vector8 = new Vector2(300f, 96f);
+            Vector2 labelSize = new Vector2(rowSize.x * 0.2f, rowSize.y);
+            Vector2 entrySize = new Vector2(rowSize.x - labelSize.x, rowSize.y);
+            Vector2 buttonSize = new Vector2(300f, 96f);
             this.mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
-            this.mDialog.DockInside(this, InnerDock.Center, asp, 0f, 0f);
-            this.mBackground.DockInside(this.mDialog, InnerDock.Center, asp, 0f, 0f);
-            this.mTitleBar.Layout(vector2);
-            this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, vector2, 0f, -this.mTitleBar.ExteriorMargin);
+            this.mDialog.DockInside(this, InnerDock.Center, dialogSize, 0f, 0f);
+            this.mBackground.DockInside(this.mDialog, InnerDock.Center, dialogSize, 0f, 0f);
+            this.mTitleBar.Layout(titleBarSize);
+            this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, titleBarSize, 0f, -this.mTitleBar.ExteriorMargin);
             this.mGameCodeNode.DockInside(this.mDialog, InnerDock.Center, size, new Vector2(0f, cMargin));
-            this.mGameCodeLabel.DockInside(this.mGameCodeNode, InnerDock.Left, vector6, Vector2.zero);
-            this.mGameCodeTextBackground.DockInside(this.mGameCodeNode, InnerDock.Right, vector7, Vector2.zero);
+            this.mGameCodeLabel.DockInside(this.mGameCodeNode, InnerDock.Left, labelSize, Vector2.zero);
+            this.mGameCodeTextBackground.DockInside(this.mGameCodeNode, InnerDock.Right, entrySize, Vector2.zero);
             // Background and entry are docked to the same rectangle so the entry draws over the
             // black box.
-            this.mGameCodeTextEntry.DockInside(this.mGameCodeNode, InnerDock.Right, vector7, Vector2.zero);
-            this.mSubmitButton.DockInside(this.mDialog, InnerDock.Bottom, vector8, 0f, 64f);
+            this.mGameCodeTextEntry.DockInside(this.mGameCodeNode, InnerDock.Right, entrySize, Vector2.zero);
+            this.mSubmitButton.DockInside(this.mDialog, InnerDock.Bottom, buttonSize, 0f, 64f);
             this.MarkDirtyRecursive();
         }
 
