@@ -156,7 +156,7 @@ public class FPanelHistoryLog : FNode
 		ForceStayOpen = false;
 	}
 
-    private void HandleSendChat(FNode arg1, string text)
+    private void HandleSendChat(FNode node, string text)
     {
         if (FApp.VisWorld != null)
         {

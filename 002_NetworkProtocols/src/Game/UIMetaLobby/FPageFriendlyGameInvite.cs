@@ -22,7 +22,7 @@ namespace Game.UIMetaLobby
         /// The page removes itself even when no game info is set or the connection refuses to send,
         /// so a stale invite never stays open.
         /// </summary>
-        private void HandleAcceptButton(FUIButton arg1, FTouch arg2)
+        private void HandleAcceptButton(FUIButton button, FTouch touch)
         {
             if (base.mFriendlyGameInfo != null)
             {
