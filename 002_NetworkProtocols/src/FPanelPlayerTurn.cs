@@ -41,10 +41,10 @@ public class FPanelPlayerTurn :  FNode
 		this.mSize = size;
 		UnityEngine.Vector2 scale = new UnityEngine.Vector2(this.mSize.x / referenceSize.x, this.mSize.y / referenceSize.y);
 		this.mBackground.DockInside(this, InnerDock.Center, this.mSize, 0f, 0f);
-		this.mText.DockInside(this, InnerDock.Center, new UnityEngine.Vector2(this.mSize.x - (float)UnityEngine.Mathf.FloorToInt(420f * scale.x), (float)UnityEngine.Mathf.FloorToInt(96f * scale.y)), 0f, (float)UnityEngine.Mathf.FloorToInt(8f * scale.y));
-		UnityEngine.Vector2 anchorUnscaled = new UnityEngine.Vector2(this.mSize.x - (float)UnityEngine.Mathf.FloorToInt(402f * scale.x), (float)UnityEngine.Mathf.FloorToInt(48f * scale.y));
-		UnityEngine.Vector2 outlineSizeUnscaled = new UnityEngine.Vector2((float)UnityEngine.Mathf.FloorToInt(402f * scale.x), (float)UnityEngine.Mathf.FloorToInt(64f * scale.y));
-		this.mRoundTextBackground.DockInside(this, InnerDock.Bottom, outlineSizeUnscaled, 0f, (float)UnityEngine.Mathf.FloorToInt(8f * scale.y));
+		this.mText.DockInside(this, InnerDock.Center, new UnityEngine.Vector2(this.mSize.x - UnityEngine.Mathf.FloorToInt(420f * scale.x), UnityEngine.Mathf.FloorToInt(96f * scale.y)), 0f, UnityEngine.Mathf.FloorToInt(8f * scale.y));
+		UnityEngine.Vector2 anchorUnscaled = new UnityEngine.Vector2(this.mSize.x - UnityEngine.Mathf.FloorToInt(402f * scale.x), UnityEngine.Mathf.FloorToInt(48f * scale.y));
+		UnityEngine.Vector2 outlineSizeUnscaled = new UnityEngine.Vector2(UnityEngine.Mathf.FloorToInt(402f * scale.x), UnityEngine.Mathf.FloorToInt(64f * scale.y));
+		this.mRoundTextBackground.DockInside(this, InnerDock.Bottom, outlineSizeUnscaled, 0f, UnityEngine.Mathf.FloorToInt(8f * scale.y));
 		this.mRoundText.DockInside(this.mRoundTextBackground, InnerDock.Center, anchorUnscaled, 0f, -3f);
 	}
 
@@ -111,14 +111,14 @@ public class FPanelPlayerTurn :  FNode
 		this.mRoundTextBackground.SetSprite("OvertimeBackground.Faction" + factionID.ToString("D3") + ".png");
 		this.StartFX("FXPlayerTurnFaction" + factionID.ToString("D3"));
 		
-		string text = visPlayer.FriendlyNameWithGuildTag;
+		string playerName = visPlayer.FriendlyNameWithGuildTag;
 		
-		if (String.IsNullOrEmpty(text))
+		if (String.IsNullOrEmpty(playerName))
 		{
-			text = FLoc.GetString("PlayerName.Default");
+			playerName = FLoc.GetString("PlayerName.Default");
 		}
 
-		this.mText.Text = FLoc.Format("PlayerTurn.Start", text);
+		this.mText.Text = FLoc.Format("PlayerTurn.Start", playerName);
 
 		// Without a sim world, the round line keeps whatever it showed on the previous turn.
 		if ( (visPlayer.SimPlayer != null) && (visPlayer.SimPlayer.SimWorld != null) )
