@@ -16,17 +16,17 @@ public class FPanelRecordGameControl : FNode
 		this.mRecordGameTitle = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.Title", new object[]
 		{
 			"None"
-		}), 24f, true, true, false);
+		}), cTextPointSize, true, true, false);
 		this.mRecordGameTitle.SetParent(this);
 		this.mRecordGameTitle.Color = FUI.Colors.UITitle;
 		this.mRecordGameTitle.Justify(FNode.Sides.Left, FNode.Sides.Bottom);
-		this.mRecordGameTitle.DockInside(this, InnerDock.TopLeft, FPanelRecordGameControl.cTitleSize, 16f, -16f);
+		this.mRecordGameTitle.DockInside(this, InnerDock.TopLeft, FPanelRecordGameControl.cTitleSize, cMargin, -cMargin);
 		// This is a placeholder until HandleUpdate first runs and overwrites the status each
 		// frame.
-		this.mRecordGameStatus = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.GameStopped", new object[0]), 24f, true, true, false);
+		this.mRecordGameStatus = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.GameStopped", new object[0]), cTextPointSize, true, true, false);
 		this.mRecordGameStatus.SetParent(this);
 		this.mRecordGameStatus.Justify(FNode.Sides.Right, FNode.Sides.Bottom);
-		this.mRecordGameStatus.DockInside(this, InnerDock.TopRight, FPanelRecordGameControl.cStatusSize, -16f, -16f);
+		this.mRecordGameStatus.DockInside(this, InnerDock.TopRight, FPanelRecordGameControl.cStatusSize, -cMargin, -cMargin);
 		this.mButtonStack = new FNodeStack("RecordGameControl.ButtonStack", FNodeStack.Modes.Horizontal, 16f);
 		this.mButtonStack.SetParent(this);
 		this.mStopButton = new FUIButton("RecordGameControl.ButtonStop");
@@ -38,7 +38,7 @@ public class FPanelRecordGameControl : FNode
 		this.mRestartButton = new FUIButton("RecordGameControl.ButtonRestart");
 		this.mRestartButton.AddHandleRelease(new Action<FUIButton, FTouch>(this.HandleButtonRestart));
 		this.mRestartButton.SetBackground("SpindleButtonReplay.png");
-		this.mButtonStack.DockInside(this, InnerDock.Bottom, new UnityEngine.Vector2(FPanelRecordGameControl.cSize.x - 32f, FPanelRecordGameControl.cButtonSize), 0f, 16f);
+		this.mButtonStack.DockInside(this, InnerDock.Bottom, new UnityEngine.Vector2(FPanelRecordGameControl.cSize.x - 32f, FPanelRecordGameControl.cButtonSize), 0f, cMargin);
 		this.mButtonStack.ClearStack(false);
 		this.mButtonStack.StackChild(this.mStopButton, new UnityEngine.Vector2(FPanelRecordGameControl.cButtonSize, FPanelRecordGameControl.cButtonSize), default(UnityEngine.Vector2));
 		this.mButtonStack.StackChild(this.mFastForwardButton, new UnityEngine.Vector2(FPanelRecordGameControl.cButtonSize, FPanelRecordGameControl.cButtonSize), default(UnityEngine.Vector2));
@@ -60,15 +60,15 @@ public class FPanelRecordGameControl : FNode
 			}
 			else
 			{
-				string text = FApp.VisWorld.SimWorld.RecordGameFriendlyName;
+				string gameName = FApp.VisWorld.SimWorld.RecordGameFriendlyName;
 				// Names longer than 16 characters are cut to 16 plus "...".
-				if (text.Length > 16)
+				if (gameName.Length > 16)
 				{
-					text = text.Substring(0, 16) + "...";
+					gameName = gameName.Substring(0, 16) + "...";
 				}
 				this.mRecordGameTitle.Text = FLoc.Format("RecordGameControl.Title", new object[]
 				{
-					text
+					gameName
 				});
 				this.mRestartButton.Enable(true, false);
 			}

@@ -44,7 +44,7 @@ public class FPanelSimGameList : FNode
 		this.mEntryList.LayoutListContents(true);
 		this.mEntryList.MarkDirtyRecursive();
 		this.mEntryList.DeselectDistance = FUISimGameListEntry.cEntrySize.x * 0.5f;
-		this.mRefreshButton.DockInside(this.mTitleBar, InnerDock.TopLeft, 128f, 128f, 16f, 0f);
+		this.mRefreshButton.DockInside(this.mTitleBar, InnerDock.TopLeft, cButtonSize, cButtonSize, cBorder, 0f);
 	}
 
 	public GameTypes GameType
@@ -101,8 +101,8 @@ public class FPanelSimGameList : FNode
 				// shows an error dialog and keeps the previous list.
 				if (response == null || response.Result != "Ok")
 				{
-					string text = (response != null) ? response.Result : "response was null";
-					FApp.HUD.OpenOkDialogNoMarkup(FLoc.GetString("SimLobby.FailedToGetGamesList"), text, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+					string errorText = (response != null) ? response.Result : "response was null";
+					FApp.HUD.OpenOkDialogNoMarkup(FLoc.GetString("SimLobby.FailedToGetGamesList"), errorText, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
 					return;
 				}
 				this.mGameList = response.Games;
