@@ -225,9 +225,9 @@ public class FCreditsListItem : FUIScrollListItem
 		cItemWidth = size.x;
 		// Title width leaves a 15 border on each side; e.g. a 928 wide item gives a 898 wide
 		// title.
-		cTitleLabelWidth = size.x - 15f - 15f;
+		cTitleLabelWidth = size.x - cTitleBorder - cTitleBorder;
 		// Description is inset 40 per side, so it is narrower than the title.
-		cTextLabelWidth = size.x - 40f - 40f;
+		cTextLabelWidth = size.x - cTextBorder - cTextBorder;
 		mTitleLabel = new FLabel("DefaultStyle", string.Empty, 48f, false, true, false);
 		mTitleLabel.Color = FUI.Colors.UIEmphasis;
 		mTitleLabel.JustificationX = FNode.Sides.Left;
@@ -250,8 +250,8 @@ public class FCreditsListItem : FUIScrollListItem
 
 	public override void Layout()
 	{
-		mTitleLabel.DockInside(this, InnerDock.Top, cTitleLabelWidth, mTitleLabel.TextHeight, 0f, -15f);
-		mDescriptionLabel.DockOutside(mTitleLabel, OuterDock.Bottom, cTextLabelWidth, mDescriptionLabel.TextHeight, 0f, -15f);
+		mTitleLabel.DockInside(this, InnerDock.Top, cTitleLabelWidth, mTitleLabel.TextHeight, 0f, -cTitleBorder);
+		mDescriptionLabel.DockOutside(mTitleLabel, OuterDock.Bottom, cTextLabelWidth, mDescriptionLabel.TextHeight, 0f, -cTitleBorder);
 	}
 
 	public void RefreshItemSize()
@@ -268,7 +268,7 @@ public class FCreditsListItem : FUIScrollListItem
 		}
 		// Item height is the title, the 15 gap used in Layout, the description and 20 spacing
 		// between items. Empty title or text counts as zero height.
-		base.ItemSize = new Vector2(cItemWidth, titleHeight + 15f + descriptionHeight + 20f);
+		base.ItemSize = new Vector2(cItemWidth, titleHeight + cTitleBorder + descriptionHeight + cBetweenItemSpacing);
 	}
 }
 public class FPageCredits : FUIPage
