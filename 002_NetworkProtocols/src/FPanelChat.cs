@@ -606,12 +606,11 @@ public class FPanelChat : FNode
 		{
 			parent = ((base.Parent != null) ? base.Parent : this);
 		}
-		FNode parent2 = parent;
 		string avatarIcon = TangoMeta.FMeta.AvatarManager.GetAvatarIcon((int)chatEntry.AvatarDBID);
 		mPanelPlayerInfo = new FPanelPlayerInfo("Chat.PlayerInfoDialog");
 		mPanelPlayerInfo.Alpha = 0f;
 		mPanelPlayerInfo.AddAction(new FEntityActionTweenPropertyToFloat(0.2f, "Alpha", 1f, GoEaseType.Linear));
-		mPanelPlayerInfo.SetParent(parent2);
+		mPanelPlayerInfo.SetParent(parent);
 		mPanelPlayerInfo.SetSocialData(avatarIcon, chatEntry.SenderID, chatEntry.SenderName, chatEntry.GuildName);
 		// Own messages get only the info panel, with no action buttons and no selected item, so
 		// the button handlers do nothing for them.

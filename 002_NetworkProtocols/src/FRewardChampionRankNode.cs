@@ -46,16 +46,16 @@ public class FRewardChampionRankNode : FRewardRankedUpNode
         // No animation is played for this badge, so it reports zero duration.
         AnimationDuration = 0.0f;
 
-        Vector2 size2 = new Vector2(cChampionRankIconSize, cChampionRankIconSize);
+        Vector2 iconSize = new Vector2(cChampionRankIconSize, cChampionRankIconSize);
 
         mAvatar.SetData("RankIconElo.png");
         mAvatar.ShowFrame(false);
-        mAvatar.DockInside(this, InnerDock.Top, size2, 0.0f, 0.0f);
-        mAvatar.Layout(size2);
+        mAvatar.DockInside(this, InnerDock.Top, iconSize, 0.0f, 0.0f);
+        mAvatar.Layout(iconSize);
 
         mRankLabel = new FLabel(Name + " .ChampionRankLabel", "DefaultStyleStroke", mAfterRank.ToString(), 72, true, true, false);
         mRankLabel.SetParent(this);
-        mRankLabel.DockInside(mAvatar, InnerDock.Center, size2, -3,0);
+        mRankLabel.DockInside(mAvatar, InnerDock.Center, iconSize, -3,0);
 
         return true;
     }

@@ -220,11 +220,11 @@ public class FUIPage : FNode
 	{
 		// The bars are 150 high, which is why the animations below move them by 150 and place
 		// their centres 75 from the screen edge.
-		mLetterboxTopBar.DockInside(this, InnerDock.Top, Futile.Screen.Width, 150, 0, 0);
+		mLetterboxTopBar.DockInside(this, InnerDock.Top, Futile.Screen.Width, FUI.Screens.cLetterboxHeight, 0, 0);
 		mLetterboxTopBarCollider.ExpandToFill(mLetterboxTopBar, 0, 0);
 		mLetterBoxTopBarBackground.ExpandToFill(mLetterboxTopBar, 0, 0);
 
-		mLetterboxBottomBar.DockInside(this, InnerDock.Bottom, Futile.Screen.Width, 150, 0, 0);
+		mLetterboxBottomBar.DockInside(this, InnerDock.Bottom, Futile.Screen.Width, FUI.Screens.cLetterboxHeight, 0, 0);
 		mLetterboxBottomBarCollider.ExpandToFill(mLetterboxBottomBar, 0, 0);
 		mLetterboxBottomBarBackground.ExpandToFill(mLetterboxBottomBar, 0, 0);
 
@@ -987,7 +987,7 @@ public class FUIPage : FNode
 		// back to its laid-out x after a third of the card's animation time.
 		unitState.ScaleX = 0.01f;
 
-		Vector2 pos2 = unitState.Position;
+		Vector2 unitStatePos = unitState.Position;
 
 		if (!stackOnRight)
 		{
@@ -1013,7 +1013,7 @@ public class FUIPage : FNode
 				new FEntityActionDelay(animTime / 3.0f),
 				new FEntityActionSpawn
 				(
-					new FEntityActionTweenPropertyToFloat(animTime / 3.0f * 2.0f, "x", pos2.x, GoEaseType.SineOut),
+					new FEntityActionTweenPropertyToFloat(animTime / 3.0f * 2.0f, "x", unitStatePos.x, GoEaseType.SineOut),
 					new FEntityActionTweenPropertyToFloat(animTime / 3.0f, "ScaleX", 1.0f, GoEaseType.SineIn)
 				)
 			);
