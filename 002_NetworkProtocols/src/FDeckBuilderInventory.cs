@@ -160,8 +160,8 @@ public class FDeckBuilderInventory : FNode
 		// swiping.
 		mList.Collider.PassThrough = true;
 		mList.ExtendClippingMarginBottom = -60;
-		mList.ExtendClippingMarginLeft = (float)-6;
-		mList.ExtendClippingMarginRight = (float)10;
+		mList.ExtendClippingMarginLeft = -6f;
+		mList.ExtendClippingMarginRight = 10f;
 
 		mListLeftButton = new FUIButton( Name + ".ListLeftButton" );
 		mListLeftButton.SetBackground( "DialogWoodArrow.png" );
@@ -278,7 +278,7 @@ public class FDeckBuilderInventory : FNode
 		
 		mBackgroundCollider.DockInside( this, InnerDock.Center, mSize, Vector2.zero );
 		mBackgroundCollider.MoveToBottom();
-		mList.UpdateSizes( mListSize, mListEntrySize, new Vector2(mListSize.x, (float)32) );
+		mList.UpdateSizes( mListSize, mListEntrySize, new Vector2(mListSize.x, 32f) );
 		mList.DockInside( mCardsBackground, InnerDock.Center, mListSize, 0f, -30f );
 		mList.LayoutListContents(true, false);
 		

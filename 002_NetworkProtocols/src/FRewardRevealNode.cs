@@ -712,13 +712,13 @@ public class FRewardRevealNode : FNode
         // color arrays, so a rarity above 4 would be out of range.
         if (Rarity > 0)
         {
-            string[] ratiryCardStrings = new string[] { "Base", "Rare", "Fantastic", "Epic", "Legendary" };
-            string[] ratiryCardColors = new string[] { "FFFFFF", "5BFF72", "67FFFF", "FF89FF", "FFFF84" };
+            string[] rarityCardStrings = new string[] { "Base", "Rare", "Fantastic", "Epic", "Legendary" };
+            string[] rarityCardColors = new string[] { "FFFFFF", "5BFF72", "67FFFF", "FF89FF", "FFFF84" };
 
-            string raritytyCardString = FLoc.GetString("Rarity.VisibleName." + ratiryCardStrings[Rarity]);
+            string rarityCardString = FLoc.GetString("Rarity.VisibleName." + rarityCardStrings[Rarity]);
 
-            mCardRarity = new FLabel("DefaultStyleStroke", raritytyCardString, 36.0f, true, true);
-            mCardRarity.Color = FUtil.FromHex(Color, ratiryCardColors[Rarity]);
+            mCardRarity = new FLabel("DefaultStyleStroke", rarityCardString, 36.0f, true, true);
+            mCardRarity.Color = FUtil.FromHex(Color, rarityCardColors[Rarity]);
             mCardRarity.SetParent(this);
             mCardRarity.DockOutside(mBodyCard, OuterDock.Top, mBodyCard.Width, 48.0f, 0.0f, -24.0f);
         }
