@@ -23,7 +23,7 @@ public class FPanelRecordGameControl : FNode
 		this.mRecordGameTitle.DockInside(this, InnerDock.TopLeft, FPanelRecordGameControl.cTitleSize, cMargin, -cMargin);
 		// This is a placeholder until HandleUpdate first runs and overwrites the status each
 		// frame.
-		this.mRecordGameStatus = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.GameStopped", new object[0]), cTextPointSize, true, true, false);
+		this.mRecordGameStatus = new FLabel("DefaultStyleLight", FLoc.Format("RecordGameControl.GameStopped"), cTextPointSize, true, true, false);
 		this.mRecordGameStatus.SetParent(this);
 		this.mRecordGameStatus.Justify(FNode.Sides.Right, FNode.Sides.Bottom);
 		this.mRecordGameStatus.DockInside(this, InnerDock.TopRight, FPanelRecordGameControl.cStatusSize, -cMargin, -cMargin);

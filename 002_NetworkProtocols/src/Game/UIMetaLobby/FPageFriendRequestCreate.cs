@@ -49,7 +49,7 @@ namespace Game.UIMetaLobby
             this.mTitleBar.SetParent(this.mDialog);
             // The sample name is only a placeholder; LayoutPage replaces it with the player's own
             // full name each layout.
-            this.mInstructionsLabel = new FLabel("DefaultStyleLight", FLoc.Format("Friends.FriendRequestCreate.Instructions", new object[] { "Wanderer #1234" }), 48f, true, true, false);
+            this.mInstructionsLabel = new FLabel("DefaultStyleLight", FLoc.Format("Friends.FriendRequestCreate.Instructions", "Wanderer #1234"), 48f, true, true, false);
             this.mInstructionsLabel.JustificationX = FNode.Sides.CenterX;
             this.mInstructionsLabel.SetParent(this.mDialog);
             this.mSearchNode = new FNode();
@@ -85,7 +85,7 @@ namespace Game.UIMetaLobby
             this.mCollider.DockInside(this.mDialog, InnerDock.Top, this.mSize, 0f, 0f);
             this.mTitleBar.Layout(titleBarSize);
             this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, titleBarSize, 0f, -this.mTitleBar.ExteriorMargin);
-            this.mInstructionsLabel.Text = FLoc.Format("Friends.FriendRequestCreate.Instructions", new object[] { FApp.PlayerMeta.UserFullName });
+            this.mInstructionsLabel.Text = FLoc.Format("Friends.FriendRequestCreate.Instructions", FApp.PlayerMeta.UserFullName);
             this.mInstructionsLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, elemSize, 0f, 48f);
             this.mSearchNode.DockInside(this.mDialog, InnerDock.Bottom, this.mSize.x, FUITitleBar.cDefaultHeight, 0f, 40f);
             Vector2 buttonSize = new Vector2(256f, 96f);

@@ -68,7 +68,7 @@ namespace Game.UIMetaLobby
                 // The 72-unit left inset leaves room for the 72x72 accept button docked into the
                 // same space.
                 this.mPlayerCount.LayoutText(new Vector2(72f, 0f));
-                this.mPlayerCount.SetText(FLoc.Format("Social.FriendlyGameRequest.GuestDirect", new object[] { base.mFriendlyGameInfo.HostSocialName }));
+                this.mPlayerCount.SetText(FLoc.Format("Social.FriendlyGameRequest.GuestDirect", base.mFriendlyGameInfo.HostSocialName));
                 this.mAcceptButton.DockInside(this.mPlayerCount, InnerDock.Left, 72f, 72f, 0f, 0f);
             }
         }
