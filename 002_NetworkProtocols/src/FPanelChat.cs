@@ -471,7 +471,7 @@ public class FPanelChat : FNode
 		}
 		List<FChatChannelEntry> chatHistory = chatChannel.ChannelHistory;
 		List<FPanelChatItem> panelHistory = new List<FPanelChatItem>();
-		for (int outer = chatHistory.Count, i = 0; i < outer; i++)
+		for (int count = chatHistory.Count, i = 0; i < count; i++)
 		{
 			FPanelChatItem panelItem = new FPanelChatItem(chatHistory[i]);
 			panelItem.AddOnChatItemReleased(ShowPlayerInfoPanel);
@@ -491,12 +491,12 @@ public class FPanelChat : FNode
 			}
 			if (FApp.GuildManager.DonationRequests != null && FApp.GuildManager.DonationRequests.Count > 0)
 			{
-				for (int outer = FApp.GuildManager.DonationRequests.Count, j = 0; j < outer; j++)
+				for (int count = FApp.GuildManager.DonationRequests.Count, j = 0; j < count; j++)
 				{
 					NetworkProtocols.DonationRequest donationRequest = FApp.GuildManager.DonationRequests[j];
-					FPanelDonationRequestItem panelItem2 = new FPanelDonationRequestItem(donationRequest, string.Empty, donationRequest.CreatedOn);
+					FPanelDonationRequestItem donationItem = new FPanelDonationRequestItem(donationRequest, string.Empty, donationRequest.CreatedOn);
 					// Requests the item rejects are left out of the list.
-					if (!panelItem2.UpdatePanel(donationRequest))
+					if (!donationItem.UpdatePanel(donationRequest))
 					{
 						continue;
 					}
@@ -506,43 +506,43 @@ public class FPanelChat : FNode
 					// after the existing entry.
 					for (int k = 0; k < panelHistory.Count; k++)
 					{
-						if (panelItem2.TimeStamp.CompareTo(panelHistory[k].TimeStamp) == -1)
+						if (donationItem.TimeStamp.CompareTo(panelHistory[k].TimeStamp) == -1)
 						{
-							panelHistory.Insert(k, panelItem2);
+							panelHistory.Insert(k, donationItem);
 							added = true;
 							break;
 						}
 					}
 					if (!added)
 					{
-						panelHistory.Add(panelItem2);
+						panelHistory.Add(donationItem);
 					}
 				}
 			}
 			List<Assets.Scripts.Social.FriendlyGameCachedInfo> friendlyGames = FApp.SocialManager.GetGuildFriendlyGames();
-			for (int outer = 0; outer < friendlyGames.Count; outer++)
+			for (int i = 0; i < friendlyGames.Count; i++)
 			{
-				NetworkProtocols.FriendlyGameInfo friendlyGame = friendlyGames[outer];
+				NetworkProtocols.FriendlyGameInfo friendlyGame = friendlyGames[i];
 				// The item is stamped with the current time, but its place in the list comes from
 				// the game's own creation time.
-				FPanelFriendlyGameRequestItem panelItem3 = new FPanelFriendlyGameRequestItem(friendlyGame.DocID, string.Empty, DateTime.UtcNow);
-				if (!panelItem3.UpdatePanel(friendlyGame.DocID))
+				FPanelFriendlyGameRequestItem friendlyGameItem = new FPanelFriendlyGameRequestItem(friendlyGame.DocID, string.Empty, DateTime.UtcNow);
+				if (!friendlyGameItem.UpdatePanel(friendlyGame.DocID))
 				{
 					continue;
 				}
-				bool added2 = false;
+				bool added = false;
 				for (int k = 0; k < panelHistory.Count; k++)
 				{
 					if (friendlyGame.CreatedOnUTC.CompareTo(panelHistory[k].TimeStamp) == -1)
 					{
-						panelHistory.Insert(k, panelItem3);
-						added2 = true;
+						panelHistory.Insert(k, friendlyGameItem);
+						added = true;
 						break;
 					}
 				}
-				if (!added2)
+				if (!added)
 				{
-					panelHistory.Add(panelItem3);
+					panelHistory.Add(friendlyGameItem);
 				}
 			}
 			if (chatChannel.ChatRoomType == NetworkProtocols.eChatRoomType.Guild && FApp.GuildManager.Details != null && !string.IsNullOrEmpty(FApp.GuildManager.Details.MOTD))
@@ -568,9 +568,9 @@ public class FPanelChat : FNode
 				}
 			}
 		}
-		for (int outer = 0; outer < panelHistory.Count; outer++)
+		for (int i = 0; i < panelHistory.Count; i++)
 		{
-			mHistoryList.AddItem(panelHistory[outer]);
+			mHistoryList.AddItem(panelHistory[i]);
 		}
 		panelHistory.Clear();
 		RefreshHistory();
