@@ -1976,7 +1976,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
             if (proto != null && numCards > proto.DeckLimit)
             {
-                count += (int)(numCards - proto.DeckLimit);
+                count += numCards - proto.DeckLimit;
             }
         }
 
@@ -2481,7 +2481,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mCampaignLevels.ContainsKey(campaignName))
         {
-            FLevelGroupInfo info = (FLevelGroupInfo)mCampaignLevels[campaignName];
+            FLevelGroupInfo info = mCampaignLevels[campaignName];
             if (info != null)
             {
                 return info;
@@ -2499,7 +2499,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mChallengeLevels.ContainsKey(challengeName))
         {
-            FLevelGroupInfo info = (FLevelGroupInfo)mChallengeLevels[challengeName];
+            FLevelGroupInfo info = mChallengeLevels[challengeName];
             if (info != null)
             {
                 return info;
@@ -2517,7 +2517,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mCampaignLevels.ContainsKey(campaignName))
         {
-            FLevelGroupInfo group = (FLevelGroupInfo)mCampaignLevels[campaignName];
+            FLevelGroupInfo group = mCampaignLevels[campaignName];
             if (group != null)
             {
                 return group.GetLevelInfo(levelSetName, difficulty);
@@ -2535,7 +2535,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mChallengeLevels.ContainsKey(challengeName))
         {
-            FLevelGroupInfo group = (FLevelGroupInfo)mChallengeLevels[challengeName];
+            FLevelGroupInfo group = mChallengeLevels[challengeName];
             if (group != null)
             {
                 return group.GetLevelInfo(levelSetName, difficulty);
@@ -2553,7 +2553,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mCampaignLevels.ContainsKey(campaignName))
         {
-            FLevelGroupInfo group = (FLevelGroupInfo)mCampaignLevels[campaignName];
+            FLevelGroupInfo group = mCampaignLevels[campaignName];
             if (group == null || group.Levels == null)
             {
                 return false;
@@ -2623,10 +2623,10 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mCampaignLevels.ContainsKey(campaignName))
         {
-            FLevelGroupInfo group = (FLevelGroupInfo)mCampaignLevels[campaignName];
+            FLevelGroupInfo group = mCampaignLevels[campaignName];
             if (group.Levels != null && group.Levels.ContainsKey(levelSetName))
             {
-                FLevelSetInfo set = (FLevelSetInfo)group.Levels[levelSetName];
+                FLevelSetInfo set = group.Levels[levelSetName];
                 if (set.Difficulties != null && set.Difficulties.ContainsKey(difficulty))
                 {
                     return set.Difficulties[difficulty].Unlocked;
@@ -2708,7 +2708,7 @@ public partial class FPlayerMeta : IBinReadWrite
             return 0;
         }
 
-        FLevelGroupInfo campaignData = (FLevelGroupInfo)mCampaignLevels[campaignGroupName];
+        FLevelGroupInfo campaignData = mCampaignLevels[campaignGroupName];
         if (campaignData == null)
         {
             return 0;
@@ -2795,7 +2795,7 @@ public partial class FPlayerMeta : IBinReadWrite
             return 0;
         }
 
-        FLevelGroupInfo challengeData = (FLevelGroupInfo)mChallengeLevels[challengeGroupName];
+        FLevelGroupInfo challengeData = mChallengeLevels[challengeGroupName];
         if (challengeData == null || challengeData.Levels == null)
         {
             return 0;
@@ -2927,7 +2927,7 @@ public partial class FPlayerMeta : IBinReadWrite
 
         if (mChallengeLevels.ContainsKey(challengeName))
         {
-            FLevelGroupInfo group = (FLevelGroupInfo)mChallengeLevels[challengeName];
+            FLevelGroupInfo group = mChallengeLevels[challengeName];
             if (group == null || group.Levels == null)
             {
                 return false;
@@ -2968,7 +2968,7 @@ public partial class FPlayerMeta : IBinReadWrite
             return false;
         }
 
-        FLevelGroupInfo group = (FLevelGroupInfo)mChallengeLevels[challengeGroupName];
+        FLevelGroupInfo group = mChallengeLevels[challengeGroupName];
         if (group == null || group.Levels == null)
         {
             return false;
@@ -2979,7 +2979,7 @@ public partial class FPlayerMeta : IBinReadWrite
             return false;
         }
 
-        FLevelSetInfo set = (FLevelSetInfo)group.Levels[levelSetName];
+        FLevelSetInfo set = group.Levels[levelSetName];
         if (set.Difficulties == null || !set.Difficulties.ContainsKey(difficulty))
         {
             return false;
@@ -3000,7 +3000,7 @@ public partial class FPlayerMeta : IBinReadWrite
             return 0;
         }
 
-        FLevelGroupInfo group = (FLevelGroupInfo)mChallengeLevels[challengeGroupName];
+        FLevelGroupInfo group = mChallengeLevels[challengeGroupName];
         if (group == null || group.Levels == null)
         {
             return 0;
@@ -6619,7 +6619,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			XmlElement childElem = obj as XmlElement;
 			
 			FSimProtoCard card = null;
-			string cardName = childElem.GetAttrib("Name", (string)null);
+			string cardName = childElem.GetAttrib("Name", null);
 			if (cardName != null)
 				card = FSimProtoCardManager.GetProtoCard(cardName);
 			if (card == null)
@@ -6697,7 +6697,7 @@ public partial class FPlayerMeta : IBinReadWrite
 				continue;
 			XmlElement childElem = obj as XmlElement;
 			
-			string shardName = childElem.GetAttrib("Name", (string)null);
+			string shardName = childElem.GetAttrib("Name", null);
 			// When no Name is given, the DBID is turned into the card name, since shards are keyed
 			// by name.
 			if (shardName == null)
@@ -6777,7 +6777,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			if (childElem == null || childElem.Name != "Pack")
 				continue;
 			
-			string packName = childElem.GetAttrib("Name", (string)null);
+			string packName = childElem.GetAttrib("Name", null);
 			// Packs whose proto is no longer found are dropped without an error.
 			FMetaProtoPack packProto = FMetaProtoPackManager.GetProtoPack(packName);
 			if (packProto != null)
@@ -6804,7 +6804,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			if (childElem == null || childElem.Name != "Campaign")
 				continue;
 			
-			string campaignName = childElem.GetAttrib("Name", (string)null);
+			string campaignName = childElem.GetAttrib("Name", null);
 			
 			FLevelGroupInfo info = new FLevelGroupInfo();
 			info.Deserialize(childElem);
@@ -6845,7 +6845,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			if (childElem == null || childElem.Name != "Challenge")
 				continue;
 			
-			string challengeName = childElem.GetAttrib("Name", (string)null);
+			string challengeName = childElem.GetAttrib("Name", null);
 			
 			FLevelGroupInfo info = new FLevelGroupInfo();
 			info.Deserialize(childElem);
@@ -7539,7 +7539,7 @@ public partial class FPlayerMeta : IBinReadWrite
 		// event it fires goes to whatever handlers exist at this point.
 		EnsureMinimumPlayerLevel();
 
-		RandomSeedQueue = (FRandomSeedQueue)reader.ReadBinaryObject<FRandomSeedQueue>(false);
+		RandomSeedQueue = reader.ReadBinaryObject<FRandomSeedQueue>(false);
 		
 		ServerTunedVariables = reader.ReadStringBinaryObjectDictionary<FServerTunedVariable>(false, false);
 		ExperimentVariants = reader.ReadStringBinaryObjectDictionary<FExperimentVariant>(false, false);
@@ -7553,7 +7553,7 @@ public partial class FPlayerMeta : IBinReadWrite
 		mCampaignLevels = reader.ReadStringBinaryObjectDictionary<FLevelGroupInfo>(false, false);
 		mChallengeLevels = reader.ReadStringBinaryObjectDictionary<FLevelGroupInfo>(false, false);
 		
-		Quests = (FQuests)reader.ReadBinaryObject<FQuests>(false);
+		Quests = reader.ReadBinaryObject<FQuests>(false);
 		
 		UnlockedPlayerFeatures = (PlayerFeatures)reader.ReadUlong();
 		ForcedFlowProgress = (FlowProgress)reader.ReadUlong();
@@ -8872,7 +8872,7 @@ public partial class FPlayerMeta : IBinReadWrite
         if (mCardsEarned != null && mCardsEarned.Count > 0) {
             XmlElement cardsNode = parent.AddChild(nodeName);
             foreach (KeyValuePair<int, int> kvp in mCardsEarned) {
-                FSimProtoCard protoCard = FSimProtoCardManager.GetProtoCardByDBID((int)kvp.Key);
+                FSimProtoCard protoCard = FSimProtoCardManager.GetProtoCardByDBID(kvp.Key);
                 if (protoCard == null) {
                     continue;
                 }
@@ -9122,7 +9122,7 @@ public partial class FPlayerMeta : IBinReadWrite
         XmlElement root = doc.DocumentElement;
         // A document with no Version attribute counts as version 0 and therefore goes down the
         // inventory-reset path below.
-        Version = (int)root.GetAttrib("Version", 0);
+        Version = root.GetAttrib("Version", 0);
 
         UserName = root.GetChildValue("UserName", UserName);
         FacebookID = root.GetChildValue("FacebookID", FacebookID);
@@ -9153,7 +9153,7 @@ public partial class FPlayerMeta : IBinReadWrite
         NumSessions = root.GetChildValue("NumSessions", 0);
         WonLastAttempt = root.GetChildValue("WonLastAttempt", false);
         CurrentLevel = root.GetChildValue("CurrentLevel", 0);
-        LastLevelUpCelebration = (int)root.GetChildValue("LastLevelUpCelebration", LastLevelUpCelebration);
+        LastLevelUpCelebration = root.GetChildValue("LastLevelUpCelebration", LastLevelUpCelebration);
 
         // A missing session time becomes the load time, not MinValue, so elapsed-time checks start
         // from now.
@@ -9358,7 +9358,7 @@ public partial class FPlayerMeta : IBinReadWrite
         foreach (XmlNode child in cardsNode.ChildNodes) {
             if (child.NodeType == XmlNodeType.Element) {
                 XmlElement cardDefNode = child as XmlElement;
-                string name = cardDefNode.GetAttrib("Name", (string)null);
+                string name = cardDefNode.GetAttrib("Name", null);
                 if (name == null) {
                     int dbID = cardDefNode.GetAttrib("DBID", -1);
                     if (dbID >= 0) {
