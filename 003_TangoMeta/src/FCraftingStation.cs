@@ -139,11 +139,11 @@ public class FCraftingStation : IBinReadWrite
 		EggDBID			= root.GetAttrib("EggDBID", -1);
 		CraftingSlot	= root.GetAttrib("CraftingSlot", -1);
 
-		RecipeStartedTransactionID		= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("RecipeStartedTransactionID", (string)null));
-		RecipeCollectedTransactionID	= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("RecipeCollectedTransactionID", (string)null));
-		EggStartedTransactionID			= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("EggStartedTransactionID", (string)null));
-		EggAcceleratedTransactionID		= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("EggAcceleratedTransactionID", (string)null));
-		EggCollectedTransactionID	= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("EggCollectedTransactionID", (string)null));
+		RecipeStartedTransactionID		= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("RecipeStartedTransactionID", null));
+		RecipeCollectedTransactionID	= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("RecipeCollectedTransactionID", null));
+		EggStartedTransactionID			= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("EggStartedTransactionID", null));
+		EggAcceleratedTransactionID		= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("EggAcceleratedTransactionID", null));
+		EggCollectedTransactionID	= FCoreUtil.ConvertToNullable<UInt64>(root.GetAttrib("EggCollectedTransactionID", null));
 		Rerolls						= root.GetAttrib("Rerolls", (UInt64)0);
 		CollectSeed					= root.GetAttrib("CollectSeed", (UInt64)0);
 		CardDBID					= root.GetAttrib("CardDBID", -1);

@@ -68,8 +68,8 @@ public class FGameVariableMap
         PregameMapName = root.GetAttrib("PregameMap");
         // The null default leaves these strings null when the attribute is absent, so callers must
         // check for null.
-        VisibleNameString = root.GetAttrib("VisibleName", (string)null);
-        DetailsString = root.GetAttrib("Details", (string)null);
+        VisibleNameString = root.GetAttrib("VisibleName", null);
+        DetailsString = root.GetAttrib("Details", null);
         // Random keeps its current value, false on a new instance, when the attribute is missing.
         Random = root.GetAttrib("Random", Random);
 

@@ -232,7 +232,7 @@ namespace TangoMeta {
             }
 
             foreach (var kvp in mNewThings) {
-                XmlElement catElement = root.AddChild("Category", (string)null, new object[] {
+                XmlElement catElement = root.AddChild("Category", null, new object[] {
                                                                                               "Name", kvp.Key.ToString()
                     });
                 foreach (ulong value in kvp.Value) {
