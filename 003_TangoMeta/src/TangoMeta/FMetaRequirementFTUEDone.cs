@@ -26,7 +26,7 @@ namespace TangoMeta {
 
 		public override FRequirement<FMetaRequirementData> CreateDeepCopy() {
 			var newRequirement = new FMetaRequirementFTUEDone();
-			newRequirement.DeepCopy((FRequirement<FMetaRequirementData>)this);
+			newRequirement.DeepCopy(this);
 			return newRequirement;
 		}
 

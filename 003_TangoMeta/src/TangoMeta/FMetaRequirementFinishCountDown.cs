@@ -35,7 +35,7 @@ namespace TangoMeta {
 
 		public override FRequirement<FMetaRequirementData> CreateDeepCopy() {
 			var newRequirement = new FMetaRequirementFinishCountDown();
-			newRequirement.DeepCopy((FRequirement<FMetaRequirementData>)this);
+			newRequirement.DeepCopy(this);
 			return newRequirement;
 		}
 

@@ -28,7 +28,7 @@ namespace TangoMeta {
 
 		public override FRequirement<FMetaRequirementData> CreateDeepCopy() {
 			var newRequirement = new FMetaRequirementPlayerFlagUnlocked();
-			newRequirement.DeepCopy((FRequirement<FMetaRequirementData>)this);
+			newRequirement.DeepCopy(this);
 			return newRequirement;
 		}
 

@@ -25,7 +25,7 @@ namespace TangoMeta {
 
 		public override FRequirement<FMetaRequirementData> CreateDeepCopy() {
 			var newRequirement = new FMetaRequirementSerenityAccount();
-			newRequirement.DeepCopy((FRequirement<FMetaRequirementData>)this);
+			newRequirement.DeepCopy(this);
 			return newRequirement;
 		}
 

@@ -70,7 +70,7 @@ namespace TangoMeta {
 
 		public override FRequirement<FMetaRequirementData> CreateDeepCopy() {
 			var newRequirement = new FMetaRequirementStatsInt();
-			newRequirement.DeepCopy((FRequirement<FMetaRequirementData>)this);
+			newRequirement.DeepCopy(this);
 			return newRequirement;
 		}
 
@@ -146,7 +146,7 @@ namespace TangoMeta {
 				return EvaluateReturnCode.EVALUATE_ERROR;
 			}
 
-			var progress = (int)GetProgress (data.PlayerStats);
+			var progress = GetProgress (data.PlayerStats);
 			var goal = GetGoal();
 
 			if (progress < goal) {
