@@ -22,8 +22,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 	}
 
 	public override ExecutionStrategy GetExecutionStrategy() {
-		ExecutionStrategy retVal = ExecutionStrategy.MasterOnly;
-		return retVal;
+		return ExecutionStrategy.MasterOnly;
 	}
 
 	protected override TangoMeta.AwardProvider GetAwardProvider () {
@@ -595,7 +594,7 @@ public class FMetaCommandEndGame : FMetaCommand, IMetaCommandSpitfireInternal {
 			int duelChestDBID = duelChest.DBID;
 			DateTime duelChestCooldown = new DateTime( playerMeta.DuelChestCooldown.Ticks, DateTimeKind.Utc );
 			TangoMeta.FMetaChangeDuelChest duelChestChange = playerMeta.SetDuelChest(
-				duelChestDBID, newPoints, duelChestCooldown, ( int ) attackPointsRaw, attackPointsAwarded,
+				duelChestDBID, newPoints, duelChestCooldown, attackPointsRaw, attackPointsAwarded,
 				winPointsRaw, winPointsAwarded );
 			resultItems.Add( duelChestChange );
 		}
