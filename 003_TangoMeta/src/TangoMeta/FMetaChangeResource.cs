@@ -174,7 +174,7 @@ namespace TangoMeta
 
 		public override bool ReadChildData(FBinReader reader)
 		{
-			uint num = reader.ReadUInt();
+			uint version = reader.ReadUInt();
 			ResourceName = reader.ReadNullableString();
 			return true;
 		}
