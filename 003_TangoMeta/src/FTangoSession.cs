@@ -185,7 +185,7 @@ public class FTangoSession : IBinReadWrite
         writer.Write((ulong)SessionAuthSystem);
         writer.Write((ulong)Flags);
         writer.Write(IsSerenityAccount);
-        writer.Write((IBinReadWrite)NicknameResultData, true);
+        writer.Write(NicknameResultData, true);
         writer.Write(ActiveSeasonId);
         writer.Write(IsSteamAccount);
         writer.Write(HasClaimedSteamPack);

@@ -301,7 +301,7 @@ namespace TangoMeta
             GetRank(score, out completed, out points, out champion);
             // Points are the remainder within a 100-point band, so 0..99 maps to 0.0..0.99; a
             // champion always reports 20.0.
-            return (float)((float)points / 100f);
+            return (float)points / 100f;
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace TangoMeta
             }
             if ( cardDID == 0 )
                 return null;
-            FItemGDBIDHelper.GetGDBID(Entity, (int)cardDID, out GDBID);
+            FItemGDBIDHelper.GetGDBID(Entity, cardDID, out GDBID);
             return GDBID;
         }
 

@@ -118,7 +118,7 @@ namespace TangoMeta
             PlayerFeatures param = PlayerFeatures.None;
             if (FEnum.TryParse<PlayerFeatures>(detail[0], ref param))
             {
-                Feature = (PlayerFeatures)param;
+                Feature = param;
             }
             else
             {

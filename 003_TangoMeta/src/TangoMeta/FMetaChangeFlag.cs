@@ -113,7 +113,7 @@ namespace TangoMeta
             // than falling back to None.
             if (FEnum.TryParse<PlayerFlags>(detail[0], ref param))
             {
-                Flag = (PlayerFlags)param;
+                Flag = param;
             }
             else
             {

@@ -11,7 +11,7 @@ namespace TangoMeta
         /// Version 1 added champion rank delta, MMR and MMR delta; version 0 data lacks them.
         /// </summary>
         private const uint cAddMMR = 1;
-        private const uint cCurrentVersion = (uint)cAddMMR;
+        private const uint cCurrentVersion = cAddMMR;
 
         [JsonProperty]
         public uint SeasonID { get; protected set; }

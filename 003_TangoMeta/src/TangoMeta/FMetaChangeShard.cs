@@ -75,7 +75,7 @@ namespace TangoMeta
                     cardDID = card.DBID;
                 }
             }
-            FItemGDBIDHelper.GetGDBID(Entity, (int)cardDID, out GDBID);
+            FItemGDBIDHelper.GetGDBID(Entity, cardDID, out GDBID);
             return GDBID;
         }
 
