@@ -49,9 +49,9 @@ public partial class FPlayerMeta : IBinReadWrite
 
     public TangoMeta.FExperimentVariant GetExperimentVariant(string experimentName)
     {
-        TangoMeta.FExperimentVariant stv = null;
-        ExperimentVariants.TryGetValue(experimentName, out stv);
-        return stv;
+        TangoMeta.FExperimentVariant variant = null;
+        ExperimentVariants.TryGetValue(experimentName, out variant);
+        return variant;
     }
 
     public string GetServerTunedVariablesDebugText()
