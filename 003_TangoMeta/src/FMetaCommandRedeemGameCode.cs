@@ -156,9 +156,7 @@ public class FMetaCommandRedeemGameCode : FMetaCommand
     }
 
     protected override void ChildBinWrite(FBinWriter writer) {
-        // Writes version 0 as a literal; keep in step with cCurrentBinaryVersion if the format
-        // changes.
-        writer.Write(0u);
+        writer.Write(cCurrentBinaryVersion);
         writer.Write(GameCode);
     }
 }

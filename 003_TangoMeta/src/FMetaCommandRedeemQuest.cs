@@ -112,7 +112,7 @@ public class FMetaCommandRedeemQuest : FMetaCommand
     }
 
     protected override void ChildBinWrite(FBinWriter writer) {
-        writer.Write(0u);
+        writer.Write(cCurrentBinaryVersion);
         writer.WriteNullableString(QuestName);
     }
 

@@ -52,6 +52,6 @@ public class FMetaCommandResetNumNewCards : FMetaCommand
     }
 
     protected override void ChildBinWrite(FBinWriter writer) {
-        writer.Write(0u);
+        writer.Write(cCurrentBinaryVersion);
     }
 }

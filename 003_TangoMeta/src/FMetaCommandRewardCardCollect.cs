@@ -101,7 +101,7 @@ public class FMetaCommandRewardCardCollect : FMetaCommand
     }
 
     protected override void ChildBinWrite(FBinWriter writer) {
-        writer.Write(0u);
+        writer.Write(cCurrentBinaryVersion);
         writer.Write(this.CardDBID);
     }
 }
