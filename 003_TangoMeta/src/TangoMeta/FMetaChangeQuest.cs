@@ -59,7 +59,7 @@ namespace TangoMeta
 			// The result is returned even if the helper fails, so callers may see a GDBID of zero.
 			ulong GDBID = 0;
 			FItemGDBIDHelper.GetGDBID(Entity, QuestDBID, out GDBID);
-			return new ulong?(GDBID);
+			return GDBID;
 		}
 
 		public HardAwardTypes GetHardAwardType()

@@ -89,7 +89,7 @@ namespace TangoMeta
 			ulong GDBID = 0;
 			// The resource enum value is narrowed to ushort as the helper's id.
 			FItemGDBIDHelper.GetGDBID(Entity, (ushort)resourceType, out GDBID);
-			return new ulong?(GDBID);
+			return GDBID;
 		}
 
 		/// <summary>
@@ -162,10 +162,7 @@ namespace TangoMeta
 			}
 			if (detail.Count != 1)
 			{
-				FCoreUtil.Warning("Detail for FMetaChangeResource has incorrect count({0})", new object[]
-				{
-					detail.Count
-				});
+				FCoreUtil.Warning("Detail for FMetaChangeResource has incorrect count({0})", detail.Count);
 				return false;
 			}
 			ResourceName = detail[0];
@@ -181,9 +178,7 @@ namespace TangoMeta
 
 		public override void WriteChildData(FBinWriter writer)
 		{
-			// A literal 0 is written while cCurrentVersion is not used; both must change together
-			// when the format changes.
-			writer.Write(0u);
+			writer.Write(cCurrentVersion);
 			writer.WriteNullableString(ResourceName);
 		}
 	}
