@@ -91,9 +91,9 @@ public class FLevelGroupInfo : IBinReadWrite
 		if (parent == null)
 			return;
 		
-		foreach (var obj in parent.ChildNodes)
+		foreach (var node in parent.ChildNodes)
 		{
-			var levelElement = obj as XmlElement;
+			var levelElement = node as XmlElement;
 			if (levelElement != null && levelElement.Name == ElementName)
 			{
 				var levelSetInfo = new FLevelSetInfo();
@@ -216,9 +216,9 @@ public class FLevelSetInfo : IBinReadWrite
 		if (parent == null)
 			return;
 		
-		foreach (var obj in parent.ChildNodes)
+		foreach (var node in parent.ChildNodes)
 		{
-			var difficultyElement = obj as XmlElement;
+			var difficultyElement = node as XmlElement;
 			if (difficultyElement != null && difficultyElement.Name == ElementName)
 			{
 				var levelInfo = new FLevelInfo();

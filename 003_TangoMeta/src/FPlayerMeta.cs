@@ -6612,11 +6612,11 @@ public partial class FPlayerMeta : IBinReadWrite
 		// Entries are matched by Name first and by DBID only when the name is missing or unknown;
 		// ones matching neither are skipped. A later entry for the same card overwrites an earlier
 		// one.
-		foreach (XmlNode obj in cardsElem.ChildNodes)
+		foreach (XmlNode node in cardsElem.ChildNodes)
 		{
-			if (obj.NodeType != XmlNodeType.Element)
+			if (node.NodeType != XmlNodeType.Element)
 				continue;
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			
 			FSimProtoCard card = null;
 			string cardName = childElem.GetAttrib("Name", null);
@@ -6647,11 +6647,11 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (optionsElem == null)
 			return;
 		
-		foreach (XmlNode obj in optionsElem.ChildNodes)
+		foreach (XmlNode node in optionsElem.ChildNodes)
 		{
-			if (obj.NodeType != XmlNodeType.Element)
+			if (node.NodeType != XmlNodeType.Element)
 				continue;
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			
 			int vanityDBID = childElem.GetAttrib("VanityDBID", -1);
 			
@@ -6668,11 +6668,11 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (optionsElem == null)
 			return;
 		
-		foreach (XmlNode obj in optionsElem.ChildNodes)
+		foreach (XmlNode node in optionsElem.ChildNodes)
 		{
-			if (obj.NodeType != XmlNodeType.Element)
+			if (node.NodeType != XmlNodeType.Element)
 				continue;
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			
 			int cardDBID = childElem.GetAttrib("CardDBID", -1);
 			int optionDBID = childElem.GetAttrib("OptionDBID", -1);
@@ -6691,11 +6691,11 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (shardsElem == null)
 			return;
 		
-		foreach (XmlNode obj in shardsElem.ChildNodes)
+		foreach (XmlNode node in shardsElem.ChildNodes)
 		{
-			if (obj.NodeType != XmlNodeType.Element)
+			if (node.NodeType != XmlNodeType.Element)
 				continue;
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			
 			string shardName = childElem.GetAttrib("Name", null);
 			// When no Name is given, the DBID is turned into the card name, since shards are keyed
@@ -6725,11 +6725,11 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (sealElem == null)
 			return;
 		
-		foreach (XmlNode obj in sealElem.ChildNodes)
+		foreach (XmlNode node in sealElem.ChildNodes)
 		{
-			if (obj.NodeType != XmlNodeType.Element)
+			if (node.NodeType != XmlNodeType.Element)
 				continue;
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			
 			int sealDBID = childElem.GetAttrib("RarityDBID", -1);
 			int sealCount = childElem.GetAttrib("Quantity", 0);
@@ -6749,11 +6749,11 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (eggElem == null)
 			return;
 		
-		foreach (XmlNode obj in eggElem.ChildNodes)
+		foreach (XmlNode node in eggElem.ChildNodes)
 		{
-			if (obj.NodeType != XmlNodeType.Element)
+			if (node.NodeType != XmlNodeType.Element)
 				continue;
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			
 			int eggDBID = childElem.GetAttrib("RarityDBID", -1);
 			int eggCount = childElem.GetAttrib("Quantity", 0);
@@ -6771,9 +6771,9 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (packsElem == null)
 			return;
 		
-		foreach (var obj in packsElem.ChildNodes)
+		foreach (var node in packsElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null || childElem.Name != "Pack")
 				continue;
 			
@@ -6798,9 +6798,9 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (campaignsElem == null)
 			return;
 		
-		foreach (var obj in campaignsElem.ChildNodes)
+		foreach (var node in campaignsElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null || childElem.Name != "Campaign")
 				continue;
 			
@@ -6839,9 +6839,9 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (challengesElem == null)
 			return;
 		
-		foreach (var obj in challengesElem.ChildNodes)
+		foreach (var node in challengesElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null || childElem.Name != "Challenge")
 				continue;
 			
@@ -6873,9 +6873,9 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (featuresElem == null)
 			return;
 		
-		foreach (var obj in featuresElem.ChildNodes)
+		foreach (var node in featuresElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
@@ -6903,9 +6903,9 @@ public partial class FPlayerMeta : IBinReadWrite
 		if (forcedFlowsElem == null)
 			return;
 		
-		foreach (var obj in forcedFlowsElem.ChildNodes)
+		foreach (var node in forcedFlowsElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
@@ -6933,9 +6933,9 @@ public partial class FPlayerMeta : IBinReadWrite
 			return;
 		}
 		
-		foreach (var obj in avatarsElem.ChildNodes)
+		foreach (var node in avatarsElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
@@ -6963,9 +6963,9 @@ public partial class FPlayerMeta : IBinReadWrite
 			return;
 		}
 
-		foreach (var obj in vanityElem.ChildNodes)
+		foreach (var node in vanityElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
@@ -6989,9 +6989,9 @@ public partial class FPlayerMeta : IBinReadWrite
 			return;
 		}
 		
-		foreach (var obj in stationEntries.ChildNodes)
+		foreach (var node in stationEntries.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
@@ -7012,9 +7012,9 @@ public partial class FPlayerMeta : IBinReadWrite
 			return;
 		}
 		
-		foreach (var obj in stationEntries.ChildNodes)
+		foreach (var node in stationEntries.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
@@ -7034,9 +7034,9 @@ public partial class FPlayerMeta : IBinReadWrite
 			return;
 		}
 		
-		foreach (var obj in tauntsElem.ChildNodes)
+		foreach (var node in tauntsElem.ChildNodes)
 		{
-			XmlElement childElem = obj as XmlElement;
+			XmlElement childElem = node as XmlElement;
 			if (childElem == null)
 				continue;
 
