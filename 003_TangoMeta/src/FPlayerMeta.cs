@@ -7400,7 +7400,7 @@ public partial class FPlayerMeta : IBinReadWrite
 		Gold              = reader.ReadInt();
 		Gems			  = reader.ReadInt();
 		
-		if (BinaryVersion >= 16)
+		if (BinaryVersion >= cAddInkResource)
 			Ink  		  = reader.ReadInt();
 		
 		RankedScore       = reader.ReadInt();
@@ -7453,7 +7453,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			HasLootedCouncilStarterDeck = false;
 		}
 		
-		if (BinaryVersion >= 17) 
+		if (BinaryVersion >= cAddTeachingFlowGemsAndInkFlags)
 		{
 			HasLootedRandomCraftingGems = reader.ReadBool();
 			HasLootedRandomCraftingInk = reader.ReadBool();
@@ -7525,12 +7525,12 @@ public partial class FPlayerMeta : IBinReadWrite
 
 		// Only version 14 saves hold an extra date at this spot; it is read and dropped so the
 		// fields after it stay aligned.
-		if( BinaryVersion == 14 )
+		if( BinaryVersion == cAddRewardVideoCooldown )
 		{
 			reader.ReadDateTime();
 		}
 
-		if (BinaryVersion >= 15)
+		if (BinaryVersion >= cAddRewardVideoData)
 		{
 			RewardVideoData = reader.ReadStringBinaryObjectDictionary<FRewardVideoPlacementData>(false, false);
 		}
@@ -7572,7 +7572,7 @@ public partial class FPlayerMeta : IBinReadWrite
 		}
 		UnlockedVanityCrystals = reader.ReadIntList(false);
 
-		if (BinaryVersion >= 13)
+		if (BinaryVersion >= cAddCurrentVanityCrystal)
 		{
 			int currentVanityCrystalDBID = reader.ReadInt();
 			// A saved current crystal that is not in the unlocked list falls back to the default
@@ -7590,17 +7590,17 @@ public partial class FPlayerMeta : IBinReadWrite
 
 		mSimDecks = reader.ReadBinaryObject<FSimDeckCollection>(false);
 
-		if (BinaryVersion >= 18)
+		if (BinaryVersion >= cAddVanityOptionsOwned)
 		{
 			mVanityOptionsOwned = reader.ReadIntList(false);
 		}
 
-		if (BinaryVersion >= 19)
+		if (BinaryVersion >= cAddMigrationStep)
 		{
 			MigrationStep = reader.ReadUlong();
 		}
 
-		if (BinaryVersion >= 20)
+		if (BinaryVersion >= cAddVanityOptionsTelemetry)
 		{
 			mVanityOptions = reader.ReadIntIntDictionary(false);
 		}
@@ -7615,7 +7615,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			NewThingCollection = reader.ReadBinaryObject<FNewThingCollection>(true);
 		}
 
-		if (BinaryVersion >= 10)
+		if (BinaryVersion >= cAddCardsEarnedBinaryVersion)
 		{
 			mCardsEarned = reader.ReadIntIntDictionary(false);
 		}
