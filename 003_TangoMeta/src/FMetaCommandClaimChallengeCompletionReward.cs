@@ -72,8 +72,7 @@ public class FMetaCommandClaimChallengeCompletionReward : FMetaCommand
         FMetaChange changePack = new FMetaChangePack(MetaChangeVerb.Create, challenge.CompletionRewardName, timestamp);
         results.Add(changePack);
 
-        FMetaCommandClaimChallengeCompletionRewardResult returnValue = new FMetaCommandClaimChallengeCompletionRewardResult(results);
-        return returnValue;
+        return new FMetaCommandClaimChallengeCompletionRewardResult(results);
     }
 
     protected override bool ChildBinRead(FBinReader reader)

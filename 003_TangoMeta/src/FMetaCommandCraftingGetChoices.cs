@@ -50,8 +50,7 @@ public class FMetaCommandCraftingGetChoices : FMetaCommand
         List<FMetaChange> cardResults = playerMeta.GetCraftingChoices(station, metaManager);
         playerMeta.Save(true);
 
-        FMetaCommandCraftingGetChoicesResult returnValue = new FMetaCommandCraftingGetChoicesResult(cardResults, station.CraftingSlot);
-        return returnValue;
+        return new FMetaCommandCraftingGetChoicesResult(cardResults, station.CraftingSlot);
     }
 
     protected override bool ChildBinRead(FBinReader reader)

@@ -54,8 +54,7 @@ public class FMetaCommandCraftingSelectCard : FMetaCommand
 
         playerMeta.Save(true);
 
-        FMetaCommandCraftingResult returnValue = new FMetaCommandCraftingResult(cardResults, station.CraftingSlot, -1 /* no FF */);
-        return returnValue;
+        return new FMetaCommandCraftingResult(cardResults, station.CraftingSlot, -1 /* no FF */);
     }
 
     protected override bool ChildBinRead(FBinReader reader)

@@ -907,8 +907,7 @@ public class FMetaCommandConvertExtraCards : FMetaCommand
 
         playerMeta.Save(true);
 
-        FMetaCommandConvertExtraCardsResult result = new FMetaCommandConvertExtraCardsResult(guiResults, cardsPerRarity);
-        return result;
+        return new FMetaCommandConvertExtraCardsResult(guiResults, cardsPerRarity);
     }
 
     protected override bool ChildBinRead(FBinReader reader)

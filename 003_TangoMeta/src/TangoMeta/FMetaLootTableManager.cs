@@ -33,8 +33,7 @@ namespace TangoMeta
                 return false;
             }
 
-            bool result = Root.LoadXml(xmlRoot);
-            return result;
+            return Root.LoadXml(xmlRoot);
         }
         #endregion
     }

@@ -41,8 +41,7 @@ namespace TangoMeta {
             // may hash the same.
             byte[] data = sHashAlgorithm.ComputeHash(System.Text.Encoding.ASCII.GetBytes(str));
 
-            ulong result = BitConverter.ToUInt64(data, 0);
-            return result;
+            return BitConverter.ToUInt64(data, 0);
         }
 
         public bool HaveOfCategory(NewThingCategory cat) {
