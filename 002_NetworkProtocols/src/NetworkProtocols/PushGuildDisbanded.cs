@@ -25,16 +25,16 @@ namespace NetworkProtocols
 		public override byte[] SerializeMessage()
 		{
       byte[] newArray = ArrayManager.GetNewArray();
-      int num1 = 0;
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      int index = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
       // The buffer from GetNewArray is trimmed to the number of bytes actually written, so no
       // unused tail goes out with the message.
-      Array.Resize<byte>(ref newArray, num1);
+      Array.Resize<byte>(ref newArray, index);
 
 			return newArray;
 		}

@@ -30,14 +30,14 @@ namespace NetworkProtocols
 		public override byte[] SerializeMessage()
 		{
       byte[] newArray = ArrayManager.GetNewArray();
-      int num1 = 0;
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      Array.Resize<byte>(ref newArray, num1);
+      int index = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      Array.Resize<byte>(ref newArray, index);
 
 			return newArray;
 		}

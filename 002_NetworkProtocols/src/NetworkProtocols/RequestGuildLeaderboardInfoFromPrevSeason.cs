@@ -30,18 +30,18 @@ namespace NetworkProtocols
 		public override byte[] SerializeMessage()
 		{
       byte[] newArray = ArrayManager.GetNewArray();
-      int num1 = 0;
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
+      int index = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
       // StartRank then NumEntries follow the header. Nothing in the stream marks which value is
       // which, so swapping these calls on one side only would misread both.
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.StartRank);
-      ArrayManager.WriteInt32(ref newArray, ref num1, this.NumEntries);
-      Array.Resize<byte>(ref newArray, num1);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.StartRank);
+      ArrayManager.WriteInt32(ref newArray, ref index, this.NumEntries);
+      Array.Resize<byte>(ref newArray, index);
 
 			return newArray;
 		}

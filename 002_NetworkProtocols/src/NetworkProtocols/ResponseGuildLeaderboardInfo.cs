@@ -38,20 +38,20 @@ namespace NetworkProtocols
 		public override byte[] SerializeMessage()
 		{
       byte[] newArray = ArrayManager.GetNewArray();
-      int num1 = 0;
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.StartRank);
-      ArrayManager.WriteeGuildOperationStatus(ref newArray, ref num1, this.Status);
-      ArrayManager.WriteListGuildLeaderboardInfoForNetwork(ref newArray, ref num1, this.GuildList);
+      int index = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.StartRank);
+      ArrayManager.WriteeGuildOperationStatus(ref newArray, ref index, this.Status);
+      ArrayManager.WriteListGuildLeaderboardInfoForNetwork(ref newArray, ref index, this.GuildList);
       // NumAllGuilds follows the variable-length list, so its offset depends on how many entries
       // the list wrote.
-      ArrayManager.WriteInt32(ref newArray, ref num1, this.NumAllGuilds);
-      Array.Resize<byte>(ref newArray, num1);
+      ArrayManager.WriteInt32(ref newArray, ref index, this.NumAllGuilds);
+      Array.Resize<byte>(ref newArray, index);
 
 			return newArray;
 		}

@@ -33,18 +33,18 @@ namespace NetworkProtocols
 		public override byte[] SerializeMessage()
 		{
       byte[] newArray = ArrayManager.GetNewArray();
-      int num1 = 0;
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.PacketType);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SessionToken);
-      ArrayManager.WriteUInt64(ref newArray, ref num1, this.SecurityToken);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.RequestID);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, 0);
-      ArrayManager.WriteUInt32(ref newArray, ref num1, this.StartRank);
-      ArrayManager.WriteeGuildOperationStatus(ref newArray, ref num1, this.Status);
+      int index = 0;
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.PacketType);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SessionToken);
+      ArrayManager.WriteUInt64(ref newArray, ref index, this.SecurityToken);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.RequestID);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, 0);
+      ArrayManager.WriteUInt32(ref newArray, ref index, this.StartRank);
+      ArrayManager.WriteeGuildOperationStatus(ref newArray, ref index, this.Status);
       // The list is written last, so its variable length never shifts a fixed field.
-      ArrayManager.WriteListGuildLeaderboardInfoForNetwork(ref newArray, ref num1, this.GuildList);
-      Array.Resize<byte>(ref newArray, num1);
+      ArrayManager.WriteListGuildLeaderboardInfoForNetwork(ref newArray, ref index, this.GuildList);
+      Array.Resize<byte>(ref newArray, index);
 
 			return newArray;
 		}
