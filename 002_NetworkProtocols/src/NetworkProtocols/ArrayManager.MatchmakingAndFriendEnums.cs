@@ -17,7 +17,7 @@ namespace NetworkProtocols {
             // BitConverter uses the host's byte order, so sender and receiver must run with the
             // same endianness for the count to decode. A null list throws on values.Count before
             // anything is written, but only after the space is reserved.
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             // Elements are written in list order, so the reader rebuilds the list in the same
             // order, duplicates included.
@@ -81,7 +81,7 @@ namespace NetworkProtocols {
         public static void WriteListeMatchmakingType(ref byte[] data, ref int offset, List<eMatchmakingType> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeMatchmakingType(ref data, ref offset, val);
         }
@@ -130,7 +130,7 @@ namespace NetworkProtocols {
         public static void WriteListeMatchmakingEvent(ref byte[] data, ref int offset, List<eMatchmakingEvent> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeMatchmakingEvent(ref data, ref offset, val);
         }
@@ -180,7 +180,7 @@ namespace NetworkProtocols {
         public static void WriteListeApproximateWaitTime(ref byte[] data, ref int offset, List<eApproximateWaitTime> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeApproximateWaitTime(ref data, ref offset, val);
         }
@@ -228,7 +228,7 @@ namespace NetworkProtocols {
         public static void WriteListeApproximatePopulation(ref byte[] data, ref int offset, List<eApproximatePopulation> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeApproximatePopulation(ref data, ref offset, val);
         }
@@ -276,7 +276,7 @@ namespace NetworkProtocols {
         public static void WriteListePartyJoinResponses(ref byte[] data, ref int offset, List<ePartyJoinResponses> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteePartyJoinResponses(ref data, ref offset, val);
         }
@@ -324,7 +324,7 @@ namespace NetworkProtocols {
         public static void WriteListePartyOperationStatus(ref byte[] data, ref int offset, List<ePartyOperationStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteePartyOperationStatus(ref data, ref offset, val);
         }
@@ -372,7 +372,7 @@ namespace NetworkProtocols {
         public static void WriteListeFriendOperationStatus(ref byte[] data, ref int offset, List<eFriendOperationStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeFriendOperationStatus(ref data, ref offset, val);
         }
@@ -420,7 +420,7 @@ namespace NetworkProtocols {
         public static void WriteListeFriendlyGameOperationStatus(ref byte[] data, ref int offset, List<eFriendlyGameOperationStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeFriendlyGameOperationStatus(ref data, ref offset, val);
         }
@@ -468,7 +468,7 @@ namespace NetworkProtocols {
         public static void WriteListeCreateFriendRequestStatus(ref byte[] data, ref int offset, List<eCreateFriendRequestStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeCreateFriendRequestStatus(ref data, ref offset, val);
         }
@@ -516,7 +516,7 @@ namespace NetworkProtocols {
         public static void WriteListeDeleteFriendStatus(ref byte[] data, ref int offset, List<eDeleteFriendStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeDeleteFriendStatus(ref data, ref offset, val);
         }
@@ -564,7 +564,7 @@ namespace NetworkProtocols {
         public static void WriteListeFriendRequestActionStatus(ref byte[] data, ref int offset, List<eFriendRequestActionStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeFriendRequestActionStatus(ref data, ref offset, val);
         }
@@ -612,7 +612,7 @@ namespace NetworkProtocols {
         public static void WriteListeGetFriendRequestsStatus(ref byte[] data, ref int offset, List<eGetFriendRequestsStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeGetFriendRequestsStatus(ref data, ref offset, val);
         }
@@ -660,7 +660,7 @@ namespace NetworkProtocols {
         public static void WriteListeGetFriendsStatus(ref byte[] data, ref int offset, List<eGetFriendsStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeGetFriendsStatus(ref data, ref offset, val);
         }
@@ -708,7 +708,7 @@ namespace NetworkProtocols {
         public static void WriteListeFacebookOperationStatus(ref byte[] data, ref int offset, List<eFacebookOperationStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeFacebookOperationStatus(ref data, ref offset, val);
         }
@@ -756,7 +756,7 @@ namespace NetworkProtocols {
         public static void WriteListeSteamSyncOperationStatus(ref byte[] data, ref int offset, List<eSteamSyncOperationStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeSteamSyncOperationStatus(ref data, ref offset, val);
         }
@@ -804,7 +804,7 @@ namespace NetworkProtocols {
         public static void WriteListeInviteFriendToParty(ref byte[] data, ref int offset, List<eInviteFriendToParty> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeInviteFriendToParty(ref data, ref offset, val);
         }
@@ -852,7 +852,7 @@ namespace NetworkProtocols {
         public static void WriteListeSocialRewardType(ref byte[] data, ref int offset, List<eSocialRewardType> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeSocialRewardType(ref data, ref offset, val);
         }
@@ -900,7 +900,7 @@ namespace NetworkProtocols {
         public static void WriteListeSocialRewardOperationStatus(ref byte[] data, ref int offset, List<eSocialRewardOperationStatus> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeSocialRewardOperationStatus(ref data, ref offset, val);
         }
@@ -948,7 +948,7 @@ namespace NetworkProtocols {
         public static void WriteListeToastType(ref byte[] data, ref int offset, List<eToastType> values)
         {
             EnsureArrayIsLargeEnough(ref data, offset, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)values.Count), 0, data, offset, 4);
+            Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
             offset += 4;
             foreach(var val in values) WriteeToastType(ref data, ref offset, val);
         }
