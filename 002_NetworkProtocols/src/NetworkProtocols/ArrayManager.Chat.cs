@@ -52,9 +52,9 @@ namespace NetworkProtocols
             List<JoinChatRoomPush> result = new List<JoinChatRoomPush>();
             // The count is read without a bounds check of its own. A buffer that is too short
             // fails here inside BitConverter.
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 JoinChatRoomPush v = ReadJoinChatRoomPush(data, ref offset);
                 result.Add(v);
@@ -105,9 +105,9 @@ namespace NetworkProtocols
         static public List<LeftChatRoomPush> ReadListLeftChatRoomPush(byte[] data, ref int offset)
         {
             List<LeftChatRoomPush> result = new List<LeftChatRoomPush>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 LeftChatRoomPush v = ReadLeftChatRoomPush(data, ref offset);
                 result.Add(v);
@@ -147,9 +147,9 @@ namespace NetworkProtocols
         static public List<ChatRoomClosed> ReadListChatRoomClosed(byte[] data, ref int offset)
         {
             List<ChatRoomClosed> result = new List<ChatRoomClosed>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatRoomClosed v = ReadChatRoomClosed(data, ref offset);
                 result.Add(v);
@@ -189,9 +189,9 @@ namespace NetworkProtocols
         static public List<SendWhisper> ReadListSendWhisper(byte[] data, ref int offset)
         {
             List<SendWhisper> result = new List<SendWhisper>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 SendWhisper v = ReadSendWhisper(data, ref offset);
                 result.Add(v);
@@ -231,9 +231,9 @@ namespace NetworkProtocols
         static public List<RequestChatFilterOptionChange> ReadListRequestChatFilterOptionChange(byte[] data, ref int offset)
         {
             List<RequestChatFilterOptionChange> result = new List<RequestChatFilterOptionChange>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 RequestChatFilterOptionChange v = ReadRequestChatFilterOptionChange(data, ref offset);
                 result.Add(v);
@@ -273,9 +273,9 @@ namespace NetworkProtocols
         static public List<ResponseChatFilterOptionChange> ReadListResponseChatFilterOptionChange(byte[] data, ref int offset)
         {
             List<ResponseChatFilterOptionChange> result = new List<ResponseChatFilterOptionChange>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ResponseChatFilterOptionChange v = ReadResponseChatFilterOptionChange(data, ref offset);
                 result.Add(v);
@@ -316,10 +316,10 @@ namespace NetworkProtocols
             byte[] msg_data = value == null ? new byte[0] : value.SerializeMessage();
             // The tag is placed in front of the body before the length prefix is added, so the
             // prefix written by WriteByteArray covers tag plus body.
-            byte[] temp7 = new byte[msg_data.Length + 4];
-            Array.Copy(BitConverter.GetBytes(messageId), 0, temp7, 0, 4);
-            Array.Copy(msg_data, 0, temp7, 4, msg_data.Length);
-            WriteByteArray(ref data, ref offset, temp7);
+            byte[] taggedMessage = new byte[msg_data.Length + 4];
+            Array.Copy(BitConverter.GetBytes(messageId), 0, taggedMessage, 0, 4);
+            Array.Copy(msg_data, 0, taggedMessage, 4, msg_data.Length);
+            WriteByteArray(ref data, ref offset, taggedMessage);
         }
 
         /// <summary>
@@ -394,9 +394,9 @@ namespace NetworkProtocols
         static public List<ChatEntryForNetwork> ReadListChatEntryForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntryForNetwork> result = new List<ChatEntryForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntryForNetwork v = ReadChatEntryForNetwork(data, ref offset);
                 result.Add(v);
@@ -445,9 +445,9 @@ namespace NetworkProtocols
         static public List<ChatEntryTextForNetwork> ReadListChatEntryTextForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntryTextForNetwork> result = new List<ChatEntryTextForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntryTextForNetwork v = ReadChatEntryTextForNetwork(data, ref offset);
                 result.Add(v);
@@ -491,9 +491,9 @@ namespace NetworkProtocols
         static public List<ChatEntryTextWithAvatarDBIDForNetwork> ReadListChatEntryTextWithAvatarDBIDForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntryTextWithAvatarDBIDForNetwork> result = new List<ChatEntryTextWithAvatarDBIDForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntryTextWithAvatarDBIDForNetwork v = ReadChatEntryTextWithAvatarDBIDForNetwork(data, ref offset);
                 result.Add(v);
@@ -536,9 +536,9 @@ namespace NetworkProtocols
         static public List<ChatEntryGuildOperationForNetwork> ReadListChatEntryGuildOperationForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntryGuildOperationForNetwork> result = new List<ChatEntryGuildOperationForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntryGuildOperationForNetwork v = ReadChatEntryGuildOperationForNetwork(data, ref offset);
                 result.Add(v);
@@ -581,9 +581,9 @@ namespace NetworkProtocols
         static public List<ChatEntryDonationNoticeForNetwork> ReadListChatEntryDonationNoticeForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntryDonationNoticeForNetwork> result = new List<ChatEntryDonationNoticeForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntryDonationNoticeForNetwork v = ReadChatEntryDonationNoticeForNetwork(data, ref offset);
                 result.Add(v);
@@ -626,9 +626,9 @@ namespace NetworkProtocols
         static public List<ChatEntryFriendlyGameNoticeForNetwork> ReadListChatEntryFriendlyGameNoticeForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntryFriendlyGameNoticeForNetwork> result = new List<ChatEntryFriendlyGameNoticeForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntryFriendlyGameNoticeForNetwork v = ReadChatEntryFriendlyGameNoticeForNetwork(data, ref offset);
                 result.Add(v);
@@ -671,9 +671,9 @@ namespace NetworkProtocols
         static public List<ChatEntrySystemMessageForNetwork> ReadListChatEntrySystemMessageForNetwork(byte[] data, ref int offset)
         {
             List<ChatEntrySystemMessageForNetwork> result = new List<ChatEntrySystemMessageForNetwork>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ChatEntrySystemMessageForNetwork v = ReadChatEntrySystemMessageForNetwork(data, ref offset);
                 result.Add(v);
@@ -717,9 +717,9 @@ namespace NetworkProtocols
         static public List<RequestReportChatUser> ReadListRequestReportChatUser(byte[] data, ref int offset)
         {
             List<RequestReportChatUser> result = new List<RequestReportChatUser>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 RequestReportChatUser v = ReadRequestReportChatUser(data, ref offset);
                 result.Add(v);
@@ -759,9 +759,9 @@ namespace NetworkProtocols
         static public List<ResponseReportChatUser> ReadListResponseReportChatUser(byte[] data, ref int offset)
         {
             List<ResponseReportChatUser> result = new List<ResponseReportChatUser>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ResponseReportChatUser v = ReadResponseReportChatUser(data, ref offset);
                 result.Add(v);
@@ -805,9 +805,9 @@ namespace NetworkProtocols
         static public List<GameLobbyMember> ReadListGameLobbyMember(byte[] data, ref int offset)
         {
             List<GameLobbyMember> result = new List<GameLobbyMember>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 GameLobbyMember v = ReadGameLobbyMember(data, ref offset);
                 result.Add(v);
@@ -850,9 +850,9 @@ namespace NetworkProtocols
         static public List<ClientPingRequest> ReadListClientPingRequest(byte[] data, ref int offset)
         {
             List<ClientPingRequest> result = new List<ClientPingRequest>();
-            int count2 = BitConverter.ToInt32(data, offset);
+            int count = BitConverter.ToInt32(data, offset);
             offset += 4;
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < count; i++)
             {
                 ClientPingRequest v = ReadClientPingRequest(data, ref offset);
                 result.Add(v);

@@ -30,15 +30,15 @@ namespace NetworkProtocols
 			// The body is copied into its own array, so DeserializeMessage sees only this
 			// message's bytes and cannot read into the next value in the shared buffer. A length
 			// of 0 is allowed and hands it an empty array.
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			// The offset moves past the body before deserializing. If DeserializeMessage throws,
 			// the offset already points at the next value, not at this one.
 			offset += length;
 
 			// The body's internal format belongs to the message type. This method only frames it.
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
@@ -53,13 +53,13 @@ namespace NetworkProtocols
 			// The count is not range-checked. A zero or negative count yields an empty list,
 			// because the loop never runs. A count larger than the data really holds fails inside
 			// the element read, once the buffer runs out.
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
 			// Each element read moves the offset forward, so the elements must be read in order.
 			// Any failure partway leaves the offset in the middle of the list and throws away the
 			// elements read so far.
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				NetworkProtocols.RequestApplyLeaverPenalty value = ReadRequestApplyLeaverPenalty (data, ref offset);
 				result.Add (value);
@@ -109,12 +109,12 @@ namespace NetworkProtocols
 			ResponseLobbyRequest value = new ResponseLobbyRequest();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
@@ -125,10 +125,10 @@ namespace NetworkProtocols
 		public static System.Collections.Generic.List<ResponseLobbyRequest> ReadListResponseLobbyRequest (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<ResponseLobbyRequest> result = new System.Collections.Generic.List<ResponseLobbyRequest>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				ResponseLobbyRequest value = ReadResponseLobbyRequest (data, ref offset);
 				result.Add (value);
@@ -163,22 +163,22 @@ namespace NetworkProtocols
 			LobbyListEntry value = new LobbyListEntry();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<LobbyListEntry> ReadListLobbyListEntry (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<LobbyListEntry> result = new System.Collections.Generic.List<LobbyListEntry>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				LobbyListEntry value = ReadLobbyListEntry (data, ref offset);
 				result.Add (value);
@@ -209,22 +209,22 @@ namespace NetworkProtocols
 			DataLobbyList value = new DataLobbyList();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataLobbyList> ReadListDataLobbyList (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataLobbyList> result = new System.Collections.Generic.List<DataLobbyList>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataLobbyList value = ReadDataLobbyList (data, ref offset);
 				result.Add (value);
@@ -255,22 +255,22 @@ namespace NetworkProtocols
 			DataLobbyDetail value = new DataLobbyDetail();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataLobbyDetail> ReadListDataLobbyDetail (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataLobbyDetail> result = new System.Collections.Generic.List<DataLobbyDetail>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataLobbyDetail value = ReadDataLobbyDetail (data, ref offset);
 				result.Add (value);
@@ -301,22 +301,22 @@ namespace NetworkProtocols
 			GameMapList value = new GameMapList();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<GameMapList> ReadListGameMapList (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<GameMapList> result = new System.Collections.Generic.List<GameMapList>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				GameMapList value = ReadGameMapList (data, ref offset);
 				result.Add (value);
@@ -347,22 +347,22 @@ namespace NetworkProtocols
 			GameMap value = new GameMap();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<GameMap> ReadListGameMap (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<GameMap> result = new System.Collections.Generic.List<GameMap>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				GameMap value = ReadGameMap (data, ref offset);
 				result.Add (value);
@@ -393,22 +393,22 @@ namespace NetworkProtocols
 			DataLobbyEvent value = new DataLobbyEvent();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataLobbyEvent> ReadListDataLobbyEvent (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataLobbyEvent> result = new System.Collections.Generic.List<DataLobbyEvent>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataLobbyEvent value = ReadDataLobbyEvent (data, ref offset);
 				result.Add (value);
@@ -439,22 +439,22 @@ namespace NetworkProtocols
 			DataStartGame value = new DataStartGame();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataStartGame> ReadListDataStartGame (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataStartGame> result = new System.Collections.Generic.List<DataStartGame>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataStartGame value = ReadDataStartGame (data, ref offset);
 				result.Add (value);
@@ -485,22 +485,22 @@ namespace NetworkProtocols
 			DataTeamStats value = new DataTeamStats();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataTeamStats> ReadListDataTeamStats (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataTeamStats> result = new System.Collections.Generic.List<DataTeamStats>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataTeamStats value = ReadDataTeamStats (data, ref offset);
 				result.Add (value);
@@ -531,22 +531,22 @@ namespace NetworkProtocols
 			DataPlayerStats value = new DataPlayerStats();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataPlayerStats> ReadListDataPlayerStats (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataPlayerStats> result = new System.Collections.Generic.List<DataPlayerStats>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataPlayerStats value = ReadDataPlayerStats (data, ref offset);
 				result.Add (value);
@@ -577,22 +577,22 @@ namespace NetworkProtocols
 			DataLobbyChat value = new DataLobbyChat();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<DataLobbyChat> ReadListDataLobbyChat (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<DataLobbyChat> result = new System.Collections.Generic.List<DataLobbyChat>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				DataLobbyChat value = ReadDataLobbyChat (data, ref offset);
 				result.Add (value);
@@ -623,22 +623,22 @@ namespace NetworkProtocols
 			MatchmakingStarted value = new MatchmakingStarted();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<MatchmakingStarted> ReadListMatchmakingStarted (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<MatchmakingStarted> result = new System.Collections.Generic.List<MatchmakingStarted>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				MatchmakingStarted value = ReadMatchmakingStarted (data, ref offset);
 				result.Add (value);
@@ -669,22 +669,22 @@ namespace NetworkProtocols
 			MatchmakingGamePlayer value = new MatchmakingGamePlayer();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<MatchmakingGamePlayer> ReadListMatchmakingGamePlayer (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<MatchmakingGamePlayer> result = new System.Collections.Generic.List<MatchmakingGamePlayer>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				MatchmakingGamePlayer value = ReadMatchmakingGamePlayer (data, ref offset);
 				result.Add (value);
@@ -715,22 +715,22 @@ namespace NetworkProtocols
 			PushMatchmakingGameFound value = new PushMatchmakingGameFound();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<PushMatchmakingGameFound> ReadListPushMatchmakingGameFound (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<PushMatchmakingGameFound> result = new System.Collections.Generic.List<PushMatchmakingGameFound>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				PushMatchmakingGameFound value = ReadPushMatchmakingGameFound (data, ref offset);
 				result.Add (value);
@@ -761,22 +761,22 @@ namespace NetworkProtocols
 			RequestMatchmakingGameFoundSetReady value = new RequestMatchmakingGameFoundSetReady();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<RequestMatchmakingGameFoundSetReady> ReadListRequestMatchmakingGameFoundSetReady (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<RequestMatchmakingGameFoundSetReady> result = new System.Collections.Generic.List<RequestMatchmakingGameFoundSetReady>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				RequestMatchmakingGameFoundSetReady value = ReadRequestMatchmakingGameFoundSetReady (data, ref offset);
 				result.Add (value);
@@ -807,22 +807,22 @@ namespace NetworkProtocols
 			RequestMatchmakingGameFoundSetDeclined value = new RequestMatchmakingGameFoundSetDeclined();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<RequestMatchmakingGameFoundSetDeclined> ReadListRequestMatchmakingGameFoundSetDeclined (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<RequestMatchmakingGameFoundSetDeclined> result = new System.Collections.Generic.List<RequestMatchmakingGameFoundSetDeclined>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				RequestMatchmakingGameFoundSetDeclined value = ReadRequestMatchmakingGameFoundSetDeclined (data, ref offset);
 				result.Add (value);
@@ -853,22 +853,22 @@ namespace NetworkProtocols
 			PushMatchmakingGameFoundPlayerReady value = new PushMatchmakingGameFoundPlayerReady();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<PushMatchmakingGameFoundPlayerReady> ReadListPushMatchmakingGameFoundPlayerReady (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<PushMatchmakingGameFoundPlayerReady> result = new System.Collections.Generic.List<PushMatchmakingGameFoundPlayerReady>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				PushMatchmakingGameFoundPlayerReady value = ReadPushMatchmakingGameFoundPlayerReady (data, ref offset);
 				result.Add (value);
@@ -899,22 +899,22 @@ namespace NetworkProtocols
 			PushMatchmakingGameFoundPlayerDeclined value = new PushMatchmakingGameFoundPlayerDeclined();
 
 			CheckMessageLength (data, offset, length);
-			byte[] tmpData1 = new byte[length];
-			System.Array.Copy (data, offset, tmpData1, 0, length);
+			byte[] messageBytes = new byte[length];
+			System.Array.Copy (data, offset, messageBytes, 0, length);
 
 			offset += length;
 
-			value.DeserializeMessage(tmpData1);
+			value.DeserializeMessage(messageBytes);
 			return value;
 		}
 
 		public static System.Collections.Generic.List<PushMatchmakingGameFoundPlayerDeclined> ReadListPushMatchmakingGameFoundPlayerDeclined (byte[] data, ref int offset)
 		{
 			System.Collections.Generic.List<PushMatchmakingGameFoundPlayerDeclined> result = new System.Collections.Generic.List<PushMatchmakingGameFoundPlayerDeclined>();
-			int arrayLength1 = System.BitConverter.ToInt32 (data, offset);
+			int count = System.BitConverter.ToInt32 (data, offset);
 			offset += sizeof (int);
 
-			for (int element2 = 0; element2 < arrayLength1; element2++)
+			for (int i = 0; i < count; i++)
 			{
 				PushMatchmakingGameFoundPlayerDeclined value = ReadPushMatchmakingGameFoundPlayerDeclined (data, ref offset);
 				result.Add (value);
