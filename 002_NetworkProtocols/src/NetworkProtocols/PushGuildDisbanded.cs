@@ -7,7 +7,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class PushGuildDisbanded : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 451289441L;
+		public const uint cPacketType = 451289441;
 
 		public PushGuildDisbanded()
 		{

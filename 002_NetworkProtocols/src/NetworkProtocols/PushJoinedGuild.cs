@@ -4,7 +4,7 @@ namespace NetworkProtocols
 {
 	public class PushJoinedGuild : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 117710877L;
+		public const uint cPacketType = 117710877;
 
 		public PushJoinedGuild()
 		{

@@ -7,7 +7,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class PushLeftGuild : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 3040623127L;
+		public const uint cPacketType = 3040623127;
 
 		public PushLeftGuild()
 		{

@@ -4,7 +4,7 @@ namespace NetworkProtocols
 {
     public class RequestDisbandGuild : BotNetMessage
     {
-        public const uint cPacketType = (uint)2030660920;
+        public const uint cPacketType = 2030660920;
 
         public RequestDisbandGuild()
         {

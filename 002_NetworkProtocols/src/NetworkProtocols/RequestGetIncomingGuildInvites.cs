@@ -7,7 +7,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class RequestGetIncomingGuildInvites : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 120933977L;
+		public const uint cPacketType = 120933977;
 
 		public RequestGetIncomingGuildInvites()
 		{

@@ -8,7 +8,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class RequestGetOutgoingGuildApplications : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 487879128L;
+		public const uint cPacketType = 487879128;
 
 		public RequestGetOutgoingGuildApplications()
 		{

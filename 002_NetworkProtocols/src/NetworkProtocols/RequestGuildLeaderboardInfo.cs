@@ -8,7 +8,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class RequestGuildLeaderboardInfo : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 1820294114L;
+		public const uint cPacketType = 1820294114;
 
 		public RequestGuildLeaderboardInfo()
 		{

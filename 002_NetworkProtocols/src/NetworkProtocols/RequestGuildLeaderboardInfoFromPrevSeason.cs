@@ -4,7 +4,7 @@ namespace NetworkProtocols
 {
 	public class RequestGuildLeaderboardInfoFromPrevSeason : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 4202397915L;
+		public const uint cPacketType = 4202397915;
 
 		public RequestGuildLeaderboardInfoFromPrevSeason()
 		{

@@ -4,7 +4,7 @@ namespace NetworkProtocols
 {
     public class RequestLeaveGuild : BotNetMessage
     {
-        public const uint cPacketType = (uint)3763689372;
+        public const uint cPacketType = 3763689372;
 
         public RequestLeaveGuild()
         {

@@ -9,7 +9,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class ResponseGuildLeaderboardInfo : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 1431239497L;
+		public const uint cPacketType = 1431239497;
 
 		public ResponseGuildLeaderboardInfo()
 		{

@@ -9,7 +9,7 @@ namespace NetworkProtocols
 	/// </summary>
 	public class ResponseGuildLeaderboardInfoFromPrevSeason : BotNetMessage
 	{
-		public const uint cPacketType = (uint) 2274690793L;
+		public const uint cPacketType = 2274690793;
 
 		public ResponseGuildLeaderboardInfoFromPrevSeason()
 		{

@@ -4,7 +4,7 @@ namespace NetworkProtocols
 {
     public class ResponseLeaveGuild : BotNetMessage
     {
-        public const uint cPacketType = (uint)4131534742;
+        public const uint cPacketType = 4131534742;
 
         public ResponseLeaveGuild()
         {
