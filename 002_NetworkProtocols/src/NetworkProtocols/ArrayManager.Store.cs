@@ -34,15 +34,15 @@ namespace NetworkProtocols
 			// minElementSize 1 because this prefix counts raw bytes: the message body must fit in
 			// what is left after the prefix. A length of zero is allowed and hands
 			// DeserializeMessage an empty array.
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			UserLogoutRequest message = new UserLogoutRequest();
 			// The body is copied into its own array because DeserializeMessage takes a whole
 			// array, not a slice of the shared buffer.
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
 			// Offset moves past the body even though DeserializeMessage may read less, so the next
 			// field starts where the writer put it.
-			offset += num;
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
@@ -52,11 +52,11 @@ namespace NetworkProtocols
 			// minElementSize 4 because every element is itself written with its own length prefix
 			// of at least 4 bytes, so a count above remaining / 4 cannot be genuine. An empty list
 			// reads back as a count of 0 and returns an empty list.
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
 			// Elements are read in the order the writer emitted them. Each read advances offset,
 			// so a failure partway through leaves offset inside the list and the buffer unusable
 			// for further reads.
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
 				UserLogoutRequest item = ArrayManager.ReadUserLogoutRequest(data, ref offset);
 				list.Add(item);
@@ -83,19 +83,19 @@ namespace NetworkProtocols
 		}
 		public static UserLogoutResponse ReadUserLogoutResponse(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			UserLogoutResponse message = new UserLogoutResponse();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<UserLogoutResponse> ReadListUserLogoutResponse(byte[] data, ref int offset)
 		{
 			List<UserLogoutResponse> list = new List<UserLogoutResponse>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				UserLogoutResponse item = ArrayManager.ReadUserLogoutResponse(data, ref offset);
 				list.Add(item);
@@ -119,19 +119,19 @@ namespace NetworkProtocols
 		}
 		public static PS4LoginUserRequest ReadPS4LoginUserRequest(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			PS4LoginUserRequest message = new PS4LoginUserRequest();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<PS4LoginUserRequest> ReadListPS4LoginUserRequest(byte[] data, ref int offset)
 		{
 			List<PS4LoginUserRequest> list = new List<PS4LoginUserRequest>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				PS4LoginUserRequest item = ArrayManager.ReadPS4LoginUserRequest(data, ref offset);
 				list.Add(item);
@@ -155,19 +155,19 @@ namespace NetworkProtocols
 		}
 		public static PS4LoginUserResponse ReadPS4LoginUserResponse(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			PS4LoginUserResponse message = new PS4LoginUserResponse();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<PS4LoginUserResponse> ReadListPS4LoginUserResponse(byte[] data, ref int offset)
 		{
 			List<PS4LoginUserResponse> list = new List<PS4LoginUserResponse>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				PS4LoginUserResponse item = ArrayManager.ReadPS4LoginUserResponse(data, ref offset);
 				list.Add(item);
@@ -191,19 +191,19 @@ namespace NetworkProtocols
 		}
 		public static RequestStoreData ReadRequestStoreData(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			RequestStoreData message = new RequestStoreData();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<RequestStoreData> ReadListRequestStoreData(byte[] data, ref int offset)
 		{
 			List<RequestStoreData> list = new List<RequestStoreData>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				RequestStoreData item = ArrayManager.ReadRequestStoreData(data, ref offset);
 				list.Add(item);
@@ -227,19 +227,19 @@ namespace NetworkProtocols
 		}
 		public static ResponseStoreData ReadResponseStoreData(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			ResponseStoreData message = new ResponseStoreData();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<ResponseStoreData> ReadListResponseStoreData(byte[] data, ref int offset)
 		{
 			List<ResponseStoreData> list = new List<ResponseStoreData>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				ResponseStoreData item = ArrayManager.ReadResponseStoreData(data, ref offset);
 				list.Add(item);
@@ -263,19 +263,19 @@ namespace NetworkProtocols
 		}
 		public static RequestTargetedOffer ReadRequestTargetedOffer(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			RequestTargetedOffer message = new RequestTargetedOffer();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<RequestTargetedOffer> ReadListRequestTargetedOffer(byte[] data, ref int offset)
 		{
 			List<RequestTargetedOffer> list = new List<RequestTargetedOffer>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				RequestTargetedOffer item = ArrayManager.ReadRequestTargetedOffer(data, ref offset);
 				list.Add(item);
@@ -299,19 +299,19 @@ namespace NetworkProtocols
 		}
 		public static StoreDataOffer ReadStoreDataOffer(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			StoreDataOffer message = new StoreDataOffer();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<StoreDataOffer> ReadListStoreDataOffer(byte[] data, ref int offset)
 		{
 			List<StoreDataOffer> list = new List<StoreDataOffer>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				StoreDataOffer item = ArrayManager.ReadStoreDataOffer(data, ref offset);
 				list.Add(item);
@@ -335,19 +335,19 @@ namespace NetworkProtocols
 		}
 		public static StoreDataPrice ReadStoreDataPrice(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			StoreDataPrice message = new StoreDataPrice();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<StoreDataPrice> ReadListStoreDataPrice(byte[] data, ref int offset)
 		{
 			List<StoreDataPrice> list = new List<StoreDataPrice>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				StoreDataPrice item = ArrayManager.ReadStoreDataPrice(data, ref offset);
 				list.Add(item);
@@ -371,19 +371,19 @@ namespace NetworkProtocols
 		}
 		public static StoreDataDateRange ReadStoreDataDateRange(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			StoreDataDateRange message = new StoreDataDateRange();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<StoreDataDateRange> ReadListStoreDataDateRange(byte[] data, ref int offset)
 		{
 			List<StoreDataDateRange> list = new List<StoreDataDateRange>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				StoreDataDateRange item = ArrayManager.ReadStoreDataDateRange(data, ref offset);
 				list.Add(item);
@@ -407,19 +407,19 @@ namespace NetworkProtocols
 		}
 		public static StoreDataSaleItem ReadStoreDataSaleItem(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			StoreDataSaleItem message = new StoreDataSaleItem();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<StoreDataSaleItem> ReadListStoreDataSaleItem(byte[] data, ref int offset)
 		{
 			List<StoreDataSaleItem> list = new List<StoreDataSaleItem>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				StoreDataSaleItem item = ArrayManager.ReadStoreDataSaleItem(data, ref offset);
 				list.Add(item);
@@ -443,19 +443,19 @@ namespace NetworkProtocols
 		}
 		public static StoreDataLocalizedContent ReadStoreDataLocalizedContent(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			StoreDataLocalizedContent message = new StoreDataLocalizedContent();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<StoreDataLocalizedContent> ReadListStoreDataLocalizedContent(byte[] data, ref int offset)
 		{
 			List<StoreDataLocalizedContent> list = new List<StoreDataLocalizedContent>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				StoreDataLocalizedContent item = ArrayManager.ReadStoreDataLocalizedContent(data, ref offset);
 				list.Add(item);
@@ -479,19 +479,19 @@ namespace NetworkProtocols
 		}
 		public static RequestSceneContent ReadRequestSceneContent(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			RequestSceneContent message = new RequestSceneContent();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<RequestSceneContent> ReadListRequestSceneContent(byte[] data, ref int offset)
 		{
 			List<RequestSceneContent> list = new List<RequestSceneContent>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				RequestSceneContent item = ArrayManager.ReadRequestSceneContent(data, ref offset);
 				list.Add(item);
@@ -515,19 +515,19 @@ namespace NetworkProtocols
 		}
 		public static ContentTemplate ReadContentTemplate(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			ContentTemplate message = new ContentTemplate();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<ContentTemplate> ReadListContentTemplate(byte[] data, ref int offset)
 		{
 			List<ContentTemplate> list = new List<ContentTemplate>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				ContentTemplate item = ArrayManager.ReadContentTemplate(data, ref offset);
 				list.Add(item);
@@ -551,19 +551,19 @@ namespace NetworkProtocols
 		}
 		public static ContentDefinition ReadContentDefinition(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			ContentDefinition message = new ContentDefinition();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<ContentDefinition> ReadListContentDefinition(byte[] data, ref int offset)
 		{
 			List<ContentDefinition> list = new List<ContentDefinition>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				ContentDefinition item = ArrayManager.ReadContentDefinition(data, ref offset);
 				list.Add(item);
@@ -587,19 +587,19 @@ namespace NetworkProtocols
 		}
 		public static ContentBox ReadContentBox(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			ContentBox message = new ContentBox();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<ContentBox> ReadListContentBox(byte[] data, ref int offset)
 		{
 			List<ContentBox> list = new List<ContentBox>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				ContentBox item = ArrayManager.ReadContentBox(data, ref offset);
 				list.Add(item);
@@ -623,19 +623,19 @@ namespace NetworkProtocols
 		}
 		public static ResponseSceneContent ReadResponseSceneContent(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			ResponseSceneContent message = new ResponseSceneContent();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<ResponseSceneContent> ReadListResponseSceneContent(byte[] data, ref int offset)
 		{
 			List<ResponseSceneContent> list = new List<ResponseSceneContent>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				ResponseSceneContent item = ArrayManager.ReadResponseSceneContent(data, ref offset);
 				list.Add(item);
@@ -659,19 +659,19 @@ namespace NetworkProtocols
 		}
 		public static RequestStoreTransaction ReadRequestStoreTransaction(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			RequestStoreTransaction message = new RequestStoreTransaction();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<RequestStoreTransaction> ReadListRequestStoreTransaction(byte[] data, ref int offset)
 		{
 			List<RequestStoreTransaction> list = new List<RequestStoreTransaction>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				RequestStoreTransaction item = ArrayManager.ReadRequestStoreTransaction(data, ref offset);
 				list.Add(item);
@@ -695,19 +695,19 @@ namespace NetworkProtocols
 		}
 		public static ResponseStoreTransaction ReadResponseStoreTransaction(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			ResponseStoreTransaction message = new ResponseStoreTransaction();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
 		public static List<ResponseStoreTransaction> ReadListResponseStoreTransaction(byte[] data, ref int offset)
 		{
 			List<ResponseStoreTransaction> list = new List<ResponseStoreTransaction>();
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 4);
-			for (int i = 0; i < num; i++)
+			int count = ArrayManager.ReadCheckedLength(data, ref offset, 4);
+			for (int i = 0; i < count; i++)
 			{
 				ResponseStoreTransaction item = ArrayManager.ReadResponseStoreTransaction(data, ref offset);
 				list.Add(item);
@@ -736,11 +736,11 @@ namespace NetworkProtocols
 		/// </summary>
 		public static RequestVirtualCurrencyTransaction ReadRequestVirtualCurrencyTransaction(byte[] data, ref int offset)
 		{
-			int num = ArrayManager.ReadCheckedLength(data, ref offset, 1);
+			int length = ArrayManager.ReadCheckedLength(data, ref offset, 1);
 			RequestVirtualCurrencyTransaction message = new RequestVirtualCurrencyTransaction();
-			byte[] array = new byte[num];
-			Array.Copy(data, offset, array, 0, num);
-			offset += num;
+			byte[] array = new byte[length];
+			Array.Copy(data, offset, array, 0, length);
+			offset += length;
 			message.DeserializeMessage(array);
             return message;
 		}
@@ -755,16 +755,16 @@ namespace NetworkProtocols
 		{
 			// BitConverter uses the platform's byte order, so the sender and reader must share it;
 			// this throws if fewer than 4 bytes remain at offset.
-			int num = BitConverter.ToInt32(data, offset);
+			int length = BitConverter.ToInt32(data, offset);
 			offset += 4;
-			// A negative prefix would make the new byte[num] below throw, and an oversized one
+			// A negative prefix would make the new byte[length] below throw, and an oversized one
 			// could force a huge allocation or a loop that runs off the end. Checking here turns
 			// both cases into one ArgumentOutOfRangeException before anything is allocated.
-			if (num < 0 || num > (data.Length - offset) / minElementSize)
+			if (length < 0 || length > (data.Length - offset) / minElementSize)
 			{
 				throw new ArgumentOutOfRangeException("data", "Length prefix exceeds the remaining buffer.");
 			}
-			return num;
+			return length;
 		}
 	}
 }
