@@ -59,8 +59,8 @@ namespace NetworkProtocols
         /// </summary>
         public static void WriteNetworkPartyMember(ref byte[] data, ref int offset, NetworkPartyMember value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         /// <summary>
         /// Writes the count before the items so the reader knows how many blocks follow. data is
@@ -124,8 +124,8 @@ namespace NetworkProtocols
         /// </summary>
         public static void WriteRequestPartyStatus(ref byte[] data, ref int offset, RequestPartyStatus value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         /// <summary>
         /// Count first, then one block per item. An empty list writes just the 4-byte count.
@@ -173,8 +173,8 @@ namespace NetworkProtocols
         }
         public static void WriteResponsePartyStatus(ref byte[] data, ref int offset, ResponsePartyStatus value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         /// <summary>
         /// The count and each block may grow data, so the caller must use the array held in data
@@ -218,8 +218,8 @@ namespace NetworkProtocols
         }
         public static void WriteRequestPartyChatID(ref byte[] data, ref int offset, RequestPartyChatID value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRequestPartyChatID(ref byte[] data, ref int offset, List<RequestPartyChatID> values)
         { 
@@ -260,8 +260,8 @@ namespace NetworkProtocols
         }
         public static void WriteResponsePartyChatID(ref byte[] data, ref int offset, ResponsePartyChatID value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         /// <summary>
         /// An item written here can only be read back with ReadResponsePartyChatID, since nothing
@@ -306,8 +306,8 @@ namespace NetworkProtocols
         }
         public static void WriteRequestKickPlayerFromParty(ref byte[] data, ref int offset, RequestKickPlayerFromParty value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRequestKickPlayerFromParty(ref byte[] data, ref int offset, List<RequestKickPlayerFromParty> values)
         { 
@@ -351,8 +351,8 @@ namespace NetworkProtocols
         }
         public static void WriteResponseKickPlayerFromParty(ref byte[] data, ref int offset, ResponseKickPlayerFromParty value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListResponseKickPlayerFromParty(ref byte[] data, ref int offset, List<ResponseKickPlayerFromParty> values)
         { 
@@ -393,8 +393,8 @@ namespace NetworkProtocols
         /// </summary>
         public static void WritePushPlayerKickedFromParty(ref byte[] data, ref int offset, PushPlayerKickedFromParty value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListPushPlayerKickedFromParty(ref byte[] data, ref int offset, List<PushPlayerKickedFromParty> values)
         { 
@@ -438,8 +438,8 @@ namespace NetworkProtocols
         /// </summary>
         public static void WriteRemovePlayerFromPartyLeftGameEarly(ref byte[] data, ref int offset, RemovePlayerFromPartyLeftGameEarly value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRemovePlayerFromPartyLeftGameEarly(ref byte[] data, ref int offset, List<RemovePlayerFromPartyLeftGameEarly> values)
         { 
@@ -476,8 +476,8 @@ namespace NetworkProtocols
         }
         public static void WriteRequestPushPartyMemberUpdate(ref byte[] data, ref int offset, RequestPushPartyMemberUpdate value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRequestPushPartyMemberUpdate(ref byte[] data, ref int offset, List<RequestPushPartyMemberUpdate> values)
         { 
@@ -518,8 +518,8 @@ namespace NetworkProtocols
         }
         public static void WritePushPartyMemberUpdate(ref byte[] data, ref int offset, PushPartyMemberUpdate value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListPushPartyMemberUpdate(ref byte[] data, ref int offset, List<PushPartyMemberUpdate> values)
         { 
@@ -560,8 +560,8 @@ namespace NetworkProtocols
         /// </summary>
         public static void WriteFriendRequestItem(ref byte[] data, ref int offset, FriendRequestItem value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         /// <summary>
         /// For two items of 10 and 6 bytes this writes 4 + (4 + 10) + (4 + 6) = 28 bytes.
@@ -604,8 +604,8 @@ namespace NetworkProtocols
         }
         public static void WriteFriendItem(ref byte[] data, ref int offset, FriendItem value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListFriendItem(ref byte[] data, ref int offset, List<FriendItem> values)
         { 
@@ -642,8 +642,8 @@ namespace NetworkProtocols
         }
         public static void WriteRequestCreateFriendRequest(ref byte[] data, ref int offset, RequestCreateFriendRequest value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRequestCreateFriendRequest(ref byte[] data, ref int offset, List<RequestCreateFriendRequest> values)
         { 
@@ -684,8 +684,8 @@ namespace NetworkProtocols
         }
         public static void WriteRequestCreateFriendRequestByName(ref byte[] data, ref int offset, RequestCreateFriendRequestByName value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRequestCreateFriendRequestByName(ref byte[] data, ref int offset, List<RequestCreateFriendRequestByName> values)
         { 
@@ -726,8 +726,8 @@ namespace NetworkProtocols
         /// </summary>
         public static void WriteResponseCreateFriendRequestByName(ref byte[] data, ref int offset, ResponseCreateFriendRequestByName value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListResponseCreateFriendRequestByName(ref byte[] data, ref int offset, List<ResponseCreateFriendRequestByName> values)
         { 
@@ -764,8 +764,8 @@ namespace NetworkProtocols
         }
         public static void WriteRequestCreateFriendRequestByAccountSUID(ref byte[] data, ref int offset, RequestCreateFriendRequestByAccountSUID value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListRequestCreateFriendRequestByAccountSUID(ref byte[] data, ref int offset, List<RequestCreateFriendRequestByAccountSUID> values)
         { 
@@ -802,8 +802,8 @@ namespace NetworkProtocols
         }
         public static void WriteResponseCreateFriendRequestByAccountSUID(ref byte[] data, ref int offset, ResponseCreateFriendRequestByAccountSUID value)
         {
-            byte[] obj = value.SerializeMessage();
-            WriteByteArray(ref data, ref offset,  obj);
+            byte[] serialized = value.SerializeMessage();
+            WriteByteArray(ref data, ref offset,  serialized);
         }
         public static void WriteListResponseCreateFriendRequestByAccountSUID(ref byte[] data, ref int offset, List<ResponseCreateFriendRequestByAccountSUID> values)
         { 
