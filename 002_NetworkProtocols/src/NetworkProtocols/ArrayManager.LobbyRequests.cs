@@ -32,9 +32,9 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			// Each item is serialized on its own and framed by WriteByteArray, so a reader can
 			// skip an item by its length without knowing its type.
-			foreach (RequestGuildLeaderboardEntries nm in values)
+			foreach (RequestGuildLeaderboardEntries item in values)
 			{
-				ArrayManager.WriteRequestGuildLeaderboardEntries(ref data, ref offset, nm);
+				ArrayManager.WriteRequestGuildLeaderboardEntries(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -83,8 +83,8 @@ namespace NetworkProtocols
 			// A count of zero or less skips the loop, so the result is an empty list.
 			for (int i = 0; i < count; i++)
 			{
-				RequestGuildLeaderboardEntries nm = ArrayManager.ReadRequestGuildLeaderboardEntries(data, ref offset);
-				value.Add(nm);
+				RequestGuildLeaderboardEntries item = ArrayManager.ReadRequestGuildLeaderboardEntries(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -106,9 +106,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (ResponseGuildLeaderboardEntries nm in values)
+			foreach (ResponseGuildLeaderboardEntries item in values)
 			{
-				ArrayManager.WriteResponseGuildLeaderboardEntries(ref data, ref offset, nm);
+				ArrayManager.WriteResponseGuildLeaderboardEntries(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -140,8 +140,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				ResponseGuildLeaderboardEntries nm = ArrayManager.ReadResponseGuildLeaderboardEntries(data, ref offset);
-				value.Add(nm);
+				ResponseGuildLeaderboardEntries item = ArrayManager.ReadResponseGuildLeaderboardEntries(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -162,9 +162,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyList nm in values)
+			foreach (RequestLobbyList item in values)
 			{
-				ArrayManager.WriteRequestLobbyList(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyList(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -195,8 +195,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyList nm = ArrayManager.ReadRequestLobbyList(data, ref offset);
-				value.Add(nm);
+				RequestLobbyList item = ArrayManager.ReadRequestLobbyList(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -211,9 +211,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyDetail nm in values)
+			foreach (RequestLobbyDetail item in values)
 			{
-				ArrayManager.WriteRequestLobbyDetail(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyDetail(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -241,8 +241,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyDetail nm = ArrayManager.ReadRequestLobbyDetail(data, ref offset);
-				value.Add(nm);
+				RequestLobbyDetail item = ArrayManager.ReadRequestLobbyDetail(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -257,9 +257,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyLockTeams nm in values)
+			foreach (RequestLobbyLockTeams item in values)
 			{
-				ArrayManager.WriteRequestLobbyLockTeams(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyLockTeams(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -287,8 +287,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyLockTeams nm = ArrayManager.ReadRequestLobbyLockTeams(data, ref offset);
-				value.Add(nm);
+				RequestLobbyLockTeams item = ArrayManager.ReadRequestLobbyLockTeams(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -303,9 +303,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestCustomLobbyCreateParty nm in values)
+			foreach (RequestCustomLobbyCreateParty item in values)
 			{
-				ArrayManager.WriteRequestCustomLobbyCreateParty(ref data, ref offset, nm);
+				ArrayManager.WriteRequestCustomLobbyCreateParty(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -333,8 +333,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestCustomLobbyCreateParty nm = ArrayManager.ReadRequestCustomLobbyCreateParty(data, ref offset);
-				value.Add(nm);
+				RequestCustomLobbyCreateParty item = ArrayManager.ReadRequestCustomLobbyCreateParty(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -349,9 +349,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestSoloSkirmishLobbyCreate nm in values)
+			foreach (RequestSoloSkirmishLobbyCreate item in values)
 			{
-				ArrayManager.WriteRequestSoloSkirmishLobbyCreate(ref data, ref offset, nm);
+				ArrayManager.WriteRequestSoloSkirmishLobbyCreate(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -379,8 +379,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestSoloSkirmishLobbyCreate nm = ArrayManager.ReadRequestSoloSkirmishLobbyCreate(data, ref offset);
-				value.Add(nm);
+				RequestSoloSkirmishLobbyCreate item = ArrayManager.ReadRequestSoloSkirmishLobbyCreate(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -395,9 +395,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestSoloLobbyCreate nm in values)
+			foreach (RequestSoloLobbyCreate item in values)
 			{
-				ArrayManager.WriteRequestSoloLobbyCreate(ref data, ref offset, nm);
+				ArrayManager.WriteRequestSoloLobbyCreate(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -425,8 +425,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestSoloLobbyCreate nm = ArrayManager.ReadRequestSoloLobbyCreate(data, ref offset);
-				value.Add(nm);
+				RequestSoloLobbyCreate item = ArrayManager.ReadRequestSoloLobbyCreate(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -441,9 +441,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (ResponseSoloLobbyCreate nm in values)
+			foreach (ResponseSoloLobbyCreate item in values)
 			{
-				ArrayManager.WriteResponseSoloLobbyCreate(ref data, ref offset, nm);
+				ArrayManager.WriteResponseSoloLobbyCreate(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -471,8 +471,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				ResponseSoloLobbyCreate nm = ArrayManager.ReadResponseSoloLobbyCreate(data, ref offset);
-				value.Add(nm);
+				ResponseSoloLobbyCreate item = ArrayManager.ReadResponseSoloLobbyCreate(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -487,9 +487,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyJoin nm in values)
+			foreach (RequestLobbyJoin item in values)
 			{
-				ArrayManager.WriteRequestLobbyJoin(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyJoin(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -517,8 +517,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyJoin nm = ArrayManager.ReadRequestLobbyJoin(data, ref offset);
-				value.Add(nm);
+				RequestLobbyJoin item = ArrayManager.ReadRequestLobbyJoin(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -533,9 +533,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (PushLobbyJoined nm in values)
+			foreach (PushLobbyJoined item in values)
 			{
-				ArrayManager.WritePushLobbyJoined(ref data, ref offset, nm);
+				ArrayManager.WritePushLobbyJoined(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -563,8 +563,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				PushLobbyJoined nm = ArrayManager.ReadPushLobbyJoined(data, ref offset);
-				value.Add(nm);
+				PushLobbyJoined item = ArrayManager.ReadPushLobbyJoined(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -579,9 +579,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyLeave nm in values)
+			foreach (RequestLobbyLeave item in values)
 			{
-				ArrayManager.WriteRequestLobbyLeave(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyLeave(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -609,8 +609,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyLeave nm = ArrayManager.ReadRequestLobbyLeave(data, ref offset);
-				value.Add(nm);
+				RequestLobbyLeave item = ArrayManager.ReadRequestLobbyLeave(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -625,9 +625,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbySelectDeck nm in values)
+			foreach (RequestLobbySelectDeck item in values)
 			{
-				ArrayManager.WriteRequestLobbySelectDeck(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbySelectDeck(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -655,8 +655,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbySelectDeck nm = ArrayManager.ReadRequestLobbySelectDeck(data, ref offset);
-				value.Add(nm);
+				RequestLobbySelectDeck item = ArrayManager.ReadRequestLobbySelectDeck(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -671,9 +671,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbySelectReady nm in values)
+			foreach (RequestLobbySelectReady item in values)
 			{
-				ArrayManager.WriteRequestLobbySelectReady(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbySelectReady(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -701,8 +701,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbySelectReady nm = ArrayManager.ReadRequestLobbySelectReady(data, ref offset);
-				value.Add(nm);
+				RequestLobbySelectReady item = ArrayManager.ReadRequestLobbySelectReady(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -717,9 +717,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyStartGame nm in values)
+			foreach (RequestLobbyStartGame item in values)
 			{
-				ArrayManager.WriteRequestLobbyStartGame(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyStartGame(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -747,8 +747,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyStartGame nm = ArrayManager.ReadRequestLobbyStartGame(data, ref offset);
-				value.Add(nm);
+				RequestLobbyStartGame item = ArrayManager.ReadRequestLobbyStartGame(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -763,9 +763,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestSendLobbyChat nm in values)
+			foreach (RequestSendLobbyChat item in values)
 			{
-				ArrayManager.WriteRequestSendLobbyChat(ref data, ref offset, nm);
+				ArrayManager.WriteRequestSendLobbyChat(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -794,8 +794,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestSendLobbyChat nm = ArrayManager.ReadRequestSendLobbyChat(data, ref offset);
-				value.Add(nm);
+				RequestSendLobbyChat item = ArrayManager.ReadRequestSendLobbyChat(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -810,9 +810,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestMapList nm in values)
+			foreach (RequestMapList item in values)
 			{
-				ArrayManager.WriteRequestMapList(ref data, ref offset, nm);
+				ArrayManager.WriteRequestMapList(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -840,8 +840,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestMapList nm = ArrayManager.ReadRequestMapList(data, ref offset);
-				value.Add(nm);
+				RequestMapList item = ArrayManager.ReadRequestMapList(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -856,9 +856,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestLobbyMap nm in values)
+			foreach (RequestLobbyMap item in values)
 			{
-				ArrayManager.WriteRequestLobbyMap(ref data, ref offset, nm);
+				ArrayManager.WriteRequestLobbyMap(ref data, ref offset, item);
 			}
 		}
 		/// <summary>
@@ -886,8 +886,8 @@ namespace NetworkProtocols
 			offset = offset + 4;
 			for (int i = 0; i < count; i++)
 			{
-				RequestLobbyMap nm = ArrayManager.ReadRequestLobbyMap(data, ref offset);
-				value.Add(nm);
+				RequestLobbyMap item = ArrayManager.ReadRequestLobbyMap(data, ref offset);
+				value.Add(item);
 			}
 			return value;
 		}
@@ -906,9 +906,9 @@ namespace NetworkProtocols
 			ArrayManager.EnsureArrayIsLargeEnough(ref data, offset, 4);
 			Array.Copy(BitConverter.GetBytes(values.Count), 0, data, offset, 4);
 			offset = offset + 4;
-			foreach (RequestApplyLeaverPenalty nm in values)
+			foreach (RequestApplyLeaverPenalty item in values)
 			{
-				ArrayManager.WriteRequestApplyLeaverPenalty(ref data, ref offset, nm);
+				ArrayManager.WriteRequestApplyLeaverPenalty(ref data, ref offset, item);
 			}
 		}
 	}
