@@ -12,7 +12,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Issue 15's job through the start: the program's own analytics events, with FConfig's
+	/// The analytics job through the start: the program's own analytics events, with FConfig's
 	/// AnalyticsServerURL pointed at the analytics stand-in (stubs/AnalyticsServer) by a
 	/// ServerConfig.txt in a streaming assets folder of the test's own (TANGO_STREAMING_ASSETS).
 	/// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Job 13 through the start (stubs/Player, PlayerProcess): local automation, the mode named by
+	/// The automation job through the start (stubs/Player, PlayerProcess): local automation, the mode named by
 	/// the LocalAutomationMode setting (here in UserConfig.txt of the persistent folder), its games
 	/// one after another, the debug page's Stop Automation button, and an AI-against-AI game loaded
 	/// over another from the debug console.

@@ -4,7 +4,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Job 12 through the start (stubs/Player, PlayerProcess): the debug console (FPageDebug's
+	/// The console job through the start (stubs/Player, PlayerProcess): the debug console (FPageDebug's
 	/// FPanelConsole) opened from the battle's pause menu, commands typed on its command line
 	/// through the keyboard page, and what FConsole writes for them in the program's log.
 	/// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Job 14 through the start (stubs/Player, PlayerProcess), with the debug console as job 12
+	/// The savegame job through the start (stubs/Player, PlayerProcess), with the debug console as the console job
 	/// reaches it: the first solo battle recorded and saved at one of the human's turns on a fresh
 	/// persistent folder, loaded again in the same start and played on, the record played back; then
 	/// a new start with the savegame in its Savegames folder answers a missing savegame, loads the

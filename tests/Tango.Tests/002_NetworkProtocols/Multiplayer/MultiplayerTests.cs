@@ -85,7 +85,7 @@ namespace Tango.Tests
 	}
 
 	/// <summary>
-	/// Issue 12's job: the client online (MetaServerMode Online) against the servers' stand-in,
+	/// The multiplayer job: the client online (MetaServerMode Online) against the servers' stand-in,
 	/// meta over the WebSocket, lobbies on the master, games on the game server.
 	/// </summary>
 	public class MultiplayerTests

@@ -5,10 +5,10 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Issue 8's decks job through the start: from the blade page the collection's deck editor, a
+	/// The decks job through the start: from the blade page the collection's deck editor, a
 	/// new deck (its name refused while empty, then its faction and powers), a card dragged from
 	/// the inventory into it twice and each copy out of the deck's list back to the inventory
-	/// (issues 17, 24), the deck copied and the copy deleted, each answered by the meta server.
+	/// the deck copied and the copy deleted, each answered by the meta server.
 	/// </summary>
 	public class DecksTests
 	{
@@ -80,7 +80,7 @@ namespace Tango.Tests
 				Assert.True(added >= 0);
 				Assert.Equal(2, ShownCardCount(player, added));
 
-				// Each drag out of the deck's list takes one copy out of the deck (issue 24).
+				// Each drag out of the deck's list takes one copy out of the deck.
 				int changed = added;
 				for (int count = 1; count >= 0; count--) {
 					player.Enter(cDragCardOutOfDeck);

@@ -6,7 +6,7 @@ using System.Threading;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// The way to the meta game's screens for the meta jobs' tests (issue 8): a fresh player signs
+	/// The way to the meta game's screens for the meta jobs' tests: a fresh player signs
 	/// in on the first-start email page, wins the first solo level the blade page launches (which
 	/// sets FTUEDone), leaves the rewards page and is back on the blade page, whose buttons then
 	/// lead to the collection, store, quests, options ...

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Issue 8's options job through the start: from the blade page an avatar chosen and a nickname
+	/// The options job through the start: from the blade page an avatar chosen and a nickname
 	/// typed, each answered by the meta server, and an option of the options page stored in the
 	/// player's saved data.
 	/// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Issue 13's social job from the start, through the master server stand-in (stubs/MasterServer,
+	/// The social job from the start, through the master server stand-in (stubs/MasterServer,
 	/// started on free ports): two players sign in with new emails and play their first level, each
 	/// takes a nickname; A asks B to be friends by B's nickname and B accepts; A is refused an empty
 	/// guild name and founds a guild, B is refused the same name, finds the guild and applies, A

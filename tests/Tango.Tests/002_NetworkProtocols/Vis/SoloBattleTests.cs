@@ -8,7 +8,7 @@ using Xunit;
 namespace Tango.Tests
 {
 	/// <summary>
-	/// Issue 7's job through the start (stubs/Player in a process of its own, PlayerProcess): sign in
+	/// The solo battle job through the start (stubs/Player in a process of its own, PlayerProcess): sign in
 	/// on the first-start email page, the blade page starts the first solo level, play the battle
 	/// against the AI with typed lines (drags of hand cards onto summon tiles, drags of units
 	/// towards the enemy, the end-turn button and its "unfinished turn" dialog), for a bounded
