@@ -86,7 +86,7 @@ public class FAnimTag
 	{
 		Percentage = root.GetAttrib("Percentage", Fix64.Zero);
 		Primary = root.GetAttrib("Primary", false);
-		WaitEvent = root.GetAttrib("WaitEvent", (string)null);
+		WaitEvent = root.GetAttrib("WaitEvent", null);
 		OneWaitPerEvent = root.GetAttrib("OneWaitPerEvent", false);
 	}
 }
@@ -99,8 +99,8 @@ public class FAnimTagSound : FAnimTag
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		SoundSetName = root.GetAttrib("SoundSetName", (string)null);
-		SoundSetNameVO = root.GetAttrib("SoundSetNameVO", (string)null);
+		SoundSetName = root.GetAttrib("SoundSetName", null);
+		SoundSetNameVO = root.GetAttrib("SoundSetNameVO", null);
 	}
 }
 
@@ -118,7 +118,7 @@ public class FAnimTagImpactEffect : FAnimTag
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		ImpactEffectName = root.GetAttrib("Name", (string)null);
+		ImpactEffectName = root.GetAttrib("Name", null);
 		OnTarget = root.GetAttrib("OnTarget", true);
 		FirstTargetOnly = root.GetAttrib("FirstTargetOnly", false);
 	}
@@ -141,9 +141,9 @@ public class FAnimTagSpawn : FAnimTag
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		PrefabName = root.GetAttrib("Prefab", (string)null);
-		GOTree = root.GetAttrib("GOTree", (string)null);
-		SpawnAt = root.GetAttrib("SpawnAt", (string)null);
+		PrefabName = root.GetAttrib("Prefab", null);
+		GOTree = root.GetAttrib("GOTree", null);
+		SpawnAt = root.GetAttrib("SpawnAt", null);
 		Lifespan = root.GetAttrib("Lifespan", -1f);
 		LifespanFadeTime = root.GetAttrib("LifespanFadeTime", 0.25f);
 		LifespanLingerTime = root.GetAttrib("LifespanLingerTime", 1f);
@@ -157,7 +157,7 @@ public class FAnimTagSequence : FAnimTag
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		Name = root.GetAttrib("Name", (string)null);
+		Name = root.GetAttrib("Name", null);
 	}
 }
 
@@ -204,8 +204,8 @@ public class FAnimTagLaunchProjectile : FAnimTag
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		LaunchBone = root.GetAttrib("LaunchBone", (string)null);
-		OnLandedEvent = root.GetAttrib("OnLandedEvent", (string)null);
+		LaunchBone = root.GetAttrib("LaunchBone", null);
+		OnLandedEvent = root.GetAttrib("OnLandedEvent", null);
 	}
 }
 
@@ -217,8 +217,8 @@ public class FAnimTagPowerStartEffect : FAnimTag
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		Name = root.GetAttrib("Name", (string)null);
-		Bone = root.GetAttrib("Bone", (string)null);
+		Name = root.GetAttrib("Name", null);
+		Bone = root.GetAttrib("Bone", null);
 	}
 }
 
@@ -254,7 +254,7 @@ public class FAnimTagDetachSkinnedAttachment : FAnimTagDetachSkinnedAttachmentBa
 	protected override void LoadXml(XmlElement root)
 	{
 		base.LoadXml(root);
-		Name = root.GetAttrib("Name", (string)null);
+		Name = root.GetAttrib("Name", null);
 	}
 }
 
