@@ -99,8 +99,8 @@ public class FAnimDef
 	/// </summary>
 	public static FAnimDef LoadRef(FBinReader reader)
 	{
-		bool flag = reader.ReadBool();
-		if (!flag)
+		bool hasDef = reader.ReadBool();
+		if (!hasDef)
 		{
 			return null;
 		}
