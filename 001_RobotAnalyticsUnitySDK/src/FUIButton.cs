@@ -568,8 +568,8 @@ public class FUIButton : FDimNode
 		{
 			// The scale pulse goes to 1.1 and back over 0.3 seconds in total; it starts from
 			// whatever scale the button has at that moment.
-			GoTween tween2 = new GoTween(this, 0.15f, new GoTweenConfig().floatProp("Scale", 1.1f).setIterations(2, GoLoopType.PingPong));
-			Go.addTween(tween2);
+			GoTween tween = new GoTween(this, 0.15f, new GoTweenConfig().floatProp("Scale", 1.1f).setIterations(2, GoLoopType.PingPong));
+			Go.addTween(tween);
 		}
 	}
 
