@@ -478,17 +478,17 @@ public partial class Futile : MonoBehaviour
 				//If there is a shift modifier
 				if(Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
 				{
-					keysToSendOut.Append((char) 11);
+					keysToSendOut.Append(FUtil.ASCIIVerticalTab);
 				}
 				//No modifier
 				else
 				{
-					keysToSendOut.Append((char) 9);
+					keysToSendOut.Append(FUtil.ASCIIHorizontalTab);
 				}
 			}
 			if (Input.GetKeyDown(KeyCode.Escape))
 			{
-				keysToSendOut.Append((char) 27);
+				keysToSendOut.Append(FUtil.ASCIIEscape);
 			}
 			
 			if(keysToSendOut.Length > 0)
