@@ -65,8 +65,7 @@ public class FAnimDef
 		{
 			return null;
 		}
-		FAnimEntry entry = set.Select(random);
-		return entry;
+		return set.Select(random);
 	}
 	
 	public bool HasAnim(int animType)

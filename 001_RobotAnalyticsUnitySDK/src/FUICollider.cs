@@ -357,8 +357,7 @@ public class FUICollider : FNode, FSingleTouchableInterface
 		Vector2 localPoint = GlobalToLocal(point);
 		
 		if (!CircularCollision) {
-						bool result = mCollider.Contains (localPoint);
-						return result;
+						return mCollider.Contains (localPoint);
 				} else {
 						Vector2 c = new Vector2(mCollider.xMin+mCollider.width/2.0f, mCollider.yMin+mCollider.height/2.0f);
 				

@@ -102,8 +102,6 @@ public class FutileParams
 	/// </summary>
 	public FResolutionLevel GetResolutionLevel(List<FResolutionLevel> levels, float length)
 	{
-		FResolutionLevel currentLevel;
-		
 		// find the first level to support the result
 		foreach(FResolutionLevel level in levels)
 		{
@@ -114,8 +112,7 @@ public class FutileParams
 		}
 		
 		// if no results found then return the last resolution level in the list (it must support higher values)
-		currentLevel = levels.GetLastObject();
-		return currentLevel;
+		return levels.GetLastObject();
 	}
 }
 
@@ -1085,8 +1082,7 @@ public partial class Futile : MonoBehaviour
 	public static Vector3 FNodePositionToWorldPosition(Camera worldCamera, FNode node, Vector2 nodeSpaceExtraOffset, float worldCameraDistance = 15.0f)
 	{
 		Vector2 nodeScreenPosition =  node.LocalToGlobal( nodeSpaceExtraOffset );
-		Vector3 nodeWorldPosition = ScreenToWorldPosition (worldCamera, nodeScreenPosition, worldCameraDistance);
-		return nodeWorldPosition;
+		return ScreenToWorldPosition (worldCamera, nodeScreenPosition, worldCameraDistance);
 	}
 	
 	// get world position from the screen position (zoom corrected)
@@ -1344,7 +1340,6 @@ public partial class Futile : MonoBehaviour
 	{			
 		// Height 1080 gives 0, 1290 gives 0.5, and 1500 or more gives 1. Heights below 1080 go
 		// negative, for example 720 gives about -0.86.
-		float lerp = ( Math.Min( 1500.0f, Futile.Screen.Height ) - 1080.0f ) / 420.0f;
-		return lerp;
+		return ( Math.Min( 1500.0f, Futile.Screen.Height ) - 1080.0f ) / 420.0f;
 	}
 }
