@@ -60,15 +60,15 @@ public class FAnimDefManager
 	public static bool LoadAnimDefs()
 	{
 		Clear();
-        foreach (string current in AnimDefFilenames)
+        foreach (string filename in AnimDefFilenames)
         {
-			XmlElement xMLElement = FUtil.LoadXmlAsset(current);
-            if (xMLElement == null)
+			XmlElement root = FUtil.LoadXmlAsset(filename);
+            if (root == null)
             {
 				return false;
             }
 
-            if (!LoadXml(xMLElement))
+            if (!LoadXml(root))
             {
 				return false;
             }
