@@ -720,10 +720,7 @@ public class GenericData
     }
     public virtual bool SetProperty(string propName, string value)
     {
-        bool retProp = false;
-        retProp = true;
-
-        return retProp;
+        return true;
     }
     public virtual GenericData DeepCopy2()
     {
