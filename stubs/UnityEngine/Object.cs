@@ -106,8 +106,7 @@ namespace UnityEngine
 
 		internal virtual Object CloneObject(Transform parent)
 		{
-			Object clone = (Object)MemberwiseClone();
-			return clone;
+			return (Object)MemberwiseClone();
 		}
 
 		public static T FindObjectOfType<T>() where T : Object
