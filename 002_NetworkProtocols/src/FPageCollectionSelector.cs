@@ -97,16 +97,16 @@ public class FPageCollectionSelector : FPageGameMode
 		this.mCraftButtonImage.DockInside(this.mCraftButton, InnerDock.Left, new Vector2(96f, 96f), 8f, -4f);
 		// With scrollbars the grid gets 16 extra units above and below, and the scrollbar strip is
 		// 32 high and as wide as the grid.
-		int num = (!this.mShowScrollbars) ? 0 : 16;
+		int scrollPad = (!this.mShowScrollbars) ? 0 : 16;
 		Vector2 extents = (!this.mShowScrollbars) ? Vector2.zero : new Vector2(0f, 32f);
 		// The grid height is a fixed fraction of the content height, floored to whole units so
 		// item sizes stay integral.
-		int num2 = Mathf.FloorToInt(this.mContentsSize.y * FPageTabbed.cGridScale);
-		Vector2 mCollectionEntryGridSize = new Vector2(this.mContentsSize.x - 72f, (float)(num2 + num * 2));
+		int gridHeight = Mathf.FloorToInt(this.mContentsSize.y * FPageTabbed.cGridScale);
+		Vector2 backgroundSize = new Vector2(this.mContentsSize.x - 72f, gridHeight + scrollPad * 2);
 		// The inner grid is 4 smaller than its background frame on each axis, and with scrollbars
 		// it also loses one 16 band. Items are square to the grid height, less the scrollbar band.
-		this.mCollectionEntryGridSize = new Vector2(mCollectionEntryGridSize.x - 4f, mCollectionEntryGridSize.y - 4f - (float)num);
-		this.mCollectionEntryGridItemSize = new Vector2(this.mCollectionEntryGridSize.y, this.mCollectionEntryGridSize.y - (float)num);
+		this.mCollectionEntryGridSize = new Vector2(backgroundSize.x - 4f, backgroundSize.y - 4f - scrollPad);
+		this.mCollectionEntryGridItemSize = new Vector2(this.mCollectionEntryGridSize.y, this.mCollectionEntryGridSize.y - scrollPad);
 		if (this.mShowScrollbars)
 		{
 			// The extra 8 lets items overlap the scrollbar band a little. Example: grid height 300
@@ -123,7 +123,7 @@ public class FPageCollectionSelector : FPageGameMode
 		this.mNodeCollectionEntryBackground.SetParent(this.mNodeSelections);
 		// The vertical offset scales 72 by the ratio of the current content height to the default
 		// height, so the frame keeps its place on other screen heights.
-		this.mNodeCollectionEntryBackground.DockInside(this.mNodeSelections, InnerDock.Center, mCollectionEntryGridSize, 0f, Mathf.Floor(72f * this.mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
+		this.mNodeCollectionEntryBackground.DockInside(this.mNodeSelections, InnerDock.Center, backgroundSize, 0f, Mathf.Floor(72f * this.mContentsSize.y / FPageTabbed.cDefaultContentsHeight));
 		this.mCollectionEntryGrid.SetParent(this.mNodeSelections);
 		this.mCollectionEntryGrid.UpdateSizes(this.mCollectionEntryGridSize, this.mCollectionEntryGridItemSize, extents);
 		this.mCollectionEntryGrid.DockInside(this.mNodeCollectionEntryBackground, InnerDock.Center, this.mCollectionEntryGridSize, 0f, 0f);
@@ -161,15 +161,15 @@ public class FPageCollectionSelector : FPageGameMode
 	{
 		this.mCollectionEntryGrid.RemoveItems(false);
 		this.mCollectionEntries.Clear();
-		Dictionary<int, FSimFaction> dictionary = new Dictionary<int, FSimFaction>();
+		Dictionary<int, FSimFaction> factionsByDBID = new Dictionary<int, FSimFaction>();
 		for (int i = 0; i < FSimFactionManager.NumberFactions; i++)
 		{
 			FSimFaction factionByIndex = FSimFactionManager.GetFactionByIndex(i);
 			// Factions are deduplicated by DBID, so two indices with the same DBID give one
 			// poster, and the first one found wins.
-			if (factionByIndex != null && factionByIndex.ShowInCollection && !dictionary.ContainsKey(factionByIndex.DBID))
+			if (factionByIndex != null && factionByIndex.ShowInCollection && !factionsByDBID.ContainsKey(factionByIndex.DBID))
 			{
-				dictionary.Add(factionByIndex.DBID, factionByIndex);
+				factionsByDBID.Add(factionByIndex.DBID, factionByIndex);
 			}
 		}
 
@@ -185,10 +185,10 @@ public class FPageCollectionSelector : FPageGameMode
 		{
 			List = this.mCollectionEntryGrid
 		};
-		fcollectionSelectorEntry.SetData("PosterAllCards.png", FLoc.GetString("DeckBuilder.InventoryFilterMenu.Filter.AllCards", false), false, dictionary);
+		fcollectionSelectorEntry.SetData("PosterAllCards.png", FLoc.GetString("DeckBuilder.InventoryFilterMenu.Filter.AllCards", false), false, factionsByDBID);
 		this.mCollectionEntryGrid.AddItem(fcollectionSelectorEntry);
 		this.mCollectionEntries.Add(fcollectionSelectorEntry);
-		foreach (KeyValuePair<int, FSimFaction> keyValuePair in from pair in dictionary
+		foreach (KeyValuePair<int, FSimFaction> keyValuePair in from pair in factionsByDBID
 			orderby pair.Value.PosterOrder
 			select pair)
 		{
@@ -249,11 +249,11 @@ public class FPageCollectionSelector : FPageGameMode
 	{
 		// The flag is recorded before the push because SetupDirectedCraftingFlow must run on the
 		// collection page only after SetFaction. A null faction still advances the tutorial step.
-		bool flag = false;
+		bool inDirectedCrafting = false;
 		if (this.mIsTeaching && this.mTeachingModule == "DirectedCrafting")
 		{
 			this.NextTeachStep();
-			flag = true;
+			inDirectedCrafting = true;
 		}
 		if (faction != null)
 		{
@@ -262,7 +262,7 @@ public class FPageCollectionSelector : FPageGameMode
 			FApp.HUD.PageCollection.TransitionInStyle = this.TransitionInStyle;
 			FApp.HUD.PushPageUnder(FApp.HUD.PageCollection, FApp.HUD.PageBlade, true);
 			FApp.HUD.PageCollection.SetFaction(faction);
-			if (flag)
+			if (inDirectedCrafting)
 			{
 				FApp.HUD.PageCollection.SetupDirectedCraftingFlow();
 			}
@@ -293,26 +293,26 @@ public class FPageCollectionSelector : FPageGameMode
 		}
 		this.mNodeSelections.Position = this.mSelectorPosition;
 		this.TransitionInInProgress = true;
-		Vector2 a;
+		Vector2 startPosition;
 		switch (this.mTransitionInStyle)
 		{
 		case FUIPage.TransitionStyles.Top:
 			// Starting one unit beyond a full screen or the node width keeps the node fully
 			// offscreen before it slides in.
-			a = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y + Futile.Screen.Height + 1f);
+			startPosition = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y + Futile.Screen.Height + 1f);
 			break;
 		case FUIPage.TransitionStyles.Bottom:
-			a = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y - Futile.Screen.Height - 1f);
+			startPosition = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y - Futile.Screen.Height - 1f);
 			break;
 		default:
-			a = new Vector2(this.mSelectorPosition.x - this.mNodeSelections.Extents.width - 1f, this.mSelectorPosition.y);
+			startPosition = new Vector2(this.mSelectorPosition.x - this.mNodeSelections.Extents.width - 1f, this.mSelectorPosition.y);
 			break;
 		}
-		this.mNodeSelections.Position = a;
-		float num = 0.2f;
+		this.mNodeSelections.Position = startPosition;
+		float transitionInTime = 0.2f;
 		// The slide-in waits one tween length (0.2s) before moving, and BackIn easing dips
 		// backward first.
-		GoTween tween = Go.to(this.mNodeSelections, num, new GoTweenConfig().setDelay(num).vector2Prop("Position", this.mSelectorPosition, false).setEaseType(GoEaseType.BackIn));
+		GoTween tween = Go.to(this.mNodeSelections, transitionInTime, new GoTweenConfig().setDelay(transitionInTime).vector2Prop("Position", this.mSelectorPosition, false).setEaseType(GoEaseType.BackIn));
 		this.OnCompleteTransitionIn(tween);
 		FApp.SoundManager.PlaySoundSet("UI.PanelSlide");
 	}
@@ -325,22 +325,22 @@ public class FPageCollectionSelector : FPageGameMode
 		}
 		this.TransitionOutInProgress = true;
 		float time = 0.2f;
-		Vector2 vector;
+		Vector2 endPosition;
 		switch (this.mTransitionOutStyle)
 		{
 		case FUIPage.TransitionStyles.Top:
-			vector = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y + Futile.Screen.Height + 1f);
+			endPosition = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y + Futile.Screen.Height + 1f);
 			break;
 		case FUIPage.TransitionStyles.Bottom:
-			vector = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y - Futile.Screen.Height - 1f);
+			endPosition = new Vector2(this.mSelectorPosition.x, this.mSelectorPosition.y - Futile.Screen.Height - 1f);
 			break;
 		default:
-			vector = new Vector2(this.mSelectorPosition.x - this.mNodeSelections.Extents.width - 1f, this.mSelectorPosition.y);
+			endPosition = new Vector2(this.mSelectorPosition.x - this.mNodeSelections.Extents.width - 1f, this.mSelectorPosition.y);
 			break;
 		}
 		// The slide-out reuses the stored resting position as its base, so it matches the slide-in
 		// path.
-		Go.to(this.mNodeSelections, time, new GoTweenConfig().vector2Prop("Position", vector, false).setEaseType(GoEaseType.Linear).onComplete(new Action<AbstractGoTween>(this.OnCompleteTransitionOut)));
+		Go.to(this.mNodeSelections, time, new GoTweenConfig().vector2Prop("Position", endPosition, false).setEaseType(GoEaseType.Linear).onComplete(new Action<AbstractGoTween>(this.OnCompleteTransitionOut)));
 	}
 
 	public override void HandleAddedToStage()
@@ -416,27 +416,21 @@ public class FPageCollectionSelector : FPageGameMode
 		FPlayerMeta playerMeta = FApp.PlayerMeta;
 		if (playerMeta != null)
 		{
-			string text = null;
-			int num = playerMeta.NumCardsToDust();
-			if (num == 0)
+			string buttonText = null;
+			int numCardsToDust = playerMeta.NumCardsToDust();
+			if (numCardsToDust == 0)
 			{
-				text = FLoc.GetString("Crafting.DisenchantButton.None", false);
+				buttonText = FLoc.GetString("Crafting.DisenchantButton.None", false);
 			}
-			else if (num == 1)
+			else if (numCardsToDust == 1)
 			{
-				text = FLoc.Format("Crafting.DisenchantButton.Singular", new object[]
-				{
-					num
-				});
+				buttonText = FLoc.Format("Crafting.DisenchantButton.Singular", numCardsToDust);
 			}
 			else
 			{
-				text = FLoc.Format("Crafting.DisenchantButton.Plural", new object[]
-				{
-					num
-				});
+				buttonText = FLoc.Format("Crafting.DisenchantButton.Plural", numCardsToDust);
 			}
-			this.mInkDisenchantButton.SetText(text);
+			this.mInkDisenchantButton.SetText(buttonText);
 		}
 	}
 
@@ -462,8 +456,7 @@ public class FPageCollectionSelector : FPageGameMode
 		{
 			return;
 		}
-		bool flag = playerMeta.HasCardsToDust();
-		if (flag)
+		if (playerMeta.HasCardsToDust())
 		{
 			FApp.MetaManager.CallConvertExtraCards(new MetaCommandCallback(this.HandleConvertCardsResult));
 			// The label resets right after the request is sent. The per-frame update restores the
