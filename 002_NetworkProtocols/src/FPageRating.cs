@@ -144,9 +144,9 @@ public class FPageRating : FUIPage
         // the dialog do not reach the pages beneath.
         this.mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
         this.mDialog.DockInside(this, InnerDock.Center, this.mDialogSize, 0f, 0f);
-        Vector2 a = new Vector2(this.mDialogSize.x, FUITitleBar.cDefaultHeight);
-        this.mTitleBar.Layout(a);
-        this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, a, 0f, -this.mTitleBar.ExteriorMargin);
+        Vector2 titleBarSize = new Vector2(this.mDialogSize.x, FUITitleBar.cDefaultHeight);
+        this.mTitleBar.Layout(titleBarSize);
+        this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, titleBarSize, 0f, -this.mTitleBar.ExteriorMargin);
         this.mInstructionsLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, 700f, 128f, 0f, -8f);
         this.mStarStack.DockOutside(this.mInstructionsLabel, OuterDock.Bottom, 760f, 96f, 0f, 0f);
    
@@ -216,28 +216,28 @@ public class FPageRating : FUIPage
                 this.SetInitialFocus();
                 return true;
             }
-            int num = 1;
-            int num2 = tabIndex + num;
+            int step = 1;
+            int index = tabIndex + step;
             // The loop ends when the index comes back to the starting node. If no other node can
             // gain focus, focus stays where it was.
-            while (num2 != tabIndex)
+            while (index != tabIndex)
             {
                 // Wrapping is checked before indexing, so stepping past the last node starts over
                 // at 0. The negative branch only matters if the step is ever made -1.
-                if (num2 >= this.mTabNodes.Count)
+                if (index >= this.mTabNodes.Count)
                 {
-                    num2 = 0;
+                    index = 0;
                 }
-                else if (num2 < 0)
+                else if (index < 0)
                 {
-                    num2 = this.mTabNodes.Count - 1;
+                    index = this.mTabNodes.Count - 1;
                 }
-                if (this.mTabNodes[num2].CanGainFocus())
+                if (this.mTabNodes[index].CanGainFocus())
                 {
-                    this.SetFocus(this.mTabNodes[num2]);
+                    this.SetFocus(this.mTabNodes[index]);
                     return true;
                 }
-                num2 = (num2 + num + this.mTabNodes.Count) % this.mTabNodes.Count;
+                index = (index + step + this.mTabNodes.Count) % this.mTabNodes.Count;
             }
         }
         if (Input.GetKeyDown(KeyCode.Return))
@@ -320,7 +320,7 @@ public class FPageRating : FUIPage
         this.mFeedbackBG.Unparent();
         this.mFeedbackEntry.Unparent();
         this.mStarStack.Unparent();
-        string str = string.Empty;
+        string modeSuffix = string.Empty;
         switch (this.mMode)
         {
             case FPageRating.Modes.RATING:
@@ -331,11 +331,11 @@ public class FPageRating : FUIPage
                 {
                     fUIToggleButton.Enable(true, false);
                 }
-                str = "Rate";
+                modeSuffix = "Rate";
                 break;
             case FPageRating.Modes.APPSTORE:
                 this.mDialogSize.y = 400f;
-                str = "GoToAppstore";
+                modeSuffix = "GoToAppstore";
                 break;
             case FPageRating.Modes.FEEDBACK:
                 this.mDialogSize.y = 768f;
@@ -348,7 +348,7 @@ public class FPageRating : FUIPage
                 }
                 this.mFeedbackBG.SetParent(this.mDialog);
                 this.mFeedbackEntry.SetParent(this.mDialog);
-                str = "LeaveFeedback";
+                modeSuffix = "LeaveFeedback";
                 if (this.mFeedbackEntry != null)
                 {
                     this.SetFocus(this.mFeedbackEntry);
@@ -357,10 +357,10 @@ public class FPageRating : FUIPage
         }
         // The localisation keys are built from the mode suffix, for example
         // "Rating.Title.LeaveFeedback". Every mode needs all four keys present.
-        this.mOkayButton.SetText(FLoc.GetString("Rating.OkayButton." + str, false));
-        this.mCancelButton.SetText(FLoc.GetString("Rating.CancelButton." + str, false));
-        this.mInstructionsLabel.Text = FLoc.GetString("Rating.Instructions." + str, false);
-        this.mTitleBar.Title = FLoc.GetString("Rating.Title." + str, false);
+        this.mOkayButton.SetText(FLoc.GetString("Rating.OkayButton." + modeSuffix, false));
+        this.mCancelButton.SetText(FLoc.GetString("Rating.CancelButton." + modeSuffix, false));
+        this.mInstructionsLabel.Text = FLoc.GetString("Rating.InmodeSuffixuctions." + modeSuffix, false);
+        this.mTitleBar.Title = FLoc.GetString("Rating.Title." + modeSuffix, false);
         // The layout is redone after the size change because the dialog height is different in
         // each mode: 512, 400 or 768.
         this.LayoutPage();
@@ -395,7 +395,7 @@ public class FPageRating : FUIPage
             {
                 FEntityActionSequence action = new FEntityActionSequence(new FEntityAction[]
                 {
-                    new FEntityActionDelay(0.02f * (float)((float)result - (float)i), false),
+                    new FEntityActionDelay(0.02f * ((float)result - (float)i), false),
                     new FEntityActionSpawn(new FEntityAction[]
                     {
                         new FEntityActionTweenPropertyToFloat(0.1f, "Scale", 1.2f, GoEaseType.QuadOut)
@@ -419,8 +419,8 @@ public class FPageRating : FUIPage
 
     protected FUIToggleButton[] GetToggleList(string name, int number, Action<FUIButton, FTouch> callback)
     {
-        FUIToggleButton[] array = new FUIToggleButton[number];
-        for (int i = 0; i < array.Length; i++)
+        FUIToggleButton[] buttons = new FUIToggleButton[number];
+        for (int i = 0; i < buttons.Length; i++)
         {
             FUIToggleButton fUIToggleButton = new FUIToggleButton(name + "_" + i);
             fUIToggleButton.SetBackground("IconStarEmpty.64.png");
@@ -428,9 +428,9 @@ public class FPageRating : FUIPage
             fUIToggleButton.Checked = false;
             fUIToggleButton.AddHandleRelease(callback);
             fUIToggleButton.SetParent(this.mDialog);
-            array[i] = fUIToggleButton;
+            buttons[i] = fUIToggleButton;
         }
-        return array;
+        return buttons;
     }
 
     protected void SendFeedback()
