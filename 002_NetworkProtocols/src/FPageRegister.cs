@@ -587,25 +587,25 @@ public class FPageRegister : FUIPage
         if (string.IsNullOrEmpty(mEmailTextEntry.Text))
         {
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "PageRegisterErrorEmail1");
-            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidEmail.Title"), FLoc.GetString("PageRegister.EmptyEmail.Details"), (Action)null, (Action)null, (Action)null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidEmail.Title"), FLoc.GetString("PageRegister.EmptyEmail.Details"), null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
             return false;
         }
         if (string.IsNullOrEmpty(mPasswordTextEntry.Text))
         {
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "PageRegisterErrorPW1");
-            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidPassword.Title"), FLoc.GetString("PageRegister.InvalidPassword.Details"), (Action)null, (Action)null, (Action)null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidPassword.Title"), FLoc.GetString("PageRegister.InvalidPassword.Details"), null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
             return false;
         }
         if (string.IsNullOrEmpty(mConfirmPasswordTextEntry.Text))
         {
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "PageRegisterErrorPW2");
-            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidConfirmPassword.Title"), FLoc.GetString("PageRegister.InvalidConfirmPassword.Details"), (Action)null, (Action)null, (Action)null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidConfirmPassword.Title"), FLoc.GetString("PageRegister.InvalidConfirmPassword.Details"), null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
             return false;
         }
         if (mConfirmPasswordTextEntry.Text != mPasswordTextEntry.Text)
         {
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "PageRegisterErrorPWMismatch");
-            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.PasswordMismatch.Title"), FLoc.GetString("PageRegister.PasswordMismatch.Details"), (Action)null, (Action)null, (Action)null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.PasswordMismatch.Title"), FLoc.GetString("PageRegister.PasswordMismatch.Details"), null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
             return false;
         }
 
@@ -620,14 +620,14 @@ public class FPageRegister : FUIPage
         catch (Exception)
         {
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "PageRegisterErrorEmail2");
-            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidEmail.Title"), FLoc.Format("PageRegister.InvalidEmail.Details", (object)this.mEmailTextEntry.Text), (Action)null, (Action)null, (Action)null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidEmail.Title"), FLoc.Format("PageRegister.InvalidEmail.Details", this.mEmailTextEntry.Text), null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
             return false;
         }
 
         if (string.IsNullOrEmpty(emailAddressToValidate) || !emailAddressToValidate.Contains("@"))
         {
             AnalyticsHelper.CreateAndSendAnalyticsFactTangoMetaGameEvent(FApp.MetaManager, "PageRegisterErrorEmail3");
-            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidEmail.Title"), FLoc.Format("PageRegister.InvalidEmail.Details", (object)this.mEmailTextEntry.Text), (Action)null, (Action)null, (Action)null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageRegister.InvalidEmail.Title"), FLoc.Format("PageRegister.InvalidEmail.Details", this.mEmailTextEntry.Text), null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
             return false;
         }
 
