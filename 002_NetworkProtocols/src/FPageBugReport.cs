@@ -99,7 +99,7 @@ public class FPageBugReport : FUIPage
 	{
 		base.LayoutPage();
 		Vector2 dialogSize = new Vector2(1200f, 800f);
-		Vector2 titleBarSize = new Vector2(dialogSize.x, (float)FUITitleBar.cDefaultHeight);
+		Vector2 titleBarSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
 		mCollider.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
 		mDialog.DockInside(this, InnerDock.Center, dialogSize, 0f, 0f);
 		mBackground.DockInside(mDialog, InnerDock.Center, dialogSize, 0f, 0f);

@@ -505,7 +505,7 @@ public class FPageCrafting : FPageShell
 		// value resets the selection to the CardNone item and disables start.
 		if (button.Data <= mCraftingItems.Count)
 		{
-            mCurrentCraftingItem = mCraftingItems[(int)button.Data];
+            mCurrentCraftingItem = mCraftingItems[button.Data];
 			SetRandomCraftCardHighlight(button);
 		}
 		else

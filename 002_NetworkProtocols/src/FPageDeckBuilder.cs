@@ -2921,7 +2921,7 @@ public class FDeckBuildDesc
         {
             // Spell slots are whatever remains of the default card limit after heroes, so with a
             // limit of 30 and a HeroTarget of 8 this gives 22.
-            return (int)(FSimDeck.cDefaultCardLimit - HeroTarget);
+            return FSimDeck.cDefaultCardLimit - HeroTarget;
         }
     }
 }
@@ -3217,7 +3217,7 @@ public class FPageDeckEditorPicker : FPageGameMode
 
         // The +1 accounts for the create-deck slot. If the decks already fill or exceed this,
         // numExtraSpots is zero or negative and no placeholders are added.
-        int numSpots = (int) TangoMeta.FMeta.GameVariables.MaxPlayerDecks;
+        int numSpots = TangoMeta.FMeta.GameVariables.MaxPlayerDecks;
         numSpots += 1;
         int numExtraSpots = numSpots - mDeckList.NumberItems;
 

@@ -162,8 +162,8 @@ public class FPageHousePowerPicker : FUIPage {
 		// If four entries at that width would not fit across the dialog, width becomes the
 		// limiting side: take a quarter of the dialog width, then derive the height from the same
 		// 300:420 ratio.
-		if (((float)tdialogsize.x / tboundedwidth) < 4f) {
-			tboundedwidth = ((float)tdialogsize.x / 4f) - mList.ItemMargin.x;
+		if ((tdialogsize.x / tboundedwidth) < 4f) {
+			tboundedwidth = (tdialogsize.x / 4f) - mList.ItemMargin.x;
 			tboundedheight = tboundedwidth * 420.0f / 300.0f;
 		}
 		this.mListEntrySize = FDeckBuilderInventoryEntry.CalculateSize(tboundedwidth, tboundedheight);

@@ -197,8 +197,8 @@ public class FPagePlayerLevelDialog : FUIPage
 		mLevelProgress.SetPercentage((float)FApp.PlayerMeta.NextLevelXp / FApp.PlayerMeta.GetNextLevelXpCost());
 
 		// Next level, capped at the threshold: at level 3 this is 4, at level 10 it is 7.
-		int rewardLevel = ((int)FApp.PlayerMeta.PlayerLevel + 1) > mRewardLevelThreshold ?
-			mRewardLevelThreshold : ((int)FApp.PlayerMeta.PlayerLevel + 1);
+		int rewardLevel = (FApp.PlayerMeta.PlayerLevel + 1) > mRewardLevelThreshold ?
+			mRewardLevelThreshold : (FApp.PlayerMeta.PlayerLevel + 1);
 
 		FMetaProtoPlayerLevel protoLevel = FMetaProtoPlayerLevelManager.GetProtoPlayerLevel(rewardLevel);
 		if (protoLevel == null)

@@ -96,7 +96,7 @@ public class FPageQuest : FPageTabbed
         // The card height leaves 16% of the screen height free and is capped at 656. The width
         // keeps a 0.659375 aspect ratio, so a 656 tall card is 432 wide.
         int questItemHeight = adjustedMaxY - Mathf.FloorToInt(Futile.Screen.Height * 0.16f);
-        questItemHeight = (int)Mathf.Min(questItemHeight, 656);
+        questItemHeight = Mathf.Min(questItemHeight, 656);
 
         Vector2 questItemSize = new Vector2(Mathf.FloorToInt(questItemHeight * 0.659375f), questItemHeight);
 

@@ -525,10 +525,10 @@ public class FPageTabbed : FPageShell
         switch (mTransitionInStyle)
         {
             case FUIPage.TransitionStyles.Top:
-                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y + (float)Futile.Screen.Height + 1);
+                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y + Futile.Screen.Height + 1);
                 break;
             case FUIPage.TransitionStyles.Bottom:
-                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y - (float)Futile.Screen.Height - 1);
+                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y - Futile.Screen.Height - 1);
                 break;
             default:
                 // By default the node starts just past its own width to the left, which places it
@@ -583,10 +583,10 @@ public class FPageTabbed : FPageShell
         switch (mTransitionOutStyle)
         {
             case FUIPage.TransitionStyles.Top:
-                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y + (float)Futile.Screen.Height + 1);
+                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y + Futile.Screen.Height + 1);
                 break;
             case FUIPage.TransitionStyles.Bottom:
-                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y - (float)Futile.Screen.Height - 1);
+                startPosition = new Vector2(mWholeNodePosition.x, mWholeNodePosition.y - Futile.Screen.Height - 1);
                 break;
             default:
                 startPosition = new Vector2(mWholeNodePosition.x - mWholeNode.Extents.width - 1f, mWholeNodePosition.y);
