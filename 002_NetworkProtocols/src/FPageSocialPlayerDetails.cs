@@ -218,15 +218,15 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 	/// Acts only on presence changes for the player shown here, copying the new presence into the
 	/// entry before rebuilding.
 	/// </summary>
-	private void OnPresenceChanged(FriendPresenceChanged obj)
+	private void OnPresenceChanged(FriendPresenceChanged presenceChanged)
 	{
-		if (obj == null || this.mSocialEntry == null)
+		if (presenceChanged == null || this.mSocialEntry == null)
 		{
 			return;
 		}
-		if (obj.AccountSUID == this.mSocialEntry.AccountSUID)
+		if (presenceChanged.AccountSUID == this.mSocialEntry.AccountSUID)
 		{
-			this.mSocialEntry.Presence = obj.Presence;
+			this.mSocialEntry.Presence = presenceChanged.Presence;
 			this.UpdateButtons();
 		}
 	}
@@ -247,14 +247,11 @@ public abstract class FPageSocialPlayerDetails : FUIPage
 		FApp.SoundManager.PlaySoundSet("UIButton");
 		if (this.mSocialEntry != null)
 		{
-			string @string = FLoc.GetString("Friends.RemoveFriend.Confirm.Title", false);
-			string string2 = FLoc.Format("Friends.RemoveFriend.Confirm.Body", new object[]
-			{
-				this.mSocialEntry.Name
-			});
+			string title = FLoc.GetString("Friends.RemoveFriend.Confirm.Title", false);
+			string body = FLoc.Format("Friends.RemoveFriend.Confirm.Body", this.mSocialEntry.Name);
 			// The panel is changed right away on Yes, before any friends-data callback arrives.
 			// That callback then rebuilds the buttons again.
-			FApp.HUD.OpenYesNoDialog(@string, string2, FLoc.GetString("YesButton", false), delegate
+			FApp.HUD.OpenYesNoDialog(title, body, FLoc.GetString("YesButton", false), delegate
 			{
 				FApp.SocialManager.SendRemoveFriend(this.mSocialEntry.AccountSUID);
 				this.mPanelPlayerInfo.RemoveButton(this.mRemoveFriendButton);

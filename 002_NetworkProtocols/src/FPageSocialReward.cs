@@ -76,15 +76,15 @@ public class FPageSocialReward : FUIPage
 		base.LayoutPage();
 		// The dialog is fixed at 900x650. mSize is set to that size so the label widths built
 		// from it fit the dialog.
-		Vector2 vector = new Vector2(900f, 650f);
-		this.mSize = vector;
-		Vector2 vector2 = new Vector2(vector.x, FUITitleBar.cDefaultHeight);
+		Vector2 dialogSize = new Vector2(900f, 650f);
+		this.mSize = dialogSize;
+		Vector2 titleBarSize = new Vector2(dialogSize.x, FUITitleBar.cDefaultHeight);
 		this.mBackground.SetSize(Futile.Screen.Size);
 		this.mBackground.DockInside(this, InnerDock.Center, Futile.Screen.Size, 0f, 0f);
-		this.mDialog.DockInside(this, InnerDock.Center, vector, 0f, 0f);
-		this.mDialogBackground.DockInside(this.mDialog, InnerDock.Center, vector, 0f, 0f);
-		this.mTitleBar.Layout(vector2);
-		this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, vector2, 0f, -this.mTitleBar.ExteriorMargin);
+		this.mDialog.DockInside(this, InnerDock.Center, dialogSize, 0f, 0f);
+		this.mDialogBackground.DockInside(this.mDialog, InnerDock.Center, dialogSize, 0f, 0f);
+		this.mTitleBar.Layout(titleBarSize);
+		this.mTitleBar.DockInside(this.mDialog, InnerDock.Top, titleBarSize, 0f, -this.mTitleBar.ExteriorMargin);
 		this.mPlayerName.DockOutside(this.mTitleBar, OuterDock.Bottom, new Vector2(this.mSize.x - (float)(this.mBorderMargin * 2), 68f), 0f, -72f);
 		this.mDetail.DockOutside(this.mPlayerName, OuterDock.Bottom, new Vector2(this.mSize.x - this.mTitleBar.x - (float)(this.mBorderMargin * 2), this.mSize.y * 0.66f), 0f, -120f);
 		this.mRewardsButton.DockInside(this.mDialog, InnerDock.Bottom, new Vector2(300f, 96f), 0f, 50f);
@@ -147,22 +147,19 @@ public class FPageSocialReward : FUIPage
 		// Localization keys are built from the enum name, for example "Social.Rewards." + type +
 		// ".Title". Each reward type needs Title, Details.FriendName and Details.Body entries.
 		this.mTitleBar.Title = FLoc.GetString("Social.Rewards." + this.mRewardType + ".Title", false);
-		string text = string.Empty;
+		string friendName = string.Empty;
 		Assets.Scripts.Social.SocialPlayerData friendSocialDataForAccountSUID = FApp.SocialManager.GetFriendSocialDataForAccountSUID(nextReward.InvitedAccountSUID);
 		if (friendSocialDataForAccountSUID != null)
 		{
-			text = friendSocialDataForAccountSUID.Name;
+			friendName = friendSocialDataForAccountSUID.Name;
 		}
 		else
 		{
 			// Used when the invited account is not in the friend list yet. This text is not
 			// localized.
-			text = "A new friend";
+			friendName = "A new friend";
 		}
-		this.mPlayerName.Text = FLoc.Format("Social.Rewards." + this.mRewardType + ".Details.FriendName", new object[]
-		{
-			text
-		});
+		this.mPlayerName.Text = FLoc.Format("Social.Rewards." + this.mRewardType + ".Details.FriendName", friendName);
 		this.mDetail.Text = FLoc.GetString("Social.Rewards." + this.mRewardType + ".Details.Body", false);
 	}
 
