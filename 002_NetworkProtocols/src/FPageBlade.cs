@@ -2648,13 +2648,13 @@ public partial class FPageBlade : FPageShell
             }
 
             int totalNumAchieved = 0;
-            int num = FApp.GetLastFTUEFinished(out totalNumAchieved);
+            int lastFTUEFinished = FApp.GetLastFTUEFinished(out totalNumAchieved);
 
             // Flows that check a tutorial threshold use a last-finished index. Here at least index
             // 2 must be reached before the Steam solo-and-duels announcement may show; lower
             // values keep the flow pending as FF_Fail rather than removing it.
             int lastFTUEComplete = 2;
-            if (num < lastFTUEComplete)
+            if (lastFTUEFinished < lastFTUEComplete)
             {
                 return FFlowDesc.FlowFuncReturnValue.FF_Fail;
             }
@@ -2749,10 +2749,10 @@ public partial class FPageBlade : FPageShell
 
             int totalNumAchieved = 0;
             int lastTutorialFTUE = 2;
-            int num = FApp.GetLastLevelFinished("CouncilCampaign", out totalNumAchieved);
+            int lastLevelFinished = FApp.GetLastLevelFinished("CouncilCampaign", out totalNumAchieved);
             // Players who already reached campaign index 2 or beyond skip the announcement. It is
             // marked complete and removed without being shown.
-            if (num >= lastTutorialFTUE)
+            if (lastLevelFinished >= lastTutorialFTUE)
             {
                 FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.SoloAndDuelsAnnounce, null);
                 return FFlowDesc.FlowFuncReturnValue.FF_Remove;
@@ -3201,9 +3201,9 @@ public partial class FPageBlade : FPageShell
 
 			int totalNumAchieved = 0;
 			int minimumProgressionRequired = 1;
-            int num = FApp.GetLastLevelFinished("CouncilCampaign", out totalNumAchieved);
+            int lastLevelFinished = FApp.GetLastLevelFinished("CouncilCampaign", out totalNumAchieved);
 			// Campaign progress must reach at least index 1 before reward videos are announced.
-			if (num < minimumProgressionRequired)
+			if (lastLevelFinished < minimumProgressionRequired)
 			{
 				return FFlowDesc.FlowFuncReturnValue.FF_Fail;
 			}
