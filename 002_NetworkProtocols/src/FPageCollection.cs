@@ -437,8 +437,7 @@ public class FPageCollection : FPageGameMode
         }
         // Reversed compare puts new cards (true) ahead of seen ones, since false sorts before
         // true.
-        int result = bIsNew.CompareTo(aIsNew);
-        return result;
+        return bIsNew.CompareTo(aIsNew);
     }
 
     // A sort choice without a case here leaves the list in its current order only as far as

@@ -1069,7 +1069,6 @@ public class FPageConversationDialog : FUIPage
 		Vector2 min = Vector2.zero;
 		Vector2 max = Vector2.zero;
 		node.CalculateExtentsInScreenSpace( ref min, ref max, false );
-		Rect r = Rect.MinMaxRect( min.x, min.y, max.x, max.y );
-		return r;
+		return Rect.MinMaxRect( min.x, min.y, max.x, max.y );
 	}
 }

@@ -864,8 +864,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
             return null;
         }
 
-        var simDeck = FApp.PlayerMeta.GetSimDeck(mCurrentDeckName);
-        return simDeck;
+        return FApp.PlayerMeta.GetSimDeck(mCurrentDeckName);
     }
 
     protected void DestroyNodeAfterSeconds(FNode curr, float time)
@@ -2115,9 +2114,7 @@ public class FPageDeckBuilder : FPageTabbed, IDeckBuilderCardEntryRecipient
         // otherwise the most expensive come first. One card is then picked at random from the
         // first four.
         availableCards = averageMana > manaTarget ? availableCards.OrderBy(h => h.Cost).ToList() : availableCards.OrderByDescending(h => h.Cost).ToList();
-        var cardPicked = availableCards[FRandom.Generic.RangeInt(0, Mathf.Min(3, availableCards.Count - 1))];
-
-        return cardPicked;
+        return availableCards[FRandom.Generic.RangeInt(0, Mathf.Min(3, availableCards.Count - 1))];
     }
 
     //////////////////////////////////////

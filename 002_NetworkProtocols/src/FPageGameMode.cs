@@ -1360,8 +1360,6 @@ public class FPageGameMode : FPageTabbed
 
     public bool CalculatePlayDeckLocal()
     {
-        bool isLocal = false;
-
-        return isLocal;
+        return false;
     }
 }

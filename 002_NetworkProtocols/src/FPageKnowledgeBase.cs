@@ -437,9 +437,7 @@ public class FPageKnowledgeBase : FUIPage
 	/// <returns>A new <see cref="FNode"/> instance.</returns>
 	FNode AllocateSectionHighlight()
 	{
-		FSlicedSprite node = new FSlicedSprite("FrameLightBlue.png", -1f);
-
-		return node;
+		return new FSlicedSprite("FrameLightBlue.png", -1f);
 	}
 
 	/// <summary>

@@ -86,9 +86,7 @@ public class FPageTabbed : FPageShell
     /// </summary>
     public FPageTabbedTab AllocateTabButton(string stringID, int index, Action<FUIButton, FTouch> onTap)
     {
-        FPageTabbedTab newTab = new FPageTabbedTab(Name + "." + stringID, stringID, index, onTap);
-
-        return newTab;
+        return new FPageTabbedTab(Name + "." + stringID, stringID, index, onTap);
     }
 
     public void SetTabMode(TabMode mode)
