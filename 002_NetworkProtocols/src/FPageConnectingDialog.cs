@@ -31,7 +31,7 @@ public class FPageConnectingDialog : FPageOkDialog
             this.mPhase = FPageConnectingDialog.ConnectingDialogPhase.ShowTitle;
             this.mTitleBar.ShowTitle(true, true);
             // 96 units are added to the height to fit the title.
-            this.SetupBackground(this.mSize + new UnityEngine.Vector2(0f, 96f));
+            this.SetupBackground(this.mSize + new UnityEngine.Vector2(0f, FUITitleBar.cDefaultHeight));
             this.Layout();
             this.HideDetails();
             this.TurnOffSpinner();
