@@ -342,9 +342,9 @@ public class FPageRating : FUIPage
                 // In feedback mode the stars stay visible as a record of the chosen rating but are
                 // disabled, so the rating sent cannot change.
                 this.mStarStack.SetParent(this.mDialog);
-                foreach (FUIToggleButton fUIToggleButton2 in this.mStarButtons)
+                foreach (FUIToggleButton starButton in this.mStarButtons)
                 {
-                    fUIToggleButton2.Enable(false, false);
+                    starButton.Enable(false, false);
                 }
                 this.mFeedbackBG.SetParent(this.mDialog);
                 this.mFeedbackEntry.SetParent(this.mDialog);
