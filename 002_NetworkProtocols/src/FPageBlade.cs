@@ -729,7 +729,7 @@ public partial class FPageBlade : FPageShell
         bool playerLevelIsHighEnough = false;
 
         // The quest feature counts only if its full flag mask is set in the unlocked features.
-        bool playerHasQuestFeature = ((long)(FApp.PlayerMeta.UnlockedPlayerFeatures & TangoMeta.PlayerFeatures.DailyQuests) == (long)TangoMeta.PlayerFeatures.DailyQuests);
+        bool playerHasQuestFeature = ((FApp.PlayerMeta.UnlockedPlayerFeatures & TangoMeta.PlayerFeatures.DailyQuests) == TangoMeta.PlayerFeatures.DailyQuests);
         bool ftueDone = false;
         // If there is not a progression step point to get us here (the player unlocked the quest system on their own)
         if(FMeta.QuestManager.RequireFTUEDone && FApp.PlayerMeta.FTUEDone)

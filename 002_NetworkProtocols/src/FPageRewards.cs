@@ -957,12 +957,12 @@ public class FPageRewards : FUIPage
 			return false;
 		}
 
-		if( change is TangoMeta.FMetaChangeRankedScore && (int)change.Verb != (int)MetaChangeVerb.Earn)
+		if( change is TangoMeta.FMetaChangeRankedScore && change.Verb != MetaChangeVerb.Earn)
 		{
 			return false;
 		}
 
-		if ( change is FMetaChangeDeck && (int)change.Verb == (int)MetaChangeVerb.Delta)
+		if ( change is FMetaChangeDeck && change.Verb == MetaChangeVerb.Delta)
 		{
 			return false;
 		}
