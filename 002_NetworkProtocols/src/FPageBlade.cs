@@ -1461,26 +1461,26 @@ public partial class FPageBlade : FPageShell
         switch (mMode)
         {
             case FPageBlade.Modes.Solo:
-                newPage = FApp.HUD.PageSolo as FPageTabbed;
+                newPage = FApp.HUD.PageSolo;
                 break;
             case FPageBlade.Modes.DailyQuests:
-                newPage = FApp.HUD.PageQuest as FPageTabbed;
+                newPage = FApp.HUD.PageQuest;
                 break;
             case FPageBlade.Modes.Multiplayer:
-                newPage = FApp.HUD.PageMultiplayer as FPageTabbed;
+                newPage = FApp.HUD.PageMultiplayer;
                 break;
             case FPageBlade.Modes.Social:
-                newPage = FApp.HUD.PageSocial as FPageTabbed;
+                newPage = FApp.HUD.PageSocial;
                 break;
             case FPageBlade.Modes.Store:
-                newPage = FApp.HUD.PageStore as FPageTabbed;
+                newPage = FApp.HUD.PageStore;
                 break;
             case FPageBlade.Modes.PregameOptions:
-                newPage = FApp.HUD.PagePregameOptions as FPageTabbed;
+                newPage = FApp.HUD.PagePregameOptions;
                 break;
             case FPageBlade.Modes.Cards:
             case FPageBlade.Modes.CardCollection:
-                newPage = FApp.HUD.PageCollectionSelector as FPageTabbed;
+                newPage = FApp.HUD.PageCollectionSelector;
                 break;
             default:
                 break;
@@ -3134,7 +3134,7 @@ public partial class FPageBlade : FPageShell
         if (typedResult.ConvertResults != null && typedResult.ConvertResults.Count == 1 && typedResult.ConvertResults[0].Entity == MetaChangeEntity.Resource)
         {
             var metaChange = typedResult.ConvertResults[0] as TangoMeta.FMetaChangeResource;
-            if (metaChange.GetResourceType() == ResourceType.Gems && ((FMetaChange)metaChange).Quantity > 0)
+            if (metaChange.GetResourceType() == ResourceType.Gems && metaChange.Quantity > 0)
             {
                 okButtonText = FLoc.GetString("NextButton");
             }
@@ -4944,7 +4944,7 @@ public partial class FPageBlade : FPageShell
 			
 			// case 2 - jump to the page where the card will be taught
 
-			var rewardCard = (FProtoRewardCard)FPageShell.GetTeachResource<FProtoRewardCard>("RewardCardFlow.RewardCard");
+			var rewardCard = FPageShell.GetTeachResource<FProtoRewardCard>("RewardCardFlow.RewardCard");
 			// A missing reward resource, proto card or faction ends the whole lesson instead of
 			// leaving it waiting.
 			if (rewardCard == null) 

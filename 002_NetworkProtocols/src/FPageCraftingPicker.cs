@@ -286,7 +286,7 @@ public class FPageCraftingPicker : FUIPage {
 				// old list, otherwise a new one is appended. Owned stations fill the first slots,
 				// locked ones follow.
 				if (oldCount > count) {
-					panel = (FCraftingPickerEntry)this.mListEntries [count];
+					panel = this.mListEntries [count];
 				} else {
 					panel = new FCraftingPickerEntry (this.HandleSelectButton);
 					this.mListEntries.Add (panel);
@@ -310,7 +310,7 @@ public class FPageCraftingPicker : FUIPage {
 			// owned station never appears twice.
 			if (FApp.PlayerMeta.GetCraftingStationByProtoID (protoStation.DBID) == null) {
 				if (oldCount > count) {
-					panel = (FCraftingPickerEntry)this.mListEntries [count];
+					panel = this.mListEntries [count];
 				} else {
 					panel = new FCraftingPickerEntry (this.HandleSelectButton);
 					this.mListEntries.Add (panel);
@@ -327,7 +327,7 @@ public class FPageCraftingPicker : FUIPage {
 		// Walks backwards from the old end so RemoveAt never shifts an index still to be visited;
 		// pooled panels past the new count are cleaned up rather than kept hidden.
 		for (int i = oldCount-1; i >= count; --i) {
-			panel = (FCraftingPickerEntry)this.mListEntries [i];
+			panel = this.mListEntries [i];
 			this.mListEntries.RemoveAt (i);
 			FNode.Cleanup (panel);
 		}
