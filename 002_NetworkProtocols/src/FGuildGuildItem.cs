@@ -118,22 +118,22 @@ public class FGuildGuildItem : FUIScrollListItem
 		{
 			return;
 		}
-		Vector2 vector = new Vector2(48f, 48f);
+		Vector2 iconSize = new Vector2(48f, 48f);
 
 		// The name width is the item width minus both icon widths, the join button (264), and the
 		// other fixed widths. For example, an item 1000 wide gives 1000 - 96 - 264 - 80 - 60 - 64
 		// - 100 = 336.
-		Vector2 vector2 = new Vector2(base.ItemSize.x - vector.x * 2f - 264f - 80f - 60f - 64f - 100f, base.ItemSize.y - 24f);
-		this.mName.DockInside(this, InnerDock.Left, vector2, 30f, 0f);
+		Vector2 nameSize = new Vector2(base.ItemSize.x - iconSize.x * 2f - 264f - 80f - 60f - 64f - 100f, base.ItemSize.y - 24f);
+		this.mName.DockInside(this, InnerDock.Left, nameSize, 30f, 0f);
 
 
 		this.mButtonJoin.DockInside(this, InnerDock.Right, new Vector2(264f, 80f), -12f, 0f);
 		// The member icon is placed relative to the join button and the rank icon relative to the
 		// member icon, so the join button must be docked first.
-		this.mMemberCountSprite.DockOutside(this.mButtonJoin, OuterDock.Left, vector, -150f, 0f);
+		this.mMemberCountSprite.DockOutside(this.mButtonJoin, OuterDock.Left, iconSize, -150f, 0f);
 		this.mMemberCount.DockOutside(this.mMemberCountSprite, OuterDock.Right, new Vector2(100f, 60f), 20f, 0f);
 
-		this.mRankSprite.DockOutside(this.mMemberCountSprite, OuterDock.Left, vector, -100f, 0f);
+		this.mRankSprite.DockOutside(this.mMemberCountSprite, OuterDock.Left, iconSize, -100f, 0f);
 		this.mRank.DockOutside(this.mRankSprite, OuterDock.Right, new Vector2(60f, 60f), 20f, 0f);
 	}
 

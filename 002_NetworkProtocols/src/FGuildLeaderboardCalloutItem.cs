@@ -65,19 +65,19 @@ public class FGuildLeaderboardCalloutItem : FNode
 
 	public void Layout(Vector2 size)
 	{
-		Vector2 vector = new Vector2(48f, 48f);
-		Vector2 vector2 = new Vector2(size.y - 32f, size.y - 32f);
+		Vector2 iconSize = new Vector2(48f, 48f);
+		Vector2 trophySize = new Vector2(size.y - 32f, size.y - 32f);
 		// The name width is what remains after the square trophy and fixed margins. With size
 		// 600×160, the trophy is 128 and the name is 600 - 128 - 40 = 432 wide.
-		Vector2 vector3 = new Vector2(size.x - vector2.x - 16f - 8f - 8f - 8f, 64f);
-		this.mTrophySprite.DockInside(this, InnerDock.Left, vector2, 16f, 0f);
+		Vector2 nameSize = new Vector2(size.x - trophySize.x - 16f - 8f - 8f - 8f, 64f);
+		this.mTrophySprite.DockInside(this, InnerDock.Left, trophySize, 16f, 0f);
 		this.mCalloutPositionLabel.DockInside(this, InnerDock.Top, new Vector2(250f, 80f), 60f, -8f);
-		this.mNameLabel.DockOutside(this.mTrophySprite, OuterDock.Right, vector3, 8f, 0f);
-		this.mMemberCountSprite.DockOutside(this.mTrophySprite, OuterDock.BottomRight, vector, 8f, 0f);
+		this.mNameLabel.DockOutside(this.mTrophySprite, OuterDock.Right, nameSize, 8f, 0f);
+		this.mMemberCountSprite.DockOutside(this.mTrophySprite, OuterDock.BottomRight, iconSize, 8f, 0f);
 		this.mMemberCountLabel.DockOutside(this.mMemberCountSprite, OuterDock.Right, new Vector2(96f, 60f), 0f, 0f);
 		// The score takes the remaining width after the trophy, member icon, member label (96) and
 		// margins.
-		this.mRankedScoreLabel.DockOutside(this.mMemberCountLabel, OuterDock.Right, new Vector2(size.x - vector2.x - vector.x - 16f - 96f - 8f - 8f - 8f, 60f), 8f, 0f);
+		this.mRankedScoreLabel.DockOutside(this.mMemberCountLabel, OuterDock.Right, new Vector2(size.x - trophySize.x - iconSize.x - 16f - 96f - 8f - 8f - 8f, 60f), 8f, 0f);
 	}
 
 	public void SetData(NetworkProtocols.GuildLeaderboardInfoForNetwork guildInfo, int calloutRank)

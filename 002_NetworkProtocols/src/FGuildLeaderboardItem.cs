@@ -54,11 +54,11 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 		// 684×116.
 		Vector2 size = base.ItemSize - this.mPadding * 2f;
 		// The rank column grows with the rank text but never drops below 96.
-		float num = Mathf.Max(this.mRankLabel.TextWidth + 16f, 96f);
+		float rankWidth = Mathf.Max(this.mRankLabel.TextWidth + 16f, 96f);
 		this.mBackground.DockInside(this, InnerDock.Center, size, 0f, 0f);
-		this.mRankLabel.DockInside(this, InnerDock.Left, new Vector2(num, size.y), 8f, 0f);
-		this.mNameLabel.DockOutside(this.mRankLabel, OuterDock.TopRight, size.x - num - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
-		this.mRankedScoreLabel.DockOutside(this.mRankLabel, OuterDock.BottomRight, size.x - num - 80f - 8f - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
+		this.mRankLabel.DockInside(this, InnerDock.Left, new Vector2(rankWidth, size.y), 8f, 0f);
+		this.mNameLabel.DockOutside(this.mRankLabel, OuterDock.TopRight, size.x - rankWidth - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
+		this.mRankedScoreLabel.DockOutside(this.mRankLabel, OuterDock.BottomRight, size.x - rankWidth - 80f - 8f - 8f - 8f - 8f, size.y * 0.5f, 8f, 0f);
 		this.mMemberCountLabel.DockOutside(this.mRankedScoreLabel, OuterDock.Right, new Vector2(80f, 64f), 8f, 0f);
 	}
 
