@@ -15,8 +15,8 @@ public class FImpactEffect
 
 	public bool LoadXml(XmlElement root)
 	{
-		Name = root.GetAttrib("Name", (string)null);
-		SoundSet = root.GetAttrib("SoundSet", (string)null);
+		Name = root.GetAttrib("Name", null);
+		SoundSet = root.GetAttrib("SoundSet", null);
 		XmlElement spawnElement = root["Spawn"];
 		if (spawnElement != null)
 		{

@@ -1777,7 +1777,7 @@ public class FQuestItem : FNode
 	{
 		mProgressBarTweening = true;
 		FEntityActionSequence sequence = new FEntityActionSequence(new FEntityAction[]{
-			new FEntityActionTweenPropertyToFloat(0.2f, "Percentage", (float) (CurrAnimateProgress/Quest.Goal), GoEaseType.Linear),
+			new FEntityActionTweenPropertyToFloat(0.2f, "Percentage", CurrAnimateProgress/Quest.Goal, GoEaseType.Linear),
 		});
 		mProgress.AddAction(sequence);
 		

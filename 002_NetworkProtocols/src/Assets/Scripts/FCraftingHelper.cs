@@ -37,7 +37,7 @@ namespace Assets.Scripts
             int secondsToFinish = Mathf.Clamp(Mathf.CeilToInt((float)(station.EndTime - FApp.UtcNow).TotalSeconds), 0, egg.HatchTimeInSeconds);
             int cost = station.GetCraftingFastForwardGemCost(FApp.PlayerMeta, secondsToFinish);
 
-            return FLoc.Format("Crafting.FinishNowButton", (object)cost);
+            return FLoc.Format("Crafting.FinishNowButton", cost);
         }
 
         /// <summary>
