@@ -183,7 +183,7 @@ public class FFusionStationItem : FUIScrollListItemButton
                 float secondsUntilComplete = (float)timeSpan.TotalSeconds;
                 // The remaining seconds are rounded up, so a fraction of a second left still shows
                 // as time remaining rather than zero.
-                string timeLeft = FGameUtil.LocalizedTimeIntervalToShortString((float)Math.Ceiling(secondsUntilComplete), 3, false, (int)1.0f, (int)1.0f, (int)1.0f, (int)2.0f, (int)1.0f);
+                string timeLeft = FGameUtil.LocalizedTimeIntervalToShortString((float)Math.Ceiling(secondsUntilComplete), 3, false, 1, 1, 1, 2, 1);
                 int gemCost = mFusionStation.GetFusionFastForwardGemCost(FApp.PlayerMeta);
                 mFuseButton.SetText(FLoc.Format("FusionStation.FinishNowCost", gemCost));
 
@@ -318,7 +318,7 @@ public class FFusionStationItem : FUIScrollListItemButton
         {
             TimeSpan timeSpan = mFusionStation.EndTime- DateTime.UtcNow;
             float secondsUntilComplete = (float)timeSpan.TotalSeconds;
-            string timeLeft = FGameUtil.LocalizedTimeIntervalToShortString((float)Math.Ceiling(secondsUntilComplete), 3, false, (int)1.0f, (int)1.0f, (int)1.0f, (int)2.0f, (int)1.0f);
+            string timeLeft = FGameUtil.LocalizedTimeIntervalToShortString((float)Math.Ceiling(secondsUntilComplete), 3, false, 1, 1, 1, 2, 1);
             int gemCost = mFusionStation.GetFusionFastForwardGemCost(FApp.PlayerMeta);
             mFuseButton.SetText(FLoc.Format("FusionStation.FinishNowCost", gemCost));
 
