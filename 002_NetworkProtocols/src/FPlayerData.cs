@@ -1109,8 +1109,7 @@ public class FPlayerData
         // BitConverter reads the bytes in machine order. Dividing by UInt32.MaxValue puts 0 at 0.0
         // and 0x80000000 at about 0.5.
         UInt32 wholeNum = BitConverter.ToUInt32(baseKey, 0);
-        float val = (float)wholeNum / (float)UInt32.MaxValue;
-        return val;
+        return (float)wholeNum / (float)UInt32.MaxValue;
     }
 
     /// <summary>
@@ -1321,7 +1320,7 @@ public class FPlayerData
         XmlElement dyHints = root.AddChild("DynamicHintsNeverShowAgain");
         for ( int i = 0; i < mDynamicHintsNeverShowAgain.Count; ++ i )
         {
-            dyHints.AddChild("DynamicHints", (string)null, "Name", mDynamicHintsNeverShowAgain[i]);
+            dyHints.AddChild("DynamicHints", null, "Name", mDynamicHintsNeverShowAgain[i]);
         }
     }
 
@@ -1331,7 +1330,7 @@ public class FPlayerData
         XmlElement campaignUnlockOrder = root.AddChild("CampaignUnlockOrder");
         for (int i = 0; i < mCampaignUnlockOrder.Count; ++i)
         {
-            campaignUnlockOrder.AddChild("CampaignName", (string)null, "Name", mCampaignUnlockOrder[i]);
+            campaignUnlockOrder.AddChild("CampaignName", null, "Name", mCampaignUnlockOrder[i]);
         }
     }
 
@@ -1340,7 +1339,7 @@ public class FPlayerData
         XmlElement challengeUnlockOrder = root.AddChild("ChallengeUnlockOrder");
         for (int i = 0; i < mChallengeUnlockOrder.Count; ++i)
         {
-            challengeUnlockOrder.AddChild("ChallengeName", (string)null, "Name", mChallengeUnlockOrder[i]);
+            challengeUnlockOrder.AddChild("ChallengeName", null, "Name", mChallengeUnlockOrder[i]);
         }
     }
 
@@ -1360,7 +1359,7 @@ public class FPlayerData
         XmlElement rewardVideosToClaim = root.AddChild("RewardVideosToClaim");
         for (int i = 0; i < mRewardVideosToClaim.Count; ++i)
         {
-            rewardVideosToClaim.AddChild("RewardVideo", (string)null, "PlacementName", mRewardVideosToClaim[i]);
+            rewardVideosToClaim.AddChild("RewardVideo", null, "PlacementName", mRewardVideosToClaim[i]);
         }
     }
 
@@ -1533,7 +1532,7 @@ public class FPlayerData
         XmlElement consoleCommands = root.AddChild("ConsoleCommands");
         for (int i = 0; i < mConsoleCommands.Count; ++i)
         {
-            consoleCommands.AddChild("Command", (string)null, "Name", mConsoleCommands[i]);
+            consoleCommands.AddChild("Command", null, "Name", mConsoleCommands[i]);
         }
     }
 
@@ -1587,7 +1586,7 @@ public class FPlayerData
         XmlElement issuedCommands = root.AddChild("LastConnectedServers");
         for (int i = 0; i < mLastConnectedServers.Count; ++i)
         {
-            issuedCommands.AddChild("Server", (string)null, "Name", mLastConnectedServers[i]);
+            issuedCommands.AddChild("Server", null, "Name", mLastConnectedServers[i]);
         }
     }
 
