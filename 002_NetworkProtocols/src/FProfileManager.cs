@@ -298,10 +298,10 @@ public class FProfileManager
 		if ( name == null )
 		{
 			// Pick a name that's not taken already
-			int leSigh = (int)'A';
+			int nextLetter = (int)'A';
 			do 
 			{
-				name = ((char)leSigh++).ToString();
+				name = ((char)nextLetter++).ToString();
 			} while ( sProfiles.ContainsKey( name ) );
 		}
 
