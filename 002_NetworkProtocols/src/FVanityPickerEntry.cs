@@ -154,12 +154,12 @@ public class FVanityPickerEntry : FUIScrollListItem {
         if (this.mLocked) {
             this.mOptionFrame.Color = Color.gray;
             this.mLockIcon.SetParent(this);
-            FProtoVanityCard protoVanityCard2 = FMeta.MetaCardManager.VanityCards[this.mProtoCard.DBID];
-            FProtoVanityCardOption fProtoVanityCardOption2 = null;
-            if (protoVanityCard2 != null && protoVanityCard2.VanityOptions.ContainsKey(this.mOptionDBID)) {
-                fProtoVanityCardOption2 = protoVanityCard2.VanityOptions[this.mOptionDBID];
+            FProtoVanityCard protoVanityCard = FMeta.MetaCardManager.VanityCards[this.mProtoCard.DBID];
+            FProtoVanityCardOption fProtoVanityCardOption = null;
+            if (protoVanityCard != null && protoVanityCard.VanityOptions.ContainsKey(this.mOptionDBID)) {
+                fProtoVanityCardOption = protoVanityCard.VanityOptions[this.mOptionDBID];
             }
-            if (fProtoVanityCardOption2 != null) {
+            if (fProtoVanityCardOption != null) {
                 FStatsManager statsManager = FApp.MetaManager.GetStatsManager();
                 FMetaRequirementData req = new FMetaRequirementData {
                     PlayerMeta = FApp.PlayerMeta,
@@ -167,7 +167,7 @@ public class FVanityPickerEntry : FUIScrollListItem {
                 };
                 int progress;
                 int target;
-                if (fProtoVanityCardOption2.GetProgressInfo(req, out progress, out target)) {
+                if (fProtoVanityCardOption.GetProgressInfo(req, out progress, out target)) {
                     // If the player owns 1 of a card with a deck limit of 3 and the progress is 2
                     // of 5, then remaining is 3 and unlockedCardQuantity is 3 + 2 = 5, but the
                     // value is not used in this method.
@@ -257,11 +257,11 @@ public class FVanityPickerEntry : FUIScrollListItem {
                             }), stringForReq, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
                         }
                     } else {
-                        string text = FLoc.GetString("ProtoCard.VisibleName." + this.mProtoCard.Name + ".Vanity.Locked." + base.Name, false);
-                        if (!string.IsNullOrEmpty(text)) {
+                        string lockedMessage = FLoc.GetString("ProtoCard.VisibleName." + this.mProtoCard.Name + ".Vanity.Locked." + base.Name, false);
+                        if (!string.IsNullOrEmpty(lockedMessage)) {
                             FApp.HUD.OpenOkDialog(FLoc.Format("VanityOption.Locked.Title", new object[] {
                                 vanityName
-                            }), text, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+                            }), lockedMessage, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
                         }
                     }
                 }
