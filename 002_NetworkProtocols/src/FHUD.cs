@@ -1086,8 +1086,8 @@ public class FHUD : MonoBehaviour
         else              sb.Append(FLoc.Format("PageBlade.NameNode.RankStatus.RankProgress") + "\n\n");
         sb.Append(nextSeasonString);
         string bodyString = sb.ToString();
-        string okString = "SpindleButtonGreen.png";
-        string okString2 = FLoc.GetString("OkButton");
+        string okBackground = "SpindleButtonGreen.png";
+        string okText = FLoc.GetString("OkButton");
 
         FPageRankStatusDialog dialog = new FPageRankStatusDialog("RankStatusDialog");
 
@@ -1104,7 +1104,7 @@ public class FHUD : MonoBehaviour
         dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.BottomLeft);
         dialog.SetupTextJustification(FNode.Sides.Left, FNode.Sides.Bottom);
         // The empty actions give the button a callback that does nothing, unlike passing null.
-        dialog.SetupSingleButton(okString2, FColorNames.Get("UIBody"), okString, new Vector2(300f, 96f), () => { }, () => { }, () => { });
+        dialog.SetupSingleButton(okText, FColorNames.Get("UIBody"), okBackground, new Vector2(300f, 96f), () => { }, () => { }, () => { });
         dialog.Finish();
         // The progress meter is added after Finish and only for non-champions, with progress out
         // of 100.
@@ -1133,8 +1133,8 @@ public class FHUD : MonoBehaviour
 
         string titleString = FLoc.GetString("PageBlade.NameNode.RankStatus.IsChampion.True.Title");
         string bodyString = FLoc.GetString("FlowProgress.ChampionRankFirstTimeAnnounce.Details");
-        string okString = "SpindleButtonGreen.png";
-        string okString2 = FLoc.GetString("OkButton");
+        string okBackground = "SpindleButtonGreen.png";
+        string okText = FLoc.GetString("OkButton");
 
         FPageRankStatusDialog dialog = new FPageRankStatusDialog("RankStatusDialog");
 
@@ -1149,7 +1149,7 @@ public class FHUD : MonoBehaviour
         dialog.SetupVisualText(displayRank.ToString());
         dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.BottomLeft);
         dialog.SetupTextJustification(FNode.Sides.Left, FNode.Sides.Bottom);
-        dialog.SetupSingleButton(okString2, FColorNames.Get("UIBody"), okString, new Vector2(300f, 96f), () => { }, () => { }, () => { });
+        dialog.SetupSingleButton(okText, FColorNames.Get("UIBody"), okBackground, new Vector2(300f, 96f), () => { }, () => { }, () => { });
         dialog.Finish();
         dialog.TransitionStyle = FUIPage.TransitionStyles.Fade;
         FApp.HUD.PushPage(dialog);
@@ -1174,8 +1174,8 @@ public class FHUD : MonoBehaviour
 
         string titleString = FLoc.GetString("PageBlade.NameNode.RankStatus.IsChampion.True.Title");
         string bodyString = FLoc.GetString("FlowProgress.ChampionRankNormalAnnounce.Details");
-        string okString = "SpindleButtonGreen.png";
-        string okString2 = FLoc.GetString("OkButton");
+        string okBackground = "SpindleButtonGreen.png";
+        string okText = FLoc.GetString("OkButton");
 
         FPageRankStatusDialog dialog = new FPageRankStatusDialog("RankStatusDialog");
 
@@ -1190,7 +1190,7 @@ public class FHUD : MonoBehaviour
         dialog.SetupVisualText(displayRank.ToString());
         dialog.SetupText(titleString, bodyString, 36, FColorNames.Get("UIBody"), true, new Vector2(640, 480), new Vector2(0, 0), InnerDock.BottomLeft);
         dialog.SetupTextJustification(FNode.Sides.Left, FNode.Sides.Bottom);
-        dialog.SetupSingleButton(okString2, FColorNames.Get("UIBody"), okString, new Vector2(300f, 96f), () => { }, () => { }, () => { });
+        dialog.SetupSingleButton(okText, FColorNames.Get("UIBody"), okBackground, new Vector2(300f, 96f), () => { }, () => { }, () => { });
         dialog.Finish();
         dialog.TransitionStyle = FUIPage.TransitionStyles.Fade;
         FApp.HUD.PushPage(dialog);
