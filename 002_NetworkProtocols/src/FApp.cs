@@ -2121,10 +2121,10 @@ public class FApp
 							FLevelSetInfo ls2 = levelGroupInfo.Levels["MapStoryFTUE002"];
 							if(ls1 != null && ls1.Difficulties != null && ls1.Difficulties.ContainsKey("Normal")
 							   && ls2 != null && ls2.Difficulties != null && ls2.Difficulties.ContainsKey("Normal")) {
-								FLevelInfo man = ls1.Difficulties["Normal"];
-								FLevelInfo bibi2 = ls2.Difficulties["Normal"];
+								FLevelInfo level1 = ls1.Difficulties["Normal"];
+								FLevelInfo level2 = ls2.Difficulties["Normal"];
 								
-								if(man != null && man.Wins > 0 && bibi2 != null && bibi2.Wins <= 0 && bibi2.Attempts <= 0) {
+								if(level1 != null && level1.Wins > 0 && level2 != null && level2.Wins <= 0 && level2.Attempts <= 0) {
 									testNewUnlock = true;
 								}
 							}
