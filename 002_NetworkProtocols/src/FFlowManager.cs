@@ -125,8 +125,8 @@ public class FFlowManager
 		{
 			return;
 		}
-		// Matches cFlowCooldown: at least 0.5 s between popping one flow and trying the next.
-		if (Time.time - mLastFlowPop < 0.5f)
+		// At least cFlowCooldown (0.5 s) between popping one flow and trying the next.
+		if (Time.time - mLastFlowPop < cFlowCooldown)
 		{
 			return;
 		}
