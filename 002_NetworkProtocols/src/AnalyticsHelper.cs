@@ -17,11 +17,11 @@ public class AnalyticsHelper
     /// </summary>
     public static void Setup()
     {
-        FUIButton.AddHandleGenericRelease(new Action<FUIButton>(AnalyticsHelper.HandleGenericButtonRelease));
-        FUIScrollMapItem.AddHandleGenericRelease(new Action<FUIScrollMapItem>(AnalyticsHelper.HandleScrollMapItemRelease));
-        FSpindleEntry.AddHandleGenericRelease(new Action<FSpindleEntry>(AnalyticsHelper.HandleSpindleEntryRelease));
-        FPageSoloCampaignPoster.AddHandleGenericRelease(new Action<FPageSoloCampaignPoster>(AnalyticsHelper.HandleSoloCampaignPosterRelease));
-        FPageSoloChallengeEntry.AddHandleGenericRelease(new Action<FPageSoloChallengeEntry>(AnalyticsHelper.HandleSoloChallengePosterRelease));
+        FUIButton.AddHandleGenericRelease(AnalyticsHelper.HandleGenericButtonRelease);
+        FUIScrollMapItem.AddHandleGenericRelease(AnalyticsHelper.HandleScrollMapItemRelease);
+        FSpindleEntry.AddHandleGenericRelease(AnalyticsHelper.HandleSpindleEntryRelease);
+        FPageSoloCampaignPoster.AddHandleGenericRelease(AnalyticsHelper.HandleSoloCampaignPosterRelease);
+        FPageSoloChallengeEntry.AddHandleGenericRelease(AnalyticsHelper.HandleSoloChallengePosterRelease);
     }
 
     public static void HandleGenericButtonRelease(FUIButton button)

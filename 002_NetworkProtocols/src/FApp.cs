@@ -1630,7 +1630,7 @@ public class FApp
 			string title = FLoc.GetString("Connectivity.BuildMismatch.Title");
 			string body = null;
 			if (MetaConnection.ServerVersion > 0) {
-				body = FLoc.Format("Connectivity.BuildMismatch.RichDetails", new object[] {MetaConnection.ServerVersion, FVersionInfo.CoreBuildNumber});
+				body = FLoc.Format("Connectivity.BuildMismatch.RichDetails", MetaConnection.ServerVersion, FVersionInfo.CoreBuildNumber);
 			} else {
 				body = FLoc.GetString("Connectivity.BuildMismatch.Details");
 			}
@@ -1986,7 +1986,7 @@ public class FApp
 		int countdown = cResolutionCountdownTime;
 		while (countdown >= 0) {
 			yield return new WaitForSeconds(1.0f);
-			dialog.SetBodyText(FLoc.Format("Resolution.BodyText", new object[]{countdown}));
+			dialog.SetBodyText(FLoc.Format("Resolution.BodyText", countdown));
 			countdown--;
 		}
 

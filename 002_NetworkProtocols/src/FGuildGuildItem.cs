@@ -42,9 +42,9 @@ public class FGuildGuildItem : FUIScrollListItem
 		this.mCollider.SetParent(this);
 		// The collider fills the whole row, so a release anywhere outside the button opens the
 		// details panel.
-		this.mCollider.AddSignalRelease(new Action<FUICollider, FTouch>(this.HandleSignalReleased));
+		this.mCollider.AddSignalRelease(this.HandleSignalReleased);
 
-		this.mButtonJoin = FUI.Buttons.AllocateStandardButton2(string.Empty, new Action<FUIButton, FTouch>(this.HandleButtonJoin));
+		this.mButtonJoin = FUI.Buttons.AllocateStandardButton2(string.Empty, this.HandleButtonJoin);
 		this.mButtonJoin.SetBackground("SpindleButtonGreen.png");
 		this.mButtonJoin.SetParent(this);
 
@@ -87,16 +87,15 @@ public class FGuildGuildItem : FUIScrollListItem
 		{
 			dialogParent = ((base.Parent != null) ? base.Parent : this);
 		}
-		FNode parent = dialogParent;
 		this.mGuildInfoPage = new FPanelGuildInfo(base.Name + ".GuildInfoDialog");
-		this.mGuildInfoPage.SetParent(parent);
+		this.mGuildInfoPage.SetParent(dialogParent);
 		this.mGuildInfoPage.SetData(this.mGuildInfo);
 		// The panel gets a fresh copy of the join button with the same label and handler, so
 		// joining works from the panel too. It is added only while the row's own button is on
 		// stage.
 		if (this.mButtonJoin != null && this.mButtonJoin.OnStage)
 		{
-			FUIButton fUIButton = FUI.Buttons.AllocateStandardButton2(string.Empty, new Action<FUIButton, FTouch>(this.HandleButtonJoin));
+			FUIButton fUIButton = FUI.Buttons.AllocateStandardButton2(string.Empty, this.HandleButtonJoin);
 			fUIButton.SetBackground("SpindleButtonGreen.png");
 			fUIButton.SetText(this.mButtonJoin.Text);
 			this.mGuildInfoPage.AddButton(fUIButton, -1);
@@ -145,17 +144,9 @@ public class FGuildGuildItem : FUIScrollListItem
 			return;
 		}
 		this.mGuildInfo = guildInfo;
-		this.mName.Text = FLoc.Format("Guild.List.Name", new object[]
-		{
-			this.mGuildInfo.Tag,
-			this.mGuildInfo.Name
-		});
+		this.mName.Text = FLoc.Format("Guild.List.Name", this.mGuildInfo.Tag, this.mGuildInfo.Name);
 		this.mRank.Text = this.mGuildInfo.Rank.ToString();
-		this.mMemberCount.Text = FLoc.Format("Guild.List.MemberCount", new object[]
-		{
-			this.mGuildInfo.MemberCount,
-			50
-		});
+		this.mMemberCount.Text = FLoc.Format("Guild.List.MemberCount", this.mGuildInfo.MemberCount, 50);
 		// Guilds accepting applications get a blue Apply button; every other status shows a green
 		// Join button. The early return keeps the second branch from overwriting it.
 		if (this.mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.AcceptingApplications)
@@ -188,7 +179,7 @@ public class FGuildGuildItem : FUIScrollListItem
 	protected void HandleRegisterSuccess()
 	{
 		// The handler removes itself first, so later logins do not send the apply request again.
-		FApp.HUD.PageRegister.RemoveLoginSuccessAction(new System.Action(this.HandleRegisterSuccess));
+		FApp.HUD.PageRegister.RemoveLoginSuccessAction(this.HandleRegisterSuccess);
 		this.SendApplyMessage();
 		FApp.HUD.PageBlade.SetMode(FPageBlade.Modes.Social, false, string.Empty);
 	}
@@ -206,15 +197,7 @@ public class FGuildGuildItem : FUIScrollListItem
 			NetworkProtocols.GuildApplication first = FCoreUtil.First<NetworkProtocols.GuildApplication>(FApp.GuildManager.MyGuildApplications);
 			// The join wording is used only when the target guild is Open; every other status gets
 			// the apply wording.
-			string text = (this.mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.Open) ? FLoc.Format("Guild.PendingApplication.JoinDescription", new object[]
-			{
-				first.GuildName,
-				this.mGuildInfo.Name
-			}) : FLoc.Format("Guild.PendingApplication.ApplyDescription", new object[]
-			{
-				first.GuildName,
-				this.mGuildInfo.Name
-			});
+			string text = (this.mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.Open) ? FLoc.Format("Guild.PendingApplication.JoinDescription", first.GuildName, this.mGuildInfo.Name) : FLoc.Format("Guild.PendingApplication.ApplyDescription", first.GuildName, this.mGuildInfo.Name);
 			FApp.HUD.OpenYesNoDialog(FLoc.GetString("Guild.PendingApplication.Title", false), text, FLoc.GetString("YesButton", false), delegate
 			{
 				// The request is sent only on Yes. No does nothing, and the earlier application

@@ -36,7 +36,7 @@ public class FGuildLeaderboardCalloutItem : FNode
 		this.mCollider = new FUICollider("Background", false);
 		// The collider is sized to the background, which already fills this node.
 		this.mCollider.ExpandToFill(this.mBackground, 0f, 0f);
-		this.mCollider.AddSignalRelease(new Action<FUICollider, FTouch>(this.HandleShowGuildDetails));
+		this.mCollider.AddSignalRelease(this.HandleShowGuildDetails);
 		this.mCollider.SetParent(this);
 
 		this.mTrophySprite = new FSprite();
@@ -91,20 +91,9 @@ public class FGuildLeaderboardCalloutItem : FNode
 		// needs a matching "Guild.Callout.Standing.N" string plus RankNBorder.png and
 		// GuildTrophyRankN.png.
 		this.mCalloutPositionLabel.Text = FLoc.GetString("Guild.Callout.Standing." + calloutRank, false);
-		this.mNameLabel.Text = FLoc.Format("Guild.List.Name", new object[]
-		{
-			this.mGuildInfo.Tag,
-			this.mGuildInfo.Name
-		});
-		this.mMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", new object[]
-		{
-			this.mGuildInfo.MemberCount,
-			50
-		});
-		this.mRankedScoreLabel.Text = FLoc.Format("Guild.List.RankedScore", new object[]
-		{
-			this.mGuildInfo.RankedScore
-		});
+		this.mNameLabel.Text = FLoc.Format("Guild.List.Name", this.mGuildInfo.Tag, this.mGuildInfo.Name);
+		this.mMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", this.mGuildInfo.MemberCount, 50);
+		this.mRankedScoreLabel.Text = FLoc.Format("Guild.List.RankedScore", this.mGuildInfo.RankedScore);
 		this.mBackground.SetSprite("Rank" + calloutRank + "Border.png");
 		this.mTrophySprite.SetSprite("GuildTrophyRank" + calloutRank + ".png");
 	}
@@ -127,9 +116,8 @@ public class FGuildLeaderboardCalloutItem : FNode
 		{
 			dialogParent = ((base.Parent != null) ? base.Parent : this);
 		}
-		FNode parent = dialogParent;
 		this.mGuildInfoPage = new FPanelGuildInfo(base.Name + ".GuildInfoDialog");
-		this.mGuildInfoPage.SetParent(parent);
+		this.mGuildInfoPage.SetParent(dialogParent);
 		this.mGuildInfoPage.SetData(this.mGuildInfo);
 		this.mGuildInfoPage.Layout();
 	}

@@ -87,9 +87,8 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 		{
 			dialogParent = ((base.Parent != null) ? base.Parent : this);
 		}
-		FNode parent = dialogParent;
 		this.mGuildInfoPage = new FPanelGuildInfo(base.Name + ".GuildInfoDialog");
-		this.mGuildInfoPage.SetParent(parent);
+		this.mGuildInfoPage.SetParent(dialogParent);
 		this.mGuildInfoPage.SetData(this.mGuildInfo);
 		this.mGuildInfoPage.Layout();
 	}
@@ -125,7 +124,7 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 		this.mBackground.SetParent(this);
 
 		this.mCollider = new FUICollider(base.Name + ".Collider", false);
-		this.mCollider.AddSignalRelease(new Action<FUICollider, FTouch>(this.HandleSignalReleased));
+		this.mCollider.AddSignalRelease(this.HandleSignalReleased);
 		this.mCollider.SetParent(this);
 		// The collider is expanded after it is parented, unlike the background, which has no
 		// explicit size until Layout.
@@ -134,25 +133,14 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 		this.mRankLabel = new FLabel(base.Name + ".Rank", "DefaultStyleStroke", this.mGuildInfo.Rank.ToString(), 64f, false, false, true);
 		this.mRankLabel.Color = FUI.Colors.UITitle;
 		this.mRankLabel.SetParent(this);
-		this.mNameLabel = new FLabel(base.Name + ".Name", "DefaultStyleLight", FLoc.Format("Guild.List.Name", new object[]
-		{
-			this.mGuildInfo.Tag,
-			this.mGuildInfo.Name
-		}), 36f, false, false, true);
+		this.mNameLabel = new FLabel(base.Name + ".Name", "DefaultStyleLight", FLoc.Format("Guild.List.Name", this.mGuildInfo.Tag, this.mGuildInfo.Name), 36f, false, false, true);
 		this.mNameLabel.Color = FUI.Colors.UIBody;
 		this.mNameLabel.JustificationX = FNode.Sides.Left;
 		this.mNameLabel.SetParent(this);
-		this.mMemberCountLabel = new FLabel(base.Name + ".MemberCount", "DefaultStyleLight", FLoc.Format("Guild.List.MemberCount", new object[]
-		{
-			this.mGuildInfo.MemberCount,
-			50
-		}), 36f, true, false, true);
+		this.mMemberCountLabel = new FLabel(base.Name + ".MemberCount", "DefaultStyleLight", FLoc.Format("Guild.List.MemberCount", this.mGuildInfo.MemberCount, 50), 36f, true, false, true);
 		this.mMemberCountLabel.Color = FUI.Colors.UIBody;
 		this.mMemberCountLabel.SetParent(this);
-		this.mRankedScoreLabel = new FLabel(base.Name + ".RankedScore", "DefaultStyleLight", FLoc.Format("Guild.List.RankedScore", new object[]
-		{
-			this.mGuildInfo.RankedScore
-		}), 36f, true, false, true);
+		this.mRankedScoreLabel = new FLabel(base.Name + ".RankedScore", "DefaultStyleLight", FLoc.Format("Guild.List.RankedScore", this.mGuildInfo.RankedScore), 36f, true, false, true);
 		this.mRankedScoreLabel.JustificationX = FNode.Sides.Left;
 		this.mRankedScoreLabel.Color = FUI.Colors.UIBody;
 		this.mRankedScoreLabel.SetParent(this);

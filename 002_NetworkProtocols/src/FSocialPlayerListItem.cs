@@ -34,7 +34,7 @@ public class FSocialPlayerListItem : FUIScrollListItem
 		mCollider.SetParent(this);
 		// Release is routed to a virtual handler that does nothing here; subclasses override it to
 		// react to taps.
-		mCollider.AddSignalRelease(new Action<FUICollider, FTouch>(HandleSignalReleased));
+		mCollider.AddSignalRelease(HandleSignalReleased);
 		
 		mSocialRank = new FLabel(Name + ".SocialRank", "DefaultStyle", string.Empty, 36.0f);
 		mSocialRank.SetParent(this);

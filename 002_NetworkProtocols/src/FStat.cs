@@ -97,8 +97,8 @@ public class FStat {
 				 
 				// Removing before adding keeps one handler per item, so calling Init more than
 				// once never fires OnStatChange twice for one change.
-				lStatItem.ChangeEvent -= new Action(OnStatChange); 
-				lStatItem.ChangeEvent += new Action(OnStatChange); 
+				lStatItem.ChangeEvent -= OnStatChange; 
+				lStatItem.ChangeEvent += OnStatChange; 
 			} 
 		} 
 	} 

@@ -252,16 +252,12 @@ public class FVanityPickerEntry : FUIScrollListItem {
                         if (unlockedCardQuantity > 0) {
                             FMetaRequirementProgressRequirement lockedFormatRequirement = fProtoVanityCardOption.GetLockedFormatRequirement();
                             string stringForReq = this.GetStringForReq(lockedFormatRequirement, target, unlockedCardQuantity, cardName, faction, vanityName, false);
-                            FApp.HUD.OpenOkDialog(FLoc.Format("VanityOption.Locked.Title", new object[] {
-                                vanityName
-                            }), stringForReq, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+                            FApp.HUD.OpenOkDialog(FLoc.Format("VanityOption.Locked.Title", vanityName), stringForReq, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
                         }
                     } else {
                         string lockedMessage = FLoc.GetString("ProtoCard.VisibleName." + this.mProtoCard.Name + ".Vanity.Locked." + base.Name, false);
                         if (!string.IsNullOrEmpty(lockedMessage)) {
-                            FApp.HUD.OpenOkDialog(FLoc.Format("VanityOption.Locked.Title", new object[] {
-                                vanityName
-                            }), lockedMessage, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
+                            FApp.HUD.OpenOkDialog(FLoc.Format("VanityOption.Locked.Title", vanityName), lockedMessage, null, null, null, FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button0);
                         }
                     }
                 }
@@ -286,17 +282,9 @@ public class FVanityPickerEntry : FUIScrollListItem {
         }
         if (req is FMetaRequirementSlottableCardsOwned) {
             if (shortVersion) {
-                return FLoc.Format("VanityOption.Locked.SlottableCardsOwned.Short.Body", new object[] {
-                    needed,
-                    factionName,
-                    vanityName
-                });
+                return FLoc.Format("VanityOption.Locked.SlottableCardsOwned.Short.Body", needed, factionName, vanityName);
             }
-            return FLoc.Format("VanityOption.Locked.SlottableCardsOwned.Body", new object[] {
-                needed,
-                factionName,
-                vanityName
-            });
+            return FLoc.Format("VanityOption.Locked.SlottableCardsOwned.Body", needed, factionName, vanityName);
         } else {
             // For cards earned, the player's missing copies up to the deck limit are added to
             // needed, and the deck limit is always added to total.
@@ -318,30 +306,14 @@ public class FVanityPickerEntry : FUIScrollListItem {
                 // The singular key is chosen when the count is exactly 1, and its format arguments
                 // leave the count out.
                 if (neededCards == 1) {
-                    return FLoc.Format("VanityOption.Locked.CardsEarned.Short.Body.Singular", new object[] {
-                        cardName,
-                        vanityName
-                    });
+                    return FLoc.Format("VanityOption.Locked.CardsEarned.Short.Body.Singular", cardName, vanityName);
                 }
-                return FLoc.Format("VanityOption.Locked.CardsEarned.Short.Body", new object[] {
-                    neededCards,
-                    cardName,
-                    vanityName
-                });
+                return FLoc.Format("VanityOption.Locked.CardsEarned.Short.Body", neededCards, cardName, vanityName);
             } else {
                 if (neededCards == 1) {
-                    return FLoc.Format("VanityOption.Locked.CardsEarned.Body.Singular", new object[] {
-                        totalCards,
-                        cardName,
-                        vanityName
-                    });
+                    return FLoc.Format("VanityOption.Locked.CardsEarned.Body.Singular", totalCards, cardName, vanityName);
                 }
-                return FLoc.Format("VanityOption.Locked.CardsEarned.Body", new object[] {
-                    totalCards,
-                    neededCards,
-                    cardName,
-                    vanityName
-                });
+                return FLoc.Format("VanityOption.Locked.CardsEarned.Body", totalCards, neededCards, cardName, vanityName);
             }
         }
     }

@@ -241,7 +241,7 @@ namespace Assets.Scripts
                         FApp.HUD.PageRewards.ShowStats = false;
                         // On continue, local notifications are requested only if the crafting
                         // station notification feature is unlocked.
-                        FApp.HUD.PageRewards.ContinuePressAction += new System.Action(() => { if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Notifications)) FApp.HUD.PageBlade.RequestLocalNotifs = true; });
+                        FApp.HUD.PageRewards.ContinuePressAction += () => { if (FApp.PlayerMeta.IsPlayerFeatureUnlocked(PlayerFeatures.Notifications)) FApp.HUD.PageBlade.RequestLocalNotifs = true; };
                         if (FApp.HUD.PageCrafting.IsTopPage)
                         {
                             FApp.HUD.PageCrafting.RefreshControls();
