@@ -95,10 +95,10 @@ public class FGuildGuildItem : FUIScrollListItem
 		// stage.
 		if (this.mButtonJoin != null && this.mButtonJoin.OnStage)
 		{
-			FUIButton fUIButton = FUI.Buttons.AllocateStandardButton2(string.Empty, this.HandleButtonJoin);
-			fUIButton.SetBackground("SpindleButtonGreen.png");
-			fUIButton.SetText(this.mButtonJoin.Text);
-			this.mGuildInfoPage.AddButton(fUIButton, -1);
+			FUIButton joinButton = FUI.Buttons.AllocateStandardButton2(string.Empty, this.HandleButtonJoin);
+			joinButton.SetBackground("SpindleButtonGreen.png");
+			joinButton.SetText(this.mButtonJoin.Text);
+			this.mGuildInfoPage.AddButton(joinButton, -1);
 		}
 		this.mGuildInfoPage.Layout();
 	}
@@ -197,8 +197,8 @@ public class FGuildGuildItem : FUIScrollListItem
 			NetworkProtocols.GuildApplication first = FCoreUtil.First<NetworkProtocols.GuildApplication>(FApp.GuildManager.MyGuildApplications);
 			// The join wording is used only when the target guild is Open; every other status gets
 			// the apply wording.
-			string text = (this.mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.Open) ? FLoc.Format("Guild.PendingApplication.JoinDescription", first.GuildName, this.mGuildInfo.Name) : FLoc.Format("Guild.PendingApplication.ApplyDescription", first.GuildName, this.mGuildInfo.Name);
-			FApp.HUD.OpenYesNoDialog(FLoc.GetString("Guild.PendingApplication.Title", false), text, FLoc.GetString("YesButton", false), delegate
+			string description = (this.mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.Open) ? FLoc.Format("Guild.PendingApplication.JoinDescription", first.GuildName, this.mGuildInfo.Name) : FLoc.Format("Guild.PendingApplication.ApplyDescription", first.GuildName, this.mGuildInfo.Name);
+			FApp.HUD.OpenYesNoDialog(FLoc.GetString("Guild.PendingApplication.Title", false), description, FLoc.GetString("YesButton", false), delegate
 			{
 				// The request is sent only on Yes. No does nothing, and the earlier application
 				// stays as it was.
