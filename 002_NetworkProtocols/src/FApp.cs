@@ -207,12 +207,12 @@ public class FApp
 
 	public static int HackGetLocalTimeZone {
 		get {
-			DateTime utcNow = System.DateTime.Now;
-			DateTime now = System.DateTime.UtcNow;
+			DateTime localNow = System.DateTime.Now;
+			DateTime utcNow = System.DateTime.UtcNow;
 
-			TimeSpan now_utc = utcNow - now;
+			TimeSpan utcOffset = localNow - utcNow;
 			int timeZone = 0;
-			double totalHours = now_utc.TotalHours;
+			double totalHours = utcOffset.TotalHours;
 			if(totalHours > 0) {
 				timeZone = (int)Math.Floor(totalHours);
 			} else {
