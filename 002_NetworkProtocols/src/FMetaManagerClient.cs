@@ -1924,8 +1924,8 @@ public class FMetaManagerClient : FMetaManager
     {
         // Validity and the remote delta are left out so that only the serialized payloads are
         // compared. The originals are put back before returning.
-        FMetaCommandValidity temp = localResult.Validity;
-        FMetaCommandValidity remoteTemp = remoteResult.Validity;
+        FMetaCommandValidity localValidity = localResult.Validity;
+        FMetaCommandValidity remoteValidity = remoteResult.Validity;
         FMetaCommandDelta remoteDelta = remoteResult.PlayerDelta;
 
         localResult.Validity = null;
@@ -1937,8 +1937,8 @@ public class FMetaManagerClient : FMetaManager
 
         bool isSame = (string.Compare(localString, remoteString) == 0);
 
-        localResult.Validity = temp;
-        remoteResult.Validity = remoteTemp;
+        localResult.Validity = localValidity;
+        remoteResult.Validity = remoteValidity;
         remoteResult.PlayerDelta = remoteDelta;
         return isSame;
     }
