@@ -81,8 +81,7 @@ public class FFPSGraph : MonoBehaviour
 		float deltaTime = Time.realtimeSinceStartup - mLastTime;
 		mLastTime = Time.realtimeSinceStartup;
 		
-		float val = deltaTime;
-		mFrameTimes.Add(val);
+		mFrameTimes.Add(deltaTime);
 		
 		if (mGraph == null)
 			return;

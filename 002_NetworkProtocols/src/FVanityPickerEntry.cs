@@ -136,8 +136,7 @@ public class FVanityPickerEntry : FUIScrollListItem {
                     // rotation is applied, and that rotation replaces the forward direction set
                     // just before it.
                     Vector3 offset = new Vector3(0f, -0.33f, 0f);
-                    Vector3 left = Vector3.left;
-                    this.mVanityObject.GameObj.transform.forward = left;
+                    this.mVanityObject.GameObj.transform.forward = Vector3.left;
                     this.mVanityObject.GameObj.transform.rotation = Quaternion.Euler(FConfig.VanityRotationX, FConfig.VanityRotationY, FConfig.VanityRotationZ);
                     Transform transform = this.mVanityObject.GameObj.transform;
                     transform.position = transform.position + offset;
