@@ -114,14 +114,13 @@ public class FFriendsFriendRequestItem : FSocialPlayerListItem
         // The panel attaches to the page blade when it is on stage, otherwise to this row's
         // parent, and to the row itself only as a last resort.
         FNode parent = FApp.HUD.PageBlade.OnStage ? FApp.HUD.PageBlade : Parent != null ? Parent : this;
-        FNode theSpindleParent = parent;
         
         string avatarDBId = FMeta.AvatarManager.GetAvatarIcon(mFriendRequestItem.AvatarDBID);
 
         FPanelPlayerInfo thePlayerInfoPanel = new(Name + ".PanelPlayerInfo");
         thePlayerInfoPanel.SetSocialData(avatarDBId, mFriendRequestItem.AccountSUID, mFriendRequestItem.PlayerName, mFriendRequestItem.GuildName);
         thePlayerInfoPanel.Layout();
-        thePlayerInfoPanel.SetParent(theSpindleParent);
+        thePlayerInfoPanel.SetParent(parent);
     }
     
     /// <summary>
