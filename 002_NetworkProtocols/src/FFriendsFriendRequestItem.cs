@@ -127,12 +127,12 @@ public class FFriendsFriendRequestItem : FSocialPlayerListItem
     /// Only sends the request; the row leaves the list when the server reply removes it from
     /// FFriendsManager.FriendRequests.
     /// </summary>
-    private void HandleDenyFriendRequest(FUIButton arg1, FTouch arg2)
+    private void HandleDenyFriendRequest(FUIButton button, FTouch touch)
     {
         FApp.SocialManager.SendDenyFriendRequest(mFriendRequestItem.AccountSUID);
     }
 
-    private void HandleAcceptFriendRequest(FUIButton arg1, FTouch arg2)
+    private void HandleAcceptFriendRequest(FUIButton button, FTouch touch)
     {
         FApp.SocialManager.SendAcceptFriendRequest(mFriendRequestItem.AccountSUID);
     }

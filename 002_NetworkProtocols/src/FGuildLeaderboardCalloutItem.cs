@@ -98,7 +98,7 @@ public class FGuildLeaderboardCalloutItem : FNode
 		this.mTrophySprite.SetSprite("GuildTrophyRank" + calloutRank + ".png");
 	}
 
-	private void HandleShowGuildDetails(FUICollider arg1, FTouch arg2)
+	private void HandleShowGuildDetails(FUICollider collider, FTouch touch)
 	{
 		// The click sound plays even when no data is set yet and the tap is then ignored.
 		FApp.SoundManager.PlaySoundSet("UIButton");

@@ -411,12 +411,12 @@ public class FResourceNode : FNode
 		HandleRankChanged();
 	}
 
-	private void HandleButtonGemsRelease(FUIButton arg1, FTouch arg2)
+	private void HandleButtonGemsRelease(FUIButton button, FTouch touch)
 	{
 		HandleGemsCollider();
 	}
 
-	private void HandleColliderGemsRelease(FUICollider arg1, FTouch arg2)
+	private void HandleColliderGemsRelease(FUICollider collider, FTouch touch)
 	{
 		HandleGemsCollider();
 	}
@@ -449,12 +449,12 @@ public class FResourceNode : FNode
 		return;
 	}
 
-	private void HandleButtonInksRelease(FUIButton arg1, FTouch arg2)
+	private void HandleButtonInksRelease(FUIButton button, FTouch touch)
 	{
 		HandleInksCollider();
 	}
 
-	private void HandleColliderInksRelease(FUICollider arg1, FTouch arg2)
+	private void HandleColliderInksRelease(FUICollider collider, FTouch touch)
 	{
 		HandleInksCollider();
 	}
@@ -476,12 +476,12 @@ public class FResourceNode : FNode
 			FLoc.Format("PageBlade.PlayerInks.Dialog.Details", FApp.PlayerMeta.Ink));
 	}
 
-	private void HandleButtonGoldRelease(FUIButton arg1, FTouch arg2)
+	private void HandleButtonGoldRelease(FUIButton button, FTouch touch)
 	{
 		HandleGoldCollider();
 	}
 
-	private void HandleColliderGoldRelease(FUICollider arg1, FTouch arg2)
+	private void HandleColliderGoldRelease(FUICollider collider, FTouch touch)
 	{
 		HandleGoldCollider();
 	}
