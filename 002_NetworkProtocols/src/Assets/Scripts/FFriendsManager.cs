@@ -170,9 +170,9 @@ namespace Assets.Scripts
         }
         #region Handler Methods
 
-        private void Handle_ResponseCreateFriendRequestByName(BotNetMessage obj)
+        private void Handle_ResponseCreateFriendRequestByName(BotNetMessage msg)
         {
-            if (obj is not ResponseCreateFriendRequestByName theResponse)
+            if (msg is not ResponseCreateFriendRequestByName theResponse)
             {
                 return;
             }
@@ -180,9 +180,9 @@ namespace Assets.Scripts
             HandleCreateFriendRequestResponse(theResponse.Status, theResponse.PlayerName);
         }
 
-        private void Handle_ResponseCreateFriendRequestByAccountSUID(BotNetMessage obj)
+        private void Handle_ResponseCreateFriendRequestByAccountSUID(BotNetMessage msg)
         {
-            if (obj is not ResponseCreateFriendRequestByAccountSUID theResponse)
+            if (msg is not ResponseCreateFriendRequestByAccountSUID theResponse)
             {
                 return;
             }
@@ -244,9 +244,9 @@ namespace Assets.Scripts
             }
         }
 
-        private void Handle_ResponseGetFriends(BotNetMessage obj)
+        private void Handle_ResponseGetFriends(BotNetMessage msg)
         {
-            if (obj is not ResponseGetFriends theResponse)
+            if (msg is not ResponseGetFriends theResponse)
             {
                 return;
             }
@@ -260,9 +260,9 @@ namespace Assets.Scripts
             }
         }
 
-        private void Handle_ResponseGetFriendRequests(BotNetMessage obj)
+        private void Handle_ResponseGetFriendRequests(BotNetMessage msg)
         {
-            if (obj is not ResponseGetFriendRequests theResponse)
+            if (msg is not ResponseGetFriendRequests theResponse)
             {
                 return;
             }
@@ -280,9 +280,9 @@ namespace Assets.Scripts
             }
         }
 
-        private void Handle_ResponseAcceptFriendRequest(BotNetMessage obj)
+        private void Handle_ResponseAcceptFriendRequest(BotNetMessage msg)
         {
-            if (obj is not ResponseAcceptFriendRequest response)
+            if (msg is not ResponseAcceptFriendRequest response)
             {
                 return;
             }
@@ -342,9 +342,9 @@ namespace Assets.Scripts
             }
         }
 
-        private void Handle_ResponseDenyFriendRequest(BotNetMessage obj)
+        private void Handle_ResponseDenyFriendRequest(BotNetMessage msg)
         {
-            if (obj is not ResponseDenyFriendRequest response)
+            if (msg is not ResponseDenyFriendRequest response)
             {
                 return;
             }

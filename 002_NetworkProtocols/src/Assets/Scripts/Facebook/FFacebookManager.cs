@@ -165,9 +165,9 @@ namespace Assets.Scripts.Facebook
             FApp.MetaConnection.SendMessageToServer(request);
         }
 
-        private void Handle_ResponseConnectFacebookAccount(BotNetMessage obj)
+        private void Handle_ResponseConnectFacebookAccount(BotNetMessage msg)
         {
-            ResponseConnectFacebookAccount response = (ResponseConnectFacebookAccount)obj;
+            ResponseConnectFacebookAccount response = (ResponseConnectFacebookAccount)msg;
             if (response.Status != eFacebookOperationStatus.Success)
             {
                 return;

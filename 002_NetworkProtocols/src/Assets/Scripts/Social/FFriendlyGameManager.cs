@@ -226,9 +226,9 @@ namespace Assets.Scripts.Social
         /// Replaces the whole list. A hosted game that is gone also ends the hosting state of the
         /// server game manager.
         /// </summary>
-        private void Handle_ResponseGetFriendlyGames(BotNetMessage obj)
+        private void Handle_ResponseGetFriendlyGames(BotNetMessage msg)
         {
-            ResponseGetFriendlyGames response = (ResponseGetFriendlyGames)obj;
+            ResponseGetFriendlyGames response = (ResponseGetFriendlyGames)msg;
             if (response.Status != eGuildOperationStatus.Success)
             {
                 return;
@@ -245,9 +245,9 @@ namespace Assets.Scripts.Social
             RaiseFriendlyGamesUpdated();
         }
 
-        private void Handle_ResponseHostFriendlyGame(BotNetMessage obj)
+        private void Handle_ResponseHostFriendlyGame(BotNetMessage msg)
         {
-            ResponseHostFriendlyGame response = (ResponseHostFriendlyGame)obj;
+            ResponseHostFriendlyGame response = (ResponseHostFriendlyGame)msg;
             if (response.Status == eFriendlyGameOperationStatus.Success)
             {
                 FApp.ServerGameManager.SetHostingFriendlyGame(mHostDeckName);
@@ -256,9 +256,9 @@ namespace Assets.Scripts.Social
             SendRequestGetFriendlyGames();
         }
 
-        private void Handle_ResponseCancelFriendlyGame(BotNetMessage obj)
+        private void Handle_ResponseCancelFriendlyGame(BotNetMessage msg)
         {
-            ResponseCancelFriendlyGame response = (ResponseCancelFriendlyGame)obj;
+            ResponseCancelFriendlyGame response = (ResponseCancelFriendlyGame)msg;
             if (response.Status == eGuildOperationStatus.Success)
             {
                 FriendlyGames.RemoveAll(x => x.DocID == response.DocID);
@@ -272,7 +272,7 @@ namespace Assets.Scripts.Social
             }
         }
 
-        private void Handle_ResponseAcceptFriendlyGame(BotNetMessage obj)
+        private void Handle_ResponseAcceptFriendlyGame(BotNetMessage msg)
         {
             SendRequestGetFriendlyGames();
         }
@@ -280,7 +280,7 @@ namespace Assets.Scripts.Social
         /// <summary>
         /// Any change to a game we can see is answered by fetching the list again.
         /// </summary>
-        private void Handle_PushFriendlyGameRequestUpdate(BotNetMessage obj)
+        private void Handle_PushFriendlyGameRequestUpdate(BotNetMessage msg)
         {
             SendRequestGetFriendlyGames();
         }

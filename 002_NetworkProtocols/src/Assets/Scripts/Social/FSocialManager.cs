@@ -837,10 +837,10 @@ namespace Assets.Scripts.Social
         /// but we may still have reward information to display, and tihs will attempt to catch that manner of things so
         /// the player isn't left confused about why their stuff just isn't being shown sometimes.
         /// </summary>
-        /// <param name="obj"></param>
-        private void Handle_PushPlayerSocialRewardAvailable(BotNetMessage obj)
+        /// <param name="msg"></param>
+        private void Handle_PushPlayerSocialRewardAvailable(BotNetMessage msg)
         {
-            var response = (PushPlayerSocialRewardAvailable)obj;
+            var response = (PushPlayerSocialRewardAvailable)msg;
 
             // Add the notification list in
             for (int i = 0; i < response.Rewards.Count; i++)
@@ -855,9 +855,9 @@ namespace Assets.Scripts.Social
                 OnSocialRewardsChanged();
         }
 
-        private void Handle_ResponseGetPlayerProfile(BotNetMessage obj)
+        private void Handle_ResponseGetPlayerProfile(BotNetMessage msg)
         {
-            ResponseGetPlayerProfile response = (ResponseGetPlayerProfile)obj;
+            ResponseGetPlayerProfile response = (ResponseGetPlayerProfile)msg;
             // Only a successful response reaches subscribers, and failures are dropped silently.
             // The status type is eGuildOperationStatus.
             if (response.Status == eGuildOperationStatus.Success)
@@ -867,12 +867,12 @@ namespace Assets.Scripts.Social
             }
         }
 
-        private void Handle_ResponseSyncSteamFriends(BotNetMessage obj)
+        private void Handle_ResponseSyncSteamFriends(BotNetMessage msg)
         {
             if (!IsSteamLoggedIn)
                 return;
 
-            var response = (obj as ResponseSyncSteamFriends);
+            var response = (msg as ResponseSyncSteamFriends);
             if (response == null)
                 return;
 
