@@ -149,8 +149,7 @@ public class AnalyticsFactTangoClientFTUEStep : AnalyticsBaseTangoClientEvent
         string s = GameStateID.HasValue ? GameStateID.Value.ToString() : "null";
         string type = EventType.ToString();
         string baseStr = base.ToString();
-        string str = $"AnalyticsFactTangoClientFTUEStep - GameStateID = {s}, ClientActionKey = {ClientActionKey}, EventType = {type}, IsFirstPlaythrough = {IsFirstPlaythrough}, {baseStr}";
-        return str;
+        return $"AnalyticsFactTangoClientFTUEStep - GameStateID = {s}, ClientActionKey = {ClientActionKey}, EventType = {type}, IsFirstPlaythrough = {IsFirstPlaythrough}, {baseStr}";
     }
     #endregion
 }

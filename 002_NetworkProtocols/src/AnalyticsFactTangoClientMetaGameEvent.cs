@@ -81,7 +81,6 @@ public class AnalyticsFactTangoClientMetaGameEvent : AnalyticsBaseTangoClientEve
     {
         string type = ActionEvent.ToString();
         string baseStr = base.ToString();
-        string str = $"AnalyticsFactTangoClientFTUEStep - ClientActionKey = {ClientActionKey}, ActionEvent = {type}, {baseStr}";
-        return str;
+        return $"AnalyticsFactTangoClientFTUEStep - ClientActionKey = {ClientActionKey}, ActionEvent = {type}, {baseStr}";
     }
 }

@@ -50,8 +50,7 @@ public class AnalyticsFactTangoClientNotificationOption : AnalyticsBaseTangoClie
         
         // Only the base text is printed, so the choice and deferral count do not appear in log
         // output.
-        string str = $"{base.ToString()}";
-        return str;
+        return $"{base.ToString()}";
     }
     #endregion
 }

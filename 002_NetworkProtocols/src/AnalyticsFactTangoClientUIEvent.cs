@@ -47,7 +47,6 @@ public class AnalyticsFactTangoClientUIEvent : AnalyticsBaseTangoClientEvent
         string eventTypeStr = FCoreUtil.SafeToString(EventType);
         string uiElementStr = FCoreUtil.SafeToString(UIElement);
         string baseStr = base.ToString();
-        string str = $"AnalyticsFactTangoClientUIEvent - EventType = {eventTypeStr}, UIElement = {uiElementStr}, {baseStr}";
-        return str;
+        return $"AnalyticsFactTangoClientUIEvent - EventType = {eventTypeStr}, UIElement = {uiElementStr}, {baseStr}";
     }
 }
