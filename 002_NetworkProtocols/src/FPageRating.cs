@@ -359,7 +359,7 @@ public class FPageRating : FUIPage
         // "Rating.Title.LeaveFeedback". Every mode needs all four keys present.
         this.mOkayButton.SetText(FLoc.GetString("Rating.OkayButton." + modeSuffix, false));
         this.mCancelButton.SetText(FLoc.GetString("Rating.CancelButton." + modeSuffix, false));
-        this.mInstructionsLabel.Text = FLoc.GetString("Rating.InmodeSuffixuctions." + modeSuffix, false);
+        this.mInstructionsLabel.Text = FLoc.GetString("Rating.Instructions." + modeSuffix, false);
         this.mTitleBar.Title = FLoc.GetString("Rating.Title." + modeSuffix, false);
         // The layout is redone after the size change because the dialog height is different in
         // each mode: 512, 400 or 768.
