@@ -173,6 +173,13 @@ public class FFontMesh : MonoBehaviour
 		// the object origin.
 		_matrix.Translate(-scale * 0.5f * (xMinLocal + xMaxLocal), -scale * 0.5f * (yMinLocal + yMaxLocal));
 
+		// Each group's arrays are appended here and the mesh is set once, so all non-empty groups
+		// stay in the mesh.
+		List<Vector3> meshVertices = new List<Vector3>();
+		List<Color> meshColors = new List<Color>();
+		List<Vector2> meshUv = new List<Vector2>();
+		List<int> meshTriangles = new List<int>();
+
 		for (int i = 0; i < lineCount; ++i)
 		{
 			FLetterQuadLine line = lines[i];
@@ -254,26 +261,20 @@ public class FFontMesh : MonoBehaviour
 					triangles.Add(k * 4 + 3);
 				}
 				
-				// Each group's arrays are appended to the mesh, so all non-empty groups stay
-				// in the mesh.
-				int baseVertex = mMesh.vertexCount;
-				List<Vector3> meshVertices = new List<Vector3>(mMesh.vertices);
+				int baseVertex = meshVertices.Count;
 				meshVertices.AddRange(vertices);
-				List<Color> meshColors = new List<Color>(mMesh.colors);
 				meshColors.AddRange(colors);
-				List<Vector2> meshUv = new List<Vector2>(mMesh.uv);
 				meshUv.AddRange(uv);
-				List<int> meshTriangles = new List<int>(mMesh.GetTriangles(0));
 				for (int k = 0; k < triangles.Count; ++k)
 					meshTriangles.Add(baseVertex + triangles[k]);
-				
-				mMesh.vertices = meshVertices.ToArray();
-				mMesh.colors = meshColors.ToArray();
-				mMesh.uv = meshUv.ToArray();
-				
-				mMesh.SetTriangles(meshTriangles.ToArray(), 0);
 			}
 		}
+		
+		mMesh.vertices = meshVertices.ToArray();
+		mMesh.colors = meshColors.ToArray();
+		mMesh.uv = meshUv.ToArray();
+		
+		mMesh.SetTriangles(meshTriangles.ToArray(), 0);
 	}
 	
 	protected void UpdateSpans()

@@ -188,16 +188,9 @@ namespace UnityEngine
 		public Color[] colors = new Color[0];
 		int[] mTriangles = new int[0];
 
-		public int vertexCount { get { return vertices.Length; } }
-
 		public void SetTriangles(int[] triangles, int submesh)
 		{
 			mTriangles = triangles;
-		}
-
-		public int[] GetTriangles(int submesh)
-		{
-			return mTriangles;
 		}
 
 		public void Clear()
