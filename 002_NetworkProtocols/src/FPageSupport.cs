@@ -539,7 +539,7 @@ public class FPageSupport : FUIPage
 					chain.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
 					chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
 					chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan (0, 1, 0);
-					chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllFlags;
+					chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
 					bool chainIsValid = chain.Build ((X509Certificate2)certificate);
 					if (!chainIsValid) {
 						isOk = false;
@@ -602,7 +602,7 @@ public class FPageSupport : FUIPage
 		webRequest.ContentType = "application/json";
 		webRequest.ContentLength = postBytes.Length;
 
-		ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
+		((HttpWebRequest)webRequest).ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
 
 		using(Stream requestStream = webRequest.GetRequestStream())
 		{
