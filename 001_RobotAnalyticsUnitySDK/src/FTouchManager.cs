@@ -123,9 +123,11 @@ public class FTouchManager
     public FTouchManager()
     {
         Input.multiTouchEnabled = true;
-        // Overrides the default of true, so mouse emulation must be switched on again after
-        // construction.
+        // Overrides the default of true on devices, where the engine's mouse follows each touch and
+        // would feed it twice; the editor and desktop builds keep the mouse emulation.
+#if !UNITY_EDITOR && !UNITY_STANDALONE
         FTouchManager.ShouldMouseEmulateTouch = false;
+#endif
     }
 
     private event Action<FTouch> mSingleTouchEndedAction;
