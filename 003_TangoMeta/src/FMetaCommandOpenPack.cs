@@ -117,11 +117,11 @@ public class FMetaCommandOpenPack : FMetaCommand, IMetaCommandSeedProvider
 
         // Special pack XP reward
         int xpAmount;
-        if (FMeta.GameVariables.SpecialPackReward.ContainsKey(pack.Name))
+        if (FMeta.GameVariables.SpecialPackReward.ContainsKey(pack.Name) && player.GetPack(PackDBID, Seed) != null)
         {
             xpAmount = FMeta.GameVariables.SpecialPackReward[pack.Name];
-            // Special pack XP is granted before the pack is opened and stays granted even if
-            // opening fails below.
+            // Special pack XP is granted only for a pack the player holds with this seed, before
+            // the pack is opened (and so removed) below.
             player.EarnPlayerXp(xpAmount, metaManager);
         }
 

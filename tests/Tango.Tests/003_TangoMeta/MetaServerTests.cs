@@ -184,5 +184,28 @@ namespace Tango.Tests
             Assert.True(Send(new FMetaCommandRenameDeck() { OriginalDeckName = "Mine", NewDeckName = "Yours" }).Success());
             Assert.Equal("Yours", Stored().SimDecks.GetCurrentDeck().Name);
         }
+
+        [Fact]
+        public void SpecialPackXpComesOnlyWithTheOpenedPack()
+        {
+            mProtocolHandler.Capabilities = ServerCapabilities.RestrictedMetaCommands;
+            Login();
+            Send(new FMetaCommandInit("Dev"), new FMetaCommandGrantGold(500), new FMetaCommandBuyPack("BasicPack", 1, 100));
+            FPlayerMeta before = Stored();
+            FPlayerPack pack = before.Packs.Single();
+            FMeta.GameVariables.SpecialPackReward["BasicPack"] = 7;
+            try
+            {
+                FMetaCommandBatchResult opened = Send(new FMetaCommandOpenPack(pack.DBID, pack.Seed + 1), new FMetaCommandOpenPack(pack.DBID, pack.Seed));
+                Assert.Equal(FMetaCommandValidity.InvalidPack, opened.CommandResults[0].Validity);
+                Assert.True(opened.CommandResults[1].WasSuccessful(), opened.CommandResults[1].Detail);
+            }
+            finally
+            {
+                FMeta.GameVariables.SpecialPackReward.Remove("BasicPack");
+            }
+            Assert.Equal(before.NextLevelXp + 7, Stored().NextLevelXp);
+        }
+
     }
 }
