@@ -103,14 +103,11 @@ namespace TangoMeta {
             }
         }
 
-		/// <summary>
-		/// ChallengeName is not written here, so a requirement loaded from a savegame keeps
-		/// whatever ChallengeName it had before loading.
-		/// </summary>
 		public override void SaveInternal(FSavegameWriter writer) {
 			base.SaveInternal (writer);
 
 			writer.Write(CampaignName);
+			writer.Write(ChallengeName);
 			writer.Write(LevelName);
 			writer.Write(Difficulty);
 		}
@@ -119,6 +116,7 @@ namespace TangoMeta {
 			base.LoadInternal (reader);
 
 			CampaignName = reader.ReadString();
+			ChallengeName = reader.ReadString();
 			LevelName = reader.ReadString();
 			Difficulty = reader.ReadString();
 		}

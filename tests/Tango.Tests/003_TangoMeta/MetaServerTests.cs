@@ -207,5 +207,25 @@ namespace Tango.Tests
             Assert.Equal(before.NextLevelXp + 7, Stored().NextLevelXp);
         }
 
+        [Fact]
+        public void MapCompleteRequirementKeepsItsChallengeInASavegame()
+        {
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<Requirement Type=\"MapComplete\" ChallengeName=\"Trials\" LevelName=\"One\" Difficulty=\"Hard\"/>");
+            var requirement = new FMetaRequirementMapComplete();
+            requirement.Init();
+            requirement.LoadXml(xml.DocumentElement);
+
+            var writer = new FBinWriter();
+            using (var savegame = new FSavegameWriter(writer, false, "Test", FSavegameCompressionMode.None))
+                FSaveRef.WriteRef(savegame, requirement);
+            FMetaRequirementMapComplete loaded;
+            using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
+                loaded = FSaveRef.ReadRef<FMetaRequirementMapComplete>(savegame);
+
+            Assert.Equal("Trials", loaded.ChallengeName);
+            Assert.Equal("One", loaded.LevelName);
+            Assert.Equal("Hard", loaded.Difficulty);
+        }
     }
 }
