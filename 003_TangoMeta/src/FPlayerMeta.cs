@@ -8304,8 +8304,11 @@ public partial class FPlayerMeta : IBinReadWrite
     }
     else if (change.Quantity < 0)
     {
-      // A negative quantity calls RemoveCard once, whatever its size.
-      deck.RemoveCard(card.Name);
+      // A negative quantity removes the card that many times, one at a time.
+      for (int i = 0; i < -change.Quantity; i++)
+      {
+        deck.RemoveCard(card.Name);
+      }
     }
   }
 

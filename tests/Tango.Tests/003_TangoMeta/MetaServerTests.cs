@@ -227,5 +227,16 @@ namespace Tango.Tests
             Assert.Equal("One", loaded.LevelName);
             Assert.Equal("Hard", loaded.Difficulty);
         }
+
+        [Fact]
+        public void DeckCardDeltaRemovesAsManyCopiesAsItAdds()
+        {
+            Login();
+            Send(new FMetaCommandInit("Dev"), new FMetaCommandCreateDeck() { DeckName = "Mine", FactionID = 1 });
+            FPlayerMeta player = Stored();
+            player.ApplySimpleMetaChange(FMetaChangeDeckCard.CreateDelta("Mine", 2, 3));
+            player.ApplySimpleMetaChange(FMetaChangeDeckCard.CreateDelta("Mine", 2, -2));
+            Assert.Equal(1, player.GetSimDeck("Mine").GetCardCount("ArcherCard"));
+        }
     }
 }
