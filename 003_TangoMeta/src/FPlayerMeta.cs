@@ -3902,6 +3902,15 @@ public partial class FPlayerMeta : IBinReadWrite
             return null;
         }
         string loottable = station.GetLootTable();
+        // An empty station loot table falls back to the crafting manager's default, as in
+        // CollectCrafting and CraftingSelectCard.
+        if (string.IsNullOrEmpty(loottable))
+        {
+            if (string.IsNullOrEmpty(TangoMeta.FMeta.CraftingManager.DefaultLootTable) == false)
+            {
+                loottable = TangoMeta.FMeta.CraftingManager.DefaultLootTable;
+            }
+        }
         FMetaLootTableManager lootTables = TangoMeta.FMeta.LootTableManager;
         if (lootTables == null)
         {

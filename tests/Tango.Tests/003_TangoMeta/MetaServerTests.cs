@@ -238,5 +238,24 @@ namespace Tango.Tests
             player.ApplySimpleMetaChange(FMetaChangeDeckCard.CreateDelta("Mine", 2, -2));
             Assert.Equal(1, player.GetSimDeck("Mine").GetCardCount("ArcherCard"));
         }
+
+        [Fact]
+        public void CraftingChoicesOfAStationWithoutLootTableComeFromTheDefault()
+        {
+            Login();
+            Send(new FMetaCommandInit("Dev"));
+            FCraftingStation station = FCraftingStation.Create(FMeta.CraftingManager.GetProtoCraftingStation("SpecificBasicCard"), new FRandom(1));
+            var defaultLootTable = typeof(FCraftingManager).GetProperty("DefaultLootTable");
+            object saved = defaultLootTable.GetValue(FMeta.CraftingManager);
+            defaultLootTable.SetValue(FMeta.CraftingManager, "BasicPack");
+            try
+            {
+                Assert.Contains(Stored().GetCraftingChoices(station, null), change => change is FMetaChangeCard);
+            }
+            finally
+            {
+                defaultLootTable.SetValue(FMeta.CraftingManager, saved);
+            }
+        }
     }
 }
