@@ -6543,12 +6543,17 @@ public partial class FPlayerMeta : IBinReadWrite
     }
     protected static void MapVerbHandlers()
     {
-        // The table is static and shared by every player, and is built once per process.
+        // The table is static and shared by every player, and is built once per process: under
+        // the lock, into a local that is published only when it is complete.
         if (sVerbHandlers == null)
         {
             lock (sVerbHandlersLock)
             {
-                sVerbHandlers = new Dictionary<MetaChangeEntity, Dictionary<MetaChangeVerb, MethodInfo>>();
+                if (sVerbHandlers != null)
+                {
+                    return;
+                }
+                Dictionary<MetaChangeEntity, Dictionary<MetaChangeVerb, MethodInfo>> handlers = new Dictionary<MetaChangeEntity, Dictionary<MetaChangeVerb, MethodInfo>>();
                 // Only public instance methods are scanned. A method carrying several
                 // ChangeVerbHandler attributes is registered once per attribute.
                 foreach (MethodInfo info in typeof(FPlayerMeta).GetMethods(BindingFlags.Public | BindingFlags.Instance))
@@ -6576,10 +6581,10 @@ public partial class FPlayerMeta : IBinReadWrite
 
                         MetaChangeEntity entity = entityValue.Value;
                         Dictionary<MetaChangeVerb, MethodInfo> verbHandlers;
-                        if (!sVerbHandlers.TryGetValue(entity, out verbHandlers))
+                        if (!handlers.TryGetValue(entity, out verbHandlers))
                         {
                             verbHandlers = new Dictionary<MetaChangeVerb, MethodInfo>();
-                            sVerbHandlers.Add(entity, verbHandlers);
+                            handlers.Add(entity, verbHandlers);
                         }
 
                         ChangeVerbHandlerAttribute attr = attrs[i] as ChangeVerbHandlerAttribute;
@@ -6594,6 +6599,7 @@ public partial class FPlayerMeta : IBinReadWrite
                         verbHandlers.Add(attr.Verb, info);
                     }
                 }
+                sVerbHandlers = handlers;
             }
         }
     }
@@ -8644,7 +8650,7 @@ public partial class FPlayerMeta : IBinReadWrite
     /// Filled lazily under sVerbHandlersLock; null means the verb-to-handler table has not been
     /// built yet.
     /// </summary>
-    protected static Dictionary<MetaChangeEntity, Dictionary<MetaChangeVerb, MethodInfo>> sVerbHandlers = null;
+    protected static volatile Dictionary<MetaChangeEntity, Dictionary<MetaChangeVerb, MethodInfo>> sVerbHandlers = null;
 
     /// <summary>
     /// Enumeration for the possible statuses of Duel Chests.
