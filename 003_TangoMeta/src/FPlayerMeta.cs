@@ -7524,10 +7524,7 @@ public partial class FPlayerMeta : IBinReadWrite
 			DuelChestCooldown = DateTime.MinValue;
 		}
 
-		// This block is gated on cCurrentBinaryVersion rather than a fixed number, so the quest
-		// times are only read from saves at the current version; raising that constant changes
-		// which older saves carry these two values.
-		if (BinaryVersion >= cCurrentBinaryVersion)
+		if (BinaryVersion >= cAddDailyQuestChanges)
 		{
 			LastQuestPickTime = reader.ReadDateTime();
 			LastQuestAbandonTime = reader.ReadDateTime();
