@@ -1935,7 +1935,7 @@ public partial class FPageBlade : FPageShell
             {
                 continue;
             }
-            if(quest.OnCooldown && !quest.SentCoolDownDone)
+            if(quest.OnCooldown && quest.QuestRefreshTime <= FApp.UtcNow && !quest.SentCoolDownDone)
             {
                 questChange = true;
                 quest.SetSentCoolDownDone();

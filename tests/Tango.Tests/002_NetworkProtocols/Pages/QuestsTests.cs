@@ -31,6 +31,10 @@ namespace Tango.Tests
 				Assert.True(claimed >= 0);
 				Assert.True(MetaJobs.WaitAfter(player, claimed, "[Player] Meta: FMetaCommandOpenPack -> Success", 10) >= 0);
 				Assert.True(MetaJobs.WaitAfter(player, back, "[Player] Top page: Rewards", 10) >= 0);
+
+				// The redeemed quest cools down for an hour, so the blade page tells the server of no
+				// cooldown's end meanwhile.
+				Assert.DoesNotContain(player.Output, line => line.StartsWith("[Player] Meta: FMetaCommandUpdateQuest"));
 			}
 		}
 	}
