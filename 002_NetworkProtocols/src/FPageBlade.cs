@@ -3698,11 +3698,10 @@ public partial class FPageBlade : FPageShell
             }
         }
 
-        // Unlike the other announcements, the dialog's title bar and screen collider get no close
-        // callback here; only the OK button's close action calls ResetFlows.
+        // The title bar, the screen collider and the OK button's close action all call ResetFlows.
         FPageFancyMarketingDialog pPageDialog = new FPageFancyMarketingDialog("KetsaliAnnounce");
-        pPageDialog.SetupTitleBar(FLoc.GetString("FlowProgress.KetsaliAnnounce.Title"), "BlackSquare.png", 0.5f, 8f, null, true);
-        pPageDialog.SetupScreenCollider(true, null);
+        pPageDialog.SetupTitleBar(FLoc.GetString("FlowProgress.KetsaliAnnounce.Title"), "BlackSquare.png", 0.5f, 8f, () => { ResetFlows(); }, true);
+        pPageDialog.SetupScreenCollider(true, () => { ResetFlows(); });
         pPageDialog.SetupForKetsaliAnnounce();
         pPageDialog.SetupOKButton(FLoc.GetString("ShowMeButton"), () => { GotoCollection("Faction007"); }, () => { ResetFlows(); });
         pPageDialog.Finish();
