@@ -98,11 +98,11 @@ public class FCraftingStationItem : FNode
 		mIcon.Unparent();
 		mCraftButton.SetParent (this);
 		// The button is enabled here so its highlight can be reset and it can be docked. The last
-		// line of Layout puts back the real Enabled state.
+		// line of Layout puts back the real Enabled state; the tile's collider follows it too.
 		mCraftButton.Enable(true, false);
 		mCraftButton.TurnOffHighlight ();
 		mCraftButton.DockInside (this, InnerDock.Bottom, stationSize, 100, 0, 0);
-		mCollider.Enabled = true;
+		mCollider.Enabled = Enabled;
 
 		if (mCraftingStation == null || mCraftingStation.ProtoCraftingStation == null)
 		{
