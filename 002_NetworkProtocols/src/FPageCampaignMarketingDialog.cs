@@ -92,11 +92,11 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
             mLevelMapSprite.DockInside(this.mDialog, InnerDock.Center, levelMapSize.x, levelMapSize.y);
             if (mLevelMapTitleLabel != null) {
                 mLevelMapTitleLabel.SetParent(this.mDialog);
-                mLevelMapTitleLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, levelMapSize.x, 160);
+                mLevelMapTitleLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, levelMapSize.x, 160, mLevelMapTitleLabelOffset.x, mLevelMapTitleLabelOffset.y);
             }
             if(mLevelMapDetailsLabel != null) {
                 mLevelMapDetailsLabel.SetParent(this.mDialog);
-                mLevelMapDetailsLabel.DockOutside(this.mDialog, OuterDock.Bottom, levelMapSize.x, 128);
+                mLevelMapDetailsLabel.DockOutside(this.mDialog, OuterDock.Bottom, levelMapSize.x, 128, mLevelMapDetailsLabelOffset.x, mLevelMapDetailsLabelOffset.y);
             }
         }
 
