@@ -936,16 +936,16 @@ public partial class FPageEmail : FUIPage
     {
         ClearWaitingForAuth();
 
-        // A successful link closes the dialog. The success dialog is opened in every case, and
-        // each of its buttons runs OnEmailSuccessOK.
+        // A successful link closes the dialog and opens the success dialog, each of whose buttons
+        // runs OnEmailSuccessOK. Any other status leaves the page open with its submit button back.
         if (resultData.Status == NicknameResultStatus.Success)
         {
             CloseDialog();
-        }
 
-        FApp.HUD.OpenOkDialog(FLoc.GetString("PageEmail.LinkAccountSuccess.Title"),
-                              FLoc.GetString("PageEmail.LinkAccountSuccess.Details"),
-                              OnEmailSuccessOK, OnEmailSuccessOK, OnEmailSuccessOK);
+            FApp.HUD.OpenOkDialog(FLoc.GetString("PageEmail.LinkAccountSuccess.Title"),
+                                  FLoc.GetString("PageEmail.LinkAccountSuccess.Details"),
+                                  OnEmailSuccessOK, OnEmailSuccessOK, OnEmailSuccessOK);
+        }
     }
 
     /// <summary>
