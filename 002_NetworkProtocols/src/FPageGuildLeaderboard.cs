@@ -201,12 +201,17 @@ public class FPageGuildLeaderboard : FUIPage
         // for the scrollbar. Example: 1600 * 0.52 = 832 wide gives items 792 by 60.
         var itemMargin = new Vector2(32f, guildsListAreaSize.y);
         mGuildListItemSize = new Vector2(guildsListAreaSize.x - itemMargin.x - 8, 60.0f);
-        // Existing items are dropped because their size was fixed by the old layout;
-        // LeaderboardChanged refills the grid once new data arrives.
+        // Existing items are dropped because their size was fixed by the old layout; they are
+        // built again from the last guild list received, and LeaderboardChanged refills the grid
+        // once new data arrives.
         mGuildsListGrid.RemoveItems(true);
         mGuildsListGrid.UpdateSizes(guildsListAreaSize, mGuildListItemSize, itemMargin);
         // Set after UpdateSizes, so it replaces the margin passed there as the gap between rows.
         mGuildsListGrid.ItemMargin = new Vector2(0f, 4f);
+        if (mGuildListGuilds != null)
+        {
+            LeaderboardChanged(new NetworkProtocols.ResponseGuildLeaderboardInfo() { GuildList = mGuildListGuilds });
+        }
 
         // The callouts sit 225 apart vertically, each 200 high, which leaves a 25-unit gap between
         // them.
@@ -251,7 +256,7 @@ public class FPageGuildLeaderboard : FUIPage
         mGuildListGuilds = info.GuildList;
 
         // Data that arrives before the first layout is kept in mGuildListGuilds, but nothing is
-        // built until the grid has its sizes.
+        // built until the grid has its sizes; LayoutPage builds it then.
         if (mGuildsListGrid.SizesSet == false)
         {
             return;
