@@ -278,6 +278,7 @@ public class FPageGuildLeaderboard : FUIPage
                 FGuildLeaderboardCalloutItem matchingCallout = normalEntries.FirstOrDefault();
                 if (matchingCallout != null)
                 {
+                    matchingCallout.SetParent(mDialog);
                     matchingCallout.SetData(entry, i + 1);
                     matchingCallout.Layout(new Vector2(650, 200));
                     normalEntries.Remove(matchingCallout);
@@ -295,7 +296,7 @@ public class FPageGuildLeaderboard : FUIPage
         }
 
         // Callouts left unfilled, for example with fewer than three guilds or a null list, are
-        // removed from the dialog rather than showing stale data.
+        // removed from the dialog rather than showing stale data; a filled one is put back above.
         for (int i = 0; i < normalEntries.Count; ++i)
         {
             normalEntries[i].Unparent();
