@@ -83,9 +83,11 @@ public class FPanelDeckPicker : FNode
 
         mInstructions.DockInside(this, InnerDock.Top, new Vector2(size.x - margin * 2.0f, buttonHeight), 0.0f, -margin);
 
-        mNewDeckButton.DockInside(this, InnerDock.Bottom, itemSize.x, 96.0f, 0.0f, 16.0f);
-        // The back button sits immediately left of the new-deck button, at the same size.
-        mBackButton.DockOutside(mNewDeckButton, OuterDock.Left, itemSize.x, 96.0f, 0.0f, 0.0f);
+        // The two buttons share the item width with a margin between them: the new-deck button
+        // takes the right half, and the back button sits left of it, at the same size.
+        float buttonWidth = (itemSize.x - margin) * 0.5f;
+        mNewDeckButton.DockInside(this, InnerDock.Bottom, buttonWidth, 96.0f, (buttonWidth + margin) * 0.5f, 16.0f);
+        mBackButton.DockOutside(mNewDeckButton, OuterDock.Left, buttonWidth, 96.0f, -margin, 0.0f);
 
         mDeckList.DockOutside(mInstructions, OuterDock.Bottom, listBoxSize, 0.0f, -margin);
         mDeckList.UpdateSizes(listBoxSize, itemSize, itemOffsetLoc);
