@@ -83,8 +83,8 @@ public class FPagePauseMini : FUIPage
 	
 		 bool allowDebug = false;
 		
-		// Restart only appears in playback, and this check reads SimWorld without a null check.
-		if (FApp.VisWorld != null && FApp.VisWorld.SimWorld.SimMode == SimModes.Observer)
+		// Restart only appears in playback.
+		if (FApp.VisWorld != null && FApp.VisWorld.SimWorld != null && FApp.VisWorld.SimWorld.SimMode == SimModes.Observer)
 		{
 			allowDebug = true;
 		}
