@@ -49,7 +49,7 @@ public class FPagePauseMini : FUIPage
 		mPausedText = new FLabel("DefaultStyleStroke", string.Empty, 72);
 		mPausedText.SetParent(mDialog);
 		
-		mButtonStack = new FNodeStack("PauseMiniButtons", FNodeStack.Modes.Vertical, 16);
+		mButtonStack = new FNodeStack("PauseMiniButtons", FNodeStack.Modes.Horizontal, 16);
 		mButtonStack.SetParent(mDialog);
 		
 		mMainMenuButton = new FUIButton("PauseMiniMainMenuButton");

@@ -25,6 +25,11 @@ namespace Tango.Tests
 				Assert.True(player.WaitFor("[Player] Top page: VSIntro"));
 				Assert.True(PressUntil(player, "ButtonVSIntro.ReadyButton", "[Player] Turn "));
 				Assert.True(PressUntil(player, "ButtonButtonPause", "[Player] Top page: PauseMini"));
+				// The pause menu's buttons lie in a row under its title: the first, Close, at 784 948.
+				int paused = player.Output.Count - 1;
+				player.Enter("touch 784 948");
+				Assert.True(MetaJobs.WaitAfter(player, paused, "[Player] Top page: PageVisWorld", 10) >= 0);
+				Assert.True(PressUntil(player, "ButtonButtonPause", "[Player] Top page: PauseMini"));
 
 				Assert.Contains("Warning: Nothing to stop -- not currently recording a game", Type(player, "StopRecordGame"));
 				Assert.Contains("Error: Unknown command: Bogus", Type(player, "Bogus 1"));
