@@ -1692,9 +1692,9 @@ public partial class FPageVisWorld : FUIPage
             }
 
             bool mouseScrolling = false;
-            // Edge scrolling never runs during key scrolling or a map drag, and it only runs when
-            // both edge-scroll settings hold.
-            if (!keyScrolling && !mMapDragOn && pushScroll && pushScrollDuringDragSelect) {
+            // Edge scrolling never runs during key scrolling or a map drag, and it runs when either
+            // edge-scroll setting is on.
+            if (!keyScrolling && !mMapDragOn && pushScroll) {
                 FScrollParams mouseScrollParams = GetMouseScrollParams();
 
                 // The edge band is PushScrollAreaSize pixels thick, measured inward from each
