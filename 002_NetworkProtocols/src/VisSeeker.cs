@@ -92,7 +92,6 @@ public class VisSeeker : VisBehaviour
         // ends rather than live waypoint positions.
         if (FCoreUtil.Valid(Path))
         {
-            UsingPath = true;
             InitialPosOnly = true;
             PathToFollow = FApp.VisWorld.VisPathDB.TryGetPath(Path);
 
@@ -109,6 +108,7 @@ public class VisSeeker : VisBehaviour
                 mTargetInitialPos = PathToFollow.GetEndPoint();
                 mLastPosition = mStartInitialPos;
                 PathToFollow.InitSpline();
+                UsingPath = true;
                 hasStart = hasTarget = true;
 
                 if (mTransform != null)
