@@ -89,7 +89,7 @@ public class FPageCampaignMarketingDialog : FPageMarketingDialog
             // The sprite is parented again on every layout, so the banner stays attached to the
             // dialog even if it was re-parented since setup.
             mLevelMapSprite.SetParent(this.mDialog);
-            mLevelMapSprite.DockInside(this.mDialog, InnerDock.Center, levelMapSize.x, levelMapSize.y);
+            mLevelMapSprite.DockInside(this.mDialog, InnerDock.Top, levelMapSize.x, levelMapSize.y, 0, -titleBarSize.y - titleBarExternalMarigin - mBorderMargin);
             if (mLevelMapTitleLabel != null) {
                 mLevelMapTitleLabel.SetParent(this.mDialog);
                 mLevelMapTitleLabel.DockOutside(this.mTitleBar, OuterDock.Bottom, levelMapSize.x, 160, mLevelMapTitleLabelOffset.x, mLevelMapTitleLabelOffset.y);
