@@ -163,6 +163,7 @@ namespace TangoMeta {
 			writer.Write(StatName);
 			writer.Write(Identifier);
 			writer.Write(Count);
+			writer.Write(EndValue);
 		}
 
 		public override void LoadInternal(FSavegameReader reader) {
@@ -172,6 +173,7 @@ namespace TangoMeta {
 			StatName = reader.ReadString();
 			Identifier = reader.ReadString();
 			Count = reader.ReadInt();
+			EndValue = reader.ReadInt();
 		}
 
 		public override int GetGoal () {

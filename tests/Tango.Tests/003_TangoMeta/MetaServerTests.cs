@@ -257,5 +257,22 @@ namespace Tango.Tests
                 defaultLootTable.SetValue(FMeta.CraftingManager, saved);
             }
         }
+
+        [Fact]
+        public void StatsRequirementKeepsItsEndValueInASavegame()
+        {
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<Requirement Type=\"StatsInt\" Name=\"Wins\" StatName=\"QuestGamesWon\" Count=\"10\"/>");
+            var requirement = new FMetaRequirementStatsInt();
+            requirement.Init();
+            requirement.LoadXml(xml.DocumentElement);
+            requirement.EndValue = 50;
+
+            var writer = new FBinWriter();
+            using (var savegame = new FSavegameWriter(writer, false, "Test", FSavegameCompressionMode.None))
+                FSaveRef.WriteRef(savegame, requirement);
+            using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
+                Assert.Equal(50, FSaveRef.ReadRef<FMetaRequirementStatsInt>(savegame).EndValue);
+        }
     }
 }
