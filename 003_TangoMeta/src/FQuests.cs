@@ -81,9 +81,8 @@ public class FQuests : KeyedCollection<string, FQuest>, IBinReadWrite
     {
         BinaryVersion = reader.ReadUInt();
 
-        // A quest name no longer in the quest table is skipped, and its FQuest.BinRead is never
-        // called. Whatever bytes it wrote stay unread and the next name is read from them, so a
-        // removed quest can throw off the rest of the list.
+        // A quest name no longer in the quest table is dropped, but its data is still read (into a
+        // quest of a blank definition), so the next name is read where it starts.
         this.Clear();
         int count = reader.ReadInt();
         for (int iter = 0; iter < count; iter++)
@@ -99,6 +98,10 @@ public class FQuests : KeyedCollection<string, FQuest>, IBinReadWrite
                 // The handler is attached after the quest is loaded and added, so loading raises
                 // no change notifications for it.
                 toAdd.StateChangeEvent += FireStateChangeEvent;
+            }
+            else
+            {
+                FQuest.Create(new FProtoQuest()).BinRead(reader);
             }
         }
         return true;

@@ -274,5 +274,21 @@ namespace Tango.Tests
             using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
                 Assert.Equal(50, FSaveRef.ReadRef<FMetaRequirementStatsInt>(savegame).EndValue);
         }
+
+        [Fact]
+        public void QuestsReadPastAQuestNoLongerInTheQuestTable()
+        {
+            FProtoQuest winAGame = FMeta.QuestManager.GetQuest("WinAGame");
+            var writer = new FBinWriter();
+            writer.Write(0u);
+            writer.Write(2);
+            writer.Write("RemovedQuest");
+            writer.Write(FQuest.Create(FMeta.QuestManager.GetQuest("PlayCards")));
+            writer.Write(winAGame.Name);
+            writer.Write(FQuest.Create(winAGame));
+
+            FQuests quests = FBinReader.Deserialize<FQuests>(writer.GetBytes());
+            Assert.Equal(new[] { "WinAGame" }, quests.Select(quest => quest.Name));
+        }
     }
 }
