@@ -513,6 +513,10 @@ public partial class FGOTreeManager
 			builder.BuildMethod(mTempItem);
 		}
 		catch (Exception) {
+			// Drop what the recipe queued before it threw, so the next build does not apply it.
+			mTempReplaceMaterials.Clear();
+			mTempReplaceTextures.Clear();
+			mTempTransformColors.Clear();
 			return null;
 		}
 
