@@ -179,7 +179,7 @@ public partial class FGOTreeManager
 		}
 		// Outside enumeration this replaces the tree's Base, so it must come before anything that
 		// uses Base.
-		return Base(attachmentName, false, null);
+		return Base(attachmentName, false, attachToMeshName);
 	}
 
 	public static GameObject SkinnedAttachment(string attachmentName, string attachToMeshName, params string[] tags) {
