@@ -5515,6 +5515,13 @@ public partial class FPageVisWorld : FUIPage
                             CreateDialogBubbleForVisUnit(visUnit);
                         }
                     }
+
+                    // A speaker with no visual or panel gets no bubble; its entry is cleared as a
+                    // finished bubble's is, so the pause and current data do not stay behind.
+                    if (mDialogBubble == null)
+                    {
+                        CleanupDialogBubble();
+                    }
                 }
             }
         }
