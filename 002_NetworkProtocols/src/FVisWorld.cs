@@ -4431,7 +4431,7 @@ public partial class FVisWorld : MonoBehaviour, ISaveRef
                 FApp.PlayerMeta.SpecialRewards.Clear();
             }
 
-            FApp.HUD.PageRewards.CachedQuests = FApp.PlayerMeta.Quests.ToList();
+            FApp.HUD.PageRewards.CachedQuests = FApp.PlayerMeta != null ? FApp.PlayerMeta.Quests.ToList() : new List<FQuest>();
 
             if (FApp.MetaConnection.SupportsBotNetMessages == false ||
                 (FApp.MetaConnection.AllowRestrictedMetaCommands && SimWorld.SimMode == SimModes.Local))
