@@ -27,8 +27,7 @@ public class VisSeeker : VisBehaviour
     private FVisPathDB.FPath PathToFollow;                  //If using a path file, this is how the path is stored.
 
     /// <summary>
-    /// Nothing in this class sets this to true, so the constant rotation is applied in Start only
-    /// if a subclass or other code sets it.
+    /// Set when the Rotation property is given, so Start applies the constant rotation once.
     /// </summary>
     private bool mRotationSet;
     private Quaternion mConstantRotation;
@@ -403,7 +402,7 @@ public class VisSeeker : VisBehaviour
         else if (propName == "Rotation")
         {
             FParseUnityTypes.TryParseVector3(value, out Rotation, Vector3.zero);
-            mRotationSet = false;
+            mRotationSet = true;
             handled = true;
         }
         else if (propName == "Path")
