@@ -5,9 +5,9 @@ using BXPCoreUtil;
 namespace TangoSim
 {
 	/// <summary>
-	/// Savegame version 3. LoadInternal branches on older versions.
+	/// Savegame version 4. LoadInternal branches on older versions.
 	/// </summary>
-	[SaveVersion(3)]
+	[SaveVersion(4)]
 	public class FSimCard : FSimThing
 	{
 		protected FSimProtoCard mProtoCard;
@@ -223,12 +223,14 @@ namespace TangoSim
 			writer.Write(mProtoCard.ID);
 
 			FSaveRef.WriteRef(writer, mBaseCost);
+			writer.Write(mCardInstanceID);
+			writer.WriteEnum(mSource);
 		}
 		public override void LoadInternal(FSavegameReader reader)
 		{
 			// Version below 2 stored only the world ref. Below 3 an extra SimID follows and is
 			// skipped. Below 1 there is no saved base cost, so it is rebuilt from the proto card's
-			// cost.
+			// cost. Below 4 there is no saved instance ID or source; they stay 0 and None.
 			int version = reader.GetVersion(typeof(FSimCard));
 
 			if (version < 2)
@@ -247,6 +249,12 @@ namespace TangoSim
 				mBaseCost = FSaveRef.ReadRef<FSimInt>(reader);
 			else
 				mBaseCost.SetDefaultValue(SimWorld, SimID, ProtoCard.Cost);
+
+			if (version >= 4)
+			{
+				mCardInstanceID = reader.ReadUInt();
+				mSource = reader.ReadEnum(CardSource.None);
+			}
 		}
 	}
 }

@@ -80,7 +80,8 @@ namespace Tango.Tests
             Assert.Equal(world.TurnPlayerID, loaded.TurnPlayerID);
             Assert.Equal(world.SearchableUnits.Select(u => u.ProtoUnit.Name + u.Position + u.Hitpoints),
                 loaded.SearchableUnits.Select(u => u.ProtoUnit.Name + u.Position + u.Hitpoints));
-            Assert.Equal(world.GetPlayer("P1").Piles.Hand.Select(c => c.ProtoCardName), loaded.GetPlayer("P1").Piles.Hand.Select(c => c.ProtoCardName));
+            Assert.Equal(world.GetPlayer("P1").Piles.Hand.Select(c => c.ProtoCardName + c.CardInstanceID + c.Source),
+                loaded.GetPlayer("P1").Piles.Hand.Select(c => c.ProtoCardName + c.CardInstanceID + c.Source));
             Assert.Equal(world.Random.NextInt(), loaded.Random.NextInt());
         }
     }
