@@ -48,7 +48,7 @@ namespace TangoSim
         }
     }
 
-    [SaveVersion(5)]
+    [SaveVersion(6)]
     public class FSimSpell : ISaveRef
     {
         public string Name { get; protected set; }
@@ -1043,6 +1043,8 @@ namespace TangoSim
             writer.Write(OwnerName);
             writer.WriteEnum(OwnerType);
             writer.Write(mApplyToVisTimeBucket);
+            writer.Write(BuffEffectTag);
+            writer.Write(BuffEffect);
         }
 
         public void LoadInternal(FSavegameReader reader)
@@ -1111,6 +1113,12 @@ namespace TangoSim
                 // matches what LoadXml sets for a spell that gets only the implicit name sequence
                 // and is not a Summon.
                 mApplyToVisTimeBucket = false;
+            }
+            // Saves before version 6 carry no buff effect; it keeps what Init set.
+            if (version >= 6)
+            {
+                BuffEffectTag = reader.ReadString();
+                BuffEffect = reader.ReadString();
             }
         }
         #endregion

@@ -134,5 +134,24 @@ namespace Tango.Tests
             sealedBytes[3] ^= 1;
             Assert.Null(FCoreUtil.SimpleDecrypt(sealedBytes, key, auth));
         }
+
+        [Fact]
+        public void ASavedSpellLoadsBackWithItsBuffEffect()
+        {
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<Spell Name=\"Ward\" BuffEffectTag=\"Shielded\" BuffEffect=\"ShieldGlow\"/>");
+            var spell = new TangoSim.FSimSpell();
+            Assert.True(spell.LoadXml(xml.DocumentElement, "Tile", TangoSim.FSimSpell.OwnerTypes.None, null));
+
+            var writer = new FBinWriter();
+            using (var savegame = new FSavegameWriter(writer, false, "Test", FSavegameCompressionMode.None))
+                FSaveRef.WriteRef(savegame, spell);
+            TangoSim.FSimSpell loaded;
+            using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
+                loaded = FSaveRef.ReadRef<TangoSim.FSimSpell>(savegame);
+
+            Assert.Equal("Shielded", loaded.BuffEffectTag);
+            Assert.Equal("ShieldGlow", loaded.BuffEffect);
+        }
     }
 }
