@@ -1,7 +1,9 @@
 using System.Xml;
+using BXPCoreUtil;
 
 namespace TangoSim
 {
+    [SaveVersion(3)]
     public class FSimEffectModifyVariable : FSimEffect
     {
         #region Members
