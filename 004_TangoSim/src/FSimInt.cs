@@ -65,7 +65,7 @@ namespace TangoSim
 
     // Holds an int.
 
-    [SaveVersion(0)]
+    [SaveVersion(1)]
     public class FSimInt : IFSimVariable, ISaveRef
     {
         /// <summary>
@@ -288,6 +288,10 @@ namespace TangoSim
             writer.Write(mValue);
             writer.WriteRefList(mEntries);
             writer.Write(Name);
+            writer.Write(mLowerBound.HasValue);
+            if (mLowerBound.HasValue) writer.Write(mLowerBound.Value);
+            writer.Write(mUpperBound.HasValue);
+            if (mUpperBound.HasValue) writer.Write(mUpperBound.Value);
         }
 
         public void LoadInternal(FSavegameReader reader)
@@ -296,6 +300,12 @@ namespace TangoSim
             mValue = reader.ReadInt();
             mEntries = reader.ReadRefList<FSimIntEntry>();
             Name = reader.ReadString();
+            // Version 0 saves lack the bounds; they load without clamps.
+            if (reader.GetVersion(typeof(FSimInt)) >= 1)
+            {
+                mLowerBound = reader.ReadBool() ? reader.ReadInt() : (int?)null;
+                mUpperBound = reader.ReadBool() ? reader.ReadInt() : (int?)null;
+            }
         }
 
         #endregion

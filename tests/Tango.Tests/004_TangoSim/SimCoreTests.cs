@@ -136,22 +136,33 @@ namespace Tango.Tests
         }
 
         [Fact]
-        public void ASavedSpellLoadsBackWithItsBuffEffect()
+        public void SavedSpellEffectAndIntKeepTheirFieldsThroughASavegame()
         {
-            var xml = new System.Xml.XmlDocument();
-            xml.LoadXml("<Spell Name=\"Ward\" BuffEffectTag=\"Shielded\" BuffEffect=\"ShieldGlow\"/>");
+            var spellXml = new System.Xml.XmlDocument();
+            spellXml.LoadXml("<Spell Name=\"Ward\" BuffEffectTag=\"Shielded\" BuffEffect=\"ShieldGlow\"/>");
             var spell = new TangoSim.FSimSpell();
-            Assert.True(spell.LoadXml(xml.DocumentElement, "Tile", TangoSim.FSimSpell.OwnerTypes.None, null));
-
+            Assert.True(spell.LoadXml(spellXml.DocumentElement, "Tile", TangoSim.FSimSpell.OwnerTypes.None, null));
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<Effect Variable=\"Count\" Value=\"2\" Op=\"Add\"/>");
+            var effect = new TangoSim.FSimEffectModifyVariable();
+            Assert.True(effect.LoadXml(xml.DocumentElement));
             var writer = new FBinWriter();
             using (var savegame = new FSavegameWriter(writer, false, "Test", FSavegameCompressionMode.None))
+            {
                 FSaveRef.WriteRef(savegame, spell);
-            TangoSim.FSimSpell loaded;
-            using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
-                loaded = FSaveRef.ReadRef<TangoSim.FSimSpell>(savegame);
+                FSaveRef.WriteRef(savegame, effect);
+                FSaveRef.WriteRef(savegame, new TangoSim.FSimInt("BaseDamage", 2, 0, null));
+            }
 
-            Assert.Equal("Shielded", loaded.BuffEffectTag);
-            Assert.Equal("ShieldGlow", loaded.BuffEffect);
+            using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
+            {
+                var loadedSpell = FSaveRef.ReadRef<TangoSim.FSimSpell>(savegame);
+                Assert.Equal("Shielded", loadedSpell.BuffEffectTag);
+                Assert.Equal("ShieldGlow", loadedSpell.BuffEffect);
+                Assert.Equal(TangoSim.FSimEffect.Ops.Add, FSaveRef.ReadRef<TangoSim.FSimEffectModifyVariable>(savegame).Op);
+                var loaded = FSaveRef.ReadRef<TangoSim.FSimInt>(savegame);
+                Assert.Equal(0, loaded.AddAdd(null, TangoSim.FSimID.Invalid, -5));
+            }
         }
     }
 }
