@@ -521,7 +521,15 @@ public class FPageSupport : FUIPage
 
 		SaveBugReporterName();
 
-        SendSupportRequest();
+		// A send that fails (offline, or an error status) drops the ticket, and the dialog closes
+		// as it does for a ticket that is not sent.
+		try
+		{
+			SendSupportRequest();
+		}
+		catch (WebException)
+		{
+		}
     }
 
 	public bool MyRemoteCertificateValidationCallback(System.Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)

@@ -6,8 +6,8 @@ namespace Tango.Tests
 {
 	/// <summary>
 	/// The options job through the start: from the blade page an avatar chosen and a nickname
-	/// typed, each answered by the meta server, and an option of the options page stored in the
-	/// player's saved data.
+	/// typed, each answered by the meta server, a support ticket submitted, and an option of the
+	/// options page stored in the player's saved data.
 	/// </summary>
 	public class OptionsTests
 	{
@@ -36,6 +36,18 @@ namespace Tango.Tests
 				int nick = MetaJobs.WaitAfter(player, start, "[Player] Meta: SetNickname -> Success", 30);
 				Assert.True(nick >= 0);
 				Assert.EndsWith("Tester)", player.Output[nick]);
+
+				// The account tab's support page: a ticket whose send fails (its address has no
+				// server here) is dropped, and the page closes back to the blade page.
+				player.Enter("press ButtonButton_Persona.SupportButton");
+				int support = MetaJobs.WaitAfter(player, nick, "[Player] Top page: PageSupport", 30);
+				Assert.True(support >= 0);
+				foreach (string entry in new string[] { "Email tester@example.com", "Subject Cards", "Details A card is missing." }) {
+					player.Enter("press PageSupport." + entry.Substring(0, entry.IndexOf(' ')) + "Node.TextEntry");
+					player.Enter(entry.Substring(entry.IndexOf(' ') + 1));
+				}
+				player.Enter("press ButtonButton_PageSupport.SubmitButton");
+				Assert.True(MetaJobs.WaitAfter(player, support, "[Player] Top page: PageBlade", 30) >= 0);
 
 				player.Enter("quit");
 				Assert.True(player.WaitFor("[Player] Stopped after"));
