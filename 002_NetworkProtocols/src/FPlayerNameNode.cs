@@ -51,9 +51,6 @@ public class FPlayerNameNode : FNode
 		// The rank label is parented to the rank background, so it moves with it and is centred on
 		// it in Layout.
 		mPlayerRankLabel.SetParent(mPlayerRankBackground);
-
-        // Name, guild and nick handlers are only set up once meta init completes, not here.
-        FApp.MetaManager.InitCompleteEvent += OnInitComplete;
     }
 	#endregion // Construction
 	
@@ -86,8 +83,15 @@ public class FPlayerNameNode : FNode
 	public override void HandleAddedToStage()
 	{
 		base.HandleAddedToStage();
+		// The handlers are attached while the node is on the stage and detached in
+		// HandleRemovedFromStage; the guild and name handlers come with meta init, or here once it
+		// has completed.
+		FApp.MetaManager.InitCompleteEvent -= OnInitComplete;
+		FApp.MetaManager.InitCompleteEvent += OnInitComplete;
 		if (FApp.PlayerMeta != null)
 		{
+			FApp.GuildManager.AddGuildDetailsChangedEvent(HandleGuildDetailsChanged);
+			FApp.HUD.PageNick.AddNameChangedEvent(HandleNameChanged);
 			mPlayerName.Text = FApp.PlayerMeta.UserName;
 			HandleGuildDetailsChanged();
 			int rank;
@@ -108,6 +112,8 @@ public class FPlayerNameNode : FNode
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();		
+		FApp.MetaManager.InitCompleteEvent -= OnInitComplete;
+		FApp.HUD.PageNick.RemoveNameChangedEvent(HandleNameChanged);
 	}
 	
 	public void HandleRankChanged(int rank)
