@@ -36,8 +36,9 @@ namespace Assets.Scripts
  
 		public int GetTimeToLive() 
 		{ 
-			// While more toasts are waiting, each one stays up for 1500 ms instead of 3000 ms.
-			return mToastQueue.Any() ? 1500 : cToastTimeToLiveMS; 
+			// While more toasts are waiting, each one stays up for 2000 ms instead of 3000 ms: the
+			// 2 seconds UpdateActiveToast keeps between toast starts, so its expiry shows the next.
+			return mToastQueue.Any() ? 2000 : cToastTimeToLiveMS; 
 		} 
  
 		public void HandlePresenceChange(ulong accountSUID, NetworkProtocols.ePlayerPresence oldPresence, NetworkProtocols.ePlayerPresence newPresence) 

@@ -122,6 +122,46 @@ namespace Tango.Tests
 		}
 
 		/// <summary>
+		/// Presence toasts: B and C, A's friends, leave at once; A shows a toast for each, the second
+		/// once the first has had its time.
+		/// </summary>
+		[Fact]
+		public void TwoFriendsLeavingAtOnceShowTwoToasts()
+		{
+			using (MasterServerProcess server = new MasterServerProcess())
+			using (PlayerProcess a = new PlayerProcess(-1, server.Settings))
+			using (PlayerProcess b = new PlayerProcess(-1, server.Settings))
+			using (PlayerProcess c = new PlayerProcess(-1, server.Settings)) {
+				PlayerProcess[] players = { a, b, c };
+				string[] names = players.Select((player, i) => Task.Run(() => MetaJobs.SignInPastFirstLevel(player, "toast" + i + "@example.com") ? TakeNickname(player, "Toast" + i) : null)).ToList().Select(task => task.Result).ToArray();
+				Assert.True(names.All(name => name != null));
+
+				// B, then C, asks A to be friends by A's nickname, and A accepts.
+				int aFrom = OpenSocial(a);
+				for (int i = 1; i < 3; i++) {
+					int from = OpenSocial(players[i]);
+					players[i].Enter("press ButtonButton.Friends.AddFriendButton");
+					Assert.True(MetaJobs.WaitAfter(players[i], from, "[Player] Top page: PageAddFriends", 30) >= 0);
+					players[i].Enter("press ButtonButton.Friends.FriendRequestCreate.Title");
+					Assert.True(MetaJobs.WaitAfter(players[i], from, "  Friends.FriendRequestCreate.Instructions", 30) >= 0);
+					players[i].Enter(names[0]);
+					Assert.True(MetaJobs.WaitAfter(players[i], from, "  Friends.CreateFriend.RequestSent", 30) >= 0);
+					players[i].Enter("press ButtonOkDialog.Button0");
+					Assert.True(ShowUntil(a, aFrom, "Friends.FriendRequests", names[i]));
+					a.Enter("press ButtonPageSocial.RequestAcceptButton");
+					Assert.True(ShowUntil(players[i], from, "Friends.Friends", names[0]));
+				}
+
+				int left = a.Output.Count - 1;
+				b.Enter("quit");
+				c.Enter("quit");
+				int first = MetaJobs.WaitAfter(a, left, "[Player] Top page: FPageToast", 30);
+				Assert.True(first >= 0);
+				Assert.True(MetaJobs.WaitAfter(a, first, "[Player] Top page: FPageToast", 10) >= 0);
+			}
+		}
+
+		/// <summary>
 		/// The options page's nickname, as the options test types it (after the name the new account
 		/// got); gives the nickname the server applied, null if none.
 		/// </summary>
