@@ -116,6 +116,11 @@ public class FGuildManager
 		OnGuildDetailsChanged += action;
 	}
 
+	public void RemoveGuildDetailsChangedEvent(Action action)
+	{
+		OnGuildDetailsChanged -= action;
+	}
+
 	public void AddOnResponseCreateGuild(Action<eGuildOperationStatus> action)
 	{
 		OnResponseCreateGuild -= action;

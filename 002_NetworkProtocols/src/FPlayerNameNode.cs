@@ -113,6 +113,7 @@ public class FPlayerNameNode : FNode
 	{
 		base.HandleRemovedFromStage();		
 		FApp.MetaManager.InitCompleteEvent -= OnInitComplete;
+		FApp.GuildManager.RemoveGuildDetailsChangedEvent(HandleGuildDetailsChanged);
 		FApp.HUD.PageNick.RemoveNameChangedEvent(HandleNameChanged);
 	}
 	
