@@ -208,20 +208,31 @@ namespace Tango.Tests
         }
 
         [Fact]
-        public void MapCompleteRequirementKeepsItsChallengeInASavegame()
+        public void RequirementsKeepTheirFieldsInASavegame()
         {
             var xml = new System.Xml.XmlDocument();
             xml.LoadXml("<Requirement Type=\"MapComplete\" ChallengeName=\"Trials\" LevelName=\"One\" Difficulty=\"Hard\"/>");
             var requirement = new FMetaRequirementMapComplete();
             requirement.Init();
             requirement.LoadXml(xml.DocumentElement);
+            xml.LoadXml("<Requirement Type=\"StatsInt\" Name=\"Wins\" StatName=\"QuestGamesWon\" Count=\"10\"/>");
+            var stats = new FMetaRequirementStatsInt();
+            stats.Init();
+            stats.LoadXml(xml.DocumentElement);
+            stats.EndValue = 50;
 
             var writer = new FBinWriter();
             using (var savegame = new FSavegameWriter(writer, false, "Test", FSavegameCompressionMode.None))
+            {
                 FSaveRef.WriteRef(savegame, requirement);
+                FSaveRef.WriteRef(savegame, stats);
+            }
             FMetaRequirementMapComplete loaded;
             using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
+            {
                 loaded = FSaveRef.ReadRef<FMetaRequirementMapComplete>(savegame);
+                Assert.Equal(50, FSaveRef.ReadRef<FMetaRequirementStatsInt>(savegame).EndValue);
+            }
 
             Assert.Equal("Trials", loaded.ChallengeName);
             Assert.Equal("One", loaded.LevelName);
@@ -256,23 +267,6 @@ namespace Tango.Tests
             {
                 defaultLootTable.SetValue(FMeta.CraftingManager, saved);
             }
-        }
-
-        [Fact]
-        public void StatsRequirementKeepsItsEndValueInASavegame()
-        {
-            var xml = new System.Xml.XmlDocument();
-            xml.LoadXml("<Requirement Type=\"StatsInt\" Name=\"Wins\" StatName=\"QuestGamesWon\" Count=\"10\"/>");
-            var requirement = new FMetaRequirementStatsInt();
-            requirement.Init();
-            requirement.LoadXml(xml.DocumentElement);
-            requirement.EndValue = 50;
-
-            var writer = new FBinWriter();
-            using (var savegame = new FSavegameWriter(writer, false, "Test", FSavegameCompressionMode.None))
-                FSaveRef.WriteRef(savegame, requirement);
-            using (var savegame = new FSavegameReader(new FBinReader(writer.GetBytes()), true, "Test"))
-                Assert.Equal(50, FSaveRef.ReadRef<FMetaRequirementStatsInt>(savegame).EndValue);
         }
 
         [Fact]
