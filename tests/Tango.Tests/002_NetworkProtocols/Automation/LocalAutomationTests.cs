@@ -26,6 +26,8 @@ namespace Tango.Tests
 				int stopped = MetaJobs.WaitAfter(player, from, "FLocalAutomation: stopped", 30);
 				Assert.True(stopped >= 0);
 				Assert.True(ConsoleTests.PressUntil(player, "ButtonButtonPause", "[Player] Top page: PauseMini"));
+				// The third game plays on under the pause menu, so the console is shown at once.
+				player.Enter("press ButtonPauseMiniConsoleButton");
 				ConsoleTests.Type(player, "LoadDifficulty Skirmish Hard", "[Player] Top page: VSIntro");
 				Assert.True(ConsoleTests.PressUntil(player, "ButtonVSIntro.ReadyButton", "[Player] Turn 1: P1 (AI)"));
 				int loaded = player.Output.FindLastIndex(line => line.StartsWith("[Player] Turn 1: P1 (AI)"));
